@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Blaze.Input;
+
+public class PInput : MonoBehaviour
+{
+	public static PInput handler = null;
+
+	private PInputMode mode;
+
+	void Awake()
+	{
+		handler = this;
+	}
+
+	void Start () 
+	{
+	
+	}
+
+	void Update()
+	{
+
+	}
+}
+
+public class MouseState
+{
+	public int buttonNumber;
+	public int state;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LotContainer : MonoBehaviour
+{
+    public Lot lot { get; set; }
+}

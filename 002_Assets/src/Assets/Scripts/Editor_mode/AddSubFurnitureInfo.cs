@@ -1,0 +1,5 @@
+public class AddSubFurnitureInfo
+{
+	public string	 id		= null;
+	public Lot		 lot	= null;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MSHelper : MonoBehaviour
+{
+	public GameObject target;
+}

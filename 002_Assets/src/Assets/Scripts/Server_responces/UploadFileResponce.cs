@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class UploadFileResponce : ServerResponceBase {
+
+	public int fileId;
+	public string url = string.Empty;
+}

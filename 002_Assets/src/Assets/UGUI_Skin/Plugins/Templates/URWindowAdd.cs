@@ -1,0 +1,84 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+
+public class URWindowAdd : ICommand
+{
+    string lotId;
+    int pobjId;
+    int wallId;
+
+    float startPDist;
+    float w;
+    float h;
+    float of;
+    readonly string caption;
+
+    public URWindowAdd(UFWindow o)
+    {
+        if (o.lot == null)
+            return;
+
+        lotId = o.lot.id;
+        pobjId = o.id;
+        wallId = o.myWall.id;
+
+        startPDist = o.startPointDist;
+        w = o.width;
+        h = o.height;
+        of = o.over_floor;
+        caption = o.Caption;
+
+        uType = UpdateType.UpdateWindows;
+        sType = UndoRedoStateType.o2d;
+    }
+
+    public override IEnumerator Execute()
+    {
+        yield return base.Execute();
+
+        UFWallsPlan wall = UFWallsPlan.GetById(wallId);
+        if (wall != null)
+        {
+            var o = HoleManager.CreateWindow(wall, w, h, of, startPDist, lotId);
+            if (o != null)
+            {
+                o.id = pobjId;
+            }
+
+            UITObjectsList.OnAddPopObj(o);
+
+            yield return null;
+        }
+
+    }
+
+    public override IEnumerator UnExecute()
+    {
+        yield return base.UnExecute();
+
+
+
+        UFWindow o = MyFloor.GetWindow(pobjId);
+        if (o != null)
+        {
+
+            UITObjectsList.OnRemovePopObject(o);
+            o.DestroyThis();
+
+        }
+    }
+
+    public POPObject pObject
+    {
+        get
+        {
+            Floor floor = MyFloor;
+            if (floor == null)
+                return null;
+            return floor.GetPOPObject(pobjId);
+        }
+    }
+    public override string Message { get { return LanguageManager.GetTranslateWord("undo.window.add") + " <color=#9e9e9eff>" + caption + "</color>"; } }
+}

@@ -1,0 +1,15 @@
+using TMPro;
+using UnityEngine;
+
+public class SizeDrawerCommon : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

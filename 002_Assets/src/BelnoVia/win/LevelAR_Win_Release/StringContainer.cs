@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class StringContainer : MonoBehaviour
+{
+	public string data = string.Empty;
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class ExtSetShift2DCollider : MonoBehaviour
+{
+    void SetValue(string _val)
+    {
+        float shift = 0;
+        if (float.TryParse(_val, out shift))
+        {
+            FurnitureControl fc = gameObject.GetComponent<FurnitureControl>();
+            if (fc != null)
+            {
+                fc.shiftCollider = shift;
+            }
+        }
+    }
+}

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class WEProfileDrawer : MonoBehaviour
+{
+	public GameObject handle;
+
+	public FSParametricHole.FSProfile profile;
+
+	public FSParametricHole pHole;
+
+	public string jsonProfile = "";
+
+	public string jsonParametricHole = "";
+
+	public bool drawOpen = true;
+
+	public bool drawOpen_in = true;
+
+	public bool drawOpen_out = true;
+
+	public bool drawOpenbase = true;
+
+	public bool drawOutbase = true;
+
+	public bool drawClose = true;
+
+	public void Flip()
+	{
+		if (this.profile == null)
+		{
+			return;
+		}
+		this.FlipLines(this.profile.close);
+		this.FlipLines(this.profile.open);
+		this.FlipLines(this.profile.openbase);
+		this.FlipLines(this.profile.outbase);
+	}
+
+	private void FlipLine(FSParametricHole.FSProfile.FSProfileLine line)
+	{
+		if (line == null || line.points == null)
+		{
+			return;
+		}
+		for (int i = 0; i < (int)line.points.Length; i++)
+		{
+			FSParametricHole.FSProfile.FSProfileLine fSProfileLine = line;
+			fSProfileLine.points[i].x = fSProfileLine.points[i].x * -1f;
+		}
+		int num = line.backGlassIndex;
+		line.backGlassIndex = line.frontGlassIndex;
+		line.frontGlassIndex = num;
+	}
+
+	private void FlipLines(FSParametricHole.FSProfile.FSProfileLine[] lines)
+	{
+		if (lines == null)
+		{
+			return;
+		}
+		for (int i = 0; i < (int)lines.Length; i++)
+		{
+			this.FlipLine(lines[i]);
+		}
+	}
+
+	private void OnDrawGizmos()
+	{
+		if (this.profile != null)
+		{
+			if (this.profile.open != null && this.drawOpen)
+			{
+				this.DrawProfileLines(this.profile.open);
+			}
+			if (this.profile.open_in != null && this.drawOpen_in)
+			{
+				this.DrawProfileLines(this.profile.open_in);
+			}
+			if (this.profile.open_out != null && this.drawOpen_out)
+			{
+				this.DrawProfileLines(this.profile.open_out);
+			}
+			if (this.profile.openbase != null && this.drawOpenbase)
+			{
+				this.DrawProfileLines(this.profile.openbase);
+			}
+			if (this.profile.close != null && this.drawClose)
+			{
+				this.DrawProfileLines(this.profile.close);
+			}
+			if (this.profile.outbase != null && this.drawOutbase)
+			{
+				this.DrawProfileLines(this.profile.outbase);
+			}
+			Gizmos.color = Color.white;
+			Gizmos.DrawWireCube(this.profile.handlePivot, Vector3.one * 0.005f);
+			Gizmos.DrawWireSphere(this.profile.rotatePivot, 0.005f);
+		}
+		if (this.pHole != null)
+		{
+			List<Vector3> parametricHoleCutoutContour = TestWBuild.GetParametricHoleCutoutContour(this.pHole);
+			if (parametricHoleCutoutContour != null)
+			{
+				for (int i = 0; i < parametricHoleCutoutContour.Count; i++)
+				{
+					Gizmos.color = Color.green;
+					Vector2 item = parametricHoleCutoutContour[i];
+					Vector2 vector2 = parametricHoleCutoutContour[TriangulatorD.GetCircleIndex(i + 1, parametricHoleCutoutContour.Count)];
+					Gizmos.DrawLine(base.transform.TransformPoint(new Vector3(item.x, item.y)), base.transform.TransformPoint(new Vector3(vector2.x, vector2.y)));
+					Gizmos.color = Color.red;
+					Gizmos.DrawSphere(base.transform.TransformPoint(new Vector3(item.x, item.y)), 0.005f);
+				}
+			}
+			if (this.pHole.sections != null)
+			{
+				Vector3 vector3 = Vector3.forward * 0.02f;
+				for (int j = 0; j < (int)this.pHole.sections.Length; j++)
+				{
+					Vector3[] sectionPoints = this.pHole.GetSectionPoints(this.pHole.sections[j], 0f);
+					for (int k = 0; k < (int)sectionPoints.Length; k++)
+					{
+						Gizmos.color = Color.yellow;
+						Vector2 vector21 = sectionPoints[k];
+						Vector2 vector22 = sectionPoints[TriangulatorD.GetCircleIndex(k + 1, (int)sectionPoints.Length)];
+						Gizmos.DrawLine(base.transform.TransformPoint(new Vector3(vector21.x, vector21.y) - vector3), base.transform.TransformPoint(new Vector3(vector22.x, vector22.y) - vector3));
+						Gizmos.color = Color.magenta;
+						Gizmos.DrawSphere(base.transform.TransformPoint(new Vector3(vector21.x, vector21.y) - vector3), 0.005f);
+					}
+				}
+			}
+		}
+	}
+
+	private void DrawProfileLines(FSParametricHole.FSProfile.FSProfileLine[] lines)
+	{
+		for (int i = 0; i < (int)lines.Length; i++)
+		{
+			Gizmos.color = (lines[i].matType == "matte" ? Color.white : (lines[i].matType == "chrome" ? Color.grey : Color.black));
+			if (lines[i].matId == "in")
+			{
+				Gizmos.color = Color.red;
+			}
+			else if (lines[i].matId == "out")
+			{
+				Gizmos.color = Color.blue;
+			}
+			if (lines[i].hightlight)
+			{
+				Gizmos.color = Color.magenta;
+			}
+			for (int j = 0; j < (int)lines[i].points.Length; j++)
+			{
+				Vector2 item = lines[i].points[j];
+				Vector2 vector2 = lines[i].points[TriangulatorD.GetCircleIndex(j + 1, (int)lines[i].points.Length)];
+				Gizmos.DrawLine(new Vector3(item.x, item.y), new Vector3(vector2.x, vector2.y));
+			}
+			Gizmos.color = Color.white;
+			if (lines[i].backGlassIndex >= 0 && lines[i].backGlassIndex < (int)lines[i].points.Length)
+			{
+				Gizmos.DrawWireSphere(lines[i].points[lines[i].backGlassIndex], 0.00025f);
+				Gizmos.DrawRay(lines[i].points[lines[i].backGlassIndex], Vector3.right * 0.01f);
+			}
+			if (lines[i].frontGlassIndex >= 0 && lines[i].frontGlassIndex < (int)lines[i].points.Length)
+			{
+				Gizmos.DrawWireSphere(lines[i].points[lines[i].frontGlassIndex], 0.00025f);
+				Gizmos.DrawRay(lines[i].points[lines[i].frontGlassIndex], Vector3.right * 0.01f * -1f);
+			}
+		}
+	}
+
+	public void LimitProfile()
+	{
+		Bounds bounds = new Bounds();
+		for (int i = 0; i < (int)this.profile.open.Length; i++)
+		{
+			bounds.Encapsulate(this.profile.open[i].bounds);
+		}
+		for (int j = 0; j < (int)this.profile.open_in.Length; j++)
+		{
+			for (int k = 0; k < (int)this.profile.open_in[j].points.Length; k++)
+			{
+				if (this.profile.open_in[j].points[k].y <= bounds.center.y)
+				{
+					this.profile.open_in[j].points[k].y = Mathf.Max(this.profile.open_in[j].points[k].y, bounds.center.y);
+				}
+			}
+		}
+		for (int l = 0; l < (int)this.profile.open_out.Length; l++)
+		{
+			for (int m = 0; m < (int)this.profile.open_out[l].points.Length; m++)
+			{
+				if (this.profile.open_out[l].points[m].y >= bounds.center.y)
+				{
+					this.profile.open_out[l].points[m].y = Mathf.Min(this.profile.open_out[l].points[m].y, bounds.center.y);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class ShapesFurnituresRoot : MonoBehaviour {
+    public Transform TargetWallTransform { get; set; }
+}

@@ -1,0 +1,10 @@
+using System.Collections;
+using UnityEngine;
+
+public class LFGroupItem : LotFormItemUI
+{
+    public override void Init(Hashtable _data)
+    {
+        base.Init(_data);
+    }
+}

@@ -1,0 +1,6 @@
+using EM2D;
+using UnityEngine;
+
+public class AddPlatband : MonoBehaviour
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class AnimationPlayerForViewer:MonoBehaviour
+{
+    void OnMouseDown()
+    {
+        gameObject.SendMessage("PlayAnimationDO", SendMessageOptions.DontRequireReceiver);
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class POPObjectLink : MonoBehaviour
+{
+    public POPObject linkFor;
+}

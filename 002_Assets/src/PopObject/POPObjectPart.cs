@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class POPObjectPart : MonoBehaviour
+{
+    public POPObject myPObject;
+
+    private void Start()
+    {
+        if (myPObject == null)
+        {
+            myPObject = CUtility.GetPOPObject(gameObject);
+        }
+    }
+}

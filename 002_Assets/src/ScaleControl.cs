@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ScaleControl : MonoBehaviour
+{
+    public void SetupScale(Vector3 scale)
+    {
+        transform.localScale = scale;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "Project", menuName = "ScriptableObjects/Project", order = 2)]
+public class ProjectObject : ScriptableObject
+{
+}

@@ -1,0 +1,179 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class MetricSystemManager
+    {
+        public static MetricType MetricSystem
+        {
+            get
+            {
+                if (ProjectsManager.CurrentFlat == null)
+                    return MetricType.Meters;
+                return (MetricType)ProjectsManager.CurrentFlat.MetricSystem;
+            }
+        }
+
+        public static string NumEnding
+        {
+            get
+            {
+                string str;
+                switch (MetricSystem)
+                {
+                    case MetricType.Foot:
+                        str = "'";
+                        break;
+                    case MetricType.Meters:
+                        str = "m";
+                        break;
+                    case MetricType.Millimeters:
+                        str = "mm";
+                        break;
+                    case MetricType.Inch:
+                        str = "\"";
+                        break;
+                    default:
+                        str = "m";
+                        break;
+                }
+                return str;
+            }
+        }
+		
+		public static string NumEndingString
+		{
+            get
+			{
+                string str;
+                switch (MetricSystem)
+                {
+                    case MetricType.Foot:
+                        str = LanguageManager.GetTranslateWord("foot");
+                        break;
+                    case MetricType.Meters:
+                        str = LanguageManager.GetTranslateWord("64_meters");
+                        break;
+                    case MetricType.Millimeters:
+                        str = LanguageManager.GetTranslateWord("millimeters");
+                        break;
+                    case MetricType.Inch:
+                        str = LanguageManager.GetTranslateWord("inch");
+                        break;
+                    default:
+                        str = LanguageManager.GetTranslateWord("64_meters");
+                        break;
+                }
+                return str;
+            }
+		}
+
+        public static string SquareNumEnding
+        {
+            get
+            {
+                string str;
+                switch (MetricSystem)
+                {
+                    case MetricType.Foot:
+                        str = "ft²";
+                        break;
+                    case MetricType.Meters:
+                        str = "m²";
+                        break;
+                    case MetricType.Millimeters:
+                        str = "mm²";
+                        break;
+                    case MetricType.Inch:
+                        str = "in²";
+                        break;
+                    default:
+                        str = "m²";
+                        break;
+                }
+                return str;
+            }
+        }
+        public static float MetricCoef
+        {
+            get { return GetMetricCoef(MetricSystem); }
+        }
+
+        public static float GetMetricCoef(MetricType type)
+        {
+            float value;
+            switch (type)
+            {
+                case MetricType.Foot:
+                    value = 0.3048f;
+                    break;
+                case MetricType.Meters:
+                    value = 1f;
+                    break;
+                case MetricType.Millimeters:
+                    value = 0.001f;
+                    break;
+                case MetricType.Inch:
+                    value = 0.0254f;
+                    break;
+                default:
+                    value = 1f;
+                    break;
+            }
+            return value;
+        }
+
+        public static int GetMetricDecimals(MetricType type)
+        {
+            int retVal;
+            switch (type)
+            {
+                case MetricType.Foot:
+                    retVal = 2;
+                    break;
+                case MetricType.Meters:
+                    retVal = 3;
+                    break;
+                case MetricType.Millimeters:
+                    retVal = 0;
+                    break;
+                case MetricType.Inch:
+                    retVal = 2;
+                    break;
+                default:
+                    retVal = 3;
+                    break;
+            }
+            return retVal;
+        }
+        public static float ConvertUnitsToMeters(float valInUnits)
+        {
+            return FUtilities.RoundFloatD(valInUnits / MetricCoef, GetMetricDecimals(MetricSystem));
+        }
+
+        public static float ConvertMetersToUnits(float valInMeters)
+        {
+            return valInMeters * MetricCoef;
+        }
+
+
+        static NumEndingHandler numEndingHandler_local;
+        public static NumEndingHandler NumEndingHandler
+        {
+            get
+            {
+                if (numEndingHandler_local == null) {
+                    numEndingHandler_local = new NumEndingHandler();
+                }
+                return numEndingHandler_local;
+            }
+        }
+    }
+		
+    public class NumEndingHandler
+    {
+        public string NumEnding {
+            get {
+                return MetricSystemManager.NumEnding;
+            }
+        }
+    }

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CheckUploadCustomTextureResponse : ServerResponceBase
+{
+    public CheckUploadCustomTextureResponse()
+    {
+    }
+}

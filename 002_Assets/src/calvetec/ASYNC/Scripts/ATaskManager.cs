@@ -1,0 +1,4 @@
+public abstract class AThreadedTask<T> : BaseTask
+{
+    public T Result { get; protected set; }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Makes layout object respond to its children disabling
+/// </summary>
+public class LayOutElementHelper : MonoBehaviour
+{
+	public void UpdateActiveElements()
+	{
+		Image[] ims = gameObject.GetComponentsInChildren<Image>(true);
+		bool flag = false;
+		for (int i = 0; i < ims.Length; i++)
+		{
+			if(ims[i].name.StartsWith("ignore"))
+            {
+				continue;
+            }
+			if(ims[i].enabled)
+			{
+				flag = true;
+			}
+			ims[i].gameObject.SetActive(flag);
+		}
+    }
+}
