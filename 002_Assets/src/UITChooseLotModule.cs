@@ -1,7 +1,5 @@
 using System;
 
-using ModelsEngine.UI;
-using ModelsEngine.UI.Custom;
 
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -1,6 +1,5 @@
 using System;
 
-using ModelsEngine.UI.Custom;
 
 using UnityEngine;
 using UnityEngine.UIElements;

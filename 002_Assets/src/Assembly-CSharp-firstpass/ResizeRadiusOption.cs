@@ -62,7 +62,7 @@ public class ResizeRadiusOption : OptionBase
         }
         else
         {
-            FUtilities.ActivateMonoBehs(optionObject, activate: true);
+            FUtilities.ActivateMonoBehs(optionObject, en: true);
         }
     }
 
@@ -70,7 +70,7 @@ public class ResizeRadiusOption : OptionBase
     {
         if (optionObject != null)
         {
-            FUtilities.ActivateMonoBehs(optionObject, activate: false);
+            FUtilities.ActivateMonoBehs(optionObject, en: false);
         }
     }
 

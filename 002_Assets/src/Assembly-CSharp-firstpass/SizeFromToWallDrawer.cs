@@ -38,7 +38,7 @@ public class SizeFromToWallDrawer : MonoBehaviour
     {
         bool result = false;
         thisTransform = base.transform;
-        bb = FUtilities.GetBoundsOfHierarchy(base.gameObject, onlyActive: false);
+        bb = FUtilities.GetBoundsOfHierarchy(base.gameObject, _includeDisabled: true);
         UFWallsPlan uFWallsPlan = null;
         wallNormal = Vector3.forward;
         Vector3 vector = thisTransform.position + thisTransform.forward * bb.center.z + thisTransform.right * bb.center.x + thisTransform.up * bb.center.y;

@@ -1,7 +1,5 @@
 using System.Collections;
-using FSO;
 using Newtonsoft.Json;
-using Telromex.Editor;
 using UnityEngine;
 using UnityEngine.Profiling;
 

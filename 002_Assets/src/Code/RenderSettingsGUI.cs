@@ -366,7 +366,7 @@ public class RenderSettingsGUI : MonoBehaviour
         {
             walkerToggle.isOn = true;
             UndoRedo.InsertIntoUndoRedo(new URChangeView((URGui.in3D ? 1 : 0), 2));
-            StartCoroutine(URGui.handler.ChangeView(2));
+            StartCoroutine(URGui.handler.ChangeView(2, null));
         }
         else
         {
@@ -677,7 +677,7 @@ public class RenderSettingsGUI : MonoBehaviour
         if (flatSubscriber == null)
         {
             flatSubscriber = new ProjectEventsSubscriber(OnCurrentProjectChange,
-                                                         onProjectViewModeChanged: OnProjectViewModeChange);
+                                                         onProjectViewModeChange: OnProjectViewModeChange);
         }
         flatSubscriber.Subscribe();
 
@@ -1699,7 +1699,7 @@ public class RenderSettingsGUI : MonoBehaviour
                         _render();
                 }, () =>
                 {
-                    CommonHelper.RunCoroutine(URGui.handler.ChangeView(0), () => { });
+                    CommonHelper.RunCoroutine(URGui.handler.ChangeView(0, null), () => { });
                     if (_putLight != null)
                         _putLight();
                 }, true, true);

@@ -331,7 +331,7 @@ public class MaterialSetter : MonoBehaviour
         for (int i = 0; i < confs.Count; i++)
         {
             SetterInfo info = null;
-            if (PaintsManager.TryGetPaintById(confs[i].id, out info))
+            if (PaintsManager.TryGetPaintById(confs[i].id, ref info))
             {
                 info.id = confs[i].id;
                 SetupMatConfigFromLot(info);

@@ -547,7 +547,7 @@ public class ObjPreviewModule : ObjUIModule {
 		if(lot.type == CatalogType.Furniture || lot.type == CatalogType.Light || lot.type == CatalogType.PlanElements) { /// a comnmon furniture element
 			FurnitureControl f = pobj as FurnitureControl;
 			Debug.Log("Replace furniture on " + lot.id);
-			FurnitureControl fNew = ProjectsManager.CurrentFlat.currentFloor.AddFurniture(lot);
+			FurnitureControl fNew = ProjectsManager.CurrentFlat.currentFloor.AddFurniture(lot, true);
 			FurnitureControl fOld = f;
 			replacedPobj = fNew;
 			GameObject newO = fNew.gameObject;

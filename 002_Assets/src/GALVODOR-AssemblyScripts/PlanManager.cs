@@ -939,7 +939,7 @@ public class PlanManager : MonoBehaviour
             yield return null;
         }
 
-        URGui.handler.OnConstructModeLock();
+        URGui.handler.OnConstructModeLock(false);
 
         int mode = _mode;
         if (_mode == 4)

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using FS_PriceHelpers;
-using SimpleJSON;
-using SimpleSVG;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
@@ -812,7 +809,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         }
         UGlobalParameters.Busy = true;
 
-        CommonHelper.RunCoroutine(ObjExporter.ExportSceneToObjIANUS(_ts.ToArray(), Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path)), () =>
+        CommonHelper.RunCoroutine(ObjExporter.ExportSceneToObjIXVOVO(_ts.ToArray(), Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path)), () =>
         {
             UGlobalParameters.Busy = false;
         });
@@ -1905,8 +1902,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         bool cutScene,
         bool checkAround, float pad, float cutHeight,
         float fieldOfView,
-        ref Vector3 position, ref Vector3 eulerAngles,
-        ref Vector3 targetPosition)
+        out Vector3 position, out Vector3 eulerAngles,
+        out Vector3 targetPosition)
     {
         MouseOrbit.handler.enabled = false;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RoomPlanCommon;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -69,7 +68,7 @@ public class UITConstructList : UIRoot
             OnConstructClick(0);
         }));
         UITTranslationsManager.BindLabel(btn.Q<Label>(), "on center");
-        new UITTooltipObject(btn, tooltipLocKeyAlias: "helper-constructbycenter");
+        new UITTooltipObject(btn, null, helperKey: "helper-constructbycenter");
         mouseModeButtons.Add(0, btn);
 
         btn = staticBlock.Q<VisualElement>("build-edge");
@@ -79,7 +78,7 @@ public class UITConstructList : UIRoot
             OnConstructClick(1);
         }));
         UITTranslationsManager.BindLabel(btn.Q<Label>(), "on edge");
-        new UITTooltipObject(btn, tooltipLocKeyAlias: "helper-constructbyedge", scrollViewMode: ScrollViewMode.Horizontal, descriptionImageWidth: 1);
+        new UITTooltipObject(btn, null, helperKey: "helper-constructbyedge", helperWindowAlign: ScrollViewMode.Horizontal, sizeScaleForShift: 1);
         mouseModeButtons.Add(1, btn);
 
         btn = staticBlock.Q<VisualElement>("build-room");
@@ -89,7 +88,7 @@ public class UITConstructList : UIRoot
             OnConstructClick(2);
         }));
         UITTranslationsManager.BindLabel(btn.Q<Label>(), "by room");
-        new UITTooltipObject(btn, tooltipLocKeyAlias: "helper-constructbyroom");
+        new UITTooltipObject(btn, null, helperKey: "helper-constructbyroom");
         mouseModeButtons.Add(2, btn);
 
         btn = staticBlock.Q<VisualElement>("build-drywall");
@@ -99,7 +98,7 @@ public class UITConstructList : UIRoot
             OnConstructClick(3);
         }));
         UITTranslationsManager.BindLabel(btn.Q<Label>(), "drywall", false, true);
-        new UITTooltipObject(btn, tooltipLocKeyAlias: "helper-constructdrywall", scrollViewMode: ScrollViewMode.Horizontal, descriptionImageWidth: 1);
+        new UITTooltipObject(btn, null, helperKey: "helper-constructdrywall", helperWindowAlign: ScrollViewMode.Horizontal, sizeScaleForShift: 1);
         mouseModeButtons.Add(3, btn);
 
         btn = staticBlock.Q<VisualElement>("build-balcony");
@@ -109,7 +108,7 @@ public class UITConstructList : UIRoot
             OnConstructClick(4);
         }));
         UITTranslationsManager.BindLabel(btn.Q<Label>(), "balcony");
-        new UITTooltipObject(btn, tooltipLocKeyAlias: "helper-constructbalcony");
+        new UITTooltipObject(btn, null, helperKey: "helper-constructbalcony");
         mouseModeButtons.Add(4, btn);
 
         VisualElement substrateBlock = main.Q<VisualElement>("SubstrateBlok");
@@ -125,7 +124,7 @@ public class UITConstructList : UIRoot
             URGui.handler.StartSubstrateLoader();
         }));
         UITTranslationsManager.BindLabel(btn.Q<Label>(), "load plan as substrate");
-        new UITTooltipObject(btn, tooltipLocKeyAlias: "helper-showsubstratemenu", scrollViewMode: ScrollViewMode.Horizontal, descriptionImageWidth: 1);
+        new UITTooltipObject(btn, null, helperKey: "helper-showsubstratemenu", helperWindowAlign: ScrollViewMode.Horizontal, sizeScaleForShift: 1);
     }
 
     private void OnConstructClick(int val)

@@ -78,7 +78,7 @@ public class UITFiltersList
         PIconButton updateButton = main.Q<PIconButton>("update-button");
         updateButton.clicked += ResetFilters;
 
-        new UITTooltipObject(updateButton, "44_todefault", scrollViewMode: ScrollViewMode.VerticalAndHorizontal, descriptionImageWidth: 1);
+        new UITTooltipObject(updateButton, "44_todefault", helperWindowAlign: ScrollViewMode.VerticalAndHorizontal, sizeScaleForShift: 1);
         
         filtersParent = main.Q<VisualElement>("ListParent");
 

@@ -1635,7 +1635,7 @@ public class FurnitureControl : SurfacedObject, IPoolable
 			LightSettingsData.ApplyChangesToBulbs();
 		}
 
-		bool isFloorable = GetOption<bool>("b_IsFloorable");
+		bool isFloorable = GetOption("b_IsFloorable", false);
 		if (isFloorable)
 		{
 			instanceGO.name = string.Format("{0}_floor", instanceGO.name);
@@ -2606,7 +2606,7 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		counter.transform.position = pos;
 	}
 	
-	public void Update2DView(bool mirrored, float angle)
+	public void Update2DView(bool mirrored, float angle = 0f)
 	{
 		Furniture2Dview fv;
 		if (counter.TryGetComponent<Furniture2Dview>(out fv))
@@ -2732,7 +2732,7 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		float k = this.DummyShiftToDown ? -1f : 1f;
 		Vector3 size = this.Size * 0.5f;
 		Vector3 pos = this.transform.position + k * this.Size.y * transform.up;
-		var kys = Controls3DManager.GetPlaneRays(pos, -Vector3.up, size.x * transform.right, size.z * transform.forward, 10f);
+		var kys = Controls3DManager.GetPlaneRays(pos, -Vector3.up, size.x * transform.right, size.z * transform.forward, dist: 10f);
 
 		foreach (var item in kys)
 		{
@@ -3132,7 +3132,7 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		UpdateFromFS(fsf, onDone);
 	}
 	
-	public void UpdateFromFS(FSFurniture fsf, Action onDone)
+	public void UpdateFromFS(FSFurniture fsf, Action onDone = null)
 	{
 		doState = fsf.doState;
 		mirrored = fsf.mirrored;
@@ -3149,7 +3149,7 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		go.transform.rotation = Quaternion.Euler(eul);
 		go.transform.localScale = lot.size;
 		SetupOptions(fsf.options);
-		canBeEdited = GetOption<bool>("b_isEditable", true);
+		canBeEdited = GetOption("b_isEditable", true);
 		Vector3 newScale = ResizeOption.GetScaleFromSize(fsf.size, lot.size, go.transform.localScale);
 		if (fsf.size == Vector3.zero)
 		{

@@ -246,14 +246,14 @@ public static class CUtility
             UnityEngine.Object.Destroy(res);
     }
 
-    public static void TryEnableCollider<T>(this GameObject go, bool en) where T : Collider
+    public static void TryEnableCollider<T>(this GameObject go, bool en = true) where T : Collider
     {
         T res = go.GetComponent(typeof(T)) as T;
         if (res != null)
             res.enabled = en;
     }
 
-    public static void TryEnableRenderer<T>(this GameObject go, bool en) where T : Renderer
+    public static void TryEnableRenderer<T>(this GameObject go, bool en = true) where T : Renderer
     {
         T res = go.GetComponent(typeof(T)) as T;
         if (res != null)
@@ -474,7 +474,7 @@ public static class CUtility
         return new Vector3(hash.TryGetFloat("x", 0f), hash.TryGetFloat("y", 0f), hash.TryGetFloat("z", 0f));
     }
 
-    public static float ToFloat(this string val, float def)
+    public static float ToFloat(this string val, float def = 0f)
     {
         double res;
         if (double.TryParse(val, System.Globalization.NumberStyles.Float, usCulture, out res))
@@ -482,7 +482,7 @@ public static class CUtility
         return def;
     }
 
-    public static bool ToBool(this string val, bool def)
+    public static bool ToBool(this string val, bool def = false)
     {
         bool res;
         if (bool.TryParse(val, out res))
@@ -490,7 +490,7 @@ public static class CUtility
         return def;
     }
 
-    public static int ToInt(this string val, int def)
+    public static int ToInt(this string val, int def = 0)
     {
         int res;
         if (int.TryParse(val, out res))
@@ -553,7 +553,7 @@ public static class CUtility
             values.AddIfNotContains(obj.ToString());
     }
 
-    public static float TryGetFloat(this Hashtable hash, object key, float defaultValue)
+    public static float TryGetFloat(this Hashtable hash, object key, float defaultValue = 0f)
     {
         if (hash != null && hash.ContainsKey(key))
         {
@@ -574,7 +574,7 @@ public static class CUtility
         return defaultValue;
     }
 
-    public static int TryGetInt(this Hashtable hash, object key, int defaultValue)
+    public static int TryGetInt(this Hashtable hash, object key, int defaultValue = 0)
     {
         if (hash != null && hash.ContainsKey(key) && hash[key] != null)
         {
@@ -600,7 +600,7 @@ public static class CUtility
         return defaultValue;
     }
 
-    public static long TryGetLong(this Hashtable hash, object key, long defaultValue)
+    public static long TryGetLong(this Hashtable hash, object key, long defaultValue = 0)
     {
         if (hash != null && hash.ContainsKey(key) && hash[key] != null)
         {
@@ -609,7 +609,7 @@ public static class CUtility
         return defaultValue;
     }
 
-    public static bool TryGetBool(this Hashtable hash, object key, bool defaultValue)
+    public static bool TryGetBool(this Hashtable hash, object key, bool defaultValue = false)
     {
         if (hash != null && hash.ContainsKey(key) && hash[key] != null)
         {
@@ -620,7 +620,7 @@ public static class CUtility
         return defaultValue;
     }
 
-    public static string TryGetString(this Hashtable hash, object key, string defaultValue)
+    public static string TryGetString(this Hashtable hash, object key, string defaultValue = null)
     {
         if (defaultValue == null)
             defaultValue = string.Empty;
@@ -686,7 +686,7 @@ public static class CUtility
         return hash.TryGetValue(key, null) as Hashtable;
     }
 
-    public static object TryGetValue(this Hashtable hash, object key, object defaultValue)
+    public static object TryGetValue(this Hashtable hash, object key, object defaultValue = null)
     {
         if (hash != null && hash.ContainsKey(key))
         {
@@ -697,7 +697,7 @@ public static class CUtility
         return defaultValue;
     }
 
-    public static object TryGetValue(this string jsonString, object key, object defaultValue)
+    public static object TryGetValue(this string jsonString, object key, object defaultValue = null)
     {
         Hashtable hash = JSON.JsonDecodeH(jsonString);
         if (hash != null && hash.ContainsKey(key))
@@ -858,7 +858,7 @@ public static class CUtility
         return sb.ToString();
     }
 
-    public static void InvokeParams(this MonoBehaviour obj, string method, object[] parameters)
+    public static void InvokeParams(this MonoBehaviour obj, string method, params object[] parameters)
     {
         var method_ = obj.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
         if (method_ != null)
@@ -1305,12 +1305,12 @@ public static class CUtility
         return result;
     }
 
-    public static int FloatToInt(float f)
+    public static int FloatToInt(this float f)
     {
         return ByteToInt(FloatToByte(f));
     }
 
-    public static float IntToFloat(int i)
+    public static float IntToFloat(this int i)
     {
         return ByteToFloat(IntToByte(i));
     }

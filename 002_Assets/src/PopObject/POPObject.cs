@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using ModelsEngine;
 
-using POPCommon;
 using System.Collections;
 using System.Threading.Tasks;
-using Rooms2;
-using Rooms2.Nodes;
 
 public class POPObject : MonoBehaviour, IFrameable, IDragable
 {

@@ -1025,7 +1025,7 @@ public class MouseControl : MonoBehaviour {
             if (rebuildFloor) {
                 currentFlat.currentFloor.ReBuildCommonFloor(false);
             } else {
-                currentFlat.currentFloor.Update2DRoomMeshes(w);
+                currentFlat.currentFloor.Update2DRoomMeshes(w, Vector3.zero);
                 WallSizesManager.CheckForCombine(tempPoint.myFlat);
             }
         }

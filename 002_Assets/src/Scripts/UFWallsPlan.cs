@@ -6,7 +6,6 @@ using OLDE;
 
 public partial class UFWallsPlan : WallsPlanObject
 {
-	public SimplePoint pointStart,pointEnd;
 	public Transform trStartPointShift,trEndPointShift;
 	public float leftBottomEdgeOffsetValue;
 	public float rightBottomEdgeOffsetValue;

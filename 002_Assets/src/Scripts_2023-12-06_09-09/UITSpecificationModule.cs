@@ -201,7 +201,7 @@ public class UITSpecificationModule : UITObjCommonModule
         else 
             if (hasImpossibleObjs)
             {
-                ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys("warning", "adv contour and free form exception");
+                ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys("warning", "adv contour and free form exception", null, null);
             }
 
         myObjects = resultObjs;

@@ -63,7 +63,7 @@ public static class CommonAPI
         return text.Length > limitLen ? string.Format("{0}...", text.Substring(0, limitLen - 3)) : text;
     }
     
-    public static IEnumerator GetFile(string url, Action<string, string> callback, Action<string> errorCallback, bool useLocalCache = false)
+    public static IEnumerator GetFile(string url, Action<string, string> callback, Action<string> errorCallback = null, bool useLocalCache = false)
     {
         if (useLocalCache && LoadManager.TryGetFileFromCache(url, "", out var path, out var bytes))
         {

@@ -976,7 +976,7 @@ public class UITCatalogController : IScreenAreaWindow
 		mySettings.replSearchInput.onSubmit += (val) =>
 		{
 			AnalitycsSender.AddAction("uicatalog.searchinput", "str:" + val);
-			catsContentPanel.HidePanel(show: true);
+			catsContentPanel.HidePanel(_hide: true);
 			mySettings.replacementsList.ShowLots(val, string.Empty, string.Empty, mySettings.replMatsList.myCat, mySettings.replMatsList.myLib);
 			lotsContentPanel.DrawPanel(mySettings.replacementsList);
 		};

@@ -1,6 +1,3 @@
-using DataObjects;
-using DataObjects.FurnitureFactory;
-using DataObjects.FurnitureFactory.Producers;
 using UnityEngine;
 
 public static class EditSettings

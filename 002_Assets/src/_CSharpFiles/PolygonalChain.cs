@@ -420,7 +420,7 @@ public class PolygonalChain : SurfacedObject
         }
         if (Physics.Raycast(linePoints[0].pos + Vector3.up, -Vector3.up, out RaycastHit hit, 100f, 1 << LayerMask.NameToLayer("floor")))
         {
-            Room r = GetPOPObject(hit.collider.gameObject) as Room;
+            Room r = hit.collider.gameObject.GetPOPObject() as Room;
             if (r != null && r.myFloor != null && r.myFloor.id != myFloor.id)
             {
                 r = null;
@@ -730,11 +730,11 @@ public class PolygonalChain : SurfacedObject
                 yield return OnlyCloneThis(savedPos, saveEuler, (clon) => { 
                     if (urs != null) 
                     { 
-                        urs.Add(new URAddPOPObj(clon, withSelect: true));
+                        urs.Add(new URAddPOPObj(clon, true));
                     }
                     else
                     {
-                        UndoRedo.InsertIntoUndoRedo(new URAddPOPObj(clon, withSelect: true)); 
+                        UndoRedo.InsertIntoUndoRedo(new URAddPOPObj(clon, true)); 
                     } 
                 });
                 cloned = true;
@@ -1048,7 +1048,7 @@ public class PolygonalChain : SurfacedObject
         UpdateFromFS(new FSPolygonalChain(JSON.JsonDecodeH(data)), OnDone, createNewPoints);
     }
 
-    public void UpdateFromFS(FSPolygonalChain _d, System.Action _onDone, bool createNewPoints = false)
+    public void UpdateFromFS(FSPolygonalChain _d, System.Action _onDone = null, bool createNewPoints = false)
     {
         id = _d.id != 0 ? _d.id : POPObject.AllocateId;
         LineColor = _d.lineColor;

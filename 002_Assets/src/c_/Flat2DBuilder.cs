@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using Floor = PlanManager.Floor;
-using Room = PlanManager.Room;
 
 public class Flat2DBuilder
 {
@@ -294,7 +292,7 @@ public class Flat2DBuilder
         }
 
         var s = floor.CreateSubstrate(currFSFloor.substrate);
-        s.SetUrl(substrates?.TryGetString($"floor_{floor.id}", ""), useEmptySubstrateMask: true);
+        s.SetUrl(substrates?.TryGetString($"floor_{floor.id}", ""));
         var progressInfo = string.Empty;
         progressBarController?.UpdateCurrent($"{progressInfo}{LanguageManager.GetTranslateWord("8_windows")}, {LanguageManager.GetTranslateWord("9_doors")}");
 

@@ -1,4 +1,3 @@
-using DataObjects.FurnitureFactory;
 using UnityEngine;
 using UnityEngine.Rendering;
 

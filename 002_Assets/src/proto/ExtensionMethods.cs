@@ -230,7 +230,7 @@ public static class Extensions
     }
     #endregion
     #region parser
-    public static Vector3 ParseVector(string str)
+    public static Vector3 ParseVector(this string str)
     {
         Vector3 v = new Vector3();
         string[] ds = str.Replace(")", "").Replace("(", "").Replace(" ", "").Split(',');
@@ -258,7 +258,7 @@ public static class Extensions
         }
         return v;
     }
-    public static Vector2 ParseVector2(string str, Vector2 def)
+    public static Vector2 ParseVector2(this string str, Vector2 def = default(Vector2))
     {
         Vector2 v = def;
         string[] ds = str.Replace(")", "").Replace("(", "").Replace(" ", "").Split(',');
@@ -272,7 +272,7 @@ public static class Extensions
         }
         return v;
     }
-    public static Color ParseColor(string str)
+    public static Color ParseColor(this string str)
     {
         Color v = Color.white;
         string[] ds = str.Replace(")", "").Replace("(", "").Replace(" ", "").Split(',');

@@ -401,7 +401,7 @@ public class ScreenShotManager : MonoBehaviour
         POPGui.handler.exp_pla = netTex;
     }
 
-    public static Texture2D CreateScreenShot(Camera _cam, int _width, int _height, int _quality)
+    public static Texture2D CreateScreenShot(Camera _cam, int _width, int _height, int _quality = 1)
     {
         RenderTexture targetTexture = _cam.targetTexture;
         Texture2D texture2D = new Texture2D(_width * _quality, _height * _quality);
@@ -566,7 +566,7 @@ public class ScreenShotManager : MonoBehaviour
 		UnityEngine.Object.Destroy(shot);
 	}
 
-    public static IEnumerator CreateScreenShotWOPlane(Camera _cam, int _width, int _height, int padding, int _quality, TextureCallback callback, bool usePNG)
+    public static IEnumerator CreateScreenShotWOPlane(Camera _cam, int _width, int _height, int padding, int _quality, TextureCallback callback, bool usePNG = false)
     {
 		PanoManager.cameraPlanOS = _cam.orthographicSize;
 		PanoManager.cameraPlanPos = _cam.transform.position;
@@ -623,7 +623,7 @@ public class ScreenShotManager : MonoBehaviour
         return GetTextureBytes(_tex, 1f, true, 1f);
     }
 
-    public static byte[] GetTextureBytes(Texture2D _tex, float kof, bool usePNG, float reduceKof)
+    public static byte[] GetTextureBytes(Texture2D _tex, float kof, bool usePNG = true, float reduceKof = 1f)
     {
 		return GetTextureBytes(_tex, kof, usePNG, reduceKof, new Color(0.453f, 0.453f, 0.453f));
 	}

@@ -305,7 +305,7 @@ public class ProjectInicializator : MonoBehaviour
         string substrateFile,
         string widgetURL,
         Hashtable substrates,
-        long projLastModified)
+        long projLastModified = 0)
     {
         CommonHelper.RunCoroutine(InitProject(
             pathFile,

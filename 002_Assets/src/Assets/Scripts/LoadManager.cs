@@ -7,7 +7,6 @@ using ModelsEngine.Converter;
 using UnityEngine;
 using UnityEngine.Networking;
 using ModelsEngine;
-using ModelsEngine.Translator;
 
 public class LoadManager : MonoBehaviour
 {
@@ -207,7 +206,7 @@ public class LoadManager : MonoBehaviour
 
     public delegate void LoadTextureCallback(Texture texture);
 
-    public static IEnumerator LoadTexture(string url, LoadTextureCallback callback, bool mips, bool useCache = true, bool _considerPNG = false)
+    public static IEnumerator LoadTexture(string url, LoadTextureCallback callback, bool mips = false, bool useCache = true, bool _considerPNG = false)
     {
         yield return LoadTexture(url, callback, mips, CApplication.IsStandForServer || (Application.isEditor || UGlobalParameters.TypeOfRun == TypeWork.StandaloneClient) ? TextureFormat.ARGB32 : TextureFormat.DXT5, useCache, _considerPNG);
     }
@@ -362,7 +361,7 @@ public class LoadManager : MonoBehaviour
             yield return null;
     }
 
-    public static IEnumerator LoadObject(string url, string md5, LoadObjectCallback callback, Action<float> progressCallback)
+    public static IEnumerator LoadObject(string url, string md5, LoadObjectCallback callback, Action<float> progressCallback = null)
     {
         bool end = false;
         CommonHelper.RunCoroutine(LoadObject(url, md5, callback, progressCallback, null), () => end = true);

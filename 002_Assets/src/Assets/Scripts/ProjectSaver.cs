@@ -420,7 +420,7 @@ public class ProjectSaverStatic
             {
                 var data = CUtility.TryGetHash(obj, "data");
                 if (data != null)
-                    UGlobalParameters.lastModified = CUtility.TryGetLong(data, "lastModified", UGlobalParameters.lastModified);
+                    UGlobalParameters.lastModified = CUtility.TryGetLong(data, "lastModified", (long)UGlobalParameters.lastModified);
             }
         }
         Debug.Log(string.Format("Send binary res: {0}", string.IsNullOrEmpty(www.error) ? "sended." : www.error));

@@ -30,7 +30,7 @@ public class ScrollHelper : MonoBehaviour {
 	IEnumerator Scrolling() {
 		scrolling = true;
 		if( OnStartScroll != null ) {
-			OnStartScroll();
+			OnStartScroll.Invoke();
 		}
 		while( time >= 0 ) {
 			time -= Time.deltaTime;
@@ -38,7 +38,7 @@ public class ScrollHelper : MonoBehaviour {
 		}
 
 		if( OnEndScroll != null ) {
-			OnEndScroll();
+			OnEndScroll.Invoke();
 		}
 		scrolling = false;
 	}

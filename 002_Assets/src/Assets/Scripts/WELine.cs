@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using SimpleJSON;
 using C = CommonHelper;
 
 /// <summary>

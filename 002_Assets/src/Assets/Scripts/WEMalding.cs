@@ -61,7 +61,7 @@ public class WEMalding : MonoBehaviour
             if (hit.transform.GetComponent<WELine>() != null)
             {
                 Vector3 stPos = hit.point;
-                stPos -= dir * (WECommonGUI.handler.currentProfSize.y - 0.015f + (mySection.opentType == WESection.OpenType.noOpen ? 0 : WECommonGUI.handler.currentOpenProfileSize.y));
+                stPos -= dir * (WECommonGUI.handler.currentProfSize.y - 0.015f + (mySection.opentType == WESection.openType.closed ? 0 : WECommonGUI.handler.currentOpenProfileSize.y));
                 start.transform.position = new Vector3(stPos.x, stPos.y, start.transform.position.z);
             }
 
@@ -72,7 +72,7 @@ public class WEMalding : MonoBehaviour
             if (hit.transform.GetComponent<WELine>() != null)
             {
                 Vector3 enPos = hit.point;
-                enPos += dir * (WECommonGUI.handler.currentProfSize.y - 0.015f + (mySection.opentType == WESection.OpenType.noOpen ? 0 : WECommonGUI.handler.currentOpenProfileSize.y));
+                enPos += dir * (WECommonGUI.handler.currentProfSize.y - 0.015f + (mySection.opentType == WESection.openType.closed ? 0 : WECommonGUI.handler.currentOpenProfileSize.y));
                 end.transform.position = new Vector3(enPos.x, enPos.y, end.transform.position.z);
             }
 
@@ -124,7 +124,7 @@ public class WEMalding : MonoBehaviour
                     var l = hit.transform.GetComponent<WELine>();
                     if (l != null)
                     {
-                        sPos = l.transform.parent.TransformPoint(l.PointOnThis(hit.point)) + hit.normal * (WECommonGUI.handler.currentProfSize.y + (mySection.opentType == WESection.OpenType.noOpen ? 0 : WECommonGUI.handler.currentOpenProfileSize.y));
+                        sPos = l.transform.parent.TransformPoint(l.PointOnThis(hit.point)) + hit.normal * (WECommonGUI.handler.currentProfSize.y + (mySection.opentType == WESection.openType.closed ? 0 : WECommonGUI.handler.currentOpenProfileSize.y));
                     }
                 }
                 if (Mathf.Abs(sPos.x - p.transform.position.x) < 0.025f)

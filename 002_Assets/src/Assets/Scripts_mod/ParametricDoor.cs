@@ -138,7 +138,7 @@ public class ParametricDoor : MonoBehaviour
         frameProfileType = CUtility.TryGetInt(doorPattern, "frameProfileType", 0);
         frameProfileSize = new Vector2(Mathf.Abs(doorLot.size.x - polotnoSize.x) * 0.5f, Mathf.Abs(doorLot.size.y - polotnoSize.y) * 0.5f);
         //проверка/инициализация профиля
-        List<Vector3> profileSplineOpened = null;
+        List<Vector2> profileSplineOpened = null;
         if (disableFrameBuild)
         {
             //отступ пола нулевой

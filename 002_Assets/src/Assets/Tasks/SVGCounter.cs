@@ -5,6 +5,7 @@ using Unity.VectorGraphics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using VectorUtils = Unity.VectorGraphics.VectorUtils;
+using VectorShape = Unity.VectorGraphics.Shape;
 
 /// <summary>
 /// Renders an SVG file onto its object as a mesh or as a texture.
@@ -33,7 +34,7 @@ public class SVGCounter : MonoBehaviour
     private float currentAngle = 0;
     public float CurrentAngle { get { return currentAngle; } }
 
-    private List<Shape> applyedShapes;
+    private List<VectorShape> applyedShapes;
 
     private Vector2 svgBaseSize = Vector2.one;
     public Vector2 Scale { get; private set; }
@@ -173,7 +174,7 @@ public class SVGCounter : MonoBehaviour
         return new Vector2(xsize, ysize);
     }
 
-    private void EncapsulateShapesSize(List<Shape> shapes, ref Bounds bb, ref bool started)
+    private void EncapsulateShapesSize(List<VectorShape> shapes, ref Bounds bb, ref bool started)
     {
         if (shapes == null) return;
         for (int i = 0; i < shapes.Count; i++)
@@ -182,7 +183,7 @@ public class SVGCounter : MonoBehaviour
         }
     }
 
-    private void EncapsulateShapeSize(Shape shape, ref Bounds bb, ref bool started)
+    private void EncapsulateShapeSize(VectorShape shape, ref Bounds bb, ref bool started)
     {
         for (int c = 0; c < shape.Contours.Length; c++)
         {
@@ -237,7 +238,7 @@ public class SVGCounter : MonoBehaviour
         var mr = GetComponent<MeshRenderer>();
 
         mr.sharedMaterial.mainTexture = texture;
-        mr.sharedMaterial.SetMaterialAngle(angle);
+        MaterialsManager.SetMaterialAngle(mr.sharedMaterial, angle);
 
     }
 
@@ -330,7 +331,7 @@ public class SVGCounter : MonoBehaviour
     {
         DevDebug.Log(PName + "\\UpdateMesh-> GetGeoms scale: " + scale.ToString("f9"));
 
-        applyedShapes = new List<Shape>();
+        applyedShapes = new List<VectorShape>();
         if (sceneInfo.NodeIDs == null) return new List<VectorUtils.Geometry>();
         foreach (KeyValuePair<string, SceneNode> item in sceneInfo.NodeIDs)
         {
@@ -378,7 +379,7 @@ public class SVGCounter : MonoBehaviour
         return VectorUtils.TessellateScene(sceneInfo.Scene, tessOptions);
     }
 
-    private Stroke TryGetStrokeFromSceneNodeIds(Shape shape, Dictionary<string, SceneNode> nodeIDs)
+    private Stroke TryGetStrokeFromSceneNodeIds(VectorShape shape, Dictionary<string, SceneNode> nodeIDs)
     {
         foreach (KeyValuePair<string, SceneNode> item in nodeIDs)
         {
@@ -409,7 +410,7 @@ public class SVGCounter : MonoBehaviour
             }
             if (item.Value.Shapes != null)
             {
-                foreach (Shape sh in item.Value.Shapes)
+                foreach (VectorShape sh in item.Value.Shapes)
                 {
                     if (sh == shape)
                     {
@@ -423,7 +424,7 @@ public class SVGCounter : MonoBehaviour
     }
 
 
-    private void ApplyStrokeToShapes(List<Shape> shapes, Stroke currStroke, Vector2 scale, Dictionary<string, SceneNode> nodeIDs = null)
+    private void ApplyStrokeToShapes(List<VectorShape> shapes, Stroke currStroke, Vector2 scale, Dictionary<string, SceneNode> nodeIDs = null)
     {
         if (shapes == null || currStroke == null) return;
         for (int i = 0; i < shapes.Count; i++)
@@ -454,7 +455,7 @@ public class SVGCounter : MonoBehaviour
         }
     }
 
-    private void ApplyScaleToShape(Shape shape, Vector2 scale)
+    private void ApplyScaleToShape(VectorShape shape, Vector2 scale)
     {
         BezierContour[] countours = new BezierContour[shape.Contours.Length];
         for (int c = 0; c < shape.Contours.Length; c++)

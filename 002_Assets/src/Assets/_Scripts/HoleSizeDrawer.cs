@@ -70,16 +70,16 @@ public class HoleSizeDrawer : SizeDrawerCommon
         lPos = hole.transform.position;
         temp = hole.myWall.p2;
         FUtilities.DrawSize(temp, lPos + lForw - lRight);
-        fl.text = FUtilities.FloatToString(Vector3.Distance(temp, + lPos +lForw - lRight), "f2", true, "#0.###");
+        fl.text = FUtilities.FloatToString(Vector3.Distance(temp, lPos +lForw - lRight), "f2", true, "#0.###");
         if (Vector3.Cross(hole.myWall.GetNormal(0.5f), Vector3.right).y<0)
         {
             fl.transform.rotation = Quaternion.LookRotation(-Vector3.up, -hole.myWall.GetNormal(0.5f));
-            fl.transform.position = Vector3.Lerp(temp, + lPos +lForw - lRight, 0.5f) + lForw.normalized * 0.1f;
+            fl.transform.position = Vector3.Lerp(temp, lPos +lForw - lRight, 0.5f) + lForw.normalized * 0.1f;
         }
         else
         {
             fl.transform.rotation = Quaternion.LookRotation(-Vector3.up, hole.myWall.GetNormal(0.5f));
-            fl.transform.position = Vector3.Lerp(temp, + lPos +lForw - lRight, 0.5f) + lForw.normalized * 0.25f;
+            fl.transform.position = Vector3.Lerp(temp, lPos +lForw - lRight, 0.5f) + lForw.normalized * 0.25f;
         }
 
         temp = hole.myWall.p1;

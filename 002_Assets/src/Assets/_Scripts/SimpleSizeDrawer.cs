@@ -346,7 +346,7 @@ public class SimpleSizeDrawer : POPObject, ISelectable, IDragable
         UpdateFromFS(fss,onDone);
     }
 
-    public void UpdateFromFS(FSSSize fss, Action onDone)
+    public void UpdateFromFS(FSSSize fss, Action onDone = null)
     {
         if (fss.id > 0)
         {

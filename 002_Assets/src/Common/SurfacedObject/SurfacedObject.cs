@@ -1109,7 +1109,7 @@ public class SurfacedObject : POPObject
         }
     }
 
-    public float GetOptionLightCoef(float def, string suffix = "")
+    public float GetOptionLightCoef(float def = 1f, string suffix = "")
     {
         return GetOption(string.Format("f_LightCoef{0}", !string.IsNullOrEmpty(suffix) ? "_" + suffix : ""), def);
     }
@@ -1139,7 +1139,7 @@ public class SurfacedObject : POPObject
         else if (!HasOption(optionName)) SetOption(optionName, val);
     }
 
-    public bool GetOptionEnableLight(bool def, string suffix = "")
+    public bool GetOptionEnableLight(bool def = true, string suffix = "")
     {
         return GetOption(string.Format("b_EnableLight{0}", !string.IsNullOrEmpty(suffix) ? "_" + suffix : ""), def);
     }
@@ -1281,7 +1281,7 @@ public class SurfacedObject : POPObject
             return def;
     }
 
-    public virtual string GetOption(string nameOption, string def)
+    public virtual string GetOption(string nameOption, string def = "")
     {
         if (options == null) return def;
         return UnityWebRequest.UnEscapeURL(options.TryGetString(nameOption, def));

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json.Linq;
 using TMPro;
-using ModelShop;
-using SmartCore;
 
 public partial class MaterialGUI : MonoBehaviour {
     public GameObject MatConGUIPrefab;
@@ -1013,7 +1011,7 @@ public partial class MaterialGUI : MonoBehaviour {
         cgLightPROObject.interactable = true;
 
         lSet.enabled = showedPOPObj.GetOptionEnableLight();
-        if (showedPOPObj.LightSettingsData != null && showedPOPObj.LightSettingsData.Type != ModelShop.GOLightSettingsData.DataType.NONE)
+        if (showedPOPObj.LightSettingsData != null && showedPOPObj.LightSettingsData.Type != LightSourceType.None)
         {
             lSet.lightCoef = showedPOPObj.LightSettingsData.Intensity;
             lSet.light_color = showedPOPObj.LightSettingsData.LightColor;
@@ -1055,7 +1053,7 @@ public partial class MaterialGUI : MonoBehaviour {
         float lightValue = 0f;
         if (!float.TryParse(_val, out lightValue))
             return;
-        if (showedPOPObj.LightSettingsData != null && showedPOPObj.LightSettingsData.Type != ModelShop.GOLightSettingsData.DataType.NONE)
+        if (showedPOPObj.LightSettingsData != null && showedPOPObj.LightSettingsData.Type != LightSourceType.None)
         {
             showedPOPObj.LightSettingsData.Intensity = lightValue;
         }
@@ -1078,7 +1076,7 @@ public partial class MaterialGUI : MonoBehaviour {
                 SurfacedObject so = g.myPObject as SurfacedObject;
                 if (IsLotIsLight(so))
                 {
-                    if (so.LightSettingsData != null && so.LightSettingsData.Type != ModelShop.GOLightSettingsData.DataType.NONE)
+                    if (so.LightSettingsData != null && so.LightSettingsData.Type != LightSourceType.None)
                     {
                         so.LightSettingsData.Intensity = lightValue;
                     }

@@ -6,8 +6,6 @@ using UnityEngine.UI;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Events;
 using System.Threading.Tasks;
-using Plan.Room;
-using Common.Tween;
 
 public class DrawedTable : SurfacedObject, IFrameable
 {
@@ -1767,7 +1765,7 @@ public class DrawedTable : SurfacedObject, IFrameable
         UpdateFromFS(new FSDrawedTable(JSON.JsonDecodeH(data), ref ids), OnDone);
     }
 
-    public void UpdateFromFS(FSDrawedTable _d, System.Action _onDone)
+    public void UpdateFromFS(FSDrawedTable _d, System.Action _onDone = null)
     {
         id = _d.id != 0 ? _d.id : POPObject.AllocateId;
 

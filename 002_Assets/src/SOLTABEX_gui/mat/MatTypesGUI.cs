@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using InModules;
 
 public class MatTypesGUI : MonoBehaviour
 {
@@ -36,7 +35,7 @@ public class MatTypesGUI : MonoBehaviour
         CreateImages();
     }
 
-    public void SetUserTextureData(Action<string> _onChooseType, Action _onClose, bool _showSelfIllum = true)
+    public void SetUserTextureData(Action<string> _onChooseType, Action _onClose = null, bool _showSelfIllum = true)
     {
         onChooseType = _onChooseType;
         onClose = _onClose;

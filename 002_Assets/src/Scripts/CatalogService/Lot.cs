@@ -1326,7 +1326,7 @@ public class Lot
             previews.Add(size, tex);
     }
 
-    public Texture GetPreviewImage(int size)
+    public Texture GetPreviewImage(int size = 100)
     {
         if (previews.ContainsKey(size))
         {
@@ -1366,7 +1366,7 @@ public class Lot
     /// <summary>
     /// Подгружает текстуру предварительного просмотра
     /// </summary>
-    public IEnumerator LoadPreviewImage(int size)
+    public IEnumerator LoadPreviewImage(int size = 100)
     {
         
         if (previews.ContainsKey(size))
@@ -1392,7 +1392,7 @@ public class Lot
         }
     }
 
-    public void UnloadPreviewImage(int size)
+    public void UnloadPreviewImage(int size = 100)
     {
         if (groupType == CatalogType.Walls) return;
         if (previews.ContainsKey(size))
@@ -1575,7 +1575,7 @@ public class Lot
     /// </summary>
     /// <param name="callback"></param>
     /// <param name="matSetter"></param>
-    public IEnumerator InstantiateGo(Action<GameObject> callback, MaterialSetter matSetter)
+    public IEnumerator InstantiateGo(Action<GameObject> callback, MaterialSetter matSetter = null)
     {
         yield return LoadObjects(null);
         if (sourceGO == null)

@@ -562,7 +562,7 @@ public class ProfileManager : MonoBehaviour
         {
             string url = UGlobalParameters.CurrentUser.InTeam ? "/teams/diskusage/" : "/users/diskusage/";
 
-            yield return WWWHelper.WWWPop(url, resp => { Init(resp); }, error => { Reset(); }, show_error_box: false);
+            yield return WWWHelper.WWWPop(url, resp => { Init(resp); }, error => { Reset(); });
         }
     }
 }

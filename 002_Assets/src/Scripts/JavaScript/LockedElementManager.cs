@@ -1,11 +1,10 @@
 using UnityEngine;
-using AliensBinding.Reactive;
 using System.Collections;
 using UnityEngine.UIElements;
 using System.Collections.Generic;
 using UnityEngine.UI;
 
-public class LockedElementManager
+public static class LockedElementManager
 {
 	private static Dictionary<string, FeatureCheckeerFunction> featureCheckers = new Dictionary<string, FeatureCheckeerFunction> ();
 	public static void AddFeatureChecker(string key, FeatureCheckeerFunction function, bool overwrite = true)
@@ -64,7 +63,7 @@ public class LockedElementManager
 	}
 
 	private static List<UITLockedElement> lockedElements = null;
-	public static VisualElement BindElement(VisualElement _element, LockedElementType lockType, string _key, string _bannerAlias = "")
+	public static VisualElement BindElement(this VisualElement _element, LockedElementType lockType, string _key, string _bannerAlias = "")
 	{
 		if (lockedElements == null) {
 			StoreManager.OnUpdateStore += CheckElements;

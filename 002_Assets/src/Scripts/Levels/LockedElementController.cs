@@ -1,8 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using AliensBinding;
-using AliensBinding.UI;
-using AliensBinding.Reactive;
 
 public class LockedElementController : MonoBehaviour
 {

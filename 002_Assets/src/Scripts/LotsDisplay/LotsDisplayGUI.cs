@@ -53,7 +53,7 @@ public class LotsDisplayGUI : MonoBehaviour
 			
 	}
 
-	public static LotElement[] DisplayLots(List<Lot> lots, List<string> selectedFilters, bool showFiltersButton, Action<string> _onClose, Action<Lot> _onLotClick, Action _onDefaultLotClick)
+	public static LotElement[] DisplayLots(List<Lot> lots, List<string> selectedFilters, bool showFiltersButton, Action<string> _onClose, Action<Lot> _onLotClick, Action _onDefaultLotClick = null)
 	{
 		return DisplayLots(lots, selectedFilters, showFiltersButton, _onClose, _onLotClick, _onDefaultLotClick, null);
 	}

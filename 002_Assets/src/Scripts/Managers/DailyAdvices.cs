@@ -2,7 +2,6 @@ using System;
 using TMPro;
 using System.Collections;
 using System.Collections.Generic;
-using Models;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

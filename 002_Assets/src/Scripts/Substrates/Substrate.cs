@@ -1,5 +1,4 @@
 using System;
-using TelnoFen.Helpers;
 using UnityEngine;
 
 

@@ -85,13 +85,12 @@ public class UpdateManager
                 {
                     bool waitForAsk = true;
                     ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys(
-                              title: "warning",
-                              message: "not enough disk space to update",
-                              button1Text: "ok",
-                              button2Text: null,
-                              OnBtn1Click: () => { waitForAsk = false; },
-                              OnBtn2Click: () => { waitForAsk = false; },
-                              isLocalizeText: true);
+                              _captionKey: "warning",
+                              _descriptionKey: "not enough disk space to update",
+                              _confirmKey: "ok",
+                              _cancelKey: null,
+                              _confirm: () => { waitForAsk = false; },
+                              _cancel: () => { waitForAsk = false; });
 
                     while (waitForAsk)
                     {
@@ -360,13 +359,12 @@ public class UpdateManager
         bool doUpdate = false;
         bool waitForAsk = true;
         ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys(
-                      title: "warning",
-                      message: "install update now",
-                      button1Text: "install and reboot",
-                      button2Text: "install later",
-                      OnBtn1Click: () => { waitForAsk = false; },
-                      OnBtn2Click: () => { waitForAsk = false; doUpdate = true; },
-                      isLocalizeText: true);
+                      _captionKey: "warning",
+                      _descriptionKey: "install update now",
+                      _confirmKey: "install and reboot",
+                      _cancelKey: "install later",
+                      _confirm: () => { waitForAsk = false; },
+                      _cancel: () => { waitForAsk = false; doUpdate = true; });
 
         while (waitForAsk)
         {

@@ -389,7 +389,7 @@ public static class GUtilities
         return ((i == i1 || i == i2 || i == i3) && (j == i1 || j == i2 || j == i3));
     }
 
-    public static void MirrorByX(GameObject go)
+    public static void MirrorByX(this GameObject go)
     {
         Dictionary<Transform, Transform> pparents = new Dictionary<Transform, Transform>();
         Transform[] tss = go.GetComponentsInChildren<Transform>();
@@ -958,7 +958,7 @@ public static class GUtilities
         }
         return pts.ToArray();
     }
-    public static Vector3[] GetInnerPoints( Vector3[] points, Vector3 normal, bool closed, float xCord, float yCord)
+    public static Vector3[] GetInnerPoints( Vector3[] points, Vector3 normal, bool closed, float xCord = 0f, float yCord = 0f)
     {
         Vector3[] kPts = new Vector3[points.Length];
         if (points.Length > 2)

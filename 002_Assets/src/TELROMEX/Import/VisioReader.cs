@@ -3,10 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using MaterialsTool;
-using MaterialsTool.Models.Data;
-using MaterialsTool.Constants;
-using MaterialsTool.Utils;
 using UnityEngine;
 
 public class VisioReader : MonoBehaviour

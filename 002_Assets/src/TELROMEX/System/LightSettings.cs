@@ -154,7 +154,7 @@ public class LightSettings {
 		}
 	}
 	public Color RestoreLightColor() {
-		lightColor = surf.GetOption("c_LightColor", Color.white);
+		lightColor = (Color)surf.GetOption("c_LightColor", Color.white);
 		return lightColor;
 	}
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine.UIElements;
 
-public class UITTranslationsManager
+public static class UITTranslationsManager
 {
     struct keyStruct
     {
@@ -21,7 +21,7 @@ public class UITTranslationsManager
         inited = true;
     }
 
-    public static void BindLabel(Label _l, string _key, bool _upper = false, bool _lower = false)
+    public static void BindLabel(this Label _l, string _key, bool _upper = false, bool _lower = false)
     {
         if (!inited)
             Init();
@@ -38,7 +38,7 @@ public class UITTranslationsManager
         }
     }
 
-    public static void UnBindLabel(Label _l)
+    public static void UnBindLabel(this Label _l)
     {
         if (!inited)
             return;

@@ -328,7 +328,7 @@ public class PlanObjectGUI : MonoBehaviour, IScreenAreaWindow
 	public void OnTryToClose()
 	{
 		ForceUnselectIfNeeded();
-		MultiselectManager.CheckAddSelect(null, _isSelect: true, _deselectOthers: true, _do2DSelect: false);
+		MultiselectManager.CheckAddSelect(null, checkCtrl: false);
 	}
 
 	private void OnEnable()

@@ -1,5 +1,3 @@
-using DataObjects;
-using DataObjects.FurnitureFactory.Measures;
 using UnityEngine;
 
 public class OPDrawer

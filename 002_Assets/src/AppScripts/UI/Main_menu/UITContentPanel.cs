@@ -36,9 +36,9 @@ public class UITContentPanel
         onDrawPanel?.Invoke();
     }
 
-	public void ClosePanel(bool resetCurrentPanel = true)
+	public void ClosePanel(bool force = true)
 	{
-        if (resetCurrentPanel && currentPanel != null)
+        if (force && currentPanel != null)
         {
             currentPanel.Hide();
             currentPanel = null;

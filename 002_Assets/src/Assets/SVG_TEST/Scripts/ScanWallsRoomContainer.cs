@@ -30,7 +30,7 @@ public class ScanRoomContainer : MonoBehaviour {
         workPath = _workPath;
         for (int i = 0; i < flat.floors.Count; i++)
         {
-            yield return StartCoroutine(flat.SwitchToFloor(flat.floors[i], setUndoCenter: true));
+            yield return StartCoroutine(flat.SwitchToFloor(flat.floors[i], shiftWhenSwitching: true));
             yield return null;
 
             DownFloorSnapPointsManager.DestroySnapPointsStatic();
@@ -810,11 +810,11 @@ public class ScanRoomContainer : MonoBehaviour {
                 AddWall(currSVG, wp, upLeft, marginL, marginT, BB.size.z);
             }
 
-        List<UFHole> holes = room.GetHoles();
-        if (holes != null)
-            for (int i = 0; i < holes.Count; i++)
+        List<UFHole> roomHoles = room.GetHoles();
+        if (roomHoles != null)
+            for (int i = 0; i < roomHoles.Count; i++)
             {
-                HoleToSVG(holes[i], currSVG, upLeft, marginL, marginT, BB.size.z);
+                HoleToSVG(roomHoles[i], currSVG, upLeft, marginL, marginT, BB.size.z);
             }
     
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
-using Protocol.GameData;
 using static FUtilities;
 
 public class APITelromex
@@ -69,7 +68,7 @@ public class APITelromex
     public bool IsRootDomain { get { return (string.IsNullOrEmpty(Domain) || Domain.Equals(RootDomain)); } }
     public static string RootDomain { get { return (WWWHelper.IsPelmerel ? "pelmerel" : "telromex"); } }
 
-    public void Init(string _accessToken, string _refreshToken, float _expireTime)
+    public void Init(string _accessToken, string _refreshToken = null, float _expireTime = 0f)
     {
         AUMode = AuthMode.token;
         AccessToken = _accessToken;
@@ -239,15 +238,15 @@ public class APITelromex
             string url = logUrl + "?sat=" + SeamlessAuthenticationToken;
             Debug.Log("Start check token by sat: url " + logUrl);
 
-            UnityWebRequest www = UnityWebRequest.Get(url);
+            UnityWebRequest satWww = UnityWebRequest.Get(url);
             var startTime = Time.realtimeSinceStartup;
-            www.redirectLimit = 0;
-            yield return www.SendWebRequest();
+            satWww.redirectLimit = 0;
+            yield return satWww.SendWebRequest();
 
             Debug.Log(string.Format("[{0:f3}]On request {1}, responce [{2}]{3}",
-                        Time.realtimeSinceStartup - startTime, logUrl, www.responseCode, CommonAPI.LimitString(www.downloadHandler.text, 300)));
+                        Time.realtimeSinceStartup - startTime, logUrl, satWww.responseCode, CommonAPI.LimitString(satWww.downloadHandler.text, 300)));
 
-            Dictionary<string, string> headers = www.GetResponseHeaders();
+            Dictionary<string, string> headers = satWww.GetResponseHeaders();
             if (headers != null)
             {
                 foreach (var pair in headers)

@@ -93,7 +93,7 @@ public class UFDoor : UFHole, IMovable
 		yield return StartCoroutine(BuildReplacedElement(instanceGO, lot, this));
 	}
 
-	public static IEnumerator BuildReplacedElement(GameObject go, Lot _lot, SurfacedObject pobj)
+	public static IEnumerator BuildReplacedElement(GameObject go, Lot _lot, SurfacedObject pobj = null)
 	{
 		if (go == null) yield break;
 		yield return null;
@@ -734,7 +734,7 @@ public class UFDoor : UFHole, IMovable
 		UpdateFromFS(fs, onDone);
 	}
 
-	public void UpdateFromFS(FSDoor fsd, Action onDone)
+	public void UpdateFromFS(FSDoor fsd, Action onDone = null)
 	{
 		doState = fsd.doState;
 

@@ -757,7 +757,7 @@ public class CatalogObject
         yield return GetLotsFromServerBy(null, null, null, null, repIds, null, null, count, offset, Vector3.zero, Vector3.zero, callback, errorCallback, null, sortingType);
     }
 
-    public IEnumerator FindLotsByGroup(string searchGroup, System.Action<SearchLotsResult> callback, System.Action<string> errorCallback, int count = 0, int offset = 0, string ownership = null, SortingType sortingType = SortingType.None, List<string> filtersIds = null, Vector3 minSize = default(Vector3), Vector3 maxSize = default(Vector3))
+    public IEnumerator FindLotsByGroup(string searchGroup, System.Action<SearchLotsResult> callback, System.Action<string> errorCallback = null, int count = 0, int offset = 0, string ownership = null, SortingType sortingType = SortingType.None, List<string> filtersIds = null, Vector3 minSize = default(Vector3), Vector3 maxSize = default(Vector3))
     {
         yield return GetLotsFromServerBy(null, null, null, filtersIds, null, searchGroup, null, count, offset, minSize, maxSize, callback, errorCallback, null, sortingType, ownership);
     }
@@ -772,7 +772,7 @@ public class CatalogObject
         yield return GetLotsFromServerBy(null, brandIds, null, filtrsIds, null, null, null, count, offset, minSize, maxSize, callback, errorCallback, null, sortingType);
     }
 
-    public IEnumerator FindLotsByCategory(Category category, System.Action<SearchLotsResult> callback, System.Action<string> errorCallback, int count = 0, int offset = 0, SortingType sortingType = SortingType.None, List<string> filtersIds = null, Vector3 minSize = default(Vector3), Vector3 maxSize = default(Vector3), List<string> brandIds = null, string searchText = null)
+    public IEnumerator FindLotsByCategory(Category category, System.Action<SearchLotsResult> callback, System.Action<string> errorCallback = null, int count = 0, int offset = 0, SortingType sortingType = SortingType.None, List<string> filtersIds = null, Vector3 minSize = default(Vector3), Vector3 maxSize = default(Vector3), List<string> brandIds = null, string searchText = null)
     {
         DevDebug.Log("FindLotsByCategory: " + category.Caption);
         CatalogType rootType;
@@ -845,7 +845,7 @@ public class CatalogObject
         return outFilters;
     }
 
-    public IEnumerator FindLotsByLibrary(Library library, System.Action<SearchLotsResult> callback, System.Action<string> errorCallback, int count = 0, int offset = 0, SortingType sortingType = SortingType.None, List<string> filtersIds = null, Vector3 minSize = default(Vector3), Vector3 maxSize = default(Vector3), List<string> brandIds = null, string searchText = null)
+    public IEnumerator FindLotsByLibrary(Library library, System.Action<SearchLotsResult> callback, System.Action<string> errorCallback = null, int count = 0, int offset = 0, SortingType sortingType = SortingType.None, List<string> filtersIds = null, Vector3 minSize = default(Vector3), Vector3 maxSize = default(Vector3), List<string> brandIds = null, string searchText = null)
     {
         CatalogType rootType;
         filtersIds = TryCheckLotTypes(filtersIds, out rootType);

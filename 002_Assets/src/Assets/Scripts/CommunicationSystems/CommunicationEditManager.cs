@@ -1,5 +1,3 @@
-using MaterialsLib;
-using Rotorz.Tile;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -379,7 +379,7 @@ public class PolyLineControl : SurfacedObject
         UpdateFromFS(fsac, onDone);
     }
 
-    public void UpdateFromFS(FSPolyLine fsac, System.Action onDone)
+    public void UpdateFromFS(FSPolyLine fsac, System.Action onDone = null)
     {
         id = fsac.id != 0 ? fsac.id : AllocateId;
         includeToPlan = fsac.includeToPlan;

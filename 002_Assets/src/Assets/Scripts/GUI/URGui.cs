@@ -54,7 +54,7 @@ public class URGui : MonoBehaviour {
         GUIScreen.Down += 30;
 
         if(projSubscriber == null) {
-            projSubscriber = new ProjectEventsSubscriber(onProjectSaved: OnProjectSaved, onProjectViewModeChanged: OnProjectViewModeChange);
+            projSubscriber = new ProjectEventsSubscriber(onProjectSaved: OnProjectSaved, onProjectViewModeChange: OnProjectViewModeChange);
         }
         projSubscriber.Subscribe();
     }

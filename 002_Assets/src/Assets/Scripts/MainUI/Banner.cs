@@ -1,4 +1,4 @@
-using DailyAdvice;
+using static DailyAdvice;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

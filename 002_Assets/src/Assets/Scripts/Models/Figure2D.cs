@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using SWS;
 
 public class Figure2D : SurfacedObject
 {

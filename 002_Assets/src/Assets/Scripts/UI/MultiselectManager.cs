@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DeclOptForPart;
-using RuntimeGizmos;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -74,7 +74,7 @@ public class SliderHelper : MonoBehaviour
             yield return null;
         }
 
-        if (OnEndChangeValue != null) OnEndChangeValue();
+        if (OnEndChangeValue != null) OnEndChangeValue.Invoke();
 
         waitingStarted = false;
     }

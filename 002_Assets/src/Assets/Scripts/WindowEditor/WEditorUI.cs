@@ -6,7 +6,6 @@ using System.Linq;
 using System;
 using TMPro;
 using UnityEngine.UI;
-using EvmerioFramework;
 
 public class WEditorUI : MonoBehaviour
 {

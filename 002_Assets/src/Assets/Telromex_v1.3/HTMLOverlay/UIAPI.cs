@@ -177,7 +177,7 @@ public class UIAPI : MonoBehaviour
         {
             if (string.IsNullOrEmpty(_webUIUrl))
             {
-                if (WWWHelper.IsArhist)
+                if (WWWHelper.IsPelmerel)
                 {
                     _webUIUrl = "https://" + WWWHelper.urlServer + "/ui/editor/";                    
                     return _webUIUrl;
@@ -1364,7 +1364,7 @@ public class UIAPI : MonoBehaviour
         CommonHelper.RunCoroutine(handler.ShowDesignProjectIE(galleryData));
     }
 
-    public static void ShowWebAssistant(string _alias, bool _activate = false)
+    public static void ShowWebAssistant(string _alias = "", bool _activate = false)
     {
         Hashtable _data = new Hashtable();
         if (_activate)

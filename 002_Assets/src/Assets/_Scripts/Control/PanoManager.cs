@@ -418,7 +418,7 @@ public class PanoManager : MonoBehaviour
         {
             errorCallback?.Invoke();
             ProgressBarManager.Hide();
-        }, 1, duplicateProgressToUI:false));
+        }, 1));
     }
 
     List<FSCamera> GetModyfiCamIds()

@@ -38,7 +38,7 @@ public class NotificationUI : MonoBehaviour
 
         for (int i = 0; i < _res.Length; i++)
         {
-            if (_res[i].type == NotificationManager.NotificationType.Undefined) continue;
+            if (_res[i].type == NotificationManager.NotificationType.None) continue;
             if (!ContainsNotis(newNotifications, _res[i])) newNotifications.Add(_res[i]);
             if (!ContainsNotis(notifications, _res[i])) notifications.Add(_res[i]);
         }

@@ -1,8 +1,4 @@
-using ChangeMatSystem;
-using ModelsDownloader;
 using UnityEngine;
-using VirtualTour.UI.ArchiProject;
-using VirtualTour.UI.Models;
 
 public abstract class BaseObjMaterial
 {

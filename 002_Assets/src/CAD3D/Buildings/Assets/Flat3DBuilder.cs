@@ -41,7 +41,7 @@ public class Flat3DBuilder {
             yield return UFWallsSolid.Build(Vector3.zero, floor, pbc);
             shift -= Vector3.up * (floor.Height + floor.FloorThickness);
             floor.root3DObject.transform.position = shift;
-            floor.Hide(hide3d: true, hide2d: false, resetDynamicMesh: true);
+            floor.Hide(hide3d: true, hide2d: false, shifting: true);
             yield return null;
         }
         pbc.NextStep(LanguageManager.GetTranslateWord("completion of construction planning"));

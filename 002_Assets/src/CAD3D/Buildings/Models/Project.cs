@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Milafen.CAD3D;
 using UnityEngine;
 
 public class Project {
@@ -187,7 +186,7 @@ public class Project {
                             }, () => {
                             useLocal = true;
                             waitFor = false;
-                        }, needExitButton: true, waitWindow: false);
+                        });
                         
                         yield return new WaitWhile(() => waitFor);
                         if (useLocal)
@@ -293,7 +292,7 @@ public class Project {
                 LanguageManager.GetTranslateWord("217_yes"), LanguageManager.GetTranslateWord("218_no"),
                 null, () => {
                     UIAPI.OpenCabinet("layouts");
-                }, needExitButton: true, waitWindow: true);
+                });
             yield break;
         }
         Flat.CallOnFlatChange();
@@ -341,7 +340,7 @@ public class Project {
     }
     
     public void SetAsBuilded() {
-        Flat2DBuilder.SetAsBuilded();
+        Flat2DBuilder.SetAsBuilded(true);
     }
     
     public void Clear() {
@@ -393,7 +392,7 @@ public class Project {
 	    Flat.SetCurrentFloorIndex(Flat.currentFloorIndex);
         HiddenControlPanel.exportFullHouse = false; 
         foreach (var floor in Flat.floors) {
-            floor.Hide(hide3d: floor != Flat.currentFloor, hide2d: true, resetDynamicMesh: true);    
+            floor.Hide(hide3d: floor != Flat.currentFloor, hide2d: true, shifting: true);    
         }
     }
     

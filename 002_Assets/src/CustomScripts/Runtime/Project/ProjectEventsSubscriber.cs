@@ -46,7 +46,7 @@ public class ProjectEventsSubscriber
 	public void Subscribe(bool callOnCurrentFlatChangeImmediately = true)
 	{
 		dontCallFirstTime = !callOnCurrentFlatChangeImmediately;
-		ProjectsManager.SubscribeOnCurrentProjectChange(OnCurrentProjectChange, preCall: true);
+		ProjectsManager.SubscribeOnCurrentProjectChange(OnCurrentProjectChange, callImmediately: true);
 	}
 
 	public void Unsubscribe()

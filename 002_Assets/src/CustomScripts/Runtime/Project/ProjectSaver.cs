@@ -138,7 +138,7 @@ public class ProjectSaver : IDisposable
 			_lastSaveProjectStatus = SaveProjectStatus.SuccessfullyLocal;
 			Log("save project local successfuly");
 		}
-		ProjectSaverStatic.AddTemporaryProjectBackup(_project.ProjectId, bts, pickle: false);
+		ProjectSaverStatic.AddTemporaryProjectBackup(_project.ProjectId, bts, showDialog: false);
 		ProjectSaverStatic.TryGetTemporaryProject(_project.ProjectId, out var _, out var timeStump);
 		timeStump += (int)NTPClient.DeltaTimeInSeconds;
 		Debug.Log($"Project {_project.ProjectId} saved to temp at {timeStump}, delta sync {NTPClient.DeltaTimeInSeconds} sec");
@@ -201,7 +201,7 @@ public class ProjectSaver : IDisposable
 			bool sb = UGlobalParameters.clientConfig.showApllyZeroPayWindow;
 			UGlobalParameters.clientConfig.showApllyZeroPayWindow = false;
 			bool wait = true;
-			CommonHelper.RunCoroutine(HiddenControlPanel.ExportEstimateIE(project.Flat, solidpdf: false), delegate
+			CommonHelper.RunCoroutine(HiddenControlPanel.ExportEstimateIE(project.Flat, false, null, null), delegate
 			{
 				UGlobalParameters.clientConfig.showApllyZeroPayWindow = sb;
 				wait = false;
@@ -257,7 +257,7 @@ public class ProjectSaver : IDisposable
 		{
 			save.Add("name", project.ProjectName);
 		}
-		WWWHelper.AddCommonPartToRequest(save, withFullLocation: true);
+		WWWHelper.AddCommonPartToRequest(save);
 		string specSting = JSON.JsonEncode(SpecificationManager.CalculateSpecification(project.Flat.currentFloor, conf));
 		if (!string.IsNullOrEmpty(specSting))
 		{
@@ -317,7 +317,7 @@ public class ProjectSaver : IDisposable
 		Log("Save res: " + responce + ", err: " + strError);
 		if (string.IsNullOrEmpty(strError))
 		{
-			if (ServerErrorAnalizer.AnalizeResponse(JSON.JsonDecodeH(responce), out var dictionaryElem, out strError, showPopup: false))
+			if (ServerErrorAnalizer.AnalizeResponse(JSON.JsonDecodeH(responce), out var dictionaryElem, out strError, showHint: false))
 			{
 				string newId = "0";
 				if (dictionaryElem != null)
@@ -379,7 +379,7 @@ public class ProjectSaver : IDisposable
 							{
 								wForm.Add("lastModified", lastModified);
 							}
-						}, redText: true, canceled: true);
+						}, _invokeCancel: true);
 						while (waitForAnswer)
 						{
 							await Task.Yield();

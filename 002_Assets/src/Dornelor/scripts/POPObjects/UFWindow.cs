@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dorberex.URCommands;
 using UnityEngine;
 
 public class UFWindow : UFHole
@@ -311,7 +310,7 @@ public class UFWindow : UFHole
 		UpdateFromFS(fsw, onDone);
 	}
 
-	public void UpdateFromFS(FSWindow fsw, System.Action onDone)
+	public void UpdateFromFS(FSWindow fsw, System.Action onDone = null)
 	{
 		doState = fsw.doState;
 

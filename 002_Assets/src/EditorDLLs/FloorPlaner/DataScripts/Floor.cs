@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using C;
-using FloorPlaner;
-using POpsicle;
 using TMPro;
 using UnityEngine;
 
@@ -2913,7 +2910,7 @@ public class Floor : Optionable
 
 	public void UpdateLabelPositions()
 	{
-		float b = Mathf.Min(HeightBounds2d + 0.01f, FloorPlaner.CCamera.current.transform.position.y - 0.1f) - DrawingManager.TotalDrawingObjectsCollideHeight(this);
+		float b = Mathf.Min(HeightBounds2d + 0.01f, CCamera.current.transform.position.y - 0.1f) - DrawingManager.TotalDrawingObjectsCollideHeight(this);
 		if (sSizes != null)
 		{
 			for (int i = 0; i < sSizes.Count; i++)

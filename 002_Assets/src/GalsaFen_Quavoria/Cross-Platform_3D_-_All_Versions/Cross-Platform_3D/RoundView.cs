@@ -89,7 +89,7 @@ public class RoundView : WidgetCommonElement
 
 	private void GetSettings()
 	{
-		HiddenControlPanel.InitWidgetSettings(currentFlat, fromServer: false);
+		HiddenControlPanel.InitWidgetSettings(currentFlat, reset: false);
 		if (!res_x.isFocused)
 		{
 			res_x.text = HiddenControlPanel.LimitFloatString(currentFlat.wSettings.s360Width, 0f, HiddenControlPanel.wSettingsLimits.max360Width);
@@ -212,7 +212,7 @@ public class RoundView : WidgetCommonElement
 			POPColorChooser.CreateColorChooser(img.color, delegate(Color _c)
 			{
 				img.color = _c;
-			}, null, usePlanColor: true);
+			}, null);
 		}
 	}
 
@@ -229,7 +229,7 @@ public class RoundView : WidgetCommonElement
 			{
 				currentFlat.wSettings.cutPlaneHexColor = ColorHelper.HexFromRGB(img.color);
 				HiddenControlPanel.UpdateWidgetSettings();
-			}, usePlanColor: true);
+			});
 		}
 	}
 
@@ -294,12 +294,12 @@ public class RoundView : WidgetCommonElement
 	public void StartExport()
 	{
 		canvGroup.interactable = false;
-		RenderClipFrameDrawer.Enable(_isOn: false);
+		RenderClipFrameDrawer.Enable(enable: false);
 		HiddenControlPanel.ExportWidget(currentFlat, HiddenControlPanel.GUIWidgetPage.View360, delegate
 		{
 			canvGroup.interactable = true;
 			StatusManager.CheckNow();
-			RenderClipFrameDrawer.Enable(_isOn: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
+			RenderClipFrameDrawer.Enable(enable: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
 		});
 	}
 
@@ -381,7 +381,7 @@ public class RoundView : WidgetCommonElement
 		res_x.text = (currentFlat.wSettings.s360Width = HiddenControlPanel.LimitFloatString(res_x.text, 0f, HiddenControlPanel.wSettingsLimits.max360Width));
 		HiddenControlPanel.UpdateWidgetSettings();
 		HiddenControlPanel.UpdateCameraPosition(currentFlat, HiddenControlPanel.GUIWidgetPage.View360);
-		RenderClipFrameDrawer.Enable(_isOn: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
+		RenderClipFrameDrawer.Enable(enable: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
 	}
 
 	public void SubmitYRes()
@@ -389,7 +389,7 @@ public class RoundView : WidgetCommonElement
 		res_y.text = (currentFlat.wSettings.s360Height = HiddenControlPanel.LimitFloatString(res_y.text, 0f, HiddenControlPanel.wSettingsLimits.max360Height));
 		HiddenControlPanel.UpdateWidgetSettings();
 		HiddenControlPanel.UpdateCameraPosition(currentFlat, HiddenControlPanel.GUIWidgetPage.View360);
-		RenderClipFrameDrawer.Enable(_isOn: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
+		RenderClipFrameDrawer.Enable(enable: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
 	}
 
 	public void SubmitSwapResolution()
@@ -401,7 +401,7 @@ public class RoundView : WidgetCommonElement
 		currentFlat.wSettings.s360Height = res_y.text;
 		HiddenControlPanel.UpdateWidgetSettings();
 		HiddenControlPanel.UpdateCameraPosition(currentFlat, HiddenControlPanel.GUIWidgetPage.View360);
-		RenderClipFrameDrawer.Enable(_isOn: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
+		RenderClipFrameDrawer.Enable(enable: true, currentFlat.wSettings.s360Width, currentFlat.wSettings.s360Height);
 	}
 
 	public void SubmitSectionHeight()

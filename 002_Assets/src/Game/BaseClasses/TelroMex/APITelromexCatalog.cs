@@ -808,7 +808,7 @@ public static class APITelromexCatalog
 
     }
 
-    public static void LotToFields(Lot lot, ref List<KeyValuePair<string, object>> fields, System.Collections.Hashtable lotForm)
+    public static void LotToFields(Lot lot, ref List<KeyValuePair<string, object>> fields, System.Collections.Hashtable lotForm = null)
     {
         if (lot == null)
             return;

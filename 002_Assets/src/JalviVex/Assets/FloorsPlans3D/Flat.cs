@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.Text;
 
 using UnityEngine;
+using OLDE;
 
 
 using Newtonsoft.Json;
-using URGuiMovie;
 
 using Debug = UnityEngine.Debug;
 

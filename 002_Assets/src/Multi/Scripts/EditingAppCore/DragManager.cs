@@ -469,7 +469,7 @@ public class DragManager : MonoBehaviour
         }
 
         if(urs.Count > 0)
-            UndoRedo.InsertIntoUndoRedo(new URList(urs, recordCount: false));
+            UndoRedo.InsertIntoUndoRedo(new URList(urs, false));
 
         UnityEngine.Object.Destroy(tempParent.gameObject);
     }

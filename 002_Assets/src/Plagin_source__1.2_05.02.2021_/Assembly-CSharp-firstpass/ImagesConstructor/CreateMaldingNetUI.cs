@@ -1,7 +1,5 @@
 using UnityEngine;
-using UITextHintSystem;
 using UnityEngine.UI;
-using ExtensionMethods;
 
 public class CreateMaldingNetUI : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using TestBuild;
 using System.Text;
-using ExtensionMethods;
 
 public class ParametricHole2DPreview : MonoBehaviour
 {

@@ -65,7 +65,7 @@ public class UITObjButtonsModule : UITObjCommonModule
 				animateButton.clicked += PlayAnimation;
 				new UITTooltipObject(animateButton, "3dc_Play_hint");
 				favToggle = new PToggleController();
-				favToggle.Init(main.Q<VisualElement>("favbutton"), value: false, OnFavChange);
+				favToggle.Init(main.Q<VisualElement>("favbutton"), false, OnFavChange);
 				new UITTooltipObject(favToggle.main, "160_to_fav");
 				favToggle.onChangeState += delegate
 				{
@@ -154,9 +154,9 @@ public class UITObjButtonsModule : UITObjCommonModule
 				saveButton.SetVisible(myObj.CanAddToFavorite);
 				if (myLot != null)
 				{
-						favToggle.main.SetEnabled(enabled: true);
-						resetButton.SetEnabled(enabled: true);
-						infoButton.SetEnabled(enabled: true);
+						favToggle.main.SetEnabled(true);
+						resetButton.SetEnabled(true);
+						infoButton.SetEnabled(true);
 						favToggle.SetValueWithoutNotify(myLot.InFav);
 				}
 				if (MultiselectManager.GetSelectedPOPobjects().Count > 1)
@@ -281,7 +281,7 @@ public class UITObjButtonsModule : UITObjCommonModule
 						groupControl.myFloor.RemoveGroup(groupControl);
 				}
 				yield return null;
-				UndoRedo.InsertIntoUndoRedo(new URList(urs, firstCmdExecuted: false));
+				UndoRedo.InsertIntoUndoRedo(new URList(urs, false));
 		}
 
 		private void AddLotToFavorite()
@@ -301,14 +301,14 @@ public class UITObjButtonsModule : UITObjCommonModule
 						}, delegate
 						{
 								UITHintManager.ShowHintFromTranslation("error saving model");
-						}, null, category, null, humanTouched: true, null, null, null, null, null, "fbx", null, "jpg", null, null, null, myObj.lot, myObj.Serialize());
+						}, null, category, null, createTaskPreview: true, null, null, null, null, null, "fbx", null, "jpg", null, null, null, myObj.lot, myObj.Serialize());
 						ProgressBarManager.Hide();
 				}
 		}
 
 		private void DestroyThis()
 		{
-				HotKeysManager.DestroySelected(myObj.myFloor, checkPopup: false);
+				HotKeysManager.DestroySelected(myObj.myFloor, false);
 		}
 
 		private void PlayAnimation()
@@ -434,7 +434,7 @@ public class UITObjButtonsModule : UITObjCommonModule
 								{
 										UITHintManager.ShowHintFromTranslation("groups.save.error");
 								}
-						}, null, cat, gc, temporary: false, null, null, null, null, null, "fbx", pbytes, "png");
+						}, null, cat, gc, createTaskPreview: false, null, null, null, null, null, "fbx", pbytes, "png");
 				}
 				else
 				{

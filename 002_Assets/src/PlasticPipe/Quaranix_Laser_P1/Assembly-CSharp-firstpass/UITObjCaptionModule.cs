@@ -34,7 +34,7 @@ public class UITObjCaptionModule : UITObjCommonModule
         groupNameModule.main.style.paddingBottom = (groupNameModule.main.style.paddingLeft = (groupNameModule.main.style.paddingRight = (groupNameModule.main.style.paddingTop = 0f)));
         groupNameModule.onEndEdit += OnEndRename;
         groupNameModule.onEndEditValidator = OnEndEditValidator;
-        UITTranslationsManager.BindLabel(groupNameModule.caption, "group.name", dictionary: false, toUpper: false);
+        UITTranslationsManager.BindLabel(groupNameModule.caption, "group.name");
     }
 
     public override void Show(POPObject pObject)

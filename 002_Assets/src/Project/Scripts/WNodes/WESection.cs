@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using System.Collections;
 using System.Collections.Generic;
-using CALTARIX.GUI;
 using UnityEngine.UI;
 
 public class WESection : MonoBehaviour {

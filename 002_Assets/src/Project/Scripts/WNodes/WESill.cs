@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using CALTARIX.GUI;
 using UnityEngine.UI;
 
 public class WESill : MonoBehaviour {

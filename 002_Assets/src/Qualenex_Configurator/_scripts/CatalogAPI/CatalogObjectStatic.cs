@@ -131,7 +131,7 @@ public static class CatalogObjectStatic
     }
 
     public static IEnumerator GetLotsBy(string searchText, List<string> brandIds, List<string> categories, List<string> filtersIds, int[] replacementsIds, string group, string type, int count, int offset,
-        Vector3 minSize, Vector3 maxSize, Action<SearchLotsResult> callback, Action<string> errorCallback, Dictionary<string, string> addFields = null, string[] overrideCatalogAccesKeys = null, SortingType sortingType = SortingType.None)
+        Vector3 minSize, Vector3 maxSize, Action<SearchLotsResult> callback, Action<string> errorCallback = null, Dictionary<string, string> addFields = null, string[] overrideCatalogAccesKeys = null, SortingType sortingType = SortingType.None)
     {
         yield return WaitForInit();
         yield return CurrentCatalogObject.GetLotsFromServerBy(searchText, brandIds, categories, filtersIds, replacementsIds, group, type, count, offset, minSize, maxSize, callback, errorCallback, addFields, sortingType);

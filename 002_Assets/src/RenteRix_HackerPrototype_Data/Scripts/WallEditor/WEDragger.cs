@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using RenteRix;
-using WebXR.UI.Tabs;
 
 public class WEDragger : MonoBehaviour 
 {

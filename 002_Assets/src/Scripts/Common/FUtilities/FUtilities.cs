@@ -107,7 +107,7 @@ public static class FUtilities
     /// <summary>
     /// Sample string1;value1|string2;value2|string3;value3, split1 = '|' split2 = ';'
     /// </summary>
-    public static string GetValueFromString(string modName, string data, char pairSplit, char valueSplit, string def = "", bool lastOne = false)
+    public static string GetValueFromString(string modName, string data, char pairSplit = ';', char valueSplit = '=', string def = "", bool lastOne = false)
     {
         if (string.IsNullOrEmpty(modName) || string.IsNullOrEmpty(data))
         {
@@ -230,12 +230,12 @@ public static class FUtilities
 
     #region Image Format Converter
 
-    public static void SetTextureToImage(Image _im, Texture _tex, bool clearCurrent = false)
+    public static void SetTextureToImage(this Image _im, Texture _tex, bool clearCurrent = false)
     {
         SetTextureToImage(_im, _tex as Texture2D, clearCurrent);
     }
 
-    public static void SetTextureToImage(Image _im, Texture2D _tex, bool clearCurrent = false)
+    public static void SetTextureToImage(this Image _im, Texture2D _tex, bool clearCurrent = false)
     {
         if (_im != null && _tex != null)
         {
@@ -273,7 +273,7 @@ public static class FUtilities
         }
     }
 
-    public static void FitImageToRect(RectTransform _parent, Image _image)
+    public static void FitImageToRect(this RectTransform _parent, Image _image)
     {
         if (_image.sprite == null || _image.sprite.texture == null)
         {
@@ -301,7 +301,7 @@ public static class FUtilities
 
     #region Operation with Texture2D
 
-    public static Sprite CreateSpriteWithColor(Color _c)
+    public static Sprite CreateSpriteWithColor(this Color _c)
     {
         Texture2D tex = new Texture2D(1, 1, TextureFormat.ARGB32, false);
         tex.SetPixel(0, 0, _c);
@@ -694,7 +694,7 @@ public static class FUtilities
     #endregion
 
     #region Type extension
-    public static MainScene.PVector3 CreatePVector3(Vector3 _v)
+    public static MainScene.PVector3 CreatePVector3(this Vector3 _v)
     {
         return new MainScene.PVector3 { x = _v.x.FloatToInt(), y = _v.y.FloatToInt(), z = _v.z.FloatToInt() };
     }
@@ -704,7 +704,7 @@ public static class FUtilities
         return new MainScene.PVector3 { x = _v.TryGetFloat("x", 0f).ToInt(), y = _v.TryGetFloat("y", 0f).ToInt(), z = _v.TryGetFloat("z", 0f).ToInt() };
     }
 
-    public static Hashtable CreateHVector3(Vector3 _v)
+    public static Hashtable CreateHVector3(this Vector3 _v)
     {
         return new Hashtable
         {
@@ -724,7 +724,7 @@ public static class FUtilities
         };
     }
 
-    public static Vector3 CreateV3(MainScene.PVector3 _v)
+    public static Vector3 CreateV3(this MainScene.PVector3 _v)
     {
         if (_v == null)
         {
@@ -734,7 +734,7 @@ public static class FUtilities
         return new Vector3(_v.x.IntToFloat(), _v.y.IntToFloat(), _v.z.IntToFloat());
     }
 
-    public static Vector3 CreateV3(Hashtable _v)
+    public static Vector3 CreateV3(this Hashtable _v)
     {
         if (_v == null)
         {
@@ -778,12 +778,12 @@ public static class FUtilities
         };
     }
 
-    public static MainScene.PColor CreatePColor(Color _c)
+    public static MainScene.PColor CreatePColor(this Color _c)
     {
         return new MainScene.PColor { r = _c.r.FloatToInt(), g = _c.g.FloatToInt(), b = _c.b.FloatToInt(), a = _c.a.FloatToInt() };
     }
 
-    public static Hashtable CreateHColor(Color _c)
+    public static Hashtable CreateHColor(this Color _c)
     {
         return new Hashtable
         {
@@ -794,7 +794,7 @@ public static class FUtilities
         };
     }
 
-    public static Color CreateUColor(MainScene.PColor _p)
+    public static Color CreateUColor(this MainScene.PColor _p)
     {
         return new Color(_p.r.IntToFloat(), _p.g.IntToFloat(), _p.b.IntToFloat(), _p.a.IntToFloat());
     }
@@ -1116,7 +1116,7 @@ public static class FUtilities
         Gizmos.DrawWireCube(_b.center, _b.size);
     }
 
-    public static int GetTrisCountOfHierarchy(GameObject go)
+    public static int GetTrisCountOfHierarchy(this GameObject go)
     {
         if (go == null)
         {
@@ -1156,7 +1156,7 @@ public static class FUtilities
         return res;
     }
 
-    public static Bounds GetTrullyBoundsOfHierarchy(GameObject go, bool applyTransformScale = false, bool skipMicroMeshes = true)
+    public static Bounds GetTrullyBoundsOfHierarchy(this GameObject go, bool applyTransformScale = false, bool skipMicroMeshes = true)
     {
         if (go == null)
         {
@@ -1193,7 +1193,7 @@ public static class FUtilities
     }
 
     //Include only activated meshes!!!!!!!!!!!!
-    public static Bounds GetBoundsOfHierarchy(GameObject go, bool _includeDisabled = false)
+    public static Bounds GetBoundsOfHierarchy(this GameObject go, bool _includeDisabled = false)
     {
         if (go == null)
         {
@@ -1319,7 +1319,7 @@ public static class FUtilities
     /// Include only activated meshes!!!!!!!!!!!!
     /// If GroupControl => calculate bounds based on furnitures!!!
     /// </summary>
-    public static Bounds GetTrullyBoundsOfGameObjects(List<POPObject> gos)
+    public static Bounds GetTrullyBoundsOfGameObjects(this List<POPObject> gos)
     {
         List<GameObject> gos1 = new List<GameObject>();
 
@@ -1521,12 +1521,12 @@ public static class FUtilities
         return new Vector3(Mathf.Round(_pos.x) * _coef, Mathf.Round(_pos.y) * _coef, Mathf.Round(_pos.z) * _coef);
     }
 
-    public static Vector3 ClampVector(Vector3 val, Vector3 min, Vector3 max)
+    public static Vector3 ClampVector(this Vector3 val, Vector3 min, Vector3 max)
     {
         return new Vector3(Mathf.Clamp(val.x, min.x, max.x), Mathf.Clamp(val.y, min.y, max.y), Mathf.Clamp(val.z, min.z, max.z));
     }
 
-    public static float RoundFloatFloat(float _f, float _coef)
+    public static float RoundFloatFloat(float _f, float _coef = 1000f)
     {
         _f *= _coef;
         return Mathf.Round(_f) / _coef;
@@ -2752,7 +2752,7 @@ public static class FUtilities
         return FindCloseArea(startWall, points, ignoredWallsId, false);
     }
 
-    public static float CalcAreaOfMesh(Mesh mesh)
+    public static float CalcAreaOfMesh(this Mesh mesh)
     {
         if (mesh == null)
         {
@@ -3452,7 +3452,7 @@ public static class FUtilities
         return string.Format("{0} {1}", _val.ToString(_index == 0 ? "f0" : "f1"), _id);
     }
 
-    public static string FloatToString(float _num, string _pattern = "", bool shoulCheckMetricSystem = true, string _patternMeters = "#0.###")
+    public static string FloatToString(this float _num, string _pattern = "", bool shoulCheckMetricSystem = true, string _patternMeters = "#0.###")
     {
         float num = RoundFloatFloat(_num, 1000f);
 
@@ -3502,7 +3502,7 @@ public static class FUtilities
         return num.ToString(_pattern);
     }
 
-    public static float StringToFloat(string _val)
+    public static float StringToFloat(this string _val)
     {
         float res = 0f;
         float.TryParse(_val, out res);
@@ -3538,7 +3538,7 @@ public static class FUtilities
         return true;
     }
 
-    public static string StringToRealString(string _s)
+    public static string StringToRealString(this string _s)
     {
         float res = 0f;
         float.TryParse(_s, out res);
@@ -3568,7 +3568,7 @@ public static class FUtilities
         return _f;
     }
 
-    public static float ClampAngle180(float _f)
+    public static float ClampAngle180(this float _f)
     {
         for (; _f < -90f; _f += 180f) if (Extensions.Approximately(_f, -90f, 0.000001f)) break;
         for (; _f > 90f; _f -= 180f) if (Extensions.Approximately(_f, 90f, 0.000001f)) break;
@@ -3592,7 +3592,7 @@ public static class FUtilities
         return false;
     }
 
-    public static bool PointInRect(List<Vector2> _rect, Vector2 _p)
+    public static bool PointInRect(this List<Vector2> _rect, Vector2 _p)
     {
         for (int i = 0; i < _rect.Count - 1; i++)
         {

@@ -6,6 +6,8 @@ using System;
 using System.Collections;
 using UnityEngine.UIElements;
 using TMPro;
+using Toggle = UnityEngine.UI.Toggle;
+using Cursor = UnityEngine.Cursor;
 
 public class GLobalUI : MonoBehaviour
 {

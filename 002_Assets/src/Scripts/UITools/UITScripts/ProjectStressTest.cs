@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TelnoFen.Helpers;
 using UnityEngine;
 
 public class ProjectStressTest

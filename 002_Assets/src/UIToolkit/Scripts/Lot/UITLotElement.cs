@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Doozy.Engine.UI;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
@@ -209,7 +208,7 @@ public class UITLotElement
 		{
 			return false;
 		}
-		if (cat.ReadOnly || cat.TypesForUploading == CategoryType.None || cat.categories != null && cat.categories.Count > 0)
+		if (cat.ReadOnly || cat.TypesForUploading == Category.TypesAllowedForLoading.None || cat.categories != null && cat.categories.Count > 0)
 		{
 			return false;
 		}
@@ -240,7 +239,7 @@ public class UITLotElement
 			var cat = (catSettings.currentCatsList as UITCatsList).FindCategoryByElemennt(t);
 			if (cat != null)
 			{
-				if (cat.myCat.ReadOnly || cat.myCat.TypesForUploading == CategoryType.None || cat.myCat.categories != null && cat.myCat.categories.Count > 0 || myCat.IsExternalInHierarchy)
+				if (cat.myCat.ReadOnly || cat.myCat.TypesForUploading == Category.TypesAllowedForLoading.None || cat.myCat.categories != null && cat.myCat.categories.Count > 0 || myCat.IsExternalInHierarchy)
 				{
 					UITHintManager.ShowHintFromTranslation("action is impossible");
 					return;

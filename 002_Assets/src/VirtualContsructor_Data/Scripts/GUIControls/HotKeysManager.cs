@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using m4k;
-using m4k.Cameras;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -138,7 +136,7 @@ public class HotKeysManager : MonoBehaviour
                     () =>
                     {
                         UGlobalParameters.Busy = false;
-                        UITHintManager.ShowHintFromTranslation(currentFlat.MyProject.LastSaveProjectStatus == Project.SaveProjectStatus.SPS_OK ? "project.saved" : "save error");
+                        UITHintManager.ShowHintFromTranslation(currentFlat.MyProject.LastSaveProjectStatus == SaveProjectStatus.Successfully ? "project.saved" : "save error");
                     });
             }
         }
@@ -273,7 +271,7 @@ public class HotKeysManager : MonoBehaviour
             {
                 if (URGui.handler != null && !WallsPlansManager.Enabled)
                 {
-                    URGui.handler.StartCreateScreenShotNew();
+                    URGui.handler.StartCreateScreenShotNew(0);
                 }
             }
             else
@@ -313,7 +311,7 @@ public class HotKeysManager : MonoBehaviour
             }
             else
             {
-                SubstrateControl.EnableSubstrate(!SubstrateControl.SubstrateShowed);
+                SubstrateControl.EnableSubstrate(!SubstrateControl.SubstrateShowed, false);
             }
         }
         if (InputVCR.handler.GetKeyDown(KeyCode.D) && !GLobalUI.FocusInInputField && !GLobalUI.PointerOnHTMLInterface)
@@ -386,7 +384,7 @@ public class HotKeysManager : MonoBehaviour
         if (InputVCR.handler.GetKeyDown(KeyCode.Backspace))
         {
             if (ControlDown && ShiftDown && !GLobalUI.FocusInInputField && !GLobalUI.PointerOnHTMLInterface)
-                ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys("warning", "clear all", key_yes: "217_yes", key_no: "218_no",
+                ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys("warning", "clear all", "217_yes", "218_no",
                     () =>
                     {
                         // reset callback
@@ -397,7 +395,7 @@ public class HotKeysManager : MonoBehaviour
                         currentProject.Clear();
                     });
             else if (ControlDown)
-                ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys("warning", "clear all lightmaps", key_yes: "217_yes", key_no: "218_no",
+                ConfirmBaloonGUI.handler.CreateConfirmationBaloonWithKeys("warning", "clear all lightmaps", "217_yes", "218_no",
                     () =>
                     {
                         // reset callback
@@ -441,7 +439,7 @@ public class HotKeysManager : MonoBehaviour
             {
                 if (!URGui.in3D && !SubstrateControl.ShowedDialog)
                 {
-                    Analytics.AnalitycsSender.AddAction("hotkey.constructbycenter");
+                    AnalitycsSender.AddAction("hotkey.constructbycenter");
                     URGui.handler.OnConstructModeChange(GlobalProjectEditor.EditCommandStyle.Classic);
                 }
             }
@@ -507,7 +505,7 @@ public class HotKeysManager : MonoBehaviour
             {
                 if (!URGui.in3D && !SubstrateControl.ShowedDialog)
                 {
-                    Analytics.AnalitycsSender.AddAction("hotkey.constructbybalcony");
+                    AnalitycsSender.AddAction("hotkey.constructbybalcony");
                     URGui.handler.OnConstructModeChange(GlobalProjectEditor.EditCommandStyle.Simple);
                 }
             }

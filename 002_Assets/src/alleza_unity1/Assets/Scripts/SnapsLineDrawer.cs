@@ -17,7 +17,7 @@ public class SnapsLineDrawer : MonoBehaviour
 
     private void OnEnable()
     {
-        ProjectsManager.SubscribeOnCurrentProjectChange(OnCurrentProjectChange, subscribeImmediately: true);
+        ProjectsManager.SubscribeOnCurrentProjectChange(OnCurrentProjectChange, callImmediately: true);
     }
 
     private void OnDisable()

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Blaze.Input;
 
 public class PInput : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using ru.SweetHome3D.SH3Dexport;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Experimental.Rendering;
@@ -10,7 +9,6 @@ using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static ProjectLot3D;
 
 public static class UserLotManager
 {

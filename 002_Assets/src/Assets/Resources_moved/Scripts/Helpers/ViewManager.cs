@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObjectPool;
-using ru.SweetHome3D.SH3Dexport;
 using UnityEngine;
 
 public static class ViewManager

@@ -24,7 +24,7 @@ public static class CSG2DUtils
 	/// </summary>
 	/// <param name="pts">2d Pooitns</param>
 	/// <param name="y">Height</param>
-	public static List<Vector3> ListV2ToV3ByY(List<Vector2> pts, float y)
+	public static List<Vector3> ListV2ToV3ByY(List<Vector2> pts, float y = 0f)
 	{
 		List<Vector3> res = new List<Vector3>();
 

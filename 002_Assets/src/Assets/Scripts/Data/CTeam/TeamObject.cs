@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using System;
 using System.Linq;
-using Models3DEngine;
 using Newtonsoft.Json;
 
 

@@ -1653,7 +1653,7 @@ public class UITObjectsList : IScreenAreaWindow
             pobj.InitURState();
             if ((pobj as SurfacedObject).IsLight)
             {
-                (pobj as SurfacedObject).SetOptionEnableLight(val, set:true);                
+                (pobj as SurfacedObject).SetOptionEnableLight(val, overwrite:true);                
             }
             handler.UpdateSelected(pobj);
             pobj.CheckAddUR(null);

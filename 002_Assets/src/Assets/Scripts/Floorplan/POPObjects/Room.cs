@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading.Tasks;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using DefaultNamespace.Handlers;
 
 [Serializable]
 public class Room : WallsPlanObject
@@ -2455,7 +2454,7 @@ public class Room : WallsPlanObject
 
     #region reflections mt
     private bool updateCubemapInProgress = false;
-    public void UpdateReflect(bool updateCubeMap = false) {
+    public void UpdateReflect(bool force = false) {
         UpdateCubeMap();
         StartCoroutine(UpdateReflectIE());
     }
@@ -2513,7 +2512,7 @@ public class Room : WallsPlanObject
 
     #region dimensions
 
-    public List<DimensionLine> GenerateDimensionLinesForWalls( float dimensionLinesIndent) {
+    public List<DimensionLine> GenerateDimensionLinesForWalls( float dimensionLinesIndent = 0.1f) {
         bool prevWallSettings = myFloor.myFlat.DrawInnerSizes;
         myFloor.myFlat.DrawInnerSizes = true;
         URGui.handler.UpdateDrawInnerSizes(false, false);
@@ -2627,7 +2626,7 @@ public class Room : WallsPlanObject
     public bool HasWallWithWindows() {
         for (int i = 0; i < walls.Count; i++)
         {
-            if (walls[i].type != UFWallsPlan.UFWallType.regular)
+            if (walls[i].type != WallType.Simple)
                 return true;
             if (walls[i].Windows != null && walls[i].Windows.Count > 0)
                 return true;

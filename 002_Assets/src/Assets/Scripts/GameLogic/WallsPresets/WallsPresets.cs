@@ -1894,8 +1894,8 @@ public class WallsPresets : MonoBehaviour
         }
 
         endShift = p2.thisTransform.position - _to;
-        var dir2 = Vector3.Cross(_p.transform.position - _to, Vector3.up);
-        endShift = Vector3.Project(endShift, dir2);
+        var dir3 = Vector3.Cross(_p.transform.position - _to, Vector3.up);
+        endShift = Vector3.Project(endShift, dir3);
         if (endShift.magnitude > _startShift.magnitude)
             shifts.Add(new KeyValuePair<SimplePoint, Vector3>(_p, endShift));
         else

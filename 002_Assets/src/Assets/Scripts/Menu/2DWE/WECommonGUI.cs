@@ -1,4 +1,3 @@
-using MalbersAnimations.Scripting;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -563,11 +562,11 @@ public class WECommonGUI : MonoBehaviour
             myUnion = CreateUnion();
             myUnion.AddChild(mySection);
             myUnion.AddChild(otherSection);
-            if (mySection.opentType != WESection.openType.none) {
+            if (mySection.opentType != WESection.openType.closed) {
                 myUnion.opentType = mySection.opentType;
                 myUnion.type = mySection.type;
             }
-            else if (otherSection.opentType != WESection.openType.none) {
+            else if (otherSection.opentType != WESection.openType.closed) {
                 myUnion.opentType = otherSection.opentType;
                 myUnion.type = otherSection.type;
             }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using UXMLElements;
+using static UXMLElements;
 
 public class UITSortLotsWindow : ActionsWindow
 {

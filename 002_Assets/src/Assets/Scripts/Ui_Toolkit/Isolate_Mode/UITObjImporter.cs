@@ -217,7 +217,7 @@ public class UITObjImporter : IIsolateMode {
                         createTaskImport,
                         !createTaskImport,
                         importData: importData,
-                        isDraft: true,parents_id: currCopyLot.id
+                        sourceLotId: currCopyLot.id
 
                         );
                 }

@@ -22,7 +22,7 @@ public class HiddenMatLister : MonoBehaviour
     {
         if (!URGui.in3D)
         {
-            POpCommon.UITHintManager.ShowHint("This option available only in 3d");
+            UITHintManager.ShowHint("This option available only in 3d");
             return;
         }
         gameObject.SetActive(true);

@@ -1,5 +1,4 @@
 using UnityEngine.UIElements;
-using MathLib;
 using UnityEngine;
 
 public class PSelectableVisualElement : VisualElement

@@ -52,7 +52,7 @@ internal class UITShapesUI {
 			_ => null
 		};
 		if(!string.IsNullOrEmpty(caption))
-			new UITTooltipObject(_b, caption, overflowStyle: ScrollViewMode.VerticalAndHorizontal);
+			new UITTooltipObject(_b, caption, helperWindowAlign: ScrollViewMode.VerticalAndHorizontal);
 	}
 
 	IEnumerator StartDragShapeButton(VisualElement _b, Shape.ShapeType _type) {

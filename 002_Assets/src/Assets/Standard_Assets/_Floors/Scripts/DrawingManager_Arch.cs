@@ -378,7 +378,7 @@ public class DrawingManager : MonoBehaviour
         MultiselectManager.UnselectAll(true, true);
         yield return BreakDrawing();
 
-        LabelControl lc = floor.AddLabel(null);
+        LabelControl lc = floor.AddLabel((Lot)null);
 
         if (lc != null)
         {
@@ -444,7 +444,7 @@ public class DrawingManager : MonoBehaviour
             yield return null;
         }
         UGlobalParameters.Busy = false;
-        StartCoroutine(fig.DragIE(Vector3.zero));
+        StartCoroutine(fig.DragIE(Vector3.zero, false));
         Drawing = true;
 
         if (fig.isTexture)

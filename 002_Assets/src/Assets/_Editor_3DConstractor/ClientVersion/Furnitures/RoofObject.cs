@@ -1,10 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MapMaker.Furnitures;
-using HomeConstructor.Assets.SR_Conventions.Scripts.Base3D;
-using HomeConstructor.Catalog;
-using LanguageManagment;
 using OLDE;
 
 #region Core

@@ -1,4 +1,3 @@
-using DevelopConfig;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -722,7 +722,7 @@ public class URChangeView : ICommand
         if ((Object) URGui.handler != (Object) null)
         {
             bool end = false;
-            URGui.handler.ChangeView(this.idxTo).RunCoroutine((System.Action) (() => end = true));
+            CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxTo, null), (System.Action) (() => end = true));
             while (!end)
                 yield return (object) null;
         }
@@ -733,7 +733,7 @@ public class URChangeView : ICommand
         if ((Object) URGui.handler != (Object) null)
         {
             bool end = false;
-            URGui.handler.ChangeView(this.idxFrom).RunCoroutine((System.Action) (() => end = true));
+            CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxFrom, null), (System.Action) (() => end = true));
             while (!end)
                 yield return (object) null;
         }

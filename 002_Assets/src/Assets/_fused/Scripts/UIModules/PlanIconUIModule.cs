@@ -158,7 +158,7 @@ public class PlanIconUIModule : ObjUIModule
 		    }, "Change object icon");
 		    
 		    UpdateFCPlanPreview();
-	    }, () => closeReplacementsCallback = null, _pobj: UGlobalParameters.CurrentUser.CatalogObject.elementsOfPlan);
+	    }, () => closeReplacementsCallback = null, library: UGlobalParameters.CurrentUser.CatalogObject.elementsOfPlan);
     }
 
     public void OnMirrorPlanIcon()

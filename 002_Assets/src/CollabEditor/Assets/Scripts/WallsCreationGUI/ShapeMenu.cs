@@ -295,23 +295,23 @@ public class ShapeMenu : MonoBehaviour
         Vector3 localScale = shapeGO.transform.localScale;
         Vector3 localPosition = shapeGO.transform.localPosition;
 
-        inputX.SetText(FUtilities.FloatToString(localPosition.x - localScale.x * .5f - ShapesUI.handler.goBounds.center.x + ShapesUI.handler.goBounds.size.x * 0.5f), updateInputField:true);
-        inputY.SetText(FUtilities.FloatToString(localPosition.y - localScale.y * .5f - ShapesUI.handler.goBounds.center.y + ShapesUI.handler.goBounds.size.y * 0.5f), updateInputField: true);
-        inputWidth.SetText(FUtilities.FloatToString(localScale.x), updateInputField: true);
-        inputHeight.SetText(FUtilities.FloatToString(localScale.y), updateInputField: true);
-        inputRotation.SetText(shapeGO.transform.eulerAngles.z.ToString("f0"), updateInputField: true);
+        inputX.SetText(FUtilities.FloatToString(localPosition.x - localScale.x * .5f - ShapesUI.handler.goBounds.center.x + ShapesUI.handler.goBounds.size.x * 0.5f), true);
+        inputY.SetText(FUtilities.FloatToString(localPosition.y - localScale.y * .5f - ShapesUI.handler.goBounds.center.y + ShapesUI.handler.goBounds.size.y * 0.5f), true);
+        inputWidth.SetText(FUtilities.FloatToString(localScale.x), true);
+        inputHeight.SetText(FUtilities.FloatToString(localScale.y), true);
+        inputRotation.SetText(shapeGO.transform.eulerAngles.z.ToString("f0"), true);
 
         //input for pattern params
 
-        inputP_Rotation.SetText(p_angle.ToString("f0"), updateInputField: true);
-        inputP_width.SetText(FUtilities.FloatToString(p_jointWidth * 1000, "f0", false), updateInputField: true);
+        inputP_Rotation.SetText(p_angle.ToString("f0"), true);
+        inputP_width.SetText(FUtilities.FloatToString(p_jointWidth * 1000, "f0", false), true);
 
         patternStartToggles[(int)p_align].SetValue(true);
 
         if (myShape != null)
         {
             segmentsBlok.SetActive(myShape.shapeType == Shape.ShapeType.Polygon);
-            shapeSegments.SetText(myShape.segments.ToString(), updateInputField: true);
+            shapeSegments.SetText(myShape.segments.ToString(), true);
         }
         else
         {

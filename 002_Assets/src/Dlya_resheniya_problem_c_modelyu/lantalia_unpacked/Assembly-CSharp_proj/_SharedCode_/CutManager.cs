@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using OLDE;
 
 public class CutManager : MonoBehaviour
 {
@@ -428,7 +429,7 @@ public class CutManager : MonoBehaviour
         var meshFilters = go.GetComponentsInChildren<MeshFilter>();
         for (int i = 0; i < meshFilters.Length; i++)
         {
-            if (meshFilters[i].gameObject.IsMeshLight())
+            if (MaterialsManager.IsMeshLight(meshFilters[i].gameObject))
             {
                 if (!meshFilters[i].gameObject.name.Contains("vraysliced"))
                     meshFilters[i].gameObject.name = "vraysliced" + meshFilters[i].gameObject.name;

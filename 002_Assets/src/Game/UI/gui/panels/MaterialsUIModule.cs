@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
-using VelnoRia.Analytics.Service;
 
 public class MaterialsUIModule : ObjUIModule
 {
@@ -106,11 +105,11 @@ public class MaterialsUIModule : ObjUIModule
         UpdateMats(clickedGO);
     }
 
-    public void UpdateMats(GameObject go)
+    public void UpdateMats(GameObject clickedGo)
     {
         if (msg != null)
         {
-            msg.UpdateMats(go);
+            msg.UpdateMats(clickedGo);
         }
         if (containers == null)
         {
@@ -479,7 +478,7 @@ public class MaterialsUIModule : ObjUIModule
         await MultiselectManager.ApplyToSelectedPOPObjects(async (POPObject pobj) =>
         {
             await pobj.ResetToDefault(URGui.in3D, ResetObjectType.Materials);
-        }, string.Empty, recordUndo: true);
+        }, string.Empty, insertUndo: true);
         commonCg.interactable = true;
     }
 

@@ -67,7 +67,7 @@ public class NoteObjectUIModule : ObjUIModule
         MultiselectManager.ApplyToSelectedPOPObjects((POPObject o) =>
         {
             o.SendMessage("MSAddSqaureMeterToText", SendMessageOptions.DontRequireReceiver);
-        }, "Add squaremeters to label", recordUndo: true);
+        }, "Add squaremeters to label", insertUndo: true);
         i_main.text = note.text.text;
     }
 
@@ -85,7 +85,7 @@ public class NoteObjectUIModule : ObjUIModule
         MultiselectManager.ApplyToSelectedPOPObjects((POPObject o) =>
         {
             o.SendMessage("MSSetTextAligment", al, SendMessageOptions.DontRequireReceiver);
-        }, "Set label alignment", recordUndo: true);
+        }, "Set label alignment", insertUndo: true);
         i_main.textComponent.alignment = note.text.alignment;
     }
 
@@ -95,7 +95,7 @@ public class NoteObjectUIModule : ObjUIModule
         MultiselectManager.ApplyToSelectedPOPObjects((POPObject o) =>
         {
             o.SendMessage("MSSetLabelSize", size, SendMessageOptions.DontRequireReceiver);
-        }, "Set label size", recordUndo: true);
+        }, "Set label size", insertUndo: true);
         fontSize.SetText(size.ToString());
     }
 
@@ -113,7 +113,7 @@ public class NoteObjectUIModule : ObjUIModule
                 }
                 (o as NoteObject).fontColor = _c;
                 (o as NoteObject).UpdateParams();
-            }, "", recordUndo: true);
+            }, "", insertUndo: true);
 
         }, () =>
         {
@@ -135,7 +135,7 @@ public class NoteObjectUIModule : ObjUIModule
                 }
                 (o as NoteObject).lineColor = _c;
                 (o as NoteObject).UpdateParams();
-            }, "", recordUndo: true);
+            }, "", insertUndo: true);
 
         }, () =>
         {
@@ -148,7 +148,7 @@ public class NoteObjectUIModule : ObjUIModule
         MultiselectManager.ApplyToSelectedPOPObjects((POPObject o) =>
         {
             o.SendMessage("MSSetLeftArrowType", typeListIndex, SendMessageOptions.DontRequireReceiver);
-        }, "Set left arrow type", recordUndo: true);
+        }, "Set left arrow type", insertUndo: true);
     }
 
     public void OnFlipText()
@@ -157,6 +157,6 @@ public class NoteObjectUIModule : ObjUIModule
         MultiselectManager.ApplyToSelectedPOPObjects((POPObject o) =>
         {
             o.SendMessage("MSFlipNoteText", flip, SendMessageOptions.DontRequireReceiver);
-        }, "Set left arrow type", recordUndo: true);
+        }, "Set left arrow type", insertUndo: true);
     }
 }

@@ -107,7 +107,7 @@ public class UITLotsList : UIRoot
         base.Show(_root);
         var addLotBtn = main.Q<VisualElement>("add-lot-button");
 
-        if (myCategory == null || myCategory.TypesForUploading == CatalogType.None || myCategory.IsExternalInHierarchy)
+        if (myCategory == null || myCategory.TypesForUploading == Category.TypesAllowedForLoading.None || myCategory.IsExternalInHierarchy)
             addLotBtn.SetVisible(false);
         else
             addLotBtn.SetVisible(true);

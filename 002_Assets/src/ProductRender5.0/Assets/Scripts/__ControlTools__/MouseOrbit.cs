@@ -278,7 +278,7 @@ public class MouseOrbit : MonoBehaviour
 
     int mask;
 
-    public void CenterCameraToPos(Bounds b, bool lookat)
+    public void CenterCameraToPos(Bounds b, bool lookat = false)
     {
         float bbratio = (float)Screen.width / (float)Screen.height;
         Vector3 pos = b.center;

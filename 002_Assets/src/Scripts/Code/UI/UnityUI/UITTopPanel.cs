@@ -4,14 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ModelsEngine;
-using ModelsEngine.ArSys;
 using Newtonsoft.Json;
-using Poly2Tri;
-using TipsHelpSystem;
 using UnityEngine;
 using UnityEngine.UIElements;
 using UnityEngine.UIElements.Experimental;
-using UnityGLTF.Cache;
 using Vector2 = UnityEngine.Vector2;
 
 
@@ -69,7 +65,7 @@ public class UITTopPanel
         if (inited) return;
         inited = true;
         
-        flatSubscriber = flatSubscriber ?? new ProjectEventsSubscriber(OnCurrentProjectChange, onProjectSaved: OnProjectSaved, onProjectViewChanged: OnProjectViewModeChange);
+        flatSubscriber = flatSubscriber ?? new ProjectEventsSubscriber(OnCurrentProjectChange, onProjectSaved: OnProjectSaved, onProjectViewModeChange: OnProjectViewModeChange);
         flatSubscriber.Subscribe(true);
         
         main = UXMLElements.DefaultElements.topPanel.Instantiate().Q<VisualElement>("RootPanel");
@@ -87,15 +83,15 @@ public class UITTopPanel
         };
 
         new BindingData<bool, bool>(URGui.handler, nameof(URGui.handler.RulerModeEnabled), this, nameof(RulerActivated));
-        _ = new UITTooltipObject(urBlok.Q<PToggleContainer>("RulerToggle"), "ruler", "helper-rulertoggle", TooltipPosition.Bottom);
+        _ = new UITTooltipObject(urBlok.Q<PToggleContainer>("RulerToggle"), "ruler", "helper-rulertoggle", ScrollViewMode.Vertical);
 
         projNameBlok = main.Q<VisualElement>("ProjectNameBlok");
         projectNameInput = projNameBlok.Q<PInputField>();
       
         statusIconButton = projNameBlok.Q<PIconButton>("StatusIconButton");
         statusIconButton.clicked = OnStatusIconClick;
-        _ = new UITTooltipObject(statusIconButton.Q<VisualElement>("icon-normal"), "project saved in cloud at time", timeFunction: AddLastSaveTime);
-        _ = new UITTooltipObject(statusIconButton.Q<VisualElement>("icon-local"), "project saved local at time", timeFunction: AddLastSaveTime);
+        _ = new UITTooltipObject(statusIconButton.Q<VisualElement>("icon-normal"), "project saved in cloud at time", captionFormater: AddLastSaveTime);
+        _ = new UITTooltipObject(statusIconButton.Q<VisualElement>("icon-local"), "project saved local at time", captionFormater: AddLastSaveTime);
         _ = new UITTooltipObject(statusIconButton.Q<VisualElement>("icon-error"), "project saved error");
         projectNameInput.onSubmit += OnSubmitProjectRename;
         projectNameInput.onEndEdit += OnSubmitProjectRename;
@@ -107,26 +103,26 @@ public class UITTopPanel
             AnalitycsSender.AddAction("uitop.sun", v.ToString(), true);
             OnSunToggle(v);
         };
-        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("SunToggle"), "sun light", "helper-sun", TooltipPosition.Bottom);
+        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("SunToggle"), "sun light", "helper-sun", ScrollViewMode.Vertical);
         renderBlok.Q<PToggleContainer>("PanoToggle").onValueChanged += v =>
         {
             AnalitycsSender.AddAction("uitop.loadpano", v.ToString(), true);
             OnPanoToggle(v);
         };
-        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("PanoToggle"), "panorama", "helper-panorama", TooltipPosition.Bottom);
+        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("PanoToggle"), "panorama", "helper-panorama", ScrollViewMode.Vertical);
         renderBlok.Q<PToggleContainer>("PlanToggle").onValueChanged += v =>
         {
             AnalitycsSender.AddAction("uitop.exportplan", v.ToString(), true);
             OnPlanToggle(v);
         };
-        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("PlanToggle"), "Plan_export", "helper-exportplan", TooltipPosition.Bottom);
+        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("PlanToggle"), "Plan_export", "helper-exportplan", ScrollViewMode.Vertical);
 
         renderBlok.Q<PToggleContainer>("RenderToggle").onValueChanged += v =>
         {
             if (v) AnalitycsSender.AddAction("uitop.createscreenshotbutton", "", true);
             OnRenderToggle(v);
         };
-        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("RenderToggle"), "215_create_screenshot", "helper-createscreenshotbutton", TooltipPosition.Bottom);
+        _ = new UITTooltipObject(renderBlok.Q<PToggleContainer>("RenderToggle"), "215_create_screenshot", "helper-createscreenshotbutton", ScrollViewMode.Vertical);
         new BindingData<bool, bool>(URGui.handler, nameof(URGui.handler.RenderModeEnabled), this, nameof(ShowRenderMode));
         var galButton = renderBlok.Q<VisualElement>("GalleryButton");
         var galleryActionsBlok = galButton.Q<VisualElement>("ActionsList");

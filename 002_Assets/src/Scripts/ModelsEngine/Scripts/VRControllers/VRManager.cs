@@ -86,7 +86,7 @@ public class VRManager : MonoBehaviour
 
         VRManager.EnableVR(!VREnabled);
         if (VREnabled && OnVREnabled != null)
-            OnVREnabled();
+            OnVREnabled.Invoke();
     }
 
     public static void EnableVR(bool enable)

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-using DB;
 
-using Battlehub.RTCommon;
 
 public class CategoryBlok{
 

@@ -1,4 +1,3 @@
-using EM2D;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

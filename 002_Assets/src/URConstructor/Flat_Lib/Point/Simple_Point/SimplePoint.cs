@@ -5,10 +5,7 @@ using UnityEngine;
 using System.Linq;
 using System;
 using System.Diagnostics;
-using FYFY;
-using ModelsLib;
 using Debug = UnityEngine.Debug;
-using Krivodeling.UI.Effects;
 
 /// <summary>
 /// Класс точек комнат. Реализует интерфейс IPoolable для возможности редиспользования

@@ -112,7 +112,7 @@ public class ContourControl : SurfacedObject, ISelectable
         UpdateFromFS(fs, onDone);
     }
 
-    public void UpdateFromFS(FSContourElement fs, Action onDone)
+    public void UpdateFromFS(FSContourElement fs, Action onDone = null)
     {
         if (fs.points != null && fs.points.Count > 0)
         {
@@ -366,7 +366,7 @@ public class ContourControl : SurfacedObject, ISelectable
         transform.localPosition = pos;
         if (URGui.in3D)
         {
-            Update3DPosition();
+            Update3DPosition(Vector3.zero);
         }
     }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Poly2Tri;
 using System.Linq;
 using ProtoBuf;
 using System.Xml.Serialization;

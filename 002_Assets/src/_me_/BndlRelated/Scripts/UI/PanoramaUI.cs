@@ -157,7 +157,7 @@ public class PanoramaUI : MonoBehaviour, IScreenAreaWindow
             tmpCards.Add(g, res[i]);
         }
 
-        if (WWWHelper.IsArhist)
+        if (WWWHelper.IsPelmerel)
         {
             transpCard.gameObject.SetActive(false);
             defPano.ActivateObjectWithName(new KeyValuePair<string, bool>("activeborder", fromCatPano == null));

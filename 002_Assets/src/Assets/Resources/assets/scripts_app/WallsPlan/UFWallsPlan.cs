@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using System.Collections.Generic;using PlanHouse.Massive;
-using GRUFPlan;
-using SimpleUI;
-using Sketchfab;
+using System.Collections.Generic;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 

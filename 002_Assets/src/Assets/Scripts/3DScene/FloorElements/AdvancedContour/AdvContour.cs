@@ -785,7 +785,7 @@ public class AdvContour : SurfacedObject, ISelectable
                 DeletePoint(p);
                 showMenu = false;
             },
-            null, tabsAlt: true);
+            null);
     }
 
     IEnumerator ShowNodeMenu(AdvNode _n)
@@ -808,7 +808,7 @@ public class AdvContour : SurfacedObject, ISelectable
                 _n.RebuildCollider();
                 showMenu = false;
             },
-            null, tabsAlt: true);
+            null);
         yield return null;
     }
 
@@ -1451,7 +1451,7 @@ public class AdvContour : SurfacedObject, ISelectable
             MultiselectManager.AddToMultiSelect3D(instanceGO, true);
     }
 
-    public void UpdateFromFS(FSAdvancedContour fsac, Action onDone)
+    public void UpdateFromFS(FSAdvancedContour fsac, Action onDone = null)
     {
         if (fsac.id != 0)
             id = fsac.id;

@@ -346,7 +346,7 @@ public class GroupControl : SurfacedObject, ISelectable
 		}
 	}
 
-	public void UpdateFromFS(FSGroup fsg, Action onDone)
+	public void UpdateFromFS(FSGroup fsg, Action onDone = null)
 	{
 		Name = fsg.name;
 		includeToPlan = fsg.includeToPlan;

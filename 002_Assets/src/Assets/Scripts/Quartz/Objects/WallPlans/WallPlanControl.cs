@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using DataModel;
 using UnityEngine.UI;
 using UnityEngine;
 
@@ -400,7 +399,7 @@ public class WallPlanControl : SurfacedObject
 
     }
 
-    public void UpdateFromFS(FSWallPlan fs, Action OnDone)
+    public void UpdateFromFS(FSWallPlan fs, Action OnDone = null)
     {
         DragCenter = fs.position;
 

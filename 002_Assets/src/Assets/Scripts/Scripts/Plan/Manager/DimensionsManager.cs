@@ -640,7 +640,7 @@ public class DimensionLine : DrawingObject
         UpdateFromFS(_data, OnDone);
     }
 
-    public void UpdateFromFS(FSDimensionLine _d, Action _onDone, bool createNewPoints = false)
+    public void UpdateFromFS(FSDimensionLine _d, Action _onDone = null, bool createNewPoints = false)
     {
         id = _d.id != 0 ? _d.id : POPObject.AllocateId;
         lineColor = _d.lineColor;

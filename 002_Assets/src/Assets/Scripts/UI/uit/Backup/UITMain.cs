@@ -1,14 +1,9 @@
-using URTools;
-using MPipeline;
 using UnityEngine;
 using UnityEngine.UIElements;
 using System.Collections;
 using System;
-using ambers.common;
 using Newtonsoft.Json;
-using System.Windows.Forms;
 using Unity.VectorGraphics;
-using Ambers.Common.Utils.JsonSerialization;
 
 public class UITMain : MonoBehaviour
 {

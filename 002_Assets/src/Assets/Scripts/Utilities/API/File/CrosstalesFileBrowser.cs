@@ -6,25 +6,25 @@ public class CrosstalesFileBrowser : AFileBrowser
     #region Public Methods
 
     public override void OpenFilePanelAsync(string title, string directory, ExtFilter filter, System.Action<string[]> callback, bool multiselect = false) {
-        FileBrowser.Instance.OpenFilesAsync(callback, title, directory, "", multiselect, new ExtensionFilter(ExtFilterToTitle(filter), filter.Extensions));
+        Crosstales.FB.FileBrowser.Instance.OpenFilesAsync(callback, title, directory, "", multiselect, new ExtensionFilter(ExtFilterToTitle(filter), filter.Extensions));
     }
 
     public override void OpenFolderPanelAsync(string title, string directory, System.Action<string[]> callback, bool multiselect = false) {
-        FileBrowser.Instance.OpenFoldersAsync(callback, title, directory, multiselect);
+        Crosstales.FB.FileBrowser.Instance.OpenFoldersAsync(callback, title, directory, multiselect);
     }
 
     public override string OpenFolderPanel(string title, string directory) {
-        string[] result = FileBrowser.Instance.OpenFolders(title, directory);
+        string[] result = Crosstales.FB.FileBrowser.Instance.OpenFolders(title, directory);
         return result == null || result.Length == 0 ? null : result[0];
     }
 
     public override string SaveFilePanel(string title, string directory, string defaultName, ExtFilter filter) {
-        return FileBrowser.Instance.SaveFile(title, directory, defaultName, new ExtensionFilter(ExtFilterToTitle(filter), filter.Extensions));
+        return Crosstales.FB.FileBrowser.Instance.SaveFile(title, directory, defaultName, new ExtensionFilter(ExtFilterToTitle(filter), filter.Extensions));
     }
 
     public override void SaveFilePanelAsync(string title, string directory, string defaultName, ExtFilter filter, System.Action<string> callback) {
 
-        FileBrowser.Instance.SaveFileAsync(callback, title, directory, defaultName, new ExtensionFilter(ExtFilterToTitle(filter), filter.Extensions));
+        Crosstales.FB.FileBrowser.Instance.SaveFileAsync(callback, title, directory, defaultName, new ExtensionFilter(ExtFilterToTitle(filter), filter.Extensions));
 
     }
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ZFBrowser;
 
 public class TeamLibrary : BaseLibrary, System.IDisposable
 {
@@ -28,7 +27,7 @@ public class TeamLibrary : BaseLibrary, System.IDisposable
         get { return team.AccessMask; }
     }
 
-    public TeamLibrary(TeamObject _team, CatalogObject catObj, SavedObjectsAPI soAPI) : base(catObj, soAPI)
+    public TeamLibrary(TeamObject _team, CatalogObject catObj, SavedObjectsAPI soAPI = null) : base(catObj, soAPI)
     {
         team = _team;
     }

@@ -7,7 +7,7 @@ public class NumTypeChanger : MonoBehaviour {
 	public bool useStringValue = false;
 
 	public void SetNumericText(string _val){
-		if (useStringValue && MetricSystemManager.MetricSystem == MetricSystemType.FT){
+		if (useStringValue && MetricSystemManager.MetricSystem == MetricType.Foot){
 			_val = "ft";
 		}
 		

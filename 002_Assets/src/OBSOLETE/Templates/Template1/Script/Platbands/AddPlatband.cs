@@ -1,4 +1,3 @@
-using EM2D;
 using UnityEngine;
 
 public class AddPlatband : MonoBehaviour

@@ -1,4 +1,3 @@
-using EM2D;
 using UnityEngine;
 
 //For platbands or other objects

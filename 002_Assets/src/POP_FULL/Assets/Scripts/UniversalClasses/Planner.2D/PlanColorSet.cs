@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using POpCommon;
 using UnityEngine;
 
 [Serializable]
@@ -130,7 +129,7 @@ public class PlanColorSet
 		CreateColors(n);
 	}
 
-	public void CreateColors(bool _checkFloorColors)
+	public void CreateColors(bool _checkFloorColors = false)
 	{
 		colors = new Dictionary<string, Color>();
 		colors.Add("wall_color_button", walls);

@@ -129,7 +129,7 @@ public class RoomObjUIModule : ObjUIModule
             }
 		};
 		
-		yield return ppOb.CreateLot(onLotCreated, onError, showConfirmDialog:false, callingCategory: path, roomToSave: saveRoom);
+		yield return ppOb.CreateLot(onLotCreated, onError, category: path, room: saveRoom);
 		UGlobalParameters.Busy = false;
 	}
 
@@ -415,7 +415,7 @@ public class RoomObjUIModule : ObjUIModule
         myRoom.InitURState();
         myRoom.showFloor = _v;
         myRoom.Update3DGOsActivity();
-        myRoom.Update2DMesh();
+        myRoom.Update2DMesh(Vector3.zero);
         myRoom.CheckAddUR();
         myRoom.needRebuild3D = true;
     }

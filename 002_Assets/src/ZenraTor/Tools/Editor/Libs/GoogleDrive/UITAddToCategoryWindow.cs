@@ -1,11 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using FilesZip;
 using System.Linq;
-using Addons;
-using Addons.ImportPipeline;
-using Plyboard.Analytics;
-using Plyboard.Store;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UIElements;

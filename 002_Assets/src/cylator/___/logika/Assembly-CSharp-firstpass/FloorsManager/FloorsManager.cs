@@ -256,7 +256,7 @@ public class FloorsManager : MonoBehaviour, IScreenAreaWindow
                 //перед запросом на сервер сохраняем тек проект
                 UGlobalParameters.Busy = true;
                 yield return handler.currentFlat.MyProject.SaveNow();
-                if (handler.currentFlat.MyProject.LastSaveProjectStatus != Project.EProjectLoadManagerStatus.Idle)
+                if (handler.currentFlat.MyProject.LastSaveProjectStatus is SaveProjectStatus.Canceled or SaveProjectStatus.Error or SaveProjectStatus.ErrorLicense)
                 {
                     UITHintManager.ShowHintFromTranslation("Error then add floor");
                     UGlobalParameters.Busy = false;
@@ -811,7 +811,7 @@ public class FloorsManager : MonoBehaviour, IScreenAreaWindow
             yield break;
         }
         Floor floor = handler.currentFlat.currentFloor;
-        Bounds bc = CameraControl.GetBoundsOfCurrentFloor(useOnlyVisible:true);
+        Bounds bc = CameraControl.GetBoundsOfCurrentFloor(useLimits:true);
         Bounds br = fsFloor.GetBounds();
         Vector3 shift = bc.center - br.center + Vector3.right * (bc.size.x * 0.5f + br.size.x * 0.5f + 2f) +
             Vector3.forward * (bc.size.z * 0.5f + br.size.z * 0.5f + 2f);

@@ -75,7 +75,7 @@ public class FreshCategoryBlok
 			CommonHelper.RunCoroutine(LoadManager.LoadTexture(myCat.IconURL, (t) =>
 			 {
 				 preview.style.backgroundImage = t as Texture2D;
-			 }, autoshare: true), null);
+			 }, useCache: true), null);
 		}
 	}
 

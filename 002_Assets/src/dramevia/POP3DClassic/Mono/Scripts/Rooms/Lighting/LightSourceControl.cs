@@ -1091,7 +1091,7 @@ public class LightSourceControl : SurfacedObject
         UpdateFromFS(hfs, onDone);
     }
 
-    public void UpdateFromFS(FSLightSource fsf, Action onDone)
+    public void UpdateFromFS(FSLightSource fsf, Action onDone = null)
     {
         includeToPlan = fsf.includeToPlan;
         if (fsf.id != 0)

@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Fingers_MultiSelectSampleScript;
-using json;
-using RenderHeads.Media.AVProVideo;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -442,7 +439,7 @@ public class NoteObject : DrawingObject
 		UpdateFromFS(new FSNoteObject(JSON.JsonDecodeH(data)),OnDone);
 	}
 
-	public void UpdateFromFS(FSNoteObject _d, Action _onDone, bool createNewPoints = false)
+	public void UpdateFromFS(FSNoteObject _d, Action _onDone = null, bool createNewPoints = false)
 	{
 		id = _d.id != 0 ? _d.id : AllocateId;
 		lineColor = _d.lineColor;

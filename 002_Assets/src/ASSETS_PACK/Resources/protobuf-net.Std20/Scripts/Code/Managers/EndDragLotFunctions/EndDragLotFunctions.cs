@@ -392,7 +392,7 @@ public class EndDragLotFunctions : MonoBehaviour
                             {
                                 state["id"] = 0;
                             }
-                            popObj.Deserialize(JSON.JsonEncodeH(state));
+                            popObj.Deserialize(JSON.JsonEncodeH(state), null);
                         }
                         else
                         {
@@ -1056,7 +1056,7 @@ public class EndDragLotFunctions : MonoBehaviour
         if (String.IsNullOrEmpty(url))
             yield break;
         
-        LoadManager.DownloadItem di = new LoadManager.DownloadItem(url);
+        LoadManager.DownloadItem di = new LoadManager.DownloadItem(url, false);
         yield return new WaitUntil(() => di.isDone);
         if (di.isError || di.bytes == null)
         {
@@ -1097,7 +1097,7 @@ public class EndDragLotFunctions : MonoBehaviour
         URGui ug = URGui.handler;
         if (ug == null) yield break;
 
-        yield return ug.ChangeView(0);
+        yield return ug.ChangeView(0, null);
 
         currentProject.Clear();
         SpaceLimiter.handler.UpdateLimitAreaByBounds(FUtilities.GetBoundsFor(conf.floors[0], FUtilities.MouseRayToPlanePos));
@@ -1309,7 +1309,7 @@ public class EndDragLotFunctions : MonoBehaviour
 
         if (lot != null && PlanManager.hoveredWall != null)
         {
-            if (PlanManager.hoveredWall.type == UFWallPlan.TypeEnum.Simple && !PlanManager.hoveredWall.IsOutOfLimit)
+            if (PlanManager.hoveredWall.type == WallType.Simple && !PlanManager.hoveredWall.IsOutOfLimit)
             {
                 lastAddedHole = AddLotToScene(currentFlat.currentFloor, lot) as UFHole;
             }

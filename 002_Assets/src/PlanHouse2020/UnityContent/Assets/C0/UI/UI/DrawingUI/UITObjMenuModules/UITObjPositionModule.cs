@@ -1,11 +1,7 @@
-using FBPlanFramework;
-using Main.PopFormObjects;
 using System.Collections.Generic;
-using FBSquadronUI.Tooltips;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UIElements;
-using static UITAlighmentModule;
 
 public class UITObjPositionModule : UITObjCommonModule
 {
@@ -93,7 +89,7 @@ public class UITObjPositionModule : UITObjCommonModule
 
         flipButton = captionBlok.Q<PIconButton>("flipbutton");
         flipButton.clicked += MirrorObject;
-        new UITTooltipObject(flipButton, tooltipText: "mirror_object");
+        new UITTooltipObject(flipButton, "mirror_object");
 
         lockToggle = captionBlok.Q<PToggleContainer>("locktoggle");
         lockToggle.onChangeState += () =>
@@ -331,7 +327,7 @@ public class UITObjPositionModule : UITObjCommonModule
     void ShiftSelected(Vector3 shift, string optionSetName = "", float optionSetValue = 0.0f, string urMess = "")
     {
         MultiselectManager.ApplyToSelectedPOPObjects(
-            goMethod: (go) =>
+            action: (go) =>
             {
                 if (go is UFWallsPlan)
                     return;
@@ -351,7 +347,7 @@ public class UITObjPositionModule : UITObjCommonModule
                         surfObject.SetOption(optionSetName, optionSetValue);
                 }
             },
-            ur_message: urMess, all3DContourSyncronize: false, builds: true
+            urMess: urMess
             );
 
         myObj.SendMessage("CountCenter", SendMessageOptions.DontRequireReceiver);

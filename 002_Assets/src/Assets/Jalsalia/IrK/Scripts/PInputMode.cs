@@ -1,0 +1,6 @@
+/// <summary>
+/// Input mode of PInput.
+/// </summary>
+public enum PInputMode
+{
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// How the application runs.
+/// </summary>
+public enum TypeWork
+{
+    StandaloneClient,
+    WebClient,
+    ShowRoomClient,
+    BuildForRender
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks objects that can be moved along their wall.
+/// </summary>
+public interface IMovable
+{
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+
+
+public class fo_SpecialNotes{
+	public GUIContent[] captions;
+	public bool[]       values;
+	public int          mask;
+	public string       val = "-1";
+	static readonly string[] noteKeys = { "ev.note.left", "ev.note.right" };
+	public fo_SpecialNotes(int _mask){
+		mask = _mask;
+		values   = new bool[noteKeys.Length];
+		captions = new GUIContent[noteKeys.Length];
+		for (int i=0; i < noteKeys.Length; i++){
+			values[i]   = (mask & (1 << i)) != 0;
+			captions[i] = new GUIContent(LanguageManager.GetTranslateWord(noteKeys[i]));
+		}
+	}
+
+	public int GetMask(){
+		mask = 0;
+		for (int i=0; i < values.Length; i++){
+			if (values[i]) mask |= 1 << i;
+		}
+		return mask;
+	}
+
+	// shows the dummies of the checked notes (dum_note0, dum_note1, ...) and hides the others
+	public void AppliNotes(GameObject forGO){
+		if (forGO == null) return;
+		for (int i=0; i < values.Length; i++){
+			GameObject dum = CUtility.GetObjectByName(forGO, "dum_note" + i);
+			if (dum != null) dum.SetActive(values[i]);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+/// <summary>
+/// Result of saving a project.
+/// </summary>
+public enum SaveProjectStatus
+{
+    SPS_OK,
+    Successfully,
+    SuccessfullyLocal,
+    NoChange,
+    Canceled,
+    Error,
+    ErrorLicense
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Names of user settings kept on the server.
+/// </summary>
+public enum USetting_key
+{
+    lastReadedNotis
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Kind of a room; stored in projects as a number ("roomType").
+/// </summary>
+public enum RoomType
+{
+}

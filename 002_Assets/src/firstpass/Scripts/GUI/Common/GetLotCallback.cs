@@ -1,0 +1,4 @@
+/// <summary>
+/// Receives a lot chosen or created for an image.
+/// </summary>
+public delegate void GetLotCallback(Lot lot);

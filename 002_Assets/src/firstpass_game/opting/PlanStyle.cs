@@ -1,0 +1,8 @@
+/// <summary>
+/// Drawing style of the 2D plan.
+/// </summary>
+public enum PlanStyle
+{
+    Base,
+    Type1
+}

@@ -1,0 +1,131 @@
+// The start: a short host that does the Unity player's part for the app's scripts (002_Assets) on the Unity stand-in.
+// It runs the [RuntimeInitializeOnLoadMethod]s, creates the start scene's root MonoBehaviours by type, runs frames
+// until the app quits or the input ends, and delivers the user's input read as plain lines (see README).
+//   telromex [--input FILE] [--home DIR] [app arguments: -lang=ru, -usetestserver, -disablecheckupdate, telromex:...]
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UIElements;
+
+static class Program
+{
+    // The roots of the app's start scene whose static handler/Instance the start path reads before anything creates them.
+    static readonly string[] SceneRoots =
+    {
+        "CommonHelper", "UGlobalParameters", "LocalUserAuth", "ProjectsViewer", "URGui", "UITMain",
+    };
+
+    const float FrameTime = 1f / 60f;
+
+    static int Main(string[] args)
+    {
+        string inputFile = null;
+        for (int i = 0; i < args.Length - 1; i++)
+        {
+            if (args[i] == "--input") inputFile = args[i + 1];
+            else if (args[i] == "--home") Player.HomePath = Path.GetFullPath(args[i + 1]);
+        }
+
+        var app = Assembly.Load("Assembly-CSharp");
+        Player.RunInitializeOnLoadMethods(app, RuntimeInitializeLoadType.SubsystemRegistration);
+        Player.RunInitializeOnLoadMethods(app, RuntimeInitializeLoadType.AfterAssembliesLoaded);
+        Player.RunInitializeOnLoadMethods(app, RuntimeInitializeLoadType.BeforeSplashScreen);
+        Player.RunInitializeOnLoadMethods(app, RuntimeInitializeLoadType.BeforeSceneLoad);
+        LoadStartScene(app);
+        Player.RunInitializeOnLoadMethods(app, RuntimeInitializeLoadType.AfterSceneLoad);
+
+        var lines = new BlockingCollection<string>();
+        var reader = inputFile != null ? new StreamReader(inputFile) : Console.In;
+        new Thread(() => { string l; while ((l = reader.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+
+        int wait = 0;
+        while (!Player.QuitRequested)
+        {
+            while (wait == 0 && lines.TryTake(out var line))
+                wait = Apply(line.Trim());
+            if (wait == 0 && lines.IsCompleted) break;
+            Player.Frame(FrameTime);
+            Input.EndFrame();
+            while (afterFrame.Count > 0) afterFrame.Dequeue()();
+            if (wait > 0) wait--;
+            else if (inputFile == null) Thread.Sleep(15);
+        }
+        Debug.Log(Player.QuitRequested ? "Application quit." : "Input ended.");
+        return 0;
+    }
+
+    static void LoadStartScene(Assembly app)
+    {
+        foreach (var name in SceneRoots)
+        {
+            var type = app.GetType(name);
+            if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
+            {
+                Debug.LogWarning($"Start scene: {name} is not in the build, its root is not created.");
+                continue;
+            }
+            new GameObject(name).AddComponent(type);
+        }
+    }
+
+    // One input line; returns the number of frames to wait before the next line.
+    //   key K | keydown K | keyup K   mouse X Y   click X Y [button]   scroll DY   type TEXT   press NAME   wait N   quit
+    static int Apply(string line)
+    {
+        if (line.Length == 0 || line.StartsWith("#")) return 0;
+        var parts = line.Split(' ', 2);
+        var rest = parts.Length > 1 ? parts[1] : "";
+        var nums = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        switch (parts[0].ToLowerInvariant())
+        {
+            case "key":
+                Input.SetKey(Key(rest), true);
+                afterFrame.Enqueue(() => Input.SetKey(Key(rest), false));
+                return 1;
+            case "keydown": Input.SetKey(Key(rest), true); return 0;
+            case "keyup": Input.SetKey(Key(rest), false); return 0;
+            case "mouse": Input.SetMousePosition(new Vector3(float.Parse(nums[0]), float.Parse(nums[1]), 0)); return 0;
+            case "click":
+                int button = nums.Length > 2 ? int.Parse(nums[2]) : 0;
+                Input.SetMousePosition(new Vector3(float.Parse(nums[0]), float.Parse(nums[1]), 0));
+                Input.SetMouseButton(button, true);
+                afterFrame.Enqueue(() => Input.SetMouseButton(button, false));
+                return 1;
+            case "scroll": Input.SetScrollDelta(new Vector2(0, float.Parse(rest))); return 0;
+            case "type": Input.AddInputString(rest); return 0;
+            case "press": PressUI(rest); return 0;
+            case "wait": return Math.Max(1, int.Parse(rest));
+            case "quit": Application.Quit(); return 1;
+            default: Debug.LogWarning("Unknown input: " + line); return 0;
+        }
+    }
+
+    static readonly Queue<Action> afterFrame = new Queue<Action>();
+
+    static KeyCode Key(string name) => Enum.Parse<KeyCode>(name, true);
+
+    // A click on a UI element by name: a UI Toolkit element in a UIDocument, or a uGUI object.
+    static void PressUI(string name)
+    {
+        foreach (var doc in UnityEngine.Object.FindObjectsOfType<UIDocument>())
+        {
+            var element = doc.rootVisualElement?.Q(name);
+            if (element == null) continue;
+            using (var e = ClickEvent.GetPooled()) { e.target = element; element.SendEvent(e); }
+            return;
+        }
+        var go = GameObject.Find(name);
+        if (go != null)
+        {
+            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            return;
+        }
+        Debug.LogWarning("No UI element named " + name);
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for Vuplex 3D WebView's FocusedInputFieldChangedEventArgs: which kind of page field now has the focus.
+using System;
+
+namespace Vuplex.WebView
+{
+    public class FocusedInputFieldChangedEventArgs : EventArgs
+    {
+        public FocusedInputFieldChangedEventArgs(FocusedInputFieldType type)
+        {
+            Type = type;
+        }
+
+        public FocusedInputFieldType Type { get; }
+    }
+}

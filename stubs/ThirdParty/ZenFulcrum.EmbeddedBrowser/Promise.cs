@@ -1,0 +1,56 @@
+// Stand-in for ZenFulcrum Embedded Browser's Promise: resolved or rejected once; callbacks added before or after run in order.
+using System;
+using System.Collections.Generic;
+
+namespace ZenFulcrum.EmbeddedBrowser
+{
+    public class Promise<T> : IPromise<T>
+    {
+        readonly List<Action<T>> resolvedHandlers = new List<Action<T>>();
+        bool settled;
+        bool resolved;
+        T value;
+        Exception error;
+        bool done;
+
+        public IPromise<T> Then(Action<T> onResolved)
+        {
+            if (!settled)
+                resolvedHandlers.Add(onResolved);
+            else if (resolved)
+                onResolved(value);
+            return this;
+        }
+
+        // Ends the chain: an error that nobody handled is thrown from here on.
+        public void Done()
+        {
+            done = true;
+            if (settled && !resolved)
+                throw error;
+        }
+
+        public void Resolve(T result)
+        {
+            if (settled)
+                throw new InvalidOperationException("Promise already settled");
+            settled = true;
+            resolved = true;
+            value = result;
+            foreach (var handler in resolvedHandlers)
+                handler(result);
+            resolvedHandlers.Clear();
+        }
+
+        public void Reject(Exception ex)
+        {
+            if (settled)
+                throw new InvalidOperationException("Promise already settled");
+            settled = true;
+            error = ex;
+            resolvedHandlers.Clear();
+            if (done)
+                throw ex;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for Unity's AbstractEventData (UnityEngine.EventSystems): event data that can be marked used.
+namespace UnityEngine.EventSystems
+{
+    public abstract class AbstractEventData
+    {
+        protected bool m_Used;
+
+        public virtual void Reset() { m_Used = false; }
+        public virtual void Use() { m_Used = true; }
+        public virtual bool used => m_Used;
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for Unity's RaycastResult (UnityEngine.EventSystems): one UI object hit by a pointer raycast.
+namespace UnityEngine.EventSystems
+{
+    public struct RaycastResult
+    {
+        GameObject m_GameObject;
+
+        public GameObject gameObject { get => m_GameObject; set => m_GameObject = value; }
+        public BaseRaycaster module;
+        public float distance;
+        public float index;
+        public int depth;
+        public int sortingLayer;
+        public int sortingOrder;
+        public Vector3 worldPosition;
+        public Vector3 worldNormal;
+        public Vector2 screenPosition;
+
+        public bool isValid => module != null && gameObject != null;
+
+        public void Clear()
+        {
+            gameObject = null; module = null; distance = 0f; index = 0f; depth = 0;
+            sortingLayer = 0; sortingOrder = 0; worldNormal = Vector3.up; worldPosition = Vector3.zero; screenPosition = Vector3.zero;
+        }
+
+        public override string ToString()
+        {
+            return gameObject == null ? "" : "Name: " + gameObject + "\nmodule: " + module + "\ndistance: " + distance + "\ndepth: " + depth;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity's UnityAction (UnityEngine.Events): a parameterless callback.
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+}

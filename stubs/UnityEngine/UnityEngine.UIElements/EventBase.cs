@@ -1,0 +1,58 @@
+// Stand-in for Unity's EventBase and EventBase<T> (UnityEngine.UIElements): an event with its target, phase and propagation flags.
+using System;
+using System.Threading;
+
+namespace UnityEngine.UIElements
+{
+    public abstract class EventBase : IDisposable
+    {
+        static long s_LastTypeId;
+        protected static long RegisterEventType() { return Interlocked.Increment(ref s_LastTypeId); }
+
+        public abstract long eventTypeId { get; }
+        public long timestamp { get; private set; }
+        public IEventHandler target { get; set; }
+        public IEventHandler currentTarget { get; internal set; }
+        public PropagationPhase propagationPhase { get; internal set; }
+        public bool bubbles { get; protected set; }
+        public bool tricklesDown { get; protected set; }
+        public bool isPropagationStopped { get; private set; }
+        public bool isImmediatePropagationStopped { get; private set; }
+        public bool isDefaultPrevented { get; private set; }
+        public bool dispatch { get; internal set; }
+
+        protected EventBase() { Init(); }
+
+        protected virtual void Init()
+        {
+            timestamp = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
+            target = null; currentTarget = null;
+            propagationPhase = PropagationPhase.None;
+            isPropagationStopped = false; isImmediatePropagationStopped = false; isDefaultPrevented = false;
+            bubbles = true; tricklesDown = true;
+        }
+
+        public void StopPropagation() { isPropagationStopped = true; }
+        public void StopImmediatePropagation() { isPropagationStopped = true; isImmediatePropagationStopped = true; }
+        public void PreventDefault() { isDefaultPrevented = true; }
+
+        // Work that follows the dispatch of some events (compatibility mouse events, clicks).
+        internal virtual void PostDispatch() { }
+
+        public virtual void Dispose() { }
+    }
+
+    public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()
+    {
+        static readonly long s_TypeId = RegisterEventType();
+        public static long TypeId() { return s_TypeId; }
+        public override long eventTypeId => s_TypeId;
+
+        public static T GetPooled()
+        {
+            var e = new T();
+            e.Init();
+            return e;
+        }
+    }
+}

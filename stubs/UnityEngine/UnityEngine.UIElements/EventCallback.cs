@@ -1,0 +1,6 @@
+// Stand-in for Unity's EventCallback delegates (UnityEngine.UIElements): callbacks registered on UI Toolkit elements.
+namespace UnityEngine.UIElements
+{
+    public delegate void EventCallback<in TEventType>(TEventType evt);
+    public delegate void EventCallback<in TEventType, in TCallbackArgs>(TEventType evt, TCallbackArgs userArgs);
+}

@@ -1,0 +1,11 @@
+// Stand-in for Unity's IEventHandler (UnityEngine.UIElements): something events can be sent to.
+namespace UnityEngine.UIElements
+{
+    public interface IEventHandler
+    {
+        void SendEvent(EventBase e);
+        void HandleEvent(EventBase evt);
+        bool HasTrickleDownHandlers();
+        bool HasBubbleUpHandlers();
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Unity's IPanel (UnityEngine.UIElements): the root of an element tree with its focus and picking.
+using System.Collections.Generic;
+
+namespace UnityEngine.UIElements
+{
+    public interface IPanel
+    {
+        VisualElement visualTree { get; }
+        FocusController focusController { get; }
+        VisualElement Pick(Vector2 point);
+        VisualElement PickAll(Vector2 point, List<VisualElement> picked);
+    }
+}

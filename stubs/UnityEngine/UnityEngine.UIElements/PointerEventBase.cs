@@ -1,0 +1,53 @@
+// Stand-in for Unity's PointerEventBase<T> (UnityEngine.UIElements): pointer position, buttons and modifiers; a pointer down/up/move also sends the matching mouse event, and a down then up on one element a ClickEvent.
+namespace UnityEngine.UIElements
+{
+    public abstract class PointerEventBase<T> : EventBase<T>, IPointerEvent where T : PointerEventBase<T>, new()
+    {
+        public int pointerId { get; protected set; }
+        public string pointerType { get; protected set; }
+        public bool isPrimary { get; protected set; }
+        public int button { get; protected set; }
+        public int pressedButtons { get; protected set; }
+        public Vector3 position { get; protected set; }
+        public Vector3 localPosition => currentTarget is VisualElement ve ? (Vector3)ve.WorldToLocal((Vector2)position) : position;
+        public Vector3 deltaPosition { get; protected set; }
+        public float deltaTime { get; protected set; }
+        public int clickCount { get; protected set; }
+        public float pressure { get; protected set; }
+        public EventModifiers modifiers { get; protected set; }
+        public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
+        public bool ctrlKey => (modifiers & EventModifiers.Control) != 0;
+        public bool commandKey => (modifiers & EventModifiers.Command) != 0;
+        public bool altKey => (modifiers & EventModifiers.Alt) != 0;
+        public bool actionKey => ctrlKey || commandKey;
+
+        protected override void Init()
+        {
+            base.Init();
+            pointerId = 0; pointerType = "mouse"; isPrimary = true; button = -1; pressedButtons = 0;
+            position = Vector3.zero; deltaPosition = Vector3.zero; deltaTime = 0; clickCount = 0; pressure = 0;
+            modifiers = EventModifiers.None;
+        }
+
+        public static T GetPooled(IPointerEvent triggerEvent)
+        {
+            T e = GetPooled();
+            if (triggerEvent != null)
+            {
+                e.pointerId = triggerEvent.pointerId; e.button = triggerEvent.button; e.pressedButtons = triggerEvent.pressedButtons;
+                e.position = triggerEvent.position; e.deltaPosition = triggerEvent.deltaPosition;
+                e.clickCount = triggerEvent.clickCount; e.modifiers = triggerEvent.modifiers;
+            }
+            return e;
+        }
+
+        // Stand-in convenience for the host: a pointer event at a panel position.
+        public static T GetPooled(Vector2 position, int button = 0, int clickCount = 1, EventModifiers modifiers = EventModifiers.None)
+        {
+            T e = GetPooled();
+            e.position = position; e.button = button; e.clickCount = clickCount; e.modifiers = modifiers;
+            e.pressedButtons = button >= 0 ? 1 << button : 0;
+            return e;
+        }
+    }
+}

@@ -1,0 +1,388 @@
+// Stand-in for Unity's VisualElement (UnityEngine.UIElements): a node of the UI Toolkit tree with name, classes, inline style, a simple layout, enabled/visible state, panel attachment and event dispatch.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.UIElements
+{
+    public class VisualElement : Focusable, IResolvedStyle, ITransform
+    {
+        public class UxmlFactory : UxmlFactory<VisualElement, UxmlTraits> { }
+
+        public class UxmlTraits : UnityEngine.UIElements.UxmlTraits
+        {
+            readonly UxmlStringAttributeDescription m_Name = new UxmlStringAttributeDescription { name = "name" };
+            readonly UxmlStringAttributeDescription m_Tooltip = new UxmlStringAttributeDescription { name = "tooltip" };
+            readonly UxmlBoolAttributeDescription m_Focusable = new UxmlBoolAttributeDescription { name = "focusable", defaultValue = false };
+            readonly UxmlEnumAttributeDescription<PickingMode> m_PickingMode = new UxmlEnumAttributeDescription<PickingMode> { name = "picking-mode", defaultValue = PickingMode.Position };
+
+            public override void Init(VisualElement ve, IUxmlAttributes bag, CreationContext cc)
+            {
+                base.Init(ve, bag, cc);
+                ve.name = m_Name.GetValueFromBag(bag, cc);
+                ve.tooltip = m_Tooltip.GetValueFromBag(bag, cc);
+                ve.pickingMode = m_PickingMode.GetValueFromBag(bag, cc);
+                string f = null;
+                if (bag.TryGetAttributeValue("focusable", out f)) ve.focusable = m_Focusable.GetValueFromBag(bag, cc);
+            }
+        }
+
+        // The children list of an element, whatever its contentContainer is.
+        public struct Hierarchy
+        {
+            readonly VisualElement m_Owner;
+            internal Hierarchy(VisualElement owner) { m_Owner = owner; }
+
+            public VisualElement parent => m_Owner.m_Parent;
+            public int childCount => m_Owner.m_Children.Count;
+            public VisualElement this[int key] => m_Owner.m_Children[key];
+            public void Add(VisualElement child) { Insert(childCount, child); }
+            public void Insert(int index, VisualElement child) { m_Owner.InsertChild(index, child); }
+            public void Remove(VisualElement child) { m_Owner.RemoveChild(child); }
+            public void RemoveAt(int index) { m_Owner.RemoveChild(m_Owner.m_Children[index]); }
+            public void Clear() { foreach (var c in m_Owner.m_Children.ToArray()) m_Owner.RemoveChild(c); }
+            public int IndexOf(VisualElement element) { return m_Owner.m_Children.IndexOf(element); }
+            public VisualElement ElementAt(int index) { return m_Owner.m_Children[index]; }
+            public IEnumerable<VisualElement> Children() { return m_Owner.m_Children.ToArray(); }
+            public void Sort(Comparison<VisualElement> comp) { m_Owner.m_Children.Sort(comp); }
+        }
+
+        readonly List<VisualElement> m_Children = new List<VisualElement>();
+        readonly List<string> m_Classes = new List<string>();
+        VisualElement m_Parent;
+        IPanel m_Panel;
+        bool m_EnabledSelf = true;
+        internal Rect m_LastLayout;
+        internal Vector2 scrollShift;
+        internal bool m_LaidOut;
+
+        public VisualElement()
+        {
+            style = new InlineStyle(this);
+        }
+
+        public string name { get; set; }
+        public string tooltip { get; set; }
+        public object userData { get; set; }
+        public string viewDataKey { get; set; }
+        public PickingMode pickingMode { get; set; } = PickingMode.Position;
+        public IStyle style { get; }
+        internal InlineStyle inlineStyle => (InlineStyle)style;
+        public IResolvedStyle resolvedStyle => this;
+
+        // ---- hierarchy ----
+        public Hierarchy hierarchy => new Hierarchy(this);
+        public VisualElement parent => m_Parent;
+        public virtual VisualElement contentContainer => this;
+        public IPanel panel => m_Panel;
+        internal override CallbackEventHandler eventParent => m_Parent;
+
+        public int childCount => contentContainer == this ? m_Children.Count : contentContainer.childCount;
+        public VisualElement this[int key] => contentContainer == this ? m_Children[key] : contentContainer[key];
+        public VisualElement ElementAt(int index) { return this[index]; }
+
+        public IEnumerable<VisualElement> Children()
+        {
+            return contentContainer == this ? m_Children.ToArray() : contentContainer.Children();
+        }
+
+        public void Add(VisualElement child)
+        {
+            if (child == null) throw new ArgumentException("Cannot add null child");
+            if (contentContainer == this) InsertChild(m_Children.Count, child);
+            else contentContainer?.Add(child);
+        }
+
+        public void Insert(int index, VisualElement element)
+        {
+            if (element == null) throw new ArgumentException("Cannot insert null element");
+            if (contentContainer == this) InsertChild(index, element);
+            else contentContainer?.Insert(index, element);
+        }
+
+        public void Remove(VisualElement element)
+        {
+            if (contentContainer == this) RemoveChild(element);
+            else contentContainer?.Remove(element);
+        }
+
+        public void RemoveAt(int index)
+        {
+            if (contentContainer == this) RemoveChild(m_Children[index]);
+            else contentContainer?.RemoveAt(index);
+        }
+
+        public void Clear()
+        {
+            if (contentContainer == this) { foreach (var c in m_Children.ToArray()) RemoveChild(c); }
+            else contentContainer?.Clear();
+        }
+
+        public int IndexOf(VisualElement element)
+        {
+            return contentContainer == this ? m_Children.IndexOf(element) : contentContainer.IndexOf(element);
+        }
+
+        public void Sort(Comparison<VisualElement> comp)
+        {
+            if (contentContainer == this) m_Children.Sort(comp); else contentContainer.Sort(comp);
+        }
+
+        public void RemoveFromHierarchy() { m_Parent?.RemoveChild(this); }
+
+        public bool Contains(VisualElement child)
+        {
+            for (var p = child; p != null; p = p.m_Parent) if (p == this) return true;
+            return false;
+        }
+
+        public void BringToFront()
+        {
+            if (m_Parent == null) return;
+            m_Parent.m_Children.Remove(this);
+            m_Parent.m_Children.Add(this);
+        }
+
+        public void SendToBack()
+        {
+            if (m_Parent == null) return;
+            m_Parent.m_Children.Remove(this);
+            m_Parent.m_Children.Insert(0, this);
+        }
+
+        void InsertChild(int index, VisualElement child)
+        {
+            if (child == this || child.Contains(this)) throw new ArgumentException("Cannot insert an element into itself or its own child");
+            if (child.m_Parent == this)
+            {
+                int old = m_Children.IndexOf(child);
+                m_Children.RemoveAt(old);
+                if (old < index) index--;
+            }
+            else child.RemoveFromHierarchy();
+            index = Mathf.Clamp(index, 0, m_Children.Count);
+            m_Children.Insert(index, child);
+            child.m_Parent = this;
+            if (child.m_Panel != m_Panel) child.SetPanel(m_Panel);
+        }
+
+        void RemoveChild(VisualElement child)
+        {
+            if (child == null || child.m_Parent != this) throw new ArgumentException("This VisualElement is not my child");
+            m_Children.Remove(child);
+            child.m_Parent = null;
+            if (child.m_Panel != null) child.SetPanel(null);
+        }
+
+        internal void SetPanel(IPanel p)
+        {
+            var old = m_Panel;
+            if (old == p) return;
+            if (old != null)
+            {
+                using (var e = DetachFromPanelEvent.GetPooled(old, p)) { e.target = this; SendEvent(e); }
+                if (old.focusController.focusedElement == this) old.focusController.SwitchFocus(null);
+            }
+            m_Panel = p;
+            m_LaidOut = false;
+            foreach (var c in m_Children.ToArray()) c.SetPanel(p);
+            if (p != null)
+                using (var e = AttachToPanelEvent.GetPooled(old, p)) { e.target = this; SendEvent(e); }
+        }
+
+        // ---- classes ----
+        public IEnumerable<string> GetClasses() { return m_Classes.ToArray(); }
+        public void ClearClassList() { m_Classes.Clear(); }
+        public void AddToClassList(string className) { if (!string.IsNullOrEmpty(className) && !m_Classes.Contains(className)) m_Classes.Add(className); }
+        public void RemoveFromClassList(string className) { m_Classes.Remove(className); }
+        public void ToggleInClassList(string className) { if (ClassListContains(className)) RemoveFromClassList(className); else AddToClassList(className); }
+        public void EnableInClassList(string className, bool enable) { if (enable) AddToClassList(className); else RemoveFromClassList(className); }
+        public bool ClassListContains(string cls) { return m_Classes.Contains(cls); }
+
+        // ---- state ----
+        public bool enabledSelf => m_EnabledSelf;
+        public bool enabledInHierarchy => m_EnabledSelf && (m_Parent == null || m_Parent.enabledInHierarchy);
+        public void SetEnabled(bool value)
+        {
+            m_EnabledSelf = value;
+            EnableInClassList("unity-disabled", !value);
+        }
+
+        public bool visible
+        {
+            get => inlineStyle.ResolvedVisibility == Visibility.Visible;
+            set => style.visibility = value ? Visibility.Visible : Visibility.Hidden;
+        }
+
+        public override FocusController focusController => m_Panel?.focusController;
+
+        // ---- drawing (no-op) ----
+        public Action<MeshGenerationContext> generateVisualContent { get; set; }
+        public void MarkDirtyRepaint() { }
+
+        // ---- transform: the translation moves the element's world rect ----
+        Vector3 m_Position = Vector3.zero;
+        Quaternion m_Rotation = Quaternion.identity;
+        Vector3 m_Scale = Vector3.one;
+        public ITransform transform => this;
+        Vector3 ITransform.position { get => m_Position; set => m_Position = value; }
+        Quaternion ITransform.rotation { get => m_Rotation; set => m_Rotation = value; }
+        Vector3 ITransform.scale { get => m_Scale; set => m_Scale = value; }
+
+        // ---- layout: a plain column layout from the inline style values (px and %), no text measuring ----
+        internal Vector2 containerSize
+        {
+            get
+            {
+                if (m_Parent != null) return new Vector2(m_Parent.LayoutWidth(), m_Parent.LayoutHeight());
+                return m_Panel is RuntimePanel rp ? rp.size : Vector2.zero;
+            }
+        }
+
+        static float Resolve(StyleLength l, float container, float fallback)
+        {
+            if (l.keyword != StyleKeyword.Undefined) return fallback;
+            return l.value.unit == LengthUnit.Percent ? container * l.value.value / 100f : l.value.value;
+        }
+
+        static bool IsSet(StyleLength l) { return l.keyword == StyleKeyword.Undefined; }
+
+        internal bool isDisplayed => inlineStyle.ResolvedDisplay != DisplayStyle.None;
+        bool isAbsolute => style.position.keyword == StyleKeyword.Undefined && style.position.value == Position.Absolute;
+
+        float LayoutWidth()
+        {
+            if (!isDisplayed) return 0f;
+            var s = style; var c = containerSize;
+            float w;
+            if (IsSet(s.width)) w = Resolve(s.width, c.x, 0f);
+            else if (m_Parent == null) w = c.x;
+            else if (isAbsolute)
+                w = IsSet(s.left) && IsSet(s.right) ? c.x - Resolve(s.left, c.x, 0f) - Resolve(s.right, c.x, 0f) : 0f;
+            else
+            {
+                var ps = m_Parent.style;
+                w = c.x - Resolve(ps.paddingLeft, c.x, 0f) - Resolve(ps.paddingRight, c.x, 0f) - Resolve(s.marginLeft, c.x, 0f) - Resolve(s.marginRight, c.x, 0f);
+            }
+            if (IsSet(s.maxWidth)) w = Mathf.Min(w, Resolve(s.maxWidth, c.x, w));
+            return Mathf.Max(0f, w);
+        }
+
+        // Elements whose height is being worked out: a height that depends on itself (auto parent, growing child) counts as zero.
+        [ThreadStatic] static HashSet<VisualElement> s_InHeight;
+
+        float LayoutHeight()
+        {
+            if (!isDisplayed) return 0f;
+            if (s_InHeight == null) s_InHeight = new HashSet<VisualElement>();
+            if (!s_InHeight.Add(this)) return 0f;
+            try { return ComputeHeight(); }
+            finally { s_InHeight.Remove(this); }
+        }
+
+        float ComputeHeight()
+        {
+            var s = style; var c = containerSize;
+            if (IsSet(s.height)) return Mathf.Max(0f, Resolve(s.height, c.y, 0f));
+            if (m_Parent == null) return c.y;
+            if (isAbsolute)
+                return IsSet(s.top) && IsSet(s.bottom) ? Mathf.Max(0f, c.y - Resolve(s.top, c.y, 0f) - Resolve(s.bottom, c.y, 0f)) : ContentHeight();
+            if (s.flexGrow.keyword == StyleKeyword.Undefined && s.flexGrow.value > 0f)
+            {
+                float used = 0f;
+                foreach (var sib in m_Parent.m_Children)
+                    if (sib != this && !sib.isAbsolute && sib.isDisplayed && !(sib.style.flexGrow.keyword == StyleKeyword.Undefined && sib.style.flexGrow.value > 0f))
+                        used += sib.OuterHeight();
+                var ps = m_Parent.style;
+                return Mathf.Max(0f, c.y - used - Resolve(ps.paddingTop, c.y, 0f) - Resolve(ps.paddingBottom, c.y, 0f) - Resolve(s.marginTop, c.y, 0f) - Resolve(s.marginBottom, c.y, 0f));
+            }
+            return ContentHeight();
+        }
+
+        float ContentHeight()
+        {
+            float h = 0f;
+            foreach (var ch in m_Children)
+                if (!ch.isAbsolute && ch.isDisplayed && !(ch.style.flexGrow.keyword == StyleKeyword.Undefined && ch.style.flexGrow.value > 0f))
+                    h += ch.OuterHeight();
+            var s = style;
+            return h + Resolve(s.paddingTop, 0f, 0f) + Resolve(s.paddingBottom, 0f, 0f);
+        }
+
+        float OuterHeight()
+        {
+            var c = containerSize;
+            return LayoutHeight() + Resolve(style.marginTop, c.y, 0f) + Resolve(style.marginBottom, c.y, 0f);
+        }
+
+        public Rect layout
+        {
+            get
+            {
+                float w = LayoutWidth(), h = LayoutHeight();
+                if (m_Parent == null) return new Rect(0f, 0f, w, h);
+                var s = style; var c = containerSize; var ps = m_Parent.style;
+                float x, y;
+                if (isAbsolute)
+                {
+                    x = IsSet(s.left) ? Resolve(s.left, c.x, 0f) : IsSet(s.right) ? c.x - Resolve(s.right, c.x, 0f) - w : 0f;
+                    y = IsSet(s.top) ? Resolve(s.top, c.y, 0f) : IsSet(s.bottom) ? c.y - Resolve(s.bottom, c.y, 0f) - h : 0f;
+                }
+                else
+                {
+                    x = Resolve(ps.paddingLeft, c.x, 0f) + Resolve(s.marginLeft, c.x, 0f) + Resolve(s.left, c.x, 0f);
+                    y = Resolve(ps.paddingTop, c.y, 0f) + Resolve(s.marginTop, c.y, 0f) + Resolve(s.top, c.y, 0f);
+                    foreach (var sib in m_Parent.m_Children)
+                    {
+                        if (sib == this) break;
+                        if (!sib.isAbsolute && sib.isDisplayed) y += sib.OuterHeight();
+                    }
+                }
+                return new Rect(x, y, w, h);
+            }
+        }
+
+        public Rect contentRect
+        {
+            get
+            {
+                var l = layout; var s = style;
+                float pl = Resolve(s.paddingLeft, l.width, 0f), pr = Resolve(s.paddingRight, l.width, 0f);
+                float pt = Resolve(s.paddingTop, l.height, 0f), pb = Resolve(s.paddingBottom, l.height, 0f);
+                return new Rect(pl, pt, Mathf.Max(0f, l.width - pl - pr), Mathf.Max(0f, l.height - pt - pb));
+            }
+        }
+
+        public Rect worldBound
+        {
+            get
+            {
+                var l = layout;
+                Vector2 origin = m_Parent != null ? m_Parent.worldBound.position : Vector2.zero;
+                return new Rect(origin + l.position + scrollShift + (Vector2)m_Position, l.size);
+            }
+        }
+
+        public Rect localBound => layout;
+
+        public Vector2 WorldToLocal(Vector2 p) { return p - worldBound.position; }
+        public Vector2 LocalToWorld(Vector2 p) { return p + worldBound.position; }
+        public Rect WorldToLocal(Rect r) { return new Rect(WorldToLocal(r.position), r.size); }
+        public Rect LocalToWorld(Rect r) { return new Rect(LocalToWorld(r.position), r.size); }
+        public virtual bool ContainsPoint(Vector2 localPoint) { return new Rect(Vector2.zero, layout.size).Contains(localPoint); }
+
+        // ---- resolved style: inline values with their defaults and the computed layout ----
+        float IResolvedStyle.width => layout.width;
+        float IResolvedStyle.height => layout.height;
+        float IResolvedStyle.left => layout.x;
+        float IResolvedStyle.top => layout.y;
+        float IResolvedStyle.right { get { var c = containerSize; var l = layout; return c.x - l.xMax; } }
+        float IResolvedStyle.bottom { get { var c = containerSize; var l = layout; return c.y - l.yMax; } }
+        DisplayStyle IResolvedStyle.display => inlineStyle.ResolvedDisplay;
+        Visibility IResolvedStyle.visibility => inlineStyle.ResolvedVisibility;
+        float IResolvedStyle.opacity => style.opacity.keyword == StyleKeyword.Undefined ? style.opacity.value : 1f;
+        Color IResolvedStyle.color => style.color.keyword == StyleKeyword.Undefined ? style.color.value : (m_Parent != null ? m_Parent.resolvedStyle.color : Color.black);
+        Color IResolvedStyle.backgroundColor => style.backgroundColor.keyword == StyleKeyword.Undefined ? style.backgroundColor.value : Color.clear;
+        Background IResolvedStyle.backgroundImage => style.backgroundImage.keyword == StyleKeyword.Undefined ? style.backgroundImage.value : default;
+        Color IResolvedStyle.unityBackgroundImageTintColor => style.unityBackgroundImageTintColor.keyword == StyleKeyword.Undefined ? style.unityBackgroundImageTintColor.value : Color.white;
+    }
+}

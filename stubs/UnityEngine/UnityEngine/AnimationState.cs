@@ -1,0 +1,26 @@
+// Stand-in for Unity's AnimationState (UnityEngine): playback state of one clip in an Animation.
+namespace UnityEngine
+{
+    public sealed class AnimationState
+    {
+        internal AnimationState(AnimationClip clip, string name)
+        {
+            this.clip = clip;
+            this.name = name;
+            wrapMode = clip != null ? clip.wrapMode : WrapMode.Default;
+        }
+
+        public AnimationClip clip { get; }
+        public string name { get; set; }
+        public bool enabled { get; set; }
+        public float weight { get; set; } = 1f;
+        public float speed { get; set; } = 1f;
+        public float time { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public int layer { get; set; }
+        public AnimationBlendMode blendMode { get; set; }
+        public float length => clip != null ? clip.length : 0f;
+        public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
+        public float normalizedSpeed { get => length > 0f ? speed / length : 0f; set => speed = value * length; }
+    }
+}

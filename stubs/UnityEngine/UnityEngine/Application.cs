@@ -1,0 +1,94 @@
+// Stand-in for Unity's Application (UnityEngine): paths under Player.HomePath, quit handling through the player loop, log event, product info; OpenURL only logs.
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        internal static bool s_IsFocused = true;
+        internal static string s_ProductName = "Telromex";
+        internal static string s_CompanyName = "Telromex";
+        internal static string s_Version = "1.0.43";
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+        public static event Action<bool> focusChanged;
+
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isBatchMode => false;
+        public static bool isMobilePlatform => false;
+        public static bool isConsolePlatform => false;
+        public static bool isFocused => s_IsFocused;
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = -1;
+        public static string productName => s_ProductName;
+        public static string companyName => s_CompanyName;
+        public static string version => s_Version;
+        public static string identifier => "com." + s_CompanyName.ToLowerInvariant() + "." + s_ProductName.ToLowerInvariant().Replace(" ", "");
+        public static string unityVersion => "2021.3.0f1";
+        public static string absoluteURL => "";
+        public static RuntimePlatform platform =>
+            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
+            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+
+        static string Dir(params string[] parts)
+        {
+            string p = Path.Combine(Player.HomePath, Path.Combine(parts));
+            try { Directory.CreateDirectory(p); } catch (Exception) { }
+            return p.Replace('\\', '/');
+        }
+        public static string persistentDataPath => Dir("persistent");
+        public static string dataPath => Dir("Data");
+        public static string streamingAssetsPath => Dir("Data", "StreamingAssets");
+        public static string temporaryCachePath => Dir("cache");
+        public static string consoleLogPath => Path.Combine(Player.HomePath, "Player.log").Replace('\\', '/');
+
+        public static void Quit() => Player.RequestQuit();
+        public static void Quit(int exitCode) => Player.RequestQuit();
+
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+
+        [Obsolete("Application.ExternalCall is obsolete")]
+        public static void ExternalCall(string functionName, params object[] args) => Debug.Log("Application.ExternalCall: " + functionName);
+
+        internal static bool AskWantsToQuit()
+        {
+            var handlers = wantsToQuit;
+            if (handlers == null) return true;
+            foreach (Func<bool> h in handlers.GetInvocationList())
+            {
+                try { if (!h()) return false; }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            return true;
+        }
+        internal static void RaiseQuitting()
+        {
+            try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
+        }
+        internal static void RaiseFocusChanged(bool focused)
+        {
+            try { focusChanged?.Invoke(focused); } catch (Exception e) { Debug.LogException(e); }
+        }
+        [ThreadStatic] static bool t_InLog;
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            if (t_InLog) return;
+            t_InLog = true;
+            try
+            {
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            }
+            catch (Exception) { }
+            finally { t_InLog = false; }
+        }
+    }
+}

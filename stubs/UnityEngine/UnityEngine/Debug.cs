@@ -1,0 +1,69 @@
+// Stand-in for Unity's Debug (UnityEngine): log messages go to the console (errors to stderr), to Application.logMessageReceived and to a hook the host may set; drawing is a no-op.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        /// <summary>Host hook: when set, receives every message instead of the console.</summary>
+        public static Action<LogType, string> LogSink { get; set; }
+
+        public static bool isDebugBuild => true;
+        public static bool developerConsoleVisible { get; set; }
+
+        static string Text(object message) => message == null ? "Null" : (message is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : message.ToString());
+
+        internal static void Write(LogType type, string text, string stackTrace = "")
+        {
+            if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) text = text + "\n" + stackTrace;
+            var sink = LogSink;
+            if (sink != null)
+            {
+                try { sink(type, text); } catch (Exception) { }
+            }
+            else
+            {
+                bool err = type == LogType.Error || type == LogType.Exception || type == LogType.Assert;
+                string line = (type == LogType.Log ? "" : "[" + type + "] ") + text;
+                lock (typeof(Debug))
+                {
+                    if (err) Console.Error.WriteLine(line);
+                    else Console.Out.WriteLine(line);
+                }
+            }
+            Application.RaiseLog(text, stackTrace ?? "", type);
+        }
+
+        public static void Log(object message) => Write(LogType.Log, Text(message));
+        public static void Log(object message, Object context) => Write(LogType.Log, Text(message));
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogWarning(object message) => Write(LogType.Warning, Text(message));
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, Text(message));
+        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogError(object message) => Write(LogType.Error, Text(message));
+        public static void LogError(object message, Object context) => Write(LogType.Error, Text(message));
+        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogException(Exception exception) => Write(LogType.Exception, exception == null ? "Null" : exception.GetType().FullName + ": " + exception.Message, exception?.StackTrace);
+        public static void LogException(Exception exception, Object context) => LogException(exception);
+        public static void LogAssertion(object message) => Write(LogType.Assert, Text(message));
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Text(message)); }
+        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
+        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, Text(message)); }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
+        public static void Break() { }
+        public static void ClearDeveloperConsole() { }
+    }
+}

@@ -1,0 +1,154 @@
+// Stand-in for Unity's Material (UnityEngine): holds a shader and its property values (colours, floats, vectors, textures with scale/offset), keywords and render queue.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        Shader m_Shader;
+        Dictionary<string, object> m_Props = new Dictionary<string, object>();
+        Dictionary<string, Vector4> m_TexST = new Dictionary<string, Vector4>();
+        HashSet<string> m_Keywords = new HashSet<string>();
+        Dictionary<string, string> m_Tags = new Dictionary<string, string>();
+        int m_RenderQueue = -1;
+
+        // the properties that Unity's standard shaders declare, with their defaults
+        static readonly Dictionary<string, object> s_Defaults = new Dictionary<string, object>
+        {
+            { "_Color", Color.white }, { "_MainTex", null }, { "_Cutoff", 0.5f }, { "_Glossiness", 0.5f }, { "_GlossMapScale", 1f },
+            { "_SmoothnessTextureChannel", 0f }, { "_Metallic", 0f }, { "_MetallicGlossMap", null }, { "_SpecularHighlights", 1f },
+            { "_GlossyReflections", 1f }, { "_BumpScale", 1f }, { "_BumpMap", null }, { "_Parallax", 0.02f }, { "_ParallaxMap", null },
+            { "_OcclusionStrength", 1f }, { "_OcclusionMap", null }, { "_EmissionColor", Color.black }, { "_EmissionMap", null },
+            { "_DetailMask", null }, { "_DetailAlbedoMap", null }, { "_DetailNormalMapScale", 1f }, { "_DetailNormalMap", null },
+            { "_UVSec", 0f }, { "_Mode", 0f }, { "_SrcBlend", 1f }, { "_DstBlend", 0f }, { "_ZWrite", 1f }, { "_SpecColor", new Color(0.2f, 0.2f, 0.2f, 1f) },
+            { "_SpecGlossMap", null }
+        };
+
+        public Material(Shader shader)
+        {
+            m_Shader = shader;
+            name = shader != null ? shader.name : "";
+        }
+        public Material(Material source)
+        {
+            if (source == null) throw new ArgumentNullException(nameof(source));
+            m_Shader = source.m_Shader;
+            name = source.name;
+            CopyPropertiesFromMaterial(source);
+        }
+        [Obsolete("Creating materials from shader source string is no longer supported.")]
+        public Material(string contents) { m_Shader = Shader.Find("Standard"); }
+
+        public Shader shader { get => m_Shader; set => m_Shader = value; }
+        public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); set => m_RenderQueue = value; }
+        public int rawRenderQueue => m_RenderQueue;
+        public string[] shaderKeywords { get => m_Keywords.ToArray(); set => m_Keywords = new HashSet<string>(value ?? new string[0]); }
+        public bool enableInstancing { get; set; }
+        public bool doubleSidedGI { get; set; }
+        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
+        public int passCount => 1;
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
+        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
+
+        static string N(int id) => Shader.IDToName(id);
+
+        public bool HasProperty(string name) => name != null && (m_Props.ContainsKey(name) || s_Defaults.ContainsKey(name));
+        public bool HasProperty(int nameID) => HasProperty(N(nameID));
+
+        object Get(string name) => m_Props.TryGetValue(name, out var v) ? v : (s_Defaults.TryGetValue(name, out var d) ? d : null);
+
+        public void SetColor(string name, Color value) => m_Props[name] = value;
+        public void SetColor(int nameID, Color value) => SetColor(N(nameID), value);
+        public Color GetColor(string name)
+        {
+            switch (Get(name)) { case Color c: return c; case Vector4 v: return v; case float f: return new Color(f, f, f, f); default: return Color.clear; }
+        }
+        public Color GetColor(int nameID) => GetColor(N(nameID));
+        public void SetVector(string name, Vector4 value) => m_Props[name] = value;
+        public void SetVector(int nameID, Vector4 value) => SetVector(N(nameID), value);
+        public Vector4 GetVector(string name)
+        {
+            switch (Get(name)) { case Vector4 v: return v; case Color c: return c; case float f: return new Vector4(f, f, f, f); default: return Vector4.zero; }
+        }
+        public Vector4 GetVector(int nameID) => GetVector(N(nameID));
+        public void SetFloat(string name, float value) => m_Props[name] = value;
+        public void SetFloat(int nameID, float value) => SetFloat(N(nameID), value);
+        public float GetFloat(string name)
+        {
+            switch (Get(name)) { case float f: return f; case Color c: return c.r; case Vector4 v: return v.x; default: return 0f; }
+        }
+        public float GetFloat(int nameID) => GetFloat(N(nameID));
+        public void SetInt(string name, int value) => SetFloat(name, value);
+        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
+        public int GetInt(string name) => (int)GetFloat(name);
+        public int GetInt(int nameID) => (int)GetFloat(nameID);
+        public void SetInteger(string name, int value) => SetFloat(name, value);
+        public int GetInteger(string name) => (int)GetFloat(name);
+        public void SetMatrix(string name, Matrix4x4 value) => m_Props[name] = value;
+        public void SetMatrix(int nameID, Matrix4x4 value) => SetMatrix(N(nameID), value);
+        public Matrix4x4 GetMatrix(string name) => Get(name) is Matrix4x4 m ? m : Matrix4x4.identity;
+        public void SetFloatArray(string name, float[] values) => m_Props[name] = values?.ToArray();
+        public void SetVectorArray(string name, Vector4[] values) => m_Props[name] = values?.ToArray();
+        public void SetColorArray(string name, Color[] values) => m_Props[name] = values?.ToArray();
+        public void SetTexture(string name, Texture value) => m_Props[name] = value;
+        public void SetTexture(int nameID, Texture value) => SetTexture(N(nameID), value);
+        public Texture GetTexture(string name) => Get(name) as Texture;
+        public Texture GetTexture(int nameID) => GetTexture(N(nameID));
+        public bool HasTexture(string name) => HasProperty(name) && (!m_Props.TryGetValue(name, out var v) || v == null || v is Texture) && (m_Props.ContainsKey(name) || s_Defaults[name] == null);
+        public bool HasColor(string name) => m_Props.TryGetValue(name, out var v) ? v is Color : s_Defaults.TryGetValue(name, out var d) && d is Color;
+        public bool HasColor(int nameID) => HasColor(N(nameID));
+        public bool HasFloat(string name) => m_Props.TryGetValue(name, out var v) ? v is float : s_Defaults.TryGetValue(name, out var d) && d is float;
+        public bool HasFloat(int nameID) => HasFloat(N(nameID));
+        public int[] GetTexturePropertyNameIDs() => GetTexturePropertyNames().Select(Shader.PropertyToID).ToArray();
+        public void GetTexturePropertyNameIDs(List<int> outNames) { outNames.Clear(); outNames.AddRange(GetTexturePropertyNameIDs()); }
+        public string[] GetTexturePropertyNames() =>
+            s_Defaults.Where(kv => kv.Value == null).Select(kv => kv.Key).Concat(m_Props.Where(kv => kv.Value is Texture).Select(kv => kv.Key)).Distinct().ToArray();
+        public void GetTexturePropertyNames(List<string> outNames) { outNames.Clear(); outNames.AddRange(GetTexturePropertyNames()); }
+
+        Vector4 ST(string name) => m_TexST.TryGetValue(name, out var v) ? v : new Vector4(1f, 1f, 0f, 0f);
+        public void SetTextureScale(string name, Vector2 value) { var st = ST(name); m_TexST[name] = new Vector4(value.x, value.y, st.z, st.w); }
+        public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(N(nameID), value);
+        public Vector2 GetTextureScale(string name) { var st = ST(name); return new Vector2(st.x, st.y); }
+        public Vector2 GetTextureScale(int nameID) => GetTextureScale(N(nameID));
+        public void SetTextureOffset(string name, Vector2 value) { var st = ST(name); m_TexST[name] = new Vector4(st.x, st.y, value.x, value.y); }
+        public void SetTextureOffset(int nameID, Vector2 value) => SetTextureOffset(N(nameID), value);
+        public Vector2 GetTextureOffset(string name) { var st = ST(name); return new Vector2(st.z, st.w); }
+        public Vector2 GetTextureOffset(int nameID) => GetTextureOffset(N(nameID));
+
+        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
+        public void SetOverrideTag(string tag, string val) { if (string.IsNullOrEmpty(val)) m_Tags.Remove(tag); else m_Tags[tag] = val; }
+        public string GetTag(string tag, bool searchFallbacks) => GetTag(tag, searchFallbacks, "");
+        public string GetTag(string tag, bool searchFallbacks, string defaultValue) => m_Tags.TryGetValue(tag, out var v) ? v : defaultValue;
+        public bool SetPass(int pass) => true;
+        public void SetShaderPassEnabled(string passName, bool enabled) { }
+
+        public void CopyPropertiesFromMaterial(Material mat)
+        {
+            if (mat == null) throw new ArgumentNullException(nameof(mat));
+            m_Props = new Dictionary<string, object>(mat.m_Props);
+            m_TexST = new Dictionary<string, Vector4>(mat.m_TexST);
+            m_Keywords = new HashSet<string>(mat.m_Keywords);
+            m_Tags = new Dictionary<string, string>(mat.m_Tags);
+            m_RenderQueue = mat.m_RenderQueue;
+            globalIlluminationFlags = mat.globalIlluminationFlags;
+            enableInstancing = mat.enableInstancing;
+        }
+        public void Lerp(Material start, Material end, float t)
+        {
+            foreach (var key in start.m_Props.Keys.Union(end.m_Props.Keys).ToArray())
+            {
+                object a = start.Get(key), b = end.Get(key);
+                if (a is Color ca && b is Color cb) m_Props[key] = Color.Lerp(ca, cb, t);
+                else if (a is float fa && b is float fb) m_Props[key] = Mathf.Lerp(fa, fb, t);
+                else if (a is Vector4 va && b is Vector4 vb) m_Props[key] = Vector4.Lerp(va, vb, t);
+            }
+        }
+    }
+}

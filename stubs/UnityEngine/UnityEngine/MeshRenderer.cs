@@ -1,0 +1,9 @@
+// Stand-in for Unity's MeshRenderer (UnityEngine): renderer of the MeshFilter's mesh (nothing is drawn).
+namespace UnityEngine
+{
+    public class MeshRenderer : Renderer
+    {
+        public Mesh additionalVertexStreams { get; set; }
+        public int subMeshStartIndex => 0;
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in for Unity's MonoBehaviour (UnityEngine): script component; its messages, coroutines and Invokes run in the stand-in's player loop (Player).
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        [NonSerialized] internal bool m_Awoken;
+        [NonSerialized] internal bool m_Started;
+        [NonSerialized] internal bool m_StartQueued;
+        [NonSerialized] internal bool m_OnEnableCalled;
+
+        public bool useGUILayout { get; set; } = true;
+        public bool runInEditMode { get; set; }
+
+        public static void print(object message) => Debug.Log(message);
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (m_GameObject == null || !m_GameObject.activeInHierarchy || m_Destroyed)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return Player.StartCoroutine(this, routine, null);
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var routine = Messages.Call(this, methodName, value, out bool found) as IEnumerator;
+            if (!found || routine == null)
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            if (m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
+            return Player.StartCoroutine(this, routine, methodName);
+        }
+        [Obsolete("use StartCoroutine")]
+        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
+        public void StopCoroutine(IEnumerator routine) { if (routine != null) Player.StopCoroutines(this, c => c.Root == routine); }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) Player.StopCoroutines(this, c => c == routine); }
+        public void StopCoroutine(string methodName) => Player.StopCoroutines(this, c => c.MethodName == methodName);
+        public void StopAllCoroutines() => Player.StopCoroutines(this, c => true);
+
+        public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Player.CancelInvoke(this, null);
+        public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
+        public bool IsInvoking() => Player.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity's RenderMode (UnityEngine): how a Canvas is placed.
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+}

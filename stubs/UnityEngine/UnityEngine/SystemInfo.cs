@@ -1,0 +1,68 @@
+// Stand-in for Unity's SystemInfo (UnityEngine): facts about this machine from .NET; no graphics device.
+using System;
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+    public static class SystemInfo
+    {
+        public static string operatingSystem => RuntimeInformation.OSDescription;
+
+        public static OperatingSystemFamily operatingSystemFamily =>
+            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? OperatingSystemFamily.Windows :
+            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? OperatingSystemFamily.MacOSX :
+            RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
+
+        public static string processorType => RuntimeInformation.ProcessArchitecture.ToString();
+
+        public static int processorCount => Environment.ProcessorCount;
+
+        // In megabytes, from /proc/meminfo where there is one.
+        public static int systemMemorySize
+        {
+            get
+            {
+                try
+                {
+                    foreach (string line in System.IO.File.ReadLines("/proc/meminfo"))
+                        if (line.StartsWith("MemTotal:"))
+                            return (int)(long.Parse(line.Substring(9).Trim().Split(' ')[0]) / 1024);
+                }
+                catch (Exception) { }
+                return 0;
+            }
+        }
+
+        public static int graphicsMemorySize => 0;
+
+        public static string graphicsDeviceName => "Null Device";
+
+        public static string graphicsDeviceVendor => "";
+
+        public static int graphicsDeviceID => 0;
+
+        public static int graphicsDeviceVendorID => 0;
+
+        public static string graphicsDeviceVersion => "Null";
+
+        public static int graphicsShaderLevel => 0;
+
+        public static bool supportsShadows => false;
+
+        public static bool supportsRenderTextures => true;
+
+        public static bool supportsImageEffects => false;
+
+        public static int supportedRenderTargetCount => 1;
+
+        public static int maxTextureSize => 16384;
+
+        public static DeviceType deviceType => DeviceType.Desktop;
+
+        public static string deviceName => Environment.MachineName;
+
+        public static string deviceModel => RuntimeInformation.OSArchitecture.ToString();
+
+        public static string deviceUniqueIdentifier => Environment.MachineName + "-" + Environment.UserName;
+    }
+}

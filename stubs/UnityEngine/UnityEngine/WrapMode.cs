@@ -1,0 +1,13 @@
+// Stand-in for Unity's WrapMode (UnityEngine): how animation time outside a clip or curve is handled.
+namespace UnityEngine
+{
+    public enum WrapMode
+    {
+        Once = 1,
+        Loop = 2,
+        PingPong = 4,
+        Default = 0,
+        ClampForever = 8,
+        Clamp = 1
+    }
+}
