@@ -1,7 +1,6 @@
 using System.Collections;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Profiling;
 
 public class ReadCreateManager : MonoBehaviour
 {

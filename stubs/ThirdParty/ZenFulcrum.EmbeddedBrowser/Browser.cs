@@ -37,8 +37,8 @@ namespace ZenFulcrum.EmbeddedBrowser
         public event Action onNavStateChange = () => { };
         public event Action onClose = () => { };
 
-        public int width = 512;
-        public int height = 512;
+        const int width = 512;
+        const int height = 512;
 
         public readonly List<SentScript> SentScripts = new List<SentScript>();
 

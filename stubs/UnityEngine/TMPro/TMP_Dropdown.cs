@@ -32,12 +32,10 @@ namespace TMPro
         [SerializeField] int m_Value;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
-        bool m_Shown;
 
         public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public bool IsExpanded => m_Shown;
 
         public int value { get => m_Value; set => Set(value, true); }
 
@@ -74,7 +72,8 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        public void Show() { if (IsActive() && IsInteractable()) m_Shown = true; }
-        public void Hide() { m_Shown = false; }
+        // The option list is not drawn here.
+        public void Show() { }
+        public void Hide() { }
     }
 }

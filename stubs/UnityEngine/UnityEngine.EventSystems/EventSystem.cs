@@ -21,7 +21,6 @@ namespace UnityEngine.EventSystems
         }
 
         public int pixelDragThreshold { get; set; } = 10;
-        public bool sendNavigationEvents { get; set; } = true;
         public bool alreadySelecting => m_Selecting;
         public GameObject currentSelectedGameObject => m_Selected;
         public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();

@@ -8,8 +8,8 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [NonSerialized] readonly List<Delegate> runtime = new List<Delegate>();
-        [NonSerialized] readonly List<Delegate> persistent = new List<Delegate>();
-        [NonSerialized] readonly List<UnityEventCallState> states = new List<UnityEventCallState>();
+        readonly List<Delegate> persistent = new List<Delegate>();
+        readonly List<UnityEventCallState> states = new List<UnityEventCallState>();
 
         internal void AddPersistent(Delegate call)
         {

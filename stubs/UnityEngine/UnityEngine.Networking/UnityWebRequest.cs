@@ -34,6 +34,7 @@ namespace UnityEngine.Networking
         Dictionary<string, string> responseHeaders;
         CancellationTokenSource cancel;
         UnityWebRequestAsyncOperation operation;
+        SynchronizationContext mainThread;
         volatile bool done;
         bool sent;
         string errorText;
@@ -123,6 +124,7 @@ namespace UnityEngine.Networking
             if (sent) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin request");
             sent = true;
             operation = new UnityWebRequestAsyncOperation(this);
+            mainThread = SynchronizationContext.Current;
             cancel = new CancellationTokenSource();
             if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             Task.Run(() => Run(cancel.Token));
@@ -157,8 +159,8 @@ namespace UnityEngine.Networking
             }
             catch (HttpRequestException e)
             {
-                Fail(Result.ConnectionError, e.InnerException is WebException we && we.Status == WebExceptionStatus.NameResolutionFailure
-                    ? "Cannot resolve destination host" : "Cannot connect to destination host");
+                bool unknownHost = e.InnerException is System.Net.Sockets.SocketException se && se.SocketErrorCode == System.Net.Sockets.SocketError.HostNotFound;
+                Fail(Result.ConnectionError, unknownHost ? "Cannot resolve destination host" : "Cannot connect to destination host");
             }
             catch (Exception e)
             {
@@ -167,6 +169,8 @@ namespace UnityEngine.Networking
             finally
             {
                 done = true;
+                // completed callbacks run on the player's thread
+                mainThread?.Post(_ => operation.MarkDone(), null);
             }
         }
 

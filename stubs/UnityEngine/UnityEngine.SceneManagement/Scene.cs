@@ -11,7 +11,7 @@ namespace UnityEngine.SceneManagement
             this.name = name;
         }
 
-        public int buildIndex { get; }
+        internal int buildIndex { get; }
 
         public string name { get; }
 

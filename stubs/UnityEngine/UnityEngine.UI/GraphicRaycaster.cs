@@ -7,8 +7,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public bool ignoreReversedGraphics { get; set; } = true;
-
         Canvas canvas => GetComponent<Canvas>();
 
         public override Camera eventCamera
@@ -40,7 +38,7 @@ namespace UnityEngine.UI
                 if (cam != null)
                 {
                     Vector3 fwd = g.transform.rotation * Vector3.forward;
-                    if (ignoreReversedGraphics && Vector3.Dot(cam.transform.forward, fwd) <= 0f) continue;
+                    if (Vector3.Dot(cam.transform.forward, fwd) <= 0f) continue;
                     distance = Vector3.Distance(cam.transform.position, g.transform.position);
                 }
                 hits.Add(new RaycastResult

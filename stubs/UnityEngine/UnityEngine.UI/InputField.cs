@@ -1,11 +1,11 @@
-// Stand-in for Unity's uGUI InputField (UnityEngine.UI): holds a text with its limit and validation; onValueChanged on change, onEndEdit/onSubmit when editing ends.
+// Stand-in for Unity's uGUI InputField (UnityEngine.UI): holds a text; while focused, typed characters edit it (through onValidateInput), replacing the selection (all of it on activation); onValueChanged on change, onEndEdit/onSubmit when editing ends.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, ISubmitHandler
+    public class InputField : Selectable, ISubmitHandler, IUpdateSelectedHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -14,10 +14,7 @@ namespace UnityEngine.UI
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] protected Text m_TextComponent;
-        [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] protected string m_Text = string.Empty;
-        [SerializeField] int m_CharacterLimit;
-        [SerializeField] bool m_ReadOnly;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] EndEditEvent m_OnEndEdit = new EndEditEvent();
@@ -26,9 +23,6 @@ namespace UnityEngine.UI
         int m_SelectionAnchor, m_SelectionFocus;
 
         public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
         public bool isFocused => m_Focused;
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
@@ -47,7 +41,6 @@ namespace UnityEngine.UI
         protected void SetText(string value, bool sendCallback)
         {
             value = value ?? string.Empty;
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
             if (m_Text == value) { UpdateLabel(); return; }
             m_Text = value;
             UpdateLabel();
@@ -57,12 +50,13 @@ namespace UnityEngine.UI
         void UpdateLabel()
         {
             if (m_TextComponent != null) m_TextComponent.text = m_Text;
-            if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
         }
 
+        // Activation selects the whole text, so that typing replaces it.
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable()) return;
+            if (!m_Focused) { m_SelectionAnchor = 0; m_SelectionFocus = m_Text.Length; }
             m_Focused = true;
         }
 
@@ -83,6 +77,39 @@ namespace UnityEngine.UI
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
+        }
+
+        // While focused, the characters typed this frame edit the text (each passed through onValidateInput); Enter is left to OnSubmit.
+        public virtual void OnUpdateSelected(BaseEventData eventData)
+        {
+            if (!m_Focused) return;
+            string typed = Input.inputString;
+            bool backspace = typed.IndexOf('\b') < 0 && Input.GetKeyDown(KeyCode.Backspace);
+            if (typed.Length == 0 && !backspace) return;
+            string t = m_Text;
+            int from = Mathf.Clamp(Math.Min(m_SelectionAnchor, m_SelectionFocus), 0, t.Length);
+            int to = Mathf.Clamp(Math.Max(m_SelectionAnchor, m_SelectionFocus), 0, t.Length);
+            bool selection = to > from;
+            if (backspace) t = Erase(t, ref selection, from, to);
+            foreach (char ch in typed)
+            {
+                if (ch == '\b') { t = Erase(t, ref selection, from, to); continue; }
+                if (ch == '\n' || ch == '\r' || char.IsControl(ch)) continue;
+                char c = m_OnValidateInput != null ? m_OnValidateInput(selection ? t.Remove(from, to - from) : t, selection ? from : t.Length, ch) : ch;
+                if (c == '\0') continue;
+                if (selection) { t = t.Remove(from, to - from); selection = false; }
+                t += c;
+            }
+            m_SelectionAnchor = m_SelectionFocus = t.Length;
+            if (t != m_Text) SetText(t, true);
+            eventData.Use();
+        }
+
+        // Backspace takes the selected part away, or else the last character.
+        static string Erase(string t, ref bool selection, int from, int to)
+        {
+            if (selection) { selection = false; return t.Remove(from, to - from); }
+            return t.Length > 0 ? t.Substring(0, t.Length - 1) : t;
         }
 
         public virtual void OnSubmit(BaseEventData eventData)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's ScrollRect (UnityEngine.UI): moves its content inside its viewport; the normalized positions read and set the content's offset, onValueChanged reports moves.
+// Stand-in for Unity's ScrollRect (UnityEngine.UI): moves its content inside its viewport; the vertical normalized position reads and sets the content's offset, onValueChanged reports moves.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -53,16 +53,9 @@ namespace UnityEngine.UI
             var lp = m_Content.localPosition;
             lp[axis] += delta;
             m_Content.localPosition = lp;
-            m_OnValueChanged.Invoke(normalizedPosition);
+            m_OnValueChanged.Invoke(new Vector2(GetNormalized(0), GetNormalized(1)));
         }
 
-        public float horizontalNormalizedPosition { get => GetNormalized(0); set => SetNormalized(value, 0); }
         public float verticalNormalizedPosition { get => GetNormalized(1); set => SetNormalized(value, 1); }
-
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-            set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
-        }
     }
 }

@@ -26,8 +26,6 @@ namespace UnityEngine.UI
 
         public bool AnyTogglesOn() { return m_Toggles.Any(t => t != null && t.isOn); }
 
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t != null && t.isOn); }
-
         public void SetAllTogglesOff(bool sendCallback = true)
         {
             bool old = m_AllowSwitchOff;

@@ -35,8 +35,6 @@ namespace UnityEngine.UIElements
 
         protected TValueType rawValue { get => m_Value; set => m_Value = value; }
 
-        public Label labelElement => m_LabelElement;
-
         public string label
         {
             get => m_LabelElement.text;

@@ -54,9 +54,6 @@ namespace UnityEngine.UIElements
             m_Callbacks.RemoveAll(c => c.typeId == id && Equals(c.callback, callback) && c.trickle == trickle);
         }
 
-        public bool HasTrickleDownHandlers() { return m_Callbacks != null && m_Callbacks.Exists(c => c.trickle == TrickleDown.TrickleDown); }
-        public bool HasBubbleUpHandlers() { return m_Callbacks != null && m_Callbacks.Exists(c => c.trickle == TrickleDown.NoTrickleDown); }
-
         internal void InvokeCallbacks(EventBase evt, PropagationPhase phase)
         {
             if (m_Callbacks == null) return;
@@ -89,7 +86,6 @@ namespace UnityEngine.UIElements
             if (target == null) return;
             var path = new List<CallbackEventHandler>();
             for (var p = target.eventParent; p != null; p = p.eventParent) path.Add(p);
-            e.dispatch = true;
             if (e.tricklesDown)
             {
                 e.propagationPhase = PropagationPhase.TrickleDown;
@@ -116,17 +112,10 @@ namespace UnityEngine.UIElements
             }
             e.propagationPhase = PropagationPhase.DefaultAction;
             e.currentTarget = target;
-            if (!e.isDefaultPrevented) target.ExecuteDefaultAction(e);
+            target.ExecuteDefaultAction(e);
             e.propagationPhase = PropagationPhase.None;
             e.currentTarget = null;
-            e.dispatch = false;
             e.PostDispatch();
-        }
-
-        public virtual void HandleEvent(EventBase evt)
-        {
-            if (evt == null) return;
-            InvokeCallbacks(evt, evt.propagationPhase);
         }
 
         protected virtual void ExecuteDefaultAction(EventBase evt) { }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Clickable (UnityEngine.UIElements): fires clicked when a matching button is pressed and released on its enabled target (pointer or mouse events).
+// Stand-in for Unity's Clickable (UnityEngine.UIElements): fires clicked when a matching button is pressed and released on its enabled target (pointer or mouse events), or on a ClickEvent sent on its own.
 using System;
 
 namespace UnityEngine.UIElements
@@ -7,18 +7,11 @@ namespace UnityEngine.UIElements
     {
         bool m_Active;
 
-        public event Action<EventBase> clickedWithEventInfo;
         public event Action clicked;
 
         public Clickable(Action handler)
         {
             clicked = handler;
-            activators.Add(new ManipulatorActivationFilter { button = MouseButton.LeftMouse });
-        }
-
-        public Clickable(Action<EventBase> handler)
-        {
-            clickedWithEventInfo = handler;
             activators.Add(new ManipulatorActivationFilter { button = MouseButton.LeftMouse });
         }
 
@@ -28,6 +21,7 @@ namespace UnityEngine.UIElements
             target.RegisterCallback<PointerUpEvent>(OnPointerUp);
             target.RegisterCallback<MouseDownEvent>(OnMouseDown);
             target.RegisterCallback<MouseUpEvent>(OnMouseUp);
+            target.RegisterCallback<ClickEvent>(OnClick);
         }
 
         protected override void UnregisterCallbacksFromTarget()
@@ -36,6 +30,7 @@ namespace UnityEngine.UIElements
             target.UnregisterCallback<PointerUpEvent>(OnPointerUp);
             target.UnregisterCallback<MouseDownEvent>(OnMouseDown);
             target.UnregisterCallback<MouseUpEvent>(OnMouseUp);
+            target.UnregisterCallback<ClickEvent>(OnClick);
             m_Active = false;
         }
 
@@ -43,6 +38,17 @@ namespace UnityEngine.UIElements
         void OnMouseDown(MouseDownEvent e) { if (CanStartManipulation((IMouseEvent)e)) Down(e); }
         void OnPointerUp(PointerUpEvent e) { Up(e); }
         void OnMouseUp(MouseUpEvent e) { Up(e); }
+
+        // A click that came without its pointer down and up (sent by the host) is taken as a whole click.
+        void OnClick(ClickEvent e)
+        {
+            if (e.followsPointerUp || m_Active || target == null || !target.enabledInHierarchy) return;
+            bool matches = false;
+            foreach (var a in activators) if (a.Matches(e.button < 0 ? 0 : e.button, e.clickCount, e.modifiers)) matches = true;
+            if (!matches) return;
+            clicked?.Invoke();
+            e.StopPropagation();
+        }
 
         void Down(EventBase e)
         {
@@ -58,14 +64,8 @@ namespace UnityEngine.UIElements
             m_Active = false;
             target.ReleaseMouse();
             var over = e.target as VisualElement;
-            if (over != null && target.Contains(over) && target.enabledInHierarchy) Invoke(e);
+            if (over != null && target.Contains(over) && target.enabledInHierarchy) clicked?.Invoke();
             e.StopPropagation();
-        }
-
-        protected void Invoke(EventBase evt)
-        {
-            clicked?.Invoke();
-            clickedWithEventInfo?.Invoke(evt);
         }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.UIElements
         protected static long RegisterEventType() { return Interlocked.Increment(ref s_LastTypeId); }
 
         public abstract long eventTypeId { get; }
-        public long timestamp { get; private set; }
         public IEventHandler target { get; set; }
         public IEventHandler currentTarget { get; internal set; }
         public PropagationPhase propagationPhase { get; internal set; }
@@ -18,23 +17,19 @@ namespace UnityEngine.UIElements
         public bool tricklesDown { get; protected set; }
         public bool isPropagationStopped { get; private set; }
         public bool isImmediatePropagationStopped { get; private set; }
-        public bool isDefaultPrevented { get; private set; }
-        public bool dispatch { get; internal set; }
 
         protected EventBase() { Init(); }
 
         protected virtual void Init()
         {
-            timestamp = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
             target = null; currentTarget = null;
             propagationPhase = PropagationPhase.None;
-            isPropagationStopped = false; isImmediatePropagationStopped = false; isDefaultPrevented = false;
+            isPropagationStopped = false; isImmediatePropagationStopped = false;
             bubbles = true; tricklesDown = true;
         }
 
         public void StopPropagation() { isPropagationStopped = true; }
         public void StopImmediatePropagation() { isPropagationStopped = true; isImmediatePropagationStopped = true; }
-        public void PreventDefault() { isDefaultPrevented = true; }
 
         // Work that follows the dispatch of some events (compatibility mouse events, clicks).
         internal virtual void PostDispatch() { }

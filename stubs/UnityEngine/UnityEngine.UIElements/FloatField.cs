@@ -21,11 +21,13 @@ namespace UnityEngine.UIElements
         public FloatField() : this(null) { }
         public FloatField(int maxLength) : this(null, maxLength) { }
 
-        public FloatField(string label, int maxLength = 1000) : base(label, maxLength, '\0')
+        public FloatField(string label, int maxLength = 1000) : base(label, maxLength)
         {
             AddToClassList("unity-float-field");
             SetValueWithoutNotify(default);
         }
+
+        internal override bool TryTextToValue(string s, out float v) { return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v); }
 
         protected override string ValueToString(float v) { return v.ToString(CultureInfo.InvariantCulture); }
     }

@@ -1,10 +1,18 @@
-// Stand-in for Unity's FocusController (UnityEngine.UIElements): keeps the focused element of a panel and sends the focus events when it changes.
+// Stand-in for Unity's FocusController (UnityEngine.UIElements): keeps the focused element of a panel, moves it on presses and sends the focus events when it changes.
 namespace UnityEngine.UIElements
 {
     public class FocusController
     {
         public Focusable focusedElement { get; private set; }
         internal RuntimePanel panel;
+
+        // A press on an element focuses its nearest focusable enabled element (itself or above), or clears the focus.
+        internal void FocusOnPress(VisualElement target)
+        {
+            for (var e = target; e != null; e = e.parent)
+                if (e.canGrabFocus && e.enabledInHierarchy) { SwitchFocus(e); return; }
+            SwitchFocus(null);
+        }
 
         internal void SwitchFocus(Focusable newFocus)
         {

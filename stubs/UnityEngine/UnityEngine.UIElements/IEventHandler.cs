@@ -4,8 +4,5 @@ namespace UnityEngine.UIElements
     public interface IEventHandler
     {
         void SendEvent(EventBase e);
-        void HandleEvent(EventBase evt);
-        bool HasTrickleDownHandlers();
-        bool HasBubbleUpHandlers();
     }
 }

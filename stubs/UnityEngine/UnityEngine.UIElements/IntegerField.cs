@@ -21,11 +21,13 @@ namespace UnityEngine.UIElements
         public IntegerField() : this(null) { }
         public IntegerField(int maxLength) : this(null, maxLength) { }
 
-        public IntegerField(string label, int maxLength = 1000) : base(label, maxLength, '\0')
+        public IntegerField(string label, int maxLength = 1000) : base(label, maxLength)
         {
             AddToClassList("unity-integer-field");
             SetValueWithoutNotify(default);
         }
+
+        internal override bool TryTextToValue(string s, out int v) { return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v); }
 
         protected override string ValueToString(int v) { return v.ToString(CultureInfo.InvariantCulture); }
     }

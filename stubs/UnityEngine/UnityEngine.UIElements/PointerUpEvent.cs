@@ -7,11 +7,10 @@ namespace UnityEngine.UIElements
         {
             var pressed = PointerDownEvent.s_PressedElement;
             PointerDownEvent.s_PressedElement = null;
-            if (!isDefaultPrevented)
-                using (var m = MouseUpEvent.GetPooled(this)) { m.target = target; CallbackEventHandler.Dispatch(m); }
+            using (var m = MouseUpEvent.GetPooled(this)) { m.target = target; CallbackEventHandler.Dispatch(m); }
             var ve = target as VisualElement;
             if (ve != null && pressed == ve)
-                using (var c = ClickEvent.GetPooled(this)) { c.target = target; CallbackEventHandler.Dispatch(c); }
+                using (var c = ClickEvent.GetPooled(this)) { c.target = target; c.followsPointerUp = true; CallbackEventHandler.Dispatch(c); }
         }
     }
 }

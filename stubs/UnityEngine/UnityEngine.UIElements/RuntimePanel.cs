@@ -1,5 +1,6 @@
-// Stand-in for Unity's runtime panel (UnityEngine.UIElements, internal RuntimePanel): the screen-sized root of the elements of the UIDocuments sharing one PanelSettings; picks elements and sends GeometryChangedEvent once a frame.
+// Stand-in for Unity's runtime panel (UnityEngine.UIElements, internal RuntimePanel): the screen-sized root of the elements of the UIDocuments sharing one PanelSettings; picks elements; once a frame sends the keyboard to the focused element and GeometryChangedEvent to changed elements.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.UIElements
 {
@@ -8,6 +9,7 @@ namespace UnityEngine.UIElements
         readonly PanelSettings m_Settings;
         readonly VisualElement m_Root;
         int m_LastFrame = -1;
+        Vector2 m_LastSize;
 
         public RuntimePanel(PanelSettings settings)
         {
@@ -77,6 +79,9 @@ namespace UnityEngine.UIElements
         {
             if (Time.frameCount == m_LastFrame) return;
             m_LastFrame = Time.frameCount;
+            SendKeyboard();
+            var sz = size;
+            if (sz != m_LastSize) { m_LastSize = sz; VisualElement.InvalidateLayout(); }
             var changed = new List<VisualElement>();
             Walk(m_Root, changed);
             foreach (var e in changed)
@@ -88,6 +93,26 @@ namespace UnityEngine.UIElements
                 e.m_LaidOut = true;
                 using (var evt = GeometryChangedEvent.GetPooled(old, r)) { evt.target = e; e.SendEvent(evt); }
             }
+        }
+
+        static readonly KeyCode[] s_Keys = new HashSet<KeyCode>((KeyCode[])System.Enum.GetValues(typeof(KeyCode))).ToArray();
+
+        // Keys pressed and characters typed this frame go to the focused element as KeyDownEvents.
+        void SendKeyboard()
+        {
+            var focused = focusController.focusedElement as VisualElement;
+            if (focused == null || focused.panel != this) return;
+            var mods = EventModifiers.None;
+            if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) mods |= EventModifiers.Shift;
+            if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) mods |= EventModifiers.Control;
+            if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt)) mods |= EventModifiers.Alt;
+            foreach (var k in s_Keys)
+            {
+                if (k == KeyCode.None || k >= KeyCode.Mouse0 || !Input.GetKeyDown(k)) continue;
+                using (var e = KeyDownEvent.GetPooled('\0', k, mods)) { e.target = focused; focused.SendEvent(e); }
+            }
+            foreach (char c in Input.inputString)
+                using (var e = KeyDownEvent.GetPooled(c, KeyCode.None, mods)) { e.target = focused; focused.SendEvent(e); }
         }
 
         static void Walk(VisualElement e, List<VisualElement> changed)

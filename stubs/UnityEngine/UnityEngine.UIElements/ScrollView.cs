@@ -42,7 +42,7 @@ namespace UnityEngine.UIElements
         public ScrollViewMode mode { get; set; }
         public VisualElement contentViewport { get; }
         public override VisualElement contentContainer => m_Content;
-        public Scroller horizontalScroller { get; }
+        readonly Scroller horizontalScroller;
         public Scroller verticalScroller { get; }
 
         public Vector2 scrollOffset

@@ -10,6 +10,5 @@ namespace UnityEngine.UIElements
         public TemplateContainer(string templateId) { this.templateId = templateId; }
 
         public string templateId { get; private set; }
-        public VisualTreeAsset templateSource { get; internal set; }
     }
 }

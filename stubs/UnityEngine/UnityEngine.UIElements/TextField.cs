@@ -10,39 +10,31 @@ namespace UnityEngine.UIElements
             readonly UxmlStringAttributeDescription m_Value = new UxmlStringAttributeDescription { name = "value" };
             readonly UxmlStringAttributeDescription m_Text = new UxmlStringAttributeDescription { name = "text" };
             readonly UxmlIntAttributeDescription m_MaxLength = new UxmlIntAttributeDescription { name = "max-length", defaultValue = -1 };
-            readonly UxmlBoolAttributeDescription m_Multiline = new UxmlBoolAttributeDescription { name = "multiline" };
-            readonly UxmlBoolAttributeDescription m_Password = new UxmlBoolAttributeDescription { name = "password" };
 
             public override void Init(VisualElement ve, IUxmlAttributes bag, CreationContext cc)
             {
                 base.Init(ve, bag, cc);
                 var field = (TextField)ve;
                 field.maxLength = m_MaxLength.GetValueFromBag(bag, cc);
-                field.multiline = m_Multiline.GetValueFromBag(bag, cc);
-                field.isPasswordField = m_Password.GetValueFromBag(bag, cc);
                 string v = m_Value.GetValueFromBag(bag, cc);
                 field.SetValueWithoutNotify(string.IsNullOrEmpty(v) ? m_Text.GetValueFromBag(bag, cc) : v);
             }
         }
 
         public TextField() : this(null) { }
-        public TextField(string label) : this(label, -1, false, false, '*') { }
-
-        public TextField(string label, int maxLength, bool multiline, bool isPasswordField, char maskChar) : base(label, maxLength, maskChar)
+        public TextField(string label) : base(label, -1)
         {
             AddToClassList("unity-text-field");
-            this.multiline = multiline;
-            this.isPasswordField = isPasswordField;
             SetValueWithoutNotify(string.Empty);
         }
-
-        public bool multiline { get; set; }
 
         public override string value
         {
             get => base.value;
             set => base.value = value ?? string.Empty;
         }
+
+        internal override bool TryTextToValue(string s, out string v) { v = s; return true; }
 
         public override void SetValueWithoutNotify(string newValue)
         {

@@ -32,18 +32,11 @@ namespace UnityEngine.UIElements
             readonly VisualElement m_Owner;
             internal Hierarchy(VisualElement owner) { m_Owner = owner; }
 
-            public VisualElement parent => m_Owner.m_Parent;
             public int childCount => m_Owner.m_Children.Count;
             public VisualElement this[int key] => m_Owner.m_Children[key];
             public void Add(VisualElement child) { Insert(childCount, child); }
             public void Insert(int index, VisualElement child) { m_Owner.InsertChild(index, child); }
             public void Remove(VisualElement child) { m_Owner.RemoveChild(child); }
-            public void RemoveAt(int index) { m_Owner.RemoveChild(m_Owner.m_Children[index]); }
-            public void Clear() { foreach (var c in m_Owner.m_Children.ToArray()) m_Owner.RemoveChild(c); }
-            public int IndexOf(VisualElement element) { return m_Owner.m_Children.IndexOf(element); }
-            public VisualElement ElementAt(int index) { return m_Owner.m_Children[index]; }
-            public IEnumerable<VisualElement> Children() { return m_Owner.m_Children.ToArray(); }
-            public void Sort(Comparison<VisualElement> comp) { m_Owner.m_Children.Sort(comp); }
         }
 
         readonly List<VisualElement> m_Children = new List<VisualElement>();
@@ -58,12 +51,12 @@ namespace UnityEngine.UIElements
         public VisualElement()
         {
             style = new InlineStyle(this);
+            focusable = false;
         }
 
         public string name { get; set; }
         public string tooltip { get; set; }
         public object userData { get; set; }
-        public string viewDataKey { get; set; }
         public PickingMode pickingMode { get; set; } = PickingMode.Position;
         public IStyle style { get; }
         internal InlineStyle inlineStyle => (InlineStyle)style;
@@ -78,7 +71,6 @@ namespace UnityEngine.UIElements
 
         public int childCount => contentContainer == this ? m_Children.Count : contentContainer.childCount;
         public VisualElement this[int key] => contentContainer == this ? m_Children[key] : contentContainer[key];
-        public VisualElement ElementAt(int index) { return this[index]; }
 
         public IEnumerable<VisualElement> Children()
         {
@@ -124,7 +116,7 @@ namespace UnityEngine.UIElements
 
         public void Sort(Comparison<VisualElement> comp)
         {
-            if (contentContainer == this) m_Children.Sort(comp); else contentContainer.Sort(comp);
+            if (contentContainer == this) { m_Children.Sort(comp); InvalidateLayout(); } else contentContainer.Sort(comp);
         }
 
         public void RemoveFromHierarchy() { m_Parent?.RemoveChild(this); }
@@ -140,6 +132,7 @@ namespace UnityEngine.UIElements
             if (m_Parent == null) return;
             m_Parent.m_Children.Remove(this);
             m_Parent.m_Children.Add(this);
+            InvalidateLayout();
         }
 
         public void SendToBack()
@@ -147,6 +140,7 @@ namespace UnityEngine.UIElements
             if (m_Parent == null) return;
             m_Parent.m_Children.Remove(this);
             m_Parent.m_Children.Insert(0, this);
+            InvalidateLayout();
         }
 
         void InsertChild(int index, VisualElement child)
@@ -162,6 +156,7 @@ namespace UnityEngine.UIElements
             index = Mathf.Clamp(index, 0, m_Children.Count);
             m_Children.Insert(index, child);
             child.m_Parent = this;
+            InvalidateLayout();
             if (child.m_Panel != m_Panel) child.SetPanel(m_Panel);
         }
 
@@ -170,6 +165,7 @@ namespace UnityEngine.UIElements
             if (child == null || child.m_Parent != this) throw new ArgumentException("This VisualElement is not my child");
             m_Children.Remove(child);
             child.m_Parent = null;
+            InvalidateLayout();
             if (child.m_Panel != null) child.SetPanel(null);
         }
 
@@ -184,17 +180,15 @@ namespace UnityEngine.UIElements
             }
             m_Panel = p;
             m_LaidOut = false;
+            InvalidateLayout();
             foreach (var c in m_Children.ToArray()) c.SetPanel(p);
             if (p != null)
                 using (var e = AttachToPanelEvent.GetPooled(old, p)) { e.target = this; SendEvent(e); }
         }
 
         // ---- classes ----
-        public IEnumerable<string> GetClasses() { return m_Classes.ToArray(); }
-        public void ClearClassList() { m_Classes.Clear(); }
         public void AddToClassList(string className) { if (!string.IsNullOrEmpty(className) && !m_Classes.Contains(className)) m_Classes.Add(className); }
         public void RemoveFromClassList(string className) { m_Classes.Remove(className); }
-        public void ToggleInClassList(string className) { if (ClassListContains(className)) RemoveFromClassList(className); else AddToClassList(className); }
         public void EnableInClassList(string className, bool enable) { if (enable) AddToClassList(className); else RemoveFromClassList(className); }
         public bool ClassListContains(string cls) { return m_Classes.Contains(cls); }
 
@@ -229,14 +223,17 @@ namespace UnityEngine.UIElements
         Vector3 ITransform.scale { get => m_Scale; set => m_Scale = value; }
 
         // ---- layout: a plain column layout from the inline style values (px and %), no text measuring ----
-        internal Vector2 containerSize
-        {
-            get
-            {
-                if (m_Parent != null) return new Vector2(m_Parent.LayoutWidth(), m_Parent.LayoutHeight());
-                return m_Panel is RuntimePanel rp ? rp.size : Vector2.zero;
-            }
-        }
+        // Results are cached until a style or the hierarchy changes (the layout version moves on).
+        internal static int s_LayoutVersion;
+        internal static void InvalidateLayout() { s_LayoutVersion++; }
+        int m_WidthVersion = -1, m_HeightVersion = -1;
+        float m_Width, m_Height;
+        // Elements whose height is being worked out: a height that depends on itself (auto parent, growing child) counts as zero.
+        [ThreadStatic] static HashSet<VisualElement> s_InHeight;
+        [ThreadStatic] static int s_CycleHits;
+
+        float containerWidth => m_Parent != null ? m_Parent.LayoutWidth() : (m_Panel is RuntimePanel rp ? rp.size.x : 0f);
+        float containerHeight => m_Parent != null ? m_Parent.LayoutHeight() : (m_Panel is RuntimePanel rp ? rp.size.y : 0f);
 
         static float Resolve(StyleLength l, float container, float fallback)
         {
@@ -245,55 +242,67 @@ namespace UnityEngine.UIElements
         }
 
         static bool IsSet(StyleLength l) { return l.keyword == StyleKeyword.Undefined; }
+        static bool Percent(StyleLength l) { return l.keyword == StyleKeyword.Undefined && l.value.unit == LengthUnit.Percent; }
 
         internal bool isDisplayed => inlineStyle.ResolvedDisplay != DisplayStyle.None;
         bool isAbsolute => style.position.keyword == StyleKeyword.Undefined && style.position.value == Position.Absolute;
+        bool grows => style.flexGrow.keyword == StyleKeyword.Undefined && style.flexGrow.value > 0f;
 
         float LayoutWidth()
         {
             if (!isDisplayed) return 0f;
-            var s = style; var c = containerSize;
+            if (m_WidthVersion == s_LayoutVersion) return m_Width;
+            var s = style;
+            float cw = containerWidth;
             float w;
-            if (IsSet(s.width)) w = Resolve(s.width, c.x, 0f);
-            else if (m_Parent == null) w = c.x;
+            if (IsSet(s.width)) w = Resolve(s.width, cw, 0f);
+            else if (m_Parent == null) w = cw;
             else if (isAbsolute)
-                w = IsSet(s.left) && IsSet(s.right) ? c.x - Resolve(s.left, c.x, 0f) - Resolve(s.right, c.x, 0f) : 0f;
+                w = IsSet(s.left) && IsSet(s.right) ? cw - Resolve(s.left, cw, 0f) - Resolve(s.right, cw, 0f) : 0f;
             else
             {
                 var ps = m_Parent.style;
-                w = c.x - Resolve(ps.paddingLeft, c.x, 0f) - Resolve(ps.paddingRight, c.x, 0f) - Resolve(s.marginLeft, c.x, 0f) - Resolve(s.marginRight, c.x, 0f);
+                w = cw - Resolve(ps.paddingLeft, cw, 0f) - Resolve(ps.paddingRight, cw, 0f) - Resolve(s.marginLeft, cw, 0f) - Resolve(s.marginRight, cw, 0f);
             }
-            if (IsSet(s.maxWidth)) w = Mathf.Min(w, Resolve(s.maxWidth, c.x, w));
-            return Mathf.Max(0f, w);
+            if (IsSet(s.maxWidth)) w = Mathf.Min(w, Resolve(s.maxWidth, cw, w));
+            m_Width = Mathf.Max(0f, w);
+            m_WidthVersion = s_LayoutVersion;
+            return m_Width;
         }
-
-        // Elements whose height is being worked out: a height that depends on itself (auto parent, growing child) counts as zero.
-        [ThreadStatic] static HashSet<VisualElement> s_InHeight;
 
         float LayoutHeight()
         {
             if (!isDisplayed) return 0f;
+            if (m_HeightVersion == s_LayoutVersion) return m_Height;
             if (s_InHeight == null) s_InHeight = new HashSet<VisualElement>();
-            if (!s_InHeight.Add(this)) return 0f;
-            try { return ComputeHeight(); }
+            if (!s_InHeight.Add(this)) { s_CycleHits++; return 0f; }
+            int hitsBefore = s_CycleHits;
+            float h;
+            try { h = ComputeHeight(); }
             finally { s_InHeight.Remove(this); }
+            if (s_CycleHits == hitsBefore) { m_Height = h; m_HeightVersion = s_LayoutVersion; }
+            return h;
         }
 
         float ComputeHeight()
         {
-            var s = style; var c = containerSize;
-            if (IsSet(s.height)) return Mathf.Max(0f, Resolve(s.height, c.y, 0f));
-            if (m_Parent == null) return c.y;
+            var s = style;
+            if (IsSet(s.height)) return Mathf.Max(0f, Percent(s.height) ? Resolve(s.height, containerHeight, 0f) : s.height.value.value);
+            if (m_Parent == null) return containerHeight;
             if (isAbsolute)
-                return IsSet(s.top) && IsSet(s.bottom) ? Mathf.Max(0f, c.y - Resolve(s.top, c.y, 0f) - Resolve(s.bottom, c.y, 0f)) : ContentHeight();
-            if (s.flexGrow.keyword == StyleKeyword.Undefined && s.flexGrow.value > 0f)
+            {
+                if (!IsSet(s.top) || !IsSet(s.bottom)) return ContentHeight();
+                float ch = containerHeight;
+                return Mathf.Max(0f, ch - Resolve(s.top, ch, 0f) - Resolve(s.bottom, ch, 0f));
+            }
+            if (grows)
             {
                 float used = 0f;
                 foreach (var sib in m_Parent.m_Children)
-                    if (sib != this && !sib.isAbsolute && sib.isDisplayed && !(sib.style.flexGrow.keyword == StyleKeyword.Undefined && sib.style.flexGrow.value > 0f))
-                        used += sib.OuterHeight();
+                    if (sib != this && !sib.isAbsolute && sib.isDisplayed && !sib.grows) used += sib.OuterHeight();
                 var ps = m_Parent.style;
-                return Mathf.Max(0f, c.y - used - Resolve(ps.paddingTop, c.y, 0f) - Resolve(ps.paddingBottom, c.y, 0f) - Resolve(s.marginTop, c.y, 0f) - Resolve(s.marginBottom, c.y, 0f));
+                float ch = containerHeight;
+                return Mathf.Max(0f, ch - used - Resolve(ps.paddingTop, ch, 0f) - Resolve(ps.paddingBottom, ch, 0f) - Resolve(s.marginTop, ch, 0f) - Resolve(s.marginBottom, ch, 0f));
             }
             return ContentHeight();
         }
@@ -302,16 +311,21 @@ namespace UnityEngine.UIElements
         {
             float h = 0f;
             foreach (var ch in m_Children)
-                if (!ch.isAbsolute && ch.isDisplayed && !(ch.style.flexGrow.keyword == StyleKeyword.Undefined && ch.style.flexGrow.value > 0f))
-                    h += ch.OuterHeight();
+                if (!ch.isAbsolute && ch.isDisplayed && !ch.grows) h += ch.OuterHeight();
             var s = style;
             return h + Resolve(s.paddingTop, 0f, 0f) + Resolve(s.paddingBottom, 0f, 0f);
         }
 
         float OuterHeight()
         {
-            var c = containerSize;
-            return LayoutHeight() + Resolve(style.marginTop, c.y, 0f) + Resolve(style.marginBottom, c.y, 0f);
+            var s = style;
+            float h = LayoutHeight();
+            if (Percent(s.marginTop) || Percent(s.marginBottom))
+            {
+                float ch = containerHeight;
+                return h + Resolve(s.marginTop, ch, 0f) + Resolve(s.marginBottom, ch, 0f);
+            }
+            return h + Resolve(s.marginTop, 0f, 0f) + Resolve(s.marginBottom, 0f, 0f);
         }
 
         public Rect layout
@@ -320,17 +334,18 @@ namespace UnityEngine.UIElements
             {
                 float w = LayoutWidth(), h = LayoutHeight();
                 if (m_Parent == null) return new Rect(0f, 0f, w, h);
-                var s = style; var c = containerSize; var ps = m_Parent.style;
+                var s = style; var ps = m_Parent.style;
+                float cw = containerWidth, ch = containerHeight;
                 float x, y;
                 if (isAbsolute)
                 {
-                    x = IsSet(s.left) ? Resolve(s.left, c.x, 0f) : IsSet(s.right) ? c.x - Resolve(s.right, c.x, 0f) - w : 0f;
-                    y = IsSet(s.top) ? Resolve(s.top, c.y, 0f) : IsSet(s.bottom) ? c.y - Resolve(s.bottom, c.y, 0f) - h : 0f;
+                    x = IsSet(s.left) ? Resolve(s.left, cw, 0f) : IsSet(s.right) ? cw - Resolve(s.right, cw, 0f) - w : 0f;
+                    y = IsSet(s.top) ? Resolve(s.top, ch, 0f) : IsSet(s.bottom) ? ch - Resolve(s.bottom, ch, 0f) - h : 0f;
                 }
                 else
                 {
-                    x = Resolve(ps.paddingLeft, c.x, 0f) + Resolve(s.marginLeft, c.x, 0f) + Resolve(s.left, c.x, 0f);
-                    y = Resolve(ps.paddingTop, c.y, 0f) + Resolve(s.marginTop, c.y, 0f) + Resolve(s.top, c.y, 0f);
+                    x = Resolve(ps.paddingLeft, cw, 0f) + Resolve(s.marginLeft, cw, 0f) + Resolve(s.left, cw, 0f);
+                    y = Resolve(ps.paddingTop, ch, 0f) + Resolve(s.marginTop, ch, 0f) + Resolve(s.top, ch, 0f);
                     foreach (var sib in m_Parent.m_Children)
                     {
                         if (sib == this) break;
@@ -362,21 +377,16 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public Rect localBound => layout;
 
         public Vector2 WorldToLocal(Vector2 p) { return p - worldBound.position; }
-        public Vector2 LocalToWorld(Vector2 p) { return p + worldBound.position; }
-        public Rect WorldToLocal(Rect r) { return new Rect(WorldToLocal(r.position), r.size); }
-        public Rect LocalToWorld(Rect r) { return new Rect(LocalToWorld(r.position), r.size); }
-        public virtual bool ContainsPoint(Vector2 localPoint) { return new Rect(Vector2.zero, layout.size).Contains(localPoint); }
 
         // ---- resolved style: inline values with their defaults and the computed layout ----
         float IResolvedStyle.width => layout.width;
         float IResolvedStyle.height => layout.height;
         float IResolvedStyle.left => layout.x;
         float IResolvedStyle.top => layout.y;
-        float IResolvedStyle.right { get { var c = containerSize; var l = layout; return c.x - l.xMax; } }
-        float IResolvedStyle.bottom { get { var c = containerSize; var l = layout; return c.y - l.yMax; } }
+        float IResolvedStyle.right { get { var l = layout; return containerWidth - l.xMax; } }
+        float IResolvedStyle.bottom { get { var l = layout; return containerHeight - l.yMax; } }
         DisplayStyle IResolvedStyle.display => inlineStyle.ResolvedDisplay;
         Visibility IResolvedStyle.visibility => inlineStyle.ResolvedVisibility;
         float IResolvedStyle.opacity => style.opacity.keyword == StyleKeyword.Undefined ? style.opacity.value : 1f;

@@ -50,7 +50,7 @@ namespace UnityEngine.UIElements
 
         public TemplateContainer Instantiate()
         {
-            var tc = new TemplateContainer(name) { templateSource = this };
+            var tc = new TemplateContainer(name);
             CloneTree(tc);
             return tc;
         }
@@ -94,7 +94,6 @@ namespace UnityEngine.UIElements
                 new TemplateContainer.UxmlTraits().Init(tc, bag, cc);
                 if (tid != null && templates.TryGetValue(tid, out var vta) && vta != null)
                 {
-                    tc.templateSource = vta;
                     vta.CloneTree(tc);
                 }
                 else Debug.LogWarning("UXML template not found: " + tid);

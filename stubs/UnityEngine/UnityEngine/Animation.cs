@@ -13,7 +13,7 @@ namespace UnityEngine
         bool m_AutoPlayed;
 
         public Animation() { lock (s_All) s_All.Add(this); }
-        internal override void OnDestroyInternal() { lock (s_All) s_All.Remove(this); }
+        internal override void OnDestroyInternal() { lock (s_All) s_All.RemoveAll(a => ReferenceEquals(a, this)); }
 
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
@@ -34,8 +34,6 @@ namespace UnityEngine
             m_States.Add(new AnimationState(clip, newName));
             if (this.clip == null) this.clip = clip;
         }
-        public void RemoveClip(AnimationClip clip) => m_States.RemoveAll(s => s.clip == clip);
-        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
         public int GetClipCount() => m_States.Count;
         public AnimationClip GetClip(string name) => this[name]?.clip;
 
@@ -74,7 +72,6 @@ namespace UnityEngine
         public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
         public void Rewind() { foreach (var s in m_States) s.time = 0f; }
         public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0f; }
-        public bool IsPlaying(string name) => this[name]?.enabled ?? false;
         public void Sample()
         {
             foreach (var s in m_States) if (s.enabled) s.clip.SampleAnimation(gameObject, s.time);

@@ -40,8 +40,6 @@ namespace UnityEngine
             m_Bindings.RemoveAll(b => b.Path == relativePath && b.Type == type && b.Property == propertyName);
             if (curve != null) m_Bindings.Add(new Binding { Path = relativePath ?? "", Type = type, Property = propertyName, Curve = curve });
         }
-        public void ClearCurves() => m_Bindings.Clear();
-        public void EnsureQuaternionContinuity() { }
 
         public void SampleAnimation(GameObject go, float time)
         {

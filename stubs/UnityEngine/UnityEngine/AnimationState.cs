@@ -18,9 +18,7 @@ namespace UnityEngine
         public float time { get; set; }
         public WrapMode wrapMode { get; set; }
         public int layer { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
         public float length => clip != null ? clip.length : 0f;
         public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
-        public float normalizedSpeed { get => length > 0f ? speed / length : 0f; set => speed = value * length; }
     }
 }

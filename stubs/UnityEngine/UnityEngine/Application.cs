@@ -15,16 +15,11 @@ namespace UnityEngine
         internal static string s_Version = "1.0.43";
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
         public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => false;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
         public static bool isFocused => s_IsFocused;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
@@ -32,11 +27,7 @@ namespace UnityEngine
         public static string companyName => s_CompanyName;
         public static string version => s_Version;
         public static string identifier => "com." + s_CompanyName.ToLowerInvariant() + "." + s_ProductName.ToLowerInvariant().Replace(" ", "");
-        public static string unityVersion => "2021.3.0f1";
         public static string absoluteURL => "";
-        public static RuntimePlatform platform =>
-            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
-            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 
         static string Dir(params string[] parts)
         {
@@ -48,7 +39,6 @@ namespace UnityEngine
         public static string dataPath => Dir("Data");
         public static string streamingAssetsPath => Dir("Data", "StreamingAssets");
         public static string temporaryCachePath => Dir("cache");
-        public static string consoleLogPath => Path.Combine(Player.HomePath, "Player.log").Replace('\\', '/');
 
         public static void Quit() => Player.RequestQuit();
         public static void Quit(int exitCode) => Player.RequestQuit();
@@ -73,10 +63,6 @@ namespace UnityEngine
         {
             try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
         }
-        internal static void RaiseFocusChanged(bool focused)
-        {
-            try { focusChanged?.Invoke(focused); } catch (Exception e) { Debug.LogException(e); }
-        }
         [ThreadStatic] static bool t_InLog;
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
@@ -85,7 +71,6 @@ namespace UnityEngine
             try
             {
                 logMessageReceived?.Invoke(condition, stackTrace, type);
-                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
             }
             catch (Exception) { }
             finally { t_InLog = false; }

@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public virtual bool isDone => m_IsDone;
         public virtual float progress { get => m_IsDone ? 1f : m_Progress; internal set => m_Progress = value; }
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
 
         public event Action<AsyncOperation> completed

@@ -48,7 +48,7 @@ namespace UnityEngine
             }
         }
 
-        public Rect pixelRect
+        Rect pixelRect
         {
             get
             {
@@ -124,26 +124,6 @@ namespace UnityEngine
             return new Vector2(t * aspect, t);
         }
 
-        // Whether any part of the world-space box may be in view: no frustum plane has all eight corners outside.
-        internal bool Sees(Bounds b)
-        {
-            Vector2 e = HalfExtents();
-            int[] outside = new int[6];
-            for (int i = 0; i < 8; i++)
-            {
-                Vector3 c = ToCameraSpace(new Vector3((i & 1) != 0 ? b.max.x : b.min.x, (i & 2) != 0 ? b.max.y : b.min.y, (i & 4) != 0 ? b.max.z : b.min.z));
-                float w = orthographic ? 1f : c.z;
-                if (c.z < nearClipPlane) outside[0]++;
-                if (c.z > farClipPlane) outside[1]++;
-                if (c.x < -e.x * w) outside[2]++;
-                if (c.x > e.x * w) outside[3]++;
-                if (c.y < -e.y * w) outside[4]++;
-                if (c.y > e.y * w) outside[5]++;
-            }
-            foreach (int n in outside) if (n == 8) return false;
-            return true;
-        }
-
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 c = ToCameraSpace(position);
@@ -166,7 +146,7 @@ namespace UnityEngine
             return new Vector3((position.x - p.x) / p.width, (position.y - p.y) / p.height, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
+        Vector3 ViewportToScreenPoint(Vector3 position)
         {
             Rect p = pixelRect;
             return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);

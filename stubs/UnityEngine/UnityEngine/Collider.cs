@@ -9,13 +9,9 @@ namespace UnityEngine
         bool m_Enabled = true;
 
         public Collider() { lock (s_All) s_All.Add(this); }
-        internal override void OnDestroyInternal() { lock (s_All) s_All.Remove(this); }
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
-        public PhysicMaterial sharedMaterial { get; set; }
-        public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -35,7 +31,6 @@ namespace UnityEngine
             return false;
         }
         public Vector3 ClosestPoint(Vector3 position) => ClosestPointShape(position);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 
         // ray against a box given by center and half sizes in the collider's local space
         internal bool RaycastLocalBox(Ray ray, float maxDistance, Vector3 center, Vector3 half, out RaycastHit hit)

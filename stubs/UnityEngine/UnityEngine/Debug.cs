@@ -9,8 +9,6 @@ namespace UnityEngine
         /// <summary>Host hook: when set, receives every message instead of the console.</summary>
         public static Action<LogType, string> LogSink { get; set; }
 
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         static string Text(object message) => message == null ? "Null" : (message is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : message.ToString());
 
@@ -49,7 +47,6 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception == null ? "Null" : exception.GetType().FullName + ": " + exception.Message, exception?.StackTrace);
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogAssertion(object message) => Write(LogType.Assert, Text(message));
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Text(message)); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
@@ -64,6 +61,5 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

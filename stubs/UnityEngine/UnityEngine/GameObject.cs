@@ -234,7 +234,6 @@ namespace UnityEngine
                 if (IsAlive(go) && go.name == name && go.activeInHierarchy) return go;
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (var go in s_All.ToArray())

@@ -78,14 +78,5 @@ namespace UnityEngine
                 return ms.ToArray();
             }
         }
-        public static byte[] EncodeToTGA(this Texture2D tex)
-        {
-            if (tex == null || tex.width == 0 || tex.height == 0) return null;
-            using (var ms = new MemoryStream())
-            {
-                new ImageWriter().WriteTga(TopDownRgba(tex, true), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-                return ms.ToArray();
-            }
-        }
     }
 }

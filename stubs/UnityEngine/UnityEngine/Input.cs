@@ -55,8 +55,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => mouse;
 
-        public static Vector2 mouseScrollDelta => scroll;
-
         public static string inputString => typed.ToString();
 
         public static bool anyKey => held.Count > 0;

@@ -8,13 +8,12 @@ namespace UnityEngine
     {
         float m_Time, m_Value, m_InTangent, m_OutTangent, m_InWeight, m_OutWeight;
         int m_TangentMode;
-        WeightedMode m_WeightedMode;
 
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
-            m_InWeight = 1f / 3f; m_OutWeight = 1f / 3f; m_TangentMode = 0; m_WeightedMode = WeightedMode.None;
+            m_InWeight = 1f / 3f; m_OutWeight = 1f / 3f; m_TangentMode = 0;
         }
         public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight) : this(time, value, inTangent, outTangent)
         {
@@ -27,7 +26,6 @@ namespace UnityEngine
         public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
         public float inWeight { get => m_InWeight; set => m_InWeight = value; }
         public float outWeight { get => m_OutWeight; set => m_OutWeight = value; }
-        public WeightedMode weightedMode { get => m_WeightedMode; set => m_WeightedMode = value; }
         [Obsolete("Use AnimationUtility.SetKeyLeftTangentMode, AnimationUtility.SetKeyRightTangentMode, AnimationUtility.GetKeyLeftTangentMode or AnimationUtility.GetKeyRightTangentMode instead.")]
         public int tangentMode { get => m_TangentMode; set => m_TangentMode = value; }
     }

@@ -12,10 +12,7 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool animateCrossFading { get; set; }
         public LODFadeMode fadeMode { get; set; }
-        public Vector3 localReferencePoint { get; set; }
         public float size { get; set; } = 1f;
-        public int lodCount => m_LODs.Length;
-        public static float crossFadeAnimationDuration { get; set; } = 0.5f;
 
         public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
         public void SetLODs(LOD[] lods)
@@ -35,7 +32,6 @@ namespace UnityEngine
                         if (!any) { b = r.bounds; any = true; } else b.Encapsulate(r.bounds);
                     }
             if (!any) return;
-            localReferencePoint = transform.InverseTransformPoint(b.center);
             Vector3 s = b.size;
             size = Math.Max(s.x, Math.Max(s.y, s.z));
         }

@@ -43,12 +43,6 @@ namespace UnityEngine
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
         public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); set => m_RenderQueue = value; }
-        public int rawRenderQueue => m_RenderQueue;
-        public string[] shaderKeywords { get => m_Keywords.ToArray(); set => m_Keywords = new HashSet<string>(value ?? new string[0]); }
-        public bool enableInstancing { get; set; }
-        public bool doubleSidedGI { get; set; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
-        public int passCount => 1;
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
@@ -69,13 +63,6 @@ namespace UnityEngine
             switch (Get(name)) { case Color c: return c; case Vector4 v: return v; case float f: return new Color(f, f, f, f); default: return Color.clear; }
         }
         public Color GetColor(int nameID) => GetColor(N(nameID));
-        public void SetVector(string name, Vector4 value) => m_Props[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(N(nameID), value);
-        public Vector4 GetVector(string name)
-        {
-            switch (Get(name)) { case Vector4 v: return v; case Color c: return c; case float f: return new Vector4(f, f, f, f); default: return Vector4.zero; }
-        }
-        public Vector4 GetVector(int nameID) => GetVector(N(nameID));
         public void SetFloat(string name, float value) => m_Props[name] = value;
         public void SetFloat(int nameID, float value) => SetFloat(N(nameID), value);
         public float GetFloat(string name)
@@ -87,14 +74,6 @@ namespace UnityEngine
         public void SetInt(int nameID, int value) => SetFloat(nameID, value);
         public int GetInt(string name) => (int)GetFloat(name);
         public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public void SetInteger(string name, int value) => SetFloat(name, value);
-        public int GetInteger(string name) => (int)GetFloat(name);
-        public void SetMatrix(string name, Matrix4x4 value) => m_Props[name] = value;
-        public void SetMatrix(int nameID, Matrix4x4 value) => SetMatrix(N(nameID), value);
-        public Matrix4x4 GetMatrix(string name) => Get(name) is Matrix4x4 m ? m : Matrix4x4.identity;
-        public void SetFloatArray(string name, float[] values) => m_Props[name] = values?.ToArray();
-        public void SetVectorArray(string name, Vector4[] values) => m_Props[name] = values?.ToArray();
-        public void SetColorArray(string name, Color[] values) => m_Props[name] = values?.ToArray();
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(N(nameID), value);
         public Texture GetTexture(string name) => Get(name) as Texture;
@@ -123,11 +102,7 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-        public void SetOverrideTag(string tag, string val) { if (string.IsNullOrEmpty(val)) m_Tags.Remove(tag); else m_Tags[tag] = val; }
-        public string GetTag(string tag, bool searchFallbacks) => GetTag(tag, searchFallbacks, "");
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue) => m_Tags.TryGetValue(tag, out var v) ? v : defaultValue;
         public bool SetPass(int pass) => true;
-        public void SetShaderPassEnabled(string passName, bool enabled) { }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -137,8 +112,6 @@ namespace UnityEngine
             m_Keywords = new HashSet<string>(mat.m_Keywords);
             m_Tags = new Dictionary<string, string>(mat.m_Tags);
             m_RenderQueue = mat.m_RenderQueue;
-            globalIlluminationFlags = mat.globalIlluminationFlags;
-            enableInstancing = mat.enableInstancing;
         }
         public void Lerp(Material start, Material end, float t)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
-        public MeshColliderCookingOptions cookingOptions { get; set; } = MeshColliderCookingOptions.CookForFasterSimulation | MeshColliderCookingOptions.EnableMeshCleaning | MeshColliderCookingOptions.WeldColocatedVertices;
 
         public override Bounds bounds => sharedMesh != null ? Renderer.TransformBounds(sharedMesh.bounds, transform.localToWorldMatrix) : new Bounds(transform.position, Vector3.zero);
 
@@ -31,14 +30,12 @@ namespace UnityEngine
             var wv = new Vector3[verts.Length];
             for (int i = 0; i < verts.Length; i++) wv[i] = m.MultiplyPoint3x4(verts[i]);
             var uv = mesh.uv;
-            var uv2 = mesh.uv2;
             float best = maxDistance;
             bool found = false;
             int triBase = 0;
             for (int s = 0; s < mesh.subMeshCount; s++)
             {
-                if (mesh.GetTopology(s) != MeshTopology.Triangles) continue;
-                var tri = mesh.GetIndices(s);
+                var tri = mesh.GetTriangles(s);
                 for (int i = 0; i + 2 < tri.Length; i += 3)
                 {
                     Vector3 a = wv[tri[i]], b = wv[tri[i + 1]], c = wv[tri[i + 2]];
@@ -49,9 +46,7 @@ namespace UnityEngine
                         hit.m_Point = ray.GetPoint(t);
                         hit.m_Normal = Vector3.Cross(b - a, c - a).normalized;
                         hit.m_Triangle = (triBase + i) / 3;
-                        hit.m_Barycentric = new Vector3(1f - u - v, u, v);
                         if (uv.Length == verts.Length) hit.m_UV = uv[tri[i]] * (1f - u - v) + uv[tri[i + 1]] * u + uv[tri[i + 2]] * v;
-                        if (uv2.Length == verts.Length) hit.m_UV2 = uv2[tri[i]] * (1f - u - v) + uv2[tri[i + 1]] * u + uv2[tri[i + 2]] * v;
                     }
                 }
                 triBase += tri.Length;

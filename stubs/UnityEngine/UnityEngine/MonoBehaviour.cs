@@ -11,10 +11,7 @@ namespace UnityEngine
         [NonSerialized] internal bool m_StartQueued;
         [NonSerialized] internal bool m_OnEnableCalled;
 
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
 
-        public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -38,8 +35,6 @@ namespace UnityEngine
             if (m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
             return Player.StartCoroutine(this, routine, methodName);
         }
-        [Obsolete("use StartCoroutine")]
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) { if (routine != null) Player.StopCoroutines(this, c => c.Root == routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) Player.StopCoroutines(this, c => c == routine); }
         public void StopCoroutine(string methodName) => Player.StopCoroutines(this, c => c.MethodName == methodName);

@@ -138,7 +138,7 @@ namespace UnityEngine
             if (v is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
             var t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType) return v;
-            if (v is Delegate) return null;
+            if (v is Delegate) return Skip; // callbacks are not serialized: the copy keeps what its constructor set
             if (map.TryGetValue(v, out var done)) return done;
             if (v is Array arr)
             {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -48,6 +49,7 @@ namespace UnityEngine
         /// <summary>Runs the static methods marked [RuntimeInitializeOnLoadMethod(when)] in the assembly.</summary>
         public static void RunInitializeOnLoadMethods(Assembly asm, RuntimeInitializeLoadType when)
         {
+            UnitySynchronizationContext.InstallIfNone();
             Type[] types;
             try { types = asm.GetTypes(); }
             catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
@@ -74,13 +76,13 @@ namespace UnityEngine
             Application.s_IsFocused = focused;
             foreach (var mb in s_Behaviours.ToArray())
                 if (Object.IsAlive(mb) && mb.m_Awoken) Messages.Invoke(mb, "OnApplicationFocus", focused);
-            Application.RaiseFocusChanged(focused);
         }
 
         /// <summary>Runs one whole frame.</summary>
         public static void Frame(float deltaTime)
         {
             s_InFrame = true;
+            UnitySynchronizationContext.InstallIfNone();
             try
             {
                 Time.Advance(deltaTime);
@@ -101,15 +103,21 @@ namespace UnityEngine
 
                 RunStarts();
                 CallAll("Update");
+                if (SynchronizationContext.Current is UnitySynchronizationContext sc) sc.Exec();
                 RunCoroutines(Phase.Update);
                 RunInvokes();
                 Animation.UpdateAll(Time.deltaTime);
+                RunStarts();
                 CallAll("LateUpdate");
                 CallAll("OnGUI");
                 RunCoroutines(Phase.EndOfFrame);
                 RunDestroyQueue();
             }
-            finally { s_InFrame = false; }
+            finally
+            {
+                s_InFrame = false;
+                Input.EndFrame();
+            }
             if (s_QuitPending) ProcessQuit();
         }
 
@@ -120,7 +128,7 @@ namespace UnityEngine
             if (!mb.m_Awoken)
             {
                 mb.m_Awoken = true;
-                if (!s_Behaviours.Contains(mb)) s_Behaviours.Add(mb);
+                s_Behaviours.Add(mb);
                 Messages.Invoke(mb, "Awake");
                 if (!Object.IsAlive(mb) || mb.m_GameObject == null || !mb.m_GameObject.activeInHierarchy) return;
             }
@@ -282,6 +290,7 @@ namespace UnityEngine
                 }
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.Stack.Push(nested); continue; }
+                if (y is Coroutine child && child.Done) continue;
                 co.Waiting = y ?? WaitNull;
                 co.WaitFrame = Time.frameCount;
                 if (y is WaitForSeconds ws) co.WaitUntilTime = Time.time + ws.m_Seconds;
@@ -296,6 +305,9 @@ namespace UnityEngine
         {
             co.Done = true;
             s_Coroutines.Remove(co);
+            // coroutines waiting on this one go on at once, as in Unity
+            foreach (var waiting in s_Coroutines.ToArray())
+                if (waiting.Waiting == (object)co && !waiting.Done && Object.IsAlive(waiting.Owner)) Step(waiting);
         }
 
         static bool Ready(Coroutine co, Phase phase)
@@ -304,9 +316,7 @@ namespace UnityEngine
             switch (phase)
             {
                 case Phase.Fixed: return w is WaitForFixedUpdate;
-                case Phase.EndOfFrame:
-                    if (w is WaitForEndOfFrame) return true;
-                    return w is Coroutine c2 && c2.Done;
+                case Phase.EndOfFrame: return w is WaitForEndOfFrame;
                 default:
                     if (w is WaitForFixedUpdate || w is WaitForEndOfFrame) return false;
                     if (w is WaitForSeconds) return Time.time >= co.WaitUntilTime;
@@ -355,7 +365,6 @@ namespace UnityEngine
         // ---- destroy ----
         internal static void QueueDestroy(Object obj, float t)
         {
-            if (obj.m_DestroyQueued && t <= 0f && s_DestroyQueue.Any(d => d.obj == (object)obj && d.time <= Time.time)) return;
             obj.m_DestroyQueued = true;
             s_DestroyQueue.Add((obj, Time.time + Math.Max(0f, t)));
         }
@@ -371,11 +380,24 @@ namespace UnityEngine
                 foreach (var d in due)
                     if (Object.IsAlive(d.obj)) DestroyNow(d.obj);
             }
+            Sweep();
+        }
+
+        // destroyed objects leave the registries in one sweep (at frame end, or when many have piled up)
+        static int s_Dead;
+        static void Sweep()
+        {
+            s_Dead = 0;
+            GameObject.s_All.RemoveAll(g => g.m_Destroyed);
+            s_Behaviours.RemoveAll(b => b.m_Destroyed);
+            s_StartQueue.RemoveAll(b => b.m_Destroyed);
+            lock (Collider.s_All) Collider.s_All.RemoveAll(c => c.m_Destroyed);
         }
 
         internal static void DestroyNow(Object obj)
         {
             if (!Object.IsAlive(obj)) return;
+            if (s_Dead > 4096) Sweep();
             switch (obj)
             {
                 case GameObject go:
@@ -384,7 +406,7 @@ namespace UnityEngine
                     DestroyTree(go);
                     if (parent != null)
                     {
-                        parent.m_Children.Remove(go.m_Transform);
+                        parent.m_Children.RemoveAll(t => ReferenceEquals(t, go.m_Transform));
                         foreach (var c in parent.m_GameObject.m_Components.ToArray())
                             if (c is MonoBehaviour pmb && pmb.m_Awoken && Object.IsAlive(pmb) && Messages.Find(pmb.GetType(), "OnTransformChildrenChanged") != null)
                                 Messages.Invoke(pmb, "OnTransformChildrenChanged");
@@ -396,7 +418,7 @@ namespace UnityEngine
                 case Component comp:
                     if (comp.m_GameObject != null && comp.m_GameObject.activeInHierarchy) Deactivate(comp);
                     DestroyComponent(comp);
-                    comp.m_GameObject?.m_Components.Remove(comp);
+                    comp.m_GameObject?.m_Components.RemoveAll(c => ReferenceEquals(c, comp));
                     break;
                 default:
                     if (obj is ScriptableObject)
@@ -415,7 +437,7 @@ namespace UnityEngine
             foreach (var c in go.m_Components.ToArray()) DestroyComponent(c);
             foreach (var child in go.m_Transform.m_Children.ToArray()) DestroyTree(child.m_GameObject);
             go.m_Destroyed = true;
-            GameObject.s_All.Remove(go);
+            s_Dead++;
         }
 
         static void DestroyComponent(Component c)
@@ -426,8 +448,7 @@ namespace UnityEngine
                 if (mb.m_Awoken) Messages.Invoke(mb, "OnDestroy");
                 StopCoroutines(mb, co => true);
                 CancelInvoke(mb, null);
-                s_Behaviours.Remove(mb);
-                s_StartQueue.Remove(mb);
+                s_Dead++;
             }
             c.m_Destroyed = true;
             c.OnDestroyInternal();

@@ -8,20 +8,14 @@ namespace UnityEngine
         internal Vector3 m_Normal;
         internal float m_Distance;
         internal int m_Triangle;
-        internal Vector3 m_Barycentric;
         internal Vector2 m_UV;
-        internal Vector2 m_UV2;
 
         public Collider collider => m_Collider;
         public Vector3 point { get => m_Point; set => m_Point = value; }
         public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public Vector3 barycentricCoordinate { get => m_Barycentric; set => m_Barycentric = value; }
         public int triangleIndex => m_Triangle;
         public Vector2 textureCoord => m_UV;
-        public Vector2 textureCoord2 => m_UV2;
-        public Vector2 lightmapCoord => m_UV2;
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
     }
 }

@@ -12,19 +12,12 @@ namespace UnityEngine
         bool m_Enabled = true;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject != null && gameObject.activeInHierarchy && !forceRenderingOff;
-        public bool forceRenderingOff { get; set; }
+        public bool isVisible => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public uint renderingLayerMask { get; set; } = 1;
-        public int rendererPriority { get; set; }
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
-        public Transform probeAnchor { get; set; }
 
         public Material sharedMaterial
         {
@@ -72,8 +65,6 @@ namespace UnityEngine
             m_Materials[i] = copy;
             m_Instanced[i] = true;
         }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Materials); }
 
         // bounds in the renderer's own space, or null when it has nothing to draw
         internal virtual Bounds? LocalBounds() => GetComponent<MeshFilter>()?.sharedMesh?.bounds;

@@ -9,14 +9,7 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance) => null;
-        public static Object[] LoadAll(string path) => new Object[0];
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
-        public static Object[] LoadAll(string path, Type systemTypeInstance) => new Object[0];
-        public static ResourceRequest LoadAsync(string path) => new ResourceRequest(null);
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(null);
-        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(null);
         public static T GetBuiltinResource<T>(string path) where T : Object => null;
-        public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets()
         {
             GC.Collect();

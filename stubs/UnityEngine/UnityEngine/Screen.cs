@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public static class Screen
     {
-        static Resolution display = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        static Resolution display = new Resolution { width = 1920, height = 1080 };
 
         public static int width { get; private set; } = 1920;
 

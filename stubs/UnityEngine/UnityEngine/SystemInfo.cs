@@ -61,8 +61,34 @@ namespace UnityEngine
 
         public static string deviceName => Environment.MachineName;
 
-        public static string deviceModel => RuntimeInformation.OSArchitecture.ToString();
+        // The machine's product name where the firmware tells it.
+        public static string deviceModel
+        {
+            get
+            {
+                try
+                {
+                    if (System.IO.File.Exists("/sys/class/dmi/id/product_name")) return System.IO.File.ReadAllText("/sys/class/dmi/id/product_name").Trim();
+                }
+                catch (Exception) { }
+                return "PC";
+            }
+        }
 
-        public static string deviceUniqueIdentifier => Environment.MachineName + "-" + Environment.UserName;
+        // A hex hash of the machine's id (/etc/machine-id where there is one, else its name), stable across runs.
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                string id = Environment.MachineName;
+                try
+                {
+                    if (System.IO.File.Exists("/etc/machine-id")) id = System.IO.File.ReadAllText("/etc/machine-id").Trim();
+                }
+                catch (Exception) { }
+                using (var sha = System.Security.Cryptography.SHA1.Create())
+                    return BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(id))).Replace("-", "").ToLowerInvariant();
+            }
+        }
     }
 }

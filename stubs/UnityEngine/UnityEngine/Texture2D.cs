@@ -58,18 +58,8 @@ namespace UnityEngine
             }
         }
         public override int mipmapCount => m_MipCount;
-        public bool alphaIsTransparency { get; set; }
 
         static Texture2D s_White, s_Black, s_Gray, s_Normal;
-        static Texture2D Solid(ref Texture2D cache, string name, Color32 c)
-        {
-            if (cache == null) { cache = new Texture2D(4, 4) { name = name }; var p = cache.Pixels; for (int i = 0; i < p.Length; i++) p[i] = c; }
-            return cache;
-        }
-        public static Texture2D whiteTexture => Solid(ref s_White, "UnityWhite", new Color32(255, 255, 255, 255));
-        public static Texture2D blackTexture => Solid(ref s_Black, "UnityBlack", new Color32(0, 0, 0, 255));
-        public static Texture2D grayTexture => Solid(ref s_Gray, "UnityGrey", new Color32(128, 128, 128, 255));
-        public static Texture2D normalTexture => Solid(ref s_Normal, "UnityNormalMap", new Color32(128, 128, 255, 255));
 
         internal void SetImage(int w, int h, Color32[] pixels, TextureFormat format)
         {
@@ -167,7 +157,6 @@ namespace UnityEngine
         public void Apply() => IncrementUpdateCount();
         public void Apply(bool updateMipmaps) => IncrementUpdateCount();
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) => IncrementUpdateCount();
-        public void Compress(bool highQuality) { }
 
         public bool Reinitialize(int width, int height) { Init(width, height, m_Format, m_MipCount); return true; }
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { Init(width, height, format, hasMipMap ? MipCount(width, height) : 1); return true; }

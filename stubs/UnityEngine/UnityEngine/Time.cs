@@ -11,30 +11,19 @@ namespace UnityEngine
         static double s_RealtimeD;
 
         public static float time => s_InFixed ? s_FixedTime : s_Time;
-        public static double timeAsDouble => time;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
         public static float unscaledTime => s_UnscaledTime;
-        public static double unscaledTimeAsDouble => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float smoothDeltaTime => s_SmoothDelta;
         public static float fixedTime => s_FixedTime;
-        public static double fixedTimeAsDouble => s_FixedTime;
-        public static float fixedUnscaledTime => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount => s_FrameCount;
         static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
         // real time since start, but never behind the time the frames have added up (hosts may run frames faster than real time)
         public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
         public static double realtimeSinceStartupAsDouble => Math.Max(s_RealtimeD, s_Clock.Elapsed.TotalSeconds);
-        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
-        public static double timeSinceLevelLoadAsDouble => timeSinceLevelLoad;
-        public static int captureFramerate { get; set; }
-        public static float captureDeltaTime { get; set; }
-        public static bool inFixedTimeStep => s_InFixed;
         internal static float s_LevelLoadTime;
 
         internal static void Advance(float unscaledDelta)

@@ -42,8 +42,8 @@ public class MaterialSetterGUI : MonoBehaviour {
             ShowMaterialForGO(part.gameObject);
     }
 
-    // Selects the object part and shows its settings; force shows them again for the part already selected,
-    // withChildren lists the surfaces of the whole hierarchy (a group's furniture).
+    // Selects the object part, reads its surfaces and shows its settings; the part gets "OnSelectIn3D" when it was
+    // not the selected one (or when forced), withChildren lists the surfaces of the whole hierarchy (a group's furniture).
     public static void ShowMaterialForGO(GameObject go, bool force = false, bool withChildren = false)
     {
         if (handler == null || go == null)
@@ -51,16 +51,16 @@ public class MaterialSetterGUI : MonoBehaviour {
         POPObjectPart part = go.GetPOPObjectPart();
         if (part == null)
             return;
-        if (!force && handler.clickedGO == part)
-            return;
 
-        if (handler.clickedGO != null && handler.clickedGO != part)
+        bool changed = handler.clickedGO != part;
+        if (changed && handler.clickedGO != null)
             handler.clickedGO.SendMessage("OnDeselectIn3D", SendMessageOptions.DontRequireReceiver);
 
         handler.clickedGO = part;
         handler.matSet = go.GetComponent<MaterialSetter>();
         handler.UpdateMats(go, withChildren);
-        part.SendMessage("OnSelectIn3D", SendMessageOptions.DontRequireReceiver);
+        if (changed || force)
+            part.SendMessage("OnSelectIn3D", SendMessageOptions.DontRequireReceiver);
 
         POPObject pobj = part.myPObject != null ? part.myPObject : go.GetPOPObject();
         if (pobj != null)

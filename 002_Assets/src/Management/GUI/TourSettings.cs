@@ -50,7 +50,7 @@ public class TourSettings : MonoBehaviour, IScreenAreaWindow {
         }
         tourCamsGuis = new List<FSCameraGUI>();
         Flat flat = ProjectsManager.CurrentFlat;
-        if (flat == null || camGUIPrefab == null)
+        if (flat == null || flat.currentFloor == null || camGUIPrefab == null)
             return;
         foreach (FSCamera cam in CamerasManager.PanoCameras(flat)) {
             FSCameraGUI gui = Instantiate(camGUIPrefab, camGUIPrefab.transform.parent);
@@ -106,7 +106,7 @@ public class TourSettings : MonoBehaviour, IScreenAreaWindow {
 
     public void OnEnableExportOnAllCameras(bool _val) {
         Flat flat = ProjectsManager.CurrentFlat;
-        if (flat == null)
+        if (flat == null || flat.currentFloor == null)
             return;
         foreach (FSCamera cam in CamerasManager.PanoCameras(flat))
             cam.changed = _val;

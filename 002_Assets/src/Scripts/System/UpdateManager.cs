@@ -224,8 +224,8 @@ public class UpdateManager
             catch (System.Exception ex)
             {
                 Debug.Log($"Unzip {zipPath}, ex: {ex.Message}");
-                IsDone = true;
                 IsError = true;
+                IsDone = true;
             }
         }
     }

@@ -2,13 +2,12 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Polyline of a screen UI: points in the element's space (or fractions of its rect when relative).
+/// Polyline of a screen UI: points in fractions of the element's rect (as UIPolygon's).
 /// </summary>
 public class UILines : UIBase
 {
 	public Vector2[] points;
 	public bool closed = true;
-	public bool relative;
 	public UILineShift lineShift = UILineShift.Middle;
 
 	protected override void OnPopulateMesh(VertexHelper vh)
@@ -19,7 +18,7 @@ public class UILines : UIBase
 		Rect r = rectTransform.rect;
 		Vector3[] pts = new Vector3[points.Length];
 		for (int i = 0; i < points.Length; i++)
-			pts[i] = relative ? new Vector3(points[i].x * r.width, points[i].y * r.height, 0f) : (Vector3)points[i];
+			pts[i] = new Vector3(points[i].x * r.width, points[i].y * r.height, 0f);
 		Vector3[] quads = GUtilities.GetQuadsForUILine(pts, lineWidthForBuildMesh, lineWidth, -Vector3.forward, closed, lineType, lineShift);
 		if (quads == null)
 			return;

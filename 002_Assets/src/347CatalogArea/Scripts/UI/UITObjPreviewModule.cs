@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
-using UnityEngine.Profiling;
 using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
 

@@ -321,7 +321,7 @@ public static class TestWBuild
 	}
 
 	/// <summary>
-	/// Makes a new catalogue lot of the window: gets the lot form of the type and posts the lot's fields.
+	/// Makes a new catalogue lot of the window: gets the catalogue's lot form and posts the lot's fields.
 	/// </summary>
 	public static void SaveAsNewLot(FSParametricHole pHole, Action<Lot> onDone, Action<string> onError, string name, CatalogType type,
 		GameObject windowGO, string[] modifiers, int price, List<FSSurface> colors, string formula, Category category)
@@ -335,7 +335,8 @@ public static class TestWBuild
 	{
 		Hashtable form = null;
 		string error = null;
-		yield return APITelromexCatalog.GetLotFormByType(lot.type.ToString(), resp => form = JSON.JsonDecodeH(resp), err => error = err);
+		// catalogue objects are made with the "object" form; the lot's own type goes with its fields
+		yield return APITelromexCatalog.GetLotFormByType("object", resp => form = JSON.JsonDecodeH(resp), err => error = err);
 		Hashtable hidden = form != null ? CUtility.TryGetValue(form, "hidden_fields", null) as Hashtable : null;
 		string token = hidden != null ? CUtility.TryGetValue(hidden, "token", "").ToString() : "";
 		if (string.IsNullOrEmpty(token))

@@ -1,8 +1,8 @@
 /// <summary>
-/// Metric or imperial units, over the same number as MetricType.
+/// The older two unit systems over the same numbers as MetricType: imperial (feet) or metric (metres).
 /// </summary>
 public enum EnumMetricSystem
 {
-    Metric = MetricType.Meters,
-    Imperial = MetricType.Foot
+    Imperial = MetricType.Foot,
+    Metric = MetricType.Meters
 }

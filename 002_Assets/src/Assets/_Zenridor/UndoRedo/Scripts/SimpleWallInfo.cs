@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -20,7 +21,7 @@ public class SimpleWallInfo
     public Lot myLot;
     public Vector3 sShift;
     public Vector3 eShift;
-    public System.Collections.Generic.List<FSSurface> myMats;
+    public List<FSSurface> myMats;
 
     public SimpleWallInfo(float _width, float _height, WallType _type, Lot _lot = null, Vector3 _sShift = default(Vector3), Vector3 _eShift = default(Vector3))
     {
@@ -52,7 +53,7 @@ public class SimpleWallInfo
         myLot = wall.lot;
         sShift = wall.startShift;
         eShift = wall.endShift;
-        myMats = wall.myMats;
+        myMats = wall.myMats != null ? new List<FSSurface>(wall.myMats) : null;
     }
 
     public SimpleWallInfo(Hashtable h)
@@ -95,7 +96,8 @@ public class SimpleWallInfo
     }
 
     /// <summary>
-    /// Builds the wall on its floor again, between its points (made again where they are gone).
+    /// Builds the wall on its floor again (PlanManager.CreateWall adds it to the floor), between its points
+    /// (made again where they are gone).
     /// A wall with this id that still stands is given back as it is.
     /// </summary>
     public UFWallsPlan CreateThisWall(bool recalculate = true)
@@ -108,8 +110,12 @@ public class SimpleWallInfo
             return existing;
 
         UFWallsPlan wall = PlanManager.CreateWall(id, floor);
-        SimplePoint ps = floor.GetPoint(startPointId) ?? PlanManager.CreateNewPoint(floor, startPos, startPointId);
-        SimplePoint pe = floor.GetPoint(endPointId) ?? PlanManager.CreateNewPoint(floor, endPos, endPointId);
+        SimplePoint ps = floor.GetPoint(startPointId);
+        if (ps == null)
+            ps = PlanManager.CreateNewPoint(floor, startPos, startPointId);
+        SimplePoint pe = floor.GetPoint(endPointId);
+        if (pe == null)
+            pe = PlanManager.CreateNewPoint(floor, endPos, endPointId);
         wall.pointStart = ps;
         wall.pointEnd = pe;
         ps.AddWall(wall);
@@ -120,8 +126,7 @@ public class SimpleWallInfo
         wall.startShift = sShift;
         wall.endShift = eShift;
         if (myMats != null)
-            wall.myMats = myMats;
-        floor.AddWall(wall, true);
+            wall.myMats = new List<FSSurface>(myMats);
         if (recalculate)
         {
             ps.RecalculateAllWalls();

@@ -7,7 +7,6 @@ using ModelsEngine;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UIElements;
-using UnityEngine.UIElements.Experimental;
 using Vector2 = UnityEngine.Vector2;
 
 

@@ -19,11 +19,10 @@ public class fo_SocleHeight{
 		idxOfHeight = Mathf.Clamp(idx, 0, vals.Length - 1);
 	}
 
-	// the socle lifts the body of the furniture above the floor
+	// hands the chosen socle height (in metres) to the furniture's scripts, as fo_BoxSize does with its sizes
 	public void ApplyHeight(GameObject forGO, bool rebuild){
 		if (forGO == null || values == null || idxOfHeight >= values.Length) return;
-		Vector3 p = forGO.transform.localPosition;
-		forGO.transform.localPosition = new Vector3(p.x, values[idxOfHeight], p.z);
-		if (rebuild) forGO.SendMessage("SetSocleHeight", values[idxOfHeight], SendMessageOptions.DontRequireReceiver);
+		forGO.BroadcastMessage("SetSocleHeight", values[idxOfHeight], SendMessageOptions.DontRequireReceiver);
+		if (rebuild) forGO.SendMessage("InitRootSize", forGO.GetComponent<FurnitureBuilder>(), SendMessageOptions.DontRequireReceiver);
 	}
 }

@@ -26,12 +26,9 @@ public class fo_SpecialNotes{
 		return mask;
 	}
 
-	// shows the dummies of the checked notes (dum_note0, dum_note1, ...) and hides the others
+	// hands the mask of the checked notes (bit i for note i: left, right end piece) to the furniture's scripts
 	public void AppliNotes(GameObject forGO){
 		if (forGO == null) return;
-		for (int i=0; i < values.Length; i++){
-			GameObject dum = CUtility.GetObjectByName(forGO, "dum_note" + i);
-			if (dum != null) dum.SetActive(values[i]);
-		}
+		forGO.BroadcastMessage("SetSpecialNotes", GetMask(), SendMessageOptions.DontRequireReceiver);
 	}
 }

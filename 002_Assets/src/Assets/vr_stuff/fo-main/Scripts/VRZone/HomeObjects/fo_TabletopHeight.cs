@@ -22,7 +22,7 @@ public class fo_TabletopHeight{
 	// hands the chosen tabletop height (in metres) to the furniture's scripts
 	public void ApplyHeight(GameObject forGO, bool rebuild, bool withUndo = true){
 		if (forGO == null || values == null || idxOfHeight >= values.Length) return;
-		forGO.SendMessage("SetTabletopHeight", values[idxOfHeight], SendMessageOptions.DontRequireReceiver);
+		forGO.BroadcastMessage("SetTabletopHeight", values[idxOfHeight], SendMessageOptions.DontRequireReceiver);
 		if (rebuild) forGO.SendMessage("InitRootSize", forGO.GetComponent<FurnitureBuilder>(), SendMessageOptions.DontRequireReceiver);
 	}
 }

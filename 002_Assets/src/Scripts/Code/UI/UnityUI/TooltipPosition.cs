@@ -1,7 +1,0 @@
-/// <summary>
-/// Side of an element a tooltip shows on.
-/// </summary>
-public enum TooltipPosition
-{
-    Bottom
-}

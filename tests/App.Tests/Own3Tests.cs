@@ -1,0 +1,172 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Catalogue filters of lots, materials applied to surfaces, zips of the update path.
+public class Own3Tests
+{
+    // Runs a coroutine to its end, nested coroutines included.
+    static void Run(IEnumerator routine)
+    {
+        Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        stack.Push(routine);
+        while (stack.Count > 0)
+        {
+            IEnumerator top = stack.Peek();
+            if (!top.MoveNext())
+                stack.Pop();
+            else if (top.Current is IEnumerator inner)
+                stack.Push(inner);
+        }
+    }
+
+    static Hashtable Item(string id, string name, string alias = "", string related = "")
+    {
+        return new Hashtable { { "id", id }, { "name", name }, { "alias", alias }, { "relatedFilterId", related } };
+    }
+
+    // Two groups as the catalogue answers them: materials (5), and object types (7, the super type group).
+    static void InitFilters()
+    {
+        FiltersManager.ClearGroups();
+        ArrayList groups = new ArrayList
+        {
+            new Hashtable
+            {
+                { "id", 5 }, { "name", "Material" },
+                { "items", new ArrayList { Item("10", "Wood"), Item("11", "Stone", related: "20") } }
+            },
+            new Hashtable
+            {
+                { "id", 7 }, { "name", "Type" }, { "hidden", true },
+                { "items", new ArrayList { Item("20", "Floor", "floor"), Item("21", "Wall", "wall") } }
+            }
+        };
+        Run(FiltersManager.Init(groups, 0, 7));
+    }
+
+    [Fact]
+    public void LotGetsTheFiltersOfItsGroupsWithRelatedOnes()
+    {
+        InitFilters();
+        Lot lot = new Lot(new Hashtable { { "id", "100" }, { "lastModified", 1L }, { "caption", "Tile" }, { "filters", "11" } });
+
+        Assert.Equal(new[] { "11", "20" }, lot.filters);
+        List<FilterGroup> groups = FiltersManager.GetLotFilters(lot);
+        Assert.Equal(new[] { 5, 7 }, groups.ConvertAll(g => g.id));
+        Assert.Equal("Stone", Assert.Single(groups[0].filters).name);
+        Assert.True(groups[1].hidden);
+        Assert.Equal("floor", FiltersManager.GetLotFilters(lot, 7).alias);
+        Assert.Equal(7, FiltersManager.GetGroupId("20"));
+        Assert.Equal(-1, FiltersManager.GetGroupId("999"));
+    }
+
+    [Fact]
+    public void FiltersOfLotsAreFreshCopiesCheckedOnlyWhereAsked()
+    {
+        InitFilters();
+        List<FilterGroup> first = FiltersManager.GetAllFiltersForLots(new List<string> { "10", "21" }, new List<string> { "21" });
+        Assert.False(first[0].HasCheckedFilter);
+        Assert.True(first[1].HasCheckedFilter);
+
+        // checking a filter of one list does not check it in the catalogue's groups nor in the next list
+        first[0].filters[0].check = true;
+        List<FilterGroup> second = FiltersManager.GetAllFiltersForLots(new List<string> { "10" });
+        Assert.False(second[0].HasCheckedFilter);
+        Assert.False(FiltersManager.GetFilterGroupById(5).HasCheckedFilter);
+        Assert.Null(FiltersManager.GetAllFiltersForLots(new List<string> { "999" }));
+    }
+
+    [Fact]
+    public void MaterialSetterGUIAppliesChangedColorToTheClickedSurface()
+    {
+        GameObject go = new GameObject("wall part");
+        MeshRenderer mr = go.AddComponent<MeshRenderer>();
+        go.AddComponent<MeshFilter>();
+        mr.sharedMaterial = new Material(Shader.Find("Standard")) { color = Color.white };
+        MaterialSetter setter = go.AddComponent<MaterialSetter>();
+        setter.confs.Add(new MeshMatConfig { id = "wall_1", subId = "wall_1", mr = mr, canBeColored = true });
+        go.AddComponent<POPObjectPart>();
+        MaterialSetterGUI msg = new GameObject("materials").AddComponent<MaterialSetterGUI>();
+        MaterialSetterGUI.handler = msg;
+
+        MaterialSetterGUI.ShowMaterialForGO(go);
+        Assert.Same(go.GetComponent<POPObjectPart>(), MaterialSetterGUI.ClickedGO);
+        ChangeMatContainer cmc = Assert.Single(msg.mats);
+        Assert.Equal("wall_1", cmc.mmConfig.id);
+
+        cmc.mod.AddColor("_Color", Color.red);
+        msg.ApplyMatToGO(null, cmc);
+
+        Assert.Same(cmc, msg.currentSurfs);
+        Assert.Equal(Color.red, mr.SharedMaterialContainer().color);
+        // the surfaces read again show the applied color
+        msg.UpdateMats();
+        Assert.Equal(Color.red, Assert.Single(msg.mats).mCol);
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task UpdateZipIsWrittenAndUnpackedByTheUpdater()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "own3_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            string exe = Path.Combine(dir, "app.exe");
+            string data = Path.Combine(dir, "data.bin");
+            File.WriteAllText(exe, "new version");
+            File.WriteAllBytes(data, new byte[] { 1, 2, 3, 250 });
+            string zip = Path.Combine(dir, "update.zip");
+            await FilesZip.ZipUtil.AddFilesToZipAsync(zip, new List<string> { exe, data, exe });
+
+            string outDir = Path.Combine(dir, "out");
+            var unzipper = new UpdateManager.Unzipper(zip, outDir);
+            RunWaiting(unzipper.UnzipIE());
+
+            Assert.False(unzipper.IsError);
+            Assert.Equal("new version", File.ReadAllText(Path.Combine(outDir, "app.exe")));
+            Assert.Equal(new byte[] { 1, 2, 3, 250 }, File.ReadAllBytes(Path.Combine(outDir, "data.bin")));
+            Assert.Equal(2, Directory.GetFiles(outDir).Length);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void BrokenUpdateZipIsReportedAsError()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "own3_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            string zip = Path.Combine(dir, "update.zip");
+            File.WriteAllText(zip, "not a zip");
+            var unzipper = new UpdateManager.Unzipper(zip, Path.Combine(dir, "out"));
+            RunWaiting(unzipper.UnzipIE());
+
+            Assert.True(unzipper.IsDone);
+            Assert.True(unzipper.IsError);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    // Steps the updater's coroutine the way frames would, waiting while it waits (WaitUntil the unzip task is done).
+    static void RunWaiting(IEnumerator routine)
+    {
+        DateTime limit = DateTime.Now.AddSeconds(30);
+        while (routine.MoveNext())
+        {
+            while (routine.Current is CustomYieldInstruction wait && wait.keepWaiting && DateTime.Now < limit)
+                System.Threading.Thread.Sleep(10);
+            Assert.True(DateTime.Now < limit, "unzip did not end");
+        }
+    }
+}
