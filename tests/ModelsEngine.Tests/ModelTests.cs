@@ -69,7 +69,7 @@ namespace ModelsEngine.Tests
             w.Int(1);
             w.Bool(false).Int(0).Int(1).V3(0, 0, 0).V3(1, 1, 1).Bool(true).Int(2);
             w.Int(1).Str("lift").Float(30f).Bool(true).V3(0, 0, 0).V3(1, 1, 1).Int(2);
-            w.Int(1).Str("Seat").Int(8).Int(8).Str("m_LocalPosition.y").Str(typeof(Transform).AssemblyQualifiedName);
+            w.Int(1).Str("Seat").Int(8).Int(8).Str("m_LocalPosition.y").Str("UnityEngine.Transform, UnityEngine.CoreModule, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null");
             w.Int(2);
             w.Float(0).Float(0).Float(0).Float(0).Int(0).Float(0f).Float(0.5f).Int(0);
             w.Float(0).Float(0).Float(0).Float(0).Int(0).Float(1f).Float(1.5f).Int(0);
@@ -138,6 +138,8 @@ namespace ModelsEngine.Tests
             var clip = anim.GetClip("lift");
             Assert.NotNull(clip);
             Assert.Equal(1f, clip.length);
+            clip.SampleAnimation(chair, 1f);
+            Assert.Equal(1.5f, seat.transform.localPosition.y, 4);
 
             // a second instance shares the mesh and texture of the first and stands where it is put
             GameObject second = await model.Instantiate(new Vector3(5, 0, 0), Quaternion.identity);

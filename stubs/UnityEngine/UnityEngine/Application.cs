@@ -12,7 +12,7 @@ namespace UnityEngine
         internal static bool s_IsFocused = true;
         internal static string s_ProductName = "Telromex";
         internal static string s_CompanyName = "Telromex";
-        internal static string s_Version = "1.0.43";
+        internal static string s_Version = "1.0.0";
 
         public static event LogCallback logMessageReceived;
         public static event Action quitting;

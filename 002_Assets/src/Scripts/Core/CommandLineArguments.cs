@@ -15,10 +15,18 @@ public class CommandLineArguments
     /// <summary>-standardShaders: use the standard shaders instead of the application's own.</summary>
     public bool StandardShadersArgument { get; private set; }
 
+    /// <summary>-internetCheckHost=ADDRESS: the host whose answer to a ping tells that the internet is reachable.</summary>
+    public string InternetCheckHost { get; private set; } = "8.8.8.8";
+
     public CommandLineArguments(string[] args)
     {
         foreach (string arg in args)
-            if (arg.Split('=')[0].Equals("-standardShaders", StringComparison.OrdinalIgnoreCase))
+        {
+            string[] pair = arg.Split('=');
+            if (pair[0].Equals("-standardShaders", StringComparison.OrdinalIgnoreCase))
                 StandardShadersArgument = true;
+            else if (pair[0].Equals("-internetCheckHost", StringComparison.OrdinalIgnoreCase) && pair.Length > 1)
+                InternetCheckHost = pair[1];
+        }
     }
 }

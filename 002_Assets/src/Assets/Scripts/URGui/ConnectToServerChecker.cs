@@ -38,7 +38,7 @@ public class ConnectToServerChecker : MonoBehaviour
                 yield return CheckTelromexConnection(res => Status = res ? ConnectionStatus.Ok : ConnectionStatus.ServerFail);
 
             if (Status == ConnectionStatus.ServerFail)
-                yield return CheckHostConnection("8.8.8.8", res => Status = res ? Status : ConnectionStatus.InternetFail);
+                yield return CheckHostConnection(CommandLineArguments.Handler.InternetCheckHost, res => Status = res ? Status : ConnectionStatus.InternetFail);
 
             if (Status != ConnectionStatus.Ok && ++errorCount < 2)
             {

@@ -3,7 +3,6 @@
 /// </summary>
 public enum SaveProjectStatus
 {
-    SPS_OK,
     Successfully,
     SuccessfullyLocal,
     NoChange,
