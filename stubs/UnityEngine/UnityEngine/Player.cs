@@ -46,6 +46,23 @@ namespace UnityEngine
             set => s_HomePath = value;
         }
 
+        /// <summary>Folder Resources.Load reads assets from. Default: env TELROMEX_RESOURCES, else the first 002_Assets/Resources above the program's folder.</summary>
+        public static string ResourcesPath
+        {
+            get
+            {
+                if (s_ResourcesPath == null)
+                {
+                    s_ResourcesPath = Environment.GetEnvironmentVariable("TELROMEX_RESOURCES");
+                    for (var d = new DirectoryInfo(AppContext.BaseDirectory); string.IsNullOrEmpty(s_ResourcesPath) && d != null; d = d.Parent)
+                        if (Directory.Exists(Path.Combine(d.FullName, "002_Assets", "Resources"))) s_ResourcesPath = Path.Combine(d.FullName, "002_Assets", "Resources");
+                }
+                return s_ResourcesPath;
+            }
+            set => s_ResourcesPath = value;
+        }
+        static string s_ResourcesPath;
+
         /// <summary>Runs the static methods marked [RuntimeInitializeOnLoadMethod(when)] in the assembly.</summary>
         public static void RunInitializeOnLoadMethods(Assembly asm, RuntimeInitializeLoadType when)
         {

@@ -102,6 +102,8 @@ public class UITMain : MonoBehaviour
     private void Awake()
     {
         handler = this;
+        if (mainDocument == null)
+            mainDocument = GetComponent<UIDocument>();
     }
 
     void Start()
