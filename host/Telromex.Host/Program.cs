@@ -75,7 +75,6 @@ static class Program
             }
             if (wait == 0 && lines.IsCompleted) break;
             Player.Frame(FrameTime);
-            Input.EndFrame();
             while (afterFrame.Count > 0) afterFrame.Dequeue()();
             if (wait > 0) wait--;
             int ahead = (int)(++frames * FrameTime * 1000 - clock.ElapsedMilliseconds);

@@ -5,11 +5,6 @@ namespace Vuplex.WebView
 {
     public class ConsoleMessageEventArgs : EventArgs
     {
-        public ConsoleMessageEventArgs(string message, string source)
-        {
-            Message = message;
-            Source = source;
-        }
 
         public string Message { get; }
 

@@ -3,10 +3,6 @@ namespace Vuplex.WebView
 {
     public class EventArgs<T> : System.EventArgs
     {
-        public EventArgs(T value)
-        {
-            Value = value;
-        }
 
         public T Value { get; }
     }

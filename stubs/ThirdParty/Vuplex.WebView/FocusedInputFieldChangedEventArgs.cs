@@ -5,10 +5,6 @@ namespace Vuplex.WebView
 {
     public class FocusedInputFieldChangedEventArgs : EventArgs
     {
-        public FocusedInputFieldChangedEventArgs(FocusedInputFieldType type)
-        {
-            Type = type;
-        }
 
         public FocusedInputFieldType Type { get; }
     }

@@ -5,11 +5,6 @@ namespace Vuplex.WebView
 {
     public class PopupRequestedEventArgs : EventArgs
     {
-        public PopupRequestedEventArgs(string url, IWebView webView)
-        {
-            Url = url;
-            WebView = webView;
-        }
 
         public string Url { get; }
 

@@ -162,48 +162,6 @@ namespace Vuplex.WebView
             userAgent = agent;
         }
 
-        // The page posts a message (window.vuplex.postMessage).
-        public void PagePostsMessage(string message)
-        {
-            WebViewDispatcher.Post(() => MessageEmitted?.Invoke(this, new EventArgs<string>(message)));
-        }
-
-        // The page writes to its console.
-        public void PageLogs(string message, string source)
-        {
-            WebViewDispatcher.Post(() => ConsoleMessageLogged?.Invoke(this, new ConsoleMessageEventArgs(message, source)));
-        }
-
-        // The page focuses (or leaves) an input field.
-        public void PageFocusesField(FocusedInputFieldType type)
-        {
-            WebViewDispatcher.Post(() => FocusedInputFieldChanged?.Invoke(this, new FocusedInputFieldChangedEventArgs(type)));
-        }
-
-        // The page calls window.close().
-        public void PageCloses()
-        {
-            WebViewDispatcher.Post(() => CloseRequested?.Invoke(this, EventArgs.Empty));
-        }
-
-        // The page opens a popup; as the popup mode says, it loads here or in a new webview handed to the app.
-        public void PageOpensPopup(string url)
-        {
-            if (popupMode == PopupMode.LoadInOriginalWebView)
-            {
-                LoadUrl(url);
-                return;
-            }
-            IWebView popup = null;
-            if (popupMode == PopupMode.LoadInNewWebView)
-            {
-                popup = new StandaloneWebView();
-                popup.Init(Size.x, Size.y);
-                popup.LoadUrl(url);
-            }
-            WebViewDispatcher.Post(() => PopupRequested?.Invoke(this, new PopupRequestedEventArgs(url, popup)));
-        }
-
         async Task<int> Fetch(string url)
         {
             var uri = new Uri(url, UriKind.Absolute);

@@ -121,26 +121,6 @@ namespace ZenFulcrum.EmbeddedBrowser
             registeredFunctions[name] = callback;
         }
 
-        // The page calls a function that the app registered; args is the JSON array of its arguments.
-        public void PageCallsFunction(string name, string argsJson)
-        {
-            if (!registeredFunctions.TryGetValue(name, out var function))
-                throw new KeyNotFoundException("No function registered as " + name);
-            function(JSONNode.Parse(argsJson));
-        }
-
-        // The page writes to its console.
-        public void PageLogs(string message, string source)
-        {
-            onConsoleMessage(message, source);
-        }
-
-        // The page calls window.close().
-        public void PageCloses()
-        {
-            onClose();
-        }
-
         public void SetNewWindowHandler(NewWindowAction action, INewWindowHandler newWindowHandler)
         {
             newWindowMode = action;

@@ -29,28 +29,5 @@ namespace ZenFulcrum.EmbeddedBrowser
             if (settled && !resolved)
                 throw error;
         }
-
-        public void Resolve(T result)
-        {
-            if (settled)
-                throw new InvalidOperationException("Promise already settled");
-            settled = true;
-            resolved = true;
-            value = result;
-            foreach (var handler in resolvedHandlers)
-                handler(result);
-            resolvedHandlers.Clear();
-        }
-
-        public void Reject(Exception ex)
-        {
-            if (settled)
-                throw new InvalidOperationException("Promise already settled");
-            settled = true;
-            error = ex;
-            resolvedHandlers.Clear();
-            if (done)
-                throw ex;
-        }
     }
 }

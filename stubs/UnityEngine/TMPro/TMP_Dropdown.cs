@@ -17,7 +17,6 @@ namespace TMPro
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
             public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
             public string text { get => m_Text; set => m_Text = value; }
@@ -72,8 +71,6 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        // The option list is not drawn here.
-        public void Show() { }
         public void Hide() { }
     }
 }

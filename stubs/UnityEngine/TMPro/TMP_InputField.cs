@@ -26,11 +26,9 @@ namespace TMPro
         int m_SelectionAnchor, m_SelectionFocus;
 
         public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
-        public bool isFocused => m_Focused;
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
         public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
 
         public string text { get => m_Text; set => SetText(value, true); }
@@ -110,17 +108,6 @@ namespace TMPro
         {
             if (selection) { selection = false; return t.Remove(from, to - from); }
             return t.Length > 0 ? t.Substring(0, t.Length - 1) : t;
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (m_Focused)
-            {
-                m_OnSubmit.Invoke(m_Text);
-                DeactivateInputField();
-            }
-            else ActivateInputField();
         }
     }
 }

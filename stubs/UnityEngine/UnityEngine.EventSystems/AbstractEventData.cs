@@ -5,8 +5,6 @@ namespace UnityEngine.EventSystems
     {
         protected bool m_Used;
 
-        public virtual void Reset() { m_Used = false; }
         public virtual void Use() { m_Used = true; }
-        public virtual bool used => m_Used;
     }
 }

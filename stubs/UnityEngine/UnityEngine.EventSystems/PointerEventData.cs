@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
             button = InputButton.Left;
         }
 
-        public GameObject pointerEnter { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }

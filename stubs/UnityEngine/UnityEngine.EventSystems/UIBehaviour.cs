@@ -13,6 +13,5 @@ namespace UnityEngine.EventSystems
         internal void RectTransformDimensionsChanged() { OnRectTransformDimensionsChange(); }
 
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        public bool IsDestroyed() { return this == null; }
     }
 }

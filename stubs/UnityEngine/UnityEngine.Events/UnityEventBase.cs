@@ -11,12 +11,6 @@ namespace UnityEngine.Events
         readonly List<Delegate> persistent = new List<Delegate>();
         readonly List<UnityEventCallState> states = new List<UnityEventCallState>();
 
-        internal void AddPersistent(Delegate call)
-        {
-            persistent.Add(call);
-            states.Add(UnityEventCallState.RuntimeOnly);
-        }
-
         protected void AddCall(Delegate call)
         {
             if (call != null) runtime.Add(call);

@@ -11,7 +11,5 @@ namespace UnityEngine.Networking
         }
 
         public override bool isDone => webRequest.isDone;
-
-        public override float progress => webRequest.isDone ? 1f : Mathf.Max(0f, webRequest.downloadProgress);
     }
 }

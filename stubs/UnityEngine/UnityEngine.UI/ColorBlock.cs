@@ -33,7 +33,5 @@ namespace UnityEngine.UI
 
         public override bool Equals(object obj) { return obj is ColorBlock c && Equals(c); }
         public override int GetHashCode() { return normalColor.GetHashCode() ^ pressedColor.GetHashCode(); }
-        public static bool operator ==(ColorBlock a, ColorBlock b) { return a.Equals(b); }
-        public static bool operator !=(ColorBlock a, ColorBlock b) { return !a.Equals(b); }
     }
 }

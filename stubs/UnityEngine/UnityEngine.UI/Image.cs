@@ -6,7 +6,6 @@ namespace UnityEngine.UI
         [SerializeField] Sprite m_Sprite;
 
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
-        public override Texture mainTexture => m_Sprite != null ? m_Sprite.texture : null;
 
         public override void SetNativeSize()
         {

@@ -22,7 +22,6 @@ namespace UnityEngine.UI
         bool m_Focused;
         int m_SelectionAnchor, m_SelectionFocus;
 
-        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
         public bool isFocused => m_Focused;
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
@@ -35,8 +34,6 @@ namespace UnityEngine.UI
         public int selectionFocusPosition { get => m_SelectionFocus; set => m_SelectionFocus = Mathf.Clamp(value, 0, m_Text.Length); }
 
         public void ForceLabelUpdate() { UpdateLabel(); }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         protected void SetText(string value, bool sendCallback)
         {
@@ -110,17 +107,6 @@ namespace UnityEngine.UI
         {
             if (selection) { selection = false; return t.Remove(from, to - from); }
             return t.Length > 0 ? t.Substring(0, t.Length - 1) : t;
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (m_Focused)
-            {
-                m_OnSubmit.Invoke(m_Text);
-                DeactivateInputField();
-            }
-            else ActivateInputField();
         }
     }
 }

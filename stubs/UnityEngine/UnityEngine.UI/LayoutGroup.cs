@@ -42,13 +42,6 @@ namespace UnityEngine.UI
         public abstract void SetLayoutHorizontal();
         public abstract void SetLayoutVertical();
 
-        public virtual float minWidth => m_TotalMinSize.x;
-        public virtual float preferredWidth => m_TotalPreferredSize.x;
-        public virtual float flexibleWidth => m_TotalFlexibleSize.x;
-        public virtual float minHeight => m_TotalMinSize.y;
-        public virtual float preferredHeight => m_TotalPreferredSize.y;
-        public virtual float flexibleHeight => m_TotalFlexibleSize.y;
-
         protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
         {
             m_TotalMinSize[axis] = totalMin;

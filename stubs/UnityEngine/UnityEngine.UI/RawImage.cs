@@ -6,6 +6,5 @@ namespace UnityEngine.UI
         [SerializeField] Texture m_Texture;
 
         public Texture texture { get => m_Texture; set { if (m_Texture == value) return; m_Texture = value; SetAllDirty(); } }
-        public override Texture mainTexture => m_Texture;
     }
 }

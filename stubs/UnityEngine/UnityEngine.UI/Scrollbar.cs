@@ -12,8 +12,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_Value;
         [SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
 
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
         public float value
         {
             get => m_Value;

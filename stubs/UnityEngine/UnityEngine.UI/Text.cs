@@ -6,7 +6,6 @@ namespace UnityEngine.UI
         [SerializeField] string m_Text = string.Empty;
         [SerializeField] Font m_Font;
         [SerializeField] int m_FontSize = 14;
-        [SerializeField] TextAnchor m_Alignment = TextAnchor.UpperLeft;
 
         public virtual string text
         {
@@ -23,6 +22,5 @@ namespace UnityEngine.UI
 
         public Font font { get => m_Font; set => m_Font = value; }
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
-        public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
     }
 }

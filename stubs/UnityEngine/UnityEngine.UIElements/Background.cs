@@ -9,7 +9,6 @@ namespace UnityEngine.UIElements
         public Sprite sprite { get; set; }
 
         public static Background FromTexture2D(Texture2D t) { return new Background { texture = t }; }
-        public static Background FromSprite(Sprite s) { return new Background { sprite = s }; }
 
         public static implicit operator Background(Texture2D v) { return FromTexture2D(v); }
 

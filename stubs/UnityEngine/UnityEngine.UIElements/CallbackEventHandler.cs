@@ -22,14 +22,6 @@ namespace UnityEngine.UIElements
             Add(EventBase<TEventType>.TypeId(), callback, e => callback((TEventType)e), useTrickleDown);
         }
 
-        public void RegisterCallback<TEventType, TUserArgsType>(EventCallback<TEventType, TUserArgsType> callback, TUserArgsType userArgs, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new()
-        {
-            if (callback == null) throw new ArgumentException("callback parameter is null");
-            long id = EventBase<TEventType>.TypeId();
-            if (m_Callbacks != null) m_Callbacks.RemoveAll(c => c.typeId == id && Equals(c.callback, callback) && c.trickle == useTrickleDown);
-            Add(id, callback, e => callback((TEventType)e, userArgs), useTrickleDown);
-        }
-
         void Add(long id, Delegate callback, Action<EventBase> invoke, TrickleDown trickle)
         {
             if (m_Callbacks == null) m_Callbacks = new List<Entry>();
@@ -39,11 +31,6 @@ namespace UnityEngine.UIElements
         }
 
         public void UnregisterCallback<TEventType>(EventCallback<TEventType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new()
-        {
-            Remove(EventBase<TEventType>.TypeId(), callback, useTrickleDown);
-        }
-
-        public void UnregisterCallback<TEventType, TUserArgsType>(EventCallback<TEventType, TUserArgsType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new()
         {
             Remove(EventBase<TEventType>.TypeId(), callback, useTrickleDown);
         }

@@ -19,7 +19,6 @@ namespace UnityEngine.UIElements
         }
 
         public FloatField() : this(null) { }
-        public FloatField(int maxLength) : this(null, maxLength) { }
 
         public FloatField(string label, int maxLength = 1000) : base(label, maxLength)
         {

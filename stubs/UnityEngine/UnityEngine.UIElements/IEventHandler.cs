@@ -3,6 +3,5 @@ namespace UnityEngine.UIElements
 {
     public interface IEventHandler
     {
-        void SendEvent(EventBase e);
     }
 }

@@ -10,13 +10,5 @@ namespace UnityEngine.UIElements
             handler.RegisterCallback(callback);
             return true;
         }
-
-        public static bool UnregisterValueChangedCallback<T>(this INotifyValueChanged<T> control, EventCallback<ChangeEvent<T>> callback)
-        {
-            var handler = control as CallbackEventHandler;
-            if (handler == null) return false;
-            handler.UnregisterCallback(callback);
-            return true;
-        }
     }
 }

@@ -5,9 +5,7 @@ namespace UnityEngine.UIElements
 {
     public interface IPanel
     {
-        VisualElement visualTree { get; }
         FocusController focusController { get; }
-        VisualElement Pick(Vector2 point);
         VisualElement PickAll(Vector2 point, List<VisualElement> picked);
     }
 }

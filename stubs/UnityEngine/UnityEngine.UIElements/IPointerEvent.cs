@@ -7,7 +7,6 @@ namespace UnityEngine.UIElements
         int button { get; }
         int pressedButtons { get; }
         Vector3 position { get; }
-        Vector3 localPosition { get; }
         Vector3 deltaPosition { get; }
         int clickCount { get; }
         EventModifiers modifiers { get; }

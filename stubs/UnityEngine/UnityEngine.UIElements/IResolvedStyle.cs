@@ -7,13 +7,7 @@ namespace UnityEngine.UIElements
         float height { get; }
         float left { get; }
         float top { get; }
-        float right { get; }
-        float bottom { get; }
         DisplayStyle display { get; }
-        Visibility visibility { get; }
-        float opacity { get; }
-        Color color { get; }
-        Color backgroundColor { get; }
         Background backgroundImage { get; }
         Color unityBackgroundImageTintColor { get; }
     }

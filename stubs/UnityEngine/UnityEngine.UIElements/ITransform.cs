@@ -5,6 +5,5 @@ namespace UnityEngine.UIElements
     {
         Vector3 position { get; set; }
         Quaternion rotation { get; set; }
-        Vector3 scale { get; set; }
     }
 }

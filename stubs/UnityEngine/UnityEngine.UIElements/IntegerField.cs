@@ -19,7 +19,6 @@ namespace UnityEngine.UIElements
         }
 
         public IntegerField() : this(null) { }
-        public IntegerField(int maxLength) : this(null, maxLength) { }
 
         public IntegerField(string label, int maxLength = 1000) : base(label, maxLength)
         {

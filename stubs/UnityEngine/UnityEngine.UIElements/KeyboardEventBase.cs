@@ -6,11 +6,6 @@ namespace UnityEngine.UIElements
         public EventModifiers modifiers { get; protected set; }
         public char character { get; protected set; }
         public KeyCode keyCode { get; protected set; }
-        public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
-        public bool ctrlKey => (modifiers & EventModifiers.Control) != 0;
-        public bool commandKey => (modifiers & EventModifiers.Command) != 0;
-        public bool altKey => (modifiers & EventModifiers.Alt) != 0;
-        public bool actionKey => ctrlKey || commandKey;
 
         protected override void Init() { base.Init(); modifiers = EventModifiers.None; character = '\0'; keyCode = KeyCode.None; }
 

@@ -12,7 +12,6 @@ namespace UnityEngine.UIElements
         public Length(float value, LengthUnit unit) { this.value = value; this.unit = unit; }
 
         public static Length Percent(float value) { return new Length(value, LengthUnit.Percent); }
-        public static implicit operator Length(float value) { return new Length(value, LengthUnit.Pixel); }
         public static bool operator ==(Length lhs, Length rhs) { return lhs.value == rhs.value && lhs.unit == rhs.unit; }
         public static bool operator !=(Length lhs, Length rhs) { return !(lhs == rhs); }
         public bool Equals(Length other) { return other == this; }

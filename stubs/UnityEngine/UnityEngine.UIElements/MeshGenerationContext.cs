@@ -3,9 +3,6 @@ namespace UnityEngine.UIElements
 {
     public class MeshGenerationContext
     {
-        public VisualElement visualElement { get; }
-
-        internal MeshGenerationContext(VisualElement ve) { visualElement = ve; }
 
         public MeshWriteData Allocate(int vertexCount, int indexCount, Texture texture = null)
         {

@@ -12,9 +12,6 @@ namespace UnityEngine.UIElements
             indices = new ushort[indexCount];
         }
 
-        public int vertexCount => vertices.Length;
-        public int indexCount => indices.Length;
-
         public void SetAllVertices(Vertex[] v) { if (v != null) System.Array.Copy(v, vertices, System.Math.Min(v.Length, vertices.Length)); }
         public void SetAllIndices(ushort[] i) { if (i != null) System.Array.Copy(i, indices, System.Math.Min(i.Length, indices.Length)); }
     }

@@ -5,10 +5,7 @@ namespace UnityEngine.UIElements
     {
         static IEventHandler s_Captured;
 
-        public static bool IsMouseCaptured() { return s_Captured != null; }
-        public static bool HasMouseCapture(this IEventHandler handler) { return handler != null && s_Captured == handler; }
         public static void CaptureMouse(this IEventHandler handler) { s_Captured = handler; }
         public static void ReleaseMouse(this IEventHandler handler) { if (s_Captured == handler) s_Captured = null; }
-        public static void ReleaseMouse() { s_Captured = null; }
     }
 }

@@ -5,30 +5,16 @@ namespace UnityEngine.UIElements
     {
         public EventModifiers modifiers { get; protected set; }
         public Vector2 mousePosition { get; protected set; }
-        public Vector2 localMousePosition => currentTarget is VisualElement ve ? ve.WorldToLocal(mousePosition) : mousePosition;
         public Vector2 mouseDelta { get; protected set; }
         public int clickCount { get; protected set; }
         public int button { get; protected set; }
         public int pressedButtons { get; protected set; }
-        public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
-        public bool ctrlKey => (modifiers & EventModifiers.Control) != 0;
-        public bool commandKey => (modifiers & EventModifiers.Command) != 0;
-        public bool altKey => (modifiers & EventModifiers.Alt) != 0;
-        public bool actionKey => ctrlKey || commandKey;
 
         protected override void Init()
         {
             base.Init();
             modifiers = EventModifiers.None; mousePosition = Vector2.zero; mouseDelta = Vector2.zero;
             clickCount = 0; button = 0; pressedButtons = 0;
-        }
-
-        public static T GetPooled(Vector2 position, int button, int clickCount, Vector2 delta, EventModifiers modifiers = EventModifiers.None)
-        {
-            T e = GetPooled();
-            e.mousePosition = position; e.button = button; e.clickCount = clickCount; e.mouseDelta = delta; e.modifiers = modifiers;
-            e.pressedButtons = button >= 0 ? 1 << button : 0;
-            return e;
         }
 
         public static T GetPooled(IPointerEvent pointerEvent)

@@ -15,11 +15,6 @@ namespace UnityEngine.UIElements
         public int clickCount { get; protected set; }
         public float pressure { get; protected set; }
         public EventModifiers modifiers { get; protected set; }
-        public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
-        public bool ctrlKey => (modifiers & EventModifiers.Control) != 0;
-        public bool commandKey => (modifiers & EventModifiers.Command) != 0;
-        public bool altKey => (modifiers & EventModifiers.Alt) != 0;
-        public bool actionKey => ctrlKey || commandKey;
 
         protected override void Init()
         {
@@ -38,15 +33,6 @@ namespace UnityEngine.UIElements
                 e.position = triggerEvent.position; e.deltaPosition = triggerEvent.deltaPosition;
                 e.clickCount = triggerEvent.clickCount; e.modifiers = triggerEvent.modifiers;
             }
-            return e;
-        }
-
-        // Stand-in convenience for the host: a pointer event at a panel position.
-        public static T GetPooled(Vector2 position, int button = 0, int clickCount = 1, EventModifiers modifiers = EventModifiers.None)
-        {
-            T e = GetPooled();
-            e.position = position; e.button = button; e.clickCount = clickCount; e.modifiers = modifiers;
-            e.pressedButtons = button >= 0 ? 1 << button : 0;
             return e;
         }
     }

@@ -51,11 +51,6 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public VisualElement Pick(Vector2 point)
-        {
-            return PickAll(point, null);
-        }
-
         public VisualElement PickAll(Vector2 point, List<VisualElement> picked)
         {
             picked?.Clear();

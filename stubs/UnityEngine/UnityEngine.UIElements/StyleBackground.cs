@@ -10,7 +10,6 @@ namespace UnityEngine.UIElements
 
         public StyleBackground(Background v) { value = v; keyword = StyleKeyword.Undefined; }
         public StyleBackground(Texture2D v) : this(Background.FromTexture2D(v)) { }
-        public StyleBackground(Sprite v) : this(Background.FromSprite(v)) { }
         public StyleBackground(StyleKeyword keyword) { value = default; this.keyword = keyword; }
 
         public static implicit operator StyleBackground(StyleKeyword keyword) { return new StyleBackground(keyword); }

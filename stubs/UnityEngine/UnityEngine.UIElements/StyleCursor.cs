@@ -10,6 +10,5 @@ namespace UnityEngine.UIElements
         public StyleCursor(StyleKeyword keyword) { value = default; this.keyword = keyword; }
 
         public static implicit operator StyleCursor(StyleKeyword keyword) { return new StyleCursor(keyword); }
-        public static implicit operator StyleCursor(Cursor v) { return new StyleCursor(v); }
     }
 }

@@ -10,8 +10,6 @@ namespace UnityEngine.UIElements
         readonly string m_Name;
         readonly string[] m_Classes;
 
-        public UQueryBuilder(VisualElement visualElement) : this(visualElement, null, null) { }
-
         internal UQueryBuilder(VisualElement root, string name, string[] classes)
         {
             m_Root = root;
@@ -45,14 +43,6 @@ namespace UnityEngine.UIElements
 
         public T First() { foreach (var e in Matching()) return e; return null; }
 
-        public T Last() { T last = null; foreach (var e in Matching()) last = e; return last; }
-
         public List<T> ToList() { return new List<T>(Matching()); }
-
-        public void ToList(List<T> results) { results.AddRange(Matching()); }
-
-        public T AtIndex(int index) { int i = 0; foreach (var e in Matching()) if (i++ == index) return e; return null; }
-
-        public void ForEach(Action<T> funcCall) { foreach (var e in ToList()) funcCall(e); }
     }
 }

@@ -3,19 +3,10 @@ namespace UnityEngine.UIElements
 {
     public static class UQueryExtensions
     {
-        public static T Q<T>(this VisualElement e, string name = null, params string[] classes) where T : VisualElement
-        {
-            return e.Query<T>(name, classes).First();
-        }
 
         public static T Q<T>(this VisualElement e, string name = null, string className = null) where T : VisualElement
         {
             return e.Query<T>(name, className).First();
-        }
-
-        public static VisualElement Q(this VisualElement e, string name = null, params string[] classes)
-        {
-            return e.Query<VisualElement>(name, classes).First();
         }
 
         public static VisualElement Q(this VisualElement e, string name = null, string className = null)
@@ -23,19 +14,9 @@ namespace UnityEngine.UIElements
             return e.Query<VisualElement>(name, className).First();
         }
 
-        public static UQueryBuilder<VisualElement> Query(this VisualElement e, string name = null, params string[] classes)
-        {
-            return new UQueryBuilder<VisualElement>(e, name, classes);
-        }
-
         public static UQueryBuilder<VisualElement> Query(this VisualElement e, string name = null, string className = null)
         {
             return new UQueryBuilder<VisualElement>(e, name, className == null ? null : new[] { className });
-        }
-
-        public static UQueryBuilder<T> Query<T>(this VisualElement e, string name = null, params string[] classes) where T : VisualElement
-        {
-            return new UQueryBuilder<T>(e, name, classes);
         }
 
         public static UQueryBuilder<T> Query<T>(this VisualElement e, string name = null, string className = null) where T : VisualElement

@@ -4,7 +4,6 @@ namespace UnityEngine.UIElements
     public abstract class UxmlAttributeDescription
     {
         public string name { get; set; }
-        public bool use { get; set; } = true;
 
         protected bool TryGetValueFromBag<T>(IUxmlAttributes bag, CreationContext cc, System.Func<string, T, T> converterFunc, T defaultValue, ref T value)
         {

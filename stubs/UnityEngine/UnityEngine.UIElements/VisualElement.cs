@@ -56,7 +56,6 @@ namespace UnityEngine.UIElements
 
         public string name { get; set; }
         public string tooltip { get; set; }
-        public object userData { get; set; }
         public PickingMode pickingMode { get; set; } = PickingMode.Position;
         public IStyle style { get; }
         internal InlineStyle inlineStyle => (InlineStyle)style;
@@ -70,7 +69,6 @@ namespace UnityEngine.UIElements
         internal override CallbackEventHandler eventParent => m_Parent;
 
         public int childCount => contentContainer == this ? m_Children.Count : contentContainer.childCount;
-        public VisualElement this[int key] => contentContainer == this ? m_Children[key] : contentContainer[key];
 
         public IEnumerable<VisualElement> Children()
         {
@@ -95,12 +93,6 @@ namespace UnityEngine.UIElements
         {
             if (contentContainer == this) RemoveChild(element);
             else contentContainer?.Remove(element);
-        }
-
-        public void RemoveAt(int index)
-        {
-            if (contentContainer == this) RemoveChild(m_Children[index]);
-            else contentContainer?.RemoveAt(index);
         }
 
         public void Clear()
@@ -216,11 +208,9 @@ namespace UnityEngine.UIElements
         // ---- transform: the translation moves the element's world rect ----
         Vector3 m_Position = Vector3.zero;
         Quaternion m_Rotation = Quaternion.identity;
-        Vector3 m_Scale = Vector3.one;
         public ITransform transform => this;
         Vector3 ITransform.position { get => m_Position; set => m_Position = value; }
         Quaternion ITransform.rotation { get => m_Rotation; set => m_Rotation = value; }
-        Vector3 ITransform.scale { get => m_Scale; set => m_Scale = value; }
 
         // ---- layout: a plain column layout from the inline style values (px and %), no text measuring ----
         // Results are cached until a style or the hierarchy changes (the layout version moves on).
@@ -385,13 +375,7 @@ namespace UnityEngine.UIElements
         float IResolvedStyle.height => layout.height;
         float IResolvedStyle.left => layout.x;
         float IResolvedStyle.top => layout.y;
-        float IResolvedStyle.right { get { var l = layout; return containerWidth - l.xMax; } }
-        float IResolvedStyle.bottom { get { var l = layout; return containerHeight - l.yMax; } }
         DisplayStyle IResolvedStyle.display => inlineStyle.ResolvedDisplay;
-        Visibility IResolvedStyle.visibility => inlineStyle.ResolvedVisibility;
-        float IResolvedStyle.opacity => style.opacity.keyword == StyleKeyword.Undefined ? style.opacity.value : 1f;
-        Color IResolvedStyle.color => style.color.keyword == StyleKeyword.Undefined ? style.color.value : (m_Parent != null ? m_Parent.resolvedStyle.color : Color.black);
-        Color IResolvedStyle.backgroundColor => style.backgroundColor.keyword == StyleKeyword.Undefined ? style.backgroundColor.value : Color.clear;
         Background IResolvedStyle.backgroundImage => style.backgroundImage.keyword == StyleKeyword.Undefined ? style.backgroundImage.value : default;
         Color IResolvedStyle.unityBackgroundImageTintColor => style.unityBackgroundImageTintColor.keyword == StyleKeyword.Undefined ? style.unityBackgroundImageTintColor.value : Color.white;
     }

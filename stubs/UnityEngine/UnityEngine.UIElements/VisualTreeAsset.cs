@@ -30,15 +30,6 @@ namespace UnityEngine.UIElements
             return a;
         }
 
-        // Reads the view from UXML text.
-        public static VisualTreeAsset FromUxml(string uxml, string name = null)
-        {
-            var a = CreateInstance<VisualTreeAsset>();
-            a.m_Uxml = uxml;
-            a.name = name ?? string.Empty;
-            return a;
-        }
-
         XElement Root
         {
             get
@@ -53,11 +44,6 @@ namespace UnityEngine.UIElements
             var tc = new TemplateContainer(name);
             CloneTree(tc);
             return tc;
-        }
-
-        public TemplateContainer CloneTree()
-        {
-            return Instantiate();
         }
 
         public void CloneTree(VisualElement target)

@@ -21,12 +21,10 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public Bounds localBounds { get; set; }
         public AnimationCullingType cullingType { get; set; }
-        public bool isPlaying => m_States.Any(s => s.enabled);
 
         public AnimationState this[string name] => m_States.FirstOrDefault(s => s.name == name);
 
         public void AddClip(AnimationClip clip, string newName) => AddClip(clip, newName, int.MinValue, int.MaxValue, false);
-        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName, firstFrame, lastFrame, false);
         public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame)
         {
             if (clip == null) throw new NullReferenceException("clip");
@@ -63,19 +61,8 @@ namespace UnityEngine
             state.weight = 1f;
             return true;
         }
-        public void CrossFade(string animation) => Play(animation);
-        public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);
-        public void Blend(string animation) => Play(animation);
-        public void Blend(string animation, float targetWeight, float fadeLength) => Play(animation);
         public void Stop() { foreach (var s in m_States) { s.enabled = false; s.time = 0f; } }
-        public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
-        public void Rewind() { foreach (var s in m_States) s.time = 0f; }
         public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0f; }
-        public void Sample()
-        {
-            foreach (var s in m_States) if (s.enabled) s.clip.SampleAnimation(gameObject, s.time);
-        }
 
         public IEnumerator GetEnumerator() => m_States.ToList().GetEnumerator();
 

@@ -23,7 +23,6 @@ namespace UnityEngine
         public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
         public Bounds localBounds { get; set; }
-        public bool empty => m_Bindings.Count == 0;
         public float length
         {
             get

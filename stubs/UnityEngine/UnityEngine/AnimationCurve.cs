@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
         public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-        public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys = value != null ? value.ToList() : new List<Keyframe>(); Sort(); } }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
 
@@ -57,13 +56,6 @@ namespace UnityEngine
                 case WrapMode.PingPong: return start + Mathf.PingPong(time - start, len);
                 default: return Mathf.Clamp(time, start, start + len);
             }
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
     }
 }

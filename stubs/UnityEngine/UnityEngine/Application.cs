@@ -26,7 +26,6 @@ namespace UnityEngine
         public static string productName => s_ProductName;
         public static string companyName => s_CompanyName;
         public static string version => s_Version;
-        public static string identifier => "com." + s_CompanyName.ToLowerInvariant() + "." + s_ProductName.ToLowerInvariant().Replace(" ", "");
         public static string absoluteURL => "";
 
         static string Dir(params string[] parts)
@@ -38,10 +37,8 @@ namespace UnityEngine
         public static string persistentDataPath => Dir("persistent");
         public static string dataPath => Dir("Data");
         public static string streamingAssetsPath => Dir("Data", "StreamingAssets");
-        public static string temporaryCachePath => Dir("cache");
 
         public static void Quit() => Player.RequestQuit();
-        public static void Quit(int exitCode) => Player.RequestQuit();
 
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 

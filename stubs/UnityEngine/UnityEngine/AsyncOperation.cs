@@ -13,18 +13,6 @@ namespace UnityEngine
         internal AsyncOperation(bool done) { if (done) { m_IsDone = true; m_Progress = 1f; } }
 
         public virtual bool isDone => m_IsDone;
-        public virtual float progress { get => m_IsDone ? 1f : m_Progress; internal set => m_Progress = value; }
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) { try { value?.Invoke(this); } catch (Exception e) { Debug.LogException(e); } }
-                else m_Completed += value;
-            }
-            remove => m_Completed -= value;
-        }
 
         // the stand-in that runs the operation calls this when it has finished
         internal void MarkDone()

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         internal bool IsQueryable => m_Enabled && !m_Destroyed && m_GameObject != null && !m_GameObject.m_Destroyed && m_GameObject.activeInHierarchy;
@@ -25,11 +24,6 @@ namespace UnityEngine
         }
         internal virtual Vector3 ClosestPointShape(Vector3 position) => bounds.ClosestPoint(position);
 
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            if (RaycastShape(ray, maxDistance, 0f, out hitInfo)) { hitInfo.m_Collider = this; return true; }
-            return false;
-        }
         public Vector3 ClosestPoint(Vector3 position) => ClosestPointShape(position);
 
         // ray against a box given by center and half sizes in the collider's local space

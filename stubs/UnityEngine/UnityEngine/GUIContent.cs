@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public string text { get; set; } = "";
         public Texture image { get; set; }
-        public string tooltip { get; set; } = "";
 
         public GUIContent() { }
 

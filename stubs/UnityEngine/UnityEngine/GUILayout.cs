@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public static void EndHorizontal() { }
 
-        public static void BeginVertical(params GUILayoutOption[] options) { }
-
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
 
         public static void BeginVertical(string text, GUIStyle style, params GUILayoutOption[] options) { }

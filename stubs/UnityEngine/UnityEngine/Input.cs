@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public static void SetMousePosition(Vector3 position) => mouse = position;
 
-        public static void SetAxis(string axisName, float value) => axes[axisName] = value;
-
         public static void AddInputString(string text) => typed.Append(text);
 
         public static void SetScrollDelta(Vector2 delta) => scroll = delta;

@@ -6,10 +6,8 @@ namespace UnityEngine
     public class LODGroup : Component
     {
         LOD[] m_LODs = new LOD[0];
-        bool m_Enabled = true;
         int m_Forced = -1;
 
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool animateCrossFading { get; set; }
         public LODFadeMode fadeMode { get; set; }
         public float size { get; set; } = 1f;

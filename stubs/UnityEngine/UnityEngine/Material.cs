@@ -38,8 +38,6 @@ namespace UnityEngine
             name = source.name;
             CopyPropertiesFromMaterial(source);
         }
-        [Obsolete("Creating materials from shader source string is no longer supported.")]
-        public Material(string contents) { m_Shader = Shader.Find("Standard"); }
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
         public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); set => m_RenderQueue = value; }
@@ -52,56 +50,35 @@ namespace UnityEngine
         static string N(int id) => Shader.IDToName(id);
 
         public bool HasProperty(string name) => name != null && (m_Props.ContainsKey(name) || s_Defaults.ContainsKey(name));
-        public bool HasProperty(int nameID) => HasProperty(N(nameID));
 
         object Get(string name) => m_Props.TryGetValue(name, out var v) ? v : (s_Defaults.TryGetValue(name, out var d) ? d : null);
 
         public void SetColor(string name, Color value) => m_Props[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(N(nameID), value);
         public Color GetColor(string name)
         {
             switch (Get(name)) { case Color c: return c; case Vector4 v: return v; case float f: return new Color(f, f, f, f); default: return Color.clear; }
         }
-        public Color GetColor(int nameID) => GetColor(N(nameID));
         public void SetFloat(string name, float value) => m_Props[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(N(nameID), value);
         public float GetFloat(string name)
         {
             switch (Get(name)) { case float f: return f; case Color c: return c.r; case Vector4 v: return v.x; default: return 0f; }
         }
-        public float GetFloat(int nameID) => GetFloat(N(nameID));
         public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(N(nameID), value);
         public Texture GetTexture(string name) => Get(name) as Texture;
         public Texture GetTexture(int nameID) => GetTexture(N(nameID));
         public bool HasTexture(string name) => HasProperty(name) && (!m_Props.TryGetValue(name, out var v) || v == null || v is Texture) && (m_Props.ContainsKey(name) || s_Defaults[name] == null);
         public bool HasColor(string name) => m_Props.TryGetValue(name, out var v) ? v is Color : s_Defaults.TryGetValue(name, out var d) && d is Color;
-        public bool HasColor(int nameID) => HasColor(N(nameID));
         public bool HasFloat(string name) => m_Props.TryGetValue(name, out var v) ? v is float : s_Defaults.TryGetValue(name, out var d) && d is float;
-        public bool HasFloat(int nameID) => HasFloat(N(nameID));
         public int[] GetTexturePropertyNameIDs() => GetTexturePropertyNames().Select(Shader.PropertyToID).ToArray();
-        public void GetTexturePropertyNameIDs(List<int> outNames) { outNames.Clear(); outNames.AddRange(GetTexturePropertyNameIDs()); }
         public string[] GetTexturePropertyNames() =>
             s_Defaults.Where(kv => kv.Value == null).Select(kv => kv.Key).Concat(m_Props.Where(kv => kv.Value is Texture).Select(kv => kv.Key)).Distinct().ToArray();
-        public void GetTexturePropertyNames(List<string> outNames) { outNames.Clear(); outNames.AddRange(GetTexturePropertyNames()); }
 
         Vector4 ST(string name) => m_TexST.TryGetValue(name, out var v) ? v : new Vector4(1f, 1f, 0f, 0f);
         public void SetTextureScale(string name, Vector2 value) { var st = ST(name); m_TexST[name] = new Vector4(value.x, value.y, st.z, st.w); }
-        public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(N(nameID), value);
         public Vector2 GetTextureScale(string name) { var st = ST(name); return new Vector2(st.x, st.y); }
-        public Vector2 GetTextureScale(int nameID) => GetTextureScale(N(nameID));
         public void SetTextureOffset(string name, Vector2 value) { var st = ST(name); m_TexST[name] = new Vector4(st.x, st.y, value.x, value.y); }
-        public void SetTextureOffset(int nameID, Vector2 value) => SetTextureOffset(N(nameID), value);
         public Vector2 GetTextureOffset(string name) { var st = ST(name); return new Vector2(st.z, st.w); }
-        public Vector2 GetTextureOffset(int nameID) => GetTextureOffset(N(nameID));
-
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
         public bool SetPass(int pass) => true;
 
         public void CopyPropertiesFromMaterial(Material mat)
@@ -112,16 +89,6 @@ namespace UnityEngine
             m_Keywords = new HashSet<string>(mat.m_Keywords);
             m_Tags = new Dictionary<string, string>(mat.m_Tags);
             m_RenderQueue = mat.m_RenderQueue;
-        }
-        public void Lerp(Material start, Material end, float t)
-        {
-            foreach (var key in start.m_Props.Keys.Union(end.m_Props.Keys).ToArray())
-            {
-                object a = start.Get(key), b = end.Get(key);
-                if (a is Color ca && b is Color cb) m_Props[key] = Color.Lerp(ca, cb, t);
-                else if (a is float fa && b is float fb) m_Props[key] = Mathf.Lerp(fa, fb, t);
-                else if (a is Vector4 va && b is Vector4 vb) m_Props[key] = Vector4.Lerp(va, vb, t);
-            }
         }
     }
 }

@@ -35,16 +35,10 @@ namespace UnityEngine
             if (m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
             return Player.StartCoroutine(this, routine, methodName);
         }
-        public void StopCoroutine(IEnumerator routine) { if (routine != null) Player.StopCoroutines(this, c => c.Root == routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) Player.StopCoroutines(this, c => c == routine); }
         public void StopCoroutine(string methodName) => Player.StopCoroutines(this, c => c.MethodName == methodName);
         public void StopAllCoroutines() => Player.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Player.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Player.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
     }
 }

@@ -86,15 +86,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Tells the scripts that the application gained or lost focus (OnApplicationFocus).</summary>
-        public static void SetApplicationFocus(bool focused)
-        {
-            if (Application.s_IsFocused == focused) return;
-            Application.s_IsFocused = focused;
-            foreach (var mb in s_Behaviours.ToArray())
-                if (Object.IsAlive(mb) && mb.m_Awoken) Messages.Invoke(mb, "OnApplicationFocus", focused);
-        }
-
         /// <summary>Runs one whole frame.</summary>
         public static void Frame(float deltaTime)
         {
@@ -361,8 +352,6 @@ namespace UnityEngine
         }
         internal static void CancelInvoke(MonoBehaviour owner, string method) =>
             s_Invokes.RemoveAll(e => e.Owner == (object)owner && (method == null || e.Method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_Invokes.Any(e => e.Owner == (object)owner && (method == null || e.Method == method));
 
         static void RunInvokes()
         {
@@ -471,13 +460,6 @@ namespace UnityEngine
             c.OnDestroyInternal();
         }
 
-        // destroys every scene object not kept by DontDestroyOnLoad (scene change)
-        internal static void DestroySceneObjects()
-        {
-            foreach (var go in GameObject.s_All.ToArray())
-                if (Object.IsAlive(go) && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad) DestroyNow(go);
-        }
-
         internal static IEnumerable<GameObject> RootGameObjects() =>
             GameObject.s_All.Where(g => Object.IsAlive(g) && g.m_Transform.m_Parent == null).ToArray();
 
@@ -497,7 +479,6 @@ namespace UnityEngine
             foreach (var mb in s_Behaviours.ToArray())
                 if (Object.IsAlive(mb) && mb.m_Awoken) Messages.Invoke(mb, "OnApplicationQuit");
             Application.RaiseQuitting();
-            PlayerPrefs.Save();
         }
     }
 }

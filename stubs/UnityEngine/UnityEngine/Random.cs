@@ -16,8 +16,6 @@ namespace UnityEngine
             return source.Next(minInclusive, maxExclusive);
         }
 
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * (float)source.NextDouble();
-
         public static Vector2 insideUnitCircle
         {
             get

@@ -16,8 +16,6 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int lightmapIndex { get; set; } = -1;
-        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
-        public int sortingOrder { get; set; }
 
         public Material sharedMaterial
         {
@@ -49,15 +47,6 @@ namespace UnityEngine
             }
             set => sharedMaterial = value;
         }
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_Materials.Length; i++) Instance(i);
-                return (Material[])m_Materials.Clone();
-            }
-            set => sharedMaterials = value;
-        }
         void Instance(int i)
         {
             if (m_Instanced[i] || m_Materials[i] == null) return;
@@ -69,10 +58,6 @@ namespace UnityEngine
         // bounds in the renderer's own space, or null when it has nothing to draw
         internal virtual Bounds? LocalBounds() => GetComponent<MeshFilter>()?.sharedMesh?.bounds;
 
-        public Bounds localBounds
-        {
-            get => LocalBounds() ?? new Bounds();
-        }
         public Bounds bounds
         {
             get

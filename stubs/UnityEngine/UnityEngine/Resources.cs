@@ -93,13 +93,11 @@ namespace UnityEngine
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
         }
 
-        public static T GetBuiltinResource<T>(string path) where T : Object => null;
         public static AsyncOperation UnloadUnusedAssets()
         {
             GC.Collect();
             return new AsyncOperation(true);
         }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll(typeof(T), true).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindAll(type, true).ToArray();
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         static readonly List<string> s_Names = new List<string>();
-        static readonly Dictionary<int, object> s_Globals = new Dictionary<int, object>();
-        static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
 
         Shader() { }
 
@@ -45,9 +43,5 @@ namespace UnityEngine
         {
             lock (s_Ids) return id >= 1 && id <= s_Names.Count ? s_Names[id - 1] : "";
         }
-
-        public static void EnableKeyword(string keyword) => s_GlobalKeywords.Add(keyword);
-        public static void DisableKeyword(string keyword) => s_GlobalKeywords.Remove(keyword);
-        public static bool IsKeywordEnabled(string keyword) => s_GlobalKeywords.Contains(keyword);
     }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine
         public TextureWrapMode wrapModeV { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
-        public virtual int mipmapCount => 1;
-        public virtual bool isReadable => true;
         public uint updateCount { get; internal set; }
 
         public virtual UnityEngine.Experimental.Rendering.GraphicsFormat graphicsFormat => UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SRGB;

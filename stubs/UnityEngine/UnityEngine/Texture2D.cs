@@ -16,10 +16,6 @@ namespace UnityEngine
         {
             Init(width, height, textureFormat, mipChain ? MipCount(width, height) : 1);
         }
-        public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear)
-        {
-            Init(width, height, textureFormat, mipCount < 0 ? MipCount(width, height) : Math.Max(1, mipCount));
-        }
 
         void Init(int w, int h, TextureFormat format, int mips)
         {
@@ -57,9 +53,6 @@ namespace UnityEngine
                 }
             }
         }
-        public override int mipmapCount => m_MipCount;
-
-        static Texture2D s_White, s_Black, s_Gray, s_Normal;
 
         internal void SetImage(int w, int h, Color32[] pixels, TextureFormat format)
         {
@@ -94,7 +87,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => m_Width == 0 || m_Height == 0 ? Color.clear : (Color)Pixels[Index(x, y)];
-        public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
         public Color GetPixelBilinear(float u, float v)
         {
             if (m_Width == 0 || m_Height == 0) return Color.clear;
@@ -105,7 +97,6 @@ namespace UnityEngine
             return Color.LerpUnclamped(Color.LerpUnclamped(a, b, tx), Color.LerpUnclamped(c, d, tx), ty);
         }
         public Color[] GetPixels() => GetPixels(0, 0, m_Width, m_Height);
-        public Color[] GetPixels(int miplevel) => GetPixels();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             CheckBlock(x, y, blockWidth, blockHeight);
@@ -116,18 +107,14 @@ namespace UnityEngine
                     result[j * blockWidth + i] = px[(y + j) * m_Width + x + i];
             return result;
         }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel) => GetPixels(x, y, blockWidth, blockHeight);
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
-        public Color32[] GetPixels32(int miplevel) => GetPixels32();
 
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
             Pixels[y * m_Width + x] = color;
         }
-        public void SetPixel(int x, int y, Color color, int mipLevel) { if (mipLevel == 0) SetPixel(x, y, color); }
         public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
-        public void SetPixels(Color[] colors, int miplevel) { if (miplevel == 0) SetPixels(colors); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             CheckBlock(x, y, blockWidth, blockHeight);
@@ -137,17 +124,6 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++)
                     px[(y + j) * m_Width + x + i] = colors[j * blockWidth + i];
         }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel) { if (miplevel == 0) SetPixels(x, y, blockWidth, blockHeight, colors); }
-        public void SetPixels32(Color32[] colors) => SetPixels32(0, 0, m_Width, m_Height, colors);
-        public void SetPixels32(Color32[] colors, int miplevel) { if (miplevel == 0) SetPixels32(colors); }
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
-        {
-            CheckBlock(x, y, blockWidth, blockHeight);
-            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-            var px = Pixels;
-            for (int j = 0; j < blockHeight; j++)
-                Array.Copy(colors, j * blockWidth, px, (y + j) * m_Width + x, blockWidth);
-        }
         void CheckBlock(int x, int y, int w, int h)
         {
             if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > m_Width || y + h > m_Height)
@@ -155,15 +131,6 @@ namespace UnityEngine
         }
 
         public void Apply() => IncrementUpdateCount();
-        public void Apply(bool updateMipmaps) => IncrementUpdateCount();
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) => IncrementUpdateCount();
-
-        public bool Reinitialize(int width, int height) { Init(width, height, m_Format, m_MipCount); return true; }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { Init(width, height, format, hasMipMap ? MipCount(width, height) : 1); return true; }
-        [Obsolete("use Reinitialize")]
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-        [Obsolete("use Reinitialize")]
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
 
         // reads from RenderTexture.active, whose pixels are whatever was written to it (drawing is a no-op)
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -185,14 +152,6 @@ namespace UnityEngine
                 }
         }
 
-        // raw data in the RGBA32 layout (other formats are kept as RGBA32 here)
-        public byte[] GetRawTextureData()
-        {
-            var px = Pixels;
-            var data = new byte[px.Length * 4];
-            for (int i = 0; i < px.Length; i++) { data[i * 4] = px[i].r; data[i * 4 + 1] = px[i].g; data[i * 4 + 2] = px[i].b; data[i * 4 + 3] = px[i].a; }
-            return data;
-        }
         public void LoadRawTextureData(byte[] data)
         {
             var px = Pixels;
@@ -211,12 +170,6 @@ namespace UnityEngine
                     default: px[i] = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]); break;
                 }
             }
-        }
-        public void LoadRawTextureData(IntPtr data, int size)
-        {
-            var bytes = new byte[size];
-            System.Runtime.InteropServices.Marshal.Copy(data, bytes, 0, size);
-            LoadRawTextureData(bytes);
         }
         static int BytesPerPixel(TextureFormat f)
         {

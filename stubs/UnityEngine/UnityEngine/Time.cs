@@ -12,8 +12,6 @@ namespace UnityEngine
 
         public static float time => s_InFixed ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
-        public static float unscaledTime => s_UnscaledTime;
-        public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float smoothDeltaTime => s_SmoothDelta;
         public static float fixedTime => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -24,7 +22,6 @@ namespace UnityEngine
         // real time since start, but never behind the time the frames have added up (hosts may run frames faster than real time)
         public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
         public static double realtimeSinceStartupAsDouble => Math.Max(s_RealtimeD, s_Clock.Elapsed.TotalSeconds);
-        internal static float s_LevelLoadTime;
 
         internal static void Advance(float unscaledDelta)
         {

@@ -8,7 +8,6 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly UnityWebRequest request;
-        Texture2D decoded;
         AssetBundle bundle;
 
         public WWW(string url)
@@ -49,8 +48,6 @@ namespace UnityEngine
 
         public bool isDone => request.isDone;
 
-        public float progress => request.isDone ? 1f : Mathf.Max(0f, request.downloadProgress);
-
         // As Unity's WWW: "404 Not Found" for an HTTP error, the request's error otherwise.
         public string error
         {
@@ -65,19 +62,6 @@ namespace UnityEngine
         public byte[] bytes => request.isDone ? request.downloadHandler.data ?? new byte[0] : new byte[0];
 
         public string text => request.isDone ? request.downloadHandler.text ?? "" : "";
-
-        public Texture2D texture
-        {
-            get
-            {
-                if (decoded == null)
-                {
-                    decoded = new Texture2D(2, 2);
-                    decoded.LoadImage(bytes);
-                }
-                return decoded;
-            }
-        }
 
         public AssetBundle assetBundle => bundle ?? (bundle = AssetBundle.LoadFromMemory(bytes));
 

@@ -1,13 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// The "+" of a drawn table that adds a row (or a column): shown at its pivot on the table; it adds after the
-/// selected cell's row (column), or at the end when no cell is selected.
+/// The "+" of a drawn table that adds a row (or a column): shown at its pivot on the table.
 /// </summary>
 public class TableBuilder : MonoBehaviour
 {
-    public bool isRow = true;
-
     private DrawedTable table;
     private RectTransform pivot;
 
@@ -37,25 +34,5 @@ public class TableBuilder : MonoBehaviour
             return;
         transform.position = pivot.position;
         transform.rotation = pivot.rotation;
-    }
-
-    public void OnAdd()
-    {
-        if (table == null)
-            return;
-        TableCell selected = table.SelectedTableCell;
-        if (selected == null)
-        {
-            if (isRow)
-                table.Rows++;
-            else
-                table.Columns++;
-            return;
-        }
-        Vector2Int c = selected.CellCoords;
-        if (isRow)
-            table.AddRowByIndex(new Vector2Int(c.x, c.y + 1));
-        else
-            table.AddColumnByIndex(new Vector2Int(c.x + 1, c.y));
     }
 }

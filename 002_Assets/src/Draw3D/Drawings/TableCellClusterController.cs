@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The handle of the selected cell's row (or column) of a drawn table, at the row's left edge (the column's top):
-/// a click selects the whole row (column), Delete removes it.
+/// The handle of the selected cell's row (or column) of a drawn table, at the row's left edge (the column's top).
 /// </summary>
 public class TableCellClusterController : MonoBehaviour
 {
@@ -34,25 +33,5 @@ public class TableCellClusterController : MonoBehaviour
             return;
         transform.position = isRow ? table.rowControllerPos : table.columnControllerPos;
         transform.rotation = table.transform.rotation;
-    }
-
-    public void OnClick()
-    {
-        if (table == null || table.SelectedTableCell == null)
-            return;
-        if (isRow)
-            table.SelectRowController();
-        else
-            table.SelectColumnController();
-    }
-
-    public void OnDelete()
-    {
-        if (table == null || table.SelectedTableCell == null)
-            return;
-        if (isRow)
-            table.DeleteSelectedRow();
-        else
-            table.DeleteSelectedColumn();
     }
 }

@@ -203,11 +203,11 @@ public class GroupUIModule : ObjUIModule
 
         if (cat != null)
         {
-            yield return SaveToNewUI(grControl, cat);
+            yield return SaveToNewUI(grControl, cat, cgRoot);
         }
     }
 
-    IEnumerator SaveToNewUI(GroupControl gc, Category cat)
+    internal static IEnumerator SaveToNewUI(GroupControl gc, Category cat, CanvasGroup cgRoot)
     {
         BaseLibrary lib = cat != null && cat.Lib != null && cat.Lib.EditableLibrary != null ? cat.Lib.EditableLibrary : UGlobalParameters.CurrentUser.CurrentElibrary;
         bool asNew = true;

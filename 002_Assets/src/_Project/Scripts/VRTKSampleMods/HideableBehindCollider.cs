@@ -25,11 +25,6 @@ public class HideableBehindCollider : MonoBehaviour
         fakePosition = position;
     }
 
-    public void DisableUseFakePosition()
-    {
-        useFakePosition = false;
-    }
-
     void OnDisable()
     {
         SetHidden(false);

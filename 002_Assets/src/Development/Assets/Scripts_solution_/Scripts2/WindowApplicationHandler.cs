@@ -10,8 +10,6 @@ public static class WindowApplicationHandler
     static int windowX = 0, windowY = 0;
     static int normalWidth = 0, normalHeight = 0;
 
-    public static string WindowTitle => windowTitle;
-
     public static bool IsMaximized => Screen.width >= Screen.currentResolution.width && Screen.height >= Screen.currentResolution.height;
 
     // Takes the window as it is at the start (or before closing) as the one the other calls work on.
@@ -33,8 +31,6 @@ public static class WindowApplicationHandler
     {
         menuRemoved = false;
     }
-
-    public static bool MenuRemoved => menuRemoved;
 
     public static void SetWindowTitle(string title)
     {

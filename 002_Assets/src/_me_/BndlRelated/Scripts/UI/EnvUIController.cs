@@ -14,11 +14,10 @@ public class EnvUIController : MonoBehaviour
     public Image preview;
     public bool fromCatalog;
 
-    private PanoramaUI panoramaUI;
-
     private void Awake()
     {
-        panoramaUI = GetComponentInParent<PanoramaUI>();
+        if (eye_toggle != null)
+            eye_toggle.onValueChanged.AddListener(OnEyeToggle);
     }
 
     public void SetEnv(PanoramaControl _pc)
@@ -53,27 +52,9 @@ public class EnvUIController : MonoBehaviour
             FUtilities.SetTextureToImage(preview, lot.GetPreviewImage(100) as Texture2D);
     }
 
-    public void OnEyeToggle(bool _show)
+    void OnEyeToggle(bool _show)
     {
         if (myPano != null)
             myPano.Hidden = !_show;
-    }
-
-    public void OnDelete()
-    {
-        if (panoramaUI != null)
-            panoramaUI.DestroyPano(this);
-    }
-
-    public void OnReset()
-    {
-        if (panoramaUI != null)
-            panoramaUI.Reset(this);
-    }
-
-    public void OnReloadImage()
-    {
-        if (panoramaUI != null)
-            panoramaUI.ReloadPanoImage(this);
     }
 }
