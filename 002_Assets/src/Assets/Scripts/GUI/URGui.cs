@@ -206,7 +206,7 @@ public class URGui : MonoBehaviour {
 
         UpdateSettingsValues();
 
-        if(!currentProject.ViewOnly && UGlobalParameters.DisableEditWalls) {
+        if(currentProject != null && !currentProject.ViewOnly && UGlobalParameters.DisableEditWalls) {
             MouseModeManager.SetupMode(MouseMode.SelectAndMove);
         }
 
