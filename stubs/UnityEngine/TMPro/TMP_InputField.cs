@@ -81,33 +81,11 @@ namespace TMPro
         public virtual void OnUpdateSelected(BaseEventData eventData)
         {
             if (!m_Focused) return;
-            string typed = Input.inputString;
-            bool backspace = typed.IndexOf('\b') < 0 && Input.GetKeyDown(KeyCode.Backspace);
-            if (typed.Length == 0 && !backspace) return;
-            string t = m_Text;
-            int from = Mathf.Clamp(Math.Min(m_SelectionAnchor, m_SelectionFocus), 0, t.Length);
-            int to = Mathf.Clamp(Math.Max(m_SelectionAnchor, m_SelectionFocus), 0, t.Length);
-            bool selection = to > from;
-            if (backspace) t = Erase(t, ref selection, from, to);
-            foreach (char ch in typed)
-            {
-                if (ch == '\b') { t = Erase(t, ref selection, from, to); continue; }
-                if (ch == '\n' || ch == '\r' || char.IsControl(ch)) continue;
-                char c = m_OnValidateInput != null ? m_OnValidateInput(selection ? t.Remove(from, to - from) : t, selection ? from : t.Length, ch) : ch;
-                if (c == '\0') continue;
-                if (selection) { t = t.Remove(from, to - from); selection = false; }
-                t += c;
-            }
+            string t = TypedText.Apply(m_Text, m_SelectionAnchor, m_SelectionFocus, m_OnValidateInput == null ? null : (text, index, ch) => m_OnValidateInput(text, index, ch));
+            if (t == null) return;
             m_SelectionAnchor = m_SelectionFocus = t.Length;
             if (t != m_Text) SetText(t, true);
             eventData.Use();
-        }
-
-        // Backspace takes the selected part away, or else the last character.
-        static string Erase(string t, ref bool selection, int from, int to)
-        {
-            if (selection) { selection = false; return t.Remove(from, to - from); }
-            return t.Length > 0 ? t.Substring(0, t.Length - 1) : t;
         }
     }
 }
