@@ -21,20 +21,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UIElements;
 
-static class Program
+static partial class Program
 {
-    // The roots of the app's start scene: the MonoBehaviours whose static handler the start path reads before anything
-    // creates them. UGlobalParameters, ProjectsViewer (Awake reads the arguments, Start signs in and opens the HTML
-    // interface), URGui and UITMain (the editor's uGUI and UI Toolkit interface), UIAPI and BrowserAPI (ProjectsViewer.Start
-    // waits for UIAPI.Inited; the interface shows in BrowserAPI's browser), GLobalUI, ConfirmBaloonGUI and AnalitycsSender
-    // (the close flow that GLobalUI puts on Application.wantsToQuit). Not here: CommonHelper (CommonHelper.CheckHandler
-    // creates it) and LocalUserAuth (a development scene's login: it replaces UGlobalParameters.CurrentUser with its
-    // serialized user, which this scene does not have).
-    static readonly string[] SceneRoots =
-    {
-        "UGlobalParameters", "ProjectsViewer", "GLobalUI", "ConfirmBaloonGUI", "AnalitycsSender", "BrowserAPI", "UIAPI", "URGui", "UITMain",
-    };
-
     const float FrameTime = 1f / 60f;
 
     static int Main(string[] args)
@@ -82,95 +70,6 @@ static class Program
         }
         Debug.Log(Player.QuitRequested ? "Application quit." : "Input ended.");
         return 0;
-    }
-
-    // Loads the start scene as the player does: every object first, then Awake/OnEnable as they become active.
-    static void LoadStartScene(Assembly app)
-    {
-        var roots = new List<GameObject>();
-        var camera = new GameObject("Main Camera") { tag = "MainCamera" };   // CCamera.main → Camera.main: the first camera tagged MainCamera
-        camera.SetActive(false);
-        camera.AddComponent<Camera>();
-        roots.Add(camera);
-        foreach (var name in SceneRoots)
-        {
-            var type = app.GetType(name);
-            if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
-            {
-                Debug.LogWarning($"Start scene: {name} is not in the build, its root is not created.");
-                continue;
-            }
-            var go = new GameObject(name);
-            go.SetActive(false);
-            SceneObjects(go.AddComponent(type));
-            roots.Add(go);
-        }
-        foreach (var go in roots) go.SetActive(true);
-    }
-
-    // The scene objects a root uses that the code does not create itself (the root is not awake yet).
-    static void SceneObjects(Component root)
-    {
-        switch (root)
-        {
-            case UITMain _:   // UITMain takes the UIDocument beside it; its view ships in 002_Assets/Resources
-                root.gameObject.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/MainDocument");
-                break;
-            case ConfirmBaloonGUI confirm:
-                Balloon(confirm);
-                break;
-            case URGui urGui:   // the uGUI controls URGui.Start sets up
-                urGui.tutorialButton = UIButton(root.gameObject, "TutorialButton", "Text", urGui.OpenTutorial);
-                urGui.navigationArrows = UIObject(root.gameObject, "NavigationArrows");
-                urGui.infoIcon = UIObject(UIObject(root.gameObject, "InfoButton"), "InfoIcon");
-                urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
-                urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
-                break;
-            case BrowserAPI browserApi:   // the embedded browser that shows the HTML interface (its stand-in draws nothing)
-                var browser = UIObject(root.gameObject, "Browser");
-                browser.AddComponent<UnityEngine.UI.RawImage>();
-                browserApi.browser = browser.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
-                break;
-        }
-    }
-
-    // ConfirmBaloonGUI's balloon: a window with the caption, the description and the buttons its methods name.
-    static void Balloon(ConfirmBaloonGUI confirm)
-    {
-        var baloon = UIObject(confirm.gameObject, "ConfirmBaloon");
-        baloon.SetActive(false);
-        baloon.AddComponent<GUIElementSetter>().shouldCollectElements = true;
-        var window = UIObject(baloon, "Window");
-        ((RectTransform)window.transform).sizeDelta = new Vector2(300, 150);
-        UIText(window, "Caption");
-        UIText(window, "Description");
-        UIButton(window, "Confirm", "_confirmText", confirm.ConfirmAction);
-        UIButton(window, "No", "_noText", confirm.NoOrCancel);
-        UIButton(window, "Cancel", "_cancelText", confirm.CancelAction);
-        confirm.baloon = baloon;
-        confirm.baloonObject = (RectTransform)window.transform;
-    }
-
-    static GameObject UIObject(GameObject parent, string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static GameObject UIText(GameObject parent, string name)
-    {
-        var go = UIObject(parent, name);
-        go.AddComponent<UnityEngine.UI.Text>();
-        return go;
-    }
-
-    static GameObject UIButton(GameObject parent, string name, string textName, UnityEngine.Events.UnityAction onClick)
-    {
-        var go = UIObject(parent, name);
-        go.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(onClick);
-        UIText(go, textName);
-        return go;
     }
 
     // One input line; returns the number of frames to wait before the next line.
