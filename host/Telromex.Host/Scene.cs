@@ -39,6 +39,7 @@ static partial class Program
             SceneObjects(go.AddComponent(type));
             roots.Add(go);
         }
+        LoadSceneManagers(roots, camera);
         foreach (var go in roots) go.SetActive(true);
     }
 

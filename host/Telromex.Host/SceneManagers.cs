@@ -1,0 +1,142 @@
+// The start scene (see Scene.cs), its managers: the MonoBehaviours whose static handler the editing paths read and that
+// no code creates, the cameras, the 2D plan's "MainPlane", and the serialized fields the plan's paths read without a check,
+// each in its plainest working form (a uGUI window as plain GameObjects, a prefab as an inactive template).
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class Program
+{
+    // One scene object each; their Awake sets the handler that the editing paths read.
+    static readonly System.Type[] SceneManagers =
+    {
+        typeof(ErrorManager), typeof(PlanManager), typeof(MouseControl), typeof(MouseModeManager), typeof(MultiselectManager),
+        typeof(HotKeysManager), typeof(FloorsManager), typeof(EndDragLotFunctions), typeof(LoadManager), typeof(MaterialsManager),
+        typeof(SubstrateControl), typeof(ShapesUI), typeof(DragManager), typeof(Controls3DManager), typeof(SpaceLimiter),
+        typeof(UITHintManager), typeof(ProgressBarManager), typeof(ReleaseNoteManager), typeof(ScreenShotManager), typeof(POPGui),
+        typeof(CustomPlanColors), typeof(GlobalUIScaleWatcher), typeof(UploadCallbackHandler), typeof(CamerasManager),
+    };
+
+    // The managers' objects and the main camera's scripts, added to the scene's roots (all still inactive).
+    static void LoadSceneManagers(List<GameObject> roots, GameObject camera)
+    {
+        var cam = camera.GetComponent<Camera>();   // the 2D plan's view: orthographic, looking down on the floor plane
+        cam.orthographic = true;
+        cam.orthographicSize = 10f;
+        camera.transform.SetPositionAndRotation(new Vector3(0f, 50f, 0f), Quaternion.LookRotation(-Vector3.up, Vector3.forward));
+        camera.AddComponent<CameraControl>();
+        camera.AddComponent<MouseOrbit>().enabled = false;   // the 3D orbit, on in 3D only (URGui.ActivateCameraControl)
+
+        // the floor plane that FUtilities.ScreenPointToPlanePos raycasts; GraphicSetting.ShowGrid shows or hides its renderer
+        var plane = new GameObject("MainPlane") { tag = "MainPlane", layer = LayerMask.NameToLayer("MainPlane") };
+        plane.AddComponent<BoxCollider>().size = new Vector3(1000f, 0f, 1000f);
+        plane.AddComponent<MeshRenderer>();
+        roots.Add(plane);
+
+        foreach (var type in SceneManagers)
+        {
+            var go = new GameObject(type.Name);
+            go.SetActive(false);
+            ManagerObjects(go.AddComponent(type), roots);
+            roots.Add(go);
+        }
+    }
+
+    // The scene objects a manager's paths read (the manager is not awake yet).
+    static void ManagerObjects(Component manager, List<GameObject> roots)
+    {
+        switch (manager)
+        {
+            case SubstrateControl substrate:
+                Substrate(substrate);
+                break;
+            case FloorsManager floors:
+                Floors(floors);
+                break;
+            case Controls3DManager controls:   // the 3D gizmo's panel (closed): position, rotation and size fields, arrows
+                var gui = controls.control3dGUI = UIObject(manager.gameObject, "Controls3DGUI").AddComponent<Controls3DGUI>();
+                gui.gameObject.SetActive(false);
+                gui.xPos = UIInput(gui.gameObject, "xPos"); gui.yPos = UIInput(gui.gameObject, "yPos"); gui.zPos = UIInput(gui.gameObject, "zPos");
+                gui.xRot = UIInput(gui.gameObject, "xRot"); gui.yRot = UIInput(gui.gameObject, "yRot"); gui.zRot = UIInput(gui.gameObject, "zRot");
+                gui.xSize = UIInput(gui.gameObject, "xSize"); gui.ySize = UIInput(gui.gameObject, "ySize"); gui.zSize = UIInput(gui.gameObject, "zSize");
+                gui.zRotCG = gui.zRot.gameObject.AddComponent<CanvasGroup>();
+                gui.GUIArrows = gui.arrowsParent = UIObject(gui.gameObject, "Arrows");
+                gui.xTr = UIArrow(gui.arrowsParent, "xMove"); gui.yTr = UIArrow(gui.arrowsParent, "yMove"); gui.zTr = UIArrow(gui.arrowsParent, "zMove");
+                gui.xScale = UIArrow(gui.arrowsParent, "xScale"); gui.yScale = UIArrow(gui.arrowsParent, "yScale"); gui.zScale = UIArrow(gui.arrowsParent, "zScale");
+                var rotation = UIObject(gui.arrowsParent, "Rotation");
+                gui.xRotation = UIArrow(rotation, "xRotation"); gui.yRotation = UIArrow(rotation, "yRotation"); gui.zRotation = UIArrow(rotation, "zRotation");
+                break;
+            case ShapesUI shapes:   // the surface shapes editor's window, closed
+                shapes.shapesUI = UIObject(manager.gameObject, "ShapesWindow");
+                shapes.cg = shapes.shapesUI.AddComponent<CanvasGroup>();
+                shapes.shapesUI.SetActive(false);
+                break;
+            case UITHintManager hints:   // hints show in the main UI document
+                hints.myDoc = roots.Find(r => r.name == "UITMain").GetComponent<UnityEngine.UIElements.UIDocument>();
+                hints.elements = UXMLElements.DefaultElements;
+                break;
+            case ProgressBarManager progress:   // the progress window: its caption and the step images it clones
+                progress.n_Parent = UIObject(manager.gameObject, "Progress");
+                progress.n_Parent.SetActive(false);
+                progress.n_Text = UIText(progress.n_Parent, "Caption").GetComponent<Text>();
+                progress.n_Image = UIObject(progress.n_Parent, "Step");
+                progress.n_Image.AddComponent<Image>();
+                break;
+        }
+    }
+
+    // SubstrateControl: in the plan, beside its two scale points, the link line and the controls; its panel (closed) with
+    // the about text, the plan recognition button, the eye toggle, the preview, the rotation and scale fields.
+    static void Substrate(SubstrateControl substrate)
+    {
+        var tool = new GameObject("SubstrateTool");
+        substrate.transform.SetParent(tool.transform, false);
+        substrate.point1 = new GameObject("Point1").transform;
+        substrate.point2 = new GameObject("Point2").transform;
+        substrate.point1.SetParent(tool.transform, false);
+        substrate.point2.SetParent(tool.transform, false);
+        substrate.linkLine = UIObject(tool, "Link").AddComponent<UI3DLine>();
+        substrate.controls = UIObject(tool, "Controls");
+        var panel = substrate.substrateObj = UIObject(substrate.gameObject, "SubstratePanel");
+        ((RectTransform)panel.transform).sizeDelta = new Vector2(300f, 300f);
+        panel.SetActive(false);
+        substrate.myCg = panel.AddComponent<CanvasGroup>();
+        substrate.about = UIText(panel, "About");
+        substrate.aiButton = UIObject(panel, "RecognizeButton");
+        substrate.aiButton.AddComponent<Button>().onClick.AddListener(substrate.SendSubstrateToAI);
+        UIObject(substrate.aiButton, "Caption").AddComponent<TMPro.TextMeshProUGUI>();
+        substrate.showSubstr = UIObject(panel, "ShowSubstrate").AddComponent<Toggle>();
+        substrate.prev = UIObject(UIObject(panel, "Preview"), "Image").AddComponent<Image>();
+        substrate.i_rotation = UIObject(panel, "Rotation").AddComponent<InputField>();
+        substrate.i_scale = UIObject(panel, "Scale").AddComponent<InputField>();
+    }
+
+    // FloorsManager's floors window (closed): the list's toggle group, the "whole house" toggle and a floor's button template.
+    static void Floors(FloorsManager floors)
+    {
+        var window = UIObject(floors.gameObject, "Floors");
+        window.SetActive(false);
+        var list = UIObject(window, "FloorsList");
+        floors.flTG = list.AddComponent<ToggleGroup>();
+        floors.allHouse = UIObject(window, "AllHouse");
+        floors.allHouseToggle = floors.allHouse.AddComponent<Toggle>();
+        floors.allHouseToggle.onValueChanged.AddListener(floors.allHouse.AddComponent<FloorController>().OnShowAllHouse);
+        var floor = floors.flObj = UIObject(list, "Floor");
+        floor.SetActive(false);
+        var button = floor.AddComponent<FloorController>();
+        button.myToggle = floor.AddComponent<Toggle>();
+        button.myField = UIObject(floor, "Name").AddComponent<TMPro.TMP_InputField>();
+        button.up_b = UIObject(floor, "Up").AddComponent<Button>();
+        button.down_b = UIObject(floor, "Down").AddComponent<Button>();
+        button.delete_b = UIObject(floor, "Delete").AddComponent<Button>();
+    }
+
+    static InputField UIInput(GameObject parent, string name) => UIObject(parent, name).AddComponent<InputField>();
+
+    static RectTransform UIArrow(GameObject parent, string name)
+    {
+        var go = UIObject(parent, name);
+        go.AddComponent<Button>();
+        return (RectTransform)go.transform;
+    }
+}
