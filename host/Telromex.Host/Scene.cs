@@ -16,6 +16,7 @@ static partial class Program
     static readonly string[] SceneRoots =
     {
         "UGlobalParameters", "ProjectsViewer", "GLobalUI", "ConfirmBaloonGUI", "AnalitycsSender", "BrowserAPI", "UIAPI", "URGui", "UITMain",
+        "ProjectInicializator",   // UserObject.InitData runs its InitParamsIE after sign-in (settings, StoreManager, goods) only when it is there
     };
 
     // Loads the start scene as the player does: every object first, then Awake/OnEnable as they become active.
