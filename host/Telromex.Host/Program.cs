@@ -2,13 +2,15 @@
 // It runs the [RuntimeInitializeOnLoadMethod]s, loads the start scene (its root MonoBehaviours created by type, plus the
 // plain scene objects the code uses but does not create), runs frames at 60 a second until the app quits or the input
 // ends, and delivers the user's input read as plain lines (see README).
-//   dotnet telromex.dll [--input FILE] [--home DIR] [app arguments: -lang=ru, -usetestserver, -disablecheckupdate, telromex:...]
+//   dotnet telromex.dll [--input FILE] [--home DIR] [--server URL] [app arguments: -lang=ru, -usetestserver, -disablecheckupdate, telromex:...]
 //   --input FILE  read the input lines from FILE instead of standard input
 //   --home DIR    root of Application.persistentDataPath (DIR/persistent), dataPath (DIR/Data), temporaryCachePath
 //                 (DIR/cache) and of the app's own settings folder (DIR/config: prefs.dat); default ~/.telromex
+//   --server URL  send the web stand-ins' requests for the product's host names (and their subdomains) to URL, e.g.
+//                 http://127.0.0.1:5080 (path and query kept, the original host name in the Host header)
 //   Input lines:  key K | keydown K | keyup K (KeyCode names)   mouse X Y   click X Y [button]   scroll DY   type TEXT
 //                 press NAME (click the UI element named NAME)   wait N (frames)   quit (close the window: the app asks,
-//                 answer press Confirm or press No)
+//                 answer press Confirm or press No)   web NAME [JSON] (the HTML interface calls EditorInvokeFunction(NAME, JSON))
 // Resources.Load reads 002_Assets/Resources (found above the program's folder, or env TELROMEX_RESOURCES).
 using System;
 using System.Collections.Concurrent;
@@ -16,10 +18,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Networking;
 using UnityEngine.UIElements;
+using ZenFulcrum.EmbeddedBrowser;
 
 static partial class Program
 {
@@ -32,6 +37,11 @@ static partial class Program
         {
             if (args[i] == "--input") inputFile = args[i + 1];
             else if (args[i] == "--home") Player.HomePath = Path.GetFullPath(args[i + 1]);
+            else if (args[i] == "--server")
+            {
+                ServerRedirect.Target = new Uri(args[i + 1], UriKind.Absolute);
+                ServerRedirect.Hosts.AddRange(ProductHosts);
+            }
         }
         if (Array.IndexOf(args, "--home") >= 0)   // the app keeps prefs.dat in the user's application data folder
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Player.HomePath, "config")).FullName);
@@ -56,7 +66,7 @@ static partial class Program
             while (wait == 0 && lines.TryTake(out var line))
             {
                 try { wait = Apply(line.Trim()); }
-                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException)
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException || e is JsonException)
                 {
                     Debug.LogWarning("Bad input: " + line);
                 }
@@ -73,7 +83,7 @@ static partial class Program
     }
 
     // One input line; returns the number of frames to wait before the next line.
-    //   key K | keydown K | keyup K   mouse X Y   click X Y [button]   scroll DY   type TEXT   press NAME   wait N   quit
+    //   key K | keydown K | keyup K   mouse X Y   click X Y [button]   scroll DY   type TEXT   press NAME   wait N   quit   web NAME [JSON]
     static int Apply(string line)
     {
         if (line.Length == 0 || line.StartsWith("#")) return 0;
@@ -100,11 +110,42 @@ static partial class Program
             case "press": PressUI(rest); return 0;
             case "wait": return Math.Max(1, int.Parse(rest));
             case "quit": Application.Quit(); return 1;
+            case "web": WebCall(rest); return 0;
             default: Debug.LogWarning("Unknown input: " + line); return 0;
         }
     }
 
     static readonly Queue<Action> afterFrame = new Queue<Action>();
+
+    // The product's host names (WWWHelper.urlServer's: normal and test server, Telromex and Pelmerel) that --server points here.
+    static readonly string[] ProductHosts = { "telromex.example", "pp.test.example", "pelmerel.example", "pelmerel.test.example" };
+
+    // A call the page makes: EditorInvokeFunction(NAME, data), the function UIAPI registered in the browser.
+    static void WebCall(string rest)
+    {
+        var call = rest.Split(' ', 2);
+        if (call[0].Length == 0) throw new FormatException("no function name");
+        var args = new List<JSONNode> { new JSONNode(call[0]) };
+        if (call.Length > 1 && call[1].Trim().Length > 0)
+        {
+            using var data = JsonDocument.Parse(call[1]);
+            args.Add(Node(data.RootElement));
+        }
+        foreach (var browser in UnityEngine.Object.FindObjectsOfType<Browser>())
+            if (browser.CallFromPage("EditorInvokeFunction", new JSONNode(args))) return;
+        Debug.LogWarning("The page has not loaded or registered no EditorInvokeFunction: web " + rest);
+    }
+
+    static JSONNode Node(JsonElement e) => e.ValueKind switch
+    {
+        JsonValueKind.Object => new JSONNode(e.EnumerateObject().ToDictionary(p => p.Name, p => Node(p.Value))),
+        JsonValueKind.Array => new JSONNode(e.EnumerateArray().Select(Node).ToList()),
+        JsonValueKind.String => new JSONNode(e.GetString()),
+        JsonValueKind.Number => new JSONNode(e.GetDouble()),
+        JsonValueKind.True => new JSONNode(true),
+        JsonValueKind.False => new JSONNode(false),
+        _ => JSONNode.NullNode,
+    };
 
     static KeyCode Key(string name) => Enum.Parse<KeyCode>(name, true);
 

@@ -60,6 +60,9 @@ static partial class Program
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
                 urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
                 break;
+            case ProjectsViewer viewer:   // the preloader Start hides once the HTML interface is inited
+                viewer.preloaderControl = UIObject(root.gameObject, "Preloader");
+                break;
             case BrowserAPI browserApi:   // the embedded browser that shows the HTML interface (its stand-in draws nothing)
                 var browser = UIObject(root.gameObject, "Browser");
                 browser.AddComponent<UnityEngine.UI.RawImage>();

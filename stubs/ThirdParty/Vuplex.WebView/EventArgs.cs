@@ -3,6 +3,10 @@ namespace Vuplex.WebView
 {
     public class EventArgs<T> : System.EventArgs
     {
+        public EventArgs(T value)
+        {
+            Value = value;
+        }
 
         public T Value { get; }
     }

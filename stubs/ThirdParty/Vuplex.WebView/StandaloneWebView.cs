@@ -1,11 +1,14 @@
 // Stand-in for Vuplex 3D WebView's StandaloneWebView (Chromium on Windows and macOS): no page is drawn; it holds the URL,
-// checks that the page can be fetched, records the JavaScript the app sends, and raises the events the page would.
+// checks that the page can be fetched, raises the events the page would, and plays the page's part: once the page has loaded, each
+// script the app sends is printed ("UI: ...") and answered as the page's functions answer (they return nothing), and a message
+// the page posts (PostMessage) raises MessageEmitted.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace Vuplex.WebView
 {
@@ -38,6 +41,8 @@ namespace Vuplex.WebView
         string userAgent;
         bool defaultBackgroundEnabled = true;
         int loadNumber;
+        bool pageLoaded;
+        int answered;
 
         public StandaloneWebView()
         {
@@ -93,6 +98,7 @@ namespace Vuplex.WebView
         {
             int number = ++loadNumber;
             Url = url;
+            pageLoaded = false;
             WebViewDispatcher.Post(() => LoadProgressChanged?.Invoke(this, new ProgressChangedEventArgs(ProgressChangeType.Started, 0f)));
             Fetch(url).ContinueWith(task => WebViewDispatcher.Post(() =>
             {
@@ -107,7 +113,26 @@ namespace Vuplex.WebView
                 }
                 UrlChanged?.Invoke(this, new UrlChangedEventArgs(url));
                 LoadProgressChanged?.Invoke(this, new ProgressChangedEventArgs(ProgressChangeType.Finished, 1f));
+                pageLoaded = true;
+                RunScripts();
             }));
+        }
+
+        // The page runs the scripts sent to it in order; its functions return nothing.
+        void RunScripts()
+        {
+            while (pageLoaded && answered < SentScripts.Count)
+            {
+                var sent = SentScripts[answered++];
+                Debug.Log("UI: " + sent.Script);
+                sent.Callback?.Invoke("");
+            }
+        }
+
+        // A message the page posts (window.vuplex.postMessage).
+        public void PostMessage(string message)
+        {
+            MessageEmitted?.Invoke(this, new EventArgs<string>(message));
         }
 
         public void StopLoad()
@@ -118,6 +143,7 @@ namespace Vuplex.WebView
         public void ExecuteJavaScript(string javaScript, Action<string> callback)
         {
             SentScripts.Add(new SentScript { Script = javaScript, Callback = callback });
+            WebViewDispatcher.Post(RunScripts);
         }
 
         public void SendKey(string key)
@@ -169,7 +195,7 @@ namespace Vuplex.WebView
                 return File.Exists(uri.LocalPath) ? 200 : 404;
             if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
                 return 200;
-            using (var request = new HttpRequestMessage(HttpMethod.Get, uri))
+            using (var request = ServerRedirect.Request(HttpMethod.Get, uri))
             {
                 if (!string.IsNullOrEmpty(userAgent))
                     request.Headers.TryAddWithoutValidation("User-Agent", userAgent);

@@ -1,11 +1,13 @@
 // Stand-in for ZenFulcrum Embedded Browser's Browser component: no page is drawn; it holds the URL, checks that the page can be fetched,
-// records the JavaScript the app sends, and hands calls that the page makes to the functions the app registered.
+// and plays the page's part: once the page has loaded (status 200), each script the app sends is printed ("UI: ...") and answered as
+// the page's functions answer (they return nothing), and a call the page makes (CallFromPage) goes to the function the app registered.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace ZenFulcrum.EmbeddedBrowser
 {
@@ -21,7 +23,7 @@ namespace ZenFulcrum.EmbeddedBrowser
 
         public delegate void JSFunction(JSONNode args);
 
-        // A script the app sent to the page, with the promise of its result (resolved by whoever plays the page).
+        // A script the app sent to the page, with the promise of its result.
         public class SentScript
         {
             public string Script;
@@ -47,8 +49,10 @@ namespace ZenFulcrum.EmbeddedBrowser
         Texture2D texture;
         string url = "";
         int loadNumber;
-        Task<JSONNode> pendingLoad;
+        Task<int> pendingLoad;
         int pendingLoadNumber;
+        bool pageLoaded;
+        int answered;
 
         public string Url => url;
 
@@ -77,6 +81,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             UserAgent.BrowserStarted = true;
             this.url = url ?? "";
             IsLoadingRaw = true;
+            pageLoaded = false;
             pendingLoadNumber = ++loadNumber;
             pendingLoad = Fetch(this.url);
             onNavStateChange();
@@ -121,6 +126,16 @@ namespace ZenFulcrum.EmbeddedBrowser
             registeredFunctions[name] = callback;
         }
 
+        // A call the page makes to a function the app registered, with its arguments as a JSON array; false when the page
+        // has not loaded or the app registered no such function.
+        public bool CallFromPage(string name, JSONNode args)
+        {
+            if (!pageLoaded || !registeredFunctions.TryGetValue(name, out var function))
+                return false;
+            function(args);
+            return true;
+        }
+
         public void SetNewWindowHandler(NewWindowAction action, INewWindowHandler newWindowHandler)
         {
             newWindowMode = action;
@@ -135,8 +150,19 @@ namespace ZenFulcrum.EmbeddedBrowser
         void Update()
         {
             var load = pendingLoad;
-            if (load == null || !load.IsCompleted || pendingLoadNumber != loadNumber)
-                return;
+            if (load != null && load.IsCompleted && pendingLoadNumber == loadNumber)
+                Loaded(load);
+            // the page runs the scripts sent to it in order; its functions return nothing
+            while (pageLoaded && answered < SentScripts.Count)
+            {
+                var sent = SentScripts[answered++];
+                Debug.Log("UI: " + sent.Script);
+                sent.Result.Resolve(JSONNode.NullNode);
+            }
+        }
+
+        void Loaded(Task<int> load)
+        {
             pendingLoad = null;
             IsLoadingRaw = false;
             if (load.IsFaulted)
@@ -146,7 +172,12 @@ namespace ZenFulcrum.EmbeddedBrowser
             }
             else
             {
-                onLoad(load.Result);
+                pageLoaded = load.Result == 200;
+                onLoad(new JSONNode(new Dictionary<string, JSONNode>
+                {
+                    { "url", new JSONNode(url) },
+                    { "status", new JSONNode(load.Result) }
+                }));
             }
             onNavStateChange();
             var callbacks = whenLoaded.ToArray();
@@ -156,7 +187,7 @@ namespace ZenFulcrum.EmbeddedBrowser
         }
 
         // Fetches the page to learn its status, as the browser's load event reports it.
-        static async Task<JSONNode> Fetch(string url)
+        static async Task<int> Fetch(string url)
         {
             int status;
             var uri = new Uri(url, UriKind.Absolute);
@@ -166,7 +197,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             }
             else if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
             {
-                using (var request = new HttpRequestMessage(HttpMethod.Get, uri))
+                using (var request = ServerRedirect.Request(HttpMethod.Get, uri))
                 {
                     if (!string.IsNullOrEmpty(UserAgent.Current))
                         request.Headers.TryAddWithoutValidation("User-Agent", UserAgent.Current);
@@ -178,11 +209,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 status = 200;
             }
-            return new JSONNode(new Dictionary<string, JSONNode>
-            {
-                { "url", new JSONNode(url) },
-                { "status", new JSONNode(status) }
-            });
+            return status;
         }
     }
 }

@@ -22,6 +22,18 @@ namespace ZenFulcrum.EmbeddedBrowser
             return this;
         }
 
+        // Settles the promise with the page's answer: the callbacks added so far run now, later ones at once.
+        public void Resolve(T value)
+        {
+            if (settled)
+                return;
+            settled = resolved = true;
+            this.value = value;
+            foreach (var handler in resolvedHandlers)
+                handler(value);
+            resolvedHandlers.Clear();
+        }
+
         // Ends the chain: an error that nobody handled is thrown from here on.
         public void Done()
         {

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityWebRequest (UnityEngine.Networking): real HTTP through HttpClient, and file:// URLs read from disk.
+// Stand-in for Unity's UnityWebRequest (UnityEngine.Networking): real HTTP through HttpClient (the product's host names go where
+// ServerRedirect points them), and file:// URLs read from disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -206,7 +207,7 @@ namespace UnityEngine.Networking
 
         HttpRequestMessage BuildMessage(string verb, Uri uri, bool withBody)
         {
-            var message = new HttpRequestMessage(new HttpMethod(verb), uri);
+            var message = ServerRedirect.Request(new HttpMethod(verb), uri);
             if (withBody && uploadHandler != null && uploadHandler.data != null)
             {
                 byte[] body = uploadHandler.data;
