@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+// The HTML interface bridge from the start: the host sends the product's host names to a local server (--server), the
+// browser stand-in loads the interface from it and plays the page's part, and the page's calls come in as `web` lines.
+public class PageTests
+{
+    static string HostDll()
+    {
+        var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+        string configuration = testDir.Parent.Name;
+        for (var d = testDir; d != null; d = d.Parent)
+        {
+            string dll = Path.Combine(d.FullName, "host", "Telromex.Host", "bin", configuration, "net10.0", "telromex.dll");
+            if (File.Exists(dll)) return dll;
+        }
+        throw new FileNotFoundException("host/Telromex.Host is not built");
+    }
+
+    // A tiny server on a loopback port: 200 for /interfaces/, 404 for the rest; it notes each request's Host and path.
+    static async Task Serve(TcpListener listener, ConcurrentQueue<string> requests)
+    {
+        while (true)
+        {
+            TcpClient client;
+            try { client = await listener.AcceptTcpClientAsync(); }
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { return; }
+            using (client)
+            using (var stream = client.GetStream())
+            {
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                string path = (await reader.ReadLineAsync())?.Split(' ')[1].Split('?')[0], host = "", line;
+                while (!string.IsNullOrEmpty(line = await reader.ReadLineAsync()))
+                    if (line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) host = line.Substring(5).Trim();
+                requests.Enqueue(host + path);
+                var answer = Encoding.ASCII.GetBytes((path == "/interfaces/" ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                await stream.WriteAsync(answer);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task InterfaceLoadsFromTheServerSettingAndThePageCallsTheApp()
+    {
+        string home = Path.Combine(Path.GetTempPath(), "telromex-page-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(home);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        string server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+        var requests = new ConcurrentQueue<string>();
+        var serving = Serve(listener, requests);
+        try
+        {
+            string input = Path.Combine(home, "input.txt");
+            File.WriteAllText(input, "wait 90\nweb DebugLog \"hello\"\nwait 1\n");
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var a in new[] { HostDll(), "--input", input, "--home", home, "--server", server, "-disablecheckupdate" }) start.ArgumentList.Add(a);
+            start.Environment["TMPDIR"] = home;
+            using var host = Process.Start(start);
+            var stdout = host.StandardOutput.ReadToEndAsync();
+            var stderr = host.StandardError.ReadToEndAsync();
+            bool exited = host.WaitForExit(90000);
+            if (!exited) host.Kill(true);
+            string output = await stdout + await stderr;
+            Assert.True(exited, output);
+
+            Assert.Contains("telromex.example/interfaces/", requests);         // the page's host name went to --server, named in Host
+            Assert.Contains("OnLoad(https://telromex.example/interfaces/", output);
+            Assert.Contains("UI: UIInvokeFunction(\"InterfaceInit\",{", output); // the app's call, printed as the page runs it
+            Assert.Contains("InterfaceInit result:", output);                    // ... and answered: UIAPI is inited
+            Assert.Contains("UILOG: hello", output);                             // the page's call reached UIAPI.DebugLog
+            // ProjectsViewer.Start went past the interface wait, on to UITMain.Init, and threw nothing of its own on the way
+            Assert.True(output.Contains("operatingSystem:") || output.Contains("at UITMain.Init()"), output);
+            Assert.DoesNotMatch(new Regex(@"\[Exception\][^\n]*\n\s*at ProjectsViewer\.Start"), output);
+        }
+        finally
+        {
+            listener.Stop();
+            await serving;
+            try { Directory.Delete(home, true); } catch (IOException) { }
+        }
+    }
+}
