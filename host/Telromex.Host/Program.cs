@@ -7,8 +7,8 @@
 //   --home DIR    root of Application.persistentDataPath (DIR/persistent), dataPath (DIR/Data), temporaryCachePath
 //                 (DIR/cache) and of the app's own settings folder (DIR/config: prefs.dat); default ~/.telromex
 //   Input lines:  key K | keydown K | keyup K (KeyCode names)   mouse X Y   click X Y [button]   scroll DY   type TEXT
-//                 press NAME (click the UI element named NAME)   wait N (frames)   quit (close the window: the app asks,
-//                 answer press Confirm or press No)
+//                 press NAME (click the UI element named NAME)   file [PATH...] (answers the next open/save dialog; none: cancel)
+//                 wait N (frames)   quit (close the window: the app asks, answer press Confirm or press No)
 // Resources.Load reads 002_Assets/Resources (found above the program's folder, or env TELROMEX_RESOURCES).
 using System;
 using System.Collections.Concurrent;
@@ -73,7 +73,7 @@ static partial class Program
     }
 
     // One input line; returns the number of frames to wait before the next line.
-    //   key K | keydown K | keyup K   mouse X Y   click X Y [button]   scroll DY   type TEXT   press NAME   wait N   quit
+    //   key K | keydown K | keyup K   mouse X Y   click X Y [button]   scroll DY   type TEXT   press NAME   file [PATH...]   wait N   quit
     static int Apply(string line)
     {
         if (line.Length == 0 || line.StartsWith("#")) return 0;
@@ -98,6 +98,9 @@ static partial class Program
             case "scroll": Input.SetScrollDelta(new Vector2(0, float.Parse(rest))); return 0;
             case "type": Input.AddInputString(rest); return 0;
             case "press": PressUI(rest); return 0;
+            case "file":   // the paths the user picks in the next open/save dialog; none: cancel
+                Crosstales.FB.FileBrowser.Instance.Answers.Enqueue(nums.Select(Path.GetFullPath).ToArray());
+                return 0;
             case "wait": return Math.Max(1, int.Parse(rest));
             case "quit": Application.Quit(); return 1;
             default: Debug.LogWarning("Unknown input: " + line); return 0;

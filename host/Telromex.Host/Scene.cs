@@ -26,6 +26,7 @@ static partial class Program
         camera.SetActive(false);
         camera.AddComponent<Camera>();
         roots.Add(camera);
+        roots.Add(new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule)));   // the UI's input
         foreach (var name in SceneRoots)
         {
             var type = app.GetType(name);

@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro's TMP_InputField (TMPro): holds a text; while focused, typed characters edit it (through onValidateInput), replacing the selection (all of it on activation); onValueChanged on change, onSelect, onEndEdit/onSubmit when editing ends.
+// Stand-in for TextMesh Pro's TMP_InputField (TMPro): holds a text; while focused, typed characters edit it (through onValidateInput), replacing the selection (all of it on activation); onValueChanged on change, onSelect, onSubmit on Enter, onEndEdit when editing ends.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -77,14 +77,20 @@ namespace TMPro
             base.OnDeselect(eventData);
         }
 
-        // While focused, the characters typed this frame edit the text (each passed through onValidateInput); Enter is left to OnSubmit.
+        // While focused, the characters typed this frame edit the text (each passed through onValidateInput); Enter submits the text and ends the editing.
         public virtual void OnUpdateSelected(BaseEventData eventData)
         {
             if (!m_Focused) return;
             string t = TypedText.Apply(m_Text, m_SelectionAnchor, m_SelectionFocus, m_OnValidateInput == null ? null : (text, index, ch) => m_OnValidateInput(text, index, ch));
-            if (t == null) return;
-            m_SelectionAnchor = m_SelectionFocus = t.Length;
-            if (t != m_Text) SetText(t, true);
+            if (t != null)
+            {
+                m_SelectionAnchor = m_SelectionFocus = t.Length;
+                if (t != m_Text) SetText(t, true);
+                eventData.Use();
+            }
+            if (!Input.GetKeyDown(KeyCode.Return) && !Input.GetKeyDown(KeyCode.KeypadEnter)) return;
+            m_OnSubmit.Invoke(m_Text);
+            DeactivateInputField();
             eventData.Use();
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's EventSystem (UnityEngine.EventSystems): the current event system with the selected object and raycasts over the active UI raycasters.
+// Stand-in for Unity's EventSystem (UnityEngine.EventSystems): the current event system with the selected object and raycasts over the active UI raycasters; each frame its input module sends the input.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -35,6 +35,14 @@ namespace UnityEngine.EventSystems
         {
             s_Systems.Remove(this);
             base.OnDisable();
+        }
+
+        // The current event system lets its input module turn this frame's input into events.
+        protected virtual void Update()
+        {
+            if (current != this) return;
+            var module = currentInputModule;
+            if (module != null && module.IsActive()) module.Process();
         }
 
         public void SetSelectedGameObject(GameObject selected)

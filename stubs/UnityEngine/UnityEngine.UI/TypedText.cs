@@ -5,7 +5,7 @@ namespace UnityEngine.UI
 {
     internal static class TypedText
     {
-        // The text after this frame's typing (each character passed through validate), or null when nothing was typed; Enter is left to OnSubmit.
+        // The text after this frame's typing (each character passed through validate), or null when nothing was typed; Enter is left to the field.
         internal static string Apply(string t, int anchor, int focus, Func<string, int, char, char> validate)
         {
             string typed = Input.inputString;

@@ -5,6 +5,8 @@ namespace UnityEngine.UIElements
     {
         static IEventHandler s_Captured;
 
+        internal static IEventHandler captured => s_Captured;
+
         public static void CaptureMouse(this IEventHandler handler) { s_Captured = handler; }
         public static void ReleaseMouse(this IEventHandler handler) { if (s_Captured == handler) s_Captured = null; }
     }

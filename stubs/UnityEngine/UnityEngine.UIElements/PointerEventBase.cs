@@ -24,6 +24,15 @@ namespace UnityEngine.UIElements
             modifiers = EventModifiers.None;
         }
 
+        // A pointer event of the mouse at a panel position (the panel's handler builds them from the EventSystem's pointer).
+        internal static T GetPooled(Vector2 position, Vector2 delta, int button, int pressedButtons, int clickCount, EventModifiers modifiers)
+        {
+            T e = GetPooled();
+            e.position = position; e.deltaPosition = delta; e.button = button; e.pressedButtons = pressedButtons;
+            e.clickCount = clickCount; e.modifiers = modifiers;
+            return e;
+        }
+
         public static T GetPooled(IPointerEvent triggerEvent)
         {
             T e = GetPooled();

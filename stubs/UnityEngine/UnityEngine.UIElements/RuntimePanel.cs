@@ -1,4 +1,4 @@
-// Stand-in for Unity's runtime panel (UnityEngine.UIElements, internal RuntimePanel): the screen-sized root of the elements of the UIDocuments sharing one PanelSettings; picks elements; once a frame sends the keyboard to the focused element and GeometryChangedEvent to changed elements.
+// Stand-in for Unity's runtime panel (UnityEngine.UIElements, internal RuntimePanel): the screen-sized root of the elements of the UIDocuments sharing one PanelSettings; picks elements; stands in the EventSystem with its raycaster and pointer handler; once a frame sends the keyboard to the focused element and GeometryChangedEvent to changed elements.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -23,22 +23,35 @@ namespace UnityEngine.UIElements
 
         public VisualElement visualTree => m_Root;
 
+        // While there is an EventSystem, the panel stands in it as an object with its raycaster (what the pointer is over) and its
+        // event handler (the pointer's events become the panel's).
+        void EnsureHandler()
+        {
+            if (m_Handler != null || EventSystems.EventSystem.current == null) return;
+            var go = new GameObject((m_Settings != null ? m_Settings.name : "Panel") + " (PanelEventHandler)");
+            m_Handler = go.AddComponent<PanelEventHandler>();
+            m_Handler.panel = this;
+            go.AddComponent<PanelRaycaster>().panel = this;
+        }
+
         // While an element of this panel has focus, the panel's handler object is the EventSystem's selection.
         internal void OnFocusChanged(Focusable focused)
         {
             var es = EventSystems.EventSystem.current;
-            if (es == null) return;
+            if (es == null || es.alreadySelecting) return;
             if (focused != null)
             {
-                if (m_Handler == null)
-                {
-                    var go = new GameObject((m_Settings != null ? m_Settings.name : "Panel") + " (PanelEventHandler)");
-                    m_Handler = go.AddComponent<PanelEventHandler>();
-                    m_Handler.panel = this;
-                }
+                EnsureHandler();
                 if (es.currentSelectedGameObject != m_Handler.gameObject) es.SetSelectedGameObject(m_Handler.gameObject);
             }
             else if (m_Handler != null && es.currentSelectedGameObject == m_Handler.gameObject) es.SetSelectedGameObject(null);
+        }
+
+        // A screen point (origin bottom left) in the panel's coordinates (origin top left, scaled).
+        internal Vector2 ScreenToPanel(Vector2 screen)
+        {
+            float scale = m_Settings != null && m_Settings.scale > 0f ? m_Settings.scale : 1f;
+            return new Vector2(screen.x, Screen.height - screen.y) / scale;
         }
         public FocusController focusController { get; }
 
@@ -74,6 +87,7 @@ namespace UnityEngine.UIElements
         {
             if (Time.frameCount == m_LastFrame) return;
             m_LastFrame = Time.frameCount;
+            EnsureHandler();
             SendKeyboard();
             var sz = size;
             if (sz != m_LastSize) { m_LastSize = sz; VisualElement.InvalidateLayout(); }
@@ -97,10 +111,7 @@ namespace UnityEngine.UIElements
         {
             var focused = focusController.focusedElement as VisualElement;
             if (focused == null || focused.panel != this) return;
-            var mods = EventModifiers.None;
-            if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) mods |= EventModifiers.Shift;
-            if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) mods |= EventModifiers.Control;
-            if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt)) mods |= EventModifiers.Alt;
+            var mods = Modifiers();
             foreach (var k in s_Keys)
             {
                 if (k == KeyCode.None || k >= KeyCode.Mouse0 || !Input.GetKeyDown(k)) continue;
@@ -108,6 +119,15 @@ namespace UnityEngine.UIElements
             }
             foreach (char c in Input.inputString)
                 using (var e = KeyDownEvent.GetPooled(c, KeyCode.None, mods)) { e.target = focused; focused.SendEvent(e); }
+        }
+
+        internal static EventModifiers Modifiers()
+        {
+            var mods = EventModifiers.None;
+            if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) mods |= EventModifiers.Shift;
+            if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) mods |= EventModifiers.Control;
+            if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt)) mods |= EventModifiers.Alt;
+            return mods;
         }
 
         static void Walk(VisualElement e, List<VisualElement> changed)

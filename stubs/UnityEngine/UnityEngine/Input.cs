@@ -1,7 +1,12 @@
-// Stand-in for Unity's Input (UnityEngine): keys, mouse and axes as the host delivers them each frame.
+// Stand-in for Unity's Input (UnityEngine): keys, mouse and axes as the host delivers them each frame. The virtual axes
+// and buttons are the project's input settings (Unity's InputManager), read from InputManager.json beside the app's
+// resources: a key axis reads -1, 0 or 1 from its negative/positive keys at once (no smoothing), a mouse axis the
+// mouse's move or the wheel times its sensitivity; a joystick axis reads 0 (no joystick).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -10,8 +15,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> downNow = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> upNow = new HashSet<KeyCode>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        static readonly Dictionary<string, float> axesBefore = new Dictionary<string, float>();
         static readonly StringBuilder typed = new StringBuilder();
         static readonly List<Touch> touches = new List<Touch>();
         static Vector3 mouse;
@@ -47,8 +50,6 @@ namespace UnityEngine
             typed.Clear();
             scroll = Vector2.zero;
             mouseBefore = mouse;
-            axesBefore.Clear();
-            foreach (var pair in axes) axesBefore[pair.Key] = pair.Value;
         }
 
         public static Vector3 mousePosition => mouse;
@@ -79,38 +80,78 @@ namespace UnityEngine
 
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-        // An axis the host set wins; else the standard axes follow the mouse, the wheel and the arrow/WASD keys.
+        // The value of a virtual axis: of the axes of that name, the one pushed furthest.
         public static float GetAxis(string axisName)
         {
-            if (axes.TryGetValue(axisName, out float value)) return value;
-            switch (axisName)
+            float value = 0f;
+            foreach (var axis in Axes(axisName))
             {
-                case "Mouse X": return (mouse.x - mouseBefore.x) * 0.1f;
-                case "Mouse Y": return (mouse.y - mouseBefore.y) * 0.1f;
-                case "Mouse ScrollWheel": return scroll.y * 0.1f;
-                case "Horizontal": return KeyAxis(KeyCode.RightArrow, KeyCode.D) - KeyAxis(KeyCode.LeftArrow, KeyCode.A);
-                case "Vertical": return KeyAxis(KeyCode.UpArrow, KeyCode.W) - KeyAxis(KeyCode.DownArrow, KeyCode.S);
-                case "Jump": return KeyAxis(KeyCode.Space, KeyCode.Space);
-                default: return 0f;
+                float v = AxisValue(axis);
+                if (Math.Abs(v) > Math.Abs(value)) value = v;
+            }
+            return value;
+        }
+
+        public static bool GetButton(string buttonName) => Axes(buttonName).Exists(a => a.Keys.Exists(GetKey));
+
+        public static bool GetButtonDown(string buttonName) => Axes(buttonName).Exists(a => a.Keys.Exists(GetKeyDown));
+
+        class Axis
+        {
+            public string type;
+            public int axis;
+            public float sensitivity = 1f;
+            public KeyCode[] positive, negative;
+            public List<KeyCode> Keys = new List<KeyCode>();
+        }
+
+        static Dictionary<string, List<Axis>> s_Axes;
+
+        static List<Axis> Axes(string name)
+        {
+            if (s_Axes == null) s_Axes = ReadAxes(Path.Combine(Player.ResourcesPath ?? "", "InputManager.json"));
+            if (!s_Axes.TryGetValue(name, out var list)) throw new ArgumentException("Input Axis " + name + " is not setup.");
+            return list;
+        }
+
+        // InputManager.json: {"axes": [{"name", "type": KeyOrMouseButton | MouseMovement | JoystickAxis, "axis" (mouse: 0 x, 1 y, 2 wheel),
+        // "sensitivity", "positiveButton", "altPositiveButton", "negativeButton", "altNegativeButton" (KeyCode names)}]}
+        static Dictionary<string, List<Axis>> ReadAxes(string file)
+        {
+            var axes = new Dictionary<string, List<Axis>>();
+            if (!File.Exists(file)) return axes;
+            foreach (JObject a in JObject.Parse(File.ReadAllText(file))["axes"])
+            {
+                KeyCode[] Keys(params string[] names) => Array.ConvertAll(Array.FindAll(names, n => !string.IsNullOrEmpty((string)a[n])), n => Enum.Parse<KeyCode>((string)a[n], true));
+                var axis = new Axis
+                {
+                    type = (string)a["type"] ?? "KeyOrMouseButton",
+                    axis = (int?)a["axis"] ?? 0,
+                    sensitivity = (float?)a["sensitivity"] ?? 1f,
+                    positive = Keys("positiveButton", "altPositiveButton"),
+                    negative = Keys("negativeButton", "altNegativeButton"),
+                };
+                axis.Keys.AddRange(axis.positive);
+                axis.Keys.AddRange(axis.negative);
+                string name = (string)a["name"];
+                if (!axes.TryGetValue(name, out var list)) axes[name] = list = new List<Axis>();
+                list.Add(axis);
+            }
+            return axes;
+        }
+
+        static float AxisValue(Axis a)
+        {
+            switch (a.type)
+            {
+                case "MouseMovement":
+                    float move = a.axis == 0 ? mouse.x - mouseBefore.x : a.axis == 1 ? mouse.y - mouseBefore.y : scroll.y;
+                    return move * a.sensitivity;
+                case "KeyOrMouseButton":
+                    return (Array.Exists(a.positive, GetKey) ? 1f : 0f) - (Array.Exists(a.negative, GetKey) ? 1f : 0f);
+                default:
+                    return 0f;
             }
         }
-
-        public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0f;
-
-        public static bool GetButtonDown(string buttonName)
-        {
-            if (AxisBefore(buttonName, out float before)) return GetAxis(buttonName) != 0f && before == 0f;
-            return buttonName == "Jump" && GetKeyDown(KeyCode.Space);
-        }
-
-        static bool AxisBefore(string name, out float before)
-        {
-            before = 0f;
-            if (!axes.ContainsKey(name) && !axesBefore.ContainsKey(name)) return false;
-            axesBefore.TryGetValue(name, out before);
-            return true;
-        }
-
-        static float KeyAxis(KeyCode a, KeyCode b) => GetKey(a) || GetKey(b) ? 1f : 0f;
     }
 }
