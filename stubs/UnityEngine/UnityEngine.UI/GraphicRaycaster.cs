@@ -9,6 +9,13 @@ namespace UnityEngine.UI
     {
         Canvas canvas => GetComponent<Canvas>();
 
+        // Its root canvas is over the screen from the start, so that positions set before the first raycast are screen points.
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (canvas != null) canvas.rootCanvas.DriveRootTransform();
+        }
+
         public override Camera eventCamera
         {
             get

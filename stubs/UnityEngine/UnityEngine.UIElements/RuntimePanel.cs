@@ -106,19 +106,19 @@ namespace UnityEngine.UIElements
 
         static readonly KeyCode[] s_Keys = new HashSet<KeyCode>((KeyCode[])System.Enum.GetValues(typeof(KeyCode))).ToArray();
 
-        // Keys pressed and characters typed this frame go to the focused element as KeyDownEvents.
+        // Characters typed and then keys pressed this frame go to the focused element as KeyDownEvents (text typed before Enter is in the field when Enter comes).
         void SendKeyboard()
         {
             var focused = focusController.focusedElement as VisualElement;
             if (focused == null || focused.panel != this) return;
             var mods = Modifiers();
+            foreach (char c in Input.inputString)
+                using (var e = KeyDownEvent.GetPooled(c, KeyCode.None, mods)) { e.target = focused; focused.SendEvent(e); }
             foreach (var k in s_Keys)
             {
                 if (k == KeyCode.None || k >= KeyCode.Mouse0 || !Input.GetKeyDown(k)) continue;
                 using (var e = KeyDownEvent.GetPooled('\0', k, mods)) { e.target = focused; focused.SendEvent(e); }
             }
-            foreach (char c in Input.inputString)
-                using (var e = KeyDownEvent.GetPooled(c, KeyCode.None, mods)) { e.target = focused; focused.SendEvent(e); }
         }
 
         internal static EventModifiers Modifiers()
