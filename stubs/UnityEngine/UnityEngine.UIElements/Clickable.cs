@@ -1,4 +1,4 @@
-// Stand-in for Unity's Clickable (UnityEngine.UIElements): fires clicked when a matching button is pressed and released on its enabled target (pointer or mouse events), or on a ClickEvent sent on its own.
+// Stand-in for Unity's Clickable (UnityEngine.UIElements): fires clicked when a matching button is pressed on its enabled target and released over it (pointer or mouse events), or on a ClickEvent sent on its own.
 using System;
 
 namespace UnityEngine.UIElements
@@ -64,7 +64,8 @@ namespace UnityEngine.UIElements
             m_Active = false;
             target.ReleaseMouse();
             var over = e.target as VisualElement;
-            if (over != null && target.Contains(over) && target.enabledInHierarchy) clicked?.Invoke();
+            bool inside = e is IPointerEvent p ? target.worldBound.Contains((Vector2)p.position) : over != null && target.Contains(over);
+            if (inside && target.enabledInHierarchy) clicked?.Invoke();
             e.StopPropagation();
         }
     }
