@@ -16,6 +16,7 @@ static partial class Program
     static readonly string[] SceneRoots =
     {
         "UGlobalParameters", "ProjectsViewer", "GLobalUI", "ConfirmBaloonGUI", "AnalitycsSender", "BrowserAPI", "UIAPI", "URGui", "UITMain",
+        "ProjectInicializator",   // UserObject.InitData runs its InitParamsIE after sign-in (settings, StoreManager, goods) only when it is there
     };
 
     // Loads the start scene as the player does: every object first, then Awake/OnEnable as they become active.
@@ -26,6 +27,7 @@ static partial class Program
         camera.SetActive(false);
         camera.AddComponent<Camera>();
         roots.Add(camera);
+        roots.Add(new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule)));   // the UI's input
         foreach (var name in SceneRoots)
         {
             var type = app.GetType(name);
@@ -60,6 +62,9 @@ static partial class Program
                 urGui.infoIcon = UIObject(UIObject(root.gameObject, "InfoButton"), "InfoIcon");
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
                 urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
+                break;
+            case ProjectsViewer viewer:   // the preloader Start hides once the HTML interface is inited
+                viewer.preloaderControl = UIObject(root.gameObject, "Preloader");
                 break;
             case BrowserAPI browserApi:   // the embedded browser that shows the HTML interface (its stand-in draws nothing)
                 var browser = UIObject(root.gameObject, "Browser");
