@@ -33,11 +33,21 @@ static partial class Program
         plane.AddComponent<MeshRenderer>();
         roots.Add(plane);
 
+        var ui = roots.Find(r => r.name == "UITMain");   // the main document's panel settings, shared with the action windows' document
+        var panelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
+        ui.GetComponent<UnityEngine.UIElements.UIDocument>().panelSettings = panelSettings;
+        var actWindows = new GameObject("ActionWindows").AddComponent<UnityEngine.UIElements.UIDocument>();
+        actWindows.panelSettings = panelSettings;
+        actWindows.visualTreeAsset = ui.GetComponent<UnityEngine.UIElements.UIDocument>().visualTreeAsset;
+        ui.GetComponent<UITMain>().actWindows = actWindows;
+        roots.Add(actWindows.gameObject);
+        GlobalParameters(roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>(), roots);
+
         foreach (var type in SceneManagers)
         {
             var go = new GameObject(type.Name);
             go.SetActive(false);
-            ManagerObjects(go.AddComponent(type), roots);
+            ManagerObjects(go.AddComponent(type), roots);   // may put the object under a parent of its own
             roots.Add(go);
         }
     }
@@ -48,7 +58,7 @@ static partial class Program
         switch (manager)
         {
             case SubstrateControl substrate:
-                Substrate(substrate);
+                Substrate(substrate, roots);
                 break;
             case FloorsManager floors:
                 Floors(floors);
@@ -87,9 +97,11 @@ static partial class Program
 
     // SubstrateControl: in the plan, beside its two scale points, the link line and the controls; its panel (closed) with
     // the about text, the plan recognition button, the eye toggle, the preview, the rotation and scale fields.
-    static void Substrate(SubstrateControl substrate)
+    static void Substrate(SubstrateControl substrate, List<GameObject> roots)
     {
         var tool = new GameObject("SubstrateTool");
+        tool.SetActive(false);
+        roots.Add(tool);
         substrate.transform.SetParent(tool.transform, false);
         substrate.point1 = new GameObject("Point1").transform;
         substrate.point2 = new GameObject("Point2").transform;
@@ -138,5 +150,95 @@ static partial class Program
         var go = UIObject(parent, name);
         go.AddComponent<Button>();
         return (RectTransform)go.transform;
+    }
+
+    // UGlobalParameters' scene fields: the plan's UI (labels, option controls, drawers' controls), its prefabs and colours.
+    static void GlobalParameters(UGlobalParameters p, List<GameObject> roots)
+    {
+        var prefabs = new GameObject("Prefabs");   // inactive holder: its children are templates, their clones active
+        prefabs.SetActive(false);
+        p.simpleLabel = new GameObject("SimpleLabel");   // a wall's size: world text
+        p.simpleLabel.transform.SetParent(prefabs.transform, false);
+        p.simpleLabel.AddComponent<MeshRenderer>();
+        p.simpleLabel.AddComponent<TMPro.TextMeshPro>();
+
+        var planUI = new GameObject("PlanUI", typeof(RectTransform));   // the screen canvas over the plan
+        planUI.SetActive(false);
+        planUI.AddComponent<Canvas>();
+        roots.Add(planUI);
+        var labels = UIObject(planUI, "PlanLabels");   // URGui shows it in 2D
+        p.typeLabelPrefab = Template(labels, "TypeLabel");
+        p.typeLabelPrefab.AddComponent<GUIElementSetter>();
+        UIText(p.typeLabelPrefab, "Text");
+        p.tooltipPrefab = Template(planUI, "Tooltip");
+        UIText(p.tooltipPrefab, "Text");
+        var controls = UIObject(planUI, "PlanControls");   // the option controls of the selected plan object
+        p.resizeOptionCPrefab = Template(controls, "ResizeOption");
+        p.resizeOptionCPrefab.AddComponent<ResizeOptionController>();
+        p.resizeOptionCPrefab_small = Template(controls, "ResizeOptionSmall");
+        p.resizeOptionCPrefab_small.AddComponent<ResizeOptionController>();
+        p.widthOptionCPrefab = Template(controls, "WidthOption");
+        p.widthOptionCPrefab.AddComponent<WidthOptionController>();
+        p.rotateOptionCPrefab = Template(controls, "RotateOption");
+        var rotate = p.rotateOptionCPrefab.AddComponent<RotateOptionController>();
+        rotate.line = UIObject(p.rotateOptionCPrefab, "Line").AddComponent<UILines>();
+        rotate.line.points = new Vector2[2];
+        p.openDirPrefab = Template(controls, "OpenDirOption");
+        p.openDirPrefab.AddComponent<OpenDirectOptionController>();
+
+        var dim = p.dimLineControlDrawer = UIObject(planUI, "DimLineControls").AddComponent<DimLineControlDrawer>();
+        dim.gameObject.SetActive(false);
+        dim.p1 = (RectTransform)UIObject(dim.gameObject, "P1").transform;
+        dim.p2 = (RectTransform)UIObject(dim.gameObject, "P2").transform;
+        dim.indentPoint = (RectTransform)UIObject(dim.gameObject, "Indent").transform;
+        var pLine = p.pLineControlDrawer = UIObject(planUI, "PolyLineControls").AddComponent<PolyLineControlDrawer>();
+        pLine.gameObject.SetActive(false);
+        pLine.pointControlPrefab = Template(pLine.gameObject, "Point");
+        pLine.middleControlPrefab = Template(pLine.gameObject, "Middle");
+        var frame = p.shapeFrameDrawer = UIObject(planUI, "ShapeFrame").AddComponent<ShapeFrameDrawer>();
+        frame.gameObject.SetActive(false);
+        frame.line = UIObject(frame.gameObject, "Line").AddComponent<UILines>();
+        frame.rotLine = UIObject(frame.gameObject, "RotLine").AddComponent<UILines>();
+        frame.topleft = UIArrow(frame.gameObject, "TopLeft"); frame.topright = UIArrow(frame.gameObject, "TopRight");
+        frame.botleft = UIArrow(frame.gameObject, "BotLeft"); frame.botright = UIArrow(frame.gameObject, "BotRight");
+        frame.rotation = UIArrow(frame.gameObject, "Rotation");
+        p.tableFrameDrawer = UIObject(planUI, "TableFrame").AddComponent<TableFrameDrawer>();
+        var upload = p.imageUploadHelper = UIObject(planUI, "ImageUpload").AddComponent<ImageUploadHelper>();
+        upload.gameObject.SetActive(false);
+        upload.caption = UIObject(upload.gameObject, "Caption").AddComponent<TMPro.TextMeshProUGUI>();
+        UIButton(upload.gameObject, "FromPC", "Text", upload.UploadFromPC);
+        upload.fromCatButton = UIButton(upload.gameObject, "FromCatalog", "Text", upload.UploadFromCatalog);
+        UIButton(upload.gameObject, "ByLink", "Text", upload.UploadByLink);
+        UIButton(upload.gameObject, "Close", "Text", upload.OnClose);
+
+        p.planObjectGUI = UIObject(planUI, "PlanObjectGUI").AddComponent<PlanObjectGUI>();   // the object settings window, closed
+        p.planObjectGUI.gameObject.SetActive(false);
+        p.hcp = UIObject(planUI, "HiddenControlPanel").AddComponent<HiddenControlPanel>();   // the developer panel, closed
+        p.hcp.gameObject.SetActive(false);
+        p.hcp.urListObject = UIObject(p.hcp.gameObject, "URList");
+        p.hcp.customFavManager = p.hcp.gameObject.AddComponent<CustomFavManager>();
+
+        // "living room" is the room colour the code falls back to, "custom" the entry RoomTypeSelector treats apart;
+        // the server's room types replace the list (ProjectInicializator)
+        p.planColorsNames = new List<string> { "living room", "custom" };
+        p.eWallHeight = 1f;   // a balcony's wall: a plain 1 m
+        var plan = new PlanColorSet();   // the plan's colours as the default colour set holds them (CustomPlanColors.ApplyPlanColorSet)
+        p.wallColor = plan.walls; p.doorColor = plan.doors; p.windowColor = plan.windows; p.balkonWall = plan.balkonWalls;
+        p.furnitureColor = plan.furniture; p.floorPlanColor = plan.floor;
+        // the rest, plain values: a blue for selection and hover, a red for wrong places, greys
+        p.commonBlue = p.selectedColor = p.hoverColor = p.multiSelectColor = new Color(0.2f, 0.6f, 1f);
+        p.altSelectedColor = p.shiftColor = p.dragHintColor = new Color(0.1f, 0.4f, 0.8f);
+        p.wrongColor = p.wrongInputColor = new Color(0.9f, 0.2f, 0.2f);
+        p.commonGrey = p.disabledColor = p.downWallsColor = p.downWallObjectsColor = p.uncutedColor = new Color(0.5f, 0.5f, 0.5f);
+        p.light_grey = new Color(0.85f, 0.85f, 0.85f);
+        p.pointColor = Color.black;
+    }
+
+    // A scene template: inactive, its clones are activated by the code that makes them.
+    static GameObject Template(GameObject parent, string name)
+    {
+        var go = UIObject(parent, name);
+        go.SetActive(false);
+        return go;
     }
 }
