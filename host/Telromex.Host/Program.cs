@@ -80,6 +80,7 @@ static partial class Program
             if (ahead > 0) Thread.Sleep(ahead);
         }
         Debug.Log(Player.QuitRequested ? "Application quit." : "Input ended.");
+        Environment.Exit(0);   // as the player ends, with the threads the scripts started (ErrorManager's log writer)
         return 0;
     }
 
