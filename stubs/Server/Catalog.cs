@@ -189,12 +189,15 @@ namespace Telromex.Server
             int offset = int.TryParse(c.Field("offset"), out int o) ? Math.Max(0, o) : 0;
             int count = int.TryParse(c.Field("count"), out int n) && n > 0 ? n : int.MaxValue;
             string files = FilesUrl(c);
+            var page = matched.Skip(offset).Take(count).Select(l => (JsonObject)Localize(l, lang, files)).ToList();
+            string asked = string.Join(" ", (c.Form ?? FormCollection.Empty).Where(f => f.Key != "lang" && !f.Key.StartsWith("keys[")).Select(f => $"{f.Key}={f.Value}"));
+            Console.WriteLine($"catalogue search ({asked}): {matched.Count} lots{(page.Count > 0 ? ": " : "")}{string.Join(", ", page.Select(l => $"{l["id"]} {l["caption"]}"))}");
             var sizes = found.Select(Size).ToList();
             float Min(int i) => sizes.Count == 0 ? 0 : sizes.Min(s => s[i]);
             float Max(int i) => sizes.Count == 0 ? 0 : sizes.Max(s => s[i]);
             return new JsonObject
             {
-                ["items"] = new JsonArray(matched.Skip(offset).Take(count).Select(l => Localize(l, lang, files)).ToArray()),
+                ["items"] = new JsonArray(page.ToArray()),
                 ["total"] = matched.Count,
                 ["filters"] = new JsonArray(found.SelectMany(l => Strings(l["filters"])).Distinct().Select(f => (JsonNode)f).ToArray()),
                 ["brands"] = new JsonArray(found.Select(l => l["brandsId"]?.ToString()).Where(b => !string.IsNullOrEmpty(b)).Distinct().Select(b => (JsonNode)b).ToArray()),
