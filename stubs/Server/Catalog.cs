@@ -189,7 +189,7 @@ namespace Telromex.Server
             int offset = int.TryParse(c.Field("offset"), out int o) ? Math.Max(0, o) : 0;
             int count = int.TryParse(c.Field("count"), out int n) && n > 0 ? n : int.MaxValue;
             string files = FilesUrl(c);
-            var page = matched.Skip(offset).Take(count).Select(l => (JsonObject)Localize(l, lang, files)).ToList();
+            var page = matched.Skip(offset).Take(count).Select(l => (JsonObject)Localize(WithMd5(l), lang, files)).ToList();
             string asked = string.Join(" ", (c.Form ?? FormCollection.Empty).Where(f => f.Key != "lang" && !f.Key.StartsWith("keys[")).Select(f => $"{f.Key}={f.Value}"));
             Console.WriteLine($"catalogue search ({asked}): {matched.Count} lots{(page.Count > 0 ? ": " : "")}{string.Join(", ", page.Select(l => $"{l["id"]} {l["caption"]}"))}");
             var sizes = found.Select(Size).ToList();
@@ -204,6 +204,18 @@ namespace Telromex.Server
                 ["sizes"] = new JsonObject { ["min_x"] = Min(0), ["min_y"] = Min(1), ["min_z"] = Min(2), ["max_x"] = Max(0), ["max_y"] = Max(1), ["max_z"] = Max(2) },
                 ["children_items"] = new JsonArray(),
             };
+        }
+
+        // A shipped lot with the MD5 of its model file (fileModelMd5), as the app tells its downloads apart by it.
+        static JsonObject WithMd5(JsonObject lot)
+        {
+            string model = (string)lot["fileModel"];
+            if (model == null || !model.StartsWith("{files}/") || lot.ContainsKey("fileModelMd5"))
+                return lot;
+            var res = (JsonObject)lot.DeepClone();
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                res["fileModelMd5"] = Convert.ToHexString(md5.ComputeHash(System.IO.File.ReadAllBytes(DataStore.Shipped("catalog/" + model.Substring(8))))).ToLowerInvariant();
+            return res;
         }
 
         // The fields name[0], name[1], ... (the app may skip indexes).

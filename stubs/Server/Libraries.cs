@@ -305,13 +305,13 @@ namespace Telromex.Server
                 {
                     case "file_texture": lot["planImageURL"] = url; if ((string)lot["preview"] == "") lot["preview"] = url; break;
                     case "preview": lot["preview"] = url; break;
-                    case "file_model": lot["fileModel"] = url; break;
+                    case "file_model": lot["fileModel"] = url; lot["fileModelMd5"] = Md5(path); break;
                     case "file_render": lot["fileRender"] = url; break;
                     case "file_source":
                         // models come in as .pab only: the replacement converts no other format
                         lot["fileSource"] = url;
                         bool pab = name.EndsWith(".pab");
-                        if (pab) lot["fileModel"] = url;
+                        if (pab) { lot["fileModel"] = url; lot["fileModelMd5"] = Md5(path); }
                         lot["import_status"] = pab ? "done" : "error";
                         lot["import_error"] = pab ? "" : "Only .pab models can be imported";
                         break;
@@ -349,6 +349,12 @@ namespace Telromex.Server
             if (F("formula") != null) lot["formula"] = F("formula");
             if (f["modifiers[]"] != null) lot["modifiers"] = string.Join(";", Catalog.Strings(f["modifiers[]"]));
             if (F("source_id") != null) lot["parent_id"] = F("source_id");
+        }
+
+        static string Md5(string path)
+        {
+            using var md5 = System.Security.Cryptography.MD5.Create();
+            return Convert.ToHexString(md5.ComputeHash(System.IO.File.ReadAllBytes(path))).ToLowerInvariant();
         }
 
         // Ids of the users' lots: above the catalogue's, one counter for the whole server.
