@@ -62,6 +62,9 @@ static partial class Program
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
                 urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
                 break;
+            case UGlobalParameters globals:   // ProfileManager sends the user's changed settings (favourites, recent lots) only when the scene names this
+                globals.userActionUrl = "/users/settings";
+                break;
             case ProjectsViewer viewer:   // the preloader Start hides once the HTML interface is inited
                 viewer.preloaderControl = UIObject(root.gameObject, "Preloader");
                 break;

@@ -71,6 +71,7 @@ namespace UnityEngine.UIElements
         {
             var target = e.target as CallbackEventHandler;
             if (target == null) return;
+            e.PreDispatch();
             var path = new List<CallbackEventHandler>();
             for (var p = target.eventParent; p != null; p = p.eventParent) path.Add(p);
             if (e.tricklesDown)

@@ -31,7 +31,8 @@ namespace UnityEngine.UIElements
         public void StopPropagation() { isPropagationStopped = true; }
         public void StopImmediatePropagation() { isPropagationStopped = true; isImmediatePropagationStopped = true; }
 
-        // Work that follows the dispatch of some events (compatibility mouse events, clicks).
+        // Work that comes before (a lone click's press) and follows (compatibility mouse events) the dispatch of some events.
+        internal virtual void PreDispatch() { }
         internal virtual void PostDispatch() { }
 
         public virtual void Dispose() { }
