@@ -59,6 +59,13 @@ static partial class Program
                 urGui.infoIcon = UIObject(UIObject(root.gameObject, "InfoButton"), "InfoIcon");
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
                 urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
+                urGui.onGoToWalk = new UnityEngine.Events.UnityEvent();   // the scene's (empty) events, which the right panel listens to
+                urGui.onGoTo3dFromWalk = new UnityEngine.Events.UnityEvent();
+                break;
+            case GLobalUI globalUI:   // the plan export window that UITMain.InitTopPanel binds the top panel's PlanToggle to (closed)
+                var planSettings = UIObject(root.gameObject, "PlanSettings");
+                planSettings.SetActive(false);
+                globalUI.planSettings = planSettings.AddComponent<PlanSettingsGUI>();
                 break;
             case BrowserAPI browserApi:   // the embedded browser that shows the HTML interface (its stand-in draws nothing)
                 var browser = UIObject(root.gameObject, "Browser");
