@@ -47,8 +47,10 @@ static partial class Program
     {
         switch (root)
         {
-            case UITMain _:   // UITMain takes the UIDocument beside it; its view ships in 002_Assets/Resources
+            case UITMain uitMain:   // UITMain takes the UIDocument beside it, and the action windows' document; their views ship in 002_Assets/Resources
                 root.gameObject.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/MainDocument");
+                uitMain.actWindows = new GameObject("ActionWindows").AddComponent<UIDocument>();
+                uitMain.actWindows.visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/ActionWindows");
                 break;
             case ConfirmBaloonGUI confirm:
                 Balloon(confirm);
