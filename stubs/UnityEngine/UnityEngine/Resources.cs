@@ -3,8 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using UnityEngine.UIElements;
 
 namespace UnityEngine
@@ -73,12 +75,13 @@ namespace UnityEngine
             return null;
         }
 
-        // Fields from the JSON; a field holding an asset names that asset's Resources path.
+        // Fields from the JSON, as Unity serializes them (public and [SerializeField] fields); a field holding an asset
+        // names that asset's Resources path, a shader field names the shader.
         static ScriptableObject ReadScriptableObject(JObject json, Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             json.Remove("m_Script");
-            var settings = new JsonSerializerSettings { Converters = { new AssetPathConverter() }, ObjectCreationHandling = ObjectCreationHandling.Replace };
+            var settings = new JsonSerializerSettings { Converters = { new AssetPathConverter() }, ObjectCreationHandling = ObjectCreationHandling.Replace, ContractResolver = new SerializedFieldsResolver() };
             JsonConvert.PopulateObject(json.ToString(), so, settings);
             Messages.Invoke(so, "Awake");
             Messages.Invoke(so, "OnEnable");
@@ -89,8 +92,27 @@ namespace UnityEngine
         {
             public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
-                reader.TokenType == JsonToken.String ? Load((string)reader.Value, objectType) : null;
+                reader.TokenType != JsonToken.String ? null : objectType == typeof(Shader) ? Shader.Find((string)reader.Value) : Load((string)reader.Value, objectType);
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
+        }
+
+        sealed class SerializedFieldsResolver : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                var members = base.GetSerializableMembers(objectType);
+                for (var t = objectType; t != null && t != typeof(object); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (f.IsDefined(typeof(SerializeField), false) && !members.Contains(f)) members.Add(f);
+                return members;
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                if (member is FieldInfo f && f.IsDefined(typeof(SerializeField), false)) property.Writable = true;
+                return property;
+            }
         }
 
         public static AsyncOperation UnloadUnusedAssets()
