@@ -10,8 +10,9 @@ using Xunit;
 // The editor's frame (UI Toolkit): the views it reads from UXMLElements and MainDocument, on the host's start scene.
 public class ViewsTests
 {
-    // Loads host/Telromex.Host's start scene in this process, as the host loads it (its roots awake, no frame run).
-    static void LoadStartScene()
+    // The start scene's objects that the editor's frame reads (the main camera, URGui, GLobalUI, UITMain with its documents), made as
+    // host/Telromex.Host's start scene makes them (its Program.SceneObjects), awake; no frame is run.
+    static System.Collections.Generic.List<GameObject> LoadEditorFrameRoots()
     {
         var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
         string dll = null;
@@ -21,8 +22,18 @@ public class ViewsTests
             if (File.Exists(p)) dll = p;
         }
         Assert.NotNull(dll);
-        var program = Assembly.LoadFrom(dll).GetType("Program");
-        program.GetMethod("LoadStartScene", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(UITMain).Assembly });
+        var sceneObjects = Assembly.LoadFrom(dll).GetType("Program").GetMethod("SceneObjects", BindingFlags.Static | BindingFlags.NonPublic);
+        var roots = new[] { typeof(GLobalUI), typeof(URGui), typeof(UITMain) }.Select(type =>
+        {
+            var go = new GameObject(type.Name);
+            go.SetActive(false);
+            sceneObjects.Invoke(null, new object[] { go.AddComponent(type) });
+            return go;
+        }).ToList();
+        roots.Add(new GameObject("Main Camera") { tag = "MainCamera" });
+        roots[^1].AddComponent<Camera>();
+        roots.ForEach(go => go.SetActive(true));
+        return roots;
     }
 
     // The UXMLElements fields the app's code reads (UXMLElements.DefaultElements.X, or X on a UXMLElements it was handed).
@@ -43,11 +54,18 @@ public class ViewsTests
         var unfilled = read.Where(n => typeof(UXMLElements).GetField(n).GetValue(UXMLElements.DefaultElements) == null).ToArray();
         Assert.True(unfilled.Length == 0, "UXMLElements fields read but not filled: " + string.Join(", ", unfilled));
 
-        Player.HomePath = Path.Combine(Path.GetTempPath(), "telromex-views-" + Guid.NewGuid().ToString("N"));
-        LoadStartScene();
-        UITMain.handler.Init();   // the top panel (with its settings and project actions panels) and the right panel
-        var root = UITMain.MainDocumentRootVisualElement;
-        foreach (var n in new[] { "UndoButton", "RedoButton", "ProjectsButton", "SizeButton", "RulerToggle", "2DButton", "3DButton", "WalkButton", "CenterButton" })
-            Assert.NotNull(root.Q(n));
+        ProjectsManager.SetupCurrentProject(null);   // as at the start: the editor's frame is made before a project opens
+        var roots = LoadEditorFrameRoots();
+        try
+        {
+            UITMain.handler.Init();   // the top panel (with its settings and project actions panels) and the right panel
+            var root = UITMain.MainDocumentRootVisualElement;
+            foreach (var n in new[] { "UndoButton", "RedoButton", "ProjectsButton", "SizeButton", "RulerToggle", "2DButton", "3DButton", "WalkButton", "CenterButton" })
+                Assert.NotNull(root.Q(n));
+        }
+        finally
+        {
+            roots.ForEach(UnityEngine.Object.DestroyImmediate);   // the other tests run without a scene
+        }
     }
 }
