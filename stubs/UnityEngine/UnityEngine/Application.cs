@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application (UnityEngine): paths under Player.HomePath, quit handling through the player loop, log event, product info; OpenURL only logs.
+// Stand-in for Unity's Application (UnityEngine): paths under Player.HomePath (StreamingAssets: the project's 002_Assets/StreamingAssets beside Resources, shipped with the player), quit handling through the player loop, log event, product info; OpenURL only logs.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -36,7 +36,8 @@ namespace UnityEngine
         }
         public static string persistentDataPath => Dir("persistent");
         public static string dataPath => Dir("Data");
-        public static string streamingAssetsPath => Dir("Data", "StreamingAssets");
+        public static string streamingAssetsPath => string.IsNullOrEmpty(Player.ResourcesPath) ? Dir("Data", "StreamingAssets")
+            : Path.GetFullPath(Path.Combine(Player.ResourcesPath, "..", "StreamingAssets")).Replace('\\', '/');
 
         public static void Quit() => Player.RequestQuit();
 
