@@ -53,7 +53,7 @@ namespace ModelsEngine.Tests
             w.Empty().Empty().Empty().Empty();                                // uv2, boneIds, boneWeights, bindposes
             // materials
             w.Int(1);
-            w.Int(20).Str("Oak").Str("Standard").V4(0.5f, 0.25f, 1f, 1f).Int(40).V2(0.1f, 0.2f).V2(3f, 4f).Int(0).Bool(true);
+            w.Int(20).Str("Oak").Str("Standard").V4(0.5f, 0.25f, 1f, 1f).Int(40).V3(0.1f, 0.2f, 0).V3(3f, 4f, 1).Int(0).Bool(true);
             // textures
             w.Int(1);
             w.Int(40).Str("oak.png");

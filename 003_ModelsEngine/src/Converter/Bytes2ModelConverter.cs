@@ -221,8 +221,8 @@ namespace ModelsEngine.Converter
             res.shaderName = await ms.ReadString();
             res.color = await ms.ReadColor();
             res.mainTextureId = await ms.ReadInt();
-            res.mainTextureOffset = await ms.ReadVector2();
-            res.mainTextureScale = await ms.ReadVector2();
+            res.mainTextureOffset = await ms.ReadVector3();
+            res.mainTextureScale = await ms.ReadVector3();
             res.lightmapTextureId = await ms.ReadInt();
             res.mrEnabled = await ms.ReadBool();
 
@@ -394,7 +394,7 @@ namespace ModelsEngine.Converter
                 BitConverter.ToSingle(buff, 8));
         }
 
-        public static async Task<Vector2> ReadVector2(this MemoryStream ms)
+        public static async Task<Vector3> ReadVector2(this MemoryStream ms)
         {
             var buff = new byte[4 * 2];
             await ms.ReadAsync(buff, 0, buff.Length);
