@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
+using URCommon;
 
 public class ScreenShotManager : MonoBehaviour
 {

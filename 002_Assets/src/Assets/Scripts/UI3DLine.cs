@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using URCommon;
 
 public class UI3DLine : UIBase {
 	public Vector3 point1;

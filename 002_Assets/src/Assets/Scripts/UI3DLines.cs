@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using URCommon;
 
 /// <summary>
 /// Polyline drawn in the 3D scene as a UI mesh facing the camera (or lookTargt): its width in scene units,

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using URCommon;
 
 /// <summary>
 /// Straight line through the middle of its rect, along its longer side (rulers, guides).

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using URCommon;
 
 /// <summary>
 /// Polyline of a screen UI: points in fractions of the element's rect (as UIPolygon's).

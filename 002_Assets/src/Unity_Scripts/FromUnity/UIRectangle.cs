@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using URCommon;
 using UnityEngine.Events;
 
 public class UIRectangle : UIBase {
