@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// Window editor backend: builds the 3D of a parametric window (frame along its outer contour, glass in its
-/// sections), gives its cut-out contour for the wall hole, reads profiles and saves windows as catalogue lots.
+/// sections), gives its cut-out contour for the wall hole, reads profiles and saves windows as lots of the user's library.
 /// </summary>
 public static class TestWBuild
 {
@@ -306,7 +306,7 @@ public static class TestWBuild
 	#region Lots
 
 	/// <summary>
-	/// Writes the window into the lot and saves it to the catalogue.
+	/// Writes the window into the lot and saves it to the user's library, in the category.
 	/// </summary>
 	public static void SaveLot(FSParametricHole pHole, Lot lot, Action<Lot> onDone, Action<string> onError, string name, CatalogType type,
 		GameObject windowGO, string[] modifiers, int price, List<FSSurface> colors, string formula, Category category)
@@ -316,58 +316,36 @@ public static class TestWBuild
 			onError?.Invoke("No lot to save.");
 			return;
 		}
-		FillLot(lot, pHole, name, type, windowGO, modifiers, colors, formula);
-		CommonHelper.RunCoroutine(APITelromexCatalog.SaveLot(lot, resp => onDone?.Invoke(lot), err => onError?.Invoke(err)), null);
+		FillLot(lot, pHole, name, type, windowGO, modifiers, price, colors, formula);
+		CommonHelper.RunCoroutine(SaveToLibrary(lot, windowGO, category, onDone, onError), null);
 	}
 
 	/// <summary>
-	/// Makes a new catalogue lot of the window: gets the catalogue's lot form and posts the lot's fields.
+	/// Makes a new lot of the window in the user's library, in the category.
 	/// </summary>
 	public static void SaveAsNewLot(FSParametricHole pHole, Action<Lot> onDone, Action<string> onError, string name, CatalogType type,
 		GameObject windowGO, string[] modifiers, int price, List<FSSurface> colors, string formula, Category category)
 	{
 		Lot lot = new Lot();
-		FillLot(lot, pHole, name, type, windowGO, modifiers, colors, formula);
-		CommonHelper.RunCoroutine(PostNewLot(lot, onDone, onError), null);
+		FillLot(lot, pHole, name, type, windowGO, modifiers, price, colors, formula);
+		CommonHelper.RunCoroutine(SaveToLibrary(lot, windowGO, category, onDone, onError), null);
 	}
 
-	static IEnumerator PostNewLot(Lot lot, Action<Lot> onDone, Action<string> onError)
+	// the lot goes with a preview of the window; a lot with an id is updated
+	static IEnumerator SaveToLibrary(Lot lot, GameObject windowGO, Category category, Action<Lot> onDone, Action<string> onError)
 	{
-		Hashtable form = null;
-		string error = null;
-		// catalogue objects are made with the "object" form; the lot's own type goes with its fields
-		yield return APITelromexCatalog.GetLotFormByType("object", resp => form = JSON.JsonDecodeH(resp), err => error = err);
-		Hashtable hidden = form != null ? CUtility.TryGetValue(form, "hidden_fields", null) as Hashtable : null;
-		string token = hidden != null ? CUtility.TryGetValue(hidden, "token", "").ToString() : "";
-		if (string.IsNullOrEmpty(token))
-		{
-			onError?.Invoke(error ?? "Token is null.");
-			yield break;
-		}
-		List<KeyValuePair<string, string>> formData = new List<KeyValuePair<string, string>>();
-		formData.Add(new KeyValuePair<string, string>("lang", UGlobalParameters.lang));
-		formData.Add(new KeyValuePair<string, string>("token", token));
-		List<KeyValuePair<string, object>> fields = new List<KeyValuePair<string, object>>();
-		APITelromexCatalog.LotToFields(lot, ref fields, form);
-		foreach (var f in fields)
-			formData.Add(new KeyValuePair<string, string>(f.Key, f.Value != null ? f.Value.ToString() : ""));
-		string response = null;
-		yield return APITelromexCatalog.APIPOST("lots", formData, resp => response = resp, err => error = err);
-		if (response == null)
-		{
-			onError?.Invoke(error ?? "No response.");
-			yield break;
-		}
-		Hashtable h = JSON.JsonDecodeH(response);
-		if (h != null)
-			lot.id = CUtility.TryGetValue(h, "id", lot.id).ToString();
-		onDone?.Invoke(lot);
+		Vector3 size;
+		Texture2D preview = windowGO != null ? PreviewManager.CreatePreviewFor(new List<Transform> { windowGO.transform }, out size) : null;
+		yield return UGlobalParameters.CurrentUser.CurrentElibrary.CreateLot(onDone, onError, lot.caption, category,
+			previewFile: preview != null ? preview.EncodeToPNG() : null, extForFilePreview: "png", lotForSave: lot);
 	}
 
-	static void FillLot(Lot lot, FSParametricHole pHole, string name, CatalogType type, GameObject windowGO, string[] modifiers, List<FSSurface> colors, string formula)
+	static void FillLot(Lot lot, FSParametricHole pHole, string name, CatalogType type, GameObject windowGO, string[] modifiers, int price, List<FSSurface> colors, string formula)
 	{
 		lot.caption = name;
 		lot.type = type;
+		lot.price = price;
+		lot.SetSets(colors);
 		if (pHole != null)
 		{
 			lot.Set2DModifierValues("ParametricHole", new List<string> { JSON.JsonEncodeH(pHole.Serialize()) });
