@@ -87,4 +87,20 @@ public class MendsTests
         Assert.True((model.localScale - new Vector3(-2f, 1f, 1f)).magnitude < 1e-4f, model.localScale.ToString());
         Assert.True(Mathf.Abs(Vector3.Dot(model.right, Vector3.right)) > 0.999f);
     }
+
+    [Fact]
+    public void TableCellsMadeWithoutATemplateAreLaidOutInTheirRows()
+    {
+        TableUI table = new GameObject("table", typeof(RectTransform)).AddComponent<TableUI>();
+        table.Columns = 2;
+        table.Rows = 2;
+
+        Assert.Equal(2, table.rows.Count);
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Equal(2, table.RowsData[i].list.Count);
+            foreach (GameObject cell in table.RowsData[i].list)
+                Assert.Same(table.rows[i].transform, cell.transform.parent);
+        }
+    }
 }

@@ -238,6 +238,7 @@ public class TableUI : MonoBehaviour
     GameObject CreateCell(Transform row)
     {
         GameObject cell = templateCellPrefab != null ? Instantiate(templateCellPrefab, row, false) : new GameObject("Cell", typeof(RectTransform), typeof(TableCell));
+        cell.transform.SetParent(row, false);
         cell.SetActive(true);
         return cell;
     }
