@@ -33,14 +33,10 @@ static partial class Program
         plane.AddComponent<MeshRenderer>();
         roots.Add(plane);
 
-        var ui = roots.Find(r => r.name == "UITMain");   // the main document's panel settings, shared with the action windows' document
+        var ui = roots.Find(r => r.name == "UITMain").GetComponent<UITMain>();   // the documents' panel settings (their scale is UITMain.uiScale)
         var panelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
         ui.GetComponent<UnityEngine.UIElements.UIDocument>().panelSettings = panelSettings;
-        var actWindows = new GameObject("ActionWindows").AddComponent<UnityEngine.UIElements.UIDocument>();
-        actWindows.panelSettings = panelSettings;
-        actWindows.visualTreeAsset = ui.GetComponent<UnityEngine.UIElements.UIDocument>().visualTreeAsset;
-        ui.GetComponent<UITMain>().actWindows = actWindows;
-        roots.Add(actWindows.gameObject);
+        ui.actWindows.panelSettings = panelSettings;
         GlobalParameters(roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>(), roots);
 
         foreach (var type in SceneManagers)

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Threading;
 using Xunit;
 
 // The start scene as the host loads it (host/Telromex.Host: Scene.cs, SceneManagers.cs), then a new project opened as
@@ -61,6 +62,9 @@ public class StartSceneTests
         var saved = Array.ConvertAll(env, Environment.GetEnvironmentVariable);
         var (stdout, stderr) = (Console.Out, Console.Error);
         var log = new StringWriter();
+        Assembly app = null;
+        var syncContext = SynchronizationContext.Current;   // the player's own goes on this thread for the test: the app's
+        SynchronizationContext.SetSynchronizationContext(null);   // awaits come back in its frames, and stop with them
         try
         {
             Environment.SetEnvironmentVariable("TMPDIR", home);
@@ -70,7 +74,7 @@ public class StartSceneTests
 
             var context = new HostContext(Path.GetDirectoryName(HostDll()));
             var host = context.LoadFromAssemblyPath(HostDll());
-            var app = context.LoadFromAssemblyName(new AssemblyName("Assembly-CSharp"));
+            app = context.LoadFromAssemblyName(new AssemblyName("Assembly-CSharp"));
             var unity = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
             Type T(string name) => app.GetType(name) ?? unity.GetType(name);
             var player = T("UnityEngine.Player");
@@ -121,10 +125,12 @@ public class StartSceneTests
             Assert.Equal(height, (float)Get(floor, "Height"));
             Assert.Equal(0, (int)Get(T("UndoRedo"), "UndoCount"));
 
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.False(log.ToString().Contains("[Exception]"), log.ToString());
         }
         finally
         {
+            app?.GetType("ErrorManager").GetMethod("Reset").Invoke(null, null);   // the app's reset stops its log writer's thread
+            SynchronizationContext.SetSynchronizationContext(syncContext);
             Console.SetOut(stdout);
             Console.SetError(stderr);
             for (int i = 0; i < env.Length; i++) Environment.SetEnvironmentVariable(env[i], saved[i]);
