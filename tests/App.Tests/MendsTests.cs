@@ -1,6 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 // Added code mended to do what its callers need: hole models in 3D, window lots saved, SVG plans, furniture options, tables.
@@ -86,6 +89,61 @@ public class MendsTests
         Assert.True((model.localPosition - new Vector3(2f, 1.5f, 0f)).magnitude < 1e-4f, model.localPosition.ToString());
         Assert.True((model.localScale - new Vector3(-2f, 1f, 1f)).magnitude < 1e-4f, model.localScale.ToString());
         Assert.True(Mathf.Abs(Vector3.Dot(model.right, Vector3.right)) > 0.999f);
+    }
+
+    // The window editor's "create lot" (WEditorUI.CreateLotIE calls TestWBuild.SaveAsNewLot so) with the server replacement
+    // in this process: the lot lands in the user's category of the library with the window's preview.
+    [Fact]
+    public void AWindowLotIsSavedToTheUsersLibraryInItsCategoryWithItsPreview()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string dir = Path.Combine(Path.GetTempPath(), "telromex-mends-" + System.Guid.NewGuid().ToString("N"));
+        var server = Telromex.Server.Program.Create(port, dir, out var data);
+        server.StartAsync().Wait();
+        ServerRedirect.Target = new System.Uri("http://127.0.0.1:" + port);
+        ServerRedirect.Hosts.Add("telromex.example");
+        UserObject before = UGlobalParameters.CurrentUser;
+        try
+        {
+            // the free tariff holds no models, and a window lot is one
+            Telromex.Server.Shop.GivePaidTariff(data, "anna", new JsonObject { ["options"] = new JsonObject { ["editor.maxModelCount"] = "5" } });
+            UserObject user = UserObject.CreateNew();
+            UGlobalParameters.CurrentUser = user;
+            user.APITelromex.SetDomain(APITelromex.RootDomain);
+            user.APITelromex.Init("anna", "anna", 86400f);
+            Run(user.InitParamsFromWeb(null, true));
+            Category category = null;
+            Run(user.CurrentElibrary.AddCategory("Windows", null, user.CurrentElibrary.Library, c => category = c));
+
+            FSParametricHole pHole = new FSParametricHole(JSON.JsonDecodeH(WindowLot(1f, 1.2f).Get2DModifierValue("ParametricHole", "")));
+            GameObject windowGO = null;
+            TestWBuild.BuildWindow(pHole, null, go => windowGO = go, null);
+            Lot saved = null;
+            string error = null;
+            TestWBuild.SaveAsNewLot(pHole, l => saved = l, e => error = e, "Bay window", CatalogType.Windows, windowGO, new[] { "ResizeOption" },
+                0, new List<FSSurface> { new FSSurface("frame", 0) }, null, category);
+            for (int i = 0; i < 500 && saved == null && error == null; i++, System.Threading.Thread.Sleep(10))
+                Player.Frame(0.02f);
+
+            Assert.True(saved != null, error);
+            JsonObject library = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "users/1/library.json")));
+            JsonNode lot = library["lots"][0];
+            Assert.Equal(("Bay window", "Windows", saved.id), ((string)lot["caption"], (string)lot["lotGroup"], (string)lot["id"]));
+            Assert.Equal(saved.id, (string)library["categories"][0]["lotsId"]);
+            Assert.EndsWith("/files/users/1/" + saved.id + "/preview.png", (string)lot["preview"]);
+            Assert.True(new Texture2D(1, 1).LoadImage(File.ReadAllBytes(Path.Combine(dir, "users/1/files", saved.id, "preview.png"))));
+        }
+        finally
+        {
+            ServerRedirect.Target = null;
+            ServerRedirect.Hosts.Clear();
+            UGlobalParameters.CurrentUser = before;
+            server.StopAsync().Wait();
+            Directory.Delete(dir, true);
+        }
     }
 
     [Fact]
