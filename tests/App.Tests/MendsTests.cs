@@ -91,10 +91,9 @@ public class MendsTests
         Assert.True(Mathf.Abs(Vector3.Dot(model.right, Vector3.right)) > 0.999f);
     }
 
-    // The window editor's "create lot" (WEditorUI.CreateLotIE calls TestWBuild.SaveAsNewLot so) with the server replacement
-    // in this process: the lot lands in the user's category of the library with the window's preview.
-    [Fact]
-    public void AWindowLotIsSavedToTheUsersLibraryInItsCategoryWithItsPreview()
+    // Runs a job against the server replacement started in this process (its data folder and store handed to the job),
+    // with "anna" signed in and given a paid tariff with these options (the test's own in-process call).
+    static void WithServer(JsonObject options, System.Action<string, Telromex.Server.DataStore> job)
     {
         var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         listener.Start();
@@ -108,33 +107,13 @@ public class MendsTests
         UserObject before = UGlobalParameters.CurrentUser;
         try
         {
-            // the free tariff holds no models, and a window lot is one
-            Telromex.Server.Shop.GivePaidTariff(data, "anna", new JsonObject { ["options"] = new JsonObject { ["editor.maxModelCount"] = "5" } });
+            Telromex.Server.Shop.GivePaidTariff(data, "anna", new JsonObject { ["options"] = options });
             UserObject user = UserObject.CreateNew();
             UGlobalParameters.CurrentUser = user;
             user.APITelromex.SetDomain(APITelromex.RootDomain);
             user.APITelromex.Init("anna", "anna", 86400f);
-            Run(user.InitParamsFromWeb(null, true));
-            Category category = null;
-            Run(user.CurrentElibrary.AddCategory("Windows", null, user.CurrentElibrary.Library, c => category = c));
-
-            FSParametricHole pHole = new FSParametricHole(JSON.JsonDecodeH(WindowLot(1f, 1.2f).Get2DModifierValue("ParametricHole", "")));
-            GameObject windowGO = null;
-            TestWBuild.BuildWindow(pHole, null, go => windowGO = go, null);
-            Lot saved = null;
-            string error = null;
-            TestWBuild.SaveAsNewLot(pHole, l => saved = l, e => error = e, "Bay window", CatalogType.Windows, windowGO, new[] { "ResizeOption" },
-                0, new List<FSSurface> { new FSSurface("frame", 0) }, null, category);
-            for (int i = 0; i < 500 && saved == null && error == null; i++, System.Threading.Thread.Sleep(10))
-                Player.Frame(0.02f);
-
-            Assert.True(saved != null, error);
-            JsonObject library = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "users/1/library.json")));
-            JsonNode lot = library["lots"][0];
-            Assert.Equal(("Bay window", "Windows", saved.id), ((string)lot["caption"], (string)lot["lotGroup"], (string)lot["id"]));
-            Assert.Equal(saved.id, (string)library["categories"][0]["lotsId"]);
-            Assert.EndsWith("/files/users/1/" + saved.id + "/preview.png", (string)lot["preview"]);
-            Assert.True(new Texture2D(1, 1).LoadImage(File.ReadAllBytes(Path.Combine(dir, "users/1/files", saved.id, "preview.png"))));
+            RunLive(user.InitParamsFromWeb(null, true));
+            job(dir, data);
         }
         finally
         {
@@ -145,6 +124,94 @@ public class MendsTests
             Directory.Delete(dir, true);
         }
     }
+
+    // Frames in real time until done() holds (as network replies come and time-outs count).
+    static void FramesUntil(System.Func<bool> done)
+    {
+        for (int i = 0; i < 500 && !done(); i++, System.Threading.Thread.Sleep(20))
+            Player.Frame(0.02f);
+    }
+
+    static void RunLive(IEnumerator routine)
+    {
+        bool end = false;
+        CommonHelper.RunCoroutine(routine, () => end = true);
+        FramesUntil(() => end);
+    }
+
+    // The window editor's "create lot" (WEditorUI.CreateLotIE calls TestWBuild.SaveAsNewLot so): the lot lands in the
+    // user's category of the library with the window's preview. The free tariff holds no models, and a window lot is one.
+    [Fact]
+    public void AWindowLotIsSavedToTheUsersLibraryInItsCategoryWithItsPreview() =>
+        WithServer(new JsonObject { ["editor.maxModelCount"] = "5" }, (dir, data) =>
+        {
+            BaseLibrary lib = UGlobalParameters.CurrentUser.CurrentElibrary;
+            Category category = null;
+            RunLive(lib.AddCategory("Windows", null, lib.Library, c => category = c));
+
+            FSParametricHole pHole = new FSParametricHole(JSON.JsonDecodeH(WindowLot(1f, 1.2f).Get2DModifierValue("ParametricHole", "")));
+            GameObject windowGO = null;
+            TestWBuild.BuildWindow(pHole, null, go => windowGO = go, null);
+            Lot saved = null;
+            string error = null;
+            TestWBuild.SaveAsNewLot(pHole, l => saved = l, e => error = e, "Bay window", CatalogType.Windows, windowGO, new[] { "ResizeOption" },
+                0, new List<FSSurface> { new FSSurface("frame", 0) }, null, category);
+            FramesUntil(() => saved != null || error != null);
+
+            Assert.True(saved != null, error);
+            JsonObject library = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "users/1/library.json")));
+            JsonNode lot = library["lots"][0];
+            Assert.Equal(("Bay window", "Windows", saved.id), ((string)lot["caption"], (string)lot["lotGroup"], (string)lot["id"]));
+            Assert.Equal(saved.id, (string)library["categories"][0]["lotsId"]);
+            Assert.EndsWith("/files/users/1/" + saved.id + "/preview.png", (string)lot["preview"]);
+            Assert.True(new Texture2D(1, 1).LoadImage(File.ReadAllBytes(Path.Combine(dir, "users/1/files", saved.id, "preview.png"))));
+        });
+
+    // The plan widget's export as SVG (PlanSettingsGUI.Export → HiddenControlPanel.ExportWidget(flat, Plan)): the floor's SVG
+    // plan is paid for and sent as the widget's plan (the payment's fields land in the replacement's orders). The scene's
+    // objects the path reads are set as the start scene would hold them, asleep; StandClient holds the SVG maker.
+    [Fact]
+    public void TheWidgetsSvgPlanIsSentAsThePlan() =>
+        WithServer(new JsonObject(), (dir, data) =>
+        {
+            GameObject asleep = new GameObject("scene"), scene = new GameObject("scene");
+            asleep.SetActive(false);
+            URGui.handler = asleep.AddComponent<URGui>();
+            UGlobalParameters.handler = asleep.AddComponent<UGlobalParameters>();
+            UGlobalParameters.clientConfig = new ClientConfig { showApllyZeroPayWindow = false };   // a zero payment is not asked
+            MultiselectManager.handler = asleep.AddComponent<MultiselectManager>();
+            scene.SetActive(false);
+            scene.AddComponent<StandClient>().src = scene.AddComponent<ScanRoomContainer>();
+            scene.GetComponent<StandClient>().type = UGlobalParameters.TypeOfRun;
+            scene.AddComponent<Camera>().tag = "MainCamera";
+            StoreManager store = scene.AddComponent<StoreManager>();
+            scene.SetActive(true);
+            Project project = new Project();
+            Floor floor = new Floor("1");
+            project.Flat.AddFloor(floor);
+            project.Flat.wSettings = new FSWidgetSettings { useSVGPlan = true };
+            ProjectsManager.SetupCurrentProject(project);
+            try
+            {
+                RunLive(store.UpdateStore());
+                bool done = false;
+                HiddenControlPanel.ExportWidget(project.Flat, HiddenControlPanel.GUIWidgetPage.Plan, () => done = true);
+                FramesUntil(() => done);
+
+                Assert.True(done);
+                JsonNode order = JsonNode.Parse(File.ReadAllLines(Path.Combine(dir, "users/1/orders.jsonl"))[0]);
+                Assert.Equal(("plan", "4", "svg", "map.svg"), ((string)order["act"], (string)order["goodsId"], (string)order["file_ext"], (string)order["file"]));
+            }
+            finally
+            {
+                Object.Destroy(scene);
+                Object.Destroy(asleep);
+                ProjectsManager.SetupCurrentProject(null);
+                URGui.handler = null;
+                UGlobalParameters.handler = null;
+                MultiselectManager.handler = null;
+            }
+        });
 
     [Fact]
     public void TableCellsMadeWithoutATemplateAreLaidOutInTheirRows()

@@ -16,6 +16,7 @@ public class WidgetExportPanel : MonoBehaviour
 
     // Makes the plan of the floor (the current one) by ScreenShotManager; with save the plan is sent to the server
     // and the callback gets the server's answer, else it gets null and the plan is in POPGui.handler.exp_pla.
+    // A saved SVG plan is the floor's SVG, sent as the plan export sends it (SimpleExportGUI.CreateSavePlan).
     public static void GetPreviewPlan(Floor floor, Action<Hashtable> callback, bool save, float width, float height, float padding, bool usePNG, bool useSVG)
     {
         CommonHelper.RunCoroutine(GetPreviewPlanIE(floor, callback, save, width, height, padding, usePNG, useSVG));
@@ -23,6 +24,14 @@ public class WidgetExportPanel : MonoBehaviour
 
     static IEnumerator GetPreviewPlanIE(Floor floor, Action<Hashtable> callback, bool save, float width, float height, float padding, bool usePNG, bool useSVG)
     {
+        if (save && useSVG && floor != null)
+        {
+            string resp = null;
+            yield return SimpleExportGUI.CreateSavePlan(floor, StoreManager.widgetPlan ?? StoreManager.planGood, width, height, padding, usePNG, true,
+                CameraControl.GetBoundsOfFloor(floor), r => resp = r);
+            callback?.Invoke(JSON.JsonDecodeH(resp));
+            yield break;
+        }
         if (ScreenShotManager.handler == null || floor == null)
         {
             callback?.Invoke(null);
@@ -30,8 +39,6 @@ public class WidgetExportPanel : MonoBehaviour
         }
         if (ProjectsManager.CurrentFlat != null && ProjectsManager.CurrentFlat.currentFloor != floor)
             Debug.LogWarningFormat("Plan of floor {0} asked, the current floor is made", floor.id);
-        if (useSVG)
-            Debug.Log("The plan is made as an image: SVG plans are not made here.");
 
         bool enableSave = ScreenShotManager.EnableSavePlan;
         ScreenShotManager.EnableSavePlan = save;
