@@ -213,6 +213,49 @@ public class MendsTests
             }
         });
 
+    // A composite cabinet built with its options (FurnitureBuilder.StartBuild, as FurnitureControl builds it): its height is the
+    // chosen tabletop height (FurnitureScaler stretches its mesh by the vertex colours), its parts stand on the chosen socle,
+    // and the end piece of the checked note shows while the other hides.
+    [Fact]
+    public void ACabinetIsBuiltWithItsTabletopHeightSocleAndEndPieces()
+    {
+        GameObject cabinet = new GameObject("cabinet");
+        Mesh mesh = new Mesh();
+        Vector3[] box = new Vector3[8];
+        Color[] weights = new Color[8];
+        for (int i = 0; i < 8; i++)
+        {
+            box[i] = new Vector3((i & 1) == 0 ? -0.3f : 0.3f, (i & 2) == 0 ? 0f : 0.8f, (i & 4) == 0 ? -0.3f : 0.3f);
+            weights[i] = new Color(0f, (i & 2) == 0 ? 0f : 1f, 0f);   // the top follows the height
+        }
+        mesh.vertices = box;
+        mesh.colors = weights;
+        mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6 };
+        mesh.RecalculateBounds();
+        cabinet.AddComponent<MeshFilter>().sharedMesh = mesh;
+        cabinet.AddComponent<FurnitureScaler>();
+        GameObject body = new GameObject("dum_body"), left = new GameObject("dum_noteleft"), right = new GameObject("dum_noteright");
+        foreach (GameObject part in new[] { body, left, right })
+        {
+            part.AddComponent<MeshRenderer>();
+            part.transform.SetParent(cabinet.transform, false);
+        }
+        FurnitureBuilder fb = cabinet.AddComponent<FurnitureBuilder>();
+        fb.components = new List<FurnitureBuilder.FurnitureComponent>();
+        fb.socleHeightObj = new fo_SocleHeight(1, new[] { 0f, 100f, 150f });
+        fb.tabletopHeightObj = new fo_TabletopHeight(2, new[] { 720f, 750f, 850f, 900f });
+        fb.specialNotesObj = new fo_SpecialNotes(1);
+        Player.Frame(0.02f);
+
+        Run(fb.StartBuild());
+
+        Assert.Equal(0.85f, cabinet.GetComponent<MeshFilter>().mesh.bounds.size.y, 4);
+        Assert.Equal(0.1f, body.transform.localPosition.y, 4);
+        Assert.True(left.GetComponent<MeshRenderer>().enabled);
+        Assert.False(right.GetComponent<MeshRenderer>().enabled);
+        Object.Destroy(cabinet);
+    }
+
     [Fact]
     public void TableCellsMadeWithoutATemplateAreLaidOutInTheirRows()
     {

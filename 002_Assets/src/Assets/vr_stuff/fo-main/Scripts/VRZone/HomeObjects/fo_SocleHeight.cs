@@ -19,10 +19,15 @@ public class fo_SocleHeight{
 		idxOfHeight = Mathf.Clamp(idx, 0, vals.Length - 1);
 	}
 
-	// hands the chosen socle height (in metres) to the furniture's scripts, as fo_BoxSize does with its sizes
+	GameObject model;	// the model built last, and the socle height its parts stand on now
+	float applied;
+
+	// the model's parts stand on the chosen socle (in metres): they go up by its height, the model's root stays on the floor
 	public void ApplyHeight(GameObject forGO, bool rebuild){
 		if (forGO == null || values == null || idxOfHeight >= values.Length) return;
-		forGO.BroadcastMessage("SetSocleHeight", values[idxOfHeight], SendMessageOptions.DontRequireReceiver);
+		if (forGO != model) { model = forGO; applied = 0f; }
+		foreach (Transform part in forGO.transform) part.localPosition += Vector3.up * (values[idxOfHeight] - applied);
+		applied = values[idxOfHeight];
 		if (rebuild) forGO.SendMessage("InitRootSize", forGO.GetComponent<FurnitureBuilder>(), SendMessageOptions.DontRequireReceiver);
 	}
 }

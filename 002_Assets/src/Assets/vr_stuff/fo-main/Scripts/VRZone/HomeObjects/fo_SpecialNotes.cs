@@ -26,9 +26,14 @@ public class fo_SpecialNotes{
 		return mask;
 	}
 
-	// hands the mask of the checked notes (bit i for note i: left, right end piece) to the furniture's scripts
+	// shows the end piece of each checked note and hides the others: the part named as the note (dum_noteleft, dum_noteright),
+	// as fo_LightSetup shows its lights' parts (dum_lighttop, dum_lightbot)
 	public void AppliNotes(GameObject forGO){
 		if (forGO == null) return;
-		forGO.BroadcastMessage("SetSpecialNotes", GetMask(), SendMessageOptions.DontRequireReceiver);
+		for (int i=0; i < noteKeys.Length; i++){
+			GameObject part = CUtility.GetObjectByName(forGO, "dum_" + noteKeys[i].Substring(3).Replace(".", ""));
+			if (part == null) continue;
+			foreach (MeshRenderer mr in part.GetComponentsInChildren<MeshRenderer>()) mr.enabled = values[i];
+		}
 	}
 }

@@ -19,10 +19,10 @@ public class fo_TabletopHeight{
 		idxOfHeight = Mathf.Clamp(idx, 0, vals.Length - 1);
 	}
 
-	// hands the chosen tabletop height (in metres) to the furniture's scripts
+	// the furniture's height becomes the chosen tabletop height (in metres), as fo_BoxSize sets the box height (FurnitureScaler)
 	public void ApplyHeight(GameObject forGO, bool rebuild, bool withUndo = true){
 		if (forGO == null || values == null || idxOfHeight >= values.Length) return;
-		forGO.BroadcastMessage("SetTabletopHeight", values[idxOfHeight], SendMessageOptions.DontRequireReceiver);
+		forGO.SendMessage("SetRootHeight", values[idxOfHeight], SendMessageOptions.DontRequireReceiver);
 		if (rebuild) forGO.SendMessage("InitRootSize", forGO.GetComponent<FurnitureBuilder>(), SendMessageOptions.DontRequireReceiver);
 	}
 }
