@@ -271,4 +271,42 @@ public class MendsTests
                 Assert.Same(table.rows[i].transform, cell.transform.parent);
         }
     }
+
+    // A drawn table's borders (DrawedTable.BorderType/BorderThickness/Visible, as its settings set them): All draws a line on
+    // every edge between the rows and the columns, Plain only the outer frame, each as thick as set; not visible hides them.
+    [Fact]
+    public void ATablesBordersAreDrawnOnEveryEdgeOrOnlyAroundIt()
+    {
+        GameObject go = new GameObject("drawedTable");
+        go.SetActive(false);
+        DrawedTable drawed = go.AddComponent<DrawedTable>();
+        GameObject tableGO = new GameObject("table", typeof(RectTransform));
+        tableGO.transform.SetParent(go.transform, false);
+        TableUI tableUI = tableGO.AddComponent<TableUI>();
+        Transform borders = new GameObject("Borders", typeof(RectTransform)).transform;
+        borders.SetParent(tableGO.transform, false);
+        go.SetActive(true);
+        tableUI.SetRowColumnsCount(2, 3);
+        drawed.BorderThickness = 4f;
+
+        System.Func<List<RectTransform>> lines = () =>
+        {
+            List<RectTransform> shown = new List<RectTransform>();
+            foreach (Transform line in borders)
+                if (line.gameObject.activeSelf)
+                    shown.Add((RectTransform)line);
+            return shown;
+        };
+        drawed.BorderType = BorderType.All;
+        Assert.Equal(4 + 3, lines().Count);                                   // 4 column edges, 3 row edges
+        drawed.Visible = true;                                                // Plain
+        List<RectTransform> frame = lines();
+        Assert.Equal(4, frame.Count);
+        RectTransform table = (RectTransform)tableGO.transform;
+        Assert.Contains(frame, l => l.sizeDelta == new Vector2(4f, table.sizeDelta.y + 4f) && l.anchoredPosition.x == table.sizeDelta.x - 2f);
+        Assert.Contains(frame, l => l.sizeDelta == new Vector2(table.sizeDelta.x + 4f, 4f) && l.anchoredPosition.y == 2f - table.sizeDelta.y);
+        drawed.Visible = false;
+        Assert.False(borders.gameObject.activeSelf);
+        Object.Destroy(go);
+    }
 }

@@ -258,13 +258,48 @@ public class TableUI : MonoBehaviour
         }
     }
 
+    // The lines under "Borders" (laid over the table from its top left corner), _borderThickness pixels wide: on every edge
+    // between the rows and between the columns (All), or on the table's outer edges only (Plain); Invisible hides them.
     void ApplyBorders()
     {
         Transform borders = transform.Find("Borders");
         if (borders == null)
             return;
         borders.gameObject.SetActive(_borderType != BorderType.Invisible);
+        List<float> xs = Edges(_columnsWidth, _columns), ys = Edges(_rowsHeight, _rows);
+        float t = _borderThickness, w = xs[xs.Count - 1], h = ys[ys.Count - 1];
+        List<Image> lines = new List<Image>();
         foreach (Image img in borders.GetComponentsInChildren<Image>(true))
-            img.color = _borderColor;
+            if (img.transform != borders)
+                lines.Add(img);
+        int n = 0;
+        for (int k = 0; k < xs.Count + ys.Count; k++)
+        {
+            bool vertical = k < xs.Count;
+            int i = vertical ? k : k - xs.Count;
+            if (_borderType == BorderType.Plain && i > 0 && i < (vertical ? xs.Count : ys.Count) - 1)
+                continue;
+            if (n == lines.Count)
+            {
+                lines.Add(new GameObject("Line", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+                lines[n].transform.SetParent(borders, false);
+            }
+            lines[n].gameObject.SetActive(true);
+            lines[n].color = _borderColor;
+            Place(lines[n].rectTransform, vertical ? new Vector2(xs[i] - t * 0.5f, t * 0.5f) : new Vector2(-t * 0.5f, t * 0.5f - ys[i]),
+                vertical ? new Vector2(t, h + t) : new Vector2(w + t, t));
+            n++;
+        }
+        for (; n < lines.Count; n++)
+            lines[n].gameObject.SetActive(false);
+    }
+
+    // the edges' positions, from the first to the last, by the sizes between them
+    static List<float> Edges(List<float> sizes, int count)
+    {
+        List<float> edges = new List<float> { 0f };
+        for (int i = 0; i < count && i < sizes.Count; i++)
+            edges.Add(edges[i] + sizes[i]);
+        return edges;
     }
 }
