@@ -3,9 +3,9 @@
 /// </summary>
 public enum SaveProjectStatus
 {
+    NoChange,   // first: a project not saved yet (ProjectsManager.SaveProjectAnDestroy disposes it at once)
     Successfully,
     SuccessfullyLocal,
-    NoChange,
     Canceled,
     Error,
     ErrorLicense
