@@ -3,7 +3,7 @@
 // version: the backups of /projects/history/), rename, copy (save as), and the cabinet's create, delete and folders.
 // The project file is stored as the app uploads it and served back unchanged at its pathFile.
 // Data: projects.json [{"id":5,"name":"My flat","user":1,"team":0,"folderId":0,"timeCreated":..,"timeLastSaved":..,
-//   "versions":[{"n":1,"lastModified":..}],"fields":{"specification":..,"details":..,"state":..,...}}],
+//   "versions":[{"n":1,"lastModified":..}],"fields":{"specification":..,"details":..,"state":..,...}}] ("deleted":true once deleted),
 //   projects/<id>/v<n>.u3d (+ v<n>.jpg, the thumb), folders.json [{"id":1,"name":"Flats","parent":0,"user":1,"team":0}].
 using System;
 using System.IO;
@@ -204,7 +204,7 @@ namespace Telromex.Server
                 var project = records.OfType<JsonObject>().FirstOrDefault(p => p["id"].ToString() == c.Field("id"));
                 if (project == null || !CanOpen(c.Data, project, user))
                     return new { success = false, errorText = "Project not found" };
-                records.Remove(project);
+                project["deleted"] = true;   // its id is not given again
                 c.Data.Write("projects.json", records);
                 string dir = c.Data.PathOf("projects/" + project["id"]);
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
@@ -271,6 +271,7 @@ namespace Telromex.Server
         // The user's own projects, and the projects of the teams the user is in (not blocked).
         static bool CanOpen(DataStore data, JsonObject project, User user)
         {
+            if (project["deleted"] != null) return false;
             int team = (int)project["team"];
             if (team == 0) return (int)project["user"] == user.Id;
             string role = data.Teams().FirstOrDefault(t => t.Id == team)?.Role(user);
