@@ -1,0 +1,42 @@
+using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using Xunit;
+
+// Job 5, projects, from the start: the page creates a project on the server replacement and opens it, the user turns the
+// plan's grid off (an edit kept in the project file) and saves with Alt+Shift+S; the host restarted opens it again as saved.
+public class ProjectsTests
+{
+    const string SignIn = "wait 120\n" +
+        "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+        "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\n";
+    const string Quit = "quit\nwait 5\npress Confirm\nwait 150\n";   // the app's close flow (it saves open projects)
+
+    [Fact]
+    public void NewProjectIsSavedAndOpensAgainAfterRestart()
+    {
+        using var server = ServerAndHost.Start();
+        using (var http = new HttpClient())   // the page's cabinet creates the project
+        {
+            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "Flat") }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            Assert.Equal(1, (int)JsonNode.Parse(http.Send(create).Content.ReadAsStringAsync().Result)["data"]["project"]["id"]);
+        }
+
+        string first = server.RunHost(SignIn +
+            "web OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 10\n" +
+            "key G\nwait 5\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n" + Quit);
+        Assert.Contains("UI: UIInvokeFunction(\"ProjectsOpen\"", first);          // opened empty: the page's create dialog
+        Assert.Contains("UI: UIInvokeFunction(\"ShowGrid\",false)", first);       // the edit
+        Assert.Contains("\"pathFile\":\"https://telromex.example/files/projects/1/v1.u3d\"", first);   // the save's answer
+        string local = Path.Combine(server.Dir, "home", "Telromex", "TelromexEditor", "Projects", "1_1.u3d");   // TMPDIR: the host's home
+        Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(server.DataPath("projects/1/v1.u3d")));   // stored as the app saved it
+
+        string second = server.RunHost(SignIn + "web OpenProject \"1\"\nwait 120\nkey G\nwait 5\nweb OpenProject \"7\"\nwait 30\n" + Quit);
+        Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v1.u3d'", second);
+        Assert.Contains("UI: UIInvokeFunction(\"ShowGrid\",true)", second);       // the grid was off in the saved project
+        Assert.Contains("\"backups\":[{\"lastModified\":", second);                // the save is in the project's backups
+        Assert.Contains("Open project error!", second);                          // an unknown id: the app's error, no crash
+    }
+}
