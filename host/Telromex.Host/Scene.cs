@@ -16,6 +16,7 @@ static partial class Program
     static readonly string[] SceneRoots =
     {
         "UGlobalParameters", "ProjectsViewer", "GLobalUI", "ConfirmBaloonGUI", "AnalitycsSender", "BrowserAPI", "UIAPI", "URGui", "UITMain",
+        "ProjectInicializator",   // UserObject.InitData runs its InitParamsIE after sign-in (settings, StoreManager, goods) only when it is there
     };
 
     // Loads the start scene as the player does: every object first, then Awake/OnEnable as they become active.
@@ -26,6 +27,7 @@ static partial class Program
         camera.SetActive(false);
         camera.AddComponent<Camera>();
         roots.Add(camera);
+        roots.Add(new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule)));   // the UI's input
         foreach (var name in SceneRoots)
         {
             var type = app.GetType(name);
