@@ -57,7 +57,8 @@ public sealed class ServerAndHost : IDisposable
     }
 
     // Runs the host against the server with these input lines until the input ends; returns its console output.
-    public string RunHost(string input, int timeoutMs = 90000)
+    // The app's update check is off (-disablecheckupdate) unless checkUpdate.
+    public string RunHost(string input, int timeoutMs = 90000, bool checkUpdate = false)
     {
         string home = Path.Combine(Dir, "home");
         Directory.CreateDirectory(home);
@@ -65,7 +66,7 @@ public sealed class ServerAndHost : IDisposable
         File.WriteAllText(inputFile, input);
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var a in new[] { BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", Url, "-disablecheckupdate" })
-            start.ArgumentList.Add(a);
+            if (!checkUpdate || a != "-disablecheckupdate") start.ArgumentList.Add(a);
         start.Environment["TMPDIR"] = home;
         using var host = Process.Start(start);
         var stdout = host.StandardOutput.ReadToEndAsync();
@@ -85,7 +86,7 @@ public sealed class ServerAndHost : IDisposable
     }
 
     // A project's build output, of the configuration these tests were built in.
-    static string BuiltDll(string project, string dll)
+    internal static string BuiltDll(string project, string dll)
     {
         var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
         string configuration = testDir.Parent.Name;
