@@ -49,8 +49,10 @@ static partial class Program
     {
         switch (root)
         {
-            case UITMain _:   // UITMain takes the UIDocument beside it; its view ships in 002_Assets/Resources
+            case UITMain uitMain:   // UITMain takes the UIDocument beside it, and the action windows' document; their views ship in 002_Assets/Resources
                 root.gameObject.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/MainDocument");
+                uitMain.actWindows = new GameObject("ActionWindows").AddComponent<UIDocument>();
+                uitMain.actWindows.visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/ActionWindows");
                 break;
             case ConfirmBaloonGUI confirm:
                 Balloon(confirm);
@@ -61,6 +63,13 @@ static partial class Program
                 urGui.infoIcon = UIObject(UIObject(root.gameObject, "InfoButton"), "InfoIcon");
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
                 urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
+                urGui.onGoToWalk = new UnityEngine.Events.UnityEvent();   // the scene's (empty) events, which the right panel listens to
+                urGui.onGoTo3dFromWalk = new UnityEngine.Events.UnityEvent();
+                break;
+            case GLobalUI globalUI:   // the plan export window that UITMain.InitTopPanel binds the top panel's PlanToggle to (closed)
+                var planSettings = UIObject(root.gameObject, "PlanSettings");
+                planSettings.SetActive(false);
+                globalUI.planSettings = planSettings.AddComponent<PlanSettingsGUI>();
                 break;
             case ProjectsViewer viewer:   // the preloader Start hides once the HTML interface is inited
                 viewer.preloaderControl = UIObject(root.gameObject, "Preloader");
