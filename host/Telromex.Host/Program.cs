@@ -9,7 +9,8 @@
 //   --server URL  send the web stand-ins' requests for the product's host names (and their subdomains) to URL, e.g.
 //                 http://127.0.0.1:5080 (path and query kept, the original host name in the Host header)
 //   Input lines:  key K | keydown K | keyup K (KeyCode names)   mouse X Y   click X Y [button]   scroll DY   type TEXT
-//                 press NAME (click the UI element named NAME)   file [PATH...] (answers the next open/save dialog; none: cancel)
+//                 press NAME (click the UI element named NAME, or A/B: B inside A)   text NAME (print the texts it shows)
+//                 file [PATH...] (answers the next open/save dialog; none: cancel)
 //                 wait N (frames)   quit (close the window: the app asks, answer press Confirm or press No)
 //                 web NAME [JSON] (the HTML interface calls EditorInvokeFunction(NAME, JSON))
 // Resources.Load reads 002_Assets/Resources (found above the program's folder, or env TELROMEX_RESOURCES).
@@ -84,7 +85,7 @@ static partial class Program
     }
 
     // One input line; returns the number of frames to wait before the next line.
-    //   key K | keydown K | keyup K   mouse X Y   click X Y [button]   scroll DY   type TEXT   press NAME   file [PATH...]   wait N   quit   web NAME [JSON]
+    //   key K | keydown K | keyup K   mouse X Y   click X Y [button]   scroll DY   type TEXT   press NAME   text NAME   file [PATH...]   wait N   quit   web NAME [JSON]
     static int Apply(string line)
     {
         if (line.Length == 0 || line.StartsWith("#")) return 0;
@@ -109,6 +110,7 @@ static partial class Program
             case "scroll": Input.SetScrollDelta(new Vector2(0, float.Parse(rest))); return 0;
             case "type": Input.AddInputString(rest); return 0;
             case "press": PressUI(rest); return 0;
+            case "text": ShowText(rest); return 0;
             case "file":   // the paths the user picks in the next open/save dialog; none: cancel
                 Crosstales.FB.FileBrowser.Instance.Answers.Enqueue(nums.Select(Path.GetFullPath).ToArray());
                 return 0;
@@ -156,10 +158,9 @@ static partial class Program
     // A click on a UI element by name: a UI Toolkit element in a UIDocument, or a uGUI object.
     static void PressUI(string name)
     {
-        foreach (var doc in UnityEngine.Object.FindObjectsOfType<UIDocument>())
+        var element = FindElement(name);
+        if (element != null)
         {
-            var element = doc.rootVisualElement?.Q(name);
-            if (element == null) continue;
             using (var e = ClickEvent.GetPooled()) { e.target = element; element.SendEvent(e); }
             return;
         }
@@ -170,5 +171,37 @@ static partial class Program
             return;
         }
         Debug.LogWarning("No UI element named " + name);
+    }
+
+    // A UI Toolkit element of a UIDocument by name, or by a path of names (UserBlok/SettingsToggle: each inside the one before).
+    static VisualElement FindElement(string path)
+    {
+        foreach (var doc in UnityEngine.Object.FindObjectsOfType<UIDocument>())
+        {
+            var element = doc.rootVisualElement;
+            foreach (var name in path.Split('/'))
+                element = element?.Q(name);
+            if (element != null) return element;
+        }
+        return null;
+    }
+
+    // What the user reads in a UI element: the texts of the UI Toolkit element (or uGUI/TMP object) of that name and its children.
+    static void ShowText(string name)
+    {
+        var element = FindElement(name);
+        var go = element == null ? GameObject.Find(name) : null;
+        var texts = element != null
+            ? element.Query<TextElement>().ToList().Where(t => Shown(t, element)).Select(t => t.text)
+            : go?.GetComponentsInChildren<Component>().Select(c => c is TMPro.TMP_Text t ? t.text : (c as UnityEngine.UI.Text)?.text).Where(t => t != null);
+        if (texts == null) Debug.LogWarning("No UI element named " + name);
+        else Debug.Log($"TEXT {name}: " + string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t))));
+    }
+
+    static bool Shown(VisualElement e, VisualElement top)
+    {
+        for (; e != null && e != top.parent; e = e.parent)
+            if (e.resolvedStyle.display == DisplayStyle.None) return false;
+        return true;
     }
 }

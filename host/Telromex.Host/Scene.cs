@@ -17,6 +17,8 @@ static partial class Program
     {
         "UGlobalParameters", "ProjectsViewer", "GLobalUI", "ConfirmBaloonGUI", "AnalitycsSender", "BrowserAPI", "UIAPI", "URGui", "UITMain",
         "ProjectInicializator",   // UserObject.InitData runs its InitParamsIE after sign-in (settings, StoreManager, goods) only when it is there
+        "ProfileManager",         // sends the changed profile settings to the server every 20 s (OnEnable)
+        "MaterialSetterGUI",      // the top panel's binding reads its panorama window (URGui.EnvLoaderActive) every frame
     };
 
     // Loads the start scene as the player does: every object first, then Awake/OnEnable as they become active.
@@ -52,8 +54,14 @@ static partial class Program
         {
             case UITMain uitMain:   // UITMain takes the UIDocument beside it, and the action windows' document; their views ship in 002_Assets/Resources
                 root.gameObject.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/MainDocument");
+                root.gameObject.AddComponent<GlobalUIScaleWatcher>();   // the settings' interface size scales the document's panel
                 uitMain.actWindows = new GameObject("ActionWindows").AddComponent<UIDocument>();
                 uitMain.actWindows.visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/ActionWindows");
+                break;
+            case MaterialSetterGUI materials:   // the environments' window, closed
+                var panorama = UIObject(root.gameObject, "PanoramaWindow");
+                panorama.SetActive(false);
+                materials.panoramaUI = panorama.AddComponent<PanoramaUI>();
                 break;
             case ConfirmBaloonGUI confirm:
                 Balloon(confirm);

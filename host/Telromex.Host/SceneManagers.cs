@@ -36,11 +36,7 @@ static partial class Program
         var ui = roots.Find(r => r.name == "UITMain");   // the main document's panel settings, shared with the action windows' document
         var panelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
         ui.GetComponent<UnityEngine.UIElements.UIDocument>().panelSettings = panelSettings;
-        var actWindows = new GameObject("ActionWindows").AddComponent<UnityEngine.UIElements.UIDocument>();
-        actWindows.panelSettings = panelSettings;
-        actWindows.visualTreeAsset = ui.GetComponent<UnityEngine.UIElements.UIDocument>().visualTreeAsset;
-        ui.GetComponent<UITMain>().actWindows = actWindows;
-        roots.Add(actWindows.gameObject);
+        ui.GetComponent<UITMain>().actWindows.panelSettings = panelSettings;   // the action windows' document (Scene.cs)
         GlobalParameters(roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>(), roots);
 
         foreach (var type in SceneManagers)
