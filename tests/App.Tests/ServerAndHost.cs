@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -56,15 +57,15 @@ public sealed class ServerAndHost : IDisposable
         throw new InvalidOperationException("The server replacement did not start: " + s.Log);
     }
 
-    // Runs the host against the server with these input lines until the input ends; returns its console output.
-    public string RunHost(string input, int timeoutMs = 90000)
+    // Runs the host against the server with these input lines (and app arguments, e.g. -lang=ru) until the input ends; returns its console output.
+    public string RunHost(string input, int timeoutMs = 90000, params string[] appArgs)
     {
         string home = Path.Combine(Dir, "home");
         Directory.CreateDirectory(home);
         string inputFile = Path.Combine(home, "input.txt");
         File.WriteAllText(inputFile, input);
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in new[] { BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", Url, "-disablecheckupdate" })
+        foreach (var a in new[] { BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", Url, "-disablecheckupdate" }.Concat(appArgs))
             start.ArgumentList.Add(a);
         start.Environment["TMPDIR"] = home;
         using var host = Process.Start(start);
