@@ -72,6 +72,9 @@ static partial class Program
                 planSettings.SetActive(false);
                 globalUI.planSettings = planSettings.AddComponent<PlanSettingsGUI>();
                 break;
+            case UGlobalParameters globals:   // ProfileManager sends the user's changed settings (favourites, recent lots) only when the scene names this
+                globals.userActionUrl = "/users/settings";
+                break;
             case ProjectsViewer viewer:   // the preloader Start hides once the HTML interface is inited
                 viewer.preloaderControl = UIObject(root.gameObject, "Preloader");
                 break;
