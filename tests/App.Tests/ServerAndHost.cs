@@ -57,15 +57,17 @@ public sealed class ServerAndHost : IDisposable
     }
 
     // Runs the host against the server with these input lines until the input ends; returns its console output.
-    public string RunHost(string input, int timeoutMs = 90000)
+    // The app's update check is off (-disablecheckupdate) unless checkUpdate.
+    public string RunHost(string input, int timeoutMs = 90000, bool checkUpdate = false)
     {
         string home = Path.Combine(Dir, "home");
         Directory.CreateDirectory(home);
         string inputFile = Path.Combine(home, "input.txt");
         File.WriteAllText(inputFile, input);
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in new[] { BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", Url, "-disablecheckupdate" })
+        foreach (var a in new[] { BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", Url })
             start.ArgumentList.Add(a);
+        if (!checkUpdate) start.ArgumentList.Add("-disablecheckupdate");
         start.Environment["TMPDIR"] = home;
         using var host = Process.Start(start);
         var stdout = host.StandardOutput.ReadToEndAsync();
