@@ -1,5 +1,6 @@
 // The user's profile (initdata), settings (stored per user and per team), disk usage, status polling and statistics
 // of the product's server.
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -27,6 +28,7 @@ namespace Telromex.Server
                 ["type"] = "telromex", ["AppType"] = "telromex",
                 ["i18nUnity"] = $"{c.RootUrl}/upload/i18n/unity3d_{lang}.xml",
                 ["config"] = "",
+                ["cfg"] = File.ReadAllText(DataStore.Shipped("clientconfig.json")),   // the client config, a JSON string: its links
             };
         }
 
