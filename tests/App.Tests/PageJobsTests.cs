@@ -59,7 +59,7 @@ public class PageJobsTests
             "web ImageGallerySave {\"userTexture\":\"1\",\"image\":\"data:image/png;filename=texture.png;base64," + Convert.ToBase64String(edited) + "\",\"mode\":\"new\"}",
             "wait 30",
             "press resetSearchButton", "press SearchButton", "wait 5", "type tile", "key Return", "wait 30",
-            "quit", "wait 10", "press Confirm", "wait 100", ""));
+            "quit", "wait 30", "press Confirm", "wait 100", ""));   // the close flow sends the settings and statistics, then asks
         string log = server.Log;
 
         Assert.True(Called(output, "StoreOpen", "{}"), output);                                   // Shift+M, the shop button
