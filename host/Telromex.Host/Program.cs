@@ -156,7 +156,7 @@ static partial class Program
 
     static KeyCode Key(string name) => Enum.Parse<KeyCode>(name, true);
 
-    // A click on a UI element by name: a UI Toolkit element in a UIDocument, or a uGUI object.
+    // A click on a UI element by name or path (A/B: the element B inside A): a UI Toolkit element in a UIDocument, or a uGUI object.
     static void PressUI(string name)
     {
         var element = FindElement(name);
