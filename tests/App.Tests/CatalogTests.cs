@@ -7,7 +7,7 @@ public class CatalogTests
 {
     const string SignIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n"
         + "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 180\n";
-    const string Quit = "quit\nwait 10\npress Confirm\nwait 100\n";
+    const string Quit = "quit\nwait 30\npress Confirm\nwait 100\n";
 
     [Fact]
     public void CatalogueListsSearchesKeepsAFavouriteAndTheUploadedTexture()

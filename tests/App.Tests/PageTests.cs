@@ -60,7 +60,7 @@ public class PageTests
         try
         {
             string input = Path.Combine(home, "input.txt");
-            File.WriteAllText(input, "wait 90\nweb DebugLog \"hello\"\nwait 1\n");
+            File.WriteAllText(input, "wait 240\nweb DebugLog \"hello\"\nwait 1\n");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var a in new[] { HostDll(), "--input", input, "--home", home, "--server", server, "-disablecheckupdate" }) start.ArgumentList.Add(a);
             start.Environment["TMPDIR"] = home;
