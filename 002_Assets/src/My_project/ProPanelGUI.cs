@@ -33,10 +33,41 @@ public class ProPanelGUI : MonoBehaviour
         }
     }
 
+    // an item of the list (its toggle shows the camera), copied for each of the user's cameras
+    public FSCameraHandler camPrefab;
+
     public void ShowCamsList()
     {
         if (camsList != null)
             camsList.SetActive(true);
+        UpdateCamsList();
+    }
+
+    // One item a user camera of the current flat: items of cameras gone are removed, new cameras get theirs.
+    void UpdateCamsList()
+    {
+        Flat flat = ProjectsManager.CurrentFlat;
+        List<FSCamera> cams = flat != null ? CamerasManager.CustomCameras(flat) : new List<FSCamera>();
+        for (int i = camObjs.Count - 1; i >= 0; i--)
+        {
+            if (camObjs[i] != null && cams.Contains(camObjs[i].myCam))
+                continue;
+            if (camObjs[i] != null)
+                Destroy(camObjs[i].gameObject);
+            camObjs.RemoveAt(i);
+        }
+        if (camPrefab == null)
+            return;
+        foreach (FSCamera cam in cams)
+        {
+            if (cam.myHandler != null && camObjs.Contains(cam.myHandler))
+                continue;
+            FSCameraHandler item = Instantiate(camPrefab, camPrefab.transform.parent);
+            item.gameObject.SetActive(true);
+            item.SetupCamera(cam, flat);
+            item.showCam.onValueChanged.AddListener(item.OnShowCam);
+            camObjs.Add(item);
+        }
     }
 
     public void HideCamsList()
