@@ -70,7 +70,7 @@ namespace UnityEngine
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 var t = asm.GetType(script, false);
-                if (t != null) return t;
+                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return t;   // the app beside this stand-in (a process may load more)
             }
             return null;
         }
