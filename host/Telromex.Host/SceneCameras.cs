@@ -1,0 +1,56 @@
+// The start scene (see Scene.cs), the objects of the views and cameras that only their paths read: the walker that
+// URGui.GoToWalk places on the plan (a prefab), and CamerasManager's panel of the user's cameras (ProPanelGUI: the list,
+// its add button under the tariff's lock, a camera's item; the render window's frame that a shown camera's ratio sets).
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class Program
+{
+    static void LoadSceneCameras(List<GameObject> roots)
+    {
+        var prefabs = new GameObject("CameraPrefabs");   // inactive holder: its children are templates, their clones active
+        prefabs.SetActive(false);
+        var walker = new GameObject("Walker");   // CWalker walks it with the keys, MouseLook turns it; the camera rides on its eyes
+        walker.transform.SetParent(prefabs.transform, false);
+        walker.AddComponent<CWalker>();
+        walker.AddComponent<MouseLook>();
+        new GameObject("CameraSurrogate") { tag = "CameraSurrogate" }.transform.SetParent(walker.transform, false);
+        roots.Find(r => r.name == "URGui").GetComponent<URGui>().walker = walker;
+
+        var manager = roots.Find(r => r.name == nameof(CamerasManager)).GetComponent<CamerasManager>();
+        var panel = UIObject(manager.gameObject, "CamerasPanel");
+        var pro = manager.proPanelGUI = panel.AddComponent<ProPanelGUI>();
+        pro.clipping = UIObject(panel, "Clipping").AddComponent<Toggle>();
+        pro.cutWalls = UIObject(panel, "CutWalls").AddComponent<Toggle>();
+        manager.focusIcon = UIObject(panel, "FocusIcon").transform;
+        manager.focusIcon.gameObject.SetActive(false);
+        pro.camsList = manager.camsListParent = UIObject(panel, "CamsList");   // closed: the render window shows it (ShowCamsList)
+        pro.camsList.SetActive(false);
+
+        // the add button saves the current view as a user camera, then the list shows it; the tariff's count of cameras locks it
+        var add = UIButton(pro.camsList, "AddCameraButton", "Text",
+            () => CamerasManager.AddCameraFrom(ProjectsManager.CurrentFlat, CCamera.current, "Camera"));
+        add.GetComponent<Button>().onClick.AddListener(pro.ShowCamsList);
+        var locked = add.AddComponent<LockedElementController>();
+        locked.alias = "editor.maxCamerasCount";
+        locked.graphicToLock = add.GetComponent<Button>();
+        locked.myGraphic = UIButton(add, "AddCameraLocked", "Text", locked.OnPointerClick);   // the lock over it offers the store
+
+        var item = Template(pro.camsList, "CameraItem");   // a camera: shown by its toggle, selected for renders, its name
+        var cam = pro.camPrefab = item.AddComponent<FSCameraHandler>();
+        cam.showCam = UIObject(item, "ShowCam").AddComponent<Toggle>();
+        cam.selected = UIObject(item, "Selected").AddComponent<Toggle>();
+        cam.i_caption = UIObject(item, "Caption").AddComponent<TMPro.TMP_InputField>();
+        cam.prev = UIObject(item, "Preview").AddComponent<Image>();
+        cam.noPrev = UIObject(item, "NoPreview");
+        cam.updateCamera = UIObject(item, "UpdateCamera");
+        cam.bottomButtons = UIObject(item, "BottomButtons");
+
+        var render = UIObject(panel, "RenderSettings");   // the render window (closed): the frame of the render's ratio
+        render.SetActive(false);
+        var renderGUI = manager.renderSettingsGUI = render.AddComponent<RenderSettingsGUI>();
+        renderGUI.camsManager = pro;
+        renderGUI.renderViewControl = UIObject(render, "RenderView").AddComponent<RenderViewControl>();
+    }
+}
