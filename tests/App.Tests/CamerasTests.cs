@@ -11,6 +11,7 @@ using System.Runtime.Loader;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Xunit;
+using V = (float x, float y, float z);
 
 // Job 21 from the start: the views and cameras. The host runs in this process (its build output in a load context of its
 // own, its input lines applied and its frames run as its Main does), so the test can read the camera where the app logs
@@ -29,7 +30,7 @@ public class CamerasTests
         app.Run(SignInAndNewProject);
         dynamic camera = app.Static("CCamera", "main");
         Assert.True((bool)camera.orthographic, app.Log);   // the plan: top-down, orthographic
-        var plan = app.Position(camera.transform);
+        V plan = app.Position(camera.transform);
 
         app.Run("press 3DButton\nwait 60\n");
         Assert.True((bool)app.Static("URGui", "in3D"), app.Log);
@@ -37,46 +38,46 @@ public class CamerasTests
         Assert.False((bool)app.Static("CameraControl", "Enable"));
         dynamic orbit = app.Static("MouseOrbit", "handler");
         Assert.True((bool)orbit.enabled);
-        var start = app.Position(camera.transform);
-        Assert.NotEqual(plan, start);
+        V target = app.Position(orbit.target), view = app.Position(camera.transform);   // the orbit's camera looks down at its target
+        Assert.True(Aims(app, camera, target) && view.y > target.y && view != plan, view + " " + target);
 
         // a drag with the left button turns the camera around its target, the wheel brings it closer
-        var target = app.Position(orbit.target);
         float yaw = (float)camera.transform.eulerAngles.y;
-        app.Run("mouse 960 540\nkeydown Mouse0\nwait 1\nmouse 1160 540\nwait 1\nmouse 1360 540\nwait 1\nkeyup Mouse0\nwait 60\n");
+        app.Run("mouse 960 540\nkeydown Mouse0\nwait 1\nmouse 1160 540\nwait 1\nmouse 1360 540\nwait 1\nkeyup Mouse0\nwait 40\n");
         Assert.NotEqual(yaw, (float)camera.transform.eulerAngles.y, 1);
+        Assert.True(Aims(app, camera, target));
         float far = Distance(app.Position(camera.transform), target);
-        app.Run("scroll 1\nwait 1\nscroll 0\nwait 60\n");
+        app.Run("scroll 1\nwait 40\n");
         Assert.True(Distance(app.Position(camera.transform), target) < far - 0.1f, far + " " + app.Position(camera.transform));
 
         // Shift+3: the walker stands on the plan with the camera at its eyes; W walks it forward
-        app.Run("keydown LeftShift\nkey Alpha3\nkeyup LeftShift\nwait 90\n");
+        app.Run("keydown LeftShift\nkey Alpha3\nkeyup LeftShift\nwait 45\n");
         Assert.True((bool)app.Static("URGui", "walking"), app.Log);
         dynamic walker = camera.transform.parent.parent;
         Assert.Equal("CameraSurrogate", (string)camera.transform.parent.tag);
-        var stand = app.Position(walker);
-        var forward = app.Position(walker, "forward");
+        V stand = app.Position(walker);
+        V forward = app.Position(walker, "forward");
         app.Run("keydown W\nwait 30\nkeyup W\nwait 2\n");
-        var walked = app.Position(walker);
+        V walked = app.Position(walker);
         Assert.True(Dot(Sub(walked, stand), forward) > 1f, stand + " " + walked);
 
         // back to the plan: the walker is gone, the camera is orthographic and looks down again
-        app.Run("press 2DButton\nwait 60\n");
+        app.Run("press 2DButton\nwait 40\n");
         Assert.False((bool)app.Static("URGui", "walking"));
         Assert.True((bool)camera.orthographic);
         Assert.Null((object)camera.transform.parent);
         Assert.Equal(90f, (float)camera.transform.eulerAngles.x, 1);
 
         // a drag with the right button moves the plan away; the centre button brings it back in view
-        var before = app.Position(camera.transform);
+        V before = app.Position(camera.transform);
         app.Run("mouse 960 540\nkeydown Mouse1\nwait 1\nmouse 700 400\nwait 1\nmouse 500 300\nwait 1\nkeyup Mouse1\nwait 30\n");
-        var moved = app.Position(camera.transform);
+        V moved = app.Position(camera.transform);
         Assert.True(Distance(Flat(moved), Flat(before)) > 1f, before + " " + moved);
-        app.Run("press CenterButton\nwait 90\n");
+        app.Run("press CenterButton\nwait 45\n");
         var bounds = app.Static("MouseOrbit", "DI_CenterBB");
-        var centre = app.Position(camera.transform);
+        V centre = app.Position(camera.transform);
         Assert.True(Distance(Flat(centre), Flat(app.Vector(bounds.center))) < 0.01f, centre + " " + bounds);
-        Assert.Equal((float)Math.Max(bounds.size.x / (1920f / 1080f), bounds.size.z) * 0.5f, (float)camera.orthographicSize, 2);
+        Assert.Equal((float)bounds.size.z * 0.5f, (float)camera.orthographicSize, 2);   // the (square) plan fills the view's height
 
         // the free tariff holds no user cameras: the add button is locked, its lock offers the store
         app.Static("CamerasManager", "handler").proPanelGUI.ShowCamsList();   // the render window opens the cameras list
@@ -95,7 +96,7 @@ public class CamerasTests
         dynamic camera = app.Static("CCamera", "main");
         app.Static("CamerasManager", "handler").proPanelGUI.ShowCamsList();   // the render window opens the cameras list
 
-        const string Orbit = "mouse 960 540\nkeydown Mouse0\nwait 1\nmouse 1160 600\nwait 1\nkeyup Mouse0\nwait 60\n";
+        const string Orbit = "mouse 960 540\nkeydown Mouse0\nwait 1\nmouse 1160 600\nwait 1\nkeyup Mouse0\nwait 40\n";
         app.Run("press AddCameraButton\nwait 1\n");
         var first = (app.Position(camera.transform), app.Position(camera.transform, "eulerAngles"));
         app.Run(Orbit + "press AddCameraButton\nwait 1\n");
@@ -104,7 +105,7 @@ public class CamerasTests
         Assert.True(Distance(app.Position(camera.transform), second.Item1) > 0.5f, app.Log);
 
         // C with ] goes to the user's cameras in turn: the first saved, then the second
-        const string Next = "keydown C\nkey RightBracket\nkeyup C\nwait 120\n";
+        const string Next = "keydown C\nkey RightBracket\nkeyup C\nwait 45\n";
         app.Run(Next);
         Assert.True(Distance(app.Position(camera.transform), first.Item1) < 0.01f, first + " " + app.Position(camera.transform));
         Assert.True(Distance(app.Position(camera.transform, "eulerAngles"), first.Item2) < 0.1f);
@@ -121,10 +122,15 @@ public class CamerasTests
     }
 
     // (x, y, z) of a Unity Vector3 from the app's load context
-    static (float x, float y, float z) Sub((float x, float y, float z) a, (float x, float y, float z) b) => (a.x - b.x, a.y - b.y, a.z - b.z);
-    static float Dot((float x, float y, float z) a, (float x, float y, float z) b) => a.x * b.x + a.y * b.y + a.z * b.z;
-    static float Distance((float x, float y, float z) a, (float x, float y, float z) b) { var d = Sub(a, b); return MathF.Sqrt(Dot(d, d)); }
-    static (float x, float y, float z) Flat((float x, float y, float z) a) => (a.x, 0f, a.z);
+    static V Sub(V a, V b) => (a.x - b.x, a.y - b.y, a.z - b.z);
+    static float Dot(V a, V b) => a.x * b.x + a.y * b.y + a.z * b.z;
+    static float Distance(V a, V b) { var d = Sub(a, b); return MathF.Sqrt(Dot(d, d)); }
+    static V Flat(V a) => (a.x, 0f, a.z);
+    static bool Aims(App app, dynamic camera, V target)
+    {
+        V to = Sub(target, app.Position(camera.transform));
+        return Dot(to, app.Position(camera.transform, "forward")) > 0.999f * Distance(target, app.Position(camera.transform));
+    }
 
     // The server replacement and the host, both in this process; the host loaded apart with its app and Unity stand-in.
     sealed class App : IDisposable
@@ -215,8 +221,8 @@ public class CamerasTests
             return p != null ? p.GetValue(null) : t.GetField(member, Static_).GetValue(null);
         }
 
-        public (float x, float y, float z) Vector(dynamic v) => ((float)v.x, (float)v.y, (float)v.z);
-        public (float x, float y, float z) Position(dynamic transform, string member = "position") =>
+        public V Vector(dynamic v) => ((float)v.x, (float)v.y, (float)v.z);
+        public V Position(dynamic transform, string member = "position") =>
             Vector(transform.GetType().GetProperty(member).GetValue(transform));
 
         static object Call(Type t, string method, params object[] args) =>
