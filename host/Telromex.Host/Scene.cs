@@ -27,6 +27,7 @@ static partial class Program
         camera.SetActive(false);
         camera.AddComponent<Camera>();
         roots.Add(camera);
+        roots.Add(new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule)));   // the UI's input
         foreach (var name in SceneRoots)
         {
             var type = app.GetType(name);
@@ -60,6 +61,13 @@ static partial class Program
                 urGui.infoIcon = UIObject(UIObject(root.gameObject, "InfoButton"), "InfoIcon");
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
                 urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
+                urGui.onGoToWalk = new UnityEngine.Events.UnityEvent();   // the scene's (empty) events, which the right panel listens to
+                urGui.onGoTo3dFromWalk = new UnityEngine.Events.UnityEvent();
+                break;
+            case GLobalUI globalUI:   // the plan export window that UITMain.InitTopPanel binds the top panel's PlanToggle to (closed)
+                var planSettings = UIObject(root.gameObject, "PlanSettings");
+                planSettings.SetActive(false);
+                globalUI.planSettings = planSettings.AddComponent<PlanSettingsGUI>();
                 break;
             case ProjectsViewer viewer:   // the preloader Start hides once the HTML interface is inited
                 viewer.preloaderControl = UIObject(root.gameObject, "Preloader");
