@@ -49,8 +49,10 @@ static partial class Program
     {
         switch (root)
         {
-            case UITMain _:   // UITMain takes the UIDocument beside it; its view ships in 002_Assets/Resources
+            case UITMain uitMain:   // UITMain takes the UIDocument beside it, and the action windows' document; their views ship in 002_Assets/Resources
                 root.gameObject.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/MainDocument");
+                uitMain.actWindows = new GameObject("ActionWindows").AddComponent<UIDocument>();
+                uitMain.actWindows.visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/ActionWindows");
                 break;
             case ConfirmBaloonGUI confirm:
                 Balloon(confirm);
@@ -68,6 +70,9 @@ static partial class Program
                 var planSettings = UIObject(root.gameObject, "PlanSettings");
                 planSettings.SetActive(false);
                 globalUI.planSettings = planSettings.AddComponent<PlanSettingsGUI>();
+                break;
+            case UGlobalParameters globals:   // ProfileManager sends the user's changed settings (favourites, recent lots) only when the scene names this
+                globals.userActionUrl = "/users/settings";
                 break;
             case ProjectsViewer viewer:   // the preloader Start hides once the HTML interface is inited
                 viewer.preloaderControl = UIObject(root.gameObject, "Preloader");
