@@ -1057,7 +1057,7 @@ public class PlanManager : MonoBehaviour
 
             #endregion
 
-        var sizeDrawer = WallSizesManager.CreateWallSizeDrawer(floor, "Size");
+        var sizeDrawer = WallSizesManager.CreateWallSizeDrawer(floor, "Size", null, false);
 
         {
             if (showInputForSize)
@@ -1131,7 +1131,7 @@ public class PlanManager : MonoBehaviour
                     DrawLine(p4, p1, shiftColor, LastEditedWall.width, - LastEditedWall.width * 0.5f * sign);
 
                 if (sizeDrawer2 == null)
-                    sizeDrawer2 = WallSizesManager.CreateWallSizeDrawer(floor, "Size2");
+                    sizeDrawer2 = WallSizesManager.CreateWallSizeDrawer(floor, "Size2", null, false);
 
                 if (p2.x > p1.x)
                 {
