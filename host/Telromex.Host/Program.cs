@@ -168,7 +168,10 @@ static partial class Program
         var go = GameObject.Find(name);
         if (go != null)
         {
-            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            var data = new PointerEventData(EventSystem.current);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);   // the press first: a field or button selects itself (typing goes to a field)
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
             return;
         }
         Debug.LogWarning("No UI element named " + name);

@@ -137,6 +137,7 @@ static partial class Program
         button.up_b = UIObject(floor, "Up").AddComponent<Button>();
         button.down_b = UIObject(floor, "Down").AddComponent<Button>();
         button.delete_b = UIObject(floor, "Delete").AddComponent<Button>();
+        FloorsControls(floors);   // SceneFloors.cs
     }
 
     static InputField UIInput(GameObject parent, string name) => UIObject(parent, name).AddComponent<InputField>();
