@@ -291,7 +291,7 @@ namespace Telromex.Server
             return project;
         }
 
-        static object Change(Call c, string id, Func<JsonObject, string> change)
+        internal static object Change(Call c, string id, Func<JsonObject, string> change)
         {
             var user = c.User;
             lock (sync)
