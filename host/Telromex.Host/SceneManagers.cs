@@ -156,7 +156,7 @@ static partial class Program
         prefabs.SetActive(false);
         p.simpleLabel = new GameObject("SimpleLabel");   // a wall's size: world text
         p.simpleLabel.transform.SetParent(prefabs.transform, false);
-        p.simpleLabel.AddComponent<MeshRenderer>();
+        p.simpleLabel.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("TextMeshPro/Distance Field"));   // the text's material, which WallSizesManager colours
         p.simpleLabel.AddComponent<TMPro.TextMeshPro>();
 
         var planUI = new GameObject("PlanUI", typeof(RectTransform));   // the screen canvas over the plan
