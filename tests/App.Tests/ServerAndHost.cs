@@ -85,7 +85,7 @@ public sealed class ServerAndHost : IDisposable
     }
 
     // A project's build output, of the configuration these tests were built in.
-    static string BuiltDll(string project, string dll)
+    internal static string BuiltDll(string project, string dll)
     {
         var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
         string configuration = testDir.Parent.Name;
