@@ -104,6 +104,7 @@ namespace UnityEngine
                 {
                     Time.BeginFixed();
                     CallAll("FixedUpdate");
+                    PhysicsTriggers.Step();
                     RunCoroutines(Phase.Fixed);
                     Time.EndFixed();
                 }
