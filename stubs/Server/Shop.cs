@@ -41,7 +41,8 @@ namespace Telromex.Server
             ? new JsonObject { ["success"] = true, ["data"] = new JsonObject { ["price"] = 0, ["deposit"] = 0 } }
             : new JsonObject { ["success"] = false, ["errorText"] = "Method not allowed", ["data"] = new JsonObject() };
 
-        // Payments: refused unless paid; a paid one is recorded with its fields in users/<id>/orders.jsonl.
+        // Payments: refused unless paid; a paid one is recorded with its fields in users/<id>/orders.jsonl, and a file it carries
+        // (a plan, a wall elevation) is kept in the user's gallery, its URL answered as imgUri.
         [Route(RouteAttribute.Root, "/projects/payProduct", "POST")]
         [Route(RouteAttribute.Root, "/projects/saveEstimate", "POST")]
         [Route(RouteAttribute.Root, "/projects/checkPreview")]
@@ -52,10 +53,19 @@ namespace Telromex.Server
             var order = new JsonObject { ["path"] = c.Path, ["time"] = DataStore.Now };
             foreach (var field in c.Form ?? FormCollection.Empty)
                 order[field.Key] = field.Value.ToString();
+            string imgUri = null;
             foreach (var file in c.Form?.Files ?? Enumerable.Empty<IFormFile>())
-                order[file.Name] = file.FileName;
+            {
+                order[file.Name] = file.FileName;   // the file itself in the user's gallery: users/<id>/files/gallery/<n>/<name>
+                string gallery = c.Data.PathOf(c.User.Dir + "/files/gallery");
+                string dir = $"{c.User.Dir}/files/gallery/{(Directory.Exists(gallery) ? Directory.GetDirectories(gallery).Length : 0) + 1}";
+                Directory.CreateDirectory(c.Data.PathOf(dir));
+                using (var stream = File.Create(c.Data.PathOf(dir + "/" + Path.GetFileName(file.FileName))))
+                    file.CopyTo(stream);
+                imgUri = (c.RootHost != null ? "https://catalog." + c.RootHost : c.RootUrl) + "/files/" + dir.Replace("/files/", "/") + "/" + Path.GetFileName(file.FileName);
+            }
             c.Data.Append(c.User.Dir + "/orders.jsonl", order.ToJsonString(Routes.Json));
-            return new { success = true, data = new { } };
+            return new { success = true, data = imgUri == null ? new JsonObject() : new JsonObject { ["imgUri"] = imgUri } };
         }
     }
 }
