@@ -1,0 +1,93 @@
+// The start scene (see Scene.cs), job 22's objects: the plan export window's controls (PlanSettingsGUI, made closed in
+// Scene.cs as GLobalUI.planSettings), its size presets, the SVG plan maker (StandClient with its ScanRoomContainer) and
+// the plan's colour schemes (CustomPlanColors) and the wall elevations' mode (WallsPlanUI), as plain uGUI objects with the fields their code reads.
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class Program
+{
+    static void LoadScenePlanExport(List<GameObject> roots)
+    {
+        var plan = roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>().planSettings;
+        var window = plan.gameObject;
+        plan.tTransform = (RectTransform)window.transform;
+        plan.canvGroup = window.AddComponent<CanvasGroup>();
+        plan.windowCaption = UIObject(window, "Caption").AddComponent<TextMeshProUGUI>();
+        plan.exportTypeDD = UIObject(window, "ExportType").AddComponent<TMP_Dropdown>();
+        plan.exportTypeDD.onValueChanged.AddListener(plan.OnSetPlanExportType);
+        plan.planRatioGroup = UIObject(window, "RatioGroup");
+        plan.planRatiosDD = UIObject(plan.planRatioGroup, "Ratio").AddComponent<TMP_Dropdown>();
+        plan.planRatiosDD.onValueChanged.AddListener(plan.OnChangeRatio);
+        plan.albumOrientation = UIToggle(plan.planRatioGroup, "Album");
+        plan.bookOrientation = UIToggle(plan.planRatioGroup, "Book");
+        plan.sizeGroup = UIObject(window, "SizeGroup");
+        plan.res_x = UIInput(plan.sizeGroup, "ResX");
+        plan.res_x.onEndEdit.AddListener(plan.SubmitXRes);
+        plan.res_y = UIInput(plan.sizeGroup, "ResY");
+        plan.res_y.onEndEdit.AddListener(plan.SubmitYRes);
+        plan.padding = UIInput(UIObject(plan.sizeGroup, "PaddingGroup"), "Padding");
+        plan.constrain = UIToggle(plan.sizeGroup, "Constrain");
+        plan.fitPlanSize = UIToggle(plan.sizeGroup, "FitPlanSize");
+        plan.rescaleButton = UIButton(plan.sizeGroup, "Rescale", "Text", () => { }).GetComponent<Button>();
+        plan.rotationGroup = UIObject(window, "RotationGroup");
+        plan.cam_rot = UIInput(plan.rotationGroup, "Rotation");
+        plan.topGroup = UIObject(window, "TopGroup");
+        plan.restoreAreaParent = UIObject(window, "RestoreArea");
+        plan.cameraGroup = UIObject(window, "CameraGroup");
+        plan.togglesGroup = UIObject(window, "TogglesGroup");
+        plan.previewToggle = UIToggle(plan.togglesGroup, "Preview");
+        plan.enableCornersSymbols = UIToggle(plan.togglesGroup, "CornersSymbols");
+        plan.enableFurn = UIToggle(plan.togglesGroup, "Furniture");
+        plan.enableSanitary = UIToggle(plan.togglesGroup, "Sanitary");
+        plan.enableLighting = UIToggle(plan.togglesGroup, "Lighting");
+        plan.enableWallSizes = UIToggle(plan.togglesGroup, "WallSizes");
+        plan.enableDimensionLines = UIToggle(plan.togglesGroup, "DimensionLines");
+        plan.showWPContours = UIToggle(plan.togglesGroup, "WallsPlanContours");
+        plan.simpleToggle = UIToggle(window, "SimpleToggle");
+        plan.widgetToggle = UIToggle(window, "WidgetToggle");
+        plan.schemesGroup = UIObject(window, "SchemesGroup");
+        plan.schemePrefab = UIObject(plan.schemesGroup, "Scheme");
+        plan.schemePrefab.SetActive(false);
+        plan.closeButton = UIButton(window, "CloseButton", "Text", () => plan.OnShowSimpleExport(false)).GetComponent<Button>();
+        UIButton(window, "ExportButton", "Text", plan.StartExport);
+        plan.planFrame = UIObject(window, "PlanFrame").AddComponent<RectFollower>();
+        plan.wallsExpFrame = UIObject(window, "WallsPlanFrame").AddComponent<RectFollower>();
+        // The size presets; the scene's values are not in the code: A4 and A3 at 150 dpi (1754 x 1240, 2480 x 1754) and a custom size.
+        plan.planResolutions = new List<PlanSettingsGUI.planResolutionItem>
+        {
+            new PlanSettingsGUI.planResolutionItem { captionKey = "A4", resolution = new Vector2(1754, 1240), useResolution = true },
+            new PlanSettingsGUI.planResolutionItem { captionKey = "A3", resolution = new Vector2(2480, 1754), useResolution = true },
+            new PlanSettingsGUI.planResolutionItem { captionKey = "Custom", resolution = new Vector2(1000, 1000), useResolution = false },
+        };
+
+        // The SVG plan maker: StandClient's Awake sets UGlobalParameters.TypeOfRun to its type, so it keeps the scene's.
+        var svg = new GameObject("StandClient");
+        svg.SetActive(false);
+        var client = svg.AddComponent<StandClient>();
+        client.src = svg.AddComponent<ScanRoomContainer>();
+        client.type = UGlobalParameters.TypeOfRun;
+        svg.AddComponent<CustomPlanColors>();
+        roots.Add(svg);
+
+        // The wall elevations' mode (closed): its panel, the map, the snaps toggle, the export button, its camera, and the
+        // export window it opens in its third mode (the plan's).
+        var walls = new GameObject("WallsPlanUI");
+        walls.SetActive(false);
+        var wallsUI = walls.AddComponent<WallsPlanUI>();
+        wallsUI.uiParent = UIObject(walls, "WallsPlanPanel");
+        wallsUI.uiParent.SetActive(false);
+        wallsUI.rightUIParent = (RectTransform)UIObject(wallsUI.uiParent, "RightPanel").transform;
+        wallsUI.mapObject = UIObject(wallsUI.uiParent, "Map");
+        wallsUI.snaps = UIToggle(wallsUI.uiParent, "Snaps");
+        wallsUI.showExportMenuButton = UIButton(wallsUI.uiParent, "ExportButton", "Text", wallsUI.OnShowExportSetts).GetComponent<Button>();
+        wallsUI.exportSettings = plan;
+        wallsUI.mapCam = new GameObject("WallsPlanCamera").AddComponent<Camera>();
+        wallsUI.mapCam.transform.SetParent(walls.transform, false);
+        wallsUI.mapCam.gameObject.SetActive(false);
+        roots.Add(walls);
+    }
+
+    static Toggle UIToggle(GameObject parent, string name) => UIObject(parent, name).AddComponent<Toggle>();
+}
