@@ -10,6 +10,29 @@ using Xunit;
 // SVG plan, which the replacement keeps in the user's gallery.
 public class PlanExportTests
 {
+    // From the start, signed in with a project open (the page's lines), the unpaid user: Shift+E (GLobalUI.ShowExportMenu)
+    // is refused by the tariff (AllowPlanExport); the top panel's PlanToggle opens the export window.
+    [Fact]
+    public void FromTheStartShiftERefusesTheUnpaidUserAndThePlanToggleOpensTheWindow()
+    {
+        using var server = ServerAndHost.Start();
+        using (var http = new System.Net.Http.HttpClient())   // the page's cabinet creates the project
+        {
+            var create = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, server.Url + "/en/projects/create/")
+                { Content = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { ["name"] = "Flat" }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Add("Authorization", "Bearer anna");
+            http.Send(create).EnsureSuccessStatusCode();
+        }
+        string output = server.RunHost("wait 120\n" +
+            "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 60\nweb CloseProjects true\nwait 60\n" +
+            "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 1\ntext HintsParent\n" +
+            "press RenderBlok/PlanToggle\nwait 10\ntext PlanSettings\nquit\nwait 30\n");
+        Assert.Contains("TEXT HintsParent: Not allowed on your tariff", output);
+        Assert.Contains("TEXT PlanSettings: 2d plan settings", output);
+    }
+
     // A floor with a 4 m x 3 m room of four 0.2 m walls joined at their points (as the plan's wall drawing leaves them).
     static Floor FloorWithARoom(Project project)
     {
