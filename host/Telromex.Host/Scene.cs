@@ -47,6 +47,7 @@ static partial class Program
         LoadSceneNotifications(roots);
         LoadScenePages(roots);
         LoadSceneCameras(roots);
+        LoadScenePlanExport(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
