@@ -1,0 +1,56 @@
+// The start scene (see Scene.cs), the drawings on the plan: DrawingManager with its cursor, the ruler (RulerTool) with
+// its screen marks, line and distance label, each in its plainest working form (uGUI as plain GameObjects).
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class Program
+{
+    static void LoadSceneDrawings(List<GameObject> roots)
+    {
+        var planUI = roots.Find(r => r.name == "PlanUI");   // the screen canvas over the plan (SceneManagers.cs)
+
+        var drawings = new GameObject("DrawingManager");
+        drawings.SetActive(false);
+        var manager = drawings.AddComponent<DrawingManager>();
+        manager.cursor = (RectTransform)Template(planUI, "DrawingCursor").transform;   // the point a drawing starts from, hidden
+        manager.cursor.gameObject.AddComponent<Image>();
+        roots.Add(drawings);
+
+        // RulerTool: off until the mouse mode is Ruler (its Awake); its group shows the marks, the line and the distance
+        var ruler = new GameObject("RulerTool");
+        ruler.SetActive(false);
+        var tool = ruler.AddComponent<RulerTool>();
+        var group = tool.rulerGroup = Template(planUI, "Ruler");
+        tool.currentTransform = (RectTransform)UIObject(group, "Current").transform;
+        tool.currImage = tool.currentTransform.gameObject.AddComponent<Image>();
+        tool.square = UIObject(tool.currentTransform.gameObject, "Square");
+        tool.circle = UIObject(tool.currentTransform.gameObject, "Circle");
+        tool.target = UIObject(tool.currentTransform.gameObject, "Target");
+        tool.startTransform = (RectTransform)Template(group, "Start").transform;
+        tool.startImage = tool.startTransform.gameObject.AddComponent<Image>();
+        tool.line = Template(group, "Line").AddComponent<UILine>();
+        tool.rulerText = UIObject(Template(group, "RulerLabel"), "RulerText").AddComponent<TMPro.TextMeshProUGUI>();
+        roots.Add(ruler);
+
+        var prefabs = new GameObject("DrawingPrefabs");   // inactive holder: its children are templates, their clones active
+        prefabs.SetActive(false);
+        roots.Add(prefabs);
+        var globals = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>();
+        globals.canvas3DPrefabForFloorLines = UIObject(prefabs, "FloorLinesCanvas");   // a floor's world canvas for its lines
+        globals.canvas3DPrefabForFloorLines.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+        var ui = roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>();
+
+        // the line the ruler leaves on the plan: its points, its length label over an anchor
+        var polyLine = ui.polyLinePrefab = UIObject(prefabs, "PolyLine");
+        polyLine.AddComponent<UI3DLines>();
+        var line = polyLine.AddComponent<PolyLineControl>();
+        line.myCg = polyLine.AddComponent<CanvasGroup>();
+        line.textAnchor = UIObject(polyLine, "TextAnchor").transform;
+        line.text = UIObject(line.textAnchor.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        line.inEditorSizeText = line.text.gameObject;
+        line.onPlanText = UIObject(line.textAnchor.gameObject, "OnPlanText").AddComponent<TMPro.TextMeshProUGUI>();
+        line.goPoint = Template(polyLine, "Point");
+        line.goPoint3D = Template(polyLine, "Point3D");
+    }
+}
