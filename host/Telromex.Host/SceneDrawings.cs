@@ -52,5 +52,21 @@ static partial class Program
         line.onPlanText = UIObject(line.textAnchor.gameObject, "OnPlanText").AddComponent<TMPro.TextMeshProUGUI>();
         line.goPoint = Template(polyLine, "Point");
         line.goPoint3D = Template(polyLine, "Point3D");
+
+        // a dimension line: its two tails and the measure line, the arrows, the size text, a collider each to pick it by
+        var dimension = ui.dimensionLinePrefab = UIObject(prefabs, "DimensionLine");
+        var dim = dimension.AddComponent<DimensionLine>();
+        dim.p1 = new FSPolyLinePoint();
+        dim.p2 = new FSPolyLinePoint();
+        dim.L1 = UIObject(dimension, "L1").AddComponent<UI3DLine>();
+        dim.L2 = UIObject(dimension, "L2").AddComponent<UI3DLine>();
+        dim.L3 = UIObject(dimension, "L3").AddComponent<UI3DLine>();
+        dim.a1 = (RectTransform)UIObject(dimension, "A1").transform;
+        dim.a2 = (RectTransform)UIObject(dimension, "A2").transform;
+        dim.text = UIObject(dimension, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        dim.textCollider = dim.text.gameObject.AddComponent<BoxCollider>();
+        dim.l1Col = UIObject(dimension, "L1Collider").AddComponent<BoxCollider>();
+        dim.l2Col = UIObject(dimension, "L2Collider").AddComponent<BoxCollider>();
+        dim.l3Col = UIObject(dimension, "L3Collider").AddComponent<BoxCollider>();
     }
 }

@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using Xunit;
+
+// Job 13, drawings on the plan, from the start: in an open project the ruler (Ctrl+6, not gated) measures between two
+// clicks and shows the distance; a dimension line (M) is refused on the free tariff. Behind the gate (the test gives
+// the user a paid tariff in-process, on the replacement started in this process) the drawings are made by their clicks,
+// saved with the project and there after reopening.
+public class DrawingsTests
+{
+    const string SignIn = "wait 120\n" +
+        "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+        "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 60\nweb CloseProjects true\nwait 60\n";
+    const string Save = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
+
+    [Fact]
+    public void RulerMeasuresAndDrawingsAreRefusedOnTheFreeTariff()
+    {
+        using var server = ServerAndHost.Start();
+        CreateProject(server.Url);
+        string output = server.RunHost(SignIn +
+            "mouse 400 300\nkeydown LeftControl\nkey Alpha6\nkeyup LeftControl\nwait 5\nclick 400 300\nwait 5\n" +
+            "mouse 500 300\nwait 5\nmouse 600 300\nwait 5\ntext RulerText\nkey Escape\nwait 5\n" +
+            "key M\nwait 2\ntext HintsParent\n");
+        Assert.Matches(@"TEXT RulerText: 0\.7\d+m", output);   // 200 pixels of the plan's view
+        Assert.Contains("TEXT HintsParent: Not allowed on your tariff", output);
+    }
+
+    [Fact]
+    public void PaidDrawingsAreMadeSavedAndReopened()
+    {
+        WithPaidServer((url, dir) =>
+        {
+            string first = RunHost(url, dir, SignIn +
+                "key M\nwait 3\nclick 300 300\nwait 3\nmouse 500 300\nwait 3\nclick 500 300\nwait 3\nmouse 500 350\nwait 3\nclick 500 350\nwait 3\nkey Escape\nwait 3\ntext DrawingObjects\n" +
+                Save);
+            File.WriteAllText("/tmp/i27/paid.out", first);
+            Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
+            Assert.True(File.Exists(Path.Combine(dir, "data", "projects/1/v1.u3d")));
+            string second = RunHost(url, dir, SignIn + "text DrawingObjects\n");
+            File.WriteAllText("/tmp/i27/paid2.out", second);
+            Assert.Contains("TEXT DrawingObjects: 0.741", second);
+        });
+    }
+
+    static void CreateProject(string url)
+    {
+        using var http = new HttpClient();   // the page's cabinet creates the project
+        var create = new HttpRequestMessage(HttpMethod.Post, url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = "Flat" }) };
+        create.Headers.Host = "telromex.example";
+        create.Headers.Add("Authorization", "Bearer anna");
+        http.Send(create).EnsureSuccessStatusCode();
+    }
+
+    // The replacement started in this process, "anna" given a paid tariff with the drawings' options (the test's own call).
+    static void WithPaidServer(System.Action<string, string> job)
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string dir = Path.Combine(Path.GetTempPath(), "telromex-drawings-" + System.Guid.NewGuid().ToString("N"));
+        var server = Telromex.Server.Program.Create(port, Path.Combine(dir, "data"), out var data);
+        server.StartAsync().Wait();
+        try
+        {
+            var options = new JsonObject { ["editor.drawings"] = true, ["editor.addingtable"] = true, ["editor.imageDrawing"] = true };
+            Telromex.Server.Shop.GivePaidTariff(data, "anna", new JsonObject { ["options"] = options });
+            string url = "http://127.0.0.1:" + port;
+            CreateProject(url);
+            job(url, dir);
+        }
+        finally
+        {
+            server.StopAsync().Wait();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+    }
+
+    // The host as a process against the replacement at url, with these input lines; its console.
+    static string RunHost(string url, string dir, string input)
+    {
+        string home = Directory.CreateDirectory(Path.Combine(dir, "home")).FullName;
+        string inputFile = Path.Combine(home, "input.txt");
+        File.WriteAllText(inputFile, input);
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var a in new[] { ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", url, "-disablecheckupdate" })
+            start.ArgumentList.Add(a);
+        start.Environment["TMPDIR"] = home;
+        using var host = Process.Start(start);
+        var stdout = host.StandardOutput.ReadToEndAsync();
+        var stderr = host.StandardError.ReadToEndAsync();
+        if (!host.WaitForExit(90000)) host.Kill(true);
+        return stdout.Result + stderr.Result;
+    }
+}
