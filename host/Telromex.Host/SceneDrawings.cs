@@ -40,6 +40,8 @@ static partial class Program
         globals.canvas3DPrefabForFloorLines = UIObject(prefabs, "FloorLinesCanvas");   // a floor's world canvas for its lines
         globals.canvas3DPrefabForFloorLines.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
         var ui = roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>();
+        globals.settingsFrame = UIObject(planUI, "SettingsFrame").AddComponent<UILines>();   // the selected object's frame
+        globals.settingsFrame.gameObject.SetActive(false);
 
         // the line the ruler leaves on the plan: its points, its length label over an anchor
         var polyLine = ui.polyLinePrefab = UIObject(prefabs, "PolyLine");
@@ -68,5 +70,46 @@ static partial class Program
         dim.l1Col = UIObject(dimension, "L1Collider").AddComponent<BoxCollider>();
         dim.l2Col = UIObject(dimension, "L2Collider").AddComponent<BoxCollider>();
         dim.l3Col = UIObject(dimension, "L3Collider").AddComponent<BoxCollider>();
+
+        // a polyline: its line, the arrows at its ends, the collider it is picked by
+        var chainObject = ui.polygonalChainPrefab = UIObject(prefabs, "PolygonalChain");
+        var chain = chainObject.AddComponent<PolygonalChain>();
+        chain.uiPolyLine = chainObject.AddComponent<UI3DLines>();
+        chain.linePoints = new List<FSPolyLinePoint>();   // serialized lists are empty, not null
+        chain.myCg = chainObject.AddComponent<CanvasGroup>();
+        chain.a1 = (RectTransform)UIObject(chainObject, "A1").transform;
+        chain.a2 = (RectTransform)UIObject(chainObject, "A2").transform;
+        chain.lineCol = UIObject(chainObject, "LineCollider").AddComponent<MeshCollider>();
+
+        // a label: the text the user types, picked by its box
+        var labelObject = ui.labelPrefab = UIObject(prefabs, "Label");
+        var label = labelObject.AddComponent<LabelControl>();
+        label.myCg = labelObject.AddComponent<CanvasGroup>();
+        label.input = TextInput(labelObject);
+        label.input.gameObject.AddComponent<BoxCollider>();
+
+        // a note: the leader line to the point, the line under the text, the arrow, the text, a collider each
+        var noteObject = ui.noteObjectPrefab = UIObject(prefabs, "NoteObject");
+        var note = noteObject.AddComponent<NoteObject>();
+        note.p1 = new FSPolyLinePoint();
+        note.p2 = new FSPolyLinePoint();
+        note.L1 = UIObject(noteObject, "L1").AddComponent<UI3DLine>();
+        note.L2 = UIObject(noteObject, "L2").AddComponent<UI3DLine>();
+        note.a1 = (RectTransform)UIObject(noteObject, "A1").transform;
+        note.input = TextInput(noteObject);
+        note.fitter = note.input.gameObject.AddComponent<ContentSizeFitter>();
+        note.textCollider = note.input.gameObject.AddComponent<BoxCollider>();
+        note.l1Col = UIObject(noteObject, "L1Collider").AddComponent<BoxCollider>();
+        note.l2Col = UIObject(noteObject, "L2Collider").AddComponent<BoxCollider>();
+    }
+
+    // A drawing's text field: its text and the caret.
+    static TMPro.TMP_InputField TextInput(GameObject parent)
+    {
+        var input = UIObject(parent, "Input").AddComponent<TMPro.TMP_InputField>();
+        var area = UIObject(input.gameObject, "TextArea");
+        UIObject(area, "Caret").AddComponent<TMPro.TMP_SelectionCaret>();
+        input.textComponent = UIObject(area, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        return input;
     }
 }

@@ -36,14 +36,29 @@ public class DrawingsTests
         {
             string first = RunHost(url, dir, SignIn +
                 "key M\nwait 3\nclick 300 300\nwait 3\nmouse 500 300\nwait 3\nclick 500 300\nwait 3\nmouse 500 350\nwait 3\nclick 500 350\nwait 3\nkey Escape\nwait 3\ntext DrawingObjects\n" +
+                "key L\nwait 3\nclick 300 400\nwait 3\nmouse 500 400\nwait 3\nclick 500 400\nwait 3\nkey Escape\nwait 3\n" +
+                "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\nkey Escape\nwait 3\n" +
+                "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\ntype Note one\nwait 3\nkey Escape\nwait 3\n" +
                 Save);
             File.WriteAllText("/tmp/i27/paid.out", first);
             Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
-            Assert.True(File.Exists(Path.Combine(dir, "data", "projects/1/v1.u3d")));
+            var floor = SavedFloor(dir);
+            File.WriteAllText("/tmp/i27/floor.txt", $"dim {floor.dimensionLines.Count} chains {floor.polygonalChains.Count} labels {floor.labels.Count} notes {floor.noteObjects.Count} tables {floor.tables.Count} figures {floor.figures.Count}");
+            Assert.Single(floor.dimensionLines);
+            Assert.Single(floor.polygonalChains);
+            Assert.Single(floor.labels);
+            Assert.Single(floor.noteObjects);
             string second = RunHost(url, dir, SignIn + "text DrawingObjects\n");
             File.WriteAllText("/tmp/i27/paid2.out", second);
             Assert.Contains("TEXT DrawingObjects: 0.741", second);
         });
+    }
+
+    // The project's first floor as saved on the replacement (projects/1/v1.u3d, the app's binary format).
+    static MainScene.PFloor SavedFloor(string dir)
+    {
+        using var file = File.OpenRead(Path.Combine(dir, "data", "projects", "1", "v1.u3d"));
+        return ProtoBuf.Serializer.Deserialize<MainScene.CommonFlatConf>(file).floors[0];
     }
 
     static void CreateProject(string url)
