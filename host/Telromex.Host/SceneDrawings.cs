@@ -101,6 +101,36 @@ static partial class Program
         note.textCollider = note.input.gameObject.AddComponent<BoxCollider>();
         note.l1Col = UIObject(noteObject, "L1Collider").AddComponent<BoxCollider>();
         note.l2Col = UIObject(noteObject, "L2Collider").AddComponent<BoxCollider>();
+
+        // a table: its box, the scaler over the grid (TableUI, its cell template and "Borders"), the pivots of the "+"
+        // builders, the selection frame; the row and column handles and builders are GLobalUI's, one each (hidden)
+        var tableObject = ui.drawedTablePrefab = UIObject(prefabs, "DrawedTable");
+        tableObject.AddComponent<BoxCollider>();
+        var table = tableObject.AddComponent<DrawedTable>();
+        var scaler = UIObject(tableObject, "Scaler");
+        scaler.AddComponent<CanvasGroup>();
+        var grid = UIObject(scaler, "Table").AddComponent<TableUI>();
+        UIObject(grid.gameObject, "Borders");
+        var cell = grid.templateCellPrefab = Template(grid.gameObject, "Cell");
+        ((RectTransform)cell.transform).sizeDelta = new Vector2(DrawedTable.MinWidth * 2f, DrawedTable.MinHeight);
+        var cellInput = TextInput(cell);
+        Serialized(cell.AddComponent<TableCell>(), ("background", cell.AddComponent<Image>()), ("inputField", cellInput),
+            ("textComponent", cellInput.textComponent), ("selectedFrame", Template(cell, "Selected")));
+        Serialized(table, ("_scaler", scaler.transform), ("_rectTransform", grid.transform), ("_canvasGroup", scaler.GetComponent<CanvasGroup>()),
+            ("rowBuilderPivot", UIObject(tableObject, "RowBuilderPivot").transform), ("colBuilderPivot", UIObject(tableObject, "ColBuilderPivot").transform),
+            ("selectionFrame", Template(tableObject, "SelectionFrame").transform));
+        ui.rowController = Template(planUI, "RowController").AddComponent<TableCellClusterController>();
+        ui.columnController = Template(planUI, "ColumnController").AddComponent<TableCellClusterController>();
+        ui.columnController.isRow = false;
+        ui.rowBuilder = Template(planUI, "RowBuilder").AddComponent<TableBuilder>();
+        ui.columnBuilder = Template(planUI, "ColumnBuilder").AddComponent<TableBuilder>();
+    }
+
+    // A component's serialized private fields, as the scene holds them.
+    static void Serialized(Component component, params (string name, object value)[] fields)
+    {
+        foreach (var (name, value) in fields)
+            component.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
     }
 
     // A drawing's text field: its text and the caret.

@@ -39,6 +39,7 @@ public class DrawingsTests
                 "key L\nwait 3\nclick 300 400\nwait 3\nmouse 500 400\nwait 3\nclick 500 400\nwait 3\nkey Escape\nwait 3\n" +
                 "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\nkey Escape\nwait 3\n" +
                 "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\ntype Note one\nwait 3\nkey Escape\nwait 3\n" +
+                "key C\nwait 3\nclick 200 500\nwait 5\nkey Escape\nwait 3\n" +
                 Save);
             File.WriteAllText("/tmp/i27/paid.out", first);
             Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
@@ -48,6 +49,7 @@ public class DrawingsTests
             Assert.Single(floor.polygonalChains);
             Assert.Single(floor.labels);
             Assert.Single(floor.noteObjects);
+            Assert.Single(floor.tables);
             string second = RunHost(url, dir, SignIn + "text DrawingObjects\n");
             File.WriteAllText("/tmp/i27/paid2.out", second);
             Assert.Contains("TEXT DrawingObjects: 0.741", second);
