@@ -7,8 +7,8 @@ using Xunit;
 
 // Job 13, drawings on the plan, from the start: in an open project the ruler (Ctrl+6, not gated) measures between two
 // clicks and shows the distance; a dimension line (M) is refused on the free tariff. Behind the gate (the test gives
-// the user a paid tariff in-process, on the replacement started in this process) the drawings are made by their clicks,
-// saved with the project and there after reopening.
+// the user a paid tariff in-process, on the replacement started in this process) a dimension line, polyline, label,
+// note and table are made by their keys and clicks, saved with the project (Alt+Shift+S) and there after reopening.
 public class DrawingsTests
 {
     const string SignIn = "wait 120\n" +
@@ -38,28 +38,31 @@ public class DrawingsTests
                 "key M\nwait 3\nclick 300 300\nwait 3\nmouse 500 300\nwait 3\nclick 500 300\nwait 3\nmouse 500 350\nwait 3\nclick 500 350\nwait 3\nkey Escape\nwait 3\ntext DrawingObjects\n" +
                 "key L\nwait 3\nclick 300 400\nwait 3\nmouse 500 400\nwait 3\nclick 500 400\nwait 3\nkey Escape\nwait 3\n" +
                 "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\nkey Escape\nwait 3\n" +
-                "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\ntype Note one\nwait 3\nkey Escape\nwait 3\n" +
+                "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\nkey Escape\nwait 3\n" +
                 "key C\nwait 3\nclick 200 500\nwait 5\nkey Escape\nwait 3\n" +
                 Save);
-            File.WriteAllText("/tmp/i27/paid.out", first);
             Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
             var floor = SavedFloor(dir);
-            File.WriteAllText("/tmp/i27/floor.txt", $"dim {floor.dimensionLines.Count} chains {floor.polygonalChains.Count} labels {floor.labels.Count} notes {floor.noteObjects.Count} tables {floor.tables.Count} figures {floor.figures.Count}");
             Assert.Single(floor.dimensionLines);
             Assert.Single(floor.polygonalChains);
             Assert.Single(floor.labels);
             Assert.Single(floor.noteObjects);
             Assert.Single(floor.tables);
-            string second = RunHost(url, dir, SignIn + "text DrawingObjects\n");
-            File.WriteAllText("/tmp/i27/paid2.out", second);
+            string second = RunHost(url, dir, SignIn + "text DrawingObjects\n" + Save);
             Assert.Contains("TEXT DrawingObjects: 0.741", second);
+            floor = SavedFloor(dir, 2);   // saved again after reopening: each drawing loaded back
+            Assert.Single(floor.dimensionLines);
+            Assert.Single(floor.polygonalChains);
+            Assert.Single(floor.labels);
+            Assert.Single(floor.noteObjects);
+            Assert.Single(floor.tables);
         });
     }
 
     // The project's first floor as saved on the replacement (projects/1/v1.u3d, the app's binary format).
-    static MainScene.PFloor SavedFloor(string dir)
+    static MainScene.PFloor SavedFloor(string dir, int version = 1)
     {
-        using var file = File.OpenRead(Path.Combine(dir, "data", "projects", "1", "v1.u3d"));
+        using var file = File.OpenRead(Path.Combine(dir, "data", "projects", "1", $"v{version}.u3d"));
         return ProtoBuf.Serializer.Deserialize<MainScene.CommonFlatConf>(file).floors[0];
     }
 
