@@ -48,6 +48,7 @@ static partial class Program
         LoadScenePages(roots);
         LoadSceneCameras(roots);
         LoadScenePlanExport(roots);
+        LoadSceneDrawings(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 

@@ -1,0 +1,145 @@
+// The start scene (see Scene.cs), the drawings on the plan: DrawingManager with its cursor, the ruler (RulerTool) with
+// its screen marks, line and distance label, each in its plainest working form (uGUI as plain GameObjects).
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class Program
+{
+    static void LoadSceneDrawings(List<GameObject> roots)
+    {
+        var planUI = roots.Find(r => r.name == "PlanUI");   // the screen canvas over the plan (SceneManagers.cs)
+
+        var drawings = new GameObject("DrawingManager");
+        drawings.SetActive(false);
+        var manager = drawings.AddComponent<DrawingManager>();
+        manager.cursor = (RectTransform)Template(planUI, "DrawingCursor").transform;   // the point a drawing starts from, hidden
+        manager.cursor.gameObject.AddComponent<Image>();
+        roots.Add(drawings);
+
+        // RulerTool: off until the mouse mode is Ruler (its Awake); its group shows the marks, the line and the distance
+        var ruler = new GameObject("RulerTool");
+        ruler.SetActive(false);
+        var tool = ruler.AddComponent<RulerTool>();
+        var group = tool.rulerGroup = Template(planUI, "Ruler");
+        tool.currentTransform = (RectTransform)UIObject(group, "Current").transform;
+        tool.currImage = tool.currentTransform.gameObject.AddComponent<Image>();
+        tool.square = UIObject(tool.currentTransform.gameObject, "Square");
+        tool.circle = UIObject(tool.currentTransform.gameObject, "Circle");
+        tool.target = UIObject(tool.currentTransform.gameObject, "Target");
+        tool.startTransform = (RectTransform)Template(group, "Start").transform;
+        tool.startImage = tool.startTransform.gameObject.AddComponent<Image>();
+        tool.line = Template(group, "Line").AddComponent<UILine>();
+        tool.rulerText = UIObject(Template(group, "RulerLabel"), "RulerText").AddComponent<TMPro.TextMeshProUGUI>();
+        roots.Add(ruler);
+
+        var prefabs = new GameObject("DrawingPrefabs");   // inactive holder: its children are templates, their clones active
+        prefabs.SetActive(false);
+        roots.Add(prefabs);
+        var globals = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>();
+        globals.canvas3DPrefabForFloorLines = UIObject(prefabs, "FloorLinesCanvas");   // a floor's world canvas for its lines
+        globals.canvas3DPrefabForFloorLines.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+        var ui = roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>();
+        globals.settingsFrame = UIObject(planUI, "SettingsFrame").AddComponent<UILines>();   // the selected object's frame
+        globals.settingsFrame.gameObject.SetActive(false);
+
+        // the line the ruler leaves on the plan: its points, its length label over an anchor
+        var polyLine = ui.polyLinePrefab = UIObject(prefabs, "PolyLine");
+        polyLine.AddComponent<UI3DLines>();
+        var line = polyLine.AddComponent<PolyLineControl>();
+        line.myCg = polyLine.AddComponent<CanvasGroup>();
+        line.textAnchor = UIObject(polyLine, "TextAnchor").transform;
+        line.text = UIObject(line.textAnchor.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        line.inEditorSizeText = line.text.gameObject;
+        line.onPlanText = UIObject(line.textAnchor.gameObject, "OnPlanText").AddComponent<TMPro.TextMeshProUGUI>();
+        line.goPoint = Template(polyLine, "Point");
+        line.goPoint3D = Template(polyLine, "Point3D");
+
+        // a dimension line: its two tails and the measure line, the arrows, the size text, a collider each to pick it by
+        var dimension = ui.dimensionLinePrefab = UIObject(prefabs, "DimensionLine");
+        var dim = dimension.AddComponent<DimensionLine>();
+        dim.p1 = new FSPolyLinePoint();
+        dim.p2 = new FSPolyLinePoint();
+        dim.L1 = UIObject(dimension, "L1").AddComponent<UI3DLine>();
+        dim.L2 = UIObject(dimension, "L2").AddComponent<UI3DLine>();
+        dim.L3 = UIObject(dimension, "L3").AddComponent<UI3DLine>();
+        dim.a1 = (RectTransform)UIObject(dimension, "A1").transform;
+        dim.a2 = (RectTransform)UIObject(dimension, "A2").transform;
+        dim.text = UIObject(dimension, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        dim.textCollider = dim.text.gameObject.AddComponent<BoxCollider>();
+        dim.l1Col = UIObject(dimension, "L1Collider").AddComponent<BoxCollider>();
+        dim.l2Col = UIObject(dimension, "L2Collider").AddComponent<BoxCollider>();
+        dim.l3Col = UIObject(dimension, "L3Collider").AddComponent<BoxCollider>();
+
+        // a polyline: its line, the arrows at its ends, the collider it is picked by
+        var chainObject = ui.polygonalChainPrefab = UIObject(prefabs, "PolygonalChain");
+        var chain = chainObject.AddComponent<PolygonalChain>();
+        chain.uiPolyLine = chainObject.AddComponent<UI3DLines>();
+        chain.linePoints = new List<FSPolyLinePoint>();   // serialized lists are empty, not null
+        chain.myCg = chainObject.AddComponent<CanvasGroup>();
+        chain.a1 = (RectTransform)UIObject(chainObject, "A1").transform;
+        chain.a2 = (RectTransform)UIObject(chainObject, "A2").transform;
+        chain.lineCol = UIObject(chainObject, "LineCollider").AddComponent<MeshCollider>();
+
+        // a label: the text the user types, picked by its box
+        var labelObject = ui.labelPrefab = UIObject(prefabs, "Label");
+        var label = labelObject.AddComponent<LabelControl>();
+        label.myCg = labelObject.AddComponent<CanvasGroup>();
+        label.input = TextInput(labelObject);
+        label.input.gameObject.AddComponent<BoxCollider>();
+
+        // a note: the leader line to the point, the line under the text, the arrow, the text, a collider each
+        var noteObject = ui.noteObjectPrefab = UIObject(prefabs, "NoteObject");
+        var note = noteObject.AddComponent<NoteObject>();
+        note.p1 = new FSPolyLinePoint();
+        note.p2 = new FSPolyLinePoint();
+        note.L1 = UIObject(noteObject, "L1").AddComponent<UI3DLine>();
+        note.L2 = UIObject(noteObject, "L2").AddComponent<UI3DLine>();
+        note.a1 = (RectTransform)UIObject(noteObject, "A1").transform;
+        note.input = TextInput(noteObject);
+        note.fitter = note.input.gameObject.AddComponent<ContentSizeFitter>();
+        note.textCollider = note.input.gameObject.AddComponent<BoxCollider>();
+        note.l1Col = UIObject(noteObject, "L1Collider").AddComponent<BoxCollider>();
+        note.l2Col = UIObject(noteObject, "L2Collider").AddComponent<BoxCollider>();
+
+        // a table: its box, the scaler over the grid (TableUI, its cell template and "Borders"), the pivots of the "+"
+        // builders, the selection frame; the row and column handles and builders are GLobalUI's, one each (hidden)
+        var tableObject = ui.drawedTablePrefab = UIObject(prefabs, "DrawedTable");
+        tableObject.AddComponent<BoxCollider>();
+        var table = tableObject.AddComponent<DrawedTable>();
+        var scaler = UIObject(tableObject, "Scaler");
+        scaler.AddComponent<CanvasGroup>();
+        var grid = UIObject(scaler, "Table").AddComponent<TableUI>();
+        UIObject(grid.gameObject, "Borders");
+        var cell = grid.templateCellPrefab = Template(grid.gameObject, "Cell");
+        ((RectTransform)cell.transform).sizeDelta = new Vector2(DrawedTable.MinWidth * 2f, DrawedTable.MinHeight);
+        var cellInput = TextInput(cell);
+        Serialized(cell.AddComponent<TableCell>(), ("background", cell.AddComponent<Image>()), ("inputField", cellInput),
+            ("textComponent", cellInput.textComponent), ("selectedFrame", Template(cell, "Selected")));
+        Serialized(table, ("_scaler", scaler.transform), ("_rectTransform", grid.transform), ("_canvasGroup", scaler.GetComponent<CanvasGroup>()),
+            ("rowBuilderPivot", UIObject(tableObject, "RowBuilderPivot").transform), ("colBuilderPivot", UIObject(tableObject, "ColBuilderPivot").transform),
+            ("selectionFrame", Template(tableObject, "SelectionFrame").transform));
+        ui.rowController = Template(planUI, "RowController").AddComponent<TableCellClusterController>();
+        ui.columnController = Template(planUI, "ColumnController").AddComponent<TableCellClusterController>();
+        ui.columnController.isRow = false;
+        ui.rowBuilder = Template(planUI, "RowBuilder").AddComponent<TableBuilder>();
+        ui.columnBuilder = Template(planUI, "ColumnBuilder").AddComponent<TableBuilder>();
+    }
+
+    // A component's serialized private fields, as the scene holds them.
+    static void Serialized(Component component, params (string name, object value)[] fields)
+    {
+        foreach (var (name, value) in fields)
+            component.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
+    }
+
+    // A drawing's text field: its text and the caret.
+    static TMPro.TMP_InputField TextInput(GameObject parent)
+    {
+        var input = UIObject(parent, "Input").AddComponent<TMPro.TMP_InputField>();
+        var area = UIObject(input.gameObject, "TextArea");
+        UIObject(area, "Caret").AddComponent<TMPro.TMP_SelectionCaret>();
+        input.textComponent = UIObject(area, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        return input;
+    }
+}
