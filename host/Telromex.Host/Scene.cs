@@ -42,6 +42,7 @@ static partial class Program
             roots.Add(go);
         }
         LoadSceneManagers(roots, camera);
+        LoadSceneFurniture(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
