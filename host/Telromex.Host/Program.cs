@@ -9,7 +9,7 @@
 //   --server URL  send the web stand-ins' requests for the product's host names (and their subdomains) to URL, e.g.
 //                 http://127.0.0.1:5080 (path and query kept, the original host name in the Host header)
 //   Input lines:  key K | keydown K | keyup K (KeyCode names)   mouse X Y   click X Y [button]   scroll DY   type TEXT
-//                 press NAME (click the UI element named NAME)   file [PATH...] (answers the next open/save dialog; none: cancel)
+//                 press NAME (click the UI element named NAME; PARENT/NAME: the one inside PARENT)   file [PATH...] (answers the next open/save dialog; none: cancel)
 //                 wait N (frames)   quit (close the window: the app asks, answer press Confirm or press No)
 //                 web NAME [JSON] (the HTML interface calls EditorInvokeFunction(NAME, JSON))
 // Resources.Load reads 002_Assets/Resources (found above the program's folder, or env TELROMEX_RESOURCES).
@@ -153,12 +153,14 @@ static partial class Program
 
     static KeyCode Key(string name) => Enum.Parse<KeyCode>(name, true);
 
-    // A click on a UI element by name: a UI Toolkit element in a UIDocument, or a uGUI object.
+    // A click on a UI element by name: a UI Toolkit element in a UIDocument (PARENT/NAME: the one inside an element
+    // named PARENT, where views repeat a name), or a uGUI object.
     static void PressUI(string name)
     {
         foreach (var doc in UnityEngine.Object.FindObjectsOfType<UIDocument>())
         {
-            var element = doc.rootVisualElement?.Q(name);
+            var element = doc.rootVisualElement;
+            foreach (var part in name.Split('/')) element = element?.Q(part);
             if (element == null) continue;
             using (var e = ClickEvent.GetPooled()) { e.target = element; element.SendEvent(e); }
             return;

@@ -30,6 +30,10 @@ static partial class Program
         globals.settingsFrame = UIObject(canvas, "SettingsFrame").AddComponent<UILines>();
         globals.settingsFrame.points = new Vector2[4];   // its four corners
         globals.settingsFrame.gameObject.SetActive(false);
+        var rotate = globals.rotateOptionCPrefab = UIObject(canvas, "RotateControl");   // a RotateOption's handle (RotateOption.DrawOptionControl clones it)
+        rotate.SetActive(false);
+        rotate.AddComponent<RotateOptionController>().line = UIObject(rotate, "Line").AddComponent<UILines>();
+        rotate.GetComponent<RotateOptionController>().line.points = new Vector2[2];
         globals.furnSize = UIObject(canvas, "FurnSize");
         globals.furnSize.SetActive(false);
         UIObject(globals.furnSize, "Text").AddComponent<TMPro.TextMeshProUGUI>();

@@ -1,6 +1,6 @@
 // The product's catalogue server (catalog.ROOT): init, the library files and side files it names, and the lot search
 // (api/v2.1), from the shipped plain data in data/catalog (init.json, libraries/<id>.json, lots.json, props.json,
-// brands.json, models/*.pab, images/*.png) and the lots users made in their own libraries (Libraries.cs).
+// brands.json, units.json, models/*.pab, images/*.png) and the lots users made in their own libraries (Libraries.cs).
 // Names and captions are shipped as {"en": ..., "ru": ...} and answered in the language asked for; "{files}" in the
 // data stands for the URL of data/catalog as the app reaches it.
 using System;
@@ -204,6 +204,19 @@ namespace Telromex.Server
                 ["sizes"] = new JsonObject { ["min_x"] = Min(0), ["min_y"] = Min(1), ["min_z"] = Min(2), ["max_x"] = Max(0), ["max_y"] = Max(1), ["max_z"] = Max(2) },
                 ["children_items"] = new JsonArray(),
             };
+        }
+
+        // GET catalog.ROOT/api/v2.1/search/units/?id[i]=...: the units (elements) of composite lots, from units.json (their
+        // model is fileRender, which the app takes while the profile's config has no usePABModel). An item leaves its id out:
+        // the app reads a unit's id as a float, which a JSON number does not unbox to, and takes "0".
+        [Route(RouteAttribute.Catalog, "/api/v2.1/search/units", "GET")]
+        static object Units(Call c)
+        {
+            var ids = c.Http.Request.Query.Where(q => q.Key.StartsWith("id[")).Select(q => q.Value.ToString()).ToHashSet();
+            string lang = LangOf(c.Field("lang", "en")), files = FilesUrl(c);
+            var items = Shipped("units.json").AsArray().OfType<JsonObject>().Where(u => ids.Contains((string)u["id"]))
+                .Select(u => { var item = (JsonObject)Localize(u, lang, files); item.Remove("id"); return (JsonNode)item; });
+            return new JsonObject { ["items"] = new JsonArray(items.ToArray()) };
         }
 
         // A shipped lot with the MD5 of its model file (fileModelMd5), as the app tells its downloads apart by it.
