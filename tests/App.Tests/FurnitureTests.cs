@@ -32,11 +32,11 @@ public class FurnitureTests
         string first = server.RunHost(SignIn + "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 10\n" +
             "press SearchButton\nwait 5\npress SearchButton\nwait 5\n" + DragFound("Malmo", 960, 540) +     // the plan's centre
             "press resetSearchButton\npress SearchButton\nwait 5\n" + DragFound("Nord", 960, 700) +
-            "web SetView \"3d\"\nwait 150\nkey Escape\nwait 10\nclick 960 540\nwait 30\n" +                 // the chair below the 3D view's centre
+            "web SetView \"3d\"\nwait 90\nkey Escape\nwait 10\nclick 960 540\nwait 30\n" +                 // the chair below the 3D view's centre
             "press xShift/units\nwait 2\ntype 2\nkey Return\nwait 10\npress zShift/units\nwait 2\ntype 1\nkey Return\nwait 10\n" +
             "press YRotationInputBlok/90\nwait 30\n" +
-            "press RightWindowsParent/ReplaceButton\nwait 60\nmouse 60 900\nclick 60 900\nwait 120\n" +                   // the second analog found
-            "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n" + Quit);
+            "press RightWindowsParent/ReplaceButton\nwait 60\nmouse 60 900\nclick 60 900\nwait 60\n" +                   // the second analog found
+            "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n" + Quit);
         string log = server.Log;
 
         Assert.Contains("GET catalog.telromex.example/files/catalog/models/104.pab -> 200", log);
@@ -61,7 +61,7 @@ public class FurnitureTests
         Assert.Equal(90f, chair.rotationEuler.y, 1);
         Assert.Contains(furniture, f => f.lotId == "106");
 
-        string second = server.RunHost(SignIn + "web SetView \"3d\"\nwait 150\n" + Quit);
+        string second = server.RunHost(SignIn + "web SetView \"3d\"\nwait 90\n" + Quit);
         Assert.Contains($"Start load project 'https://telromex.example/files/projects/1/{Path.GetFileName(saved)}'", second);
         Assert.Contains("Chair Visby from https://catalog.telromex.example/files/catalog/models/105.pab", second);
         Assert.Contains("\"socleHeight\":100", second);
