@@ -17,6 +17,7 @@ static partial class Program
         UIObject(globals.furnSize, "Text").AddComponent<TMPro.TextMeshProUGUI>();
 
         var gui = globals.planObjectGUI;
+        if (gui.contentRect != null) return;   // the window's modules are in the scene already
         gui.contentRect = (RectTransform)UIObject(gui.gameObject, "Content").transform;
         gui.inputModule = UIObject(gui.gameObject, "InputModule").AddComponent<ObjInputUIModule>();
         gui.topButtonsModule = UIObject(gui.gameObject, "TopButtons").AddComponent<ObjButtonsUIModule>();
