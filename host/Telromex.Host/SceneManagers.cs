@@ -14,7 +14,7 @@ static partial class Program
         typeof(HotKeysManager), typeof(FloorsManager), typeof(EndDragLotFunctions), typeof(LoadManager), typeof(MaterialsManager),
         typeof(SubstrateControl), typeof(ShapesUI), typeof(DragManager), typeof(Controls3DManager), typeof(SpaceLimiter),
         typeof(UITHintManager), typeof(ProgressBarManager), typeof(ReleaseNoteManager), typeof(ScreenShotManager), typeof(POPGui),
-        typeof(CustomPlanColors), typeof(GlobalUIScaleWatcher), typeof(UploadCallbackHandler), typeof(CamerasManager),
+        typeof(CustomPlanColors), typeof(UploadCallbackHandler), typeof(CamerasManager),
     };
 
     // The managers' objects and the main camera's scripts, added to the scene's roots (all still inactive).
@@ -137,6 +137,7 @@ static partial class Program
         button.up_b = UIObject(floor, "Up").AddComponent<Button>();
         button.down_b = UIObject(floor, "Down").AddComponent<Button>();
         button.delete_b = UIObject(floor, "Delete").AddComponent<Button>();
+        FloorsControls(floors);   // SceneFloors.cs
     }
 
     static InputField UIInput(GameObject parent, string name) => UIObject(parent, name).AddComponent<InputField>();
@@ -155,12 +156,14 @@ static partial class Program
         prefabs.SetActive(false);
         p.simpleLabel = new GameObject("SimpleLabel");   // a wall's size: world text
         p.simpleLabel.transform.SetParent(prefabs.transform, false);
-        p.simpleLabel.AddComponent<MeshRenderer>();
+        p.simpleLabel.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("TextMeshPro/Distance Field"));   // the text's material, which WallSizesManager colours
         p.simpleLabel.AddComponent<TMPro.TextMeshPro>();
 
         var planUI = new GameObject("PlanUI", typeof(RectTransform));   // the screen canvas over the plan
         planUI.SetActive(false);
         planUI.AddComponent<Canvas>();
+        planUI.AddComponent<CanvasScaler>();
+        planUI.AddComponent<GlobalUIScaleWatcher>();   // the settings' interface size scales it
         roots.Add(planUI);
         var labels = UIObject(planUI, "PlanLabels");   // URGui shows it in 2D
         p.typeLabelPrefab = Template(labels, "TypeLabel");
