@@ -49,6 +49,7 @@ static partial class Program
         LoadSceneCameras(roots);
         LoadScenePlanExport(roots);
         LoadSceneDrawings(roots);
+        LoadSceneFurniture(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
