@@ -45,6 +45,7 @@ static partial class Program
         }
         LoadSceneManagers(roots, camera);
         LoadSceneFurniture(roots);
+        LoadSceneMaterials(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 

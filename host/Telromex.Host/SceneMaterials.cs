@@ -1,0 +1,77 @@
+// The start scene (see Scene.cs), what only the materials' job reads (materials and colours on surfaces, the eyedropper,
+// paint sets and colour tables): URGui's eyedropper and brush cursors, and the colour chooser's window (closed) with the
+// controls POPColorChooser reads and the listeners the scene wires to its own methods: the hex field, the hue slider,
+// the RGB fields, the table drop-down, the search, the saved colours' and a table's item templates.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class Program
+{
+    static void LoadSceneMaterials(List<GameObject> roots)
+    {
+        var canvas = new GameObject("MaterialsCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+        canvas.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+        roots.Add(canvas);
+
+        // the cursors the eyedropper and the brush follow the mouse with (Pipetka.WaitForPipetka), hidden until used
+        var urGui = roots.Find(r => r.name == "URGui").GetComponent<URGui>();
+        urGui.pipetteObject = UIObject(canvas, "Pipette");
+        urGui.pipetteObject.SetActive(false);
+        urGui.brushObject = UIObject(canvas, "Brush");
+        urGui.brushObject.SetActive(false);
+
+        // the wall size label's material, until the walls' scene gives it (the walls drawn here build their size labels)
+        var label = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().simpleLabel.GetComponent<Renderer>();
+        if (label.sharedMaterial == null) label.sharedMaterial = new Material(Shader.Find("TextMeshPro/Distance Field"));
+
+        var go = new GameObject("POPColorChooser", typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(canvas.transform, false);
+        var chooser = go.AddComponent<POPColorChooser>();
+        chooser.scaler = canvas.AddComponent<CanvasScaler>();
+        var window = chooser.colorPickerObject = UIObject(go, "ColorPicker");
+        window.SetActive(false);
+        chooser.cg = window.AddComponent<CanvasGroup>();
+        chooser.leftHalf = UIObject(window, "OldColor").AddComponent<Image>();
+        chooser.rightHalf = UIObject(window, "NewColor").AddComponent<Image>();
+        chooser.smallImage = UIObject(window, "SmallImage").AddComponent<Image>();
+        chooser.fieldImage = UIObject(window, "Field").AddComponent<Image>();
+        chooser.pickerField = (RectTransform)chooser.fieldImage.transform;
+        chooser.pickerCircle = (RectTransform)UIObject(chooser.fieldImage.gameObject, "Circle").transform;
+        chooser.hueSlider = UIObject(window, "Hue").AddComponent<Slider>();
+        chooser.hueSlider.onValueChanged.AddListener(chooser.OnHueChange);
+        chooser.hexInp = UIInput(window, "Hex");
+        chooser.hexInp.onEndEdit.AddListener(chooser.OnHexChange);
+        chooser.rInp = UIInput(window, "R");
+        chooser.gInp = UIInput(window, "G");
+        chooser.bInp = UIInput(window, "B");
+        foreach (var (field, name) in new[] { (chooser.rInp, "r"), (chooser.gInp, "g"), (chooser.bInp, "b") })
+            field.onEndEdit.AddListener(_ => chooser.OnRGBChange(name));
+        UIButton(window, "Pipette", "Text", chooser.StartPipette);
+        UIButton(window, "SaveColor", "Text", chooser.SaveCurrentColor);
+        UIButton(window, "OK", "Text", chooser.StartClose);
+        UIButton(window, "Cancel", "Text", chooser.ApplyOldColor);
+
+        chooser.colorTables = UIObject(window, "Tables").AddComponent<TMPro.TMP_Dropdown>();
+        chooser.colorTables.onValueChanged.AddListener(chooser.OnChangeCurrentTable);
+        chooser.myColorsParent = UIObject(window, "MyColors");
+        chooser.savedColorPrefab = Template(chooser.myColorsParent, "SavedColor");
+        chooser.savedColorPrefab.AddComponent<Image>();
+        chooser.savedColorPrefab.AddComponent<GUIElementSetter>();
+        chooser.colorTablesParent = UIObject(window, "ColorTables");
+        chooser.colorTablesParent.SetActive(false);
+        chooser.tableContent = (RectTransform)UIObject(chooser.colorTablesParent, "Content").transform;
+        chooser.tableLE = chooser.tableContent.gameObject.AddComponent<LayoutElement>();
+        chooser.colorItem = Template(chooser.tableContent.gameObject, "ColorItem");
+        UIObject(chooser.colorItem, "Item").AddComponent<Image>();
+        UIText(chooser.colorItem, "Caption");
+        chooser.colorItem.AddComponent<GUIElementSetter>();
+        chooser.colorSearch = UIInput(window, "Search");
+        chooser.colorSearch.onValueChanged.AddListener(chooser.OnSearchChange);
+        chooser.colorSearch.onEndEdit.AddListener(chooser.OnSearch);
+        chooser.clearSearchButton = UIButton(window, "ClearSearch", "Text", chooser.CancelSearch);
+        chooser.emptySearch = UIText(window, "EmptySearch");
+        roots.Add(go);
+    }
+}
