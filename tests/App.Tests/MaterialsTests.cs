@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Xunit;
+
+// Job 19, materials on surfaces, from the start: in a room drawn on the plan, material lots of the catalogue dropped in
+// the 3D view on a wall's side (Red brick) and on the floor (Blue, then Red, undone with Ctrl+Z); the saved project keeps
+// them, and the host restarted opens it with them and paints a second wall (White paint).
+public class MaterialsTests
+{
+    const string SignIn = "wait 120\n" +
+        "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+        "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n";
+    const string Save = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\nquit\nwait 5\npress Confirm\nwait 150\n";
+
+    // The lot found by the search, dragged from the list's first place to a screen point of the 3D view.
+    static string Drop(string search, int x, int y, bool first = false) =>
+        (first ? "press SearchButton\nwait 5\n" : "press resetSearchButton\nwait 5\npress SearchButton\nwait 5\n") +
+        $"press SearchButton\nwait 5\ntype {search}\nkey Return\nwait 30\nmouse 60 1020\nwait 2\nkeydown Mouse0\nwait 2\n" +
+        $"mouse 400 800\nwait 5\nmouse {x} {y}\nwait 20\nmouse {x + 1} {y}\nwait 5\nkeyup Mouse0\nwait 40\n";
+
+    static string Surface(byte[] project, string part)   // the lot id of a wall side's material container, or ""
+    {
+        string text = Encoding.Latin1.GetString(project);
+        int at = text.IndexOf(part);
+        return at >= 0 && text[at + part.Length] == '\x12' ? text.Substring(at + part.Length + 4, 3) : "";
+    }
+
+    [Fact]
+    public void MaterialsDroppedOnWallAndFloorAreUndoneAndKept()
+    {
+        using var server = ServerAndHost.Start();
+        using (var http = new HttpClient())   // the page's cabinet creates the project
+        {
+            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            http.Send(create).EnsureSuccessStatusCode();
+        }
+        // a 2 m square room (key 2: walls, clicks at its corners), then the 3D view, seen from above: its left wall at x 700
+        string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
+            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
+            "wait 10\nkey Escape\nwait 10\nweb SetView \"3d\"\nwait 150\n";
+        string first = server.RunHost(SignIn + room + Drop("brick", 700, 540, true) + Drop("Blue", 960, 540) + Drop("Red", 960, 540) +
+            "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 10\n" + Save, 180000);
+        byte[] saved = File.ReadAllBytes(server.DataPath("projects/1/v2.u3d"));  // the close flow's save, after Alt+Shift+S's v1
+        Assert.Equal("202", Surface(saved, "wall3d_4_part1"));                  // the wall's side: Red brick
+        Assert.Equal("", Surface(saved, "wall3d_4_part2"));                     // its other side untouched
+        string projects = File.ReadAllText(server.DataPath("projects.json"));
+        Assert.Contains("\\\"name\\\":\\\"Blue\\\"", projects);                    // the floor: Blue, its Red undone
+        Assert.DoesNotContain("\\\"name\\\":\\\"Red\\\"", projects);
+
+        string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" + Drop("paint", 1150, 540, true) + Save, 180000);
+        Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v2.u3d'", second);
+        byte[] again = File.ReadAllBytes(server.DataPath("projects/1/v3.u3d"));
+        Assert.Equal("202", Surface(again, "wall3d_4_part1"));                  // kept after reopening
+        Assert.Equal("201", Surface(again, "wall3d_2_part1"));                  // the second wall: White paint
+        Assert.Contains("\\\"name\\\":\\\"Blue\\\"", File.ReadAllText(server.DataPath("projects.json")));   // the floor's Blue kept
+    }
+}
