@@ -50,6 +50,7 @@ static partial class Program
         LoadScenePlanExport(roots);
         LoadSceneDrawings(roots);
         LoadSceneFurniture(roots);
+        LoadSceneMaterials(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
