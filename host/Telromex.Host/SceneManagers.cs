@@ -33,10 +33,10 @@ static partial class Program
         plane.AddComponent<MeshRenderer>();
         roots.Add(plane);
 
-        var ui = roots.Find(r => r.name == "UITMain");   // the main document's panel settings, shared with the action windows' document
+        var ui = roots.Find(r => r.name == "UITMain").GetComponent<UITMain>();   // the documents' panel settings (their scale is UITMain.uiScale)
         var panelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
         ui.GetComponent<UnityEngine.UIElements.UIDocument>().panelSettings = panelSettings;
-        ui.GetComponent<UITMain>().actWindows.panelSettings = panelSettings;   // the action windows' document (Scene.cs)
+        ui.actWindows.panelSettings = panelSettings;
         GlobalParameters(roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>(), roots);
 
         foreach (var type in SceneManagers)
