@@ -47,6 +47,7 @@ static partial class Program
         LoadSceneNotifications(roots);
         LoadScenePages(roots);
         LoadSceneFurniture(roots);
+        LoadSceneCameras(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
