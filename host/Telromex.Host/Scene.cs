@@ -48,6 +48,7 @@ static partial class Program
         LoadScenePages(roots);
         LoadSceneFurniture(roots);
         LoadSceneCameras(roots);
+        LoadSceneDevPanel(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
