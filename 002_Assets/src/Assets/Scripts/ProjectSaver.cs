@@ -308,7 +308,8 @@ public class ProjectSaverStatic
         WWWHelper.AddCommonPartToRequest(wForm);
         wForm.AddBinaryData("file", buff); 
 
-        UnityWebRequest www = WWWHelper.GetUWR("/projects/sendFile", wForm);
+        UnityWebRequest www = WWWHelper.GetUWR(WWWHelper.ServerApi + "/projects/sendFile", wForm, WWWHelper.GetStandaloneReuesrtHeaders(wForm.headers));
+        www.SendWebRequest();
 
         while (!www.isDone)
         {
