@@ -51,6 +51,7 @@ static partial class Program
         LoadSceneDrawings(roots);
         LoadSceneFurniture(roots);
         LoadSceneMaterials(roots);
+        LoadSceneDevPanel(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
