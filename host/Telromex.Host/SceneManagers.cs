@@ -36,10 +36,8 @@ static partial class Program
         var ui = roots.Find(r => r.name == "UITMain");   // the main document's panel settings, shared with the action windows' document
         var panelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
         ui.GetComponent<UnityEngine.UIElements.UIDocument>().panelSettings = panelSettings;
-        var actWindows = new GameObject("ActionWindows").AddComponent<UnityEngine.UIElements.UIDocument>();
+        var actWindows = ui.GetComponent<UITMain>().actWindows;   // its view (UI/ActionWindows) set where UITMain is made
         actWindows.panelSettings = panelSettings;
-        actWindows.visualTreeAsset = ui.GetComponent<UnityEngine.UIElements.UIDocument>().visualTreeAsset;
-        ui.GetComponent<UITMain>().actWindows = actWindows;
         roots.Add(actWindows.gameObject);
         GlobalParameters(roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>(), roots);
 
