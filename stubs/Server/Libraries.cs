@@ -308,12 +308,13 @@ namespace Telromex.Server
                     case "file_model": lot["fileModel"] = url; lot["fileModelMd5"] = Md5(path); break;
                     case "file_render": lot["fileRender"] = url; break;
                     case "file_source":
-                        // models come in as .pab only: the replacement converts no other format
+                        // a model comes in as .pab, alone or in the zip the app packs it in with its textures
+                        // (UIAPI.ImportModelIE): the archive's files are kept beside it; no other format is converted
                         lot["fileSource"] = url;
-                        bool pab = name.EndsWith(".pab");
-                        if (pab) { lot["fileModel"] = url; lot["fileModelMd5"] = Md5(path); }
-                        lot["import_status"] = pab ? "done" : "error";
-                        lot["import_error"] = pab ? "" : "Only .pab models can be imported";
+                        string pab = name.EndsWith(".zip") ? Unzip(path) : name.EndsWith(".pab") ? path : null;
+                        if (pab != null) { lot["fileModel"] = files + Path.GetFileName(pab); lot["fileModelMd5"] = Md5(pab); }
+                        lot["import_status"] = pab != null ? "complete" : "fail";   // the app's names (Lot.TaskStatus)
+                        lot["import_error"] = pab != null ? "" : "Only .pab models can be imported";
                         break;
                 }
             }
@@ -349,6 +350,24 @@ namespace Telromex.Server
             if (F("formula") != null) lot["formula"] = F("formula");
             if (f["modifiers[]"] != null) lot["modifiers"] = string.Join(";", Catalog.Strings(f["modifiers[]"]));
             if (F("source_id") != null) lot["parent_id"] = F("source_id");
+        }
+
+        // Unpacks the archive's files (by their names) beside it; the path of its .pab model, or null.
+        static string Unzip(string zip)
+        {
+            string model = null;
+            try
+            {
+                using var archive = System.IO.Compression.ZipFile.OpenRead(zip);
+                foreach (var entry in archive.Entries.Where(e => e.Name.Length > 0 && !e.Name.StartsWith(".")))
+                {
+                    string path = Path.Combine(Path.GetDirectoryName(zip), entry.Name);
+                    System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, path, true);
+                    if (model == null && entry.Name.ToLowerInvariant().EndsWith(".pab")) model = path;
+                }
+            }
+            catch (InvalidDataException) { }
+            return model;
         }
 
         static string Md5(string path)
