@@ -83,6 +83,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_GameObject = this;
             m_Components.Add(c);
+            if (c is MeshCollider mc) mc.sharedMesh = GetComponent<MeshFilter>()?.sharedMesh;   // as in Unity: the object's mesh
             if (activeInHierarchy) Player.Activate(c);
             return c;
         }

@@ -111,6 +111,7 @@ namespace UnityEngine
                 if (Time.fixedTime + Time.fixedDeltaTime <= target) Time.SyncFixed();
 
                 RunStarts();
+                MouseEvents.Send();
                 CallAll("Update");
                 if (SynchronizationContext.Current is UnitySynchronizationContext sc) sc.Exec();
                 RunCoroutines(Phase.Update);
