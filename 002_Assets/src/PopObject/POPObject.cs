@@ -658,6 +658,10 @@ public class POPObject : MonoBehaviour, IFrameable, IDragable
         HoverManager.UnHover(this);
     }
 
+    private void OnMouseEnter() { Hover(); }
+
+    private void OnMouseExit() { UnHover(); }
+
     public virtual void ChooseColor() { }
 
     public virtual void ChooseColor(Color col) { }
