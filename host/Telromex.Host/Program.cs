@@ -168,7 +168,10 @@ static partial class Program
         var go = GameObject.Find(name);
         if (go != null)
         {
-            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            var click = new PointerEventData(EventSystem.current);   // pressed and released on it: a field pressed takes the typing
+            ExecuteEvents.Execute(go, click, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(go, click, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(go, click, ExecuteEvents.pointerClickHandler);
             return;
         }
         Debug.LogWarning("No UI element named " + name);
