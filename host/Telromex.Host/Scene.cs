@@ -46,6 +46,7 @@ static partial class Program
         LoadSceneManagers(roots, camera);
         LoadSceneNotifications(roots);
         LoadScenePages(roots);
+        LoadSceneWalls(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 

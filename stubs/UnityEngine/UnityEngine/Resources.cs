@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources (UnityEngine): Load reads assets from the files under Player.ResourcesPath (002_Assets/Resources): text and bytes as TextAsset, .uxml as VisualTreeAsset, .png/.jpg as Texture2D/Sprite, .json as a ScriptableObject of its fields; missing → null. FindObjectsOfTypeAll lists loaded objects.
+// Stand-in for Unity's Resources (UnityEngine): Load reads assets from the files under Player.ResourcesPath (002_Assets/Resources): text and bytes as TextAsset, .uxml as VisualTreeAsset, .png/.jpg as Texture2D/Sprite, .json as a ScriptableObject of its fields; missing → null; GameObject prefabs are the templates the host names in Prefabs. FindObjectsOfTypeAll lists loaded objects.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +15,10 @@ namespace UnityEngine
     {
         static readonly Dictionary<(string, Type), Object> s_Loaded = new Dictionary<(string, Type), Object>();
 
+        // The project's Resources prefabs, which only Unity's editor builds: the host makes each one as a template object
+        // and names it here by its Resources path; Load gives that template.
+        public static readonly Dictionary<string, Object> Prefabs = new Dictionary<string, Object>();
+
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
@@ -23,6 +27,7 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(Player.ResourcesPath)) return null;
             var type = systemTypeInstance ?? typeof(Object);
             var key = (path.Replace('\\', '/'), type);
+            if (Prefabs.TryGetValue(key.Item1, out var prefab) && Object.IsAlive(prefab) && type.IsInstanceOfType(prefab)) return prefab;
             if (s_Loaded.TryGetValue(key, out var known) && Object.IsAlive(known)) return known;
             string dir = Path.Combine(Player.ResourcesPath, Path.GetDirectoryName(path) ?? "");
             if (!Directory.Exists(dir)) return null;
