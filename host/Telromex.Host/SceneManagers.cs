@@ -14,7 +14,7 @@ static partial class Program
         typeof(HotKeysManager), typeof(FloorsManager), typeof(EndDragLotFunctions), typeof(LoadManager), typeof(MaterialsManager),
         typeof(SubstrateControl), typeof(ShapesUI), typeof(DragManager), typeof(Controls3DManager), typeof(SpaceLimiter),
         typeof(UITHintManager), typeof(ProgressBarManager), typeof(ReleaseNoteManager), typeof(ScreenShotManager), typeof(POPGui),
-        typeof(CustomPlanColors), typeof(GlobalUIScaleWatcher), typeof(UploadCallbackHandler), typeof(CamerasManager),
+        typeof(CustomPlanColors), typeof(UploadCallbackHandler), typeof(CamerasManager),
     };
 
     // The managers' objects and the main camera's scripts, added to the scene's roots (all still inactive).
@@ -161,6 +161,8 @@ static partial class Program
         var planUI = new GameObject("PlanUI", typeof(RectTransform));   // the screen canvas over the plan
         planUI.SetActive(false);
         planUI.AddComponent<Canvas>();
+        planUI.AddComponent<CanvasScaler>();
+        planUI.AddComponent<GlobalUIScaleWatcher>();   // the settings' interface size scales it
         roots.Add(planUI);
         var labels = UIObject(planUI, "PlanLabels");   // URGui shows it in 2D
         p.typeLabelPrefab = Template(labels, "TypeLabel");
