@@ -47,6 +47,8 @@ static partial class Program
         LoadSceneNotifications(roots);
         LoadScenePages(roots);
         LoadSceneWalls(roots);
+        LoadSceneFurniture(roots);
+        LoadSceneMaterials(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
