@@ -38,13 +38,13 @@ static partial class Program
         UIText(input, "Units").AddComponent<NumTypeChanger>();
         Resources.Prefabs["CapTextInput"] = capInput;
 
-        PlanObjectWindow(ugp.planObjectGUI, prefabs);
+        PlanObjectWindow(ugp.planObjectGUI, prefabs, canvas);
     }
 
     // PlanObjectGUI, the settings window of walls and rooms (and of the other plan objects the new window leaves to it):
     // its scroll, caption and icon, and its modules, each showing for its kind of object; the wall's length, width and
     // height fields and its bend button wired to the wall module's methods as the scene wires them
-    static void PlanObjectWindow(PlanObjectGUI gui, GameObject prefabs)
+    static void PlanObjectWindow(PlanObjectGUI gui, GameObject prefabs, GameObject planCanvas)
     {
         var window = gui.gameObject;
         gui.cgRoot = window.AddComponent<CanvasGroup>();
@@ -68,7 +68,10 @@ static partial class Program
         var types = gui.wallTypesUIModule;
         types.bendButton.onClick.AddListener(types.OnBend);
         types.bendController = UIObject(types.gameObject, "BendController").AddComponent<WallBendController>();
-        types.bendController.handle = UIObject(types.bendController.gameObject, "Handle");
+        var handle = types.bendController.handle = UIObject(planCanvas, "BendHandle");   // on the plan, at the bend's point
+        ((RectTransform)handle.transform).sizeDelta = new Vector2(16f, 16f);
+        handle.AddComponent<Image>();
+        handle.SetActive(false);
     }
 
     // A module of the window: its object, and each of its unset serialized fields of a UI type (a GameObject, a transform,

@@ -52,8 +52,8 @@ public class WallBendController : MonoBehaviour
         }
         Transform parent = myWall.pointStart.thisTransform.parent;
         Vector3 worldSpline = parent != null ? parent.TransformPoint(myWall.splinePoint) : myWall.splinePoint;
-        if (handle != null)
-            handle.transform.position = worldSpline;
+        if (handle != null && CCamera.current != null)
+            handle.transform.position = CCamera.current.WorldToScreenPoint(worldSpline);   // a screen handle, as the plan's other handles
 
         if (!dragging && InputVCR.handler.GetMouseButtonDown(0) && CCamera.current != null)
         {
