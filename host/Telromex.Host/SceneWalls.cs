@@ -84,7 +84,7 @@ static partial class Program
             foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 var ft = field.FieldType;
-                bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField));
+                bool serialized = field.IsPublic ? (field.Attributes & FieldAttributes.NotSerialized) == 0 : field.IsDefined(typeof(SerializeField));
                 if (!serialized || field.IsDefined(typeof(HideInInspector)) || field.GetValue(module) != null) continue;
                 bool component = ft == typeof(CanvasGroup) || ft == typeof(UILines) || ft == typeof(GUIElementSetter)
                     || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && (ft.Namespace == "UnityEngine.UI" || ft.Namespace == "TMPro");
