@@ -49,6 +49,7 @@ static partial class Program
         LoadSceneCameras(roots);
         LoadScenePlanExport(roots);
         LoadSceneDrawings(roots);
+        LoadSceneWalls(roots);
         LoadSceneFurniture(roots);
         LoadSceneMaterials(roots);
         LoadSceneDevPanel(roots);
