@@ -53,6 +53,8 @@ static partial class Program
         LoadSceneFurniture(roots);
         LoadSceneMaterials(roots);
         LoadSceneDevPanel(roots);
+        LoadSceneSpecification(roots);
+        LoadSceneWallsPlanButton(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 

@@ -89,5 +89,13 @@ static partial class Program
         roots.Add(walls);
     }
 
+    // The room's button to the wall elevations' mode in the object settings window rooms show (PlanObjectGUI's
+    // WallsPlanUIModule, made in SceneWalls.cs after the objects above), wired to the module's method as the scene wires it.
+    static void LoadSceneWallsPlanButton(List<GameObject> roots)
+    {
+        var module = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.wallsPlanUIModule;
+        UIButton(module.gameObject, "WallsPlanButton", "Text", module.OnShowWallsPlanMode);
+    }
+
     static Toggle UIToggle(GameObject parent, string name) => UIObject(parent, name).AddComponent<Toggle>();
 }

@@ -89,7 +89,9 @@ static partial class Program
                 bool component = ft == typeof(CanvasGroup) || ft == typeof(UILines) || ft == typeof(GUIElementSetter)
                     || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && (ft.Namespace == "UnityEngine.UI" || ft.Namespace == "TMPro");
                 if (ft != typeof(GameObject) && ft != typeof(Transform) && ft != typeof(RectTransform) && !component) continue;
-                var go = UIObject(UIObject(module.gameObject, field.Name + "Block"), field.Name);
+                var row = UIObject(module.gameObject, field.Name + "Block");
+                row.AddComponent<CanvasGroup>();   // its own group: the code locks a field's row (CUtility.SetMyCanvasGroupInteractable), not the window
+                var go = UIObject(row, field.Name);
                 if (ft == typeof(GameObject)) field.SetValue(module, go);
                 else if (!component) field.SetValue(module, go.transform);
                 else

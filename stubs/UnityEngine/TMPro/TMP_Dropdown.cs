@@ -1,13 +1,15 @@
 // Stand-in for TextMesh Pro's TMP_Dropdown (TMPro): a list of options with the chosen index; the caption shows the chosen option and onValueChanged reports changes.
+// A click opens the list as TMP does (a child "Dropdown List" with a toggle "Item N: text" an option); a click on an item chooses it and closes the list.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Dropdown : Selectable
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
@@ -71,6 +73,30 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        public void Hide() { }
+        GameObject list;
+
+        public void OnPointerClick(PointerEventData eventData) => Show();
+
+        public void Show()
+        {
+            if (list != null) return;
+            list = new GameObject("Dropdown List", typeof(RectTransform));
+            list.transform.SetParent(transform, false);
+            for (int i = 0; i < m_Options.Count; i++)
+            {
+                var item = new GameObject($"Item {i}: {m_Options[i].text}", typeof(RectTransform));
+                item.transform.SetParent(list.transform, false);
+                var toggle = item.AddComponent<Toggle>();
+                toggle.SetIsOnWithoutNotify(i == m_Value);
+                int index = i;
+                toggle.onValueChanged.AddListener(_ => { value = index; Hide(); });
+            }
+        }
+
+        public void Hide()
+        {
+            if (list != null) Destroy(list);
+            list = null;
+        }
     }
 }
