@@ -17,6 +17,7 @@ static partial class Program
         plan.windowCaption = UIObject(window, "Caption").AddComponent<TextMeshProUGUI>();
         plan.exportTypeDD = UIObject(window, "ExportType").AddComponent<TMP_Dropdown>();
         plan.exportTypeDD.onValueChanged.AddListener(plan.OnSetPlanExportType);
+        plan.exportTypeDD.captionText = UIObject(plan.exportTypeDD.gameObject, "Label").AddComponent<TextMeshProUGUI>();
         plan.planRatioGroup = UIObject(window, "RatioGroup");
         plan.planRatiosDD = UIObject(plan.planRatioGroup, "Ratio").AddComponent<TMP_Dropdown>();
         plan.planRatiosDD.onValueChanged.AddListener(plan.OnChangeRatio);
@@ -81,6 +82,11 @@ static partial class Program
         wallsUI.rightUIParent = (RectTransform)UIObject(wallsUI.uiParent, "RightPanel").transform;
         wallsUI.mapObject = UIObject(wallsUI.uiParent, "Map");
         wallsUI.snaps = UIToggle(wallsUI.uiParent, "Snaps");
+        var onMap = Template(wallsUI.mapObject, "WallOnMap");   // a wall's outline on the map (a template): its line, and the hovered one
+        wallsUI.wallOnMapPrefab = onMap.AddComponent<UILines>();
+        var checker = onMap.AddComponent<UILineHoverChecker>();
+        checker.normalElemnt = wallsUI.wallOnMapPrefab;
+        checker.activeElement = UIObject(onMap, "Active").AddComponent<UILines>();
         wallsUI.showExportMenuButton = UIButton(wallsUI.uiParent, "ExportButton", "Text", wallsUI.OnShowExportSetts).GetComponent<Button>();
         wallsUI.exportSettings = plan;
         wallsUI.mapCam = new GameObject("WallsPlanCamera").AddComponent<Camera>();
@@ -90,11 +96,19 @@ static partial class Program
     }
 
     // The room's button to the wall elevations' mode in the object settings window rooms show (PlanObjectGUI's
-    // WallsPlanUIModule, made in SceneWalls.cs after the objects above), wired to the module's method as the scene wires it.
+    // WallsPlanUIModule, made in SceneWalls.cs after the objects above), wired to the module's method as the scene wires it;
+    // the mode's background plane and corner captions (templates), and the shapes editor's menu that the room's materials module asks in 3D.
     static void LoadSceneWallsPlanButton(List<GameObject> roots)
     {
-        var module = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.wallsPlanUIModule;
+        var globals = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>();
+        var module = globals.planObjectGUI.wallsPlanUIModule;
         UIButton(module.gameObject, "WallsPlanButton", "Text", module.OnShowWallsPlanMode);
+        globals.wallsPlanBGPrefab = Template(globals.gameObject, "WallsPlanBackground");
+        var corner = Template(globals.gameObject, "CornerUI");   // Resources "CornerUI" (WallsPlansManager.AddCornerUI): a corner's caption
+        Serialized(corner.AddComponent<CornerUI>(), ("caption", UIObject(corner, "Caption").AddComponent<TextMeshProUGUI>()));
+        Resources.Prefabs["CornerUI"] = corner;
+        var shapes = roots.Find(r => r.GetComponent<ShapesUI>() != null).GetComponent<ShapesUI>();
+        shapes.shapeMenu ??= UIObject(shapes.shapesUI, "ShapeMenu").AddComponent<ShapeMenu>();
     }
 
     static Toggle UIToggle(GameObject parent, string name) => UIObject(parent, name).AddComponent<Toggle>();
