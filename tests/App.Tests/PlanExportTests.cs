@@ -1,36 +1,66 @@
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Job 22, the plan's export. From the start the unpaid user's export is refused; behind the gate (a paid tariff given by
-// the test in-process) the plan export (SimpleExportGUI.CreatePlanP, as PlanSettingsGUI.Export starts it) sends the floor's
-// SVG plan, which the replacement keeps in the user's gallery.
+// Job 22, the plan's export. From the start the unpaid user's export is refused (Shift+E by the tariff, the export window's
+// SVG plan by the payment check); behind the gate (a paid tariff given by the test in-process) the export window makes a PNG
+// plan of the chosen preset and a wall elevation of a typed width, and the plan export (SimpleExportGUI.CreatePlanP, as
+// PlanSettingsGUI.Export starts it) sends the floor's SVG plan; the replacement keeps each in the user's gallery.
 public class PlanExportTests
 {
     // From the start, signed in with a project open (the page's lines), the unpaid user: Shift+E (GLobalUI.ShowExportMenu)
-    // is refused by the tariff (AllowPlanExport); the top panel's PlanToggle opens the export window.
+    // is refused by the tariff (AllowPlanExport); the top panel's PlanToggle opens the export window, whose SVG plan is
+    // refused by the payment check (/projects/checkProduct: not allowed on the user's tariff).
     [Fact]
-    public void FromTheStartShiftERefusesTheUnpaidUserAndThePlanToggleOpensTheWindow()
+    public void FromTheStartShiftEAndThePlansPaymentAreRefusedToTheUnpaidUser()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new System.Net.Http.HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, server.Url + "/en/projects/create/")
-                { Content = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { ["name"] = "Flat" }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Add("Authorization", "Bearer anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
-        string output = server.RunHost("wait 120\n" +
-            "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
-            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 60\nweb CloseProjects true\nwait 60\n" +
+        SpecificationTests.CreateProject(server.Url);
+        string output = server.RunHost(SpecificationTests.SignIn +
             "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 1\ntext HintsParent\n" +
-            "press RenderBlok/PlanToggle\nwait 10\ntext PlanSettings\nquit\nwait 30\n");
+            "press RenderBlok/PlanToggle\nwait 10\ntext PlanSettings\n" +
+            "press PlanSettings/ExportType\npress Item 2: SVG\npress PlanSettings/ExportButton\nwait 30\ntext HintsParent\nquit\nwait 30\n");
         Assert.Contains("TEXT HintsParent: Not allowed on your tariff", output);
-        Assert.Contains("TEXT PlanSettings: 2d plan settings", output);
+        Assert.Contains("TEXT PlanSettings: 2d plan settings | JPG", output);
+        Assert.Contains("/projects/checkProduct (1146 bytes) response is [200]{\"success\":false,\"errorText\":\"Method not allowed\"", output);
+        Assert.Contains("TEXT HintsParent: error export plan | Not allowed on your tariff", output);
+    }
+
+    // Behind the gate, from the start: a room drawn; the export window's PNG plan at the A4 preset (upright: 1240 x 1754), then
+    // the room's wall elevations (its settings window's WallsPlanButton, in 3D) exported as a JPG 1200 pixels wide; each
+    // payment confirmed. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
+    [Fact]
+    public void BehindTheGateAPngPlanAndAWallElevationOfTheAskedSizeAreKept()
+    {
+        SpecificationTests.WithPaidServer(new JsonObject { ["editor.exportPlan"] = true }, (url, dir) =>
+        {
+            const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
+            string output = SpecificationTests.RunHost(url, dir, SpecificationTests.SignIn + SpecificationTests.Room +
+                "press RenderBlok/PlanToggle\nwait 10\npress PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
+                "press PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
+                "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
+                "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n");
+            Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment", output);
+            Assert.Contains("TEXT HintsParent: plan saved", output);
+            Assert.Contains("TEXT PlanSettings: export walls plan | JPG", output);
+            Assert.Contains("TEXT HintsParent: walls plan saved", output);
+            var orders = File.ReadAllLines(Path.Combine(dir, "data/users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToArray();
+            Assert.Equal(new[] { ("eplan", "png", "1240", "1754"), ("wallplan", "jpg", "1200", "1754") },
+                orders.Select(o => ((string)o["act"], (string)o["file_ext"], (string)o["w"], (string)o["h"])));
+            Assert.Equal((1240, 1754), ImageSize(Path.Combine(dir, "data/users/1/files/gallery/1/map.png")));
+            Assert.Equal((1200, 1754), ImageSize(Path.Combine(dir, "data/users/1/files/gallery/2/map.jpg")));
+        });
+    }
+
+    static (int, int) ImageSize(string file)
+    {
+        using var stream = File.OpenRead(file);
+        var info = StbImageSharp.ImageInfo.FromStream(stream).Value;
+        return (info.Width, info.Height);
     }
 
     // A floor with a 4 m x 3 m room of four 0.2 m walls joined at their points (as the plan's wall drawing leaves them).
