@@ -27,10 +27,10 @@ public class PlanExportTests
         Assert.Contains("TEXT HintsParent: Not allowed on your tariff", output);
         Assert.Contains("TEXT PlanSettings: 2d plan settings | JPG", output);
         Assert.Contains("/projects/checkProduct (1146 bytes) response is [200]{\"success\":false,\"errorText\":\"Method not allowed\"", output);
-        Assert.Contains("TEXT HintsParent: error export plan | Not allowed on your tariff", output);
+        Assert.Contains("TEXT HintsParent: The plan was not exported | Not allowed on your tariff", output);
     }
 
-    // Behind the gate, from the start: a room drawn; the export window's PNG plan at the A4 preset (upright: 1240 x 1754), then
+    // Behind the gate, from the start: a room drawn; Shift+E opens the export window: its PNG plan at the A4 preset (upright: 1240 x 1754), then
     // the room's wall elevations (its settings window's WallsPlanButton, in 3D) exported as a JPG 1200 pixels wide; each
     // payment confirmed. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
     [Fact]
@@ -40,14 +40,15 @@ public class PlanExportTests
         {
             const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
             string output = SpecificationTests.RunHost(url, dir, SpecificationTests.SignIn + SpecificationTests.Room +
-                "press RenderBlok/PlanToggle\nwait 10\npress PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
+                "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\npress PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
                 "press PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
                 "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
                 "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n");
-            Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment", output);
-            Assert.Contains("TEXT HintsParent: plan saved", output);
-            Assert.Contains("TEXT PlanSettings: export walls plan | JPG", output);
-            Assert.Contains("TEXT HintsParent: walls plan saved", output);
+            Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
+            Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
+            Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
+            Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
+            Assert.Contains("TEXT HintsParent: The wall elevations are in the project's gallery", output);
             var orders = File.ReadAllLines(Path.Combine(dir, "data/users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToArray();
             Assert.Equal(new[] { ("eplan", "png", "1240", "1754"), ("wallplan", "jpg", "1200", "1754") },
                 orders.Select(o => ((string)o["act"], (string)o["file_ext"], (string)o["w"], (string)o["h"])));

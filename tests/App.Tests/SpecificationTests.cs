@@ -48,7 +48,7 @@ public class SpecificationTests
         Assert.Equal("111", (string)spec["doors"].AsArray().Single()["id"]);
         var details = JsonNode.Parse((string)fields["details"])["lots"].AsArray();
         Assert.Equal(new[] { "104", "106", "111" }, details.Where(l => l["size"] != null).Select(l => (string)l["lotId"]).OrderBy(i => i));
-        Assert.Contains("TEXT HintsParent: error export estimate | Недоступно на вашем тарифе", output);   // checkEstimate refused
+        Assert.Contains("TEXT HintsParent: Смета не экспортирована | Недоступно на вашем тарифе", output);   // checkEstimate refused
     }
 
     [Fact]
@@ -59,8 +59,8 @@ public class SpecificationTests
         {
             string output = RunHost(url, dir, SignIn + Furnished + "press SpecButton\nwait 5\npress objectsandmaterials\nwait 30\ntext DrawingObjects\n" +
                 Estimate + "quit\nwait 5\npress Confirm\nwait 150\n", "-lang=ru");
-            Assert.Contains("TEXT DrawingObjects: 54_name | quantity | price | comment | Стул Мальмё (Nordwood) | 1 pieces | Тумба Норд (Nordwood) | 1 pieces", output);
-            Assert.Contains("TEXT HintsParent: estimate exported", output);
+            Assert.Contains("TEXT DrawingObjects: Наименование | Количество | Цена | Комментарий | Стул Мальмё (Nordwood) | 1 шт. | Тумба Норд (Nordwood) | 1 шт.", output);
+            Assert.Contains("TEXT HintsParent: Смета экспортирована", output);
             var order = JsonNode.Parse(File.ReadAllLines(Path.Combine(dir, "data", "users", "1", "orders.jsonl")).Single());
             Assert.Equal("/projects/saveEstimate", (string)order["path"]);
             var estimate = JsonNode.Parse((string)order["estimate"])["floors"][0]["rooms"].AsArray().Single();
