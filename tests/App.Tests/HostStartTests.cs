@@ -7,19 +7,6 @@ using Xunit;
 // The start (host/Telromex.Host): the app runs as the player would run it, in its own process.
 public class HostStartTests
 {
-    // host/Telromex.Host's build output, of the configuration these tests were built in.
-    static string HostDll()
-    {
-        var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-        string configuration = testDir.Parent.Name;
-        for (var d = testDir; d != null; d = d.Parent)
-        {
-            string dll = Path.Combine(d.FullName, "host", "Telromex.Host", "bin", configuration, "net10.0", "telromex.dll");
-            if (File.Exists(dll)) return dll;
-        }
-        throw new FileNotFoundException("host/Telromex.Host is not built");
-    }
-
     [Fact]
     public async Task AppStartsWaitsAndQuitsThroughItsCloseFlow()
     {
@@ -30,7 +17,7 @@ public class HostStartTests
             string input = Path.Combine(home, "input.txt");
             File.WriteAllText(input, "wait 60\nquit\nwait 30\npress Confirm\nwait 600\n");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var a in new[] { HostDll(), "--input", input, "--home", home, "-disablecheckupdate" }) start.ArgumentList.Add(a);
+            foreach (var a in new[] { ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", input, "--home", home, "-disablecheckupdate" }) start.ArgumentList.Add(a);
             start.Environment["TMPDIR"] = home;
             using var host = Process.Start(start);
             var stdout = host.StandardOutput.ReadToEndAsync();

@@ -5,31 +5,11 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
+using static InProcess;
 
 // Added code mended to do what its callers need: hole models in 3D, window lots saved, SVG plans, furniture options, tables.
 public class MendsTests
 {
-    // Runs a coroutine to its end: nested coroutines run in place, a frame passes where it waits one (for the coroutines it
-    // starts), asynchronous operations are waited for.
-    static void Run(IEnumerator routine)
-    {
-        Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator inner)
-                stack.Push(inner);
-            else if (top.Current == null)
-                Player.Frame(0.02f);
-            else if (top.Current is AsyncOperation op)
-                while (!op.isDone)
-                    System.Threading.Thread.Sleep(5);
-        }
-    }
-
     // A rectangular parametric window, w x h, as the window editor stores it in its lot.
     static Lot WindowLot(float w, float h)
     {
@@ -89,54 +69,6 @@ public class MendsTests
         Assert.True((model.localPosition - new Vector3(2f, 1.5f, 0f)).magnitude < 1e-4f, model.localPosition.ToString());
         Assert.True((model.localScale - new Vector3(-2f, 1f, 1f)).magnitude < 1e-4f, model.localScale.ToString());
         Assert.True(Mathf.Abs(Vector3.Dot(model.right, Vector3.right)) > 0.999f);
-    }
-
-    // Runs a job against the server replacement started in this process (its data folder and store handed to the job),
-    // with "anna" signed in and given a paid tariff with these options (the test's own in-process call).
-    static void WithServer(JsonObject options, System.Action<string, Telromex.Server.DataStore> job)
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string dir = Path.Combine(Path.GetTempPath(), "telromex-mends-" + System.Guid.NewGuid().ToString("N"));
-        var server = Telromex.Server.Program.Create(port, dir, out var data);
-        server.StartAsync().Wait();
-        ServerRedirect.Target = new System.Uri("http://127.0.0.1:" + port);
-        ServerRedirect.Hosts.Add("telromex.example");
-        UserObject before = UGlobalParameters.CurrentUser;
-        try
-        {
-            Telromex.Server.Shop.GivePaidTariff(data, "anna", new JsonObject { ["options"] = options });
-            UserObject user = UserObject.CreateNew();
-            UGlobalParameters.CurrentUser = user;
-            user.APITelromex.SetDomain(APITelromex.RootDomain);
-            user.APITelromex.Init("anna", "anna", 86400f);
-            RunLive(user.InitParamsFromWeb(null, true));
-            job(dir, data);
-        }
-        finally
-        {
-            ServerRedirect.Target = null;
-            ServerRedirect.Hosts.Clear();
-            UGlobalParameters.CurrentUser = before;
-            server.StopAsync().Wait();
-            Directory.Delete(dir, true);
-        }
-    }
-
-    // Frames in real time until done() holds (as network replies come and time-outs count).
-    static void FramesUntil(System.Func<bool> done)
-    {
-        for (int i = 0; i < 500 && !done(); i++, System.Threading.Thread.Sleep(20))
-            Player.Frame(0.02f);
-    }
-
-    static void RunLive(IEnumerator routine)
-    {
-        bool end = false;
-        CommonHelper.RunCoroutine(routine, () => end = true);
-        FramesUntil(() => end);
     }
 
     // The window editor's "create lot" (WEditorUI.CreateLotIE calls TestWBuild.SaveAsNewLot so): the lot lands in the

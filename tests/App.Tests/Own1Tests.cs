@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static InProcess;
 
 // Unity's world is single-threaded and the app keeps it in statics (UndoRedo, ProjectsManager, LanguageManager, the scene).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,24 +11,6 @@ using Xunit;
 // Undo/redo of a real command, the JSON of project files, the interface's translations, recorded input.
 public class Own1Tests
 {
-    // Runs a coroutine to its end: nested coroutines run in place, asynchronous operations are waited for.
-    static void Run(IEnumerator routine)
-    {
-        Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator inner)
-                stack.Push(inner);
-            else if (top.Current is AsyncOperation op)
-                while (!op.isDone)
-                    System.Threading.Thread.Sleep(5);
-        }
-    }
-
     static Floor CurrentProjectFloor(float height)
     {
         Project project = new Project();

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static InProcess;
 
 // Geometry of the plan's 3D: walls with holes cut by CSG, curved walls, closed contours.
 // The scene of GameObjects is shared static state, so these run in the same collection as Own1Tests.
@@ -25,21 +26,6 @@ public class Own2Tests
         wall.width = width;
         wall.height = height;
         return wall;
-    }
-
-    // Runs a coroutine to its end, nested coroutines included.
-    static void Run(IEnumerator routine)
-    {
-        Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator inner)
-                stack.Push(inner);
-        }
     }
 
     static float Area(GameObject go)

@@ -4,25 +4,11 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static InProcess;
 
 // Catalogue filters of lots, materials applied to surfaces, zips of the update path.
 public class Own3Tests
 {
-    // Runs a coroutine to its end, nested coroutines included.
-    static void Run(IEnumerator routine)
-    {
-        Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator inner)
-                stack.Push(inner);
-        }
-    }
-
     static Hashtable Item(string id, string name, string alias = "", string related = "")
     {
         return new Hashtable { { "id", id }, { "name", name }, { "alias", alias }, { "relatedFilterId", related } };

@@ -13,18 +13,6 @@ using Xunit;
 // browser stand-in loads the interface from it and plays the page's part, and the page's calls come in as `web` lines.
 public class PageTests
 {
-    static string HostDll()
-    {
-        var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-        string configuration = testDir.Parent.Name;
-        for (var d = testDir; d != null; d = d.Parent)
-        {
-            string dll = Path.Combine(d.FullName, "host", "Telromex.Host", "bin", configuration, "net10.0", "telromex.dll");
-            if (File.Exists(dll)) return dll;
-        }
-        throw new FileNotFoundException("host/Telromex.Host is not built");
-    }
-
     // A tiny server on a loopback port: 200 for /interfaces/, 404 for the rest; it notes each request's Host and path.
     static async Task Serve(TcpListener listener, ConcurrentQueue<string> requests)
     {
@@ -62,7 +50,7 @@ public class PageTests
             string input = Path.Combine(home, "input.txt");
             File.WriteAllText(input, "wait 240\nweb DebugLog \"hello\"\nwait 1\n");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var a in new[] { HostDll(), "--input", input, "--home", home, "--server", server, "-disablecheckupdate" }) start.ArgumentList.Add(a);
+            foreach (var a in new[] { ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", input, "--home", home, "--server", server, "-disablecheckupdate" }) start.ArgumentList.Add(a);
             start.Environment["TMPDIR"] = home;
             using var host = Process.Start(start);
             var stdout = host.StandardOutput.ReadToEndAsync();
