@@ -1,7 +1,6 @@
 // Stand-in for Vuplex 3D WebView's StandaloneWebView (Chromium on Windows and macOS): no page is drawn; it holds the URL,
 // checks that the page can be fetched, raises the events the page would, and plays the page's part: once the page has loaded, each
-// script the app sends is printed ("UI: ...") and answered as the page's functions answer (they return nothing), and a message
-// the page posts (PostMessage) raises MessageEmitted.
+// script the app sends is printed ("UI: ...") and answered as the page's functions answer (they return nothing).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -127,12 +126,6 @@ namespace Vuplex.WebView
                 Debug.Log("UI: " + sent.Script);
                 sent.Callback?.Invoke("");
             }
-        }
-
-        // A message the page posts (window.vuplex.postMessage).
-        public void PostMessage(string message)
-        {
-            MessageEmitted?.Invoke(this, new EventArgs<string>(message));
         }
 
         public void StopLoad()
