@@ -27,7 +27,9 @@ public class CamerasTests
     public void ViewsSwitchOrbitZoomWalkAndCentre()
     {
         using var app = new App(null);
-        app.Run(SignInAndNewProject);
+        app.Run(SignInAndNewProject + "key Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +   // a 2 m square room
+            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
+            "key Escape\nwait 10\n");
         dynamic camera = app.Static("CCamera", "main");
         Assert.True((bool)camera.orthographic, app.Log);   // the plan: top-down, orthographic
         V plan = app.Position(camera.transform);
@@ -77,6 +79,7 @@ public class CamerasTests
         var bounds = app.Static("MouseOrbit", "DI_CenterBB");
         V centre = app.Position(camera.transform);
         Assert.True(Distance(Flat(centre), Flat(app.Vector(bounds.center))) < 0.01f, centre + " " + bounds);
+        Assert.InRange((float)bounds.size.x, 2f, 3f);   // the room's walls
         Assert.Equal((float)bounds.size.z * 0.5f, (float)camera.orthographicSize, 2);   // the (square) plan fills the view's height
 
         // the free tariff holds no user cameras: the add button is locked, its lock offers the store
