@@ -15,7 +15,7 @@ public class PlanExportTests
     public void FromTheStartShiftEAndThePlansPaymentAreRefusedToTheUnpaidUser()
     {
         using var server = ServerAndHost.Start();
-        SpecificationTests.CreateProject(server.Url);
+        server.CreateProject("Flat");
         string output = server.RunHost(SpecificationTests.SignIn +
             "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 1\ntext HintsParent\n" +
             "press RenderBlok/PlanToggle\nwait 10\ntext PlanSettings\n" +
@@ -33,28 +33,27 @@ public class PlanExportTests
     [Fact]
     public void BehindTheGatePngAndSvgPlansAndAWallElevationOfTheAskedSizeAreKept()
     {
-        SpecificationTests.WithPaidServer(new JsonObject { ["editor.exportPlan"] = true }, (url, dir) =>
-        {
-            const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
-            string output = SpecificationTests.RunHost(url, dir, SpecificationTests.SignIn + SpecificationTests.Room +
-                "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\npress PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
-                "press PlanSettings/ExportType\npress Item 2: SVG\n" + Pay +
-                "press PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
-                "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
-                "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n");
-            Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
-            Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
-            Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
-            Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
-            Assert.Contains("TEXT HintsParent: The wall elevations are in the project's gallery", output);
-            var orders = File.ReadAllLines(Path.Combine(dir, "data/users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToArray();
-            Assert.Equal(new[] { ("eplan", "png", "1240", "1754"), ("eplan", "svg", "1240", "1754"), ("wallplan", "jpg", "1200", "1754") },
-                orders.Select(o => ((string)o["act"], (string)o["file_ext"], (string)o["w"], (string)o["h"])));
-            Assert.Equal((1240, 1754), ImageSize(Path.Combine(dir, "data/users/1/files/gallery/1/map.png")));
-            string svg = File.ReadAllText(Path.Combine(dir, "data/users/1/files/gallery/2/map.svg"));   // the four walls, drawn by FloorToSVG
-            Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
-            Assert.Equal((1200, 1754), ImageSize(Path.Combine(dir, "data/users/1/files/gallery/3/map.jpg")));
-        });
+        using var server = ServerAndHost.StartPaid(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true } });
+        server.CreateProject("Flat");
+        const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
+        string output = server.RunHost(SpecificationTests.SignIn + SpecificationTests.Room +
+            "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\npress PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
+            "press PlanSettings/ExportType\npress Item 2: SVG\n" + Pay +
+            "press PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
+            "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
+            "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n", 120000);
+        Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
+        Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
+        Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
+        Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
+        Assert.Contains("TEXT HintsParent: The wall elevations are in the project's gallery", output);
+        var orders = File.ReadAllLines(server.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToArray();
+        Assert.Equal(new[] { ("eplan", "png", "1240", "1754"), ("eplan", "svg", "1240", "1754"), ("wallplan", "jpg", "1200", "1754") },
+            orders.Select(o => ((string)o["act"], (string)o["file_ext"], (string)o["w"], (string)o["h"])));
+        Assert.Equal((1240, 1754), ImageSize(server.DataPath("users/1/files/gallery/1/map.png")));
+        string svg = File.ReadAllText(server.DataPath("users/1/files/gallery/2/map.svg"));   // the four walls, drawn by FloorToSVG
+        Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
+        Assert.Equal((1200, 1754), ImageSize(server.DataPath("users/1/files/gallery/3/map.jpg")));
     }
 
     static (int, int) ImageSize(string file)

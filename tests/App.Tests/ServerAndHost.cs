@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 // For tests of a job from the start: the server replacement (stubs/Server) runs as its own process on a free loopback
@@ -13,15 +14,24 @@ using System.Threading;
 //   using var server = ServerAndHost.Start();
 //   File.WriteAllText(server.DataPath("teams.json"), "...");        // data the job needs
 //   string output = server.RunHost("wait 60\nweb ...\n");           // the host's console; server.Log: requests answered
+//   using var paid = ServerAndHost.StartPaid(new JsonObject { ["options"] = ... });   // the gate's paid side
 public sealed class ServerAndHost : IDisposable
 {
     readonly Process server;
+    readonly Microsoft.AspNetCore.Builder.WebApplication inProcess;
     readonly StringBuilder log = new StringBuilder();
 
-    ServerAndHost(int port, string dir)
+    ServerAndHost(int port, string dir, JsonObject paidTariff = null)
     {
         Port = port;
         Dir = dir;
+        if (paidTariff != null)
+        {
+            inProcess = Telromex.Server.Program.Create(port, DataPath(""), out var data);
+            inProcess.StartAsync().Wait();
+            Telromex.Server.Shop.GivePaidTariff(data, "anna", paidTariff);
+            return;
+        }
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var a in new[] { BuiltDll("stubs/Server", "Telromex.Server.dll"), "--port", port.ToString(), "--data", DataPath("") })
             start.ArgumentList.Add(a);
@@ -38,15 +48,28 @@ public sealed class ServerAndHost : IDisposable
     public string DataPath(string relative) => Path.Combine(Dir, "data", relative);
     public string Log { get { lock (log) return log.ToString(); } }   // the server's console: one line a request
 
-    public static ServerAndHost Start()
+    // The replacement in this process, with "anna" given a paid tariff (the test's own call; the app's gate is passed only so).
+    public static ServerAndHost StartPaid(JsonObject tariff) => new ServerAndHost(FreePort(), NewDir(), tariff);
+
+    static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
+        return port;
+    }
+
+    static string NewDir()
+    {
         string dir = Path.Combine(Path.GetTempPath(), "telromex-server-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "data"));
-        var s = new ServerAndHost(port, dir);
+        return dir;
+    }
+
+    public static ServerAndHost Start()
+    {
+        var s = new ServerAndHost(FreePort(), NewDir());
         using var http = new HttpClient();
         for (var until = DateTime.Now.AddSeconds(30); DateTime.Now < until && !s.server.HasExited; Thread.Sleep(100))
         {
@@ -79,10 +102,24 @@ public sealed class ServerAndHost : IDisposable
         return output;
     }
 
+    // The page's cabinet creates a project for "anna" (project 1 on a fresh server), which `web OpenProject "1"` opens.
+    public void CreateProject(string name = "House")
+    {
+        using var http = new HttpClient();
+        var create = new HttpRequestMessage(HttpMethod.Post, Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", name) }) };
+        create.Headers.Host = "telromex.example";
+        create.Headers.Add("Authorization", "Bearer anna");
+        http.Send(create).EnsureSuccessStatusCode();
+    }
+
     public void Dispose()
     {
-        if (!server.HasExited) server.Kill(true);
-        server.WaitForExit();
+        if (inProcess != null) inProcess.StopAsync().Wait();
+        else
+        {
+            if (!server.HasExited) server.Kill(true);
+            server.WaitForExit();
+        }
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
 

@@ -1,7 +1,5 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -34,7 +32,7 @@ public class SpecificationTests
     public void FromTheStartTheSaveSendsTheSpecificationAndTheTableAndEstimateAreRefused()
     {
         using var server = ServerAndHost.Start();
-        CreateProject(server.Url);
+        server.CreateProject("Flat");
         string output = server.RunHost(SignIn + Furnished + "press SpecButton\nwait 5\npress SpecLock\nwait 5\n" + Save + Estimate +
             "quit\nwait 5\npress Confirm\nwait 150\n", 120000, false, "-lang=ru");
 
@@ -55,66 +53,15 @@ public class SpecificationTests
     public void BehindTheGateTheRoomsTableIsDrawnAndTheEstimateSaved()
     {
         var options = new JsonObject { ["editor.createspecification"] = true, ["editor.addingtable"] = true, ["editor.exportEstimate"] = true };
-        WithPaidServer(options, (url, dir) =>
-        {
-            string output = RunHost(url, dir, SignIn + Furnished + "press SpecButton\nwait 5\npress objectsandmaterials\nwait 30\ntext DrawingObjects\n" +
-                Estimate + "quit\nwait 5\npress Confirm\nwait 150\n", "-lang=ru");
-            Assert.Contains("TEXT DrawingObjects: Наименование | Количество | Цена | Комментарий | Стул Мальмё (Nordwood) | 1 шт. | Тумба Норд (Nordwood) | 1 шт.", output);
-            Assert.Contains("TEXT HintsParent: Смета экспортирована", output);
-            var order = JsonNode.Parse(File.ReadAllLines(Path.Combine(dir, "data", "users", "1", "orders.jsonl")).Single());
-            Assert.Equal("/projects/saveEstimate", (string)order["path"]);
-            var estimate = JsonNode.Parse((string)order["estimate"])["floors"][0]["rooms"].AsArray().Single();
-            Assert.Equal(new[] { "104", "106" }, estimate["furnitures"].AsArray().Select(f => (string)f["lotId"]).OrderBy(i => i));
-        });
-    }
-
-    internal static void CreateProject(string url)
-    {
-        using var http = new HttpClient();   // the page's cabinet creates the project
-        var create = new HttpRequestMessage(HttpMethod.Post, url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "Flat") }) };
-        create.Headers.Host = "telromex.example";
-        create.Headers.Add("Authorization", "Bearer anna");
-        http.Send(create).EnsureSuccessStatusCode();
-    }
-
-    // The replacement started in this process, "anna" given a paid tariff with these options (the test's own call).
-    internal static void WithPaidServer(JsonObject options, System.Action<string, string> job)
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string dir = Path.Combine(Path.GetTempPath(), "telromex-paid-" + System.Guid.NewGuid().ToString("N"));
-        var server = Telromex.Server.Program.Create(port, Path.Combine(dir, "data"), out var data);
-        server.StartAsync().Wait();
-        try
-        {
-            Telromex.Server.Shop.GivePaidTariff(data, "anna", new JsonObject { ["options"] = options });
-            string url = "http://127.0.0.1:" + port;
-            CreateProject(url);
-            job(url, dir);
-        }
-        finally
-        {
-            server.StopAsync().Wait();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
-        }
-    }
-
-    // The host as a process against the replacement at url, with these input lines and app arguments; its console.
-    internal static string RunHost(string url, string dir, string input, params string[] appArgs)
-    {
-        string home = Directory.CreateDirectory(Path.Combine(dir, "home")).FullName;
-        string inputFile = Path.Combine(home, "input.txt");
-        File.WriteAllText(inputFile, input);
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in new[] { ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", url, "-disablecheckupdate" }.Concat(appArgs))
-            start.ArgumentList.Add(a);
-        start.Environment["TMPDIR"] = home;
-        using var host = Process.Start(start);
-        var stdout = host.StandardOutput.ReadToEndAsync();
-        var stderr = host.StandardError.ReadToEndAsync();
-        if (!host.WaitForExit(120000)) host.Kill(true);
-        return stdout.Result + stderr.Result;
+        using var server = ServerAndHost.StartPaid(new JsonObject { ["options"] = options });
+        server.CreateProject("Flat");
+        string output = server.RunHost(SignIn + Furnished + "press SpecButton\nwait 5\npress objectsandmaterials\nwait 30\ntext DrawingObjects\n" +
+            Estimate + "quit\nwait 5\npress Confirm\nwait 150\n", 120000, false, "-lang=ru");
+        Assert.Contains("TEXT DrawingObjects: Наименование | Количество | Цена | Комментарий | Стул Мальмё (Nordwood) | 1 шт. | Тумба Норд (Nordwood) | 1 шт.", output);
+        Assert.Contains("TEXT HintsParent: Смета экспортирована", output);
+        var order = JsonNode.Parse(File.ReadAllLines(server.DataPath("users/1/orders.jsonl")).Single());
+        Assert.Equal("/projects/saveEstimate", (string)order["path"]);
+        var estimate = JsonNode.Parse((string)order["estimate"])["floors"][0]["rooms"].AsArray().Single();
+        Assert.Equal(new[] { "104", "106" }, estimate["furnitures"].AsArray().Select(f => (string)f["lotId"]).OrderBy(i => i));
     }
 }
