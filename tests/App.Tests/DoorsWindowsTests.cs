@@ -1,15 +1,68 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Job 9, doors and windows: a Doors and a Windows lot of the replacement's catalogue dropped on a wall as the drop
+// Job 9, doors and windows, from the start: in a new project a room drawn by its corners, the catalogue's door dragged onto
+// its bottom wall and flipped (Y), its window onto its left wall, resized in the settings window and flipped; in 3D their
+// models load, and the saved project holds them on their walls as they were left.
+// In the test's process: a Doors and a Windows lot of the replacement's catalogue dropped on a wall as the drop
 // (EndDragLotFunctions.OnEndDragLotHoleIE) creates them (HoleManager.CreateDoor/CreateWindow on the hovered wall), the
 // floor's 3D build cuts their openings and stands their models in them; resized and flipped, the rebuild follows.
 public class DoorsWindowsTests
 {
+    const string SignIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+        "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
+        "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n";
+
+    // the lot found by the catalogue's search (the list's first, at its top left) dragged to the plan's point X Y
+    static string DragFound(string text, int x, int y) =>
+        $"press resetSearchButton\npress SearchButton\nwait 5\ntype {text}\nkey Return\nwait 30\n" +
+        $"mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse {x} {y}\nwait 10\nmouse {x} {y + 1}\nwait 10\nkeyup Mouse0\nwait 60\n";
+
+    [Fact]
+    public void ADoorAndAWindowAreDraggedOntoTheWallsOfARoomResizedFlippedAndSaved()
+    {
+        using var server = ServerAndHost.Start();
+        using (var http = new HttpClient())   // the page's cabinet creates the project
+        {
+            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            http.Send(create).EnsureSuccessStatusCode();
+        }
+        string output = server.RunHost(SignIn + "key Alpha2\nwait 10\n" +   // a 2 m room, corners (-2, -1) … (0, 1), 270 pixels a metre
+            string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) +
+            "key Escape\nwait 10\npress SearchButton\nwait 5\n" +
+            DragFound("door", 690, 270) + "key Y\nwait 10\n" +                                // onto the bottom wall at (-1, -1), flipped
+            DragFound("Window", 420, 540) + "press widthInput\nwait 2\ntype 1.8\nkey Return\nwait 10\nkey Y\nwait 10\n" +   // the left wall at (-2, 0)
+            "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n" +
+            "web SetView \"3d\"\nwait 120\nquit\nwait 5\npress Confirm\nwait 150\n", 120000);
+
+        Assert.DoesNotContain("[Exception]", output);
+        Assert.Contains("SELECT MS: Door_6_Interior door", output);           // the dropped door, selected
+        Assert.Contains("SELECT MS: Window_7_Window two-pane", output);
+        string log = server.Log;
+        Assert.Contains("GET catalog.telromex.example/files/catalog/models/111.pab -> 200", log);   // the 3D build loads their models
+        Assert.Contains("GET catalog.telromex.example/files/catalog/models/121.pab -> 200", log);
+        string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
+        var walls = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().walls;
+        var door = walls.SelectMany(w => w.doors ?? new List<FSDoor>()).Single();
+        var window = walls.SelectMany(w => w.windows ?? new List<FSWindow>()).Single();
+        Assert.Equal("111", door.lotID);
+        Assert.Equal(0.9f, door.width, 3);
+        Assert.Equal(3, door.openType);                                        // flipped: it opens the other way (1 as dropped)
+        Assert.Equal("121", window.lotID);
+        Assert.Equal(1.8f, window.width, 3);                                   // resized
+        Assert.True(window.mirrored);
+        Assert.Equal(0.9f, window.over_floor, 3);                              // the lot's SetupBeginOverfloor
+        Assert.NotEqual(walls.Single(w => w.doors?.Count > 0).id, walls.Single(w => w.windows?.Count > 0).id);
+    }
+
     static void Frames(System.Func<bool> done)
     {
         for (int i = 0; i < 500 && !done(); i++, System.Threading.Thread.Sleep(20))
@@ -83,8 +136,8 @@ public class DoorsWindowsTests
             MendsTestsRun(UFWallsSolid.Build(Vector3.zero, floor, null));
             Transform doorModel = door.instanceGO.transform, windowModel = window.instanceGO.transform;
             Assert.Same(floor.root3DObject.transform, doorModel.parent);
-            Assert.True((doorModel.localPosition - new Vector3(1f, door.over_floor + 1.05f, 0f)).magnitude < 0.05f, doorModel.localPosition.ToString());
-            Assert.True((windowModel.localPosition - new Vector3(3f, window.over_floor + 0.7f, 0f)).magnitude < 0.05f, windowModel.localPosition.ToString());
+            Assert.True((doorModel.localPosition - new Vector3(1f, door.over_floor, 0f)).magnitude < 0.05f, doorModel.localPosition.ToString());   // models made from their bottom
+            Assert.True((windowModel.localPosition - new Vector3(3f, window.over_floor, 0f)).magnitude < 0.05f, windowModel.localPosition.ToString());
             Assert.True(Mathf.Abs(windowModel.localScale.x - 1f) < 1e-3f, windowModel.localScale.ToString());
 
             window.width = 1.8f;   // resized to 1.8 m and flipped
