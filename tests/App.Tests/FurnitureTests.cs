@@ -7,6 +7,7 @@ using Xunit;
 // cabinet Nord from the catalogue's search onto the plan, goes to 3D (the models come from their .pab files), clicks the
 // chair (its collider takes the click), moves and rotates it in the object settings, replaces it by its analog Chair Visby
 // and saves; the host started again opens the project with the analog where the chair stood and the cabinet rebuilt.
+// Second: the chair dropped inside a room drawn by its corners stands in it (its saved room id, the room's objects).
 public class FurnitureTests
 {
     const string SignIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
@@ -65,5 +66,33 @@ public class FurnitureTests
         Assert.Contains($"Start load project 'https://telromex.example/files/projects/1/{Path.GetFileName(saved)}'", second);
         Assert.Contains("Chair Visby from https://catalog.telromex.example/files/catalog/models/105.pab", second);
         Assert.Contains("\"socleHeight\":100", second);
+    }
+
+    [Fact]
+    public void ChairDroppedInARoomDrawnFromTheStartStandsInIt()
+    {
+        using var server = ServerAndHost.Start();
+        using (var http = new HttpClient())
+        {
+            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "Flat") }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            http.Send(create).EnsureSuccessStatusCode();
+        }
+        server.RunHost(SignIn + "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +   // a 2 m room, (-2, -1) … (0, 1), 270 pixels a metre
+            string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) +
+            "key Escape\nwait 10\npress SearchButton\nwait 5\npress SearchButton\nwait 5\n" + DragFound("Malmo", 690, 540) +   // its middle
+            "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n" + Quit);
+
+        string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
+        var floor = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single();
+        var chair = floor.furnitures.Single();
+        Assert.Equal("104", chair.lotId);
+        Assert.Equal(-1f, chair.position.x, 1);
+        Assert.Equal(0f, chair.position.z, 1);
+        Assert.Equal(floor.rooms.Single().id, chair.roomId);                                          // it stands in the room
+        var project = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("projects.json"))).AsArray().Single();
+        var room = System.Text.Json.Nodes.JsonNode.Parse((string)project["fields"]["specification"])["rooms"].AsArray().Single();
+        Assert.Equal("104", (string)room["objects"].AsArray().Single()["id"]);                      // the specification lists it among the room's objects
     }
 }
