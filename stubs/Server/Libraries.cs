@@ -287,7 +287,7 @@ namespace Telromex.Server
                 lot = new JsonObject
                 {
                     ["id"] = id, ["ownership"] = owner.Ownership, ["categories"] = new JsonArray(), ["filters"] = new JsonArray(),
-                    ["modifiers"] = "", ["tags"] = "", ["props"] = "type=Mate", ["preview"] = "", ["planImageURL"] = "", ["fileModel"] = "",
+                    ["modifiers"] = "", ["tags"] = "", ["props"] = "type=Mate", ["preview"] = "", ["planImageURL"] = "", ["sourceImageURL"] = "", ["fileModel"] = "",
                 };
                 lots.Add(lot);
             }

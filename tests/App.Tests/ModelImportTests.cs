@@ -8,7 +8,8 @@ using Xunit;
 
 // Job 41, a 3D model imported through the web loader, from the start: the host against the server replacement (started
 // in this process, so that the test's own call can give the user a paid tariff), signed in through the page's calls;
-// the user library's add window opens the loader (LoaderOpen), the page hands the model and a texture (ImportModel).
+// the user library's add window opens the loader (LoaderOpen), the page hands the model and a texture (ImportModel);
+// started again, the lot is dragged from its category onto the plan of a new project, its model loaded in 3D, saved.
 public class ModelImportTests
 {
     const string SignIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n"
@@ -59,8 +60,22 @@ public class ModelImportTests
             Assert.True(File.Exists(Path.Combine(dir, "data", "users", "1", "files", "1000001", "202.png")));   // the texture kept with it
             Assert.Equal("1000001", (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My models")["lotsId"]);   // in the category of the add window
 
-            string again = RunHost(port, dir, SignIn);                                          // started again, the user library lists it
+            using (var http = new System.Net.Http.HttpClient())   // the page's cabinet creates a project
+            {
+                var create = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "http://127.0.0.1:" + port + "/en/projects/create/") { Content = new System.Net.Http.FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "Flat") }) };
+                create.Headers.Host = "telromex.example";
+                create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+                http.Send(create).EnsureSuccessStatusCode();
+            }
+            string again = RunHost(port, dir, SignIn + "web OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
+                "press UserCatButton\nwait 30\nclick 100 1060\nwait 60\n" +                       // started again: the user library, its category My models (the first) opened
+                "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 960 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // its lot dragged onto the plan
+                "web SetView \"3d\"\nwait 90\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n");
             Assert.Contains("\"lotsId\":\"1000001\",\"shared\":false,\"categories\":[]}],\"textures\":[],\"lotGroups\":[],\"models\":[\"1000001\"]", again);
+            Assert.Contains("SELECT MS: 2DFurn_1_1000001_My chair", again);                   // placed on the plan
+            Assert.Contains("My chair from https://catalog.telromex.example/files/users/1/1000001/chair.pab", again);   // its model in 3D
+            string saved = Directory.GetFiles(Path.Combine(dir, "data", "projects", "1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
+            Assert.Equal("1000001", ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().furnitures.Single().lotId);
         }
         finally
         {
