@@ -349,6 +349,13 @@ namespace Telromex.Server
             if (F("article") != null) lot["article"] = F("article");
             if (F("formula") != null) lot["formula"] = F("formula");
             if (f["modifiers[]"] != null) lot["modifiers"] = string.Join(";", Catalog.Strings(f["modifiers[]"]));
+            var all = new JsonObject();   // the lot's params with their texts (a window editor's ParametricHole, CutContourData), as allModifiers
+            foreach (var field in f.Where(p => p.Key.StartsWith("params[")).ToList())
+            {
+                string text = F("params_text" + field.Key.Substring("params".Length));
+                all[field.Value.ToString()] = text != null ? new JsonArray(text) : new JsonArray();
+            }
+            if (all.Count > 0) lot["allModifiers"] = all;
             if (F("source_id") != null) lot["parent_id"] = F("source_id");
         }
 

@@ -158,6 +158,49 @@ public class DoorsWindowsTests
         }
     }
 
+    // Behind the tariff gate: the window editor, opened from a user library category's add window, builds a window and
+    // saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user library lists it.
+    [Fact]
+    public void TheWindowEditorIsLockedOnTheFreeTariffAndSavesAWindowAsAUserLotOnAPaidOne()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string dir = Path.Combine(Path.GetTempPath(), "telromex-weditor-" + System.Guid.NewGuid().ToString("N"));
+        var server = Telromex.Server.Program.Create(port, Path.Combine(dir, "data"), out var data);
+        server.StartAsync().Wait();
+        try
+        {
+            string signIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+                "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 180\npress UserCatButton\nwait 10\n";
+            string category = "press add-category-button\nwait 5\ntype My windows\nkey Return\nwait 30\npress AddButton\nwait 5\n";
+            string free = ModelImportTests.RunHost(port, dir, signIn + category + "press AddWindowButton/RootPanel\nwait 10\n");
+            Assert.Matches("UI: UIInvokeFunction\\(\"QuickStoreOpen\",.*\"bannerAlias\":\"locked.windowEditor\"", free);   // the lock offers the store
+
+            Telromex.Server.Shop.GivePaidTariff(data, "anna", new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.windowEditor"] = true } });
+            string paid = ModelImportTests.RunHost(port, dir, signIn + "press AddButton\nwait 5\npress AddWindowButton\nwait 30\n" +
+                "press CreateLotButton\nwait 5\npress newLotName\nwait 2\ntype Arched window\nkey Return\npress OkButton\nwait 60\n");
+            Assert.Contains("libraries/editlot/ (", paid);
+            var library = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "data", "users", "1", "library.json")));
+            var lot = library["lots"].AsArray().Single();
+            Assert.Equal("Arched window", (string)lot["caption"]);
+            Assert.Equal("Windows", (string)lot["lotGroup"]);
+            var hole = System.Text.Json.Nodes.JsonNode.Parse((string)lot["allModifiers"]["ParametricHole"][0]);   // the window built: its 1 × 1 m frame
+            Assert.Equal(4, hole["points"].AsArray().Count);
+            Assert.Equal("0.5|0.5|0.5|-0.5|-0.5|-0.5|-0.5|0.5", (string)lot["allModifiers"]["CutContourData"][0]);
+            Assert.Equal((string)lot["id"], (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My windows")["lotsId"]);
+
+            string again = ModelImportTests.RunHost(port, dir, signIn);                     // started again, the user library lists it
+            Assert.Contains("\"name\":\"My windows\",\"icon\":\"\",\"options\":\"\",\"hidden\":false,\"lotsId\":\"1000001\"", again);
+        }
+        finally
+        {
+            server.StopAsync().Wait();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+    }
+
     // Runs a coroutine to its end, nested ones in place, a frame where it waits one, asynchronous operations waited for.
     static void MendsTestsRun(IEnumerator routine)
     {

@@ -85,7 +85,7 @@ public class ModelImportTests
     }
 
     // The host against the server at port, with these input lines until they end; its console output.
-    static string RunHost(int port, string dir, string input)
+    internal static string RunHost(int port, string dir, string input)
     {
         string home = Path.Combine(dir, "home");
         Directory.CreateDirectory(home);

@@ -158,11 +158,12 @@ public static class TestWBuild
 
 	/// <summary>
 	/// The window profile of the alias, read from the resource WEProfiles/&lt;alias&gt; (JSON); null when there is none.
+	/// No alias: the plain profile (the editor's start, WEditorUI.SetProfile("")), whose frame is the default one.
 	/// </summary>
 	public static FSParametricHole.FSProfile GetProfile(string alias)
 	{
 		if (string.IsNullOrEmpty(alias))
-			return null;
+			return new FSParametricHole.FSProfile();
 		FSParametricHole.FSProfile p;
 		if (profiles.TryGetValue(alias, out p))
 			return p;
