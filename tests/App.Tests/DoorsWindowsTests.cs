@@ -159,7 +159,8 @@ public class DoorsWindowsTests
     }
 
     // Behind the tariff gate: the window editor, opened from a user library category's add window, builds a window and
-    // saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user library lists it.
+    // saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user library lists it, and the lot
+    // dragged from it onto a wall is a window there.
     [Fact]
     public void TheWindowEditorIsLockedOnTheFreeTariffAndSavesAWindowAsAUserLotOnAPaidOne()
     {
@@ -191,7 +192,23 @@ public class DoorsWindowsTests
             Assert.Equal("0.5|0.5|0.5|-0.5|-0.5|-0.5|-0.5|0.5", (string)lot["allModifiers"]["CutContourData"][0]);
             Assert.Equal((string)lot["id"], (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My windows")["lotsId"]);
 
-            string again = ModelImportTests.RunHost(port, dir, signIn);                     // started again, the user library lists it
+            using (var http = new HttpClient())   // the page's cabinet creates a project
+            {
+                var create = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + port + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
+                create.Headers.Host = "telromex.example";
+                create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+                http.Send(create).EnsureSuccessStatusCode();
+            }
+            string again = ModelImportTests.RunHost(port, dir, signIn.Replace("press UserCatButton\nwait 10\n", "") +   // started again, the user library lists it
+                "web OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +
+                "mouse 420 270\nwait 3\nclick 420 270\nwait 15\nmouse 960 270\nwait 3\nclick 960 270\nwait 15\nkey Escape\nwait 10\n" +
+                "press UserCatButton\nwait 30\nclick 100 1060\nwait 60\n" +
+                "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 270\nwait 10\nmouse 690 271\nwait 10\nkeyup Mouse0\nwait 60\n" +
+                "web SetView \"3d\"\nwait 90\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n");
+            Assert.Contains("SELECT MS: Window_2_Arched window", again);                   // ... and it goes into a wall as a window, built in 3D
+            Assert.DoesNotContain("[Exception]", again);
+            string saved = Directory.GetFiles(Path.Combine(dir, "data", "projects", "1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
+            Assert.Equal((string)lot["id"], ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().walls.Single().windows.Single().lotID);
             Assert.Contains("\"name\":\"My windows\",\"icon\":\"\",\"options\":\"\",\"hidden\":false,\"lotsId\":\"1000001\"", again);
         }
         finally
