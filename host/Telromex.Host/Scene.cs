@@ -55,6 +55,7 @@ static partial class Program
         LoadSceneDevPanel(roots);
         LoadSceneSpecification(roots);
         LoadSceneWallsPlanButton(roots);
+        LoadSceneDoorsWindows(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
