@@ -6,6 +6,7 @@ using System.Net.Http;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
+using static InProcess;
 
 // Job 9, doors and windows, from the start: in a new project a room drawn by its corners, the catalogue's door dragged onto
 // its bottom wall and flipped (Y), its window onto its left wall, resized in the settings window and flipped; in 3D their
@@ -28,13 +29,7 @@ public class DoorsWindowsTests
     public void ADoorAndAWindowAreDraggedOntoTheWallsOfARoomResizedFlippedAndSaved()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");
         string output = server.RunHost(SignIn + "key Alpha2\nwait 10\n" +   // a 2 m room, corners (-2, -1) … (0, 1), 270 pixels a metre
             string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) +
             "key Escape\nwait 10\npress SearchButton\nwait 5\n" +
@@ -63,99 +58,69 @@ public class DoorsWindowsTests
         Assert.NotEqual(walls.Single(w => w.doors?.Count > 0).id, walls.Single(w => w.windows?.Count > 0).id);
     }
 
-    static void Frames(System.Func<bool> done)
-    {
-        for (int i = 0; i < 500 && !done(); i++, System.Threading.Thread.Sleep(20))
-            Player.Frame(0.02f);
-    }
-
-    static void RunLive(IEnumerator routine)
-    {
-        bool end = false;
-        CommonHelper.RunCoroutine(routine, () => end = true);
-        Frames(() => end);
-    }
-
     [Fact]
     public void ADoorAndAWindowDroppedOnAWallStandInTheirOpeningsAndFollowResizeAndFlip()
     {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string dir = Path.Combine(Path.GetTempPath(), "telromex-holes-" + System.Guid.NewGuid().ToString("N"));
-        var server = Telromex.Server.Program.Create(port, dir, out _);
-        server.StartAsync().Wait();
-        ServerRedirect.Target = new System.Uri("http://127.0.0.1:" + port);
-        ServerRedirect.Hosts.Add("telromex.example");
-        UserObject before = UGlobalParameters.CurrentUser;
         UGlobalParameters handlerBefore = UGlobalParameters.handler;
-        try
+        WithServer(null, (dir, data) =>   // the signed-in user, whose catalogue the drop's lots come from
         {
-            UserObject user = UserObject.CreateNew();   // the signed-in user, whose catalogue the drop's lots come from
-            UGlobalParameters.CurrentUser = user;
-            user.APITelromex.SetDomain(APITelromex.RootDomain);
-            user.APITelromex.Init("anna", "anna", 86400f);
-            RunLive(user.InitParamsFromWeb(null, true));
-            List<Lot> lots = null;
-            RunLive(CatalogObjectStatic.GetLotsByIds(new List<string> { "111", "121" }, r => lots = r.lots));
-            Lot doorLot = lots.Find(l => l.id == "111"), windowLot = lots.Find(l => l.id == "121");
+            try
+            {
+                List<Lot> lots = null;
+                RunLive(CatalogObjectStatic.GetLotsByIds(new List<string> { "111", "121" }, r => lots = r.lots));
+                Lot doorLot = lots.Find(l => l.id == "111"), windowLot = lots.Find(l => l.id == "121");
 
-            var globals = new GameObject("UGlobalParameters");   // the scene's object, asleep (no settings panel here)
-            globals.SetActive(false);
-            UGlobalParameters.handler = globals.AddComponent<UGlobalParameters>();
+                var globals = new GameObject("UGlobalParameters");   // the scene's object, asleep (no settings panel here)
+                globals.SetActive(false);
+                UGlobalParameters.handler = globals.AddComponent<UGlobalParameters>();
 
-            Floor floor = new Floor("1");
-            new Project().Flat.AddFloor(floor);
-            SimplePoint a = new GameObject("a").AddComponent<SimplePoint>(), b = new GameObject("b").AddComponent<SimplePoint>();
-            b.transform.position = new Vector3(4f, 0f, 0f);
-            UFWallsPlan wall = new GameObject("wall").AddComponent<UFWallsPlan>();
-            wall.pointStart = a;
-            wall.pointEnd = b;
-            a.walls.Add(wall);
-            b.walls.Add(wall);
-            wall.width = 0.2f;
-            wall.height = 2.7f;
-            wall.length = 4f;   // as the plan's wall build counts it
-            wall.p1 = new Vector3(0f, 0f, -0.1f);
-            wall.p2 = new Vector3(0f, 0f, 0.1f);
-            wall.p3 = new Vector3(4f, 0f, 0.1f);
-            wall.p4 = new Vector3(4f, 0f, -0.1f);
-            wall.myFloor = floor;
-            floor.walls.Add(wall);
+                Floor floor = new Floor("1");
+                new Project().Flat.AddFloor(floor);
+                SimplePoint a = new GameObject("a").AddComponent<SimplePoint>(), b = new GameObject("b").AddComponent<SimplePoint>();
+                b.transform.position = new Vector3(4f, 0f, 0f);
+                UFWallsPlan wall = new GameObject("wall").AddComponent<UFWallsPlan>();
+                wall.pointStart = a;
+                wall.pointEnd = b;
+                a.walls.Add(wall);
+                b.walls.Add(wall);
+                wall.width = 0.2f;
+                wall.height = 2.7f;
+                wall.length = 4f;   // as the plan's wall build counts it
+                wall.p1 = new Vector3(0f, 0f, -0.1f);
+                wall.p2 = new Vector3(0f, 0f, 0.1f);
+                wall.p3 = new Vector3(4f, 0f, 0.1f);
+                wall.p4 = new Vector3(4f, 0f, -0.1f);
+                wall.myFloor = floor;
+                floor.walls.Add(wall);
 
-            PlanManager.hoveredWall = wall;   // the drop: the lot let go over the wall, at 1 m and at 3 m along it
-            UFDoor door = HoleManager.CreateDoor(doorLot, new Vector3(1f, 0f, 0f), null, false);
-            PlanManager.hoveredWall = wall;
-            UFWindow window = HoleManager.CreateWindow(windowLot, new Vector3(3f, 0f, 0f));
-            Assert.NotNull(door);
-            Assert.NotNull(window);
-            Assert.Equal(new object[] { door }, wall.Doors.ToArray());
-            Assert.Equal(new object[] { window }, wall.Windows.ToArray());
+                PlanManager.hoveredWall = wall;   // the drop: the lot let go over the wall, at 1 m and at 3 m along it
+                UFDoor door = HoleManager.CreateDoor(doorLot, new Vector3(1f, 0f, 0f), null, false);
+                PlanManager.hoveredWall = wall;
+                UFWindow window = HoleManager.CreateWindow(windowLot, new Vector3(3f, 0f, 0f));
+                Assert.NotNull(door);
+                Assert.NotNull(window);
+                Assert.Equal(new object[] { door }, wall.Doors.ToArray());
+                Assert.Equal(new object[] { window }, wall.Windows.ToArray());
 
-            MendsTestsRun(UFWallsSolid.Build(Vector3.zero, floor, null));
-            Transform doorModel = door.instanceGO.transform, windowModel = window.instanceGO.transform;
-            Assert.Same(floor.root3DObject.transform, doorModel.parent);
-            Assert.True((doorModel.localPosition - new Vector3(1f, door.over_floor, 0f)).magnitude < 0.05f, doorModel.localPosition.ToString());   // models made from their bottom
-            Assert.True((windowModel.localPosition - new Vector3(3f, window.over_floor, 0f)).magnitude < 0.05f, windowModel.localPosition.ToString());
-            Assert.True(Mathf.Abs(windowModel.localScale.x - 1f) < 1e-3f, windowModel.localScale.ToString());
+                Run(UFWallsSolid.Build(Vector3.zero, floor, null));
+                Transform doorModel = door.instanceGO.transform, windowModel = window.instanceGO.transform;
+                Assert.Same(floor.root3DObject.transform, doorModel.parent);
+                Assert.True((doorModel.localPosition - new Vector3(1f, door.over_floor, 0f)).magnitude < 0.05f, doorModel.localPosition.ToString());   // models made from their bottom
+                Assert.True((windowModel.localPosition - new Vector3(3f, window.over_floor, 0f)).magnitude < 0.05f, windowModel.localPosition.ToString());
+                Assert.True(Mathf.Abs(windowModel.localScale.x - 1f) < 1e-3f, windowModel.localScale.ToString());
 
-            window.width = 1.8f;   // resized to 1.8 m and flipped
-            window.MirrorObject();
-            MendsTestsRun(UFWallsSolid.Build(Vector3.zero, floor, null));
-            windowModel = window.instanceGO.transform;
-            Assert.True(Mathf.Abs(windowModel.localScale.x + 1.5f) < 1e-3f, windowModel.localScale.ToString());
-        }
-        finally
-        {
-            ServerRedirect.Target = null;
-            ServerRedirect.Hosts.Clear();
-            UGlobalParameters.CurrentUser = before;
-            UGlobalParameters.handler = handlerBefore;
-            PlanManager.hoveredWall = null;
-            server.StopAsync().Wait();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
-        }
+                window.width = 1.8f;   // resized to 1.8 m and flipped
+                window.MirrorObject();
+                Run(UFWallsSolid.Build(Vector3.zero, floor, null));
+                windowModel = window.instanceGO.transform;
+                Assert.True(Mathf.Abs(windowModel.localScale.x + 1.5f) < 1e-3f, windowModel.localScale.ToString());
+            }
+            finally
+            {
+                UGlobalParameters.handler = handlerBefore;
+                PlanManager.hoveredWall = null;
+            }
+        });
     }
 
     // Behind the tariff gate: the window editor, opened from a user library category's add window, builds a window and
@@ -164,77 +129,38 @@ public class DoorsWindowsTests
     [Fact]
     public void TheWindowEditorIsLockedOnTheFreeTariffAndSavesAWindowAsAUserLotOnAPaidOne()
     {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string dir = Path.Combine(Path.GetTempPath(), "telromex-weditor-" + System.Guid.NewGuid().ToString("N"));
-        var server = Telromex.Server.Program.Create(port, Path.Combine(dir, "data"), out var data);
-        server.StartAsync().Wait();
-        try
-        {
-            string signIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
-                "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 180\npress UserCatButton\nwait 10\n";
-            string category = "press add-category-button\nwait 5\ntype My windows\nkey Return\nwait 30\npress AddButton\nwait 5\n";
-            string free = ModelImportTests.RunHost(port, dir, signIn + category + "press AddWindowButton/RootPanel\nwait 10\n");
-            Assert.Matches("UI: UIInvokeFunction\\(\"QuickStoreOpen\",.*\"bannerAlias\":\"locked.windowEditor\"", free);   // the lock offers the store
+        using var server = ServerAndHost.StartInProcess();
+        string signIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 180\npress UserCatButton\nwait 10\n";
+        string category = "press add-category-button\nwait 5\ntype My windows\nkey Return\nwait 30\npress AddButton\nwait 5\n";
+        string free = server.RunHost(signIn + category + "press AddWindowButton/RootPanel\nwait 10\n", 120000);
+        Assert.Matches("UI: UIInvokeFunction\\(\"QuickStoreOpen\",.*\"bannerAlias\":\"locked.windowEditor\"", free);   // the lock offers the store
 
-            Telromex.Server.Shop.GivePaidTariff(data, "anna", new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.windowEditor"] = true } });
-            string paid = ModelImportTests.RunHost(port, dir, signIn + "press AddButton\nwait 5\npress AddWindowButton\nwait 30\n" +
-                "press CreateLotButton\nwait 5\npress newLotName\nwait 2\ntype Arched window\nkey Return\npress OkButton\nwait 60\n");
-            Assert.Contains("libraries/editlot/ (", paid);
-            var library = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "data", "users", "1", "library.json")));
-            var lot = library["lots"].AsArray().Single();
-            Assert.Equal("Arched window", (string)lot["caption"]);
-            Assert.Equal("Windows", (string)lot["lotGroup"]);
-            var hole = System.Text.Json.Nodes.JsonNode.Parse((string)lot["allModifiers"]["ParametricHole"][0]);   // the window built: its 1 × 1 m frame
-            Assert.Equal(4, hole["points"].AsArray().Count);
-            Assert.Equal("0.5|0.5|0.5|-0.5|-0.5|-0.5|-0.5|0.5", (string)lot["allModifiers"]["CutContourData"][0]);
-            Assert.Equal((string)lot["id"], (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My windows")["lotsId"]);
+        server.GivePaidTariff(new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.windowEditor"] = true } });
+        string paid = server.RunHost(signIn + "press AddButton\nwait 5\npress AddWindowButton\nwait 30\n" +
+            "press CreateLotButton\nwait 5\npress newLotName\nwait 2\ntype Arched window\nkey Return\npress OkButton\nwait 60\n", 120000);
+        Assert.Contains("libraries/editlot/ (", paid);
+        var library = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("users/1/library.json")));
+        var lot = library["lots"].AsArray().Single();
+        Assert.Equal("Arched window", (string)lot["caption"]);
+        Assert.Equal("Windows", (string)lot["lotGroup"]);
+        var hole = System.Text.Json.Nodes.JsonNode.Parse((string)lot["allModifiers"]["ParametricHole"][0]);   // the window built: its 1 × 1 m frame
+        Assert.Equal(4, hole["points"].AsArray().Count);
+        Assert.Equal("0.5|0.5|0.5|-0.5|-0.5|-0.5|-0.5|0.5", (string)lot["allModifiers"]["CutContourData"][0]);
+        Assert.Equal((string)lot["id"], (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My windows")["lotsId"]);
 
-            using (var http = new HttpClient())   // the page's cabinet creates a project
-            {
-                var create = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + port + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-                create.Headers.Host = "telromex.example";
-                create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-                http.Send(create).EnsureSuccessStatusCode();
-            }
-            string again = ModelImportTests.RunHost(port, dir, signIn.Replace("press UserCatButton\nwait 10\n", "") +   // started again, the user library lists it
-                "web OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +
-                "mouse 420 270\nwait 3\nclick 420 270\nwait 15\nmouse 960 270\nwait 3\nclick 960 270\nwait 15\nkey Escape\nwait 10\n" +
-                "press UserCatButton\nwait 30\nclick 100 1060\nwait 60\n" +
-                "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 270\nwait 10\nmouse 690 271\nwait 10\nkeyup Mouse0\nwait 60\n" +
-                "web SetView \"3d\"\nwait 90\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n");
-            Assert.Contains("SELECT MS: Window_2_Arched window", again);                   // ... and it goes into a wall as a window, built in 3D
-            Assert.DoesNotContain("[Exception]", again);
-            string saved = Directory.GetFiles(Path.Combine(dir, "data", "projects", "1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
-            Assert.Equal((string)lot["id"], ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().walls.Single().windows.Single().lotID);
-            Assert.Contains("\"name\":\"My windows\",\"icon\":\"\",\"options\":\"\",\"hidden\":false,\"lotsId\":\"1000001\"", again);
-        }
-        finally
-        {
-            server.StopAsync().Wait();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
-        }
+        server.CreateProject("Flat");
+        string again = server.RunHost(signIn.Replace("press UserCatButton\nwait 10\n", "") +   // started again, the user library lists it
+            "web OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +
+            "mouse 420 270\nwait 3\nclick 420 270\nwait 15\nmouse 960 270\nwait 3\nclick 960 270\nwait 15\nkey Escape\nwait 10\n" +
+            "press UserCatButton\nwait 30\nclick 100 1060\nwait 60\n" +
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 270\nwait 10\nmouse 690 271\nwait 10\nkeyup Mouse0\nwait 60\n" +
+            "web SetView \"3d\"\nwait 90\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n", 120000);
+        Assert.Contains("SELECT MS: Window_2_Arched window", again);                   // ... and it goes into a wall as a window, built in 3D
+        Assert.DoesNotContain("[Exception]", again);
+        string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
+        Assert.Equal((string)lot["id"], ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().walls.Single().windows.Single().lotID);
+        Assert.Contains("\"name\":\"My windows\",\"icon\":\"\",\"options\":\"\",\"hidden\":false,\"lotsId\":\"1000001\"", again);
     }
 
-    // Runs a coroutine to its end, nested ones in place, a frame where it waits one, asynchronous operations waited for.
-    static void MendsTestsRun(IEnumerator routine)
-    {
-        Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator inner)
-                stack.Push(inner);
-            else if (top.Current is AsyncOperation op)
-                while (!op.isDone)
-                    System.Threading.Thread.Sleep(5);
-            else
-                Player.Frame(0.02f);
-        }
-    }
 }

@@ -38,7 +38,8 @@ public class FloorsTests
     [Fact]
     public void BehindAPaidTariffAFloorIsCopiedWithItsWallsMovedDownAndAFloorAddedAndDeleted()
     {
-        using var server = ServerAndHost.StartPaid(new JsonObject
+        using var server = ServerAndHost.StartInProcess();
+        server.GivePaidTariff(new JsonObject
         {
             ["alias"] = "pro", ["name"] = "Pro", ["options"] = new JsonObject { ["editor.maxFloorCount"] = "3" },
         });

@@ -33,7 +33,8 @@ public class PlanExportTests
     [Fact]
     public void BehindTheGatePngAndSvgPlansAndAWallElevationOfTheAskedSizeAreKept()
     {
-        using var server = ServerAndHost.StartPaid(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true } });
+        using var server = ServerAndHost.StartInProcess();
+        server.GivePaidTariff(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true } });
         server.CreateProject("Flat");
         const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
         string output = server.RunHost(SpecificationTests.SignIn + SpecificationTests.Room +

@@ -14,22 +14,22 @@ using System.Threading;
 //   using var server = ServerAndHost.Start();
 //   File.WriteAllText(server.DataPath("teams.json"), "...");        // data the job needs
 //   string output = server.RunHost("wait 60\nweb ...\n");           // the host's console; server.Log: requests answered
-//   using var paid = ServerAndHost.StartPaid(new JsonObject { ["options"] = ... });   // the gate's paid side
+//   using var server = ServerAndHost.StartInProcess();   // the gate's paid side: server.GivePaidTariff(new JsonObject { ... })
 public sealed class ServerAndHost : IDisposable
 {
     readonly Process server;
     readonly Microsoft.AspNetCore.Builder.WebApplication inProcess;
+    readonly Telromex.Server.DataStore data;
     readonly StringBuilder log = new StringBuilder();
 
-    ServerAndHost(int port, string dir, JsonObject paidTariff = null)
+    ServerAndHost(int port, string dir, bool inThisProcess = false)
     {
         Port = port;
         Dir = dir;
-        if (paidTariff != null)
+        if (inThisProcess)
         {
-            inProcess = Telromex.Server.Program.Create(port, DataPath(""), out var data);
+            inProcess = Telromex.Server.Program.Create(port, DataPath(""), out data);
             inProcess.StartAsync().Wait();
-            Telromex.Server.Shop.GivePaidTariff(data, "anna", paidTariff);
             return;
         }
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
@@ -48,8 +48,11 @@ public sealed class ServerAndHost : IDisposable
     public string DataPath(string relative) => Path.Combine(Dir, "data", relative);
     public string Log { get { lock (log) return log.ToString(); } }   // the server's console: one line a request
 
-    // The replacement in this process, with "anna" given a paid tariff (the test's own call; the app's gate is passed only so).
-    public static ServerAndHost StartPaid(JsonObject tariff) => new ServerAndHost(FreePort(), NewDir(), tariff);
+    // The replacement in this process, so that the test can give "anna" a paid tariff.
+    public static ServerAndHost StartInProcess() => new ServerAndHost(FreePort(), NewDir(), true);
+
+    // The test's own in-process call: the app's gates are passed only so.
+    public void GivePaidTariff(JsonObject tariff) => Telromex.Server.Shop.GivePaidTariff(data, "anna", tariff);
 
     static int FreePort()
     {

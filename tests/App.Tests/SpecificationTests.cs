@@ -53,7 +53,8 @@ public class SpecificationTests
     public void BehindTheGateTheRoomsTableIsDrawnAndTheEstimateSaved()
     {
         var options = new JsonObject { ["editor.createspecification"] = true, ["editor.addingtable"] = true, ["editor.exportEstimate"] = true };
-        using var server = ServerAndHost.StartPaid(new JsonObject { ["options"] = options });
+        using var server = ServerAndHost.StartInProcess();
+        server.GivePaidTariff(new JsonObject { ["options"] = options });
         server.CreateProject("Flat");
         string output = server.RunHost(SignIn + Furnished + "press SpecButton\nwait 5\npress objectsandmaterials\nwait 30\ntext DrawingObjects\n" +
             Estimate + "quit\nwait 5\npress Confirm\nwait 150\n", 120000, false, "-lang=ru");
