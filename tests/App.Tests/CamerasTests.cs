@@ -133,7 +133,7 @@ public class CamerasTests
     }
 
     // The server replacement and the host, both in this process; the host loaded apart with its app and Unity stand-in.
-    sealed class App : IDisposable
+    internal sealed class App : IDisposable
     {
         sealed class HostContext : AssemblyLoadContext
         {
@@ -160,6 +160,7 @@ public class CamerasTests
         long frames;
 
         public Telromex.Server.DataStore Data;
+        public string Url { get; }   // the server replacement's address
         public string DataPath(string relative) => Path.Combine(dir, "data", relative);
         public string Log { get { lock (log) return log.ToString(); } }
 
@@ -172,7 +173,7 @@ public class CamerasTests
             listener.Stop();
             server = Telromex.Server.Program.Create(port, DataPath(""), out Data);
             server.StartAsync().Wait();
-            string url = "http://127.0.0.1:" + port;
+            string url = Url = "http://127.0.0.1:" + port;
             if (paid != null)
                 Telromex.Server.Shop.GivePaidTariff(Data, "anna", paid);
             using (var http = new HttpClient())   // the page's cabinet creates the project the user opens

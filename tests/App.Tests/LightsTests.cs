@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Xunit;
+
+// Job 20 from the start: lights, the sun and the environment. In a new project the user drops the catalogue's Point light
+// on the plan, sets its power and colour (its temperature) in its panel and switches it off with Ctrl+Shift+O; opens the
+// sun's panel (Shift+L) and types an hour, which turns the sun; in 3D opens the environments (the top panel's PanoToggle)
+// and picks the catalogue's panorama, built around the house; saves, and the project opened again keeps all of it.
+// The host runs in this process (CamerasTests.App), so the test reads the scene where the app logs nothing of it.
+public class LightsTests
+{
+    [Fact]
+    public void LightSunAndEnvironmentAreSetAndKept()
+    {
+        using var app = new CamerasTests.App(null);
+        app.Run("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
+            "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
+            "press SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Point\nkey Return\nwait 30\n" +          // the lot found ...
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 960 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // ... dropped on the plan
+            "press IntensityBlok/units\nwait 2\ntype 1500\nkey Return\nwait 5\n" +
+            "press TemperatureBlok/units\nwait 2\ntype 3000\nkey Return\nwait 5\n" +
+            "keydown LeftControl\nkeydown LeftShift\nkey O\nkeyup LeftShift\nkeyup LeftControl\nwait 5\n");
+        dynamic light = app.Static("ProjectsManager", "CurrentFlat").currentFloor.lightSources[0];
+        Assert.Equal(1500f, (float)light.LightSettingsData.Intensity);
+        Assert.Equal(3000, (int)light.LightSettingsData.Temperature);
+        Assert.True((float)light.LightSettingsData.LightColor.b < 0.8f, app.Log);   // warm: less blue
+        Assert.False((bool)light.GetOptionEnableLight(true, ""));
+
+        dynamic sun = app.Static("URGui", "handler").sunLight.transform;
+        app.Run("keydown LeftShift\nkey L\nkeyup LeftShift\nwait 5\n");
+        (float, float, float) before = app.Position(sun, "forward");
+        app.Run("press Hour\nwait 2\ntype 8\nkey Return\nwait 5\n");
+        (float, float, float) morning = app.Position(sun, "forward");
+        app.Run("press Minute\nwait 2\npress Hour\nwait 2\ntype 17\nkey Return\nwait 5\n");
+        (float, float, float) evening = app.Position(sun, "forward");
+        Assert.True(morning != before && evening != morning, before + " " + morning + " " + evening);
+        Assert.False((bool)app.Static("URGui", "handler").sunGUI.envIntensityBlok.activeSelf);   // a paid block: hidden on the free tariff
+
+        app.Run("web SetView \"3d\"\nwait 90\npress RenderBlok/PanoToggle\nwait 30\npress PanoramaCard(Clone)\nwait 60\n");
+        dynamic pano = app.Static("ProjectsManager", "CurrentFlat").environments[0];
+        Assert.Equal("Countryside", (string)pano.caption);
+        Assert.Equal("241", (string)pano.GetMatWithId("environment").lot.id);
+        Assert.True((bool)pano.instanceGO.activeInHierarchy);
+
+        using (var http = new HttpClient())   // the page's cabinet creates a second project: the user opens it, then the first again
+        {
+            var create = new HttpRequestMessage(HttpMethod.Post, app.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Other") }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            http.Send(create).EnsureSuccessStatusCode();
+        }
+        app.Run("keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n" +
+            "web OpenProject \"2\"\nwait 150\nweb OpenProject \"1\"\nwait 150\nweb SetView \"3d\"\nwait 90\n");
+        dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
+        Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v1.u3d'", app.Log);
+        light = flat.currentFloor.lightSources[0];
+        Assert.Equal(1500f, (float)light.LightSettingsData.Intensity);
+        Assert.False((bool)light.GetOptionEnableLight(true, ""));
+        Assert.Equal(17, (int)flat.dateInfo.hour);
+        pano = flat.environments[0];
+        Assert.Equal("241", (string)pano.GetMatWithId("environment").lot.id);
+        Assert.NotNull((object)pano.instanceGO);
+    }
+}
