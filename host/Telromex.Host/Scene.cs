@@ -54,6 +54,7 @@ static partial class Program
         LoadSceneMaterials(roots);
         LoadSceneDevPanel(roots);
         LoadSceneLights(roots);
+        LoadSceneRenders(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 

@@ -69,6 +69,7 @@ static partial class Program
         gui.northRotSlider.maxValue = 360f;
         var presets = UIObject(go, "Presets");
         gui.sRect = presets.AddComponent<ScrollRect>();
+        gui.sRect.viewport = (RectTransform)presets.transform;
         gui.sRect.content = (RectTransform)UIObject(presets, "Content").transform;
         gui.presetPrefab = Template(gui.sRect.content.gameObject, "Preset");
         gui.presetPrefab.AddComponent<GUIElementSetter>();
@@ -94,7 +95,9 @@ static partial class Program
         ui.showCompasToggle = UIObject(ui.gameObject, "ShowCompas").AddComponent<Toggle>();
         ui.showPanoTab = UIObject(ui.gameObject, "PanoTab").AddComponent<Toggle>();
         ui.sRect = UIObject(ui.gameObject, "List").AddComponent<ScrollRect>();
-        var item = Template(ui.sRect.gameObject, "Environment");
+        ui.sRect.viewport = (RectTransform)ui.sRect.transform;
+        ui.sRect.content = (RectTransform)UIObject(ui.sRect.gameObject, "Content").transform;   // the render window moves it into its own
+        var item = Template(ui.sRect.content.gameObject, "Environment");
         ui.envUIPrefab = item.AddComponent<EnvUIController>();
         ui.envUIPrefab.myToggle = UIObject(item, "Toggle").AddComponent<Toggle>();
         ui.envUIPrefab.eye_toggle = UIObject(item, "Eye").AddComponent<Toggle>();

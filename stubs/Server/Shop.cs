@@ -63,6 +63,7 @@ namespace Telromex.Server
                 using (var stream = File.Create(c.Data.PathOf(dir + "/" + Path.GetFileName(file.FileName))))
                     file.CopyTo(stream);
                 imgUri = (c.RootHost != null ? "https://catalog." + c.RootHost : c.RootUrl) + "/files/" + dir.Replace("/files/", "/") + "/" + Path.GetFileName(file.FileName);
+                order[file.Name + "_url"] = imgUri;   // for the project's results (a task's preview: Renders.cs)
             }
             c.Data.Append(c.User.Dir + "/orders.jsonl", order.ToJsonString(Routes.Json));
             return new { success = true, data = imgUri == null ? new JsonObject() : new JsonObject { ["imgUri"] = imgUri } };
