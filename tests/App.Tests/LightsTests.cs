@@ -62,5 +62,6 @@ public class LightsTests
         pano = flat.environments[0];
         Assert.Equal("241", (string)pano.GetMatWithId("environment").lot.id);
         Assert.NotNull((object)pano.instanceGO);
+        Assert.Equal("Environment material_donotdelete", (string)app.Static("UnityEngine.RenderSettings", "skybox").name);   // the sky box of /environments/
     }
 }
