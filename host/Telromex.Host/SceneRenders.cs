@@ -34,6 +34,8 @@ static partial class Program
         gui.renderTogle.onValueChanged.AddListener(on => { if (on) gui.OnChangeRenderMode(true); });
         gui.panoToggle = UIObject(gui.top.gameObject, "PanoModeToggle").AddComponent<Toggle>();
         gui.panoToggle.onValueChanged.AddListener(on => { if (on) gui.OnChangeRenderMode(false); });
+        UIButton(gui.top.gameObject, "CloseRender", "Text", gui.CloseWithUR);
+        urGui.rightPanel = UIObject(gui.right.gameObject, "RightPanel");   // the window's right panel, put back when it closes
         var modes = gui.top.gameObject.AddComponent<ToggleGroup>();   // render or panorama
         gui.renderTogle.group = gui.panoToggle.group = modes;
 
@@ -61,6 +63,63 @@ static partial class Program
         gui.btnHelpRenderLocal = UIObject(right, "RenderLocalHelp");
         gui.balanceButton = UIButton(right, "Balance", "Text", gui.OnBalanceButtonClick).GetComponent<Button>();
         gui.balanceButton.gameObject.AddComponent<GUIElementSetter>();
+        Widgets(roots);
+    }
+
+    // The widgets' window (closed; WidgetGUICOntroller finds it): the top view's toggle (Shift+5 turns it on, which opens
+    // the window and the top view's panel), the status colours, the panels of the other widgets, and the top view's panel
+    // (TopViewSettings) with its fields, the sun's place and the export button wired to StartExport.
+    static void Widgets(List<GameObject> roots)
+    {
+        var canvas = roots.Find(r => r.name == "LightsCanvas");
+        var go = UIObject(canvas, "WidgetWindow");
+        go.SetActive(false);
+        var widgets = go.AddComponent<WidgetGUICOntroller>();
+        widgets.widgetCG = go.AddComponent<CanvasGroup>();
+        widgets.floorsCG = UIObject(go, "Floors").AddComponent<CanvasGroup>();
+        widgets.statusColors = new List<Color> { Color.grey, Color.yellow, Color.green, Color.red, Color.black, Color.magenta };
+        var toggles = UIObject(canvas, "WidgetToggles");
+        widgets.tGroup = toggles.AddComponent<ToggleGroup>();
+        var top = UIObject(toggles, "top").AddComponent<Toggle>();
+        top.group = widgets.tGroup;
+        widgets.toggles = new List<Toggle> { top };
+        T Panel<T>(string name) where T : Component
+        {
+            var panel = UIObject(go, name);
+            panel.SetActive(false);
+            return panel.AddComponent<T>();
+        }
+        widgets.planMenu = Panel<WidgetCommonElement>("PlanWidget");
+        widgets.top3dMenu = Panel<WidgetCommonElement>("View3DWidget");
+        widgets.top360Menu = Panel<WidgetCommonElement>("View360Widget");
+        widgets.buildVRMenu = Panel<WidgetCommonElement>("BuildVRWidget");
+        widgets.tourMenu = Panel<TourSettings>("TourWidget");
+        widgets.webgl = Panel<ExportWebGLSettings>("WebGLWidget");
+        var view = Panel<TopViewSettings>("TopViewWidget");
+        widgets.topMenu = view;
+        top.onValueChanged.AddListener(on =>
+        {
+            if (on) go.SetActive(true);
+            view.gameObject.SetActive(on);
+        });
+        var panel = view.gameObject;
+        view.canvGroup = panel.AddComponent<CanvasGroup>();
+        view.res_x = UIInput(panel, "Width"); view.res_y = UIInput(panel, "Height"); view.padding = UIInput(panel, "Padding");
+        view.cam_rot = UIInput(panel, "Rotation"); view.sectionHeight = UIInput(panel, "SectionHeight");
+        view.sectionColor = UIObject(panel, "SectionColor").AddComponent<Image>();
+        view.sectionTexture = UIObject(panel, "SectionTexture").AddComponent<Image>();
+        view.enableWallCut = UIObject(panel, "WallCut").AddComponent<Toggle>();
+        view.enableBG = UIObject(panel, "Background").AddComponent<Toggle>();
+        view.enableLight = UIObject(panel, "Light").AddComponent<Toggle>();
+        view.previewToggle = UIObject(panel, "Preview").AddComponent<Toggle>();
+        view.previewToggle.onValueChanged.AddListener(view.OnPreviewChange);
+        view.sunRect = (RectTransform)UIObject(panel, "Sun").transform;
+        view.publishPrice = UIObject(panel, "PublishPrice").AddComponent<TMPro.TextMeshProUGUI>();
+        view.quality = UIObject(UIObject(panel, "Quality"), "List").AddComponent<TMPro.TMP_Dropdown>();
+        view.quality.onValueChanged.AddListener(view.OnChangeRenderQuality);
+        view.previewImage = UIObject(panel, "Result").AddComponent<Image>();
+        view.status = UIObject(panel, "Status").AddComponent<TMPro.TextMeshProUGUI>();
+        UIButton(panel, "ExportTopView", "Text", view.StartExport);
     }
 
     // A resolution of a good: its toggle, and the texts CreateResolutionsByGoods sets (caption, resolution, price)

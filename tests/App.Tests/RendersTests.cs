@@ -8,7 +8,7 @@ using Xunit;
 // Job 25 from the start: renders, panoramas and widgets, the app's part (the render service is not rebuilt). In 3D,
 // Shift+R opens the render window, which the free tariff refuses. Behind the gate (a paid tariff the test gives
 // in-process) the window's create button sends the render, its panorama mode the panorama, each after the app asks to
-// confirm the payment, and the top-view widget (HiddenControlPanel.ExportWidget, the widget window's export) its task:
+// confirm the payment; the gallery and the window closed, Shift+5 opens the widgets' top view, whose export sends its task:
 // each reaches the replacement as a paid task whose camera string holds the 3D camera's position and rotation, with its
 // preview image, and the project's results (the app's getResults) list them.
 public class RendersTests
@@ -29,7 +29,7 @@ public class RendersTests
             Assert.DoesNotContain("checkProduct", free.Log);
         }
 
-        var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["options"] = new JsonObject { ["editor.canCreateRender"] = true } };
+        var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["options"] = new JsonObject { ["editor.canCreateRender"] = true, ["editor.allowCreateWidget"] = true } };
         using var app = new CamerasTests.App(tariff);
         app.Run(SignInAnd3D + ShiftR);
         dynamic camera = app.Static("CCamera", "main").transform;
@@ -39,10 +39,8 @@ public class RendersTests
         Assert.Contains("TEXT ConfirmBaloon: Confirm the payment", app.Log);
         Assert.Contains("UI: UIInvokeFunction(\"GalleryOpen\",{\"projectId\":\"1\"})", app.Log);
         dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
-        var page = app.T("HiddenControlPanel+GUIWidgetPage");
-        app.T("HiddenControlPanel").GetMethod("ExportWidget").Invoke(null, new object[] { flat, Enum.Parse(page, "Top"), (Action)(() => { }) });
-        app.Run("wait 30\npress Confirm\nwait 60\n");
-        string topPosition = CamString("camPos", camera.position);   // the widget's export puts the camera above the plan
+        app.Run("web GalleryClose true\npress CloseRender\nwait 30\nkeydown LeftShift\nkey Alpha5\nkeyup LeftShift\nwait 60\npress ExportTopView\nwait 30\npress Confirm\nwait 60\n");   // the top view's widget
+        string topPosition = CamString("camPos", camera.position);   // the widget's page puts the camera above the plan
         var tasks = File.ReadAllLines(app.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToList();
         Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView" }, tasks.Select(t => (string)t["act"]));
         foreach (var task in tasks)
