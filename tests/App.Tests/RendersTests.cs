@@ -27,6 +27,7 @@ public class RendersTests
             free.Run(SignInAnd3D + ShiftR);
             Assert.False((bool)free.Static("URGui", "handler").renderSettingsGUI.gameObject.activeSelf, free.Log);
             Assert.DoesNotContain("checkProduct", free.Log);
+            Assert.Contains("UI: UIInvokeFunction(\"ShowBanner\",{\"alias\":\"locked.canCreateRender\"})", free.Log);   // the page shows the app's banner
         }
 
         var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["options"] = new JsonObject { ["editor.canCreateRender"] = true, ["editor.allowCreateWidget"] = true } };
