@@ -56,6 +56,8 @@ static partial class Program
         LoadSceneSpecification(roots);
         LoadSceneWallsPlanButton(roots);
         LoadSceneDoorsWindows(roots);
+        LoadSceneLights(roots);
+        LoadSceneRenders(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
