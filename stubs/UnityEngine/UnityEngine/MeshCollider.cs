@@ -5,7 +5,8 @@ namespace UnityEngine
 {
     public class MeshCollider : Collider
     {
-        public Mesh sharedMesh { get; set; }
+        Mesh mesh;
+        public Mesh sharedMesh { get => mesh ??= GetComponent<MeshFilter>()?.sharedMesh; set => mesh = value; }   // added beside a MeshFilter, it takes its mesh
         public bool convex { get; set; }
 
         public override Bounds bounds => sharedMesh != null ? Renderer.TransformBounds(sharedMesh.bounds, transform.localToWorldMatrix) : new Bounds(transform.position, Vector3.zero);

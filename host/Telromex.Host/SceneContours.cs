@@ -1,0 +1,121 @@
+// The start scene (see Scene.cs), what only contours, plinths, roofs and wall shapes read: ContourManager, the contour
+// element's profile editor: its own orthographic camera over a 10 × 10 plane (tag ContourPlane) with the profile's point
+// template (tag ContourPoint), the selected point's mark and the size label template, far under the plan so that the
+// plan's rays don't meet them (the profile is read from the points' x and z); its window (closed) with the picture's rect, the width and height marks and texts, the
+// buttons wired to its methods as the scene wires them and the "include to plan" toggle. ShapesUI, the wall surface's
+// shapes editor (its window in SceneManagers.cs, closed): its serialized objects, the shape templates (rectangle,
+// ellipse, polygon) under the shapes' parent, the map's camera, and its modules (shape menu, list, resizer) with theirs.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class Program
+{
+    static void LoadSceneContours(List<GameObject> roots)
+    {
+        var editor = new GameObject("ContourEditor");
+        editor.SetActive(false);
+        editor.transform.position = new Vector3(0f, -1000f, 0f);
+        roots.Add(editor);
+        var plane = new GameObject("ContourPlane") { tag = "ContourPlane" };
+        plane.transform.SetParent(editor.transform, false);
+        plane.AddComponent<BoxCollider>().size = new Vector3(10f, 0f, 10f);
+
+        var go = new GameObject("ContourManager");
+        go.transform.SetParent(editor.transform, false);
+        go.transform.localPosition = new Vector3(0f, 2f, 0f);
+        go.transform.localRotation = Quaternion.LookRotation(-Vector3.up, Vector3.forward);
+        var cam = go.AddComponent<Camera>();
+        cam.orthographic = true;
+        cam.orthographicSize = 5f;
+        cam.enabled = false;   // it draws into the window's picture only while the window shows
+        var manager = go.AddComponent<ContourManager>();
+
+        var prefabs = new GameObject("ContourPrefabs");
+        prefabs.SetActive(false);
+        manager.point = new GameObject("ContourPoint") { tag = "ContourPoint" };
+        manager.point.transform.SetParent(prefabs.transform, false);
+        manager.point.AddComponent<SphereCollider>().radius = 0.5f;
+        manager.point.AddComponent<MeshRenderer>();
+        manager.selected = new GameObject("SelectedPoint");
+        manager.selected.transform.SetParent(editor.transform, false);
+        manager.size = new GameObject("SizeLabel");
+        manager.size.transform.SetParent(prefabs.transform, false);
+        manager.size.AddComponent<MeshRenderer>();
+        manager.size.AddComponent<TMPro.TextMeshPro>();
+
+        var canvas = new GameObject("ContourCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+        canvas.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+        roots.Add(canvas);
+        var window = manager.contGUIObject = UIObject(canvas, "ContourWindow");
+        window.SetActive(false);
+        manager.texTransf = (RectTransform)UIObject(window, "ContourPicture").transform;
+        manager.texTransf.sizeDelta = new Vector2(400f, 400f);
+        manager.texTransf.gameObject.AddComponent<RawImage>();
+        manager.widthRT = (RectTransform)UIObject(window, "ContourWidth").transform;
+        manager.heightRT = (RectTransform)UIObject(window, "ContourHeight").transform;
+        manager.t_width = UIObject(manager.widthRT.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        manager.t_height = UIObject(manager.heightRT.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        manager.b_delPoint = UIButton(window, "ContourDeletePoint", "Text", manager.DeleteCurrentPoint).GetComponent<Button>();
+        UIButton(window, "ContourDone", "Text", manager.OnDone);
+        UIButton(window, "ContourDelete", "Text", manager.Destroy);
+        UIButton(window, "ContourReset", "Text", manager.SetToDefault);
+        manager.includeToPlan = UIObject(window, "ContourIncludeToPlan").AddComponent<Toggle>();
+        manager.includeToPlan.onValueChanged.AddListener(manager.OnIncludeToPlan);
+
+        var shapes = roots.Find(r => r.name == "ShapesUI").GetComponent<ShapesUI>();
+        shapes.shapesParent = new GameObject("ShapesParent");
+        shapes.shapesParent.SetActive(false);
+        shapes.shapesParent.transform.position = new Vector3(0f, 0f, -10000f);   // where the edited surface stands, away from the floor
+        roots.Add(shapes.shapesParent);
+        shapes.squarePrefab = ShapeTemplate(shapes.shapesParent, "Square", Shape.ShapeType.Rectangle);
+        shapes.ellipsePrefab = ShapeTemplate(shapes.shapesParent, "Ellipse", Shape.ShapeType.Ellipse);
+        shapes.polygonPrefab = ShapeTemplate(shapes.shapesParent, "Polygon", Shape.ShapeType.Polygon);
+        shapes.tTransform = new GameObject("ShapeTransform");
+        shapes.tTransform.transform.SetParent(shapes.shapesParent.transform, false);
+        shapes.mapCam = UIObject(shapes.shapesUI, "MapCamera").AddComponent<Camera>();
+        shapes.transparentShader = Shader.Find("Transparent/Diffuse");
+        SceneFields(shapes, shapes.shapesUI, 2);
+        shapes.clickedGO = shapes.furnitureParent = null;   // the edited surface and its furniture's parent: set by ShowUI
+        shapes.uiController.buttonPrefab.AddComponent<Toggle>();
+        shapes.uiController.buttonPrefab.SetActive(false);
+        shapes.shapeMenu.gameObject.SetActive(false);
+    }
+
+    static GameObject ShapeTemplate(GameObject parent, string name, Shape.ShapeType type)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.SetActive(false);
+        go.AddComponent<Shape>().shapeType = type;
+        return go;
+    }
+
+    // The unset serialized fields of a scene object that hold UI: a GameObject, a transform, a uGUI, TMPro or the app's UI
+    // component, each an object of the field's name under holder; the app's own modules get theirs (depth levels down);
+    // not the shape a module shows, which it is given.
+    static void SceneFields(MonoBehaviour target, GameObject holder, int depth)
+    {
+        foreach (var field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            var ft = field.FieldType;
+            bool serialized = field.IsPublic ? (field.Attributes & FieldAttributes.NotSerialized) == 0 : field.IsDefined(typeof(SerializeField));
+            if (!serialized || field.IsDefined(typeof(HideInInspector)) || field.GetValue(target) != null || ft == typeof(Shape)) continue;
+            bool own = typeof(MonoBehaviour).IsAssignableFrom(ft) && ft.Assembly == typeof(ShapesUI).Assembly && !ft.IsAbstract;
+            bool component = own || ft == typeof(CanvasGroup) || ft == typeof(Camera)
+                || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && (ft.Namespace == "UnityEngine.UI" || ft.Namespace == "TMPro");
+            if (ft != typeof(GameObject) && ft != typeof(Transform) && ft != typeof(RectTransform) && !component) continue;
+            if (own && depth == 0) continue;
+            var go = UIObject(holder, field.Name);
+            if (ft == typeof(GameObject)) field.SetValue(target, go);
+            else if (!component) field.SetValue(target, go.transform);
+            else
+            {
+                var c = go.AddComponent(ft);
+                field.SetValue(target, c);
+                if (own) SceneFields((MonoBehaviour)c, go, depth - 1);
+            }
+        }
+    }
+}
