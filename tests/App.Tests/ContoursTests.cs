@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Job 15, contours, plinths and roofs, from the start: in a 2 m room drawn on the plan, a contour element (Cornice Arc)
+// and a roof (Gable roof) dragged from the catalogue onto the plan are built in 3D (the roof, selected, and the contour,
+// clicked, are picked by their 3D meshes); a plinth (Skirting Line) dropped on the room's floor is built along its walls,
+// and F7 on a selected wall side takes it off that side. The save holds them; after seven undos (the 3D selections, the
+// plinth, the roof's drop) the save holds no plinth and no roof.
+public class ContoursTests
+{
+    const string SignIn = "wait 120\n" +
+        "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+        "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n";
+    const string Save = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
+    const string Undo = "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 40\n";
+
+    // The lot found by the search, dragged from the list's first place to a screen point.
+    static string Drop(string search, int x, int y, bool first = false) =>
+        (first ? "press SearchButton\nwait 5\n" : "press resetSearchButton\nwait 5\npress SearchButton\nwait 5\n") +
+        $"press SearchButton\nwait 5\ntype {search}\nkey Return\nwait 30\nmouse 60 1020\nwait 2\nkeydown Mouse0\nwait 2\n" +
+        $"mouse 400 800\nwait 5\nmouse {x} {y}\nwait 20\nmouse {x + 1} {y}\nwait 5\nkeyup Mouse0\nwait 40\n";
+
+    static FSFloor Floor(ServerAndHost server, int version) =>
+        ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(server.DataPath($"projects/1/v{version}.u3d"))).floors.Single();
+
+    [Fact]
+    public void ContourAndRoofAreBuiltPlinthIsSetAndToggledAndUndone()
+    {
+        using var server = ServerAndHost.Start();
+        using (var http = new HttpClient())   // the page's cabinet creates the project
+        {
+            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            http.Send(create).EnsureSuccessStatusCode();
+        }
+        // a 2 m square room (key 2, clicks at its corners), its corners (-2, -1) … (0, 1) on the plan
+        string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
+            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
+            "wait 10\nkey Escape\nwait 10\n";
+        string output = server.RunHost(SignIn + room +
+            Drop("Cornice", 690, 400, true) + Drop("Gable", 1770, 540) +      // the contour in the room, the roof beside it (selected)
+            "web SetView \"3d\"\nwait 150\n" +
+            "key Escape\nwait 5\nmouse 960 560\nwait 3\nclick 960 560\nwait 10\nclick 960 560\nwait 10\n" +   // the floor, then the contour under it
+            "key Escape\nwait 5\n" + Drop("Skirting", 960, 540) +
+            "key Escape\nwait 5\nmouse 700 540\nwait 5\nclick 700 540\nwait 20\nkey F7\nwait 30\n" +      // the left wall's inner side
+            Save + "web SetView \"2d\"\nwait 60\n" + string.Concat(Enumerable.Repeat(Undo, 7)) + Save +
+            "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+
+        Assert.Contains("Add to MS3D Roof_", output);                       // the roof's 3D object
+        Assert.Contains("Add to MS3D ContourElement_", output);             // the contour's mesh, hit by the click
+        int f7 = output.IndexOf("Add to MS3D wall3d_4_Part1");
+        Assert.True(f7 > 0, output);
+        Assert.Contains("Start rebuild plinths ceil", output.Substring(f7)); // F7 rebuilds the room's plinths
+        Assert.DoesNotContain("Contour build error!", output);
+
+        // the versions saved (the app also saves by itself): the last one in 3D, and the last one after the undo
+        var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => (m.Index, int.Parse(m.Groups[1].Value))).ToList();
+        int in2D = output.LastIndexOf("on In2D");
+        var built = Floor(server, saves.Last(v => v.Index < in2D).Item2);
+        Assert.Equal("162", Assert.Single(built.contours).lotid);
+        Assert.Equal("163", Assert.Single(built.roofs).lotid);
+        Assert.Equal("161", Assert.Single(built.rooms).plinthLot.id);
+        Assert.Contains("b_addPinthForPart1", built.walls.Single(w => w.id == 4).options);   // off on that side
+
+        var undone = Floor(server, saves.Last().Item2);   // seven steps back: the 3D selections, the plinth, the roof's drop
+        Assert.True(undone.roofs == null || undone.roofs.Count == 0);
+        Assert.True(string.IsNullOrEmpty(Assert.Single(undone.rooms).plinthLot?.id));
+        Assert.Single(undone.contours);   // a contour element's drop is not kept in the undo history (only its changes)
+    }
+}
