@@ -78,9 +78,23 @@ static partial class Program
         shapes.transparentShader = Shader.Find("Transparent/Diffuse");
         SceneFields(shapes, shapes.shapesUI, 2);
         shapes.clickedGO = shapes.furnitureParent = null;   // the edited surface and its furniture's parent: set by ShowUI
+        var line = shapes.wallOnMapPrefab.gameObject.AddComponent<UILineHoverChecker>();   // a wall of the room's map
+        line.normalElemnt = shapes.wallOnMapPrefab;
+        line.activeElement = UIObject(line.gameObject, "Active").AddComponent<UILines>();
+        shapes.wallOnMapPrefab.gameObject.SetActive(false);
+        var corner = UIObject(prefabs, "CornerUI");   // Resources "CornerUI": a corner's letter on the edited wall
+        SceneFields(corner.AddComponent<CornerUI>(), corner, 0);
+        Resources.Prefabs["CornerUI"] = corner;
         shapes.uiController.buttonPrefab.AddComponent<Toggle>();
         shapes.uiController.buttonPrefab.SetActive(false);
         shapes.shapeMenu.gameObject.SetActive(false);
+
+        var setter = roots.Find(r => r.name == "MaterialSetterGUI").GetComponent<MaterialSetterGUI>();   // the shape menu's materials: the window's module
+        if (setter.materialUIModule == null) setter.materialUIModule = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.materialsUIModule;
+
+        // the object window's wall design button (its module is in the window, SceneWalls.cs), wired as the scene wires it
+        var design = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.surfaceDesignUIModule;
+        UIButton(design.designBlok, "WallDesignButton", "Text", design.OnEditModificableSurfacedObject);
     }
 
     static GameObject ShapeTemplate(GameObject parent, string name, Shape.ShapeType type)
