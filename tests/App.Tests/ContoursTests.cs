@@ -7,7 +7,7 @@ using Xunit;
 
 // Job 15, contours, plinths and roofs, from the start: in a 2 m room drawn on the plan, a contour element (Cornice Arc)
 // and a roof (Gable roof) dragged from the catalogue onto the plan are built in 3D (the roof, selected, and the contour,
-// clicked, are picked by their 3D meshes); a plinth (Skirting Line) dropped on the room's floor is built along its walls,
+// clicked, are picked by their 3D meshes; the contour's profile editor shows); a plinth (Skirting Line) dropped on the room's floor is built along its walls,
 // and F7 on a selected wall side takes it off that side. The save holds them; after seven undos (the 3D selections, the
 // plinth, the roof's drop) the save holds no plinth and no roof.
 public class ContoursTests
@@ -46,6 +46,7 @@ public class ContoursTests
             Drop("Cornice", 690, 400, true) + Drop("Gable", 1770, 540) +      // the contour in the room, the roof beside it (selected)
             "web SetView \"3d\"\nwait 150\n" +
             "key Escape\nwait 5\nmouse 960 560\nwait 3\nclick 960 560\nwait 10\nclick 960 560\nwait 10\n" +   // the floor, then the contour under it
+            "text ContourWindow\n" +                                                     // its profile's editor
             "key Escape\nwait 5\n" + Drop("Skirting", 960, 540) +
             "key Escape\nwait 5\nmouse 700 540\nwait 5\nclick 700 540\nwait 20\nkey F7\nwait 30\n" +      // the left wall's inner side
             Save + "web SetView \"2d\"\nwait 60\n" + string.Concat(Enumerable.Repeat(Undo, 7)) + Save +
@@ -53,6 +54,7 @@ public class ContoursTests
 
         Assert.Contains("Add to MS3D Roof_", output);                       // the roof's 3D object
         Assert.Contains("Add to MS3D ContourElement_", output);             // the contour's mesh, hit by the click
+        Assert.Contains("TEXT ContourWindow: 50 | 20", output);             // its profile's width and height in the editor
         int f7 = output.IndexOf("Add to MS3D wall3d_4_Part1");
         Assert.True(f7 > 0, output);
         Assert.Contains("Start rebuild plinths ceil", output.Substring(f7)); // F7 rebuilds the room's plinths
