@@ -58,6 +58,7 @@ static partial class Program
         LoadSceneDoorsWindows(roots);
         LoadSceneLights(roots);
         LoadSceneRenders(roots);
+        LoadSceneContours(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
