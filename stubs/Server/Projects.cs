@@ -16,7 +16,7 @@ namespace Telromex.Server
 {
     static class Projects
     {
-        static readonly object sync = new object();
+        internal static readonly object sync = new object();
 
         // The text fields of a save that are kept with the project.
         static readonly string[] SavedFields =
@@ -262,14 +262,14 @@ namespace Telromex.Server
             }
         }
 
-        static JsonArray Records(DataStore data) => data.Read("projects.json") as JsonArray ?? new JsonArray();
+        internal static JsonArray Records(DataStore data) => data.Read("projects.json") as JsonArray ?? new JsonArray();
 
         static JsonArray Folders(DataStore data) => data.Read("folders.json") as JsonArray ?? new JsonArray();
 
         static JsonObject Find(DataStore data, string id) => Records(data).OfType<JsonObject>().FirstOrDefault(p => p["id"].ToString() == id);
 
         // The user's own projects, and the projects of the teams the user is in (not blocked).
-        static bool CanOpen(DataStore data, JsonObject project, User user)
+        internal static bool CanOpen(DataStore data, JsonObject project, User user)
         {
             if (project["deleted"] != null) return false;
             int team = (int)project["team"];
