@@ -4,7 +4,8 @@ using System.Text.Json.Nodes;
 using Xunit;
 
 // Job 5, projects, from the start: the page creates a project on the server replacement and opens it, the user turns the
-// plan's grid off (an edit kept in the project file) and saves with Alt+Shift+S; the host restarted opens it again as saved.
+// plan's grid off (an edit kept in the project file) and saves with Alt+Shift+S; the host restarted opens it again as saved,
+// the grid turned on is saved by the autosave (10 s without input), and the project settings' duplicate saves it as a second project.
 public class ProjectsTests
 {
     const string SignIn = "wait 120\n" +
@@ -33,10 +34,18 @@ public class ProjectsTests
         string local = Path.Combine(server.Dir, "home", "Telromex", "TelromexEditor", "Projects", "1_1.u3d");   // TMPDIR: the host's home
         Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(server.DataPath("projects/1/v1.u3d")));   // stored as the app saved it
 
-        string second = server.RunHost(SignIn + "web OpenProject \"1\"\nwait 120\nkey G\nwait 5\nweb OpenProject \"7\"\nwait 30\n" + Quit);
+        string second = server.RunHost(SignIn + "web OpenProject \"1\"\nwait 120\nkey G\nwait 720\n" +   // no input for 12 s
+            "press UserBlok/SettingsToggle\nwait 10\npress DuplicateProject/Button\nwait 10\npress Confirm\nwait 60\npress Confirm\nwait 30\n" +
+            "key G\nwait 5\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n" +   // an edit saved to the copy
+            "web OpenProject \"7\"\nwait 30\n" + Quit);
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v1.u3d'", second);
         Assert.Contains("UI: UIInvokeFunction(\"ShowGrid\",true)", second);       // the grid was off in the saved project
         Assert.Contains("\"backups\":[{\"lastModified\":", second);                // the save is in the project's backups
         Assert.Contains("Open project error!", second);                          // an unknown id: the app's error, no crash
+        int autosave = second.IndexOf("\"pathFile\":\"https://telromex.example/files/projects/1/v2.u3d\"");
+        Assert.InRange(autosave, 0, second.IndexOf("/projects/copy2"));          // autosaved before the copy, with no key pressed
+        Assert.Contains("\"name\":\"Flat (copy)\"", second);                       // save as (with content, then switched to it)
+        Assert.Equal(File.ReadAllBytes(server.DataPath("projects/1/v2.u3d")), File.ReadAllBytes(server.DataPath("projects/2/v1.u3d")));
+        Assert.Contains("\"pathFile\":\"https://telromex.example/files/projects/2/v2.u3d\"", second);   // the app now works on the copy
     }
 }
