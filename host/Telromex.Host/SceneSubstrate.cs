@@ -1,7 +1,8 @@
 // The start scene (see Scene.cs), the substrate window's controls that SceneManagers.cs leaves out, wired to the methods
 // of SubstrateControl as the scene wires them: the load button (the image upload helper, then the file dialog), the scale
 // field (the typed length between the two points, applied on Return), the rotation field, the eye toggle, reset, delete
-// and close; the two scale points take the plan's clicks (a collider on the "Substrate" layer that Update raycasts).
+// and close; the two scale points take the plan's clicks (a collider on the "Substrate" layer that Update raycasts, then
+// MovePoint drags the point; a click on the image itself drags the image).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,7 +24,7 @@ static partial class Program
         foreach (var point in new[] { substrate.point1, substrate.point2 })
         {
             point.gameObject.layer = LayerMask.NameToLayer("Substrate");
-            point.gameObject.AddComponent<SphereCollider>().radius = 1f;
+            point.gameObject.AddComponent<BoxCollider>().size = new Vector3(2f, 40f, 2f);   // tall: the top view's ray meets it above the image
         }
     }
 }
