@@ -728,7 +728,7 @@ public class SubstrateControl : MonoBehaviour
         var requestUrl = WWWHelper.ServerApi + "/projects/deletebg/?id=" + UGlobalParameters.ProjectId + "&floorId=" + floorId;
 
 
-        var www = WWWHelper.GetUWR(requestUrl, null);
+        var www = WWWHelper.GetUWR(requestUrl);
 
         yield return WWWHelper.ThreeTriesWebRequest(www, res => www = res);
         Debug.LogFormat("On request to {0} response is {1}", www.url, www.downloadHandler.text);
