@@ -59,6 +59,7 @@ static partial class Program
         LoadSceneLights(roots);
         LoadSceneRenders(roots);
         LoadSceneContours(roots);
+        LoadSceneSubstrate(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
