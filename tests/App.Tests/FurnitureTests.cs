@@ -22,13 +22,7 @@ public class FurnitureTests
     public void ChairIsPlacedMovedRotatedAndReplacedByItsAnalogBesideACompositeAndReopens()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
 
         string first = server.RunHost(SignIn + "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 10\n" +
             "press SearchButton\nwait 5\npress SearchButton\nwait 5\n" + DragFound("Malmo", 960, 540) +     // the plan's centre
@@ -72,13 +66,7 @@ public class FurnitureTests
     public void ChairDroppedInARoomDrawnFromTheStartStandsInIt()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
         server.RunHost(SignIn + "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +   // a 2 m room, (-2, -1) … (0, 1), 270 pixels a metre
             string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) +
             "key Escape\nwait 10\npress SearchButton\nwait 5\npress SearchButton\nwait 5\n" + DragFound("Malmo", 690, 540) +   // its middle

@@ -35,13 +35,7 @@ public class WallsTests
     public void WallsAndRoomsAreDrawnEditedAndSaved()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
         string output = server.RunHost(SignIn +
             // contour mode, the new project's first: from (-3, -1.8), 1.5 typed, a right click ends it, 0.2 typed its width
             "mouse 150 54\nwait 3\nclick 150 54\nwait 5\nmouse 300 54\nwait 5\ntype 1.5\nkey Return\nwait 5\nclick 300 54 1\nwait 5\n" +
