@@ -53,6 +53,7 @@ static partial class Program
         LoadSceneFurniture(roots);
         LoadSceneMaterials(roots);
         LoadSceneDevPanel(roots);
+        LoadSceneSelection(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 

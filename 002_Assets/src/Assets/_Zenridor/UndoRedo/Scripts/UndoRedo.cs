@@ -82,25 +82,47 @@ public static class UndoRedo
         Stack<ICommand> to = undo ? stack.redo : stack.undo;
         stack.Processing = true;
         bool rebuild3D = false;
-        try
+        for (int i = 0; i < count && from.Count > 0; i++)
         {
-            for (int i = 0; i < count && from.Count > 0; i++)
-            {
-                ICommand command = from.Pop();
-                yield return undo ? command.UnExecute() : command.Execute();
-                to.Push(command);
-                rebuild3D |= command.sType == UndoRedoStateType.o2d;
-                onURAction?.Invoke(command);
-            }
-            // A command that only changes the 2D plan leaves the 3D view behind: build it again.
-            if (rebuild3D && URGui.in3D && URGui.handler != null)
-                yield return URGui.handler.Rebuild3D();
+            // a command that throws stays where it was, and the commands after it are not run
+            ICommand command = from.Peek();
+            yield return Guarded(undo ? command.UnExecute() : command.Execute());
+            if (failed)
+                break;
+            to.Push(from.Pop());
+            rebuild3D |= command.sType == UndoRedoStateType.o2d;
+            onURAction?.Invoke(command);
         }
-        finally
-        {
-            stack.Processing = false;
-        }
+        // A command that only changes the 2D plan leaves the 3D view behind: build it again.
+        if (rebuild3D && URGui.in3D && URGui.handler != null)
+            yield return Guarded(URGui.handler.Rebuild3D());
+        stack.Processing = false;
         OnUpdateURList?.Invoke();
+    }
+
+    static bool failed;
+
+    /// <summary>
+    /// Runs a routine with the routines it yields, as the player runs a coroutine, but an exception (logged) ends only
+    /// this routine and sets failed, so that Run goes on to keep its stack right.
+    /// </summary>
+    static IEnumerator Guarded(IEnumerator routine)
+    {
+        failed = false;
+        Stack<IEnumerator> running = new Stack<IEnumerator>();
+        running.Push(routine);
+        while (running.Count > 0 && !failed)
+        {
+            bool moved = false;
+            try { moved = running.Peek().MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); failed = true; }
+            if (failed || !moved)
+                running.Pop();
+            else if (running.Peek().Current is IEnumerator nested)
+                running.Push(nested);
+            else
+                yield return running.Peek().Current;
+        }
     }
 
     /// <summary>Objects that are restored without a catalogue lot (drawings, groups, sizes).</summary>
