@@ -60,6 +60,7 @@ static partial class Program
         LoadSceneRenders(roots);
         LoadSceneContours(roots);
         LoadSceneSubstrate(roots);
+        LoadSceneSelection(roots);
         foreach (var go in roots) go.SetActive(true);
     }
 
