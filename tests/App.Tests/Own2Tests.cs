@@ -50,6 +50,9 @@ public class Own2Tests
 
         UFWindow window = new GameObject("window").AddComponent<UFWindow>();
         window.myWall = wall;
+        window.lot = new Lot { size = new Vector3(1f, 1.2f, 0.1f) };   // a plain window lot on the wall's floor, as every hole has
+        wall.myFloor = window.myFloor = new Floor("1");
+        new Project().Flat.AddFloor(wall.myFloor);
         window.width = 1f;
         window.height = 1.2f;
         window.over_floor = 0.9f;
