@@ -48,8 +48,8 @@ static partial class Program
         LoadScenePages(roots);
         LoadSceneCameras(roots);
         LoadScenePlanExport(roots);
-        LoadSceneDrawings(roots);
         LoadSceneWalls(roots);
+        LoadSceneDrawings(roots);
         LoadSceneFurniture(roots);
         LoadSceneMaterials(roots);
         LoadSceneDevPanel(roots);

@@ -1,6 +1,7 @@
 // The start scene (see Scene.cs), the drawings on the plan: DrawingManager with its cursor, the ruler (RulerTool) with
 // its screen marks, line and distance label, each in its plainest working form (uGUI as plain GameObjects).
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -102,6 +103,16 @@ static partial class Program
         note.l1Col = UIObject(noteObject, "L1Collider").AddComponent<BoxCollider>();
         note.l2Col = UIObject(noteObject, "L2Collider").AddComponent<BoxCollider>();
 
+        // a figure (or an image): its outline, the shape the image is cut by with the image in it, the box it is picked by
+        var figureObject = ui.figure2DPrefab = UIObject(prefabs, "Figure2D");
+        figureObject.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);   // lying on the floor, seen from above
+        var figure = figureObject.AddComponent<Figure2D>();
+        figure.myCg = figureObject.AddComponent<CanvasGroup>();
+        figure.boxCol = figureObject.AddComponent<BoxCollider>();
+        figure.polygon = UIObject(figureObject, "Polygon").AddComponent<UIPolygon>();
+        figure.textPolygon = UIObject(figureObject, "TexturePolygon").AddComponent<UIPolygon>();
+        figure.texImage = UIObject(figure.textPolygon.gameObject, "Texture").AddComponent<Image>();
+
         // a table: its box, the scaler over the grid (TableUI, its cell template and "Borders"), the pivots of the "+"
         // builders, the selection frame; the row and column handles and builders are GLobalUI's, one each (hidden)
         var tableObject = ui.drawedTablePrefab = UIObject(prefabs, "DrawedTable");
@@ -124,6 +135,31 @@ static partial class Program
         ui.columnController.isRow = false;
         ui.rowBuilder = Template(planUI, "RowBuilder").AddComponent<TableBuilder>();
         ui.columnBuilder = Template(planUI, "ColumnBuilder").AddComponent<TableBuilder>();
+
+        // the settings window's (the walls' scene) shape of a figure: a toggle each, as ObjPreviewModule numbers the shapes
+        var preview = globals.planObjectGUI.objPreviewModule;
+        var shapes = preview.figurePreview.AddComponent<ToggleGroup>();
+        foreach (var shape in new[] { "Rectangle", "Triangle", "Ellipse", "Arrow" })
+        {
+            var toggle = UIObject(preview.figurePreview, "Shape" + shape).AddComponent<Toggle>();
+            toggle.group = shapes;
+            toggle.onValueChanged.AddListener(_ => preview.OnChangeShapeType(toggle));
+            preview.shapeTypeToggles.Add(toggle);
+        }
+
+        // and the figure's and polyline's line: solid, dashed, dotted (UILineType)
+        var figureModule = globals.planObjectGUI.figure2DUIModule;
+        var lineTypes = UIObject(figureModule.gameObject, "LineTypes").AddComponent<ToggleGroup>();
+        figureModule.lineTypes = new[] { "Solid", "Dashed", "Dotted" }.Select(type =>
+        {
+            var toggle = UIObject(lineTypes.gameObject, "Line" + type).AddComponent<Toggle>();
+            toggle.group = lineTypes;
+            toggle.onValueChanged.AddListener(_ => figureModule.OnSetLineType());
+            return toggle;
+        }).ToArray();
+
+        foreach (var t in prefabs.GetComponentsInChildren<Transform>(true))   // UI objects: on the UI layer the plan's view picks
+            t.gameObject.layer = LayerMask.NameToLayer("UI");
     }
 
     // A component's serialized private fields, as the scene holds them.

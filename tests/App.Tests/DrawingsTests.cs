@@ -8,7 +8,9 @@ using Xunit;
 // Job 13, drawings on the plan, from the start: in an open project the ruler (Ctrl+6, not gated) measures between two
 // clicks and shows the distance; a dimension line (M) is refused on the free tariff. Behind the gate (the test gives
 // the user a paid tariff in-process, on the replacement started in this process) a dimension line, polyline, label,
-// note and table are made by their keys and clicks, saved with the project (Alt+Shift+S) and there after reopening.
+// note, table, figure and image (a picture file, uploaded as the user's lot) are made by their keys and clicks, saved
+// with the project (Alt+Shift+S); a figure is dragged and its line set dashed in its settings, the image deleted; all is
+// there after reopening.
 public class DrawingsTests
 {
     const string SignIn = "wait 120\n" +
@@ -40,7 +42,11 @@ public class DrawingsTests
                 "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\nkey Escape\nwait 3\n" +
                 "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\nkey Escape\nwait 3\n" +
                 "key C\nwait 3\nclick 200 500\nwait 5\nkey Escape\nwait 3\n" +
-                Save);
+                "key R\nwait 3\nmouse 700 300\nwait 3\nclick 700 300\nwait 5\nkey Escape\nwait 3\n" +
+                $"file {Image}\nkey P\nwait 60\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Escape\nwait 3\n" + Save +
+                // edited: the figure dragged 100 pixels right, its line made dashed in its settings; the image picked and deleted
+                "click 100 100\nwait 5\nmouse 700 300\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 300\nwait 2\nmouse 760 300\nwait 2\nmouse 800 300\nwait 3\nkeyup Mouse0\nwait 5\n" +
+                "press LineDashed\nwait 5\nclick 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" + Save);
             Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
             var floor = SavedFloor(dir);
             Assert.Single(floor.dimensionLines);
@@ -48,15 +54,28 @@ public class DrawingsTests
             Assert.Single(floor.labels);
             Assert.Single(floor.noteObjects);
             Assert.Single(floor.tables);
+            Assert.Equal(2, floor.figures.Count);                                    // the figure and the image (its uploaded lot)
+            Assert.Contains("s_textureLot:1000001", floor.figures[1].options);
+            AssertEditedFigure(SavedFloor(dir, 2));
             string second = RunHost(url, dir, SignIn + "text DrawingObjects\n" + Save);
             Assert.Contains("TEXT DrawingObjects: 0.741", second);
-            floor = SavedFloor(dir, 2);   // saved again after reopening: each drawing loaded back
+            floor = SavedFloor(dir, 3);   // saved again after reopening: each drawing loaded back
             Assert.Single(floor.dimensionLines);
             Assert.Single(floor.polygonalChains);
             Assert.Single(floor.labels);
             Assert.Single(floor.noteObjects);
             Assert.Single(floor.tables);
+            AssertEditedFigure(floor);
         });
+    }
+
+    static readonly string Image = Path.Combine(System.AppContext.BaseDirectory, "data", "catalog", "images", "101.png");   // a catalogue picture
+
+    static void AssertEditedFigure(MainScene.PFloor floor)   // the image deleted, the figure moved and dashed
+    {
+        var figure = Assert.Single(floor.figures);
+        Assert.Equal(1, figure.lineType);
+        Assert.Equal(-0.593f, System.BitConverter.Int32BitsToSingle(figure.pos.x), 2);   // from -0.963: 100 pixels of the plan
     }
 
     // The project's first floor as saved on the replacement (projects/1/v1.u3d, the app's binary format).
