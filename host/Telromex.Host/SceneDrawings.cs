@@ -34,9 +34,8 @@ static partial class Program
         tool.rulerText = UIObject(Template(group, "RulerLabel"), "RulerText").AddComponent<TMPro.TextMeshProUGUI>();
         roots.Add(ruler);
 
-        var prefabs = new GameObject("DrawingPrefabs");   // inactive holder: its children are templates, their clones active
+        var prefabs = new GameObject("DrawingPrefabs");   // inactive holder (not a root the scene activates): its children are templates, their clones active
         prefabs.SetActive(false);
-        roots.Add(prefabs);
         var globals = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>();
         globals.canvas3DPrefabForFloorLines = UIObject(prefabs, "FloorLinesCanvas");   // a floor's world canvas for its lines
         globals.canvas3DPrefabForFloorLines.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
