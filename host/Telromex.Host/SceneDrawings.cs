@@ -156,6 +156,8 @@ static partial class Program
             toggle.onValueChanged.AddListener(_ => figureModule.OnSetLineType());
             return toggle;
         }).ToArray();
+        figureModule.lineColButton.onClick.AddListener(figureModule.ChangeLineColor);   // its colours, in the colour chooser
+        figureModule.fillColButton.onClick.AddListener(figureModule.OnChangeInnerColor);
 
         foreach (var t in prefabs.GetComponentsInChildren<Transform>(true))   // UI objects: on the UI layer the plan's view picks
             t.gameObject.layer = LayerMask.NameToLayer("UI");

@@ -9,7 +9,8 @@ using Xunit;
 // clicks and shows the distance; a dimension line (M) is refused on the free tariff. Behind the gate (the test gives
 // the user a paid tariff in-process, on the replacement started in this process) a dimension line, polyline, label,
 // note, table, figure and image (a picture file, uploaded as the user's lot) are made by their keys and clicks, saved
-// with the project (Alt+Shift+S); a figure is dragged and its line set dashed in its settings, the image deleted; all is
+// with the project (Alt+Shift+S); a figure is dragged, its line set dashed and red in its settings (the colour chooser),
+// the image deleted; all is
 // there after reopening.
 public class DrawingsTests
 {
@@ -44,9 +45,11 @@ public class DrawingsTests
                 "key C\nwait 3\nclick 200 500\nwait 5\nkey Escape\nwait 3\n" +
                 "key R\nwait 3\nmouse 700 300\nwait 3\nclick 700 300\nwait 5\nkey Escape\nwait 3\n" +
                 $"file {Image}\nkey P\nwait 60\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Escape\nwait 3\n" + Save +
-                // edited: the figure dragged 100 pixels right, its line made dashed in its settings; the image picked and deleted
+                // edited: the figure dragged 100 pixels right, its line made dashed and red (the colour chooser: its hex typed, OK)
+                // in its settings; the image picked and deleted
                 "click 100 100\nwait 5\nmouse 700 300\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 300\nwait 2\nmouse 760 300\nwait 2\nmouse 800 300\nwait 3\nkeyup Mouse0\nwait 5\n" +
-                "press LineDashed\nwait 5\nclick 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" + Save);
+                "press LineDashed\nwait 5\npress lineColButton\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 5\n" +
+                "click 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" + Save);
             Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
             var floor = SavedFloor(dir);
             Assert.Single(floor.dimensionLines);
@@ -71,10 +74,11 @@ public class DrawingsTests
 
     static readonly string Image = Path.Combine(System.AppContext.BaseDirectory, "data", "catalog", "images", "101.png");   // a catalogue picture
 
-    static void AssertEditedFigure(MainScene.PFloor floor)   // the image deleted, the figure moved and dashed
+    static void AssertEditedFigure(MainScene.PFloor floor)   // the image deleted, the figure moved, dashed and red
     {
         var figure = Assert.Single(floor.figures);
         Assert.Equal(1, figure.lineType);
+        Assert.Equal((1f, 0f), (System.BitConverter.Int32BitsToSingle(figure.lineColor.r), System.BitConverter.Int32BitsToSingle(figure.lineColor.g)));
         Assert.Equal(-0.593f, System.BitConverter.Int32BitsToSingle(figure.pos.x), 2);   // from -0.963: 100 pixels of the plan
     }
 
