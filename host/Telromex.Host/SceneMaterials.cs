@@ -3,6 +3,7 @@
 // controls POPColorChooser reads and the listeners the scene wires to its own methods: the hex field, the hue slider,
 // the RGB fields, the table drop-down, the search, the saved colours' and a table's item templates.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,6 +25,25 @@ static partial class Program
         // the wall size label's material, until the walls' scene gives it (the walls drawn here build their size labels)
         var label = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().simpleLabel.GetComponent<Renderer>();
         if (label.sharedMaterial == null) label.sharedMaterial = new Material(Shader.Find("TextMeshPro/Distance Field"));
+
+        // the old settings window's (the walls' scene) material of a surface: a row each (MatContGUI, from its template)
+        // with its colour (opens the colour chooser) and its eyedropper
+        var materials = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.materialsUIModule;
+        materials.cgMats = UIObject(materials.gameObject, "Materials").AddComponent<CanvasGroup>();
+        var row = materials.matContGUIPrefab = Template(materials.cgMats.gameObject, "MatCont");
+        var cont = row.AddComponent<MatContGUI>();
+        foreach (var field in typeof(MatContGUI).GetFields())
+        {
+            var type = field.FieldType;
+            if (type == typeof(GameObject)) field.SetValue(cont, UIObject(row, field.Name));
+            else if (type == typeof(RectTransform)) field.SetValue(cont, UIObject(row, field.Name).transform);
+            else if (type == typeof(Image) || type == typeof(Toggle) || type == typeof(TMPro.TextMeshProUGUI) || type == typeof(CanvasGroup))
+                field.SetValue(cont, UIObject(row, field.Name).AddComponent(type));
+        }
+        cont.colorImage.gameObject.AddComponent<Button>().onClick.AddListener(cont.ChooseColor);
+        cont.pickerButton.AddComponent<Button>().onClick.AddListener(cont.StartPipetka);
+        var shapes = roots.Select(r => r.GetComponent<ShapesUI>()).First(c => c != null);   // its shapes' menu, in its closed window
+        shapes.shapeMenu = UIObject(shapes.shapesUI, "ShapeMenu").AddComponent<ShapeMenu>();
 
         var go = new GameObject("POPColorChooser", typeof(RectTransform));
         go.SetActive(false);

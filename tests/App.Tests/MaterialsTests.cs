@@ -52,8 +52,10 @@ public class MaterialsTests
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", projects);                    // the floor: Blue, its Red undone
         Assert.DoesNotContain("\\\"name\\\":\\\"Red\\\"", projects);
 
-        string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" + Drop("paint", 1150, 540, true) + Save, 180000);
+        string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" + Drop("paint", 1150, 540, true) +
+            "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\n" + Save, 180000);   // the wall's side clicked: its material
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v2.u3d'", second);
+        Assert.Contains("TEXT MaterialsUIModule: RAL 9010 / White paint | 5.32m² — 93_colwall", second);
         byte[] again = File.ReadAllBytes(server.DataPath("projects/1/v3.u3d"));
         Assert.Equal("202", Surface(again, "wall3d_4_part1"));                  // kept after reopening
         Assert.Equal("201", Surface(again, "wall3d_2_part1"));                  // the second wall: White paint

@@ -109,6 +109,8 @@ public class MaterialSetterGUI : MonoBehaviour {
         elementGroups = new List<GroupElementContainer>();
         if (go == null)
             return;
+        if (clickedGO != null && clickedGO.myPObject != null && clickedGO.myPObject.gameObject == go)
+            go = clickedGO.gameObject;   // the object of the surface clicked (a wall, a room): that surface's materials
 
         List<MaterialSetter> setters = new List<MaterialSetter>();
         if (withChildren)
