@@ -40,8 +40,8 @@ static partial class Program
             else if (type == typeof(Image) || type == typeof(Toggle) || type == typeof(TMPro.TextMeshProUGUI) || type == typeof(CanvasGroup))
                 field.SetValue(cont, UIObject(row, field.Name).AddComponent(type));
         }
-        cont.colorImage.gameObject.AddComponent<Button>().onClick.AddListener(cont.ChooseColor);
-        cont.pickerButton.AddComponent<Button>().onClick.AddListener(cont.StartPipetka);
+        cont.colorImage.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.ChooseColor);   // kept in each row
+        cont.pickerButton.AddComponent<SceneCall>().method = nameof(MatContGUI.StartPipetka);
         var shapes = roots.Select(r => r.GetComponent<ShapesUI>()).First(c => c != null);   // its shapes' menu, in its closed window
         shapes.shapeMenu = UIObject(shapes.shapesUI, "ShapeMenu").AddComponent<ShapeMenu>();
 
@@ -94,4 +94,13 @@ static partial class Program
         chooser.emptySearch = UIText(window, "EmptySearch");
         roots.Add(go);
     }
+}
+
+// A listener the scene sets on a template's control, which Unity keeps in its clones (a runtime listener is not cloned):
+// a click calls the method of that name on the clone's row (its MatContGUI).
+class SceneCall : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+{
+    public string method;
+
+    public void OnPointerClick(UnityEngine.EventSystems.PointerEventData data) => GetComponentInParent<MatContGUI>().SendMessage(method);
 }

@@ -6,8 +6,9 @@ using System.Text;
 using Xunit;
 
 // Job 19, materials on surfaces, from the start: in a room drawn on the plan, material lots of the catalogue dropped in
-// the 3D view on a wall's side (Red brick) and on the floor (Blue, then Red, undone with Ctrl+Z); the saved project keeps
-// them, and the host restarted opens it with them and paints a second wall (White paint).
+// the 3D view on a wall's side (Red brick) and on the floor (Blue, then Red, undone with Ctrl+Z); a second wall's side
+// given the brick by the eyedropper and coloured red in the colour chooser; the saved project keeps them, and the host
+// restarted opens it with them and shows the side's material in its settings.
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -20,6 +21,20 @@ public class MaterialsTests
         (first ? "press SearchButton\nwait 5\n" : "press resetSearchButton\nwait 5\npress SearchButton\nwait 5\n") +
         $"press SearchButton\nwait 5\ntype {search}\nkey Return\nwait 30\nmouse 60 1020\nwait 2\nkeydown Mouse0\nwait 2\n" +
         $"mouse 400 800\nwait 5\nmouse {x} {y}\nwait 20\nmouse {x + 1} {y}\nwait 5\nkeyup Mouse0\nwait 40\n";
+
+    // The right wall's side clicked in 3D: its material row's eyedropper, then a click on the left wall's brick; the side
+    // clicked again, its colour in the colour chooser: the hex typed, OK.
+    const string Eyedropper = "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\npress MatCont(Clone)/pickerButton\nwait 5\nmouse 700 540\nwait 3\nclick 700 540\nwait 20\n" +
+        "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\npress MatCont(Clone)/colorImage\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 10\n";
+    const string Red = "\n\f\b\x80\x80\x80\xfc\x03 \x80\x80\x80\xfc\x03\x12\x06_Color";   // a colour set (1, 0, 0, 1) for _Color
+
+    static string Part(byte[] project, string part)   // a wall side's material container, as saved
+    {
+        string text = Encoding.Latin1.GetString(project);
+        int at = text.IndexOf(part);
+        int end = text.IndexOf("wall3d_", at + part.Length);
+        return at < 0 ? "" : text.Substring(at, (end < 0 ? text.Length : end) - at);
+    }
 
     static string Surface(byte[] project, string part)   // the lot id of a wall side's material container, or ""
     {
@@ -44,21 +59,24 @@ public class MaterialsTests
             string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
             "wait 10\nkey Escape\nwait 10\nweb SetView \"3d\"\nwait 150\n";
         string first = server.RunHost(SignIn + room + Drop("brick", 700, 540, true) + Drop("Blue", 960, 540) + Drop("Red", 960, 540) +
-            "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 10\n" + Save, 180000);
+            "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 10\n" + Eyedropper + Save, 180000);
         byte[] saved = File.ReadAllBytes(server.DataPath("projects/1/v2.u3d"));  // the close flow's save, after Alt+Shift+S's v1
         Assert.Equal("202", Surface(saved, "wall3d_4_part1"));                  // the wall's side: Red brick
         Assert.Equal("", Surface(saved, "wall3d_4_part2"));                     // its other side untouched
+        Assert.Equal("202", Surface(saved, "wall3d_2_part1"));                  // the right wall's side: its brick by the eyedropper
+        Assert.Contains(Red, Part(saved, "wall3d_2_part1"));                    // and its colour red from the chooser
         string projects = File.ReadAllText(server.DataPath("projects.json"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", projects);                    // the floor: Blue, its Red undone
         Assert.DoesNotContain("\\\"name\\\":\\\"Red\\\"", projects);
 
-        string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" + Drop("paint", 1150, 540, true) +
+        string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" +
             "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\n" + Save, 180000);   // the wall's side clicked: its material
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v2.u3d'", second);
-        Assert.Contains("TEXT MaterialsUIModule: RAL 9010 / White paint | 5.32m² — 93_colwall", second);
+        Assert.Contains("TEXT MaterialsUIModule: Red brick | 5.32m² — 93_colwall", second);   // (red is no colour of the tables)
         byte[] again = File.ReadAllBytes(server.DataPath("projects/1/v3.u3d"));
         Assert.Equal("202", Surface(again, "wall3d_4_part1"));                  // kept after reopening
-        Assert.Equal("201", Surface(again, "wall3d_2_part1"));                  // the second wall: White paint
+        Assert.Equal("202", Surface(again, "wall3d_2_part1"));
+        Assert.Contains(Red, Part(again, "wall3d_2_part1"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", File.ReadAllText(server.DataPath("projects.json")));   // the floor's Blue kept
     }
 }
