@@ -1,20 +1,24 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using Xunit;
 
-// Job 23, the hidden developer panel's exports, from the start: in a new project with a chair from the catalogue, in 3D,
-// Ctrl+Shift+8 while holding 2 opens the panel; its OBJ export writes the floor's 3D meshes to the file the save dialog
-// answers, and its send puts the project XML on the user's drive of the replacement (/projects/sendFile).
+// Job 23, the hidden developer panel's exports, from the start: in a new project, a 2 m room of four walls with a chair
+// from the catalogue in it, in 3D, Ctrl+Shift+8 while holding 2 opens the panel; its OBJ export writes the floor's 3D
+// meshes (the walls' sides and tops, the room's floor and ceiling, the chair) to the file the save dialog answers, its
+// XML export writes the project XML to the app's Data folder, and its send puts the same XML on the user's drive of the
+// replacement (/projects/sendFile).
 public class DevPanelTests
 {
     [Fact]
-    public void PanelOpensByItsChordAndExportsTheSceneToObjAndSendsTheProjectXml()
+    public void PanelOpensByItsChordAndExportsTheSceneToObjAndTheProjectToXml()
     {
         using var server = ServerAndHost.Start();
         using (var http = new HttpClient())   // the page's cabinet creates the project
         {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "Flat") }) };
+            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
             create.Headers.Host = "telromex.example";
             create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
             http.Send(create).EnsureSuccessStatusCode();
@@ -23,21 +27,38 @@ public class DevPanelTests
         Directory.CreateDirectory(Path.GetDirectoryName(obj));
 
         string output = server.RunHost("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
-            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 180\nweb OpenProject \"1\"\nwait 120\n" +
-            "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 10\n" +
-            "press SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Malmo\nkey Return\nwait 30\n" +
-            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 960 540\nwait 10\nkeyup Mouse0\nwait 60\n" +
+            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
+            "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +   // a room by its corners (-2, -1) … (0, 1)
+            string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) +
+            "key Escape\nwait 10\npress SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Malmo\nkey Return\nwait 30\n" +
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // the chair at (-1, 0)
             "web SetView \"3d\"\nwait 150\n" +
             "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n" +
-            $"file {obj}\npress SaveSceneObj\nwait 10\npress ExportToU3D\nwait 60\n" +
+            $"file {obj}\npress SaveSceneObj\nwait 30\npress ResaveProjectXML\nwait 5\npress ExportToU3D\nwait 60\n" +
             "quit\nwait 5\npress Confirm\nwait 150\n");
 
         Assert.Contains("VPN connection", output);   // the panel's OnEnable ran: the chord opened it
-        var lines = File.ReadAllLines(obj);
-        Assert.Equal(24, lines.Count(l => l.StartsWith("v ")));   // the chair's box model: 24 vertices, 12 triangles
-        Assert.Equal(12, lines.Count(l => l.StartsWith("f ")));
+        // the OBJ's objects, each with its vertices (before its group line) and triangles (after it)
+        var groups = new List<(string name, int v, int f)>();
+        int v = 0;
+        foreach (string line in File.ReadAllLines(obj))
+            if (line.StartsWith("v ")) v++;
+            else if (line.StartsWith("g ")) { groups.Add((line.Substring(2), v, 0)); v = 0; }
+            else if (line.StartsWith("f ")) groups[^1] = (groups[^1].name, groups[^1].v, groups[^1].f + 1);
+        var names = groups.Select(g => Regex.Replace(g.name, "_\\d+$", "")).ToList();
+        Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_Part1", $"wall3d_{i}_Part2", $"wall3d_{i}_pu" })
+            .Concat(new[] { "floor", "ceil", "chair" }), names);
+        foreach (var g in groups.Where(g => !g.name.StartsWith("chair")))
+            Assert.True(g.f == g.v - 2 && g.v >= 4, g.name);   // each wall side, wall top, floor and ceiling: one flat polygon
+        Assert.All(groups.Where(g => g.name.Contains("Part") || g.name.StartsWith("floor") || g.name.StartsWith("ceil")), g => Assert.Equal(4, g.v));
+        Assert.Equal((24, 12), (groups[^1].v, groups[^1].f));   // the chair's box model: 24 vertices, 12 triangles
+
+        string xml = File.ReadAllText(Path.Combine(server.Dir, "home", "Data", "tempProj.xml"));
+        Assert.StartsWith("<CommonFlatConf", xml.Substring(xml.IndexOf('\n') + 1));
+        Assert.Equal(4, Regex.Matches(xml, "<PWall>").Count);
+        Assert.Single(Regex.Matches(xml, "<PFurniture>"));
         string sent = server.DataPath("users/1/drive/project_1.xml");
         Assert.True(File.Exists(sent), output);
-        Assert.Contains("<CommonFlatConf", File.ReadAllText(sent));
+        Assert.Equal(4, Regex.Matches(File.ReadAllText(sent), "<PWall>").Count);
     }
 }

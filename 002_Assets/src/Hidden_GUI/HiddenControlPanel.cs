@@ -1743,7 +1743,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         {
             return;
         }
-        XmlParser.SerializeObjectToFile(Application.dataPath + "/tempProj.xml", currentFlat.SerializeToFS(false));
+        XmlParser.SerializeObjectToFile(Application.dataPath + "/tempProj.xml", currentFlat.SerializeToFS(false).GetPFlat());
     }
 
     public void ExportLights()
