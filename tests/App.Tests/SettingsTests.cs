@@ -3,16 +3,19 @@ using System.IO;
 using System.Net.Http;
 using Xunit;
 
-// Job 26, settings, from the start: in an open project the user opens the settings panel (top panel's SettingsToggle),
-// sets the units to feet and turns the grid off (project settings, kept in the project file), turns the navigation arrows
-// on (a profile setting, sent to the server) and the interface to its large size; the page switches the language to
-// Russian and back. Started again with -lang=ru, the app speaks Russian, keeps the interface size and the project's units.
+// Job 26, settings, from the start: in an open project with a wall of 2 m drawn, the user opens the settings panel (top
+// panel's SettingsToggle), sets the units to feet (the wall's size labels turn to feet) and turns the grid off (project
+// settings, kept in the project file), turns the navigation arrows on (a profile setting, sent to the server) and the
+// interface to its large size; the page switches the language to Russian and back. Started again with -lang=ru, the app
+// speaks Russian, keeps the interface size and the project's units (its wall's labels in feet).
 public class SettingsTests
 {
     const string SignIn = "wait 120\n" +
         "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
-        "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
-        "press UserBlok/SettingsToggle\nwait 2\n";
+        "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n";
+    const string Settings = "press UserBlok/SettingsToggle\nwait 2\n";
+    const string Wall = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +   // from (-2, -1) to (0, -1)
+        "mouse 420 270\nwait 3\nclick 420 270\nwait 15\nmouse 960 270\nwait 3\nclick 960 270\nwait 15\nkey Escape\nwait 10\n";
     const string Quit = "quit\nwait 30\npress Confirm\nwait 150\n";   // the app's close flow (it saves the settings and the project)
 
     [Fact]
@@ -27,12 +30,14 @@ public class SettingsTests
             http.Send(create).EnsureSuccessStatusCode();
         }
 
-        string first = server.RunHost(SignIn +
-            "text UnitsBlok\npress UnitsBlok/DropdownButton\nwait 2\npress Window/RootPanel\nwait 20\ntext UnitsBlok\n" +   // the first unit: feet
+        string first = server.RunHost(SignIn + Wall + "text 2DWallSizes\n" + Settings +
+            "text UnitsBlok\npress UnitsBlok/DropdownButton\nwait 2\npress Window/RootPanel\nwait 20\ntext UnitsBlok\ntext 2DWallSizes\n" +   // the first unit: feet
             "press ProjectBlok/Grid\nwait 20\npress CommonToggle\nwait 2\npress ArrowsBlok/RootElement\npress macScale/Button\nwait 20\n" +
             "web ChangeLanguage \"ru\"\nwait 10\ntext ScaleBlok\nweb ChangeLanguage \"en\"\nwait 10\n" + Quit);
         Assert.Contains("TEXT UnitsBlok: Units | Meters", first);
         Assert.Contains("TEXT UnitsBlok: Units | Feet", first);
+        Assert.Contains("TEXT 2DWallSizes: 2.00 | 2.00", first);                       // the wall's two sides, in metres
+        Assert.Contains("TEXT 2DWallSizes: 6.56 | 6.56", first);                       // then in feet
         Assert.Contains("UI: UIInvokeFunction(\"SetZoom\",2)", first);                  // the page's zoom follows the interface size
         Assert.Contains("TEXT ScaleBlok: Размер интерфейса | Обычный | Крупный", first);
         string project = File.ReadAllText(server.DataPath("projects/1/v1.u3d"));         // saved by the close flow
@@ -40,8 +45,9 @@ public class SettingsTests
         Assert.Contains("\"showGrid\":false", project);
         Assert.Contains("`showNaviArrows`=true", File.ReadAllText(server.DataPath("users/1/settings.json")));
 
-        string second = server.RunHost(SignIn + "text ProjectBlok/UnitsBlok\n" + Quit, 90000, false, "-lang=ru");
+        string second = server.RunHost(SignIn + "wait 30\ntext 2DWallSizes\n" + Settings + "text ProjectBlok/UnitsBlok\n" + Quit, 90000, false, "-lang=ru");
         Assert.Contains("GET telromex.example/interfaces/?zoom=2 -> 200", server.Log);   // the interface size kept
         Assert.Contains("TEXT ProjectBlok/UnitsBlok: Единицы измерения | Футы", second);
+        Assert.Contains("TEXT 2DWallSizes: 6.56 | 6.56", second);                      // the project opens in feet
     }
 }
