@@ -1,0 +1,68 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using Xunit;
+
+// The developer panel's other tools and VR, from the start: in a new project, a 2 m room with a chair, saved; the room
+// selected, Ctrl+Shift+8 while holding 2 opens the panel. The autodesigner lists the user's projects, the saved one's
+// floors and rooms, and applies the room's design to the selected room; the apartment selector picks the room by a
+// click; in 3D a communication (an electrical line) is drawn in its edit mode and kept in the project; back in 2D the
+// plan is moved, rotated and flipped; the VR button turns the VR rig on (where the headset would take over).
+public class DevToolsTests
+{
+    const string Chord = "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n";
+    const string Save = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
+
+    static string Click(int x, int y, int button = 0) => $"mouse {x} {y}\nwait 3\nclick {x} {y}{(button == 0 ? "" : " " + button)}\nwait 10\n";
+
+    [Fact]
+    public void PanelToolsRunOnTheRoomAndMoveRotateFlipThePlan()
+    {
+        using var server = ServerAndHost.Start();
+        using (var http = new HttpClient())   // the page's cabinet creates the project
+        {
+            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
+            create.Headers.Host = "telromex.example";
+            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            http.Send(create).EnsureSuccessStatusCode();
+        }
+        string output = server.RunHost("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
+            "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +   // a room by its corners (-2, -1) … (0, 1)
+            string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => Click(p.Item1, p.Item2))) +
+            "key Escape\nwait 10\npress SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Malmo\nkey Return\nwait 30\n" +
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // the chair at (-1, 0)
+            Save + Click(550, 400) + Chord +
+            "press Autodesigner\nwait 60\ntext AutodesignWindow\npress ProjectCard(Clone)/Button\nwait 60\ntext FlatInfo\npress RoomCard(Clone)/Button\nwait 120\n" +
+            "press AppSelector\nwait 5\npress StartSelect\nwait 3\n" + Click(550, 400) + Click(550, 400, 1) + "text ApartmentSelector\npress CloseAppSelector\nwait 5\n" +
+            "web SetView \"3d\"\nwait 150\n" + Chord + "press ComunicationEditMode\nwait 5\npress AddLine\nwait 3\n" +
+            Click(900, 400) + Click(1000, 400) + Click(1000, 400, 1) + "text CommunicationControl\n" +
+            "web SetView \"2d\"\nwait 60\n" + Chord + "press MovePlan\ntype 1,0,0\nkey Return\nwait 10\npress RotatePlanCV\nwait 10\npress FlipPlanByX\nwait 10\n" +
+            "text VRRig\npress VRButton\nwait 200\ntext VRRig\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 150000);
+
+        Assert.Contains("TEXT AutodesignWindow: Flat", output);                          // the user's projects
+        Assert.Contains("TEXT FlatInfo: Floor 1 | [ID5] default 3.6 м²", output);         // the saved project's floor and room
+        Assert.Contains("TEXT ApartmentSelector: 2D_room_5", output);                     // the room picked by its click
+        Assert.Contains("TEXT CommunicationControl: 1 Длинна 0.", output);                // a line of two points
+        Assert.Contains("[Warning] No UI element named VRRig", output);                    // the rig off, then on
+        Assert.Matches("TEXT VRRig: \\n", output.Replace("\r", ""));
+
+        string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
+        var flat = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved));
+        var lines = (ArrayList)((Hashtable)flat.options["engineering"])["electricalLines"];
+        Assert.Equal(6, ((ArrayList)((Hashtable)Assert.Single(lines))["points"]).Count);   // its two points, x y z each
+        var floor = flat.floors.Single();
+        Assert.Single(floor.furnitures);                                                 // the design's chair in the room
+        // moved by (1, 0, 0): corners (-1, -1) … (1, 1); turned 45° about the centre; flipped across x (walls reversed)
+        var points = floor.points.ToDictionary(p => p.id, p => new Vector2(p.Position.x, p.Position.z));
+        float r = Mathf.Sqrt(2f);
+        var expected = new Dictionary<int, Vector2> { [1] = new Vector2(r, 0), [2] = new Vector2(0, -r), [3] = new Vector2(-r, 0), [4] = new Vector2(0, r) };
+        foreach (var e in expected)
+            Assert.True((points[e.Key] - e.Value).magnitude < 0.01f, $"point {e.Key}: {points[e.Key]}");
+        Assert.Contains(floor.walls, w => w.pointStart == 2 && w.pointEnd == 1);
+    }
+}
