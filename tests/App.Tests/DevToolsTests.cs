@@ -39,7 +39,7 @@ public class DevToolsTests
             Save + Click(550, 400) + Chord +
             "press Autodesigner\nwait 60\ntext AutodesignWindow\npress ProjectCard(Clone)/Button\nwait 60\ntext FlatInfo\npress RoomCard(Clone)/Button\nwait 120\n" +
             "press AppSelector\nwait 5\npress StartSelect\nwait 3\n" + Click(550, 400) + Click(550, 400, 1) + "text ApartmentSelector\npress CloseAppSelector\nwait 5\n" +
-            "web SetView \"3d\"\nwait 150\n" + Chord + "press ComunicationEditMode\nwait 5\npress AddLine\nwait 3\n" +
+            "web SetView \"3d\"\nwait 150\n" + Chord + Click(960, 540) + "press CalculateSelectedInfo\ntext ObjectInfo\n" + "press ComunicationEditMode\nwait 5\npress AddLine\nwait 3\n" +
             Click(900, 400) + Click(1000, 400) + Click(1000, 400, 1) + "text CommunicationControl\n" +
             "web SetView \"2d\"\nwait 60\n" + Chord + "press MovePlan\ntype 1,0,0\nkey Return\nwait 10\npress RotatePlanCV\nwait 10\npress FlipPlanByX\nwait 10\n" +
             "text VRRig\npress VRButton\nwait 200\ntext VRRig\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 150000);
@@ -47,6 +47,7 @@ public class DevToolsTests
         Assert.Contains("TEXT AutodesignWindow: Flat", output);                          // the user's projects
         Assert.Contains("TEXT FlatInfo: Floor 1 | [ID5] default 3.6 м²", output);         // the saved project's floor and room
         Assert.Contains("TEXT ApartmentSelector: 2D_room_5", output);                     // the room picked by its click
+        Assert.Contains("TEXT ObjectInfo: tris count", output);                          // the clicked object's info (the chair's group)
         Assert.Contains("TEXT CommunicationControl: 1 Длинна 0.", output);                // a line of two points
         Assert.Contains("[Warning] No UI element named VRRig", output);                    // the rig off, then on
         Assert.Matches("TEXT VRRig: \\n", output.Replace("\r", ""));
@@ -56,7 +57,8 @@ public class DevToolsTests
         var lines = (ArrayList)((Hashtable)flat.options["engineering"])["electricalLines"];
         Assert.Equal(6, ((ArrayList)((Hashtable)Assert.Single(lines))["points"]).Count);   // its two points, x y z each
         var floor = flat.floors.Single();
-        Assert.Single(floor.furnitures);                                                 // the design's chair in the room
+        Assert.Single(floor.furnitures);                                                 // the room's chair replaced by the design's,
+        Assert.Single(floor.groups);                                                     // placed as a group in the room's centre
         // moved by (1, 0, 0): corners (-1, -1) … (1, 1); turned 45° about the centre; flipped across x (walls reversed)
         var points = floor.points.ToDictionary(p => p.id, p => new Vector2(p.Position.x, p.Position.z));
         float r = Mathf.Sqrt(2f);

@@ -57,6 +57,7 @@ public class MaterialSetterGUI : MonoBehaviour {
             handler.clickedGO.SendMessage("OnDeselectIn3D", SendMessageOptions.DontRequireReceiver);
 
         handler.clickedGO = part;
+        MaterialGUI.clickedGO = part.gameObject;   // the clicked part as the first commit's readers take it (the developer panel's info)
         handler.matSet = go.GetComponent<MaterialSetter>();
         handler.UpdateMats(go, withChildren);
         if (changed || force)
