@@ -2,7 +2,8 @@
 // SceneManagers.cs): the toggles, fields and texts that its OnEnable, Show and buttons read, as a plain uGUI panel, and
 // its buttons wired to the panel's own methods as the scene wires them (press NAME clicks them); the tools its buttons
 // open (the autodesigner, the apartment selector, the communications' edit mode, the colour schemes) as plain windows;
-// VR: URGui's VR button, VRManager and its rig (a plain object with a camera: the headset is a device, not rebuilt).
+// VR: URGui's VR button (locked unless the tariff has editor.VR), VRManager and its rig (a plain object with a camera:
+// the headset is a device, not rebuilt).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -102,7 +103,11 @@ static partial class Program
         rig.goCamera.transform.localPosition = new Vector3(0.2f, 1.6f, 0.1f);
         rig.goCamera.AddComponent<Camera>();
         var urGui = roots.Find(r => r.name == "URGui").GetComponent<URGui>();
-        UIButton(urGui.gameObject, "VRButton", "Text", urGui.OnVRClick);
+        var vrButton = UIButton(urGui.gameObject, "VRButton", "Text", urGui.OnVRClick);
+        var vrLock = vrButton.AddComponent<LockedElementController>();   // the tariff's option locks it, as the scene's locked buttons
+        vrLock.alias = "editor.VR";
+        vrLock.graphicToLock = vrButton.GetComponent<Button>();
+        vrLock.myGraphic = UIObject(vrButton, "Locked");
     }
 
     // a card template (closed) with its button and the "Name" text its GUIElementSetter fills

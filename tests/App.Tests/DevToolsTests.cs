@@ -11,7 +11,8 @@ using Xunit;
 // selected, Ctrl+Shift+8 while holding 2 opens the panel. The autodesigner lists the user's projects, the saved one's
 // floors and rooms, and applies the room's design to the selected room; the apartment selector picks the room by a
 // click; in 3D a communication (an electrical line) is drawn in its edit mode and kept in the project; back in 2D the
-// plan is moved, rotated and flipped; the VR button turns the VR rig on (where the headset would take over).
+// plan is moved, rotated and flipped; the VR button is locked on the free tariff. Behind the gate (a tariff with
+// editor.VR, given in-process), the VR button turns the VR rig on, where the headset would take over.
 public class DevToolsTests
 {
     const string Chord = "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n";
@@ -49,8 +50,8 @@ public class DevToolsTests
         Assert.Contains("TEXT ApartmentSelector: 2D_room_5", output);                     // the room picked by its click
         Assert.Contains("TEXT ObjectInfo: tris count", output);                          // the clicked object's info (the chair's group)
         Assert.Contains("TEXT CommunicationControl: 1 Длинна 0.", output);                // a line of two points
-        Assert.Contains("[Warning] No UI element named VRRig", output);                    // the rig off, then on
-        Assert.Matches("TEXT VRRig: \\n", output.Replace("\r", ""));
+        Assert.Contains("[Warning] No UI element named VRRig", output);
+        Assert.DoesNotContain("TEXT VRRig", output);                                     // the free tariff locks the VR button: no rig
 
         string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
         var flat = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved));
@@ -66,5 +67,50 @@ public class DevToolsTests
         foreach (var e in expected)
             Assert.True((points[e.Key] - e.Value).magnitude < 0.01f, $"point {e.Key}: {points[e.Key]}");
         Assert.Contains(floor.walls, w => w.pointStart == 2 && w.pointEnd == 1);
+    }
+
+    [Fact]
+    public void BehindTheGateVRButtonTurnsTheRigOn()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string dir = Path.Combine(Path.GetTempPath(), "telromex-vr-" + Guid.NewGuid().ToString("N"));
+        var server = Telromex.Server.Program.Create(port, Path.Combine(dir, "data"), out var data);
+        server.StartAsync().Wait();
+        try
+        {
+            Telromex.Server.Shop.GivePaidTariff(data, "anna", new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.VR"] = true } });
+            using (var http = new HttpClient())   // the page's cabinet creates the project
+            {
+                var create = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + port + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
+                create.Headers.Host = "telromex.example";
+                create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+                http.Send(create).EnsureSuccessStatusCode();
+            }
+            string home = Directory.CreateDirectory(Path.Combine(dir, "home")).FullName;
+            File.WriteAllText(Path.Combine(home, "input.txt"), "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+                "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
+                "key Alpha2\nwait 10\n" + Click(420, 270) + Click(960, 270) + "key Escape\nwait 10\n" +   // a wall
+                "text VRRig\npress VRButton\nwait 200\ntext VRRig\nquit\nwait 5\npress Confirm\nwait 150\n");
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var a in new[] { ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", Path.Combine(home, "input.txt"), "--home", home, "--server", "http://127.0.0.1:" + port, "-disablecheckupdate" })
+                start.ArgumentList.Add(a);
+            start.Environment["TMPDIR"] = home;
+            using var host = System.Diagnostics.Process.Start(start);
+            var stdout = host.StandardOutput.ReadToEndAsync();
+            var stderr = host.StandardError.ReadToEndAsync();
+            if (!host.WaitForExit(90000)) host.Kill(true);
+            string output = stdout.Result + stderr.Result;
+
+            Assert.Contains("[Warning] No UI element named VRRig", output);   // off, then on: the app went to 3D and the rig took the view
+            Assert.Matches("No UI element named VRRig[\\s\\S]*on In3D[\\s\\S]*TEXT VRRig: ", output);
+        }
+        finally
+        {
+            server.StopAsync().Wait();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
     }
 }
