@@ -10,9 +10,10 @@ using Xunit;
 // The developer panel's other tools and VR, from the start: in a new project, a 2 m room with a chair, saved; the room
 // selected, Ctrl+Shift+8 while holding 2 opens the panel. The autodesigner lists the user's projects, the saved one's
 // floors and rooms, and applies the room's design to the selected room; the apartment selector picks the room by a
-// click; in 3D a communication (an electrical line) is drawn in its edit mode and kept in the project; back in 2D the
-// plan is moved, rotated and flipped; the VR button is locked on the free tariff. Behind the gate (a tariff with
-// editor.VR, given in-process), the VR button turns the VR rig on, where the headset would take over.
+// click; the panel's test button reports the free disk space; in 3D the clicked object's info is calculated and a
+// communication (an electrical line) is drawn in its edit mode and kept in the project; back in 2D the plan is moved,
+// rotated and flipped; the VR button is locked on the free tariff. Behind the gate (a tariff with editor.VR, given
+// in-process), the VR button turns the VR rig on, where the headset would take over.
 public class DevToolsTests
 {
     const string Chord = "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n";
@@ -39,7 +40,7 @@ public class DevToolsTests
             "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // the chair at (-1, 0)
             Save + Click(550, 400) + Chord +
             "press Autodesigner\nwait 60\ntext AutodesignWindow\npress ProjectCard(Clone)/Button\nwait 60\ntext FlatInfo\npress RoomCard(Clone)/Button\nwait 120\n" +
-            "press AppSelector\nwait 5\npress StartSelect\nwait 3\n" + Click(550, 400) + Click(550, 400, 1) + "text ApartmentSelector\npress CloseAppSelector\nwait 5\n" +
+            "press AppSelector\nwait 5\npress StartSelect\nwait 3\n" + Click(550, 400) + Click(550, 400, 1) + "text ApartmentSelector\npress CloseAppSelector\nwait 5\npress Test\nwait 2\npress Confirm\nwait 30\n" +
             "web SetView \"3d\"\nwait 150\n" + Chord + Click(960, 540) + "press CalculateSelectedInfo\ntext ObjectInfo\n" + "press ComunicationEditMode\nwait 5\npress AddLine\nwait 3\n" +
             Click(900, 400) + Click(1000, 400) + Click(1000, 400, 1) + "text CommunicationControl\n" +
             "web SetView \"2d\"\nwait 60\n" + Chord + "press MovePlan\ntype 1,0,0\nkey Return\nwait 10\npress RotatePlanCV\nwait 10\npress FlipPlanByX\nwait 10\n" +
@@ -48,6 +49,7 @@ public class DevToolsTests
         Assert.Contains("TEXT AutodesignWindow: Flat", output);                          // the user's projects
         Assert.Contains("TEXT FlatInfo: Floor 1 | [ID5] default 3.6 м²", output);         // the saved project's floor and room
         Assert.Contains("TEXT ApartmentSelector: 2D_room_5", output);                     // the room picked by its click
+        Assert.Matches("Available free Space: [1-9]\\d* MB", output);                 // the panel's test, confirmed
         Assert.Contains("TEXT ObjectInfo: tris count", output);                          // the clicked object's info (the chair's group)
         Assert.Contains("TEXT CommunicationControl: 1 Длинна 0.", output);                // a line of two points
         Assert.Contains("[Warning] No UI element named VRRig", output);
