@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -16,13 +15,7 @@ public class DevPanelTests
     public void PanelOpensByItsChordAndExportsTheSceneToObjAndTheProjectToXml()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
         string obj = Path.Combine(server.Dir, "out", "house.obj");
         Directory.CreateDirectory(Path.GetDirectoryName(obj));
 

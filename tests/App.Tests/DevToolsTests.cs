@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -25,13 +24,7 @@ public class DevToolsTests
     public void PanelToolsRunOnTheRoomAndMoveRotateFlipThePlan()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
         string output = server.RunHost("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
             "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
             "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +   // a room by its corners (-2, -1) … (0, 1)
@@ -74,45 +67,15 @@ public class DevToolsTests
     [Fact]
     public void BehindTheGateVRButtonTurnsTheRigOn()
     {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string dir = Path.Combine(Path.GetTempPath(), "telromex-vr-" + Guid.NewGuid().ToString("N"));
-        var server = Telromex.Server.Program.Create(port, Path.Combine(dir, "data"), out var data);
-        server.StartAsync().Wait();
-        try
-        {
-            Telromex.Server.Shop.GivePaidTariff(data, "anna", new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.VR"] = true } });
-            using (var http = new HttpClient())   // the page's cabinet creates the project
-            {
-                var create = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + port + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-                create.Headers.Host = "telromex.example";
-                create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-                http.Send(create).EnsureSuccessStatusCode();
-            }
-            string home = Directory.CreateDirectory(Path.Combine(dir, "home")).FullName;
-            File.WriteAllText(Path.Combine(home, "input.txt"), "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
-                "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
-                "key Alpha2\nwait 10\n" + Click(420, 270) + Click(960, 270) + "key Escape\nwait 10\n" +   // a wall
-                "text VRRig\npress VRButton\nwait 200\ntext VRRig\nquit\nwait 5\npress Confirm\nwait 150\n");
-            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var a in new[] { ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", Path.Combine(home, "input.txt"), "--home", home, "--server", "http://127.0.0.1:" + port, "-disablecheckupdate" })
-                start.ArgumentList.Add(a);
-            start.Environment["TMPDIR"] = home;
-            using var host = System.Diagnostics.Process.Start(start);
-            var stdout = host.StandardOutput.ReadToEndAsync();
-            var stderr = host.StandardError.ReadToEndAsync();
-            if (!host.WaitForExit(90000)) host.Kill(true);
-            string output = stdout.Result + stderr.Result;
+        using var server = ServerAndHost.StartInProcess();
+        server.GivePaidTariff(new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.VR"] = true } });
+        server.CreateProject("Flat");   // the page's cabinet creates the project
+        string output = server.RunHost("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
+            "key Alpha2\nwait 10\n" + Click(420, 270) + Click(960, 270) + "key Escape\nwait 10\n" +   // a wall
+            "text VRRig\npress VRButton\nwait 200\ntext VRRig\nquit\nwait 5\npress Confirm\nwait 150\n");
 
-            Assert.Contains("[Warning] No UI element named VRRig", output);   // off, then on: the app went to 3D and the rig took the view
-            Assert.Matches("No UI element named VRRig[\\s\\S]*on In3D[\\s\\S]*TEXT VRRig: ", output);
-        }
-        finally
-        {
-            server.StopAsync().Wait();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
-        }
+        Assert.Contains("[Warning] No UI element named VRRig", output);   // off, then on: the app went to 3D and the rig took the view
+        Assert.Matches("No UI element named VRRig[\\s\\S]*on In3D[\\s\\S]*TEXT VRRig: ", output);
     }
 }

@@ -1,10 +1,7 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
-using UnityEngine.Networking;
 using Xunit;
 using static InProcess;
 

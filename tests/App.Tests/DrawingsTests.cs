@@ -1,7 +1,4 @@
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -23,7 +20,7 @@ public class DrawingsTests
     public void RulerMeasuresAndDrawingsAreRefusedOnTheFreeTariff()
     {
         using var server = ServerAndHost.Start();
-        CreateProject(server.Url);
+        server.CreateProject("Flat");
         string output = server.RunHost(SignIn +
             "mouse 400 300\nkeydown LeftControl\nkey Alpha6\nkeyup LeftControl\nwait 5\nclick 400 300\nwait 5\n" +
             "mouse 500 300\nwait 5\nmouse 600 300\nwait 5\ntext RulerText\nkey Escape\nwait 5\n" +
@@ -35,41 +32,41 @@ public class DrawingsTests
     [Fact]
     public void PaidDrawingsAreMadeSavedAndReopened()
     {
-        WithPaidServer((url, dir) =>
-        {
-            string first = RunHost(url, dir, SignIn +
-                "key M\nwait 3\nclick 300 300\nwait 3\nmouse 500 300\nwait 3\nclick 500 300\nwait 3\nmouse 500 350\nwait 3\nclick 500 350\nwait 3\nkey Escape\nwait 3\ntext DrawingObjects\n" +
-                "key L\nwait 3\nclick 300 400\nwait 3\nmouse 500 400\nwait 3\nclick 500 400\nwait 3\nkey Escape\nwait 3\n" +
-                "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\nkey Escape\nwait 3\n" +
-                "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\nkey Escape\nwait 3\n" +
-                "key C\nwait 3\nclick 200 500\nwait 5\nkey Escape\nwait 3\n" +
-                "key R\nwait 3\nmouse 700 300\nwait 3\nclick 700 300\nwait 5\nkey Escape\nwait 3\n" +
-                $"file {Image}\nkey P\nwait 60\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Escape\nwait 3\n" + Save +
-                // edited: the figure dragged 100 pixels right, its line made dashed and red (the colour chooser: its hex typed, OK)
-                // in its settings; the image picked and deleted
-                "click 100 100\nwait 5\nmouse 700 300\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 300\nwait 2\nmouse 760 300\nwait 2\nmouse 800 300\nwait 3\nkeyup Mouse0\nwait 5\n" +
-                "press LineDashed\nwait 5\npress lineColButton\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 5\n" +
-                "click 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" + Save);
-            Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
-            var floor = SavedFloor(dir);
-            Assert.Single(floor.dimensionLines);
-            Assert.Single(floor.polygonalChains);
-            Assert.Single(floor.labels);
-            Assert.Single(floor.noteObjects);
-            Assert.Single(floor.tables);
-            Assert.Equal(2, floor.figures.Count);                                    // the figure and the image (its uploaded lot)
-            Assert.Contains("s_textureLot:1000001", floor.figures[1].options);
-            AssertEditedFigure(SavedFloor(dir, 2));
-            string second = RunHost(url, dir, SignIn + "text DrawingObjects\n" + Save);
-            Assert.Contains("TEXT DrawingObjects: 0.741", second);
-            floor = SavedFloor(dir, 3);   // saved again after reopening: each drawing loaded back
-            Assert.Single(floor.dimensionLines);
-            Assert.Single(floor.polygonalChains);
-            Assert.Single(floor.labels);
-            Assert.Single(floor.noteObjects);
-            Assert.Single(floor.tables);
-            AssertEditedFigure(floor);
-        });
+        using var server = ServerAndHost.StartInProcess();   // "anna" given a paid tariff with the drawings' options (the test's own call)
+        server.GivePaidTariff(new JsonObject { ["options"] = new JsonObject { ["editor.drawings"] = true, ["editor.addingtable"] = true, ["editor.imageDrawing"] = true } });
+        server.CreateProject("Flat");
+        string first = server.RunHost(SignIn +
+            "key M\nwait 3\nclick 300 300\nwait 3\nmouse 500 300\nwait 3\nclick 500 300\nwait 3\nmouse 500 350\nwait 3\nclick 500 350\nwait 3\nkey Escape\nwait 3\ntext DrawingObjects\n" +
+            "key L\nwait 3\nclick 300 400\nwait 3\nmouse 500 400\nwait 3\nclick 500 400\nwait 3\nkey Escape\nwait 3\n" +
+            "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\nkey Escape\nwait 3\n" +
+            "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\nkey Escape\nwait 3\n" +
+            "key C\nwait 3\nclick 200 500\nwait 5\nkey Escape\nwait 3\n" +
+            "key R\nwait 3\nmouse 700 300\nwait 3\nclick 700 300\nwait 5\nkey Escape\nwait 3\n" +
+            $"file {Image}\nkey P\nwait 60\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Escape\nwait 3\n" + Save +
+            // edited: the figure dragged 100 pixels right, its line made dashed and red (the colour chooser: its hex typed, OK)
+            // in its settings; the image picked and deleted
+            "click 100 100\nwait 5\nmouse 700 300\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 300\nwait 2\nmouse 760 300\nwait 2\nmouse 800 300\nwait 3\nkeyup Mouse0\nwait 5\n" +
+            "press LineDashed\nwait 5\npress lineColButton\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 5\n" +
+            "click 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" + Save);
+        Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
+        var floor = SavedFloor(server);
+        Assert.Single(floor.dimensionLines);
+        Assert.Single(floor.polygonalChains);
+        Assert.Single(floor.labels);
+        Assert.Single(floor.noteObjects);
+        Assert.Single(floor.tables);
+        Assert.Equal(2, floor.figures.Count);                                    // the figure and the image (its uploaded lot)
+        Assert.Contains("s_textureLot:1000001", floor.figures[1].options);
+        AssertEditedFigure(SavedFloor(server, 2));
+        string second = server.RunHost(SignIn + "text DrawingObjects\n" + Save);
+        Assert.Contains("TEXT DrawingObjects: 0.741", second);
+        floor = SavedFloor(server, 3);   // saved again after reopening: each drawing loaded back
+        Assert.Single(floor.dimensionLines);
+        Assert.Single(floor.polygonalChains);
+        Assert.Single(floor.labels);
+        Assert.Single(floor.noteObjects);
+        Assert.Single(floor.tables);
+        AssertEditedFigure(floor);
     }
 
     static readonly string Image = Path.Combine(System.AppContext.BaseDirectory, "data", "catalog", "images", "101.png");   // a catalogue picture
@@ -83,60 +80,9 @@ public class DrawingsTests
     }
 
     // The project's first floor as saved on the replacement (projects/1/v1.u3d, the app's binary format).
-    static MainScene.PFloor SavedFloor(string dir, int version = 1)
+    static MainScene.PFloor SavedFloor(ServerAndHost server, int version = 1)
     {
-        using var file = File.OpenRead(Path.Combine(dir, "data", "projects", "1", $"v{version}.u3d"));
+        using var file = File.OpenRead(server.DataPath($"projects/1/v{version}.u3d"));
         return ProtoBuf.Serializer.Deserialize<MainScene.CommonFlatConf>(file).floors[0];
-    }
-
-    static void CreateProject(string url)
-    {
-        using var http = new HttpClient();   // the page's cabinet creates the project
-        var create = new HttpRequestMessage(HttpMethod.Post, url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = "Flat" }) };
-        create.Headers.Host = "telromex.example";
-        create.Headers.Add("Authorization", "Bearer anna");
-        http.Send(create).EnsureSuccessStatusCode();
-    }
-
-    // The replacement started in this process, "anna" given a paid tariff with the drawings' options (the test's own call).
-    static void WithPaidServer(System.Action<string, string> job)
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string dir = Path.Combine(Path.GetTempPath(), "telromex-drawings-" + System.Guid.NewGuid().ToString("N"));
-        var server = Telromex.Server.Program.Create(port, Path.Combine(dir, "data"), out var data);
-        server.StartAsync().Wait();
-        try
-        {
-            var options = new JsonObject { ["editor.drawings"] = true, ["editor.addingtable"] = true, ["editor.imageDrawing"] = true };
-            Telromex.Server.Shop.GivePaidTariff(data, "anna", new JsonObject { ["options"] = options });
-            string url = "http://127.0.0.1:" + port;
-            CreateProject(url);
-            job(url, dir);
-        }
-        finally
-        {
-            server.StopAsync().Wait();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
-        }
-    }
-
-    // The host as a process against the replacement at url, with these input lines; its console.
-    static string RunHost(string url, string dir, string input)
-    {
-        string home = Directory.CreateDirectory(Path.Combine(dir, "home")).FullName;
-        string inputFile = Path.Combine(home, "input.txt");
-        File.WriteAllText(inputFile, input);
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in new[] { ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"), "--input", inputFile, "--home", home, "--server", url, "-disablecheckupdate" })
-            start.ArgumentList.Add(a);
-        start.Environment["TMPDIR"] = home;
-        using var host = Process.Start(start);
-        var stdout = host.StandardOutput.ReadToEndAsync();
-        var stderr = host.StandardError.ReadToEndAsync();
-        if (!host.WaitForExit(90000)) host.Kill(true);
-        return stdout.Result + stderr.Result;
     }
 }

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using Xunit;
 
 // Job 18, furniture from the catalogue, from the start: in a new project the user drags the chair Malmo and the composite

@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text;
 using Xunit;
 
@@ -47,13 +45,7 @@ public class MaterialsTests
     public void MaterialsDroppedOnWallAndFloorAreUndoneAndKept()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
         // a 2 m square room (key 2: walls, clicks at its corners), then the 3D view, seen from above: its left wall at x 700
         string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
             string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +

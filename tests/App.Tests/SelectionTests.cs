@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using Xunit;
 
 // Jobs 11 and 12 from the start: in a new project, undo with nothing to undo; a room, a door in its wall, two chairs and
@@ -38,13 +37,7 @@ public class SelectionTests
     public void EditsAreUndoneAndRedoneAndChairsAreCopiedGroupedMovedMirroredAndDeleted()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
         string both = Clicks((960, 150), (960, 540)) + "keydown LeftControl\n" + Clicks((1400, 540)) + "keyup LeftControl\nwait 5\n";
         string output = server.RunHost(SignIn + "keydown ScrollLock\nkey Escape\nwait 5\n" + Ctrl("Z") + "press UndoButton\nwait 10\n" +
             "key Alpha2\nwait 10\n" + Clicks((150, 270), (690, 270), (690, 810), (150, 810), (150, 270)) + "key Escape\nwait 10\n" +   // a room, x -3 … -1

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using Xunit;
 
 // Job 26, settings, from the start: in an open project with a wall of 2 m drawn, the user opens the settings panel (top
@@ -22,13 +20,7 @@ public class SettingsTests
     public void SettingsChangeUnitsGridScaleAndLanguageAndAreKept()
     {
         using var server = ServerAndHost.Start();
-        using (var http = new HttpClient())   // the page's cabinet creates the project
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = "Flat" }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Add("Authorization", "Bearer anna");
-            http.Send(create).EnsureSuccessStatusCode();
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project
 
         string first = server.RunHost(SignIn + Wall + "text 2DWallSizes\n" + Settings +
             "text UnitsBlok\npress UnitsBlok/DropdownButton\nwait 2\npress Window/RootPanel\nwait 20\ntext UnitsBlok\ntext 2DWallSizes\n" +   // the first unit: feet

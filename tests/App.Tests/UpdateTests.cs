@@ -1,7 +1,4 @@
-using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using Xunit;
 
 // Job 6, the update, from the start: the server replacement holds a newer version; the host runs with the update check on,
@@ -19,13 +16,7 @@ public class UpdateTests
         Directory.CreateDirectory(home);
         string hostDir = Path.GetDirectoryName(ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll"));
         File.Copy(Path.Combine(hostDir, "updater.exe"), Path.Combine(home, "updater.exe"));
-        using (var http = new HttpClient())   // the page's cabinet creates the project the user opens
-        {
-            var create = new HttpRequestMessage(HttpMethod.Post, server.Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("name", "Flat") }) };
-            create.Headers.Host = "telromex.example";
-            create.Headers.Authorization = new AuthenticationHeaderValue("Bearer", "anna");
-            Assert.True(http.Send(create).IsSuccessStatusCode);
-        }
+        server.CreateProject("Flat");   // the page's cabinet creates the project the user opens
 
         // the download waits for an open project (checked every 5 s); the unpacking comes with the next check, 60 s later
         string output = server.RunHost(string.Join("\n",
