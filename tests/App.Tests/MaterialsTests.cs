@@ -5,7 +5,8 @@ using Xunit;
 
 // Job 19, materials on surfaces, from the start: in a room drawn on the plan, material lots of the catalogue dropped in
 // the 3D view on a wall's side (Red brick) and on the floor (Blue, then Red, undone with Ctrl+Z); a second wall's side
-// given the brick by the eyedropper and coloured red in the colour chooser; the saved project keeps them, and the host
+// given the brick by the eyedropper and coloured red in the colour chooser; each of the three undone with Ctrl+Z (the
+// project saved after each shows the state before it), then redone; the saved project keeps them, and the host
 // restarted opens it with them and shows the side's material in its settings.
 public class MaterialsTests
 {
@@ -50,22 +51,34 @@ public class MaterialsTests
         string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
             string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
             "wait 10\nkey Escape\nwait 10\nweb SetView \"3d\"\nwait 150\n";
-        string first = server.RunHost(SignIn + room + Drop("brick", 700, 540, true) + Drop("Blue", 960, 540) + Drop("Red", 960, 540) +
-            "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 10\n" + Eyedropper + Save, 180000);
-        byte[] saved = File.ReadAllBytes(server.DataPath("projects/1/v2.u3d"));  // the close flow's save, after Alt+Shift+S's v1
+        // saved (Alt+Shift+S) with all three on the walls (v2), then after each undone: the colour (v3), the eyedropper's copy
+        // (v4; each click on a side is a selection of the undo list too, so two Ctrl+Z), the brick (v5); all redone (Ctrl+Y), kept
+        const string Undo = "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 20\n", SaveNow = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
+        server.RunHost(SignIn + room + Drop("Blue", 960, 540, true) + Drop("Red", 960, 540) + Undo + Drop("brick", 700, 540) + Eyedropper +
+            SaveNow + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + SaveNow + "keydown LeftControl\n" +
+            string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 5)) + "keyup LeftControl\n" + Save, 240000);
+        byte[] Saved(int v) => File.ReadAllBytes(server.DataPath($"projects/1/v{v}.u3d"));
+        byte[] saved = Saved(2);
         Assert.Equal("202", Surface(saved, "wall3d_4_part1"));                  // the wall's side: Red brick
         Assert.Equal("", Surface(saved, "wall3d_4_part2"));                     // its other side untouched
         Assert.Equal("202", Surface(saved, "wall3d_2_part1"));                  // the right wall's side: its brick by the eyedropper
         Assert.Contains(Red, Part(saved, "wall3d_2_part1"));                    // and its colour red from the chooser
+        Assert.DoesNotContain(Red, Part(Saved(3), "wall3d_2_part1"));           // the colour undone, the copied brick stays
+        Assert.Equal("202", Surface(Saved(3), "wall3d_2_part1"));
+        Assert.Equal("", Surface(Saved(4), "wall3d_2_part1"));                  // the eyedropper's copy undone
+        Assert.Equal("202", Surface(Saved(4), "wall3d_4_part1"));
+        Assert.Equal("", Surface(Saved(5), "wall3d_4_part1"));                  // the brick dropped undone
+        Assert.Equal("202", Surface(Saved(6), "wall3d_4_part1"));               // all redone
+        Assert.Contains(Red, Part(Saved(6), "wall3d_2_part1"));
         string projects = File.ReadAllText(server.DataPath("projects.json"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", projects);                    // the floor: Blue, its Red undone
         Assert.DoesNotContain("\\\"name\\\":\\\"Red\\\"", projects);
 
         string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" +
             "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\n" + Save, 180000);   // the wall's side clicked: its material
-        Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v2.u3d'", second);
+        Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v6.u3d'", second);
         Assert.Contains("TEXT MaterialsUIModule: Red brick | 5.32m² — 93_colwall", second);   // (red is no colour of the tables)
-        byte[] again = File.ReadAllBytes(server.DataPath("projects/1/v3.u3d"));
+        byte[] again = Saved(7);
         Assert.Equal("202", Surface(again, "wall3d_4_part1"));                  // kept after reopening
         Assert.Equal("202", Surface(again, "wall3d_2_part1"));
         Assert.Contains(Red, Part(again, "wall3d_2_part1"));
