@@ -79,6 +79,9 @@ static partial class Program
         shapes.mapCam = UIObject(shapes.shapesUI, "MapCamera").AddComponent<Camera>();
         shapes.transparentShader = Shader.Find("Transparent/Diffuse");
         SceneFields(shapes, shapes.shapesUI, 2);
+        SceneFields(shapes.shapeMenu, shapes.shapeMenu.gameObject, 1);   // the shape menu is made bare with the materials (SceneMaterials.cs)
+        for (int i = 0; i < 9; i++)   // its pattern start corners, one a TextAnchor
+            shapes.shapeMenu.patternStartToggles.Add(UIObject(shapes.shapeMenu.gameObject, "PatternStart" + i).AddComponent<Toggle>());
         shapes.clickedGO = shapes.furnitureParent = null;   // the edited surface and its furniture's parent: set by ShowUI
         var line = shapes.wallOnMapPrefab.gameObject.AddComponent<UILineHoverChecker>();   // a wall of the room's map
         line.normalElemnt = shapes.wallOnMapPrefab;

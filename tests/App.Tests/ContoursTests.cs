@@ -66,4 +66,29 @@ public class ContoursTests
         Assert.True(string.IsNullOrEmpty(Assert.Single(undone.rooms).plinthLot?.id));
         Assert.Single(undone.contours);   // a contour element's drop is not kept in the undo history (only its changes)
     }
+
+    // The wall surface's shapes editor: the top wall's inner side selected in 3D, the wall design button opens it; the
+    // square of the top panel's shapes block dragged onto the surface cuts it (the wall's option s_slicePart1 holds the
+    // rectangle); Ctrl+Z takes the cut back.
+    [Fact]
+    public void WallSurfaceIsCutIntoAShapeAndUndone()
+    {
+        using var server = ServerAndHost.Start();
+        server.CreateProject("Flat");
+        string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
+            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
+            "wait 10\nkey Escape\nwait 10\n";
+        string output = server.RunHost(SignIn + room + "web SetView \"3d\"\nwait 150\nkey Escape\nwait 5\n" +
+            "mouse 960 300\nwait 5\nclick 960 300\nwait 20\npress WallDesignButton\nwait 60\n" +      // the top wall's inner side, its shapes editor
+            "mouse 960 1060\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse 960 540\nwait 10\nmouse 961 540\nwait 5\nkeyup Mouse0\nwait 120\n" +   // the square onto the wall
+            Save + Undo + "wait 20\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+
+        Assert.Contains("Add to MS3D wall3d_1_Part1", output);
+        Assert.Contains("SELECT WALL", output);
+        var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+        var cut = Floor(server, saves[^2]).walls.Single(w => w.id == 1).options;
+        Assert.Contains("s_slicePart1:", cut);
+        Assert.Contains("%22type%22%3a2", cut);   // one shape, a rectangle (Shape.ShapeType.Rectangle)
+        Assert.DoesNotContain("s_slice", Floor(server, saves[^1]).walls.Single(w => w.id == 1).options);
+    }
 }
