@@ -57,6 +57,7 @@ static partial class Program
 
         // a dimension line: its two tails and the measure line, the arrows, the size text, a collider each to pick it by
         var dimension = ui.dimensionLinePrefab = UIObject(prefabs, "DimensionLine");
+        dimension.AddComponent<Rigidbody>().isKinematic = true;   // its child colliders' mouse events (hover, press) go to it
         var dim = dimension.AddComponent<DimensionLine>();
         dim.p1 = new FSPolyLinePoint();
         dim.p2 = new FSPolyLinePoint();
@@ -73,6 +74,7 @@ static partial class Program
 
         // a polyline: its line, the arrows at its ends, the collider it is picked by
         var chainObject = ui.polygonalChainPrefab = UIObject(prefabs, "PolygonalChain");
+        chainObject.AddComponent<Rigidbody>().isKinematic = true;   // its child colliders' mouse events (hover, press) go to it
         var chain = chainObject.AddComponent<PolygonalChain>();
         chain.uiPolyLine = chainObject.AddComponent<UI3DLines>();
         chain.linePoints = new List<FSPolyLinePoint>();   // serialized lists are empty, not null
@@ -83,6 +85,7 @@ static partial class Program
 
         // a label: the text the user types, picked by its box
         var labelObject = ui.labelPrefab = UIObject(prefabs, "Label");
+        labelObject.AddComponent<Rigidbody>().isKinematic = true;   // its child colliders' mouse events (hover, press) go to it
         var label = labelObject.AddComponent<LabelControl>();
         label.myCg = labelObject.AddComponent<CanvasGroup>();
         label.input = TextInput(labelObject);
@@ -90,6 +93,7 @@ static partial class Program
 
         // a note: the leader line to the point, the line under the text, the arrow, the text, a collider each
         var noteObject = ui.noteObjectPrefab = UIObject(prefabs, "NoteObject");
+        noteObject.AddComponent<Rigidbody>().isKinematic = true;   // its child colliders' mouse events (hover, press) go to it
         var note = noteObject.AddComponent<NoteObject>();
         note.p1 = new FSPolyLinePoint();
         note.p2 = new FSPolyLinePoint();
@@ -158,6 +162,23 @@ static partial class Program
         }).ToArray();
         figureModule.lineColButton.onClick.AddListener(figureModule.ChangeLineColor);   // its colours, in the colour chooser
         figureModule.fillColButton.onClick.AddListener(figureModule.OnChangeInnerColor);
+
+        // the preview of a selected table (table, row, column, cell: blank pictures) and the note's text alignments
+        for (int i = 0; i < 4; i++) preview.tablePreviews.Add(new Texture2D(1, 1));
+        var noteModule = globals.planObjectGUI.noteObjectUIModule;
+        var aligns = UIObject(noteModule.gameObject, "Aligns").AddComponent<ToggleGroup>();
+        noteModule.aligns = new[] { "Left", "Center", "Right" }.Select(align =>
+        {
+            var toggle = UIObject(aligns.gameObject, "Align" + align).AddComponent<Toggle>();
+            toggle.group = aligns;
+            return toggle;
+        }).ToArray();
+        noteModule.i_main = TextInput(noteModule.gameObject);
+        var tableModule = globals.planObjectGUI.tableUIModule;   // and the table's cell text alignments
+        System.Func<string, string[], List<Toggle>> toggles = (name, values) =>
+            values.Select(value => UIObject(tableModule.gameObject, name + value).AddComponent<Toggle>()).ToList();
+        Serialized(tableModule, ("horAligns", toggles("Hor", new[] { "Left", "Center", "Right" })),
+            ("vertAligns", toggles("Vert", new[] { "Top", "Middle", "Bottom" })));
 
         foreach (var t in prefabs.GetComponentsInChildren<Transform>(true))   // UI objects: on the UI layer the plan's view picks
             t.gameObject.layer = LayerMask.NameToLayer("UI");

@@ -47,6 +47,7 @@ public class DrawingsTests
             // in its settings; the image picked and deleted
             "click 100 100\nwait 5\nmouse 700 300\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 300\nwait 2\nmouse 760 300\nwait 2\nmouse 800 300\nwait 3\nkeyup Mouse0\nwait 5\n" +
             "press LineDashed\nwait 5\npress lineColButton\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 5\n" +
+            Drag(400, 350, 0, 30) + Drag(400, 400, 0, 40) + Drag(625, 175, 0, -40) +   // the dimension line, polyline and note dragged
             "click 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" + Save);
         Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
         var floor = SavedFloor(server);
@@ -57,17 +58,30 @@ public class DrawingsTests
         Assert.Single(floor.tables);
         Assert.Equal(2, floor.figures.Count);                                    // the figure and the image (its uploaded lot)
         Assert.Contains("s_textureLot:1000001", floor.figures[1].options);
-        AssertEditedFigure(SavedFloor(server, 2));
-        string second = server.RunHost(SignIn + "text DrawingObjects\n" + Save);
+        // reopened: all there (saved again), then a frame drawn over the plan selects them and Delete deletes them
+        string second = server.RunHost(SignIn + "text DrawingObjects\n" + Save +
+            "click 100 100\nwait 5\nkeydown Mouse0\nwait 2\nmouse 900 500\nwait 2\nmouse 1850 1000\nwait 3\nkeyup Mouse0\nwait 5\nkey Delete\nwait 5\n" + Save);
         Assert.Contains("TEXT DrawingObjects: 0.741", second);
         floor = SavedFloor(server, 3);   // saved again after reopening: each drawing loaded back
+        Assert.Equal((-0.778f, -0.37f, -1.407f), (F(floor.dimensionLines[0].p1.pos.z), F(floor.polygonalChains[0].points[0].pos.z), F(floor.noteObjects[0].p1.pos.z)));   // dragged 30, 40, -40 pixels
         Assert.Single(floor.dimensionLines);
         Assert.Single(floor.polygonalChains);
         Assert.Single(floor.labels);
         Assert.Single(floor.noteObjects);
         Assert.Single(floor.tables);
         AssertEditedFigure(floor);
+        floor = SavedFloor(server, 4);   // deleted
+        Assert.Empty(floor.dimensionLines);
+        Assert.Empty(floor.polygonalChains);
+        Assert.Empty(floor.noteObjects);
+        Assert.Empty(floor.tables);
+        Assert.Empty(floor.figures);
     }
+
+    static float F(int bits) => (float)System.Math.Round(System.BitConverter.Int32BitsToSingle(bits), 3);
+    // a drawing picked under the mouse and dragged by (dx, dy) pixels
+    static string Drag(int x, int y, int dx, int dy) =>
+        $"click 100 100\nwait 5\nmouse {x} {y}\nwait 3\nkeydown Mouse0\nwait 2\nmouse {x + dx / 2} {y + dy / 2}\nwait 2\nmouse {x + dx} {y + dy}\nwait 3\nkeyup Mouse0\nwait 5\n";
 
     static readonly string Image = Path.Combine(System.AppContext.BaseDirectory, "data", "catalog", "images", "101.png");   // a catalogue picture
 
