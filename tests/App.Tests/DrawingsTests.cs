@@ -7,8 +7,8 @@ using Xunit;
 // the user a paid tariff in-process, on the replacement started in this process) a dimension line, polyline, label,
 // note, table, figure and image (a picture file, uploaded as the user's lot) are made by their keys and clicks, saved
 // with the project (Alt+Shift+S); a figure is dragged, its line set dashed and red in its settings (the colour chooser),
-// the image deleted; all is
-// there after reopening.
+// the dimension line, polyline and note dragged, the image deleted; all is there after reopening; then a frame drawn
+// over the plan selects the drawings and Delete deletes them (the label, its text empty, has no box to be taken by).
 public class DrawingsTests
 {
     const string SignIn = "wait 120\n" +
