@@ -196,7 +196,7 @@ public class CamerasTests
             Console.SetOut(sync);
             Console.SetError(sync);
 
-            string hostDll = HostDll();
+            string hostDll = ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll");
             var context = new HostContext(Path.GetDirectoryName(hostDll));
             var host = context.LoadFromAssemblyPath(hostDll);
             app = context.LoadFromAssemblyName(new AssemblyName("Assembly-CSharp"));
@@ -250,18 +250,6 @@ public class CamerasTests
                 int ahead = (int)(++frames * 1000 / 60 - clock.ElapsedMilliseconds);
                 if (ahead > 0) Thread.Sleep(ahead);
             }
-        }
-
-        static string HostDll()
-        {
-            var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string configuration = testDir.Parent.Name;
-            for (var d = testDir; d != null; d = d.Parent)
-            {
-                string dll = Path.Combine(d.FullName, "host", "Telromex.Host", "bin", configuration, "net10.0", "telromex.dll");
-                if (File.Exists(dll)) return dll;
-            }
-            throw new FileNotFoundException("host/Telromex.Host is not built");
         }
 
         public void Dispose()

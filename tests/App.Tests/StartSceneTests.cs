@@ -23,18 +23,6 @@ public class StartSceneTests
         }
     }
 
-    static string HostDll()
-    {
-        var testDir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-        string configuration = testDir.Parent.Name;
-        for (var d = testDir; d != null; d = d.Parent)
-        {
-            string dll = Path.Combine(d.FullName, "host", "Telromex.Host", "bin", configuration, "net10.0", "telromex.dll");
-            if (File.Exists(dll)) return dll;
-        }
-        throw new FileNotFoundException("host/Telromex.Host is not built");
-    }
-
     const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
     static object Call(Type t, string method, params object[] args)
@@ -72,8 +60,9 @@ public class StartSceneTests
             Console.SetOut(log);
             Console.SetError(log);
 
-            var context = new HostContext(Path.GetDirectoryName(HostDll()));
-            var host = context.LoadFromAssemblyPath(HostDll());
+            string hostDll = ServerAndHost.BuiltDll("host/Telromex.Host", "telromex.dll");
+            var context = new HostContext(Path.GetDirectoryName(hostDll));
+            var host = context.LoadFromAssemblyPath(hostDll);
             app = context.LoadFromAssemblyName(new AssemblyName("Assembly-CSharp"));
             var unity = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
             Type T(string name) => app.GetType(name) ?? unity.GetType(name);
