@@ -51,6 +51,12 @@ public class PIconToggleElement : VisualElement, IToggle {
 	}
 	public Action<bool> onValueChanged;
 
+	public PIconToggleElement() {
+		RegisterCallback<MouseUpEvent>(OnMouseUp);
+		RegisterCallback<MouseEnterEvent>(OnMouseEnter);
+		RegisterCallback<MouseLeaveEvent>(OnMouseExit);
+	}
+
 	public void OnMouseUp(MouseUpEvent ev) {
 		Value = !this.Value;
 		onValueChanged?.Invoke(this.Value);

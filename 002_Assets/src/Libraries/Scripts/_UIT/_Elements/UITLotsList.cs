@@ -64,7 +64,7 @@ public class UITLotsList : UIRoot
             filtersList.Show(val);
         };
 
-        filtersList.onCloseButton = () => { filtersToggle.SetValue(false); };
+        filtersList.onCloseButton = () => { filtersToggle.SetValue(false, true); };
         var btnResetFilters = main.Q<VisualElement>("ResetFiltersButtonParent");
         btnResetFilters.Q<VisualElement>("Button").AddManipulator(new Clickable(filtersList.ResetFilters));
         UITTranslationsManager.BindLabel(btnResetFilters.Q<VisualElement>("Button").Q<Label>(), "reset filters");
