@@ -1,9 +1,12 @@
-// The start scene (see Scene.cs), job 29's objects: the notifications list the top panel opens (NotificationUI) and the
-// feedback form that URGui.OpenFeedbackUI shows (FeedbackFormView), as plain uGUI objects with the fields their code reads.
+// The start scene (see Scene.cs), job 29's objects: the notifications list the top panel opens (NotificationUI), the
+// feedback form that URGui.OpenFeedbackUI shows (FeedbackFormView) and the daily banners (DailyAdvice), as plain uGUI
+// objects with the fields their code reads.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 static partial class Program
@@ -51,6 +54,21 @@ static partial class Program
         urGui.feedbackForm = form;
         UIButton(urGui.gameObject, "FeedbackButton", "Text", urGui.OpenFeedbackUI);
         roots.Add(canvas);
+
+        // DailyAdvice: the promo banner (hidden until a banner's image is loaded) with its image, its button (the label
+        // takes the button's caption) and its close button, which the scene wires to hide the banner.
+        var advice = new GameObject("DailyAdvice");
+        advice.SetActive(false);
+        var daily = advice.AddComponent<DailyAdvice>();
+        var banner = daily.banner = UIObject(advice, "Banner");
+        banner.SetActive(false);
+        daily.bannerImg = UIObject(banner, "BannerImage").AddComponent<Image>();
+        daily.bannerButton = UIObject(banner, "BannerButton").AddComponent<Button>();
+        daily.bannerText = UIObject(daily.bannerButton.gameObject, "BannerText").AddComponent<TextMeshProUGUI>();
+        daily.closeButton = UIObject(banner, "BannerCloseButton").AddComponent<Button>();
+        PersistentListener(daily.closeButton.onClick, () => banner.SetActive(false));
+        daily.bannerButtonColors = ColorBlock.defaultColorBlock;
+        roots.Add(advice);
     }
 
     // A block of the feedback form: its field (framed), header (translated, then marked required) and alarm text, and its field at
@@ -78,6 +96,14 @@ static partial class Program
         Serialized(block, "translater", header.gameObject.AddComponent<TextTranslationSetter>());
         Serialized(block, "activteAfterSubmit", next);
         return block;
+    }
+
+    // A listener wired in the scene (persistent): the code's RemoveAllListeners leaves it, as in Unity.
+    static void PersistentListener(UnityEventBase e, UnityAction call)
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+        ((List<Delegate>)typeof(UnityEventBase).GetField("persistent", flags).GetValue(e)).Add(call);
+        ((List<UnityEventCallState>)typeof(UnityEventBase).GetField("states", flags).GetValue(e)).Add(UnityEventCallState.RuntimeOnly);
     }
 
     // A [SerializeField] private field, set as the scene would.
