@@ -1,9 +1,15 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Text.Json.Nodes;
 using Xunit;
 
 // Job 29 from the start: a notification held by the server replacement is listed after the app's poll and marked read
 // when the user opens the list; the feedback form's bug report lands with the log, not while its subject is empty; the
-// release notes of the version are asked of the page after the update check, on a home an earlier version left.
+// release notes of the version are asked of the page after the update check, on a home an earlier version left. Behind a
+// paid tariff (DailyAdvice waits for the tariff's options, which the free tariff has none of), the promo banner of the
+// replacement's promo.json shows, its button and close button work, and the support button opens the support_url info point;
+// the About buttons and Shift+R (renders off) ask the page for their info banners without an exception.
 public class NotificationsTests
 {
     [Fact]
@@ -56,5 +62,46 @@ public class NotificationsTests
         Assert.Contains("last_id : 7", output);
         Assert.DoesNotContain("new notices", output);
         Assert.Contains("All whatsnew already viewed.", output);
+    }
+
+    [Fact]
+    public void PromoBannerShowsAndClosesSupportOpensItsInfoPointAboutButtonsShowTheirBanners()
+    {
+        using var app = new CamerasTests.App(new JsonObject { ["alias"] = "pro", ["options"] = new JsonObject { ["editor.canCreateRender"] = false } });
+        File.WriteAllText(app.DataPath("promo.json"), "[{\"id\":1,\"alias\":\"spring\",\"group\":\"banners\",\"tags\":[\"fortariff_pro\"]," +
+            "\"image\":\"https://catalog.telromex.example/files/catalog/images/101.png\",\"url\":\"https://shop.example/spring\",\"button_title\":\"Spring sale\"}," +
+            "{\"id\":2,\"alias\":\"support_url\",\"group\":\"iinfopoints\",\"url\":\"https://support.example/telromex\"}]");
+        app.Run("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
+            "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
+            "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
+            "text Banner\npress BannerButton\npress BannerCloseButton\ntext Banner\npress SupportButton\n" +
+            "keydown LeftShift\nkey R\nkeyup LeftShift\nwait 2\npress UserBlok/SettingsToggle\nwait 2\npress CacheBlok/About\nwait 2\n");
+        Click(app, Named(app.Static("UITMain", "MainDocumentRootVisualElement"), "CatButton")[1]);   // Drawings, the main library's second category (press takes the first)
+        app.Run("wait 5\npress StaticBlok/AboutButton\nwait 2\n");
+
+        string log = app.Log;
+        Assert.Contains("TEXT Banner: Spring sale", log);   // shown, with its button's caption ...
+        Assert.Contains("Application.OpenURL: https://shop.example/spring", log);   // ... which opens its link
+        Assert.Contains("No UI element named Banner", log);   // closed
+        Assert.Contains("Application.OpenURL: https://support.example/telromex", log);
+        Assert.Contains("UI: UIInvokeFunction(\"ShowBanner\",{\"alias\":\"locked.canCreateRender\"})", log);
+        Assert.Contains("\"alias\":\"info.localCache\"", log);
+        Assert.Contains("\"alias\":\"info.drawings\"", log);
+        Assert.DoesNotContain("Exception", log);
+    }
+
+    static List<dynamic> Named(dynamic element, string name)
+    {
+        var found = new List<dynamic>();
+        if (element.name == name) found.Add(element);
+        foreach (dynamic child in element.Children()) found.AddRange(Named(child, name));
+        return found;
+    }
+
+    static void Click(CamerasTests.App app, dynamic element)   // as the host's press does to a UI Toolkit element
+    {
+        dynamic e = app.T("UnityEngine.UIElements.ClickEvent").GetMethod("GetPooled", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy, null, System.Type.EmptyTypes, null).Invoke(null, null);
+        e.target = element;
+        element.SendEvent(e);
     }
 }
