@@ -322,15 +322,18 @@ namespace OLDE
 					List<Polygon> list = item.Value;
 					if (list.Count == 0)
 						continue;
+					int first = 0;
 					if (!n.hasPlane)
 					{
 						n.hasPlane = true;
 						n.normal = list[0].planeNormal;
 						n.w = list[0].planeW;
+						n.polygons.Add(list[0]);   // the polygon that gives the plane lies in it, however its points are rounded
+						first = 1;
 					}
 					List<Polygon> f = new List<Polygon>();
 					List<Polygon> b = new List<Polygon>();
-					for (int i = 0; i < list.Count; i++)
+					for (int i = first; i < list.Count; i++)
 						Polygon.SplitPolygon(n.normal, n.w, list[i], n.polygons, n.polygons, f, b);
 					if (f.Count > 0)
 					{
