@@ -10,6 +10,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 static partial class Program
@@ -54,11 +55,21 @@ static partial class Program
         window.SetActive(false);
         manager.texTransf = (RectTransform)UIObject(window, "ContourPicture").transform;
         manager.texTransf.sizeDelta = new Vector2(400f, 400f);
-        manager.texTransf.gameObject.AddComponent<RawImage>();
+        manager.texTransf.pivot = Vector2.zero;   // the camera's pixels count from the picture's corner (mouseRectPos)
+        manager.texTransf.anchoredPosition = new Vector2(-200f, -200f);
+        manager.tex = cam.targetTexture = new RenderTexture(400, 400, 24);   // the camera draws the profile into the picture
+        manager.texTransf.gameObject.AddComponent<RawImage>().texture = manager.tex;
+        var trigger = manager.texTransf.gameObject.AddComponent<EventTrigger>();   // the picture's pointer: a press drags a point or adds one; over it the wheel zooms and a drag pans
+        Trigger(trigger, EventTriggerType.PointerDown, manager.MouseDown);
+        Trigger(trigger, EventTriggerType.PointerEnter, () => manager.SetCamOnMe(true));
+        Trigger(trigger, EventTriggerType.PointerExit, () => manager.SetCamOnMe(false));
+        UIButton(window, "ContourZoomIn", "Text", () => manager.ChangeScale(-1f));
+        UIButton(window, "ContourZoomOut", "Text", () => manager.ChangeScale(1f));
         manager.widthRT = (RectTransform)UIObject(window, "ContourWidth").transform;
         manager.heightRT = (RectTransform)UIObject(window, "ContourHeight").transform;
         manager.t_width = UIObject(manager.widthRT.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
         manager.t_height = UIObject(manager.heightRT.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        manager.t_width.raycastTarget = manager.t_height.raycastTarget = false;   // the size marks over the picture take no clicks
         manager.b_delPoint = UIButton(window, "ContourDeletePoint", "Text", manager.DeleteCurrentPoint).GetComponent<Button>();
         UIButton(window, "ContourDone", "Text", manager.OnDone);
         UIButton(window, "ContourDelete", "Text", manager.Destroy);
@@ -100,6 +111,13 @@ static partial class Program
         // the object window's wall design button (its module is in the window, SceneWalls.cs), wired as the scene wires it
         var design = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.surfaceDesignUIModule;
         UIButton(design.designBlok, "WallDesignButton", "Text", design.OnEditModificableSurfacedObject);
+    }
+
+    static void Trigger(EventTrigger trigger, EventTriggerType id, UnityEngine.Events.UnityAction call)
+    {
+        var entry = new EventTrigger.Entry { eventID = id };
+        entry.callback.AddListener(_ => call());
+        trigger.triggers.Add(entry);
     }
 
     static GameObject ShapeTemplate(GameObject parent, string name, Shape.ShapeType type)

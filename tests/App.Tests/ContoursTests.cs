@@ -1,13 +1,15 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 // Job 15, contours, plinths and roofs, from the start: in a 2 m room drawn on the plan, a contour element (Cornice Arc)
 // and a roof (Gable roof) dragged from the catalogue onto the plan are built in 3D (the roof, selected, and the contour,
-// clicked, are picked by their 3D meshes; the contour's profile editor shows); a plinth (Skirting Line) dropped on the room's floor is built along its walls,
-// and F7 on a selected wall side takes it off that side. The save holds them; after seven undos (the 3D selections, the
-// plinth, the roof's drop) the save holds no plinth and no roof.
+// clicked, are picked by their 3D meshes; the contour's profile editor shows, and a point of the profile is dragged in its
+// picture); a plinth (Skirting Line) dropped on the room's floor is built along its walls, and F7 on a selected wall side
+// takes it off that side. The save holds them and the new profile; after eight undos (the 3D selections, the plinth, the
+// profile, the roof's drop) the save holds no plinth and no roof, and the first profile.
 public class ContoursTests
 {
     const string SignIn = "wait 120\n" +
@@ -39,14 +41,16 @@ public class ContoursTests
             "web SetView \"3d\"\nwait 150\n" +
             "key Escape\nwait 5\nmouse 960 560\nwait 3\nclick 960 560\nwait 10\nclick 960 560\nwait 10\n" +   // the floor, then the contour under it
             "text ContourWindow\n" +                                                     // its profile's editor
+            "mouse 960 660\nwait 3\nkeydown Mouse0\nwait 3\nmouse 1000 620\nwait 3\nmouse 1040 580\nwait 3\nkeyup Mouse0\nwait 10\ntext ContourWindow\n" +   // its point (0, 3) dragged to (2, 1)
             "key Escape\nwait 5\n" + Drop("Skirting", 960, 540) +
             "key Escape\nwait 5\nmouse 700 540\nwait 5\nclick 700 540\nwait 20\nkey F7\nwait 30\n" +      // the left wall's inner side
-            Save + "web SetView \"2d\"\nwait 60\n" + string.Concat(Enumerable.Repeat(Undo, 7)) + Save +
+            Save + "web SetView \"2d\"\nwait 60\n" + string.Concat(Enumerable.Repeat(Undo, 8)) + Save +
             "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D Roof_", output);                       // the roof's 3D object
         Assert.Contains("Add to MS3D ContourElement_", output);             // the contour's mesh, hit by the click
         Assert.Contains("TEXT ContourWindow: 50 | 20", output);             // its profile's width and height in the editor
+        Assert.Contains("TEXT ContourWindow: 70 | 40", output);             // after the drag
         int f7 = output.IndexOf("Add to MS3D wall3d_4_Part1");
         Assert.True(f7 > 0, output);
         Assert.Contains("Start rebuild plinths ceil", output.Substring(f7)); // F7 rebuilds the room's plinths
@@ -57,19 +61,20 @@ public class ContoursTests
         int in2D = output.LastIndexOf("on In2D");
         var built = Floor(server, saves.Last(v => v.Index < in2D).Item2);
         Assert.Equal("162", Assert.Single(built.contours).lotid);
+        Assert.True(Vector2.Distance(new Vector2(2f, 1f), built.contours[0].points[3]) < 0.01f);   // the profile's point dragged in the picture
         Assert.Equal("163", Assert.Single(built.roofs).lotid);
         Assert.Equal("161", Assert.Single(built.rooms).plinthLot.id);
         Assert.Contains("b_addPinthForPart1", built.walls.Single(w => w.id == 4).options);   // off on that side
 
-        var undone = Floor(server, saves.Last().Item2);   // seven steps back: the 3D selections, the plinth, the roof's drop
+        var undone = Floor(server, saves.Last().Item2);   // eight steps back: the 3D selections, the plinth, the profile, the roof's drop
         Assert.True(undone.roofs == null || undone.roofs.Count == 0);
         Assert.True(string.IsNullOrEmpty(Assert.Single(undone.rooms).plinthLot?.id));
-        Assert.Single(undone.contours);   // a contour element's drop is not kept in the undo history (only its changes)
+        Assert.True(Vector2.Distance(new Vector2(0f, 3f), Assert.Single(undone.contours).points[3]) < 0.01f);   // its drop is not in the undo history (only its changes)
     }
 
     // The wall surface's shapes editor: the top wall's inner side selected in 3D, the wall design button opens it; the
-    // square of the top panel's shapes block dragged onto the surface cuts it (the wall's option s_slicePart1 holds the
-    // rectangle); Ctrl+Z takes the cut back.
+    // square and the circle of the top panel's shapes block dragged onto the surface cut it (the wall's option s_slicePart1
+    // holds the rectangle and the ellipse); two Ctrl+Z take the cuts back.
     [Fact]
     public void WallSurfaceIsCutIntoAShapeAndUndone()
     {
@@ -80,15 +85,17 @@ public class ContoursTests
             "wait 10\nkey Escape\nwait 10\n";
         string output = server.RunHost(SignIn + room + "web SetView \"3d\"\nwait 150\nkey Escape\nwait 5\n" +
             "mouse 960 300\nwait 5\nclick 960 300\nwait 20\npress WallDesignButton\nwait 60\n" +      // the top wall's inner side, its shapes editor
-            "mouse 960 1060\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse 960 540\nwait 10\nmouse 961 540\nwait 5\nkeyup Mouse0\nwait 120\n" +   // the square onto the wall
-            Save + Undo + "wait 20\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            "mouse 960 1060\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse 960 540\nwait 10\nmouse 961 540\nwait 5\nkeyup Mouse0\nwait 60\n" +   // the square onto the wall
+            "mouse 960 1000\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse 960 380\nwait 10\nmouse 961 380\nwait 5\nkeyup Mouse0\nwait 120\n" +   // the circle below it
+            Save + Undo + Undo + "wait 20\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_Part1", output);
         Assert.Contains("SELECT WALL", output);
         var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => int.Parse(m.Groups[1].Value)).ToList();
         var cut = Floor(server, saves[^2]).walls.Single(w => w.id == 1).options;
         Assert.Contains("s_slicePart1:", cut);
-        Assert.Contains("%22type%22%3a2", cut);   // one shape, a rectangle (Shape.ShapeType.Rectangle)
+        Assert.Contains("%22type%22%3a2", cut);   // a rectangle (Shape.ShapeType.Rectangle)
+        Assert.Contains("%22type%22%3a1", cut);   // an ellipse
         Assert.DoesNotContain("s_slice", Floor(server, saves[^1]).walls.Single(w => w.id == 1).options);
     }
 }
