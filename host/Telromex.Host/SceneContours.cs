@@ -1,12 +1,13 @@
 // The start scene (see Scene.cs), what only contours, plinths, roofs and wall shapes read. ContourManager, the contour
 // element's profile editor: its own orthographic camera over a 10 × 10 plane (tag ContourPlane), the profile's point
 // template (tag ContourPoint), the selected point's mark and the size label template, far under the plan so that the
-// plan's rays don't meet them (the profile is read from the points' x and z); its window (closed) with the picture's
-// rect, the width and height marks and texts, the buttons wired to its methods as the scene wires them and the "include
-// to plan" toggle. ShapesUI, the wall surface's shapes editor (its window in SceneManagers.cs, closed): its serialized
-// objects, the shape templates (rectangle, ellipse, polygon) under the shapes' parent, the map's camera and wall line,
-// its modules (shape menu, list, resizer) with theirs, the Resources "CornerUI" template; the object window's wall
-// design button that opens it, and the materials module its shape menu reads (MaterialSetterGUI's).
+// plan's rays don't meet them (the profile is read from the points' x and z); its window (closed) with the picture (the
+// camera's render texture, the pointer's events wired to the manager), the width and height marks and texts, the buttons
+// wired to its methods as the scene wires them and the "include to plan" toggle. ShapesUI, the wall surface's shapes
+// editor (its window in SceneManagers.cs, closed): its serialized objects, the shape templates (rectangle, ellipse,
+// polygon) under the shapes' parent, the map's camera and wall line, its modules (shape menu, list, resizer) with theirs,
+// the Resources "CornerUI" template; the object window's wall design button that opens it, and the materials module its
+// shape menu reads (MaterialSetterGUI's).
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
