@@ -1,15 +1,17 @@
 // The start scene (see Scene.cs), what only contours, plinths, roofs and wall shapes read. ContourManager, the contour
 // element's profile editor: its own orthographic camera over a 10 × 10 plane (tag ContourPlane), the profile's point
 // template (tag ContourPoint), the selected point's mark and the size label template, far under the plan so that the
-// plan's rays don't meet them (the profile is read from the points' x and z); its window (closed) with the picture's
-// rect, the width and height marks and texts, the buttons wired to its methods as the scene wires them and the "include
-// to plan" toggle. ShapesUI, the wall surface's shapes editor (its window in SceneManagers.cs, closed): its serialized
-// objects, the shape templates (rectangle, ellipse, polygon) under the shapes' parent, the map's camera and wall line,
-// its modules (shape menu, list, resizer) with theirs, the Resources "CornerUI" template; the object window's wall
-// design button that opens it, and the materials module its shape menu reads (MaterialSetterGUI's).
+// plan's rays don't meet them (the profile is read from the points' x and z); its window (closed) with the picture (the
+// camera's render texture, the pointer's events wired to the manager), the width and height marks and texts, the buttons
+// wired to its methods as the scene wires them and the "include to plan" toggle. ShapesUI, the wall surface's shapes
+// editor (its window in SceneManagers.cs, closed): its serialized objects, the shape templates (rectangle, ellipse,
+// polygon) under the shapes' parent, the map's camera and wall line, its modules (shape menu, list, resizer) with theirs,
+// the Resources "CornerUI" template; the object window's wall design button that opens it, and the materials module its
+// shape menu reads (MaterialSetterGUI's).
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 static partial class Program
@@ -54,11 +56,21 @@ static partial class Program
         window.SetActive(false);
         manager.texTransf = (RectTransform)UIObject(window, "ContourPicture").transform;
         manager.texTransf.sizeDelta = new Vector2(400f, 400f);
-        manager.texTransf.gameObject.AddComponent<RawImage>();
+        manager.texTransf.pivot = Vector2.zero;   // the camera's pixels count from the picture's corner (mouseRectPos)
+        manager.texTransf.anchoredPosition = new Vector2(-200f, -200f);
+        manager.tex = cam.targetTexture = new RenderTexture(400, 400, 24);   // the camera draws the profile into the picture
+        manager.texTransf.gameObject.AddComponent<RawImage>().texture = manager.tex;
+        var trigger = manager.texTransf.gameObject.AddComponent<EventTrigger>();   // the picture's pointer: a press drags a point or adds one; over it the wheel zooms and a drag pans
+        Trigger(trigger, EventTriggerType.PointerDown, manager.MouseDown);
+        Trigger(trigger, EventTriggerType.PointerEnter, () => manager.SetCamOnMe(true));
+        Trigger(trigger, EventTriggerType.PointerExit, () => manager.SetCamOnMe(false));
+        UIButton(window, "ContourZoomIn", "Text", () => manager.ChangeScale(-1f));
+        UIButton(window, "ContourZoomOut", "Text", () => manager.ChangeScale(1f));
         manager.widthRT = (RectTransform)UIObject(window, "ContourWidth").transform;
         manager.heightRT = (RectTransform)UIObject(window, "ContourHeight").transform;
         manager.t_width = UIObject(manager.widthRT.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
         manager.t_height = UIObject(manager.heightRT.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        manager.t_width.raycastTarget = manager.t_height.raycastTarget = false;   // the size marks over the picture take no clicks
         manager.b_delPoint = UIButton(window, "ContourDeletePoint", "Text", manager.DeleteCurrentPoint).GetComponent<Button>();
         UIButton(window, "ContourDone", "Text", manager.OnDone);
         UIButton(window, "ContourDelete", "Text", manager.Destroy);
@@ -100,6 +112,13 @@ static partial class Program
         // the object window's wall design button (its module is in the window, SceneWalls.cs), wired as the scene wires it
         var design = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.surfaceDesignUIModule;
         UIButton(design.designBlok, "WallDesignButton", "Text", design.OnEditModificableSurfacedObject);
+    }
+
+    static void Trigger(EventTrigger trigger, EventTriggerType id, UnityEngine.Events.UnityAction call)
+    {
+        var entry = new EventTrigger.Entry { eventID = id };
+        entry.callback.AddListener(_ => call());
+        trigger.triggers.Add(entry);
     }
 
     static GameObject ShapeTemplate(GameObject parent, string name, Shape.ShapeType type)
