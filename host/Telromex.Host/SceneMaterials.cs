@@ -1,7 +1,8 @@
 // The start scene (see Scene.cs), what only the materials' job reads (materials and colours on surfaces, the eyedropper,
-// paint sets and colour tables): URGui's eyedropper and brush cursors, and the colour chooser's window (closed) with the
-// controls POPColorChooser reads and the listeners the scene wires to its own methods: the hex field, the hue slider,
-// the RGB fields, the table drop-down, the search, the saved colours' and a table's item templates.
+// the brush, paint sets and colour tables): URGui's eyedropper and brush cursors, the apply buttons' block (the brush's),
+// and the colour chooser's window (closed) with the controls POPColorChooser reads and the listeners the scene wires to
+// its own methods: the hex field, the hue slider, the RGB fields, the table drop-down, the search, the saved colours' and
+// a table's item templates.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -42,6 +43,16 @@ static partial class Program
         }
         cont.colorImage.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.ChooseColor);   // kept in each row
         cont.pickerButton.AddComponent<SceneCall>().method = nameof(MatContGUI.StartPipetka);
+        cont.applyButtonsBlokButton.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.OnShowApplyButtonsBlok);
+
+        // the apply buttons' block (closed) that a material row's and the furniture material module's brush button open:
+        // apply to the analogs, to the whole object, to other surfaces (the brush)
+        var apply = UIObject(canvas, "ApplyButtonsBlok");
+        apply.SetActive(false);
+        var blok = cont.applyButonBlok = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().applyButonBlok = apply.AddComponent<ApplyButtonsBlok>();
+        blok.applyToAnalogsButton = UIButton(apply, "ApplyToAnalogs", "Text", blok.OnApplyToAll);
+        UIButton(apply, "ApplyToWhole", "Text", blok.OnApplyToWhole);
+        UIButton(apply, "ApplyToOtherSurface", "Text", blok.OnApplyToOtherSurface);
         var shapes = roots.Select(r => r.GetComponent<ShapesUI>()).First(c => c != null);   // its shapes' menu, in its closed window
         shapes.shapeMenu = UIObject(shapes.shapesUI, "ShapeMenu").AddComponent<ShapeMenu>();
 

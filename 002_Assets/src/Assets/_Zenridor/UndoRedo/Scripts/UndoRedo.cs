@@ -81,7 +81,6 @@ public static class UndoRedo
         Stack<ICommand> from = undo ? stack.undo : stack.redo;
         Stack<ICommand> to = undo ? stack.redo : stack.undo;
         stack.Processing = true;
-        bool rebuild3D = false;
         for (int i = 0; i < count && from.Count > 0; i++)
         {
             // a command that throws stays where it was, and the commands after it are not run
@@ -90,14 +89,23 @@ public static class UndoRedo
             if (failed)
                 break;
             to.Push(from.Pop());
-            rebuild3D |= command.sType == UndoRedoStateType.o2d;
             onURAction?.Invoke(command);
+            // the 3D view is built again for the plan it changed, before the next command works in it
+            if (ChangesPlan(command) && URGui.in3D && URGui.handler != null)
+                yield return Guarded(URGui.handler.Rebuild3D());
         }
-        // A command that only changes the 2D plan leaves the 3D view behind: build it again.
-        if (rebuild3D && URGui.in3D && URGui.handler != null)
-            yield return Guarded(URGui.handler.Rebuild3D());
         stack.Processing = false;
         OnUpdateURList?.Invoke();
+    }
+
+    /// <summary>
+    /// A command that changes the 2D plan (its own sType, a floor's points, walls and rooms, or such a command in a
+    /// list) leaves the 3D view behind: its objects (a room's, a wall's) are those of the plan before.
+    /// </summary>
+    static bool ChangesPlan(ICommand command)
+    {
+        return command.sType == UndoRedoStateType.o2d || command is URFloorConstructChange
+            || command is URList list && list.commands != null && Array.Exists(list.commands, ChangesPlan);
     }
 
     static bool failed;
