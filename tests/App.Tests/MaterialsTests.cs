@@ -6,8 +6,9 @@ using Xunit;
 // Job 19, materials on surfaces, from the start: in a room drawn on the plan, material lots of the catalogue dropped in
 // the 3D view on a wall's side (Red brick) and on the floor (Blue, then Red, undone with Ctrl+Z); a second wall's side
 // given the brick by the eyedropper and coloured red in the colour chooser; each of the three undone with Ctrl+Z (the
-// project saved after each shows the state before it), then redone; the saved project keeps them, and the host
-// restarted opens it with them and shows the side's material in its settings.
+// project saved after each shows the state before it), then on back past the first drop and the room's walls, and all
+// redone; the saved project keeps them, and the host restarted opens it with them, shows the side's material in its
+// settings, and its brush copies it onto two other walls' sides (undone with Ctrl+Z).
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -52,11 +53,16 @@ public class MaterialsTests
             string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
             "wait 10\nkey Escape\nwait 10\nweb SetView \"3d\"\nwait 150\n";
         // saved (Alt+Shift+S) with all three on the walls (v2), then after each undone: the colour (v3), the eyedropper's copy
-        // (v4; each click on a side is a selection of the undo list too, so two Ctrl+Z), the brick (v5); all redone (Ctrl+Y), kept
+        // (v4; each click on a side is a selection of the undo list too, so two Ctrl+Z), the brick (v5); then on back past
+        // the Blue drop, the room's selections and its four walls (v6: an empty floor), all twelve redone (Ctrl+Y), kept (v7).
+        // A change of the walls undone or redone in 3D builds the 3D view again: the next key waits for it (Long). ScrollLock
+        // is held (from the first save) so that the app's own idle save adds no version between them.
         const string Undo = "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 20\n", SaveNow = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
+        const string Long = "wait 60\n";
+        string redo = "keydown LeftControl\n" + string.Concat(Enumerable.Repeat("key Y\nwait 20\n" + Long, 4)) + string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 8)) + "keyup LeftControl\n";
         server.RunHost(SignIn + room + Drop("Blue", 960, 540, true) + Drop("Red", 960, 540) + Undo + Drop("brick", 700, 540) + Eyedropper +
-            SaveNow + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + SaveNow + "keydown LeftControl\n" +
-            string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 5)) + "keyup LeftControl\n" + Save, 240000);
+            "keydown ScrollLock\n" + SaveNow + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + Undo +
+            string.Concat(Enumerable.Repeat(Undo + Long, 4)) + SaveNow + redo + "keyup ScrollLock\n" + Save, 240000);
         byte[] Saved(int v) => File.ReadAllBytes(server.DataPath($"projects/1/v{v}.u3d"));
         byte[] saved = Saved(2);
         Assert.Equal("202", Surface(saved, "wall3d_4_part1"));                  // the wall's side: Red brick
@@ -68,20 +74,32 @@ public class MaterialsTests
         Assert.Equal("", Surface(Saved(4), "wall3d_2_part1"));                  // the eyedropper's copy undone
         Assert.Equal("202", Surface(Saved(4), "wall3d_4_part1"));
         Assert.Equal("", Surface(Saved(5), "wall3d_4_part1"));                  // the brick dropped undone
-        Assert.Equal("202", Surface(Saved(6), "wall3d_4_part1"));               // all redone
-        Assert.Contains(Red, Part(Saved(6), "wall3d_2_part1"));
+        Assert.DoesNotContain("wall3d_", Encoding.Latin1.GetString(Saved(6)));   // back to the empty floor: no walls
+        Assert.Equal("202", Surface(Saved(7), "wall3d_4_part1"));               // all redone
+        Assert.Equal("202", Surface(Saved(7), "wall3d_2_part1"));
+        Assert.Contains(Red, Part(Saved(7), "wall3d_2_part1"));
+        Assert.DoesNotMatch(@"wall3d_\d+_p\d", Encoding.Latin1.GetString(Saved(7)));   // and no containers of other names
         string projects = File.ReadAllText(server.DataPath("projects.json"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", projects);                    // the floor: Blue, its Red undone
         Assert.DoesNotContain("\\\"name\\\":\\\"Red\\\"", projects);
 
+        // the right wall's side clicked: its material; its brush (the row's apply buttons, "to other surfaces") clicked on the
+        // top and bottom walls' sides, Escape; saved (v8), then Ctrl+Z three times (the deselection, both copies), saved (v9)
         string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" +
-            "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\n" + Save, 180000);   // the wall's side clicked: its material
-        Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v6.u3d'", second);
+            "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\npress MatCont(Clone)/applyButtonsBlokButton\nwait 5\n" +
+            "press ApplyToOtherSurface\nwait 5\nmouse 960 300\nwait 3\nclick 960 300\nwait 20\nmouse 960 780\nwait 3\nclick 960 780\nwait 20\nkey Escape\nwait 10\n" +
+            SaveNow + Undo + Undo + Undo + Save, 180000);
+        Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v7.u3d'", second);
         Assert.Contains("TEXT MaterialsUIModule: Red brick | 5.32m² — 93_colwall", second);   // (red is no colour of the tables)
-        byte[] again = Saved(7);
+        byte[] again = Saved(8);
         Assert.Equal("202", Surface(again, "wall3d_4_part1"));                  // kept after reopening
         Assert.Equal("202", Surface(again, "wall3d_2_part1"));
         Assert.Contains(Red, Part(again, "wall3d_2_part1"));
+        Assert.Equal("202", Surface(again, "wall3d_1_part1"));                  // the brush's copies: the brick and its red
+        Assert.Contains(Red, Part(again, "wall3d_3_part1"));
+        Assert.Equal("", Surface(Saved(9), "wall3d_1_part1"));                  // both undone
+        Assert.Equal("", Surface(Saved(9), "wall3d_3_part1"));
+        Assert.Equal("202", Surface(Saved(9), "wall3d_2_part1"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", File.ReadAllText(server.DataPath("projects.json")));   // the floor's Blue kept
     }
 }
