@@ -55,6 +55,8 @@ static partial class Program
         Player.RunInitializeOnLoadMethods(app, RuntimeInitializeLoadType.BeforeSceneLoad);
         LoadStartScene(app);
         Player.RunInitializeOnLoadMethods(app, RuntimeInitializeLoadType.AfterSceneLoad);
+        // the app loads the start scene again (sign-out: ProjectsViewer.ResetAll): built anew once the frame has destroyed the old one
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => afterFrame.Enqueue(() => LoadStartScene(app));
 
         var lines = new BlockingCollection<string>();
         var reader = inputFile != null ? new StreamReader(inputFile) : Console.In;
@@ -72,6 +74,7 @@ static partial class Program
                 {
                     Debug.LogWarning("Bad input: " + line);
                 }
+                catch (Exception e) { Debug.LogException(e); }   // thrown by the app's handler of the input (a page's call): logged, as Unity does
             }
             if (wait == 0 && lines.IsCompleted) break;
             Player.Frame(FrameTime);

@@ -140,7 +140,13 @@ static partial class Program
         FloorsControls(floors);   // SceneFloors.cs
     }
 
-    static InputField UIInput(GameObject parent, string name) => UIObject(parent, name).AddComponent<InputField>();
+    // A uGUI input field with its text child, which shows its value.
+    static InputField UIInput(GameObject parent, string name)
+    {
+        var input = UIObject(parent, name).AddComponent<InputField>();
+        Serialized(input, ("m_TextComponent", UIText(input.gameObject, "Text").GetComponent<Text>()));
+        return input;
+    }
 
     static RectTransform UIArrow(GameObject parent, string name)
     {

@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro's TMP_InputField (TMPro): holds a text; while focused, typed characters edit it (through onValidateInput), replacing the selection (all of it on activation); onValueChanged on change, onSelect, onSubmit on Enter, onEndEdit when editing ends.
+// Stand-in for TextMesh Pro's TMP_InputField (TMPro): holds a text; focused when selected or clicked; while focused, typed characters edit it (through onValidateInput), replacing the selection (all of it on activation); onValueChanged on change, onSelect, onSubmit on Enter, onEndEdit when editing ends.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISubmitHandler, IUpdateSelectedHandler
+    public class TMP_InputField : Selectable, ISubmitHandler, IUpdateSelectedHandler, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -69,6 +69,12 @@ namespace TMPro
             base.OnSelect(eventData);
             m_OnSelect.Invoke(m_Text);
             ActivateInputField();
+        }
+
+        // A click activates the field again (one still selected after Return takes typing anew).
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
         }
 
         public override void OnDeselect(BaseEventData eventData)

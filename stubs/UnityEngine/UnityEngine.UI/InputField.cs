@@ -1,11 +1,11 @@
-// Stand-in for Unity's uGUI InputField (UnityEngine.UI): holds a text; while focused, typed characters edit it (through onValidateInput), replacing the selection (all of it on activation); onValueChanged on change, onSubmit on Enter, onEndEdit when editing ends.
+// Stand-in for Unity's uGUI InputField (UnityEngine.UI): holds a text; focused when selected or clicked; while focused, typed characters edit it (through onValidateInput), replacing the selection (all of it on activation); onValueChanged on change, onSubmit on Enter, onEndEdit when editing ends.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, ISubmitHandler, IUpdateSelectedHandler
+    public class InputField : Selectable, ISubmitHandler, IUpdateSelectedHandler, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -68,6 +68,12 @@ namespace UnityEngine.UI
         {
             base.OnSelect(eventData);
             ActivateInputField();
+        }
+
+        // A click activates the field again (one still selected after Return takes typing anew).
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
         }
 
         public override void OnDeselect(BaseEventData eventData)

@@ -1,4 +1,5 @@
-// Stand-in for Unity's CallbackEventHandler (UnityEngine.UIElements): holds registered callbacks and dispatches events through the element tree.
+// Stand-in for Unity's CallbackEventHandler (UnityEngine.UIElements): holds registered callbacks and dispatches events through the element tree
+// (an exception in a callback is logged).
 using System;
 using System.Collections.Generic;
 
@@ -52,7 +53,8 @@ namespace UnityEngine.UIElements
                     || (phase == PropagationPhase.TrickleDown && c.trickle == TrickleDown.TrickleDown)
                     || (phase == PropagationPhase.BubbleUp && c.trickle == TrickleDown.NoTrickleDown);
                 if (!fits || !m_Callbacks.Contains(c)) continue;
-                c.invoke(evt);
+                try { c.invoke(evt); }
+                catch (Exception ex) { Debug.LogException(ex); }   // as Unity: logged, the event and the frame go on
                 if (evt.isImmediatePropagationStopped) break;
             }
         }
