@@ -124,6 +124,9 @@ public class InputTests : IDisposable
         Click(center);
         TypeAndReturn("Kitchen");
         Assert.Equal("Kitchen", submitted);
+        Click(center);   // still selected after Return: the click activates it again
+        TypeAndReturn("Bedroom");
+        Assert.Equal("Bedroom", submitted);
 
         // UI Toolkit: the app's text input module (PInputField); Return ends the edit with the typed value
         var doc = Document();

@@ -1,19 +1,23 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // Job 4, sign-in, teams and profile, from the start: the host with the server replacement, the page's calls as input lines.
 public class ServerSignInTests
 {
+    // A user signs in, switches to a team (its licence refused) and signs out; the app loads its start scene again and
+    // another user signs in there, opens a project and sets the floor's height in the floors window, whose field shows it.
     [Fact]
-    public void PageSignsInTeamLicenceIsRefusedAndUserSignsOut()
+    public void PageSignsInTeamLicenceIsRefusedUserSignsOutAndAnotherSignsIn()
     {
         using var server = ServerAndHost.Start();
-        File.WriteAllText(server.DataPath("teams.json"), "[{\"id\":7,\"caption\":\"Studio\",\"members\":{\"anna\":\"owner\"}}]");
+        server.CreateProject();   // anna's project 1
+        File.WriteAllText(server.DataPath("teams.json"), "[{\"id\":7,\"caption\":\"Studio\",\"members\":{\"zoe\":\"owner\"}}]");
 
         string output = server.RunHost(string.Join("\n",
             "wait 120",
             "web TokensUpdate {\"access_token\":\"\",\"refresh_token\":\"\",\"expires_in\":86400}",
-            "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}",
+            "web TokensUpdate {\"access_token\":\"zoe\",\"refresh_token\":\"zoe\",\"expires_in\":86400}",
             "web ScreenEntrySuccess",
             "web ScreenEntryClose true",
             "wait 60",
@@ -22,20 +26,35 @@ public class ServerSignInTests
             "web IssueLicense",
             "wait 30",
             "web ApplicationLogout",
-            "wait 30", ""));
+            "wait 120",
+            "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}",
+            "web ScreenEntrySuccess",
+            "web ScreenEntryClose true",
+            "wait 60",
+            "web OpenProject \"1\"",
+            "wait 120",
+            "web ProjectAction \"scratch\"",
+            "web CloseProjects true",
+            "wait 10",
+            "press FloorsSettingsButton",
+            "wait 2",
+            "press Height", "type 2.5", "key Return",
+            "text Height", ""));
         string log = server.Log;
 
         Assert.Contains("Auth data error!", output);                                      // the empty token is refused by the app
-        Assert.Contains("POST telromex.example/en/users/initdata/ -> 200", log);           // the profile, with the Bearer token
+        Assert.Equal(2, Regex.Matches(log, Regex.Escape("POST telromex.example/en/users/initdata/ -> 200")).Count);   // the profile of each, with the Bearer token
         Assert.Contains("POST telromex.example/en/teams/ -> 200", log);
         Assert.Contains("POST telromex.example/en/users/getsettings -> 200", log);         // InitParamsIE (ProjectInicializator)
         Assert.Contains("POST telromex.example/en/users/getgoods -> 200", log);            // StoreManager
         Assert.Contains("GET telromex.example/upload/i18n/unity3d_en.xml -> 200", log);    // the translation of initdata's i18nUnity
-        Assert.Contains("Process init done", output);                                     // InitOtherProgramComponents ended: the user is initialised
+        Assert.Equal(2, Regex.Matches(output, "Process init done").Count);                // InitOtherProgramComponents ended: each user is initialised
         Assert.Contains("\"errorText\":\"Method not allowed\"", output);                  // the team's licence is refused ...
         Assert.Contains("UI: UIInvokeFunction(\"LicenseUpdate\",null)", output);          // ... and the page is told there is none
         Assert.Contains("POST telromex.example/en/logout/ -> 200", log);                   // signed out
-        Assert.Contains("\"name\":\"anna\"", File.ReadAllText(server.DataPath("users.json")));   // the token named its user
-        Assert.Contains("user.startsession", File.ReadAllText(server.DataPath("users/1/stat.jsonl")));   // the statistics kept
+        Assert.Contains("\"userName\":\"anna\"", output);                                 // the second sign-in's profile (anna made by CreateProject)
+        Assert.Contains("\"name\":\"zoe\"", File.ReadAllText(server.DataPath("users.json")));   // the token named its user
+        Assert.Contains("user.startsession", File.ReadAllText(server.DataPath("users/2/stat.jsonl")));   // zoe's statistics kept
+        Assert.Contains("TEXT Height: 2.5", output);                                      // the loaded scene's floors window, its field's text
     }
 }
