@@ -1,7 +1,7 @@
 // The start: a short host that does the Unity player's part for the app's scripts (002_Assets) on the Unity stand-in.
 // It runs the [RuntimeInitializeOnLoadMethod]s, loads the start scene (its root MonoBehaviours created by type, plus the
-// plain scene objects the code uses but does not create), runs frames at 60 a second until the app quits or the input
-// ends, and delivers the user's input read as plain lines (see README).
+// plain scene objects the code uses but does not create; again when the app loads it), runs frames at 60 a second until
+// the app quits or the input ends, and delivers the user's input read as plain lines (see README).
 //   dotnet telromex.dll [--input FILE] [--home DIR] [--server URL] [app arguments: -lang=ru, -usetestserver, -disablecheckupdate, telromex:...]
 //   --input FILE  read the input lines from FILE instead of standard input
 //   --home DIR    root of Application.persistentDataPath (DIR/persistent), dataPath (DIR/Data), temporaryCachePath
