@@ -2,7 +2,7 @@
 // cameras' scene made for CamerasManager), filled with the controls its paths read: the render and panorama mode
 // toggles, the resolutions' and panorama resolutions' templates (a good each), the quality toggles and drop-downs, the
 // create button wired to CreateRender, the quick preview buttons, the balance button, the parents the sun's and the
-// environments' lists move into, and the walker; the 3D view's toggles.
+// environments' lists move into, and the walker; the 3D view's toggles; the widgets' window with its panels.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,42 +66,65 @@ static partial class Program
         Widgets(roots);
     }
 
-    // The widgets' window (closed; WidgetGUICOntroller finds it): the top view's toggle (Shift+5 turns it on, which opens
-    // the window and the top view's panel), the status colours, the panels of the other widgets, and the top view's panel
-    // (TopViewSettings) with its fields, the sun's place and the export button wired to StartExport.
+    // The widgets' window (URGui's widget panel, WidgetGUICOntroller): a toggle a widget (Shift+4..0 turn them on by name through
+    // OpenWidgetByAlias; UpdateToggles locks them by the store's goods and tariff), each opening the window and its panel;
+    // the status colours; the panels: the plan (the plan export window, PlanSettingsGUI, in its widget mode), the top view
+    // (TopViewSettings), the 3D and 360 views (RoundView), the tour (TourSettings), the web walk (ExportWebGLSettings, for
+    // the "walk" and "webgl" toggles) with its paint sets' list (PaintsListUI), and the VR build (BuildVRView), with the
+    // fields their code reads and their buttons wired to the methods their code has.
     static void Widgets(List<GameObject> roots)
     {
         var canvas = roots.Find(r => r.name == "LightsCanvas");
-        var go = UIObject(canvas, "WidgetWindow");
+        var go = UIObject(canvas, "WidgetWindow");   // URGui's widget panel: its Start opens it, so UpdateToggles follows the store
         go.SetActive(false);
+        roots.Find(r => r.name == "URGui").GetComponent<URGui>().widgetPanel = go;
         var widgets = go.AddComponent<WidgetGUICOntroller>();
         widgets.widgetCG = go.AddComponent<CanvasGroup>();
         widgets.floorsCG = UIObject(go, "Floors").AddComponent<CanvasGroup>();
         widgets.statusColors = new List<Color> { Color.grey, Color.yellow, Color.green, Color.red, Color.black, Color.magenta };
         var toggles = UIObject(canvas, "WidgetToggles");
+        roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>().rightCG = toggles.AddComponent<CanvasGroup>();   // the right-hand column, made interactable when the window closes
         widgets.tGroup = toggles.AddComponent<ToggleGroup>();
-        var top = UIObject(toggles, "top").AddComponent<Toggle>();
-        top.group = widgets.tGroup;
-        widgets.toggles = new List<Toggle> { top };
+        widgets.tGroup.allowSwitchOff = true;   // the open widget's toggle, pressed again, closes it
+        widgets.toggles = new List<Toggle>();
+        Toggle Widget(string alias, UnityEngine.Events.UnityAction<bool> show)
+        {
+            var toggle = UIObject(toggles, alias).AddComponent<Toggle>();
+            toggle.group = widgets.tGroup;
+            toggle.onValueChanged.AddListener(on =>
+            {
+                if (on) go.SetActive(true);
+                show(on);
+            });
+            widgets.toggles.Add(toggle);
+            return toggle;
+        }
         T Panel<T>(string name) where T : Component
         {
             var panel = UIObject(go, name);
             panel.SetActive(false);
             return panel.AddComponent<T>();
         }
-        widgets.planMenu = Panel<WidgetCommonElement>("PlanWidget");
-        widgets.top3dMenu = Panel<WidgetCommonElement>("View3DWidget");
-        widgets.top360Menu = Panel<WidgetCommonElement>("View360Widget");
-        widgets.buildVRMenu = Panel<WidgetCommonElement>("BuildVRWidget");
-        widgets.tourMenu = Panel<TourSettings>("TourWidget");
-        widgets.webgl = Panel<ExportWebGLSettings>("WebGLWidget");
+
+        var plan = roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>().planSettings;
+        widgets.planMenu = plan;
+        plan.widgetToggle = Widget("plan", plan.OnShowWidgetExport);
         var view = Panel<TopViewSettings>("TopViewWidget");
         widgets.topMenu = view;
-        top.onValueChanged.AddListener(on =>
-        {
-            if (on) go.SetActive(true);
-            view.gameObject.SetActive(on);
-        });
+        Widget("top", view.gameObject.SetActive);
+        widgets.top3dMenu = RoundView(Panel<RoundView>("View3DWidget"), "3D");
+        Widget("3d", widgets.top3dMenu.gameObject.SetActive);
+        widgets.top360Menu = RoundView(Panel<RoundView>("View360Widget"), "360");
+        Widget("360", widgets.top360Menu.gameObject.SetActive);
+        widgets.tourMenu = Panel<TourSettings>("TourWidget");
+        Widget("tour", widgets.tourMenu.gameObject.SetActive);
+        widgets.webgl = Panel<ExportWebGLSettings>("WebGLWidget");
+        Widget("walk", widgets.webgl.gameObject.SetActive);
+        Widget("webgl", widgets.webgl.gameObject.SetActive);
+        var vr = Panel<BuildVRView>("BuildVRWidget");
+        widgets.buildVRMenu = vr;
+        Widget("buildvr", vr.gameObject.SetActive);
+
         var panel = view.gameObject;
         view.canvGroup = panel.AddComponent<CanvasGroup>();
         view.res_x = UIInput(panel, "Width"); view.res_y = UIInput(panel, "Height"); view.padding = UIInput(panel, "Padding");
@@ -120,6 +143,109 @@ static partial class Program
         view.previewImage = UIObject(panel, "Result").AddComponent<Image>();
         view.status = UIObject(panel, "Status").AddComponent<TMPro.TextMeshProUGUI>();
         UIButton(panel, "ExportTopView", "Text", view.StartExport);
+
+        // the tour: its cameras' list (a template a pano camera), the camera's settings (closed), which cameras are sent;
+        // its render goes through ExportWidget with the Tour page, which no line of the app calls: no export button
+        panel = widgets.tourMenu.gameObject;
+        var cam = Template(panel, "TourCamera").AddComponent<FSCameraGUI>();
+        cam.camToggle = UIObject(cam.gameObject, "Toggle").AddComponent<Toggle>();
+        widgets.tourMenu.camGUIPrefab = cam;
+        widgets.tourMenu.tourCamGUI = Template(panel, "TourCamSettings").AddComponent<TourCamGUI>();
+        widgets.tourMenu.dontSendCamsToggle = UIToggle(panel, "DontSendCams");
+        widgets.tourMenu.sendAllCamsToggle = UIToggle(panel, "SendAllCams");
+        widgets.tourMenu.sendAllCamsToggle.onValueChanged.AddListener(widgets.tourMenu.OnEnableExportOnAllCameras);
+
+        // the web walk: its options, preview, export (with the baked light) and its paint sets' list
+        var web = widgets.webgl;
+        panel = web.gameObject;
+        web.normalizeIndoorLight = UIToggle(panel, "NormalizeIndoorLight");
+        web.disableLodsForExport = UIToggle(panel, "DisableLods");
+        UIButton(panel, "PreviewWebGL", "Text", web.StartPreview);
+        UIButton(panel, "ExportWebGL", "Text", web.StartExport);
+        UIButton(panel, "ExportWebGLBakery", "Text", web.StartExportBakery);
+        UIButton(panel, "PaintSets", "Text", web.ShowPaintsList);
+        PaintsList(canvas);
+
+        // the VR build: the bake quality, the mirrors, the distributed light, the export
+        panel = vr.gameObject;
+        vr.quality = UIObject(panel, "BakeQuality").AddComponent<TMPro.TMP_Dropdown>();
+        vr.quality.onValueChanged.AddListener(vr.OnChangeBakeQuality);
+        vr.live_mirrors = UIToggle(panel, "LiveMirrors");
+        vr.live_mirrors.onValueChanged.AddListener(vr.OnDisableMirrors);
+        vr.ifDistributedLightIntesity = UIInput(panel, "LightIntensity");
+        UIButton(panel, "ApplyLight", "Text", vr.ApplyLight);
+        UIButton(panel, "ExportBuildVR", "Text", vr.ExportBuildVR);
+    }
+
+    // The 3D or 360 view's panel (RoundView): size, section, camera angles, frames, light and background toggles, the sun's
+    // place, quality, price, and its preview and export buttons (Preview3D, Export3D; Preview360, Export360).
+    static RoundView RoundView(RoundView view, string name)
+    {
+        var panel = view.gameObject;
+        view.canvGroup = panel.AddComponent<CanvasGroup>();
+        view.res_x = UIInput(panel, "Width");
+        view.res_x.onEndEdit.AddListener(_ => view.SubmitXRes());
+        view.res_y = UIInput(panel, "Height");
+        view.res_y.onEndEdit.AddListener(_ => view.SubmitYRes());
+        view.sectionHeight = UIInput(panel, "SectionHeight");
+        view.sectionHeight.onEndEdit.AddListener(_ => view.SubmitSectionHeight());
+        view.camRotation = UIInput(panel, "Rotation");
+        view.camRotation.onEndEdit.AddListener(_ => view.SubmitCamRot());
+        view.camAltitude = UIInput(panel, "Altitude");
+        view.camAltitude.onEndEdit.AddListener(_ => view.SubmitCamAltitude());
+        view.framesCount = UIInput(panel, "Frames");
+        view.framesCount.onEndEdit.AddListener(_ => view.SubmitFramesCount());
+        view.sectionColor = UIObject(panel, "SectionColor").AddComponent<Image>();
+        view.sectionTexture = UIObject(panel, "SectionTexture").AddComponent<Image>();
+        view.enableWallCut = UIToggle(panel, "WallCut");
+        view.enableWallCut.onValueChanged.AddListener(on => view.onWallCutEnable = on);
+        view.enableBG = UIToggle(panel, "Background");
+        view.enableBG.onValueChanged.AddListener(on => view.onEnableBG = on);
+        view.chooseBGColor = UIButton(panel, "BackgroundColor", "Text", () => { }).GetComponent<Button>();
+        view.enableLight = UIToggle(panel, "Light");
+        view.enableLight.onValueChanged.AddListener(on => view.onEnableLight = on);
+        view.previewToggle = UIToggle(panel, "Preview");
+        view.previewToggle.onValueChanged.AddListener(view.OnPreviewChange);
+        view.sunRect = (RectTransform)UIObject(panel, "Sun").transform;
+        view.publishPrice = UIObject(panel, "PublishPrice").AddComponent<TMPro.TextMeshProUGUI>();
+        view.quality = UIObject(UIObject(panel, "Quality"), "List").AddComponent<TMPro.TMP_Dropdown>();
+        view.quality.onValueChanged.AddListener(view.OnChangeRenderQuality);
+        view.previewImage = UIObject(panel, "Result").AddComponent<Image>();
+        view.status = UIObject(panel, "Status").AddComponent<TMPro.TextMeshProUGUI>();
+        view.previewButton = UIButton(panel, "Preview" + name, "Text", view.StartExportPreview).GetComponent<Button>();
+        UIButton(panel, "Export" + name, "Text", view.StartExport);
+        return view;
+    }
+
+    // The web walk's paint sets (closed; ExportWebGLSettings.ShowPaintsList opens it): the paints' and groups' templates,
+    // the selected surfaces' list (closed) with its row template, and the buttons PaintsListUI's code has.
+    static void PaintsList(GameObject canvas)
+    {
+        var go = UIObject(canvas, "PaintsList");
+        go.SetActive(false);
+        var list = go.AddComponent<PaintsListUI>();
+        list.cg = go.AddComponent<CanvasGroup>();
+        var paint = Template(go, "Paint").AddComponent<PaintItem>();
+        paint.paintList = list;
+        paint.cg = paint.gameObject.AddComponent<CanvasGroup>();
+        paint.caption = UIText(paint.gameObject, "Caption").GetComponent<Text>();
+        list.paintItemGo = paint.gameObject;
+        var group = Template(go, "PaintGroup").AddComponent<PaintGroup>();
+        group.paintList = list;
+        group.cg = group.gameObject.AddComponent<CanvasGroup>();
+        group.caption = UIText(group.gameObject, "Caption").GetComponent<Text>();
+        list.paintGroupGo = group.gameObject;
+        list.surfacesList = UIObject(go, "Surfaces");
+        list.surfacesList.SetActive(false);
+        list.goSurfaceItem = Template(list.surfacesList, "Surface");
+        list.goSurfaceItem.AddComponent<Toggle>();
+        UIText(list.goSurfaceItem, "Caption").AddComponent<GUIElementSetter>();
+        UIButton(list.surfacesList, "ApplySurfaces", "Text", list.OnAplySelectedSurfaces);
+        UIButton(list.surfacesList, "CloseSurfaces", "Text", list.OnSurfacesListClose);
+        UIButton(go, "AddPaint", "Text", list.AddSelectedToPaint);
+        UIButton(go, "AddPaintGroup", "Text", list.AddNewGroup);
+        UIButton(go, "SelectAll", "Text", list.OnClickSelectAll);
+        UIButton(go, "ClosePaints", "Text", PaintsListUI.CloseStatic);
     }
 
     // A resolution of a good: its toggle, and the texts CreateResolutionsByGoods sets (caption, resolution, price)

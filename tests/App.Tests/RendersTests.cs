@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -10,7 +11,9 @@ using Xunit;
 // in-process) the window's create button sends the render, its panorama mode the panorama, each after the app asks to
 // confirm the payment; the gallery and the window closed, Shift+5 opens the widgets' top view, whose export sends its task:
 // each reaches the replacement as a paid task whose camera string holds the 3D camera's position and rotation, with its
-// preview image, and the project's results (the app's getResults) list them.
+// preview image, and the project's results (the app's getResults) list them. The free user's widgets are locked (Shift+4,
+// Shift+9 open nothing); the paid user's Shift+4, 6, 7, 9 and 0 open the plan, 3D, 360, VR and web walk panels, each
+// export sends its task, the web walk's paint sets open, and the replacement, restarted, lists the tasks.
 public class RendersTests
 {
     const string SignInAnd3D = "wait 120\n" +
@@ -24,13 +27,19 @@ public class RendersTests
     {
         using (var free = new CamerasTests.App(null))
         {
-            free.Run(SignInAnd3D + ShiftR);
+            free.Run(SignInAnd3D + ShiftR + Shift("Alpha4") + Shift("Alpha9") + "wait 5\n");
+            foreach (dynamic toggle in free.Static("WidgetGUICOntroller", "Handler").toggles)   // UpdateToggles: no widget but the web walk's
+                Assert.True(toggle.gameObject.name == "webgl" ? toggle.interactable : !toggle.interactable && !toggle.isOn, (string)toggle.gameObject.name);
+            Assert.False((bool)free.Static("PlanSettingsGUI", "Opened"));
             Assert.False((bool)free.Static("URGui", "handler").renderSettingsGUI.gameObject.activeSelf, free.Log);
             Assert.DoesNotContain("checkProduct", free.Log);
             Assert.Contains("UI: UIInvokeFunction(\"ShowBanner\",{\"alias\":\"locked.canCreateRender\"})", free.Log);   // the page shows the app's banner
         }
 
-        var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["options"] = new JsonObject { ["editor.canCreateRender"] = true, ["editor.allowCreateWidget"] = true } };
+        var goods = (JsonArray)JsonNode.Parse(File.ReadAllText(Telromex.Server.DataStore.Shipped("store/goods.json")));
+        goods.Add(new JsonObject { ["id"] = 14, ["alias"] = "buildvr", ["caption"] = "VR build", ["price_in_tokens"] = 25 });   // the VR build: a good of the tariff
+        var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["goods"] = goods,
+            ["options"] = new JsonObject { ["editor.canCreateRender"] = true, ["editor.allowCreateWidget"] = true } };
         using var app = new CamerasTests.App(tariff);
         app.Run(SignInAnd3D + ShiftR);
         dynamic camera = app.Static("CCamera", "main").transform;
@@ -42,9 +51,22 @@ public class RendersTests
         dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
         app.Run("web GalleryClose true\npress CloseRender\nwait 30\nkeydown LeftShift\nkey Alpha5\nkeyup LeftShift\nwait 60\npress ExportTopView\nwait 30\npress Confirm\nwait 60\n");   // the top view's widget
         string topPosition = CamString("camPos", camera.position);   // the widget's page puts the camera above the plan
+        const string Pay = "wait 30\npress Confirm\nwait 30\n";   // each widget's export: the payment confirmed; its toggle pressed again closes it
+        app.Run("press top\n" + Shift("Alpha4") + "wait 60\npress PlanSettings/ExportType\npress Item 2: SVG\npress PlanSettings/ExportButton\n" + Pay +
+            "press plan\n" + Shift("Alpha6") + "wait 60\npress Export3D\n" + Pay + "press 3d\n" + Shift("Alpha7") + "wait 30\npress Export360\n" + Pay +
+            "press 360\n" + Shift("Alpha9") + "press ExportBuildVR\n" + Pay + "press buildvr\n" + Shift("Alpha0") + "wait 5\npress ExportWebGL\n" + Pay +
+            "press PaintSets\nwait 5\npress AddPaintGroup\nwait 5\n");
+        Assert.True((bool)app.Static("PaintsListUI", "IsActive"), app.Log);   // the web walk's paint sets, a group added
+        Assert.Single(((dynamic)app.T("PaintsListUI").GetField("handler", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).paintGroups);
         var tasks = File.ReadAllLines(app.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToList();
-        Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView" }, tasks.Select(t => (string)t["act"]));
-        foreach (var task in tasks)
+        Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView", "plan", "uploadWidget", "uploadWidget", "exportvrbuild", "exportprojectwebgl" },
+            tasks.Select(t => (string)t["act"]));
+        Assert.Contains("/gallery/7/map.svg", tasks[3].ToJsonString());   // the plan's SVG, in the gallery
+        Assert.Contains(";action=uploadWidget;", (string)tasks[4]["data"]);   // the 3D and 360 views: RoundView's turntable (View360)
+        Assert.Contains(";animCameraAround", (string)tasks[5]["data"]);
+        Assert.Contains("-bakeQuality medium", (string)tasks[6]["data"]);
+        Assert.Contains("addLightToDarkRooms", (string)tasks[7]["data"]);
+        foreach (var task in tasks.Take(3))
         {
             string camString = (string)(task["data"] ?? task["task"]);
             Assert.Contains((string)task["act"] == "uploadTopView" ? topPosition : position, camString);
@@ -61,7 +83,31 @@ public class RendersTests
         Assert.Equal((string)tasks[2]["render_preview_image_url"], (string)((Hashtable)results["top"])["preview"]);
         Assert.Single((ArrayList)results["renders"]);
         Assert.Single((ArrayList)results["panoramas"]);
+
+        // the replacement restarted on the same data folder lists the widgets' tasks (off the player's thread: its
+        // synchronization context runs continuations only in frames)
+        var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        port.Start();
+        int again = ((System.Net.IPEndPoint)port.LocalEndpoint).Port;
+        port.Stop();
+        var data = System.Threading.Tasks.Task.Run(async () =>
+        {
+            var server = Telromex.Server.Program.Create(again, app.DataPath(""), out _);
+            await server.StartAsync();
+            using var http = new System.Net.Http.HttpClient();
+            var ask = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, $"http://127.0.0.1:{again}/en/projects/getResults")
+            { Content = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { ["id"] = "1" }) };
+            ask.Headers.Host = "telromex.example";
+            ask.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "anna");
+            string answer = await (await http.SendAsync(ask)).Content.ReadAsStringAsync();
+            await server.StopAsync();
+            return JsonNode.Parse(answer)["data"];
+        }).Result;
+        foreach (var kind in new[] { "top", "plan", "video", "vr", "webgl" })
+            Assert.Equal(0, (int)data[kind]["task_status"]);   // waiting
     }
+
+    static string Shift(string key) => $"keydown LeftShift\nkey {key}\nkeyup LeftShift\nwait 5\n";
 
     static string CamString(string name, dynamic v) => $"{name}=({(float)v.x:f4}, {(float)v.y:f4}, {(float)v.z:f4})";
 }
