@@ -68,7 +68,7 @@ static partial class Program
 
     // The widgets' window (URGui's widget panel, WidgetGUICOntroller): a toggle a widget (Shift+4..0 turn them on by name through
     // OpenWidgetByAlias; UpdateToggles locks them by the store's goods and tariff), each opening the window and its panel;
-    // the status colours; the panels: the plan (the plan export window, PlanSettingsGUI, in its widget mode), the top view
+    // the status colours, the close button; the panels: the plan (the plan export window, PlanSettingsGUI, in its widget mode), the top view
     // (TopViewSettings), the 3D and 360 views (RoundView), the tour (TourSettings), the web walk (ExportWebGLSettings, for
     // the "walk" and "webgl" toggles) with its paint sets' list (PaintsListUI), and the VR build (BuildVRView), with the
     // fields their code reads and their buttons wired to the methods their code has.
@@ -82,10 +82,10 @@ static partial class Program
         widgets.widgetCG = go.AddComponent<CanvasGroup>();
         widgets.floorsCG = UIObject(go, "Floors").AddComponent<CanvasGroup>();
         widgets.statusColors = new List<Color> { Color.grey, Color.yellow, Color.green, Color.red, Color.black, Color.magenta };
+        UIButton(go, "CloseWidget", "Text", WidgetGUICOntroller.Close);
         var toggles = UIObject(canvas, "WidgetToggles");
         roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>().rightCG = toggles.AddComponent<CanvasGroup>();   // the right-hand column, made interactable when the window closes
         widgets.tGroup = toggles.AddComponent<ToggleGroup>();
-        widgets.tGroup.allowSwitchOff = true;   // the open widget's toggle, pressed again, closes it
         widgets.toggles = new List<Toggle>();
         Toggle Widget(string alias, UnityEngine.Events.UnityAction<bool> show)
         {

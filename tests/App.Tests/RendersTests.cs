@@ -12,7 +12,7 @@ using Xunit;
 // confirm the payment; the gallery and the window closed, Shift+5 opens the widgets' top view, whose export sends its task:
 // each reaches the replacement as a paid task whose camera string holds the 3D camera's position and rotation, with its
 // preview image, and the project's results (the app's getResults) list them. The free user's widgets are locked (Shift+4,
-// Shift+9 open nothing); the paid user's Shift+4, 6, 7, 9 and 0 open the plan, 3D, 360, VR and web walk panels, each
+// Shift+9 open nothing); the paid user's Shift+4, 6, 7, 9, 0 and 8 open the plan, 3D, 360, VR, web walk and tour panels, each
 // export sends its task, the web walk's paint sets open, and the replacement, restarted, lists the tasks.
 public class RendersTests
 {
@@ -23,7 +23,7 @@ public class RendersTests
     const string ShiftR = "keydown LeftShift\nkey R\nkeyup LeftShift\nwait 30\n";
 
     [Fact]
-    public void FreeUserIsRefusedThePaidSendsRenderPanoramaAndTopViewTasks()
+    public void FreeUserIsRefusedThePaidSendsRenderPanoramaAndWidgetTasks()
     {
         using (var free = new CamerasTests.App(null))
         {
@@ -51,12 +51,13 @@ public class RendersTests
         dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
         app.Run("web GalleryClose true\npress CloseRender\nwait 30\nkeydown LeftShift\nkey Alpha5\nkeyup LeftShift\nwait 60\npress ExportTopView\nwait 30\npress Confirm\nwait 60\n");   // the top view's widget
         string topPosition = CamString("camPos", camera.position);   // the widget's page puts the camera above the plan
-        const string Pay = "wait 30\npress Confirm\nwait 30\n";   // each widget's export: the payment confirmed; its toggle pressed again closes it
-        app.Run("press top\n" + Shift("Alpha4") + "wait 60\npress PlanSettings/ExportType\npress Item 2: SVG\npress PlanSettings/ExportButton\n" + Pay +
-            "press plan\n" + Shift("Alpha6") + "wait 60\npress Export3D\n" + Pay + "press 3d\n" + Shift("Alpha7") + "wait 30\npress Export360\n" + Pay +
-            "press 360\n" + Shift("Alpha9") + "press ExportBuildVR\n" + Pay + "press buildvr\n" + Shift("Alpha0") + "wait 5\npress ExportWebGL\n" + Pay +
-            "press PaintSets\nwait 5\npress AddPaintGroup\nwait 5\n");
+        const string Pay = "wait 30\npress Confirm\nwait 30\n";   // each widget's export: the payment confirmed; CloseWidget closes the window's widget
+        app.Run("press CloseWidget\n" + Shift("Alpha4") + "wait 60\npress PlanSettings/ExportType\npress Item 2: SVG\npress PlanSettings/ExportButton\n" + Pay +
+            "press CloseWidget\n" + Shift("Alpha6") + "wait 60\npress Export3D\n" + Pay + "press CloseWidget\n" + Shift("Alpha7") + "wait 30\npress Export360\n" + Pay +
+            "press CloseWidget\n" + Shift("Alpha9") + "press ExportBuildVR\n" + Pay + "press CloseWidget\n" + Shift("Alpha0") + "wait 5\npress ExportWebGL\n" + Pay +
+            "press PaintSets\nwait 5\npress AddPaintGroup\npress CloseWidget\n" + Shift("Alpha8"));
         Assert.True((bool)app.Static("PaintsListUI", "IsActive"), app.Log);   // the web walk's paint sets, a group added
+        Assert.True((bool)app.Static("TourSettings", "handler").gameObject.activeSelf);   // the tour's panel, with no export
         Assert.Single(((dynamic)app.T("PaintsListUI").GetField("handler", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).paintGroups);
         var tasks = File.ReadAllLines(app.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToList();
         Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView", "plan", "uploadWidget", "uploadWidget", "exportvrbuild", "exportprojectwebgl" },
