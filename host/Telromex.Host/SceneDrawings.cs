@@ -119,9 +119,11 @@ static partial class Program
         // a table: its box, the scaler over the grid (TableUI, its cell template and "Borders"), the pivots of the "+"
         // builders, the selection frame; the row and column handles and builders are GLobalUI's, one each (hidden)
         var tableObject = ui.drawedTablePrefab = UIObject(prefabs, "DrawedTable");
+        tableObject.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);   // lying on the floor, as the figure
         tableObject.AddComponent<BoxCollider>();
         var table = tableObject.AddComponent<DrawedTable>();
         var scaler = UIObject(tableObject, "Scaler");
+        scaler.transform.localScale = Vector3.one * 0.0025f;   // its pixels to metres: a 200-pixel column 0.5 m
         scaler.AddComponent<CanvasGroup>();
         var grid = UIObject(scaler, "Table").AddComponent<TableUI>();
         UIObject(grid.gameObject, "Borders");
@@ -166,14 +168,11 @@ static partial class Program
         // the preview of a selected table (table, row, column, cell: blank pictures) and the note's text alignments
         for (int i = 0; i < 4; i++) preview.tablePreviews.Add(new Texture2D(1, 1));
         var noteModule = globals.planObjectGUI.noteObjectUIModule;
-        var aligns = UIObject(noteModule.gameObject, "Aligns").AddComponent<ToggleGroup>();
-        noteModule.aligns = new[] { "Left", "Center", "Right" }.Select(align =>
-        {
-            var toggle = UIObject(aligns.gameObject, "Align" + align).AddComponent<Toggle>();
-            toggle.group = aligns;
-            return toggle;
-        }).ToArray();
+        noteModule.aligns = Aligns(noteModule.gameObject);
         noteModule.i_main = TextInput(noteModule.gameObject);
+        var labelModule = globals.planObjectGUI.labelUIModule;   // and the label's
+        labelModule.aligns = Aligns(labelModule.gameObject);
+        labelModule.i_main = TextInput(labelModule.gameObject);
         var tableModule = globals.planObjectGUI.tableUIModule;   // and the table's cell text alignments
         System.Func<string, string[], List<Toggle>> toggles = (name, values) =>
             values.Select(value => UIObject(tableModule.gameObject, name + value).AddComponent<Toggle>()).ToList();
@@ -189,6 +188,18 @@ static partial class Program
     {
         foreach (var (name, value) in fields)
             component.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
+    }
+
+    // A text's alignments: left, centre, right, one toggle on.
+    static Toggle[] Aligns(GameObject module)
+    {
+        var aligns = UIObject(module, "Aligns").AddComponent<ToggleGroup>();
+        return new[] { "Left", "Center", "Right" }.Select(align =>
+        {
+            var toggle = UIObject(aligns.gameObject, "Align" + align).AddComponent<Toggle>();
+            toggle.group = aligns;
+            return toggle;
+        }).ToArray();
     }
 
     // A drawing's text field: its text and the caret.
