@@ -67,6 +67,7 @@ static partial class Program
         dim.a1 = (RectTransform)UIObject(dimension, "A1").transform;
         dim.a2 = (RectTransform)UIObject(dimension, "A2").transform;
         dim.text = UIObject(dimension, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        dim.text.transform.localScale = Vector3.one * 0.01f;
         dim.textCollider = dim.text.gameObject.AddComponent<BoxCollider>();
         dim.l1Col = UIObject(dimension, "L1Collider").AddComponent<BoxCollider>();
         dim.l2Col = UIObject(dimension, "L2Collider").AddComponent<BoxCollider>();
@@ -85,11 +86,14 @@ static partial class Program
 
         // a label: the text the user types, picked by its box
         var labelObject = ui.labelPrefab = UIObject(prefabs, "Label");
+        labelObject.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);   // lying on the floor, as the figure
         labelObject.AddComponent<Rigidbody>().isKinematic = true;   // its child colliders' mouse events (hover, press) go to it
         var label = labelObject.AddComponent<LabelControl>();
         label.myCg = labelObject.AddComponent<CanvasGroup>();
         label.input = TextInput(labelObject);
         label.input.gameObject.AddComponent<BoxCollider>();
+        label.input.gameObject.AddComponent<DrawingText>();
+        label.input.transform.localScale = Vector3.one * 0.01f;   // its pixels to metres (a 20-point letter 0.1 m wide), as the dimension line's and note's text
 
         // a note: the leader line to the point, the line under the text, the arrow, the text, a collider each
         var noteObject = ui.noteObjectPrefab = UIObject(prefabs, "NoteObject");
@@ -101,7 +105,10 @@ static partial class Program
         note.L2 = UIObject(noteObject, "L2").AddComponent<UI3DLine>();
         note.a1 = (RectTransform)UIObject(noteObject, "A1").transform;
         note.input = TextInput(noteObject);
+        note.input.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);   // the text lying on the floor, in metres as the label's
+        note.input.transform.localScale = Vector3.one * 0.01f;
         note.fitter = note.input.gameObject.AddComponent<ContentSizeFitter>();
+        note.input.gameObject.AddComponent<DrawingText>();
         note.textCollider = note.input.gameObject.AddComponent<BoxCollider>();
         note.l1Col = UIObject(noteObject, "L1Collider").AddComponent<BoxCollider>();
         note.l2Col = UIObject(noteObject, "L2Collider").AddComponent<BoxCollider>();
@@ -176,8 +183,44 @@ static partial class Program
         var tableModule = globals.planObjectGUI.tableUIModule;   // and the table's cell text alignments
         System.Func<string, string[], List<Toggle>> toggles = (name, values) =>
             values.Select(value => UIObject(tableModule.gameObject, name + value).AddComponent<Toggle>()).ToList();
-        Serialized(tableModule, ("horAligns", toggles("Hor", new[] { "Left", "Center", "Right" })),
-            ("vertAligns", toggles("Vert", new[] { "Top", "Middle", "Bottom" })));
+        var horAligns = toggles("Hor", new[] { "Left", "Center", "Right" });
+        var vertAligns = toggles("Vert", new[] { "Top", "Middle", "Bottom" });
+        Serialized(tableModule, ("horAligns", horAligns), ("vertAligns", vertAligns));
+
+        // the other drawings' settings wired to their modules: a number field on its end (Return), a text field as typed,
+        // a colour's image clicked to its colour chooser, toggles and drop-downs on change
+        var dimModule = globals.planObjectGUI.dimensionLineUIModule;
+        dimModule.lengthInput.onEndEdit.AddListener(dimModule.ChangeLength);
+        dimModule.fontSize.onEndEdit.AddListener(dimModule.ChangeFontSize);
+        dimModule.showUnits.onValueChanged.AddListener(dimModule.OnShowUnits);
+        Options(dimModule.leftArrow, "Triangle", "Lines", "Circle", "None").onValueChanged.AddListener(dimModule.OnSetLeftArrow);
+        Options(dimModule.rightArrow, "Triangle", "Lines", "Circle", "None").onValueChanged.AddListener(dimModule.OnSetRightArrow);
+        ColorButton(dimModule.lineColor, dimModule.ChangeLineColor);
+        ColorButton(dimModule.fontColor, dimModule.ChangeFontColor);
+        labelModule.i_main.onValueChanged.AddListener(labelModule.SetupText);
+        labelModule.i_main.onEndEdit.AddListener(_ => labelModule.OnEndEditText());
+        labelModule.i_size.onEndEdit.AddListener(labelModule.SetSize);
+        labelModule.i_rotation.onEndEdit.AddListener(labelModule.SetRotation);
+        ColorButton(labelModule.colorImage, labelModule.ChangeColor);
+        foreach (var toggle in labelModule.aligns) toggle.onValueChanged.AddListener(_ => labelModule.SetAlignment());
+        noteModule.i_main.onValueChanged.AddListener(noteModule.SetupText);
+        noteModule.fontSize.onEndEdit.AddListener(noteModule.SetSize);
+        Options(noteModule.leftArrow, "Arrow", "Line", "Square").onValueChanged.AddListener(noteModule.OnSetLeftArrow);
+        ColorButton(noteModule.lineColor, noteModule.ChangeLineColor);
+        ColorButton(noteModule.fontColor, noteModule.ChangeFontColor);
+        foreach (var toggle in noteModule.aligns) toggle.onValueChanged.AddListener(_ => noteModule.SetAlignment());
+        tableModule.widthInput.onEndEdit.AddListener(tableModule.OnChangeColWidth);
+        tableModule.heightInput.onEndEdit.AddListener(tableModule.OnChangeRowHeight);
+        tableModule.textSizeInput.onEndEdit.AddListener(tableModule.OnTextSizeChange);
+        tableModule.marginInput.onEndEdit.AddListener(tableModule.OnMarginChange);
+        tableModule.textInput.onEndEdit.AddListener(tableModule.OnChangeText);
+        tableModule.cellColorVisible.onValueChanged.AddListener(tableModule.OnSetCellBGVisible);
+        tableModule.borderVisible.onValueChanged.AddListener(tableModule.OnSetLinesVisible);
+        foreach (var toggle in horAligns) toggle.onValueChanged.AddListener(_ => tableModule.OnHorAlignChange(toggle));
+        foreach (var toggle in vertAligns) toggle.onValueChanged.AddListener(_ => tableModule.OnVertAlignChange(toggle));
+        ColorButton(tableModule.borderColorImage, tableModule.OnChangeBorderColor);
+        ColorButton(tableModule.cellBGColorImage, tableModule.OnChangeBGColor);
+        ColorButton(tableModule.textColorImage, tableModule.OnChangeTextColor);
 
         foreach (var t in prefabs.GetComponentsInChildren<Transform>(true))   // UI objects: on the UI layer the plan's view picks
             t.gameObject.layer = LayerMask.NameToLayer("UI");
@@ -189,6 +232,16 @@ static partial class Program
         foreach (var (name, value) in fields)
             component.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
     }
+
+    // A drop-down's choices, in the order its handler numbers them.
+    static TMPro.TMP_Dropdown Options(TMPro.TMP_Dropdown dropdown, params string[] options)
+    {
+        dropdown.options = options.Select(o => new TMPro.TMP_Dropdown.OptionData(o)).ToList();
+        return dropdown;
+    }
+
+    // A colour's image, clicked to open its colour chooser.
+    static void ColorButton(Image image, UnityEngine.Events.UnityAction onClick) => image.gameObject.AddComponent<Button>().onClick.AddListener(onClick);
 
     // A text's alignments: left, centre, right, one toggle on.
     static Toggle[] Aligns(GameObject module)
@@ -202,13 +255,33 @@ static partial class Program
         }).ToArray();
     }
 
-    // A drawing's text field: its text and the caret.
+    // A drawing's text field: its text and the caret, the text's area stretched over the field.
     static TMPro.TMP_InputField TextInput(GameObject parent)
     {
         var input = UIObject(parent, "Input").AddComponent<TMPro.TMP_InputField>();
-        var area = UIObject(input.gameObject, "TextArea");
+        var area = Stretched(UIObject(input.gameObject, "TextArea"));
         UIObject(area, "Caret").AddComponent<TMPro.TMP_SelectionCaret>();
-        input.textComponent = UIObject(area, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        input.textComponent = Stretched(UIObject(area, "Text")).AddComponent<TMPro.TextMeshProUGUI>();
         return input;
+    }
+
+    static GameObject Stretched(GameObject go)
+    {
+        var rect = (RectTransform)go.transform;
+        rect.anchorMin = Vector2.zero;
+        rect.anchorMax = Vector2.one;
+        rect.sizeDelta = Vector2.zero;
+        return go;
+    }
+}
+
+// A label's or note's text field: its edits go to the drawing's OnChangeText (its box and its settings' field follow the
+// text), as the prefab's listener does in each copy (the stand-in's Instantiate copies no listeners, so each copy wires its own).
+sealed class DrawingText : MonoBehaviour
+{
+    void Awake()
+    {
+        var drawing = GetComponentInParent<POPObject>();
+        GetComponent<TMPro.TMP_InputField>().onValueChanged.AddListener(text => drawing.SendMessage("OnChangeText", text));
     }
 }
