@@ -5,10 +5,11 @@ using Xunit;
 // Job 13, drawings on the plan, from the start: in an open project the ruler (Ctrl+6, not gated) measures between two
 // clicks and shows the distance; a dimension line (M) is refused on the free tariff. Behind the gate (the test gives
 // the user a paid tariff in-process, on the replacement started in this process) a dimension line, polyline, label,
-// note, table, figure and image (a picture file, uploaded as the user's lot) are made by their keys and clicks, saved
-// with the project (Alt+Shift+S); a figure is dragged, its line set dashed and red in its settings (the colour chooser),
-// the dimension line, polyline and note dragged, the image deleted; all is there after reopening; then a frame drawn
-// over the plan selects the drawings and Delete deletes them (the label, its text empty, has no box to be taken by).
+// note, table, figure and image (a picture file, uploaded as the user's lot) are made by their keys and clicks, the
+// label's and note's texts typed, saved with the project (Alt+Shift+S); a figure is dragged, its line set dashed and red
+// in its settings (the colour chooser), the dimension line, polyline, note, label and table dragged, the label's size and
+// colour and the dimension line's length typed in their settings, the image deleted; all is there after reopening; then
+// a frame drawn over the plan selects the drawings and Delete deletes them.
 public class DrawingsTests
 {
     const string SignIn = "wait 120\n" +
@@ -38,8 +39,8 @@ public class DrawingsTests
         string first = server.RunHost(SignIn +
             "key M\nwait 3\nclick 300 300\nwait 3\nmouse 500 300\nwait 3\nclick 500 300\nwait 3\nmouse 500 350\nwait 3\nclick 500 350\nwait 3\nkey Escape\nwait 3\ntext DrawingObjects\n" +
             "key L\nwait 3\nclick 300 400\nwait 3\nmouse 500 400\nwait 3\nclick 500 400\nwait 3\nkey Escape\nwait 3\n" +
-            "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\nkey Escape\nwait 3\n" +
-            "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\nkey Escape\nwait 3\n" +
+            "key T\nwait 3\nmouse 300 200\nwait 3\nclick 300 200\nwait 3\ntype Hall\nwait 3\nkey Escape\nwait 3\n" +
+            "key O\nwait 3\nclick 600 200\nwait 3\nmouse 650 150\nwait 3\nclick 650 150\nwait 3\ntype Door\nwait 3\nkey Escape\nwait 3\n" +
             "key C\nwait 3\nclick 200 500\nwait 5\nkey Escape\nwait 3\n" +
             "key R\nwait 3\nmouse 700 300\nwait 3\nclick 700 300\nwait 5\nkey Escape\nwait 3\n" +
             $"file {Image}\nkey P\nwait 60\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Escape\nwait 3\n" + Save +
@@ -48,7 +49,10 @@ public class DrawingsTests
             "click 100 100\nwait 5\nmouse 700 300\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 300\nwait 2\nmouse 760 300\nwait 2\nmouse 800 300\nwait 3\nkeyup Mouse0\nwait 5\n" +
             "press LineDashed\nwait 5\npress lineColButton\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 5\n" +
             Drag(400, 350, 0, 30) + Drag(400, 400, 0, 40) + Drag(625, 175, 0, -40) +   // the dimension line, polyline and note dragged
-            "click 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" + Save);
+            "click 100 100\nwait 5\nmouse 700 600\nwait 3\nclick 700 600\nwait 5\nkey Delete\nwait 5\n" +
+            // the label dragged by its text, its size and colour set; the table dragged; the dimension line's length typed
+            Drag(330, 200, 0, -30) + "press i_size\nwait 2\ntype 30\nkey Return\nwait 3\npress colorImage\nwait 5\npress Hex\nwait 2\ntype 0000FF\nkey Return\nwait 5\npress OK\nwait 5\n" +
+            Drag(200, 500, 0, 40) + "click 100 100\nwait 5\nclick 400 380\nwait 5\npress lengthInput\nwait 2\ntype 1.5\nkey Return\nwait 5\n" + Save);
         Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
         var floor = SavedFloor(server);
         Assert.Single(floor.dimensionLines);
@@ -58,21 +62,27 @@ public class DrawingsTests
         Assert.Single(floor.tables);
         Assert.Equal(2, floor.figures.Count);                                    // the figure and the image (its uploaded lot)
         Assert.Contains("s_textureLot:1000001", floor.figures[1].options);
+        int saved = Versions(server);   // the edits' save (the app may save on its own in between)
         // reopened: all there (saved again), then a frame drawn over the plan selects them and Delete deletes them
         string second = server.RunHost(SignIn + "text DrawingObjects\n" + Save +
-            "click 100 100\nwait 5\nkeydown Mouse0\nwait 2\nmouse 900 500\nwait 2\nmouse 1850 1000\nwait 3\nkeyup Mouse0\nwait 5\nkey Delete\nwait 5\n" + Save);
-        Assert.Contains("TEXT DrawingObjects: 0.741", second);
-        floor = SavedFloor(server, 3);   // saved again after reopening: each drawing loaded back
+            "click 10 10\nwait 5\nkeydown Mouse0\nwait 2\nmouse 25 25\nwait 2\nmouse 1910 1070\nwait 3\nkeyup Mouse0\nwait 5\nkey Delete\nwait 5\n" + Save);
+        Assert.Contains("TEXT DrawingObjects: 1.5 | Hall | Door", second);   // the length typed, the label's and note's texts
+        Assert.Contains("Selected 6 count", second);
+        floor = SavedFloor(server, saved + 1);   // saved again after reopening: each drawing loaded back
         Assert.Equal((-0.778f, -0.37f, -1.407f), (F(floor.dimensionLines[0].p1.pos.z), F(floor.polygonalChains[0].points[0].pos.z), F(floor.noteObjects[0].p1.pos.z)));   // dragged 30, 40, -40 pixels
+        Assert.Equal((-1.37f, 0f), (F(floor.labels[0].pos.z), F(floor.tables[0].pos.z)));   // from -1.259 and -0.148: -30, 40 pixels
+        Assert.Equal(1.5f, F(floor.dimensionLines[0].p2.pos.x) - F(floor.dimensionLines[0].p1.pos.x), 3);
+        Assert.Equal(("Hall", 30, 1f, "Door"), (floor.labels[0].caption, floor.labels[0].size, System.BitConverter.Int32BitsToSingle(floor.labels[0].color.b), floor.noteObjects[0].text));
         Assert.Single(floor.dimensionLines);
         Assert.Single(floor.polygonalChains);
         Assert.Single(floor.labels);
         Assert.Single(floor.noteObjects);
         Assert.Single(floor.tables);
         AssertEditedFigure(floor);
-        floor = SavedFloor(server, 4);   // deleted
+        floor = SavedFloor(server, Versions(server));   // deleted
         Assert.Empty(floor.dimensionLines);
         Assert.Empty(floor.polygonalChains);
+        Assert.Empty(floor.labels);
         Assert.Empty(floor.noteObjects);
         Assert.Empty(floor.tables);
         Assert.Empty(floor.figures);
@@ -92,6 +102,8 @@ public class DrawingsTests
         Assert.Equal((1f, 0f), (System.BitConverter.Int32BitsToSingle(figure.lineColor.r), System.BitConverter.Int32BitsToSingle(figure.lineColor.g)));
         Assert.Equal(-0.593f, System.BitConverter.Int32BitsToSingle(figure.pos.x), 2);   // from -0.963: 100 pixels of the plan
     }
+
+    static int Versions(ServerAndHost server) => Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").Length;
 
     // The project's first floor as saved on the replacement (projects/1/v1.u3d, the app's binary format).
     static MainScene.PFloor SavedFloor(ServerAndHost server, int version = 1)
