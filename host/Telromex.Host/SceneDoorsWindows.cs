@@ -39,25 +39,63 @@ static partial class Program
         camera.transform.position = new Vector3(0f, 0f, -10f);
         we.dragger = editor.AddComponent<WEDragger>();
         we.dragger.enabled = false;
-        we.objectsGo = UIObject(editor, "Objects");   // templates: the new points, lines and sections are their copies beside them
-        we.point = Template(UIObject(we.objectsGo, "Points"), "Point");
-        we.lines = UIObject(we.objectsGo, "Lines");
+        // templates: the new points, lines and sections are their copies beside them; the 3D view hides the 2D view's own
+        // objects (objectsGo) and builds the window from the points and lines, so these stay beside it
+        we.objectsGo = UIObject(editor, "Objects");
+        var window = UIObject(editor, "Window");
+        we.point = Template(UIObject(window, "Points"), "Point");
+        we.lines = UIObject(window, "Lines");
         we.line = Template(we.lines, "Line");
         Fill(we.line.AddComponent<WELine>());
-        we.sections = UIObject(we.objectsGo, "Sections");
+        we.sections = UIObject(window, "Sections");
         we.sectionPrefab = Template(we.sections, "Section");
-        Fill(we.sectionPrefab.AddComponent<WESection>());
         we.sUnionPrefab = Template(we.sections, "Union");
-        Fill(we.sUnionPrefab.AddComponent<WESection>());
+        foreach (var section in new[] { we.sectionPrefab.AddComponent<WESection>(), we.sUnionPrefab.AddComponent<WESection>() })
+        {
+            Fill(section);
+            UIText(section.sizeHint, "Text");   // the size shown while its lines are dragged
+        }
         var maldings = UIObject(we.objectsGo, "Maldings");
         we.h_maldingGO = Template(maldings, "HMalding");
         we.v_maldingGO = Template(maldings, "VMalding");
         we.sillGO = Template(maldings, "Sill");
+        we.point.layer = LayerMask.NameToLayer("SimplePoint");   // the layers the editor's raycasts take them on; a point is a small ball
+        we.point.transform.localScale = Vector3.one * 0.05f;
+        we.point.AddComponent<SphereCollider>();
+        we.line.layer = LayerMask.NameToLayer("2DWalls");
+        we.sectionPrefab.layer = we.sUnionPrefab.layer = LayerMask.NameToLayer("Additional");
         Fill(we);
         we.windowGO = null;   // the built window, none yet
+        we.horInpit.onEndEdit.AddListener(we.SetHorSize);
+        we.vertInput.onEndEdit.AddListener(we.SetVertSize);
+        var tools = UIObject(we.editorUI, "Tools");   // the tool buttons: pressed, then the mouse let go where the new line goes
+        UIButton(tools, "VerticalLineButton", "Text", () => we.StartCreateVerticalLine(UIObject(tools, "VerticalLineIcon")));
+        UIButton(tools, "HorizontalLineButton", "Text", () => we.StartCreateHorizontalLine(UIObject(tools, "HorizontalLineIcon")));
+        var preset = UIButton(tools, "PresetTwoPanes", "Text", null);   // a preset: clicked, it replaces the window (after the balloon)
+        preset.GetComponent<Button>().onClick.AddListener(() => we.weditorUI.OnClickPreset(preset));
+        we.weditorUI.presets = new List<WEditorUI.WEPreset> { new WEditorUI.WEPreset { _g = preset, _s = TwoPanes } };
+        foreach (var (toggle, onChange, on) in new[] { (we.weditorUI.t_2d, (UnityEngine.Events.UnityAction<bool>)we.weditorUI.On2DToggleChange, true), (we.weditorUI.t_3d, we.weditorUI.On3DToggleChange, false) })
+        {
+            toggle.isOn = on;
+            toggle.group = we.editorUI.GetComponent<ToggleGroup>() ?? we.editorUI.AddComponent<ToggleGroup>();
+            toggle.onValueChanged.AddListener(onChange);
+        }
+        we.orbit = camera.AddComponent<MouseOrbit>();   // the 3D view's orbit about the window and its shading, on in 3D only
+        we.orbit.enabled = false;
+        we.orbit.target = new GameObject("WindowEditorTarget").transform;
+        we.orbit.target.SetParent(camera.transform.parent, false);
+        we.ssao = camera.AddComponent<SSAOEffect>();
+        we.ssao.enabled = false;
         roots.Add(editor);
         roots.Add(camera);
     }
+
+    // The preset: a 1.2 × 1.4 m window of two panes, as FSParametricHole.Serialize writes it.
+    const string TwoPanes = "{\"version\":2,\"profileAlias\":\"sid\",\"sections\":[{\"id\":14,\"pids\":[2,1,6,3],\"lids\":[7,12,13,8]},{\"id\":15,\"pids\":[4,3,6,5],\"lids\":[9,13,11,10]}],\"outContourIDS\":[1,2,3,4,5,6]," +
+        "\"points\":[{\"id\":1,\"pos\":{\"x\":-0.6,\"y\":-0.7,\"z\":0}},{\"id\":2,\"pos\":{\"x\":-0.6,\"y\":0.7,\"z\":0}},{\"id\":3,\"pos\":{\"x\":0,\"y\":0.7,\"z\":0}}," +
+        "{\"id\":4,\"pos\":{\"x\":0.6,\"y\":0.7,\"z\":0}},{\"id\":5,\"pos\":{\"x\":0.6,\"y\":-0.7,\"z\":0}},{\"id\":6,\"pos\":{\"x\":0,\"y\":-0.7,\"z\":0}}]," +
+        "\"lines\":[{\"id\":7,\"type\":0,\"sID\":1,\"eID\":2},{\"id\":8,\"type\":1,\"sID\":2,\"eID\":3},{\"id\":9,\"type\":1,\"sID\":3,\"eID\":4},{\"id\":10,\"type\":0,\"sID\":4,\"eID\":5}," +
+        "{\"id\":11,\"type\":1,\"sID\":5,\"eID\":6},{\"id\":12,\"type\":1,\"sID\":6,\"eID\":1},{\"id\":13,\"type\":0,\"sID\":3,\"eID\":6}]}";
 
     // A scene object's unset serialized fields of a UI type (a GameObject, a transform, a canvas group, a uGUI component, the
     // app's 3D lines) as objects of the field's name under it, with that component.

@@ -93,6 +93,7 @@ namespace UnityEngine
             UnitySynchronizationContext.InstallIfNone();
             try
             {
+                RunDestroyQueue();   // what the input between frames destroyed is gone, as at the end of the frame the input came in
                 Time.Advance(deltaTime);
                 RunStarts();
 

@@ -358,10 +358,15 @@ public static class TestWBuild
 			foreach (string m in modifiers)
 				if (!string.IsNullOrEmpty(m) && !lot.HasModifier(m))
 					lot.Set2DModifierValues(m, new List<string>());
-		if (windowGO != null)
+		if (windowGO != null && windowGO.activeInHierarchy)   // shown in the 3D view
 		{
 			Bounds b = FUtilities.GetBoundsOfHierarchy(windowGO);
 			lot.size = b.size;
+		}
+		else if (GetParametricHoleCutoutContour(pHole) is List<Vector3> cutout)   // else the wall opening's width and height
+		{
+			Bounds b = GetBoundsOf(cutout.ToArray());
+			lot.size = new Vector3(b.size.x, b.size.y, lot.size.z);
 		}
 		if (!string.IsNullOrEmpty(formula))
 			lot.planViewFormula = formula;

@@ -101,7 +101,8 @@ public class DNodeSystem
 	}
 
 	/// <summary>
-	/// The inner sections (counter-clockwise faces of the graph, dangling lines left out); outer gets the
+	/// The inner sections (counter-clockwise faces of the graph, dangling lines left out), and with more than
+	/// one of them the outer contour too (the window editor keeps it as its out section); outer gets the
 	/// outer contour of the biggest part.
 	/// </summary>
 	public List<DSection> FindSections(out DSection outer)
@@ -157,6 +158,8 @@ public class DNodeSystem
 				else if (outer == null || sec.area < outer.area)
 					outer = sec;
 			}
+		if (res.Count > 1 && outer != null)
+			res.Add(outer);
 		return res;
 	}
 

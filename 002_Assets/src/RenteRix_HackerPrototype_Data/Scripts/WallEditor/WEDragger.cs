@@ -79,7 +79,7 @@ public class WEDragger : MonoBehaviour
 					}
 					WECommonGUI.controlCamera = false;
 				} else {
-					Vector3 _normal = line.type == WELine.LineType.horizontal ? Vector3.up : Vector3.right;
+					Vector3 _normal = line.type == WELine.LineType.horizontal ? Vector3.right : Vector3.up;   // along the line: the points in its row move with it
 					RaycastHit[] _h = Physics.RaycastAll(line.end.transform.position - _normal.normalized * 100f, _normal.normalized, 200f, 1 << LayerMask.NameToLayer ("SimplePoint"));
 					WEPoint _p = null;
 					for (int i = 0; i < _h.Length; i++) {
