@@ -28,7 +28,12 @@ static partial class Program
         we.editorUI = UIObject(editor, "EditorUI");
         we.editorUI.SetActive(false);
         we.weditorUI = we.editorUI.AddComponent<WEditorUI>();
+        var typeWindow = UIObject(we.editorUI, "SectionTypeWindow");   // a pane's type menu, opened by a right click on the pane
+        typeWindow.SetActive(false);
+        we.weditorUI.sectionTypeMenu = (RectTransform)UIObject(typeWindow, "SectionTypeMenu").transform;
         Fill(we.weditorUI);
+        foreach (var (name, type) in new[] { ("WindowSection", 0), ("DoorSection", 1) })
+            UIButton(we.weditorUI.sectionTypeMenu.gameObject, name, "Text", () => { we.weditorUI.SetSectionType(type); we.weditorUI.CloseSectionTypeMenu(); });
         UIButton(we.editorUI, "CreateLotButton", "Text", we.weditorUI.OnCreateLot);   // the editor's save: the create-lot window
         UIButton(we.weditorUI.createLotWindow, "OkButton", "Text", we.weditorUI.CreateLot);
         we.weditorUI.lotTypeDD.onValueChanged.AddListener(we.weditorUI.OnTypeChange);
@@ -59,6 +64,11 @@ static partial class Program
         we.h_maldingGO = Template(maldings, "HMalding");
         we.v_maldingGO = Template(maldings, "VMalding");
         we.sillGO = Template(maldings, "Sill");
+        var sill = we.sillGO.AddComponent<WESill>();
+        sill.tTransform = sill.transform;
+        sill.boxCollider = we.sillGO.AddComponent<BoxCollider>();
+        Fill(sill);
+        sill.frame.points = new Vector3[4];
         we.point.layer = LayerMask.NameToLayer("SimplePoint");   // the layers the editor's raycasts take them on; a point is a small ball
         we.point.transform.localScale = Vector3.one * 0.05f;
         we.point.AddComponent<SphereCollider>();
@@ -68,16 +78,19 @@ static partial class Program
         we.windowGO = null;   // the built window, none yet
         we.horInpit.onEndEdit.AddListener(we.SetHorSize);
         we.vertInput.onEndEdit.AddListener(we.SetVertSize);
-        var tools = UIObject(we.editorUI, "Tools");   // the tool buttons: pressed, then the mouse let go where the new line goes
-        UIButton(tools, "VerticalLineButton", "Text", () => we.StartCreateVerticalLine(UIObject(tools, "VerticalLineIcon")));
-        UIButton(tools, "HorizontalLineButton", "Text", () => we.StartCreateHorizontalLine(UIObject(tools, "HorizontalLineIcon")));
+        var tools = UIObject(we.editorUI, "Tools");   // the tool buttons: pressed, then the mouse let go where the new line or sill goes
+        GameObject verticalIcon = UIObject(tools, "VerticalLineIcon"), horizontalIcon = UIObject(tools, "HorizontalLineIcon"), sillIcon = UIObject(tools, "SillIcon");
+        UIButton(tools, "VerticalLineButton", "Text", () => we.StartCreateVerticalLine(verticalIcon));
+        UIButton(tools, "HorizontalLineButton", "Text", () => we.StartCreateHorizontalLine(horizontalIcon));
+        UIButton(tools, "SillButton", "Text", () => we.OnStartCreateSill(sillIcon));
         var preset = UIButton(tools, "PresetTwoPanes", "Text", null);   // a preset: clicked, it replaces the window (after the balloon)
         preset.GetComponent<Button>().onClick.AddListener(() => we.weditorUI.OnClickPreset(preset));
         we.weditorUI.presets = new List<WEditorUI.WEPreset> { new WEditorUI.WEPreset { _g = preset, _s = TwoPanes } };
+        var views = we.editorUI.AddComponent<ToggleGroup>();   // the 2D and 3D view toggles, one of them on
         foreach (var (toggle, onChange, on) in new[] { (we.weditorUI.t_2d, (UnityEngine.Events.UnityAction<bool>)we.weditorUI.On2DToggleChange, true), (we.weditorUI.t_3d, we.weditorUI.On3DToggleChange, false) })
         {
             toggle.isOn = on;
-            toggle.group = we.editorUI.GetComponent<ToggleGroup>() ?? we.editorUI.AddComponent<ToggleGroup>();
+            toggle.group = views;
             toggle.onValueChanged.AddListener(onChange);
         }
         we.orbit = camera.AddComponent<MouseOrbit>();   // the 3D view's orbit about the window and its shading, on in 3D only

@@ -120,9 +120,10 @@ public class DoorsWindowsTests
         });
     }
 
-    // Behind the tariff gate: the window editor, opened from a user library category's add window, builds a window and
-    // saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user library lists it, and the lot
-    // dragged from it onto a wall is a window there.
+    // Behind the tariff gate: the window editor, opened from a user library category's add window, edits a window (a preset
+    // of two panes, the 3D view on and off, the right frame line dragged, a vertical and a horizontal line added by their
+    // buttons, both sizes typed, a pane made a door by its type menu, a sill) and saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user
+    // library lists it, and the lot dragged from it onto a wall is a window of that size there.
     [Fact]
     public void TheWindowEditorIsLockedOnTheFreeTariffAndSavesAWindowAsAUserLotOnAPaidOne()
     {
@@ -135,15 +136,29 @@ public class DoorsWindowsTests
 
         server.GivePaidTariff(new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.windowEditor"] = true } });
         string paid = server.RunHost(signIn + "press AddButton\nwait 5\npress AddWindowButton\nwait 30\n" +
+            "mouse 200 200\nwait 2\npress PresetTwoPanes\nclick 200 200\nwait 5\npress Confirm\nwait 10\n" +   // 1.2 × 1.4 m, 108 pixels a metre
+            "press t_3d\nwait 30\npress t_2d\nwait 10\n" +
+            "mouse 1025 540\nwait 3\nkeydown Mouse0\nwait 3\nmouse 1050 540\nwait 3\nmouse 1079 540\nwait 3\nkeyup Mouse0\nwait 10\n" +   // the right line 0.5 m out
+            "press VerticalLineButton\nclick 1019 600\nwait 10\npress HorizontalLineButton\nclick 900 560\nwait 10\n" +   // in the right pane, in the left one
+            "press horInpit\ntype 1.8\nkey Return\nwait 5\npress vertInput\ntype 1.5\nkey Return\nwait 5\n" +
+            "mouse 928 508\nwait 3\nclick 928 508 1\nwait 5\npress DoorSection\nwait 3\nmouse 1052 459\nwait 3\npress SillButton\nwait 10\n" +   // a pane made a door, a sill on the bottom
             "press CreateLotButton\nwait 5\npress newLotName\nwait 2\ntype Arched window\nkey Return\npress OkButton\nwait 60\n", 120000);
+        Assert.DoesNotContain("[Exception]", paid);
         Assert.Contains("libraries/editlot/ (", paid);
         var library = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("users/1/library.json")));
         var lot = library["lots"].AsArray().Single();
         Assert.Equal("Arched window", (string)lot["caption"]);
         Assert.Equal("Windows", (string)lot["lotGroup"]);
-        var hole = System.Text.Json.Nodes.JsonNode.Parse((string)lot["allModifiers"]["ParametricHole"][0]);   // the window built: its 1 × 1 m frame
-        Assert.Equal(4, hole["points"].AsArray().Count);
-        Assert.Equal("0.5|0.5|0.5|-0.5|-0.5|-0.5|-0.5|0.5", (string)lot["allModifiers"]["CutContourData"][0]);
+        var hole = System.Text.Json.Nodes.JsonNode.Parse((string)lot["allModifiers"]["ParametricHole"][0]);
+        Assert.Equal(10, hole["points"].AsArray().Count);                  // the preset's 6, 2 for each new line
+        Assert.Equal(new[] { 0, 0, 0, 1 }, hole["sections"].AsArray().Select(sec => (int)sec["type"]).Order());   // its two panes, each split in two
+        Assert.Equal(2, hole["sillLines"].AsArray().Count);
+        var x = hole["points"].AsArray().ToDictionary(p => (int)p["id"], p => (float)p["pos"]["x"]);
+        Assert.Equal(0.6f / 1.7f, (x[3] - x[1]) / (x[4] - x[1]), 2);       // the preset's middle line, 0.6 m of 1.7 after the drag
+        var cut = ((string)lot["allModifiers"]["CutContourData"][0]).Split('|').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.Equal(1.8f, cut.Where((v, i) => i % 2 == 0).Max() - cut.Where((v, i) => i % 2 == 0).Min(), 3);   // the sizes typed
+        Assert.Equal(1.5f, cut.Where((v, i) => i % 2 == 1).Max() - cut.Where((v, i) => i % 2 == 1).Min(), 3);
+        Assert.EndsWith("/preview.png", (string)lot["preview"]);           // of the window the 3D view built
         Assert.Equal((string)lot["id"], (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My windows")["lotsId"]);
 
         server.CreateProject("Flat");
@@ -156,7 +171,10 @@ public class DoorsWindowsTests
         Assert.Contains("SELECT MS: Window_2_Arched window", again);                   // ... and it goes into a wall as a window, built in 3D
         Assert.DoesNotContain("[Exception]", again);
         string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
-        Assert.Equal((string)lot["id"], ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().walls.Single().windows.Single().lotID);
+        var window = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().walls.Single().windows.Single();
+        Assert.Equal((string)lot["id"], window.lotID);
+        Assert.Equal(1.8f, window.width, 3);
+        Assert.Equal(1.5f, window.height, 3);
         Assert.Contains("\"name\":\"My windows\",\"icon\":\"\",\"options\":\"\",\"hidden\":false,\"lotsId\":\"1000001\"", again);
     }
 
