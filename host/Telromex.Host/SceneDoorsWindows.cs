@@ -63,6 +63,16 @@ static partial class Program
         var maldings = UIObject(we.objectsGo, "Maldings");
         we.h_maldingGO = Template(maldings, "HMalding");
         we.v_maldingGO = Template(maldings, "VMalding");
+        foreach (var (molding, along) in new[] { (we.h_maldingGO, Vector3.right), (we.v_maldingGO, Vector3.up) })
+        {   // a molding: its ends, and the strip between them that takes the section under it and stretches to its lines
+            var strip = UIObject(molding, "Malding").AddComponent<WEMalding>();
+            strip.tTransform = strip.transform;
+            strip.start = UIObject(molding, "Start");
+            strip.start.transform.localPosition = along;
+            strip.end = UIObject(molding, "End");
+            strip.end.transform.localPosition = -along;
+            Fill(strip);
+        }
         we.sillGO = Template(maldings, "Sill");
         var sill = we.sillGO.AddComponent<WESill>();
         sill.tTransform = sill.transform;
@@ -80,6 +90,13 @@ static partial class Program
         we.vertInput.onEndEdit.AddListener(we.SetVertSize);
         var tools = UIObject(we.editorUI, "Tools");   // the tool buttons: pressed, then the mouse let go where the new line or sill goes
         GameObject verticalIcon = UIObject(tools, "VerticalLineIcon"), horizontalIcon = UIObject(tools, "HorizontalLineIcon"), sillIcon = UIObject(tools, "SillIcon");
+        foreach (var name in new[] { "VertMalding", "HorMalding" })   // a molding's icon: its guide line shows while it is dragged
+        {
+            var icon = UIObject(tools, name + "Icon");
+            icon.AddComponent<Image>();
+            UIObject(icon, "Guide").AddComponent<UILine>().gameObject.SetActive(false);
+            UIButton(tools, name + "Button", "Text", () => we.OnStartCreateMalding(icon));
+        }
         UIButton(tools, "VerticalLineButton", "Text", () => we.StartCreateVerticalLine(verticalIcon));
         UIButton(tools, "HorizontalLineButton", "Text", () => we.StartCreateHorizontalLine(horizontalIcon));
         UIButton(tools, "SillButton", "Text", () => we.OnStartCreateSill(sillIcon));

@@ -122,7 +122,7 @@ public class DoorsWindowsTests
 
     // Behind the tariff gate: the window editor, opened from a user library category's add window, edits a window (a preset
     // of two panes, the 3D view on and off, the right frame line dragged, a vertical and a horizontal line added by their
-    // buttons, both sizes typed, a pane made a door by its type menu, a sill) and saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user
+    // buttons, both sizes typed, a pane made a door by its type menu, a sill, two moldings) and saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user
     // library lists it, and the lot dragged from it onto a wall is a window of that size there.
     [Fact]
     public void TheWindowEditorIsLockedOnTheFreeTariffAndSavesAWindowAsAUserLotOnAPaidOne()
@@ -142,6 +142,7 @@ public class DoorsWindowsTests
             "press VerticalLineButton\nclick 1019 600\nwait 10\npress HorizontalLineButton\nclick 900 560\nwait 10\n" +   // in the right pane, in the left one
             "press horInpit\ntype 1.8\nkey Return\nwait 5\npress vertInput\ntype 1.5\nkey Return\nwait 5\n" +
             "mouse 928 508\nwait 3\nclick 928 508 1\nwait 5\npress DoorSection\nwait 3\nmouse 1052 459\nwait 3\npress SillButton\nwait 10\n" +   // a pane made a door, a sill on the bottom
+            "mouse 1052 560\nwait 3\npress VertMaldingButton\nwait 5\nmouse 924 591\nwait 3\npress HorMaldingButton\nwait 5\n" +   // a molding across a pane each way
             "press CreateLotButton\nwait 5\npress newLotName\nwait 2\ntype Arched window\nkey Return\npress OkButton\nwait 60\n", 120000);
         Assert.DoesNotContain("[Exception]", paid);
         Assert.Contains("libraries/editlot/ (", paid);
@@ -153,6 +154,7 @@ public class DoorsWindowsTests
         Assert.Equal(10, hole["points"].AsArray().Count);                  // the preset's 6, 2 for each new line
         Assert.Equal(new[] { 0, 0, 0, 1 }, hole["sections"].AsArray().Select(sec => (int)sec["type"]).Order());   // its two panes, each split in two
         Assert.Equal(2, hole["sillLines"].AsArray().Count);
+        Assert.Equal(2, hole["sections"].AsArray().Count(sec => sec["moldings"] != null));
         var x = hole["points"].AsArray().ToDictionary(p => (int)p["id"], p => (float)p["pos"]["x"]);
         Assert.Equal(0.6f / 1.7f, (x[3] - x[1]) / (x[4] - x[1]), 2);       // the preset's middle line, 0.6 m of 1.7 after the drag
         var cut = ((string)lot["allModifiers"]["CutContourData"][0]).Split('|').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
