@@ -1,7 +1,8 @@
 // The start scene (see Scene.cs), what only the doors' and windows' job reads: the caption of each room side in the settings
 // window's belonging module (the room on either side of the selected door or window), its size fields wired to the input
 // module's methods as the scene wires them, and the window editor (WECommonGUI, its closed editor window with WEditorUI,
-// its camera, dragger and the templates of its points, lines and sections), whose create-lot window saves the window.
+// its camera, dragger and the templates of its points, lines, sections, moldings and sill; its tool buttons, preset, size
+// fields, 2D/3D toggles and a pane's type menu wired to the editor's methods), whose create-lot window saves the window.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -88,7 +89,9 @@ static partial class Program
         we.windowGO = null;   // the built window, none yet
         we.horInpit.onEndEdit.AddListener(we.SetHorSize);
         we.vertInput.onEndEdit.AddListener(we.SetVertSize);
-        var tools = UIObject(we.editorUI, "Tools");   // the tool buttons: pressed, then the mouse let go where the new line or sill goes
+        // the tool buttons: a line's pressed, then a click where it goes; a molding's or the sill's pressed with the mouse where
+        // it goes (their drag from the button ends when the mouse button is up)
+        var tools = UIObject(we.editorUI, "Tools");
         GameObject verticalIcon = UIObject(tools, "VerticalLineIcon"), horizontalIcon = UIObject(tools, "HorizontalLineIcon"), sillIcon = UIObject(tools, "SillIcon");
         foreach (var name in new[] { "VertMalding", "HorMalding" })   // a molding's icon: its guide line shows while it is dragged
         {
@@ -100,8 +103,8 @@ static partial class Program
         UIButton(tools, "VerticalLineButton", "Text", () => we.StartCreateVerticalLine(verticalIcon));
         UIButton(tools, "HorizontalLineButton", "Text", () => we.StartCreateHorizontalLine(horizontalIcon));
         UIButton(tools, "SillButton", "Text", () => we.OnStartCreateSill(sillIcon));
-        var preset = UIButton(tools, "PresetTwoPanes", "Text", null);   // a preset: clicked, it replaces the window (after the balloon)
-        preset.GetComponent<Button>().onClick.AddListener(() => we.weditorUI.OnClickPreset(preset));
+        GameObject preset = null;   // a preset: clicked, it replaces the window (after the balloon)
+        preset = UIButton(tools, "PresetTwoPanes", "Text", () => we.weditorUI.OnClickPreset(preset));
         we.weditorUI.presets = new List<WEditorUI.WEPreset> { new WEditorUI.WEPreset { _g = preset, _s = TwoPanes } };
         var views = we.editorUI.AddComponent<ToggleGroup>();   // the 2D and 3D view toggles, one of them on
         foreach (var (toggle, onChange, on) in new[] { (we.weditorUI.t_2d, (UnityEngine.Events.UnityAction<bool>)we.weditorUI.On2DToggleChange, true), (we.weditorUI.t_3d, we.weditorUI.On3DToggleChange, false) })
@@ -113,7 +116,6 @@ static partial class Program
         we.orbit = camera.AddComponent<MouseOrbit>();   // the 3D view's orbit about the window and its shading, on in 3D only
         we.orbit.enabled = false;
         we.orbit.target = new GameObject("WindowEditorTarget").transform;
-        we.orbit.target.SetParent(camera.transform.parent, false);
         we.ssao = camera.AddComponent<SSAOEffect>();
         we.ssao.enabled = false;
         roots.Add(editor);
