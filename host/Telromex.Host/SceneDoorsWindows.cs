@@ -1,7 +1,8 @@
 // The start scene (see Scene.cs), what only the doors' and windows' job reads: the caption of each room side in the settings
 // window's belonging module (the room on either side of the selected door or window), its size fields wired to the input
 // module's methods as the scene wires them, and the window editor (WECommonGUI, its closed editor window with WEditorUI,
-// its camera, dragger and the templates of its points, lines and sections), whose create-lot window saves the window.
+// its camera, dragger and the templates of its points, lines, sections, moldings and sill; its tool buttons, preset, size
+// fields, 2D/3D toggles and a pane's type menu wired to the editor's methods), whose create-lot window saves the window.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -28,7 +29,12 @@ static partial class Program
         we.editorUI = UIObject(editor, "EditorUI");
         we.editorUI.SetActive(false);
         we.weditorUI = we.editorUI.AddComponent<WEditorUI>();
+        var typeWindow = UIObject(we.editorUI, "SectionTypeWindow");   // a pane's type menu, opened by a right click on the pane
+        typeWindow.SetActive(false);
+        we.weditorUI.sectionTypeMenu = (RectTransform)UIObject(typeWindow, "SectionTypeMenu").transform;
         Fill(we.weditorUI);
+        foreach (var (name, type) in new[] { ("WindowSection", 0), ("DoorSection", 1) })
+            UIButton(we.weditorUI.sectionTypeMenu.gameObject, name, "Text", () => { we.weditorUI.SetSectionType(type); we.weditorUI.CloseSectionTypeMenu(); });
         UIButton(we.editorUI, "CreateLotButton", "Text", we.weditorUI.OnCreateLot);   // the editor's save: the create-lot window
         UIButton(we.weditorUI.createLotWindow, "OkButton", "Text", we.weditorUI.CreateLot);
         we.weditorUI.lotTypeDD.onValueChanged.AddListener(we.weditorUI.OnTypeChange);
@@ -39,25 +45,89 @@ static partial class Program
         camera.transform.position = new Vector3(0f, 0f, -10f);
         we.dragger = editor.AddComponent<WEDragger>();
         we.dragger.enabled = false;
-        we.objectsGo = UIObject(editor, "Objects");   // templates: the new points, lines and sections are their copies beside them
-        we.point = Template(UIObject(we.objectsGo, "Points"), "Point");
-        we.lines = UIObject(we.objectsGo, "Lines");
+        // templates: the new points, lines and sections are their copies beside them; the 3D view hides the 2D view's own
+        // objects (objectsGo) and builds the window from the points and lines, so these stay beside it
+        we.objectsGo = UIObject(editor, "Objects");
+        var window = UIObject(editor, "Window");
+        we.point = Template(UIObject(window, "Points"), "Point");
+        we.lines = UIObject(window, "Lines");
         we.line = Template(we.lines, "Line");
         Fill(we.line.AddComponent<WELine>());
-        we.sections = UIObject(we.objectsGo, "Sections");
+        we.sections = UIObject(window, "Sections");
         we.sectionPrefab = Template(we.sections, "Section");
-        Fill(we.sectionPrefab.AddComponent<WESection>());
         we.sUnionPrefab = Template(we.sections, "Union");
-        Fill(we.sUnionPrefab.AddComponent<WESection>());
+        foreach (var section in new[] { we.sectionPrefab.AddComponent<WESection>(), we.sUnionPrefab.AddComponent<WESection>() })
+        {
+            Fill(section);
+            UIText(section.sizeHint, "Text");   // the size shown while its lines are dragged
+        }
         var maldings = UIObject(we.objectsGo, "Maldings");
         we.h_maldingGO = Template(maldings, "HMalding");
         we.v_maldingGO = Template(maldings, "VMalding");
+        foreach (var (molding, along) in new[] { (we.h_maldingGO, Vector3.right), (we.v_maldingGO, Vector3.up) })
+        {   // a molding: its ends, and the strip between them that takes the section under it and stretches to its lines
+            var strip = UIObject(molding, "Malding").AddComponent<WEMalding>();
+            strip.tTransform = strip.transform;
+            strip.start = UIObject(molding, "Start");
+            strip.start.transform.localPosition = along;
+            strip.end = UIObject(molding, "End");
+            strip.end.transform.localPosition = -along;
+            Fill(strip);
+        }
         we.sillGO = Template(maldings, "Sill");
+        var sill = we.sillGO.AddComponent<WESill>();
+        sill.tTransform = sill.transform;
+        sill.boxCollider = we.sillGO.AddComponent<BoxCollider>();
+        Fill(sill);
+        sill.frame.points = new Vector3[4];
+        we.point.layer = LayerMask.NameToLayer("SimplePoint");   // the layers the editor's raycasts take them on; a point is a small ball
+        we.point.transform.localScale = Vector3.one * 0.05f;
+        we.point.AddComponent<SphereCollider>();
+        we.line.layer = LayerMask.NameToLayer("2DWalls");
+        we.sectionPrefab.layer = we.sUnionPrefab.layer = LayerMask.NameToLayer("Additional");
         Fill(we);
         we.windowGO = null;   // the built window, none yet
+        we.horInpit.onEndEdit.AddListener(we.SetHorSize);
+        we.vertInput.onEndEdit.AddListener(we.SetVertSize);
+        // the tool buttons: a line's pressed, then a click where it goes; a molding's or the sill's pressed with the mouse where
+        // it goes (their drag from the button ends when the mouse button is up)
+        var tools = UIObject(we.editorUI, "Tools");
+        GameObject verticalIcon = UIObject(tools, "VerticalLineIcon"), horizontalIcon = UIObject(tools, "HorizontalLineIcon"), sillIcon = UIObject(tools, "SillIcon");
+        foreach (var name in new[] { "VertMalding", "HorMalding" })   // a molding's icon: its guide line shows while it is dragged
+        {
+            var icon = UIObject(tools, name + "Icon");
+            icon.AddComponent<Image>();
+            UIObject(icon, "Guide").AddComponent<UILine>().gameObject.SetActive(false);
+            UIButton(tools, name + "Button", "Text", () => we.OnStartCreateMalding(icon));
+        }
+        UIButton(tools, "VerticalLineButton", "Text", () => we.StartCreateVerticalLine(verticalIcon));
+        UIButton(tools, "HorizontalLineButton", "Text", () => we.StartCreateHorizontalLine(horizontalIcon));
+        UIButton(tools, "SillButton", "Text", () => we.OnStartCreateSill(sillIcon));
+        GameObject preset = null;   // a preset: clicked, it replaces the window (after the balloon)
+        preset = UIButton(tools, "PresetTwoPanes", "Text", () => we.weditorUI.OnClickPreset(preset));
+        we.weditorUI.presets = new List<WEditorUI.WEPreset> { new WEditorUI.WEPreset { _g = preset, _s = TwoPanes } };
+        var views = we.editorUI.AddComponent<ToggleGroup>();   // the 2D and 3D view toggles, one of them on
+        foreach (var (toggle, onChange, on) in new[] { (we.weditorUI.t_2d, (UnityEngine.Events.UnityAction<bool>)we.weditorUI.On2DToggleChange, true), (we.weditorUI.t_3d, we.weditorUI.On3DToggleChange, false) })
+        {
+            toggle.isOn = on;
+            toggle.group = views;
+            toggle.onValueChanged.AddListener(onChange);
+        }
+        we.orbit = camera.AddComponent<MouseOrbit>();   // the 3D view's orbit about the window and its shading, on in 3D only
+        we.orbit.enabled = false;
+        we.orbit.target = new GameObject("WindowEditorTarget").transform;
+        we.ssao = camera.AddComponent<SSAOEffect>();
+        we.ssao.enabled = false;
         roots.Add(editor);
         roots.Add(camera);
     }
+
+    // The preset: a 1.2 × 1.4 m window of two panes, as FSParametricHole.Serialize writes it.
+    const string TwoPanes = "{\"version\":2,\"profileAlias\":\"sid\",\"sections\":[{\"id\":14,\"pids\":[2,1,6,3],\"lids\":[7,12,13,8]},{\"id\":15,\"pids\":[4,3,6,5],\"lids\":[9,13,11,10]}],\"outContourIDS\":[1,2,3,4,5,6]," +
+        "\"points\":[{\"id\":1,\"pos\":{\"x\":-0.6,\"y\":-0.7,\"z\":0}},{\"id\":2,\"pos\":{\"x\":-0.6,\"y\":0.7,\"z\":0}},{\"id\":3,\"pos\":{\"x\":0,\"y\":0.7,\"z\":0}}," +
+        "{\"id\":4,\"pos\":{\"x\":0.6,\"y\":0.7,\"z\":0}},{\"id\":5,\"pos\":{\"x\":0.6,\"y\":-0.7,\"z\":0}},{\"id\":6,\"pos\":{\"x\":0,\"y\":-0.7,\"z\":0}}]," +
+        "\"lines\":[{\"id\":7,\"type\":0,\"sID\":1,\"eID\":2},{\"id\":8,\"type\":1,\"sID\":2,\"eID\":3},{\"id\":9,\"type\":1,\"sID\":3,\"eID\":4},{\"id\":10,\"type\":0,\"sID\":4,\"eID\":5}," +
+        "{\"id\":11,\"type\":1,\"sID\":5,\"eID\":6},{\"id\":12,\"type\":1,\"sID\":6,\"eID\":1},{\"id\":13,\"type\":0,\"sID\":3,\"eID\":6}]}";
 
     // A scene object's unset serialized fields of a UI type (a GameObject, a transform, a canvas group, a uGUI component, the
     // app's 3D lines) as objects of the field's name under it, with that component.
