@@ -392,7 +392,7 @@ public class Project {
 	    Flat.SetCurrentFloorIndex(Flat.currentFloorIndex);
         HiddenControlPanel.exportFullHouse = false; 
         foreach (var floor in Flat.floors) {
-            floor.Hide(hide3d: floor != Flat.currentFloor, hide2d: true, shifting: true);    
+            floor.Hide(hide2d: floor != Flat.currentFloor, hide3d: true, shifting: true);    
         }
     }
     
