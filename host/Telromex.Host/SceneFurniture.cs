@@ -1,6 +1,6 @@
 // The start scene (see Scene.cs), what placing furniture reads beside the plan's UI of SceneManagers.cs: the selected
-// object's frame and the template of its size labels on the plan's canvas, and the modules of the closed old object
-// settings window that the new window's position and size fields and the 3D gizmo update (PlanObjectGUI.handler).
+// object's frame and the template of its size labels on the plan's canvas, and the align buttons of the old object
+// settings window (its modules are made by SceneWalls.cs).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,16 +16,14 @@ static partial class Program
         globals.furnSize = Template(planUI, "FurnSize");
         UIObject(globals.furnSize, "Text").AddComponent<TMPro.TextMeshProUGUI>();
 
-        var gui = globals.planObjectGUI;
-        if (gui.contentRect != null) return;   // the window's modules are in the scene already
-        gui.contentRect = (RectTransform)UIObject(gui.gameObject, "Content").transform;
-        gui.inputModule = UIObject(gui.gameObject, "InputModule").AddComponent<ObjInputUIModule>();
-        gui.topButtonsModule = UIObject(gui.gameObject, "TopButtons").AddComponent<ObjButtonsUIModule>();
-        gui.topButtonsModule.areaBlok = UIText(gui.topButtonsModule.gameObject, "Area");
-        gui.aligmentUIModule = UIObject(gui.gameObject, "AligmentModule").AddComponent<AligmentUIModule>();
-        gui.aligmentUIModule.distanceBlok = UIObject(gui.aligmentUIModule.gameObject, "Distance");
-        var markers = UIObject(gui.aligmentUIModule.gameObject, "Markers");
-        gui.aligmentUIModule.firstMarker = (RectTransform)UIObject(markers, "First").transform;
-        gui.aligmentUIModule.lastMarker = (RectTransform)UIObject(markers, "Last").transform;
+        // the group panel's align buttons of the old object settings window (multiselected plan objects it shows, as two
+        // roofs), each wired to the alignment module's method with its kind: left, centre, right, top, middle, bottom, spread
+        var aligment = globals.planObjectGUI.aligmentUIModule;
+        string[] aligns = { "AlignLeft", "AlignCenter", "AlignRight", "AlignTop", "AlignMiddle", "AlignBottom", "SpreadHorizontal", "SpreadVertical" };
+        for (int i = 0; i < aligns.Length; i++)
+        {
+            int kind = i;
+            UIButton(aligment.alignmentGroup, aligns[i], "Text", () => aligment.SetObjectsAlignment(kind));
+        }
     }
 }

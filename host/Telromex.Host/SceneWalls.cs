@@ -42,8 +42,8 @@ static partial class Program
     }
 
     // PlanObjectGUI, the settings window of walls and rooms (and of the other plan objects the new window leaves to it):
-    // its scroll, caption and icon, and its modules, each showing for its kind of object; the wall's length, width and
-    // height fields and its bend button wired to the wall module's methods as the scene wires them
+    // its scroll, caption and icon, and its modules, each showing for its kind of object; the toggles, the wall's length,
+    // width and height fields and its bend button wired to their modules' methods as the scene wires them
     static void PlanObjectWindow(PlanObjectGUI gui, GameObject prefabs, GameObject planCanvas)
     {
         var window = gui.gameObject;
@@ -58,6 +58,16 @@ static partial class Program
             if (typeof(ObjUIModule).IsAssignableFrom(field.FieldType))
                 field.SetValue(gui, Module(gui.contentRect.gameObject, field.FieldType));
         Resources.Prefabs["WidgetOptionsModule"] = Module(prefabs, typeof(WidgetObjectUIModule)).gameObject;   // PlanObjectGUI loads it
+
+        // the object panel's toggles, each wired to its module's handler as the scene wires them
+        var t = gui.togglesUIModule;
+        foreach (var (toggle, handler) in new (Toggle, UnityEngine.Events.UnityAction<bool>)[] { (t.includeToPlan, t.OnIncludeToPlan),
+            (t.dontCut, t.OnDontCut), (t.tggDontShowOnRender, t.OnDontShowOnRedner), (t.tgDontCut360, t.OnDontCut360),
+            (t.alwaysDraw, t.OnAlwaysDraw), (t.showSillToggle, t.OnShowSill), (t.disableTransformationToogle, t.OnDisableTransformationChange),
+            (t.disableCustomizationToogle, t.OnDisableCustomizationChange), (t.fixScaleAnalogsToggle, t.OnFixScaleAnalogsChange),
+            (t.tgCameraVisibility, t.OnCameraVisibility), (t.tgCutOn360, t.OnCut360), (t.tgCutOn3D, t.OnCut3D),
+            (t.tgDisableOnTour, t.OnDontShowOnTour), (t.splitInSpec, t.OnSplitInSpec), (t.tgBuildInPlinth, t.OnBuildInPlinth) })
+            toggle.onValueChanged.AddListener(handler);
 
         var wall = gui.wallObjUIModule;
         wall.heightInp.onEndEdit.AddListener(wall.OnHeightChange);

@@ -7,10 +7,12 @@ using Xunit;
 
 // Jobs 11 and 12 from the start: in a new project, undo with nothing to undo; a room, a door in its wall, two chairs and
 // the floor's height, all undone (Ctrl+Z, the top panel's UndoButton) to the empty floor and redone (Ctrl+Y, Ctrl+Shift+Z,
-// RedoButton) to the same state; the chairs selected with a click and a Ctrl+click, copied and pasted (two more), grouped
-// and ungrouped, one moved with the arrow, with the 3D gizmo, mirrored (Y) and deleted. Each step is saved (Alt+Shift+S);
-// ScrollLock is held all along so that the app's own idle save (ProjectSerializer) adds no version between them.
-// The plan: 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
+// RedoButton) to the same state; the chairs selected with a click and a Ctrl+click, copied and pasted (two more); after a
+// visit to 3D, grouped (undone and redone) and ungrouped, cloned by an Alt+drag; one moved with the arrow, left out of the
+// plan (the object panel's toggle), another aligned to it (the group panel's button); the first moved with the 3D gizmo,
+// mirrored (Y) and deleted; back in 2D, two roofs (the old object window) aligned and their toggles turned off. Each step
+// is saved (Alt+Shift+S); ScrollLock is held all along so that the app's own idle save (ProjectSerializer) adds no version
+// between them. The plan: 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
 public class SelectionTests
 {
     const string SignIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
@@ -31,7 +33,7 @@ public class SelectionTests
         $"type {text}\nkey Return\nwait 30\nmouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse {x} {y}\nwait 10\nkeyup Mouse0\nwait 60\n";
 
     static string Drag((int x, int y) from, (int x, int y) to) => $"mouse {from.x} {from.y}\nwait 3\nkeydown Mouse0\nwait 2\n" +
-        string.Concat(Enumerable.Range(0, 4).Select(i => $"mouse {from.x + 1 + (to.x - from.x - 1) * i / 3} {from.y}\nwait 2\n")) + "wait 3\nkeyup Mouse0\nwait 20\n";
+        string.Concat(Enumerable.Range(0, 4).Select(i => $"mouse {from.x + 1 + (to.x - from.x - 1) * i / 3} {from.y + (to.y - from.y) * i / 3}\nwait 2\n")) + "wait 3\nkeyup Mouse0\nwait 20\n";
 
     [Fact]
     public void EditsAreUndoneAndRedoneAndChairsAreCopiedGroupedMovedMirroredAndDeleted()
@@ -46,16 +48,21 @@ public class SelectionTests
             Ctrl("ZZZZZZZZZZZ") + "press UndoButton\nwait 30\n" + Save +                                                          // v2: all undone
             Ctrl("YYYYYY") + Ctrl("ZZZ", true) + "press RedoButton\nwait 30\npress RedoButton\nwait 30\n" + Save +                 // v3: all redone
             both + Ctrl("CV") + Clicks((1180, 300)) + Save +                                                                      // v4: pasted there
-            both + Ctrl("G") + Save + Ctrl("G", true) + Save +                                                                    // v5, v6
-            Clicks((960, 150), (960, 540)) + "keydown RightArrow\nwait 3\nkeyup RightArrow\nwait 20\n" + Save +                   // v7: a step right
-            "web SetView \"3d\"\nwait 150\nclick 1248 540\nwait 60\n" + Drag((1340, 460), (1430, 460)) + Save +                    // v8: the gizmo's x arrow
-            "key Y\nwait 10\n" + Save + "key Delete\nwait 10\n" + Save +                                                          // v9, v10
+            "web SetView \"3d\"\nwait 150\nweb SetView \"2d\"\nwait 60\n" +                                                       // plan clicks after 3D
+            both + Ctrl("G") + Save + Ctrl("ZY") + Ctrl("G", true) + Save +                                                       // v5, v6
+            "mouse 1180 400\nwait 3\nkeydown LeftAlt\n" + Drag((1400, 540), (1400, 700)) + "keyup LeftAlt\n" + Save +                     // v7: clones stay
+            Clicks((960, 150), (960, 540)) + "keydown RightArrow\nwait 3\nkeyup RightArrow\nwait 20\npress showOnPlan\n" +         // v8: a step right,
+            "keydown LeftControl\n" + Clicks((1400, 699)) + "keyup LeftControl\npress align-bottom\nwait 10\n" + Save +            // out of plan, aligned
+            Clicks((960, 150), (963, 540)) + "web SetView \"3d\"\nwait 150\nclick 1248 540\nwait 60\n" + Drag((1340, 460), (1430, 460)) + Save + // v9: gizmo
+            "key Y\nwait 10\n" + Save + "key Delete\nwait 10\n" + Save + "web SetView \"2d\"\nwait 60\n" +                       // v10, v11
+            Drop("Gable", 1700, 300) + Drop("Gable", 1800, 800) + Clicks((1700, 300)) + "keydown LeftControl\n" + Clicks((1800, 800)) +
+            "keyup LeftControl\npress AlignTop\npress alwaysDraw\npress tggDontShowOnRender\nwait 10\n" + Save +                 // v12: roofs
             "keyup ScrollLock\nquit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.DoesNotContain("[Exception]", output);
         var saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1)))
             .Select(f => ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(f)).floors.Single()).ToList();
-        Assert.Equal(10, saved.Count);
+        Assert.Equal(12, saved.Count);
         string State(FSFloor f) => FormattableString.Invariant($"h {f.height} points {string.Join(" ", (f.points ?? new List<FSPoint>()).Select(p => $"{p.Position.x:0.00},{p.Position.z:0.00}"))} ") +
             FormattableString.Invariant($"walls {f.walls?.Count ?? 0} doors {(f.walls ?? new List<FSWall>()).Sum(w => w.doors?.Count ?? 0)} rooms {f.rooms?.Count ?? 0} chairs {string.Join(" ", (f.furnitures ?? new List<FSFurniture>()).Select(c => $"{c.id}:{c.position.x:0.00},{c.position.z:0.00}"))}");
         Assert.Matches(@"^h 3.2 points (-?[0-9.]+,-?[0-9.]+ ){4}walls 4 doors 1 rooms 1 chairs 7:-?0.00,-?0.00 8:1.63,-?0.00$", State(saved[0]));
@@ -64,14 +71,25 @@ public class SelectionTests
 
         Assert.Equal(4, saved[3].furnitures.Count);                                          // two copies, where the mouse let them go
         Assert.Contains(saved[3].furnitures, c => Math.Abs(c.position.z + 0.89f) < 0.01f);
-        Assert.Equal(new[] { "7,8" }, saved[4].groups.Select(g => g.furnIds));              // grouped, ungrouped
+        Assert.Equal(new[] { "7,8" }, saved[4].groups.Select(g => g.furnIds));              // grouped; undone, redone, ungrouped
         Assert.Empty(saved[5].groups ?? new List<FSGroup>());
-        var chair = saved[6].furnitures.Single(c => c.id == 7);
-        Assert.Equal(0.01f, chair.position.x, 3);                                            // the arrow's step
-        Assert.InRange(saved[7].furnitures.Single(c => c.id == 7).position.x, 0.4f, 0.8f);    // dragged by the gizmo
-        Assert.True(saved[8].furnitures.Single(c => c.id == 7).mirrored);
-        Assert.DoesNotContain(saved[9].furnitures, c => c.id == 7);
-        Assert.Equal(3, saved[9].furnitures.Count);
+        FSFurniture Chair(int v, int id) => saved[v].furnitures.Single(c => c.id == id);
+        Assert.Equal(new[] { 0f, 1.63f }, new[] { 7, 8 }.Select(id => MathF.Round(Chair(5, id).position.x, 2)));   // where they were
+        Assert.Equal(6, saved[6].furnitures.Count);                                          // Alt+drag: the two moved, their clones stay
+        Assert.Equal(0.59f, Chair(6, 8).position.z, 2);
+        var clone = saved[6].furnitures.Single(c => c.id > 8 && Math.Abs(c.position.x) < 0.01f && Math.Abs(c.position.z) < 0.01f).id;
+        Assert.Equal(0.01f, Chair(7, clone).position.x, 3);                                  // the arrow's step
+        Assert.False(Chair(7, clone).includeToPlan);                                         // the panel's "include to plan"
+        Assert.Equal(0f, Chair(7, 8).position.z, 2);                                         // aligned to the bottom
+        Assert.InRange(Chair(8, clone).position.x, 0.4f, 0.8f);                              // dragged by the gizmo
+        Assert.True(Chair(9, clone).mirrored);
+        Assert.DoesNotContain(saved[10].furnitures, c => c.id == clone);
+        Assert.Equal(5, saved[10].furnitures.Count);
+        var roofs = saved[11].roofs;                                                         // the old window's align and toggles
+        Assert.Equal(2, roofs.Count);
+        Assert.Equal(roofs[0].pos.z, roofs[1].pos.z, 2);
+        Assert.All(roofs, r => Assert.False(r.alwaysDraw));
+        Assert.All(roofs, r => Assert.Contains("b_dontShowOnRender:True", r.options));
     }
 
     // An undo whose command throws (logged) leaves the command on the undo list and the history free for the next undo,
