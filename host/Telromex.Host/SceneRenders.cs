@@ -77,6 +77,8 @@ static partial class Program
         var canvas = roots.Find(r => r.name == "LightsCanvas");
         var go = UIObject(canvas, "WidgetWindow");   // URGui's widget panel: its Start opens it, so UpdateToggles follows the store
         go.SetActive(false);
+        var rect = (RectTransform)go.transform;   // the screen's right-hand column: the 3D view's centre stays free for the mouse
+        rect.anchorMin = new Vector2(1f, 0f); rect.anchorMax = Vector2.one; rect.pivot = new Vector2(1f, 0.5f); rect.sizeDelta = new Vector2(400f, 0f);
         roots.Find(r => r.name == "URGui").GetComponent<URGui>().widgetPanel = go;
         var widgets = go.AddComponent<WidgetGUICOntroller>();
         widgets.widgetCG = go.AddComponent<CanvasGroup>();
