@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -75,9 +73,8 @@ public class NotificationsTests
             "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
             "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
             "text Banner\npress BannerButton\npress BannerCloseButton\ntext Banner\npress SupportButton\n" +
-            "keydown LeftShift\nkey R\nkeyup LeftShift\nwait 2\npress UserBlok/SettingsToggle\nwait 2\npress CacheBlok/About\nwait 2\n");
-        Click(app, Named(app.Static("UITMain", "MainDocumentRootVisualElement"), "CatButton")[1]);   // Drawings, the main library's second category (press takes the first)
-        app.Run("wait 5\npress StaticBlok/AboutButton\nwait 2\n");
+            "keydown LeftShift\nkey R\nkeyup LeftShift\nwait 2\npress UserBlok/SettingsToggle\nwait 2\npress CacheBlok/About\nwait 2\n" +
+            "click 20 1020\nwait 5\npress StaticBlok/AboutButton\nwait 2\n");   // Drawings, the main library's second category
 
         string log = app.Log;
         Assert.Contains("TEXT Banner: Spring sale", log);   // shown, with its button's caption ...
@@ -88,20 +85,5 @@ public class NotificationsTests
         Assert.Contains("\"alias\":\"info.localCache\"", log);
         Assert.Contains("\"alias\":\"info.drawings\"", log);
         Assert.DoesNotContain("Exception", log);
-    }
-
-    static List<dynamic> Named(dynamic element, string name)
-    {
-        var found = new List<dynamic>();
-        if (element.name == name) found.Add(element);
-        foreach (dynamic child in element.Children()) found.AddRange(Named(child, name));
-        return found;
-    }
-
-    static void Click(CamerasTests.App app, dynamic element)   // as the host's press does to a UI Toolkit element
-    {
-        dynamic e = app.T("UnityEngine.UIElements.ClickEvent").GetMethod("GetPooled", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy, null, System.Type.EmptyTypes, null).Invoke(null, null);
-        e.target = element;
-        element.SendEvent(e);
     }
 }
