@@ -543,6 +543,7 @@ public class SunControlGUI : MonoBehaviour, IScreenAreaWindow
         _v = CUtility.ToFloat(_v.ToString("f2"), _v);
         i_intens.SetText(_v.ToString());
         ApplyIntensity(_v);
+        SaveCurrentSettings();
     }
 
     void ApplyIntensity(float _v)
