@@ -1,12 +1,15 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Xunit;
 
 // Job 20 from the start: lights, the sun and the environment. In a new project the user drops the catalogue's Point light
 // on the plan, sets its power and colour (its temperature) in its panel and switches it off with Ctrl+Shift+O; opens the
-// sun's panel (Shift+L) and types an hour, which turns the sun; in 3D opens the environments (the top panel's PanoToggle)
-// and picks the catalogue's panorama, built around the house; saves, and the project opened again keeps all of it.
+// sun's panel (Shift+L), drags its altitude handle and types an hour, which turn the sun; picks the replacement's lighting
+// preset, then the user's own settings again (the dragged altitude), presses on the intensity slider and types the north;
+// in 3D opens the environments (the top panel's PanoToggle) and picks the catalogue's panorama, built around the house;
+// saves, and the project opened again keeps all of it.
 // The host runs in this process (CamerasTests.App), so the test reads the scene where the app logs nothing of it.
 public class LightsTests
 {
@@ -14,6 +17,8 @@ public class LightsTests
     public void LightSunAndEnvironmentAreSetAndKept()
     {
         using var app = new CamerasTests.App(null);
+        File.WriteAllText(app.DataPath("promo.json"), "[{\"id\":5,\"alias\":\"evening\",\"group\":\"lighting_presets\",\"caption\":\"Evening\"," +
+            "\"data\":{\"altitude\":10,\"sunIntensity\":0.1,\"envIntensity\":0.05,\"addIntensity\":0}}]");
         app.Run("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
             "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
             "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
@@ -31,12 +36,28 @@ public class LightsTests
         dynamic sun = app.Static("URGui", "handler").sunLight.transform;
         app.Run("keydown LeftShift\nkey L\nkeyup LeftShift\nwait 5\n");
         (float, float, float) before = app.Position(sun, "forward");
+        app.Run("mouse 1729 820\nkeydown Mouse0\nwait 1\nmouse 1720 790\nwait 1\nkeyup Mouse0\nwait 1\n" +   // the altitude handle (53.6°) to 45°
+            "mouse 1720 870\nkeydown Mouse0\nwait 1\nmouse 1820 920\nwait 1\nkeyup Mouse0\nwait 1\n");   // the azimuth's from south to east
+        dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
+        Assert.Equal(45f, (float)flat.sunRot.x, 1f);
+        Assert.Equal(-90f, (float)flat.sunRot.y, 1f);
+        Assert.NotEqual(before, app.Position(sun, "forward"));
+        before = app.Position(sun, "forward");
         app.Run("press Hour\nwait 2\ntype 8\nkey Return\nwait 5\n");
         (float, float, float) morning = app.Position(sun, "forward");
         app.Run("press Minute\nwait 2\npress Hour\nwait 2\ntype 17\nkey Return\nwait 5\n");
         (float, float, float) evening = app.Position(sun, "forward");
         Assert.True(morning != before && evening != morning, before + " " + morning + " " + evening);
         Assert.False((bool)app.Static("URGui", "handler").sunGUI.envIntensityBlok.activeSelf);   // a paid block: hidden on the free tariff
+        app.Run("press Preset(Clone)\nwait 1\n");
+        Assert.Equal("evening", (string)flat.GetOption("sunPresetAlias", ""));
+        Assert.Equal(10f, (float)flat.sunRot.x, 0.01f);
+        Assert.Equal(0.1f, (float)flat.sunIntensity);
+        app.Run("press Custom\nwait 1\nclick 1770 590\nwait 1\npress North\nwait 1\ntype 90\nkey Return\nwait 1\n");   // the slider at 3/4
+        Assert.Equal(45f, (float)flat.sunRot.x, 1f);   // the user's own: the dragged altitude
+        Assert.Equal(0.75f, (float)flat.sunIntensity);
+        Assert.Equal(0.75f, (float)flat.GetOption("userSunPreset")["sunIntensity"]);   // the user's own settings, which the panel opened again applies
+        Assert.Equal(90f, (float)flat.northDir);
 
         app.Run("web SetView \"3d\"\nwait 90\npress RenderBlok/PanoToggle\nwait 30\npress PanoramaCard(Clone)\nwait 60\n");
         dynamic pano = app.Static("ProjectsManager", "CurrentFlat").environments[0];
@@ -53,12 +74,15 @@ public class LightsTests
         }
         app.Run("keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n" +
             "web OpenProject \"2\"\nwait 150\nweb OpenProject \"1\"\nwait 150\nweb SetView \"3d\"\nwait 90\n");
-        dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
+        flat = app.Static("ProjectsManager", "CurrentFlat");
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v1.u3d'", app.Log);
         light = flat.currentFloor.lightSources[0];
         Assert.Equal(1500f, (float)light.LightSettingsData.Intensity);
         Assert.False((bool)light.GetOptionEnableLight(true, ""));
         Assert.Equal(17, (int)flat.dateInfo.hour);
+        Assert.Equal(45f, (float)flat.sunRot.x, 1f);
+        Assert.Equal(0.75f, (float)flat.sunIntensity);
+        Assert.Equal(90f, (float)flat.northDir);
         pano = flat.environments[0];
         Assert.Equal("241", (string)pano.GetMatWithId("environment").lot.id);
         Assert.NotNull((object)pano.instanceGO);
