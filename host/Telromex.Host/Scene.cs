@@ -52,7 +52,6 @@ static partial class Program
         LoadSceneDrawings(roots);
         LoadSceneFurniture(roots);
         LoadSceneMaterials(roots);
-        LoadSceneDevPanel(roots);
         LoadSceneSpecification(roots);
         LoadSceneWallsPlanButton(roots);
         LoadSceneDoorsWindows(roots);
@@ -61,6 +60,7 @@ static partial class Program
         LoadSceneContours(roots);
         LoadSceneSubstrate(roots);
         LoadSceneSelection(roots);
+        LoadSceneDevPanel(roots);   // last: its lists are the scene's (the paint sets, the sun)
         foreach (var go in roots) go.SetActive(true);
     }
 

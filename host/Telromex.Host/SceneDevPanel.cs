@@ -1,7 +1,9 @@
 // The start scene (see Scene.cs), the hidden developer panel's controls (UGlobalParameters.hcp, made closed in
 // SceneManagers.cs): the toggles, fields and texts that its OnEnable, Show and buttons read, as a plain uGUI panel, and
 // its buttons wired to the panel's own methods as the scene wires them (press NAME clicks them); the tools its buttons
-// open (the autodesigner, the apartment selector, the communications' edit mode, the colour schemes) as plain windows;
+// open (the autodesigner, the apartment selector, the communications' edit mode, the colour schemes, the materials', custom
+// favourites' and custom sets' lists) as plain windows; its render switches, sliders and fields, its scene tools, its
+// furniture and history lists (an item's button hands the item to the panel); the scene's paint sets as its paint list;
 // VR: URGui's VR button (locked unless the tariff has editor.VR), VRManager and its rig (a plain object with a camera:
 // the headset is a device, not rebuilt).
 using System.Collections.Generic;
@@ -50,11 +52,85 @@ static partial class Program
         UIButton(go, "FlatColorSets", "Text", hcp.ShowFlatColorSets);
         hcp.furnitureList = UIObject(go, "FurnitureList");
         hcp.furnitureList.SetActive(false);
-        hcp.selectFurnButton = UIButton(hcp.furnitureList, "SelectFurn", "Text", () => { }).GetComponent<Button>();
+        hcp.furnitureList.AddComponent<CanvasGroup>().ignoreParentGroups = true;   // its own group: the panel's is off while the list is open
+        hcp.selectFurnButton = DevListItem(hcp.furnitureList, "SelectFurn", nameof(HiddenControlPanel.OnSelectFurn)).GetComponent<Button>();
         hcp.selectFurnButton.gameObject.AddComponent<GUIElementSetter>();
-        hcp.selectFurnButton.gameObject.SetActive(false);
+        UIText(hcp.selectFurnButton.gameObject, "Text");
         UIButton(go, "ShowFurnList", "Text", hcp.ShowFurnList);
         UIButton(hcp.furnitureList, "CloseFurnList", "Text", hcp.CloseFurnList);
+
+        // the render switches, as the render tasks send them (Photograph.CreateRenderTaskCamString), the ambient occlusion,
+        // the custom resolution (its fields shown while it is on), the render configs, the panorama and the camera's angle
+        hcp.tRenderToLuxcore.onValueChanged.AddListener(hcp.OnRenderToLuxcore);
+        hcp.tgUseExpocorrection.onValueChanged.AddListener(hcp.OnExpoCorrection);
+        hcp.tgHideCutedMeshLightWhole.onValueChanged.AddListener(hcp.OnHideCutedMeshLightWhole);
+        hcp.t_renderToPNG = DevToggle(go, "RenderToPNG", hcp.OnRenderToPNGChange);
+        DevToggle(go, "CoronaRender", hcp.OnUseCoronaRender);
+        DevToggle(go, "SphericalCam", hcp.OnSphericalCam);
+        DevToggle(go, "AddLightsToDark", hcp.OnAddLightsToDark, HiddenControlPanel.addLightToDarkRooms);
+        DevToggle(go, "DisableLights", hcp.OnDisableLight);
+        DevToggle(go, "DisableSun", hcp.OnDisableSun);
+        DevToggle(go, "DisableCeils", hcp.OnDisableCeils);
+        DevToggle(go, "DisableAO", hcp.OnDisableAO);
+        hcp.aoAmountSlider = DevSlider(go, "AOAmount", HiddenControlPanel.aoAmount, hcp.UpdateAOAmountSlider, out hcp.AOamountText);
+        hcp.aoRadiusSlider = DevSlider(go, "AORadius", HiddenControlPanel.aoRadius, hcp.UpdateAORadiusSlider, out hcp.AORadiusText);
+        UIButton(go, "ResetAO", "Text", hcp.ResetAOSettings);
+        DevToggle(go, "UseCustomRes", hcp.OnUseCustomRes);
+        hcp.customResGroup = UIObject(go, "CustomRes");
+        hcp.customResGroup.SetActive(false);
+        hcp.customResGroup.AddComponent<GUIElementSetter>();
+        UIInput(hcp.customResGroup, "x_input").onEndEdit.AddListener(hcp.OnCustomResX);
+        UIInput(hcp.customResGroup, "y_input").onEndEdit.AddListener(hcp.OnCustomResY);
+        UIButton(go, "RenderConfigs", "Text", hcp.ShowRenderConfigs);
+        UIButton(go, "PrepareToPanaram", "Text", hcp.PrepareToPanaram);
+        UIButton(go, "CreatePanaram", "Text", hcp.CreatePanaram);
+        UIInput(go, "YAngle").onEndEdit.AddListener(hcp.SetYAngle);
+        UIButton(go, "SetupYAngle", "Text", hcp.SetupYAngle);
+        UIButton(go, "ResetYAngle", "Text", hcp.ResetYAngle);
+        UIButton(go, "LenchegPreset", "Text", hcp.LenchegPreset);
+        DevToggle(go, "DontShiftByCutWalls", hcp.OnChangeDontShiftByCutWalls, HiddenControlPanel.dontShiftByCutingWalls);
+
+        // the scene's tools
+        UIButton(go, "FlatToCenter", "Text", hcp.OnFlatToCenter);
+        UIButton(go, "CutSceneNow", "Text", hcp.OnCutSceneNow);
+        UIButton(go, "CheckAwayObjects", "Text", hcp.CheckAwayObjects);
+        var rotate = UIObject(go, "Rotate selected group");   // the group OnEnable copies for "Rotate plan": its field and button
+        var angle = UIInput(rotate, "Angle");
+        UIButton(rotate, "Rotate", "Text", () => hcp.OnRotateSelectedObjects(angle));
+        hcp.ifTestLots = UIInput(go, "TestLots");
+        UIButton(go, "LoadAllFurnByOne", "Text", hcp.OnTryLoadAllFurnByOne);
+        hcp.allFurnLoadProgress = UIObject(go, "AllFurnProgress").AddComponent<Slider>();
+        hcp.allFurnProgressText = UIText(go, "AllFurnProgressText").GetComponent<Text>();
+        UIButton(go, "DestroyAll3DTextures", "Text", hcp.OnDEstroyAll3dTextures);
+        UIButton(go, "DestroyAll2DTextures", "Text", hcp.OnDestroyAll2DTextures);
+        hcp.sun = roots.Find(r => r.name == "Sun").GetComponentInChildren<Light>(true);   // the scene's sun (SceneLights.cs)
+        hcp.lightColor = Color.white;
+        UIButton(go, "ImageEffects", "Text", hcp.ActivateImageEffects);
+        UIButton(go, "ThreeDisplayView", "Text", hcp.ActivateThreeDisplayView);
+        UIButton(go, "BrowserDevTools", "Text", hcp.OnShowDevTools);
+
+        // the switches: PRO time, master in master project, the test server, the old font
+        DevToggle(go, "PRO", hcp.OnChangePRO);
+        hcp.tMasterInMasterProject = DevToggle(go, "MasterInMasterProject", hcp.OnChangeMasterState);
+        hcp.tUseTestServer = DevToggle(go, "UseTestServer", hcp.OnUseTestServer);
+        hcp.tUseOldFont = DevToggle(go, "UseOldFont", hcp.OnUseOldFont);
+
+        // the catalogue API's sign-in and lot form, the test of the catalogue's web bundles ("from-to-step")
+        hcp.ifClientKey = UIInput(go, "ClientKey");
+        hcp.ifSecretKey = UIInput(go, "SecretKey");
+        UIButton(go, "APICatalogAuth", "Text", hcp.OnAPICatalogAuth);
+        UIButton(go, "APICatalogGetLotForm", "Text", hcp.OnAPICatalogGetLotForm);
+        UIInput(go, "TestLoadBandle").onEndEdit.AddListener(hcp.OnTestLoadBandleSubmit);
+
+        // the history list (URList, under the panel: SceneManagers.cs): an entry a step, its click goes back or forth to it
+        hcp.urListObject.SetActive(false);
+        hcp.urLabel = DevListItem(hcp.urListObject, "URLabel", nameof(HiddenControlPanel.OnSetToURState));
+        hcp.urLabel.AddComponent<GUIElementSetter>().shouldCollectElements = true;
+        UIText(hcp.urLabel, "Caption");
+        UIText(hcp.urLabel, "Time");
+        UIObject(hcp.urLabel, "active").SetActive(false);
+        UIButton(hcp.urListObject, "HideURList", "Text", hcp.HideURList);
+        UIButton(go, "ShowURList", "Text", hcp.ShowURList);
 
         var tools = new GameObject("DevTools", typeof(RectTransform));   // the windows the panel's tools open, closed
         roots.Add(tools);
@@ -81,6 +157,40 @@ static partial class Program
         hcp.flatColorsManager = UIObject(tools, "FlatColorSets").AddComponent<FlatColorSetsManager>();
         hcp.flatColorsManager.gameObject.SetActive(false);
         UIButton(hcp.flatColorsManager.gameObject, "CloseFlatColorManager", "Text", hcp.CloseFlatColorManager);
+
+        // the lists the panel opens: the scene's colourable materials (a row each, the materials' row template), the custom
+        // favourites and sets, the scene's paint sets (the web walk's list, SceneRenders.cs: it closes the panel's way too)
+        var globals = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>();
+        var lister = UIObject(tools, "HiddenMatLister");
+        lister.SetActive(false);
+        globals.hiddenMatLister = lister.AddComponent<HiddenMatLister>();
+        globals.hiddenMatLister.cg = lister.AddComponent<CanvasGroup>();
+        var row = Object.Instantiate(globals.planObjectGUI.materialsUIModule.matContGUIPrefab, lister.transform);
+        row.name = "MatCont";
+        globals.hiddenMatLister.matContGUI = row.GetComponent<MatContGUI>();
+        UIButton(lister, "CloseMatList", "Text", () => lister.SetActive(false));
+        UIButton(go, "ShowMatList", "Text", hcp.ShowMatList);
+        var favs = UIObject(tools, "CustomFavs");
+        favs.SetActive(false);
+        hcp.customFavManager = favs.AddComponent<CustomFavManager>();
+        hcp.customFavManager.element = Template(favs, "CustomFav");
+        hcp.customFavManager.element.AddComponent<GUIElementSetter>().shouldCollectElements = true;
+        UIText(hcp.customFavManager.element, "Caption");
+        UIObject(hcp.customFavManager.element, "Preview").AddComponent<Image>();
+        UIInput(hcp.customFavManager.element, "InputField");
+        UIButton(favs, "CloseCustomFavs", "Text", hcp.CloseCustomFavs);
+        UIButton(go, "ShowCustomFavs", "Text", hcp.ShowCustomFavs);
+        var sets = UIObject(tools, "CustomSets");
+        sets.SetActive(false);
+        hcp.customSetsManager = sets.AddComponent<CustomSetsManager>();
+        hcp.customSetsManager.setPrefab = Template(sets, "CustomSet");
+        UIText(hcp.customSetsManager.setPrefab, "Caption");
+        hcp.customSetsManager.adder = Template(sets, "AddSet");
+        UIButton(sets, "CloseCustomSets", "Text", hcp.CloseCustomSets);
+        UIButton(go, "ShowCustomSets", "Text", hcp.ShowCustomSets);
+        hcp.paintsList = roots.Find(r => r.name == "LightsCanvas").transform.Find("PaintsList").gameObject;
+        UIButton(hcp.paintsList, "ClosePaintsList", "Text", hcp.ClosePaintsList);
+        UIButton(go, "ShowPaintsList", "Text", hcp.ShowPaintsList);
 
         var autodesign = UIObject(tools, "AutodesignManager").AddComponent<AutodesignManager>();
         autodesign.goUI = UIObject(autodesign.gameObject, "AutodesignWindow");
@@ -120,10 +230,42 @@ static partial class Program
         return card;
     }
 
-    static Toggle DevToggle(GameObject parent, string name)
+    static Toggle DevToggle(GameObject parent, string name, UnityEngine.Events.UnityAction<bool> onChange = null, bool on = false)
     {
         var toggle = UIObject(parent, name).AddComponent<Toggle>();
         UIText(toggle.gameObject, "Label").GetComponent<Text>().text = name;
+        toggle.isOn = on;
+        if (onChange != null) toggle.onValueChanged.AddListener(onChange);
         return toggle;
     }
+
+    // a slider from 0 to 1 at its value, with the text its handler writes the value into
+    static Slider DevSlider(GameObject parent, string name, float value, UnityEngine.Events.UnityAction<float> onChange, out Text text)
+    {
+        var slider = UIObject(parent, name).AddComponent<Slider>();
+        slider.value = value;
+        slider.onValueChanged.AddListener(onChange);
+        text = UIText(slider.gameObject, "Value").GetComponent<Text>();
+        text.text = value.ToString("f2");
+        return slider;
+    }
+
+    // a list item's template (closed) whose button hands the item to the panel's method
+    static GameObject DevListItem(GameObject parent, string name, string method)
+    {
+        var item = Template(parent, name);
+        item.AddComponent<Button>();
+        item.AddComponent<DevPanelItem>().method = method;
+        return item;
+    }
+}
+
+// A list item of the developer panel: a click hands the item to the panel's method of that name (OnSelectFurn,
+// OnSetToURState), as the list template's listener does in each copy (the stand-in's Instantiate copies no listeners, so
+// each copy wires its own when it wakes).
+sealed class DevPanelItem : MonoBehaviour
+{
+    public string method;
+
+    void Awake() => GetComponent<Button>().onClick.AddListener(() => UGlobalParameters.handler.hcp.SendMessage(method, gameObject));
 }

@@ -221,7 +221,6 @@ static partial class Program
         p.hcp = UIObject(planUI, "HiddenControlPanel").AddComponent<HiddenControlPanel>();   // the developer panel, closed
         p.hcp.gameObject.SetActive(false);
         p.hcp.urListObject = UIObject(p.hcp.gameObject, "URList");
-        p.hcp.customFavManager = p.hcp.gameObject.AddComponent<CustomFavManager>();
 
         // "living room" is the room colour the code falls back to, "custom" the entry RoomTypeSelector treats apart;
         // the server's room types replace the list (ProjectInicializator)

@@ -8,7 +8,8 @@ using Xunit;
 // from the catalogue in it, in 3D, Ctrl+Shift+8 while holding 2 opens the panel; its OBJ export writes the floor's 3D
 // meshes (the walls' sides and tops, the room's floor and ceiling, the chair) to the file the save dialog answers, its
 // XML export writes the project XML to the app's Data folder, and its send puts the same XML on the user's drive of the
-// replacement (/projects/sendFile).
+// replacement (/projects/sendFile). Its lists: a step undone (Ctrl+Z takes the chair away) is redone from the history
+// list's entry, the furniture list selects the chair, the materials' list lists the scene's surfaces, the paint sets open.
 public class DevPanelTests
 {
     [Fact]
@@ -28,9 +29,19 @@ public class DevPanelTests
             "web SetView \"3d\"\nwait 150\n" +
             "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n" +
             $"file {obj}\npress SaveSceneObj\nwait 30\npress ResaveProjectXML\nwait 5\npress ExportToU3D\nwait 60\n" +
+            "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 30\npress ShowFurnList\ntext FurnitureList\npress CloseFurnList\n" +   // the chair undone
+            "press ShowURList\ntext URList\npress URLabel(Clone)\nwait 30\npress HideURList\n" +   // the history's first entry redoes it
+            "press ShowFurnList\ntext FurnitureList\npress SelectFurn(Clone)\npress CloseFurnList\npress ShowMatList\ntext HiddenMatLister\npress CloseMatList\n" +
+            "press ShowPaintsList\nwait 5\ntext PaintsList\npress ClosePaintsList\ntext PaintsList\n" +
             "quit\nwait 5\npress Confirm\nwait 150\n");
 
         Assert.Contains("VPN connection", output);   // the panel's OnEnable ran: the chord opened it
+        // its lists: the furniture (empty after the undo), the history (the undone step first, a redo), the furniture again
+        // (the chair back, selected by its item), the scene's materials (a row each), the paint sets (opened, then closed)
+        Assert.Matches("TEXT FurnitureList: \n[\\s\\S]*TEXT URList: undo.actions\nundo.object.add <color=#9e9e9eff>Chair Malmo[\\s\\S]*" +
+            "TEXT FurnitureList: Chair Malmo\nSELECT MS: 2DFurn_\\d+_104_Chair Malmo\n", output);
+        Assert.Matches("TEXT HiddenMatLister: RAL 9010 \\| [\\d.]+m² — \\d+_colwall \\| .*Oak parquet", output);
+        Assert.Matches("TEXT PaintsList: \n[\\s\\S]*No UI element named PaintsList", output);
         // the OBJ's objects, each with its vertices (before its group line) and triangles (after it)
         var groups = new List<(string name, int v, int f)>();
         int v = 0;

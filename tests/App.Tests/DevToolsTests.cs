@@ -12,7 +12,9 @@ using Xunit;
 // click; the panel's test button reports the free disk space; in 3D the clicked object's info is calculated and a
 // communication (an electrical line) is drawn in its edit mode and kept in the project; back in 2D the plan is moved,
 // rotated and flipped; the VR button is locked on the free tariff. Behind the gate (a tariff with editor.VR, given
-// in-process), the VR button turns the VR rig on, where the headset would take over.
+// in-process), the VR button turns the VR rig on, where the headset would take over; and the panel's switches (no sun, a
+// spherical camera) go in the render task that the render window sends. The free user's PRO and test server switches
+// unlock nothing: the VR button stays locked, and the test server's host reaches the same replacement.
 public class DevToolsTests
 {
     const string Chord = "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n";
@@ -37,6 +39,7 @@ public class DevToolsTests
             "web SetView \"3d\"\nwait 150\n" + Chord + Click(960, 540) + "press CalculateSelectedInfo\ntext ObjectInfo\n" + "press ComunicationEditMode\nwait 5\npress AddLine\nwait 3\n" +
             Click(900, 400) + Click(1000, 400) + Click(1000, 400, 1) + "text CommunicationControl\n" +
             "web SetView \"2d\"\nwait 60\n" + Chord + "press MovePlan\ntype 1,0,0\nkey Return\nwait 10\npress RotatePlanCV\nwait 10\npress FlipPlanByX\nwait 10\n" +
+            "press PRO\npress MasterInMasterProject\npress UseTestServer\n" +   // the panel's switches: a PRO time, the test server
             "text VRRig\npress VRButton\nwait 200\ntext VRRig\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 150000);
 
         Assert.Contains("TEXT AutodesignWindow: Flat", output);                          // the user's projects
@@ -46,7 +49,8 @@ public class DevToolsTests
         Assert.Contains("TEXT ObjectInfo: tris count", output);                          // the clicked object's info (the chair's group)
         Assert.Contains("TEXT CommunicationControl: 1 Длинна 0.", output);                // a line of two points
         Assert.Contains("[Warning] No UI element named VRRig", output);
-        Assert.DoesNotContain("TEXT VRRig", output);                                     // the free tariff locks the VR button: no rig
+        Assert.DoesNotContain("TEXT VRRig", output);                                     // the free tariff locks the VR button: no rig,
+        Assert.Contains("Request to https://pp.test.example/en/projects/save/", output);  // the PRO switch on, and the test server saves
 
         string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
         var flat = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved));
@@ -68,14 +72,22 @@ public class DevToolsTests
     public void BehindTheGateVRButtonTurnsTheRigOn()
     {
         using var server = ServerAndHost.StartInProcess();
-        server.GivePaidTariff(new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.VR"] = true } });
+        var goods = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Telromex.Server.DataStore.Shipped("store/goods.json")));
+        server.GivePaidTariff(new System.Text.Json.Nodes.JsonObject { ["goods"] = goods,
+            ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.VR"] = true, ["editor.canCreateRender"] = true } });
         server.CreateProject("Flat");   // the page's cabinet creates the project
         string output = server.RunHost("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
             "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
             "key Alpha2\nwait 10\n" + Click(420, 270) + Click(960, 270) + "key Escape\nwait 10\n" +   // a wall
-            "text VRRig\npress VRButton\nwait 200\ntext VRRig\nquit\nwait 5\npress Confirm\nwait 150\n");
+            "text VRRig\npress VRButton\nwait 200\ntext VRRig\n" +
+            Chord + "press DisableSun\npress SphericalCam\nkeydown LeftShift\nkey R\nkeyup LeftShift\nwait 30\npress CreateRender\nwait 30\npress Confirm\nwait 60\n" +
+            "quit\nwait 5\npress Confirm\nwait 150\n");
 
         Assert.Contains("[Warning] No UI element named VRRig", output);   // off, then on: the app went to 3D and the rig took the view
         Assert.Matches("No UI element named VRRig[\\s\\S]*on In3D[\\s\\S]*TEXT VRRig: ", output);
+        // the developer panel's render switches, in the render task sent
+        var render = System.Text.Json.Nodes.JsonNode.Parse(File.ReadLines(server.DataPath("users/1/orders.jsonl")).Single());
+        Assert.Equal("uploadRender", (string)render["act"]);
+        Assert.Contains(";disableSun;sphereView", (string)render["data"]);
     }
 }
