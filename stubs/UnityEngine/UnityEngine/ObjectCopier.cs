@@ -138,7 +138,8 @@ namespace UnityEngine
             if (v is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
             var t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType) return v;
-            if (v is Delegate) return Skip; // callbacks are not serialized: the copy keeps what its constructor set
+            if (v is Delegate d)   // a listener wired in the prefab (persistent) to an object of the copy calls the copy's; other callbacks are not serialized: the copy keeps what its constructor set
+                return d.Target is Object target && map.TryGetValue(target, out var to) ? Delegate.CreateDelegate(t, to, d.Method) : Skip;
             if (map.TryGetValue(v, out var done)) return done;
             if (v is Array arr)
             {
