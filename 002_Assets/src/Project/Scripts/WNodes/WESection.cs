@@ -514,7 +514,9 @@ public class WESection : MonoBehaviour {
             Vector3 pN = points[TriangulatorD.GetCircleIndex(i + 1, points.Count)].transform.localPosition;
             Vector3 nT = (pC - pT);
             Vector3 nN = (pN - pC);
-            w += Mathf.Sign(Vector3.Cross(nT.normalized, nN.normalized).z);
+            float turn = Vector3.Cross(nT.normalized, nN.normalized).z;
+            if (Mathf.Abs(turn) > 0.0001f)   // a point on a straight side turns neither way (Sign(0) is 1: the order flipped at each call)
+                w += Mathf.Sign(turn);
         }
         if (w > 0)
             points.Reverse();
