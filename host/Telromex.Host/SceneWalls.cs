@@ -109,6 +109,8 @@ static partial class Program
                     var control = go.AddComponent(ft);
                     if (control is TMPro.TMP_Dropdown dropdown)   // a dropdown shows its choice in its caption
                         dropdown.captionText = UIObject(go, "Label").AddComponent<TMPro.TextMeshProUGUI>();
+                    if (control is InputField input)   // a field shows its value in its text
+                        Serialized(input, ("m_TextComponent", UIText(go, "Text").GetComponent<Text>()));
                     field.SetValue(module, control);
                 }
             }
