@@ -2,7 +2,8 @@
 // window's belonging module (the room on either side of the selected door or window), its size fields wired to the input
 // module's methods as the scene wires them, and the window editor (WECommonGUI, its closed editor window with WEditorUI,
 // its camera, dragger and the templates of its points, lines, sections, moldings and sill; its tool buttons, preset, size
-// fields, 2D/3D toggles and a pane's type menu wired to the editor's methods), whose create-lot window saves the window.
+// fields, 2D/3D toggles, undo, redo and close buttons, profiles' list, a pane's type and opening menu, a molding's size
+// fields and the molding net's window wired to the editor's methods), whose create-lot window saves or updates the window.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -32,11 +33,29 @@ static partial class Program
         var typeWindow = UIObject(we.editorUI, "SectionTypeWindow");   // a pane's type menu, opened by a right click on the pane
         typeWindow.SetActive(false);
         we.weditorUI.sectionTypeMenu = (RectTransform)UIObject(typeWindow, "SectionTypeMenu").transform;
+        var ui = we.weditorUI;
+        ui.createLotWindow = UIObject(we.editorUI, "createLotWindow");
+        ui.updateLotButton = UIButton(ui.createLotWindow, "UpdateLotButton", "Text", ui.UpdateCurrentLot);   // shown for the lot the editor opened
+        ui.uButton = UIButton(we.editorUI, "UndoButton", "Text", we.Undo).GetComponent<Button>();   // the editor's own undo stack
+        ui.rButton = UIButton(we.editorUI, "RedoButton", "Text", we.Redo).GetComponent<Button>();
+        ui.maldingEditor = UIObject(we.editorUI, "MaldingEditor");   // a molding's size fields, opened by a click on the molding
+        ui.maldingEditor.SetActive(false);
+        (ui.maldingWidth = UIInput(ui.maldingEditor, "MaldingWidth")).onEndEdit.AddListener(ui.SetMaldingWidth);
+        (ui.maldingDepth = UIInput(ui.maldingEditor, "MaldingDepth")).onEndEdit.AddListener(ui.SetMaldingDepth);
+        var profiles = UIObject(we.editorUI, "Profiles");   // the profiles' list: a button for each, which passes itself
+        profiles.SetActive(false);
+        ui.profButton = Template(profiles, "Profile");
+        PersistentListener(ui.profButton.AddComponent<Button>().onClick, ui.profButton.ChooseThisProfile);
+        ui.profiles = new List<WEditorUI.WEProfile> { new WEditorUI.WEProfile { alias = "pvc70", tex = Resources.Load<Texture2D>("Icons/blank") } };
         Fill(we.weditorUI);
         foreach (var (name, type) in new[] { ("WindowSection", 0), ("DoorSection", 1) })
             UIButton(we.weditorUI.sectionTypeMenu.gameObject, name, "Text", () => { we.weditorUI.SetSectionType(type); we.weditorUI.CloseSectionTypeMenu(); });
+        foreach (var (name, type) in new[] { ("OpenClosed", 0), ("OpenTop", 1), ("OpenLeft", 2), ("OpenRight", 3), ("OpenTopLeft", 4), ("OpenTopRight", 5) })
+            UIButton(ui.sectionTypeMenu.gameObject, name, "Text", () => { ui.SetSectionOpenType(type); ui.CloseSectionTypeMenu(); });   // how the pane opens
+        UIButton(we.editorUI, "ChooseProfileButton", "Text", ui.ChooseProfile);
         UIButton(we.editorUI, "CreateLotButton", "Text", we.weditorUI.OnCreateLot);   // the editor's save: the create-lot window
         UIButton(we.weditorUI.createLotWindow, "OkButton", "Text", we.weditorUI.CreateLot);
+        UIButton(we.editorUI, "ExitEditorButton", "Text", we.ExitFromEditor);   // asks first when the window changed since its save
         we.weditorUI.lotTypeDD.onValueChanged.AddListener(we.weditorUI.OnTypeChange);
         var camera = new GameObject("WindowEditorCamera");
         camera.SetActive(false);
@@ -60,6 +79,7 @@ static partial class Program
         {
             Fill(section);
             UIText(section.sizeHint, "Text");   // the size shown while its lines are dragged
+            section.leftShape.points = section.rightShape.points = section.topShape.points = new Vector3[3];   // the opening's mark, a triangle
         }
         var maldings = UIObject(we.objectsGo, "Maldings");
         we.h_maldingGO = Template(maldings, "HMalding");
@@ -72,6 +92,7 @@ static partial class Program
             strip.start.transform.localPosition = along;
             strip.end = UIObject(molding, "End");
             strip.end.transform.localPosition = -along;
+            PersistentListener(strip.gameObject.AddComponent<Button>().onClick, strip.ShowUI);   // a click on it opens its size fields
             Fill(strip);
         }
         we.sillGO = Template(maldings, "Sill");
@@ -103,6 +124,14 @@ static partial class Program
         UIButton(tools, "VerticalLineButton", "Text", () => we.StartCreateVerticalLine(verticalIcon));
         UIButton(tools, "HorizontalLineButton", "Text", () => we.StartCreateHorizontalLine(horizontalIcon));
         UIButton(tools, "SillButton", "Text", () => we.OnStartCreateSill(sillIcon));
+        var netIcon = UIObject(tools, "MaldingNetIcon");   // the molding net: pressed with the mouse in a pane, its window's counts fill the pane
+        UIButton(tools, "MaldingNetButton", "Text", () => we.OnStartCreateMaldingNet(netIcon));
+        var net = UIObject(we.editorUI, "MaldingNetWindow");
+        net.SetActive(false);
+        we.createMaldingnetUI = net.AddComponent<CreateMaldingNetUI>();
+        we.createMaldingnetUI.vertInput = UIInput(net, "NetVertInput");
+        we.createMaldingnetUI.horInput = UIInput(net, "NetHorInput");
+        UIButton(net, "CreateNetButton", "Text", we.createMaldingnetUI.CreateNet);
         GameObject preset = null;   // a preset: clicked, it replaces the window (after the balloon)
         preset = UIButton(tools, "PresetTwoPanes", "Text", () => we.weditorUI.OnClickPreset(preset));
         we.weditorUI.presets = new List<WEditorUI.WEPreset> { new WEditorUI.WEPreset { _g = preset, _s = TwoPanes } };
@@ -145,6 +174,10 @@ static partial class Program
             if (ft == typeof(GameObject)) field.SetValue(owner, go);
             else if (!component) field.SetValue(owner, go.transform);
             else field.SetValue(owner, go.AddComponent(ft));
+            if (ft == typeof(InputField)) Serialized(go.GetComponent<InputField>(), ("m_TextComponent", UIText(go, "Text").GetComponent<Text>()));   // it shows its value
         }
     }
+
+    // A profile's button of the editor's list: the copy made for a profile passes itself (the prefab's listener with the button as its argument).
+    static void ChooseThisProfile(this GameObject button) => WEditorUI.handler.OnProfileChoose(button);
 }

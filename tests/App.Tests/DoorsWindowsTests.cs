@@ -121,9 +121,12 @@ public class DoorsWindowsTests
     }
 
     // Behind the tariff gate: the window editor, opened from a user library category's add window, edits a window (a preset
-    // of two panes, the 3D view on and off, the right frame line dragged, a vertical and a horizontal line added by their
-    // buttons, both sizes typed, a pane made a door by its type menu, a sill, two moldings) and saves it as a lot of that category (TestWBuild.SaveAsNewLot); started again, the user
-    // library lists it, and the lot dragged from it onto a wall is a window of that size there.
+    // of two panes, a profile picked, the right frame line dragged, a vertical line added by its button, it and the drag
+    // undone and redone, the 3D view on and off, a horizontal line, both sizes typed, a pane made a door and one opening to
+    // the left by its type menu, a sill, two moldings, one's size typed, a molding net) and saves it as a lot of that category
+    // (TestWBuild.SaveAsNewLot), then closes without asking; started again, the lot's card opens it in the editor, which asks
+    // before closing it changed, and updates the lot with its new width (TestWBuild.SaveLot); started again, the lot dragged
+    // from the library onto a wall is a window of that size there.
     [Fact]
     public void TheWindowEditorIsLockedOnTheFreeTariffAndSavesAWindowAsAUserLotOnAPaidOne()
     {
@@ -137,14 +140,25 @@ public class DoorsWindowsTests
         server.GivePaidTariff(new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.windowEditor"] = true } });
         string paid = server.RunHost(signIn + "press AddButton\nwait 5\npress AddWindowButton\nwait 30\n" +
             "mouse 200 200\nwait 2\npress PresetTwoPanes\nclick 200 200\nwait 5\npress Confirm\nwait 10\n" +   // 1.2 × 1.4 m, 108 pixels a metre
-            "press t_3d\nwait 30\npress t_2d\nwait 10\n" +
+            "press ChooseProfileButton\nwait 3\npress Profiles/Profile(Clone)\nwait 3\n" +   // a 5 cm frame round it
             "mouse 1025 540\nwait 3\nkeydown Mouse0\nwait 3\nmouse 1050 540\nwait 3\nmouse 1079 540\nwait 3\nkeyup Mouse0\nwait 10\n" +   // the right line 0.5 m out
-            "press VerticalLineButton\nclick 1019 600\nwait 10\npress HorizontalLineButton\nclick 900 560\nwait 10\n" +   // in the right pane, in the left one
-            "press horInpit\ntype 1.8\nkey Return\nwait 5\npress vertInput\ntype 1.5\nkey Return\nwait 5\n" +
+            "press VerticalLineButton\nclick 1019 600\nwait 10\n" +   // in the right pane; it and the drag undone, then redone
+            "press UndoButton\nwait 5\npress UndoButton\nwait 5\ntext horInpit\npress RedoButton\nwait 5\npress RedoButton\nwait 5\ntext horInpit\n" +
+            "press t_3d\nwait 30\npress t_2d\nwait 10\n" +
+            "press HorizontalLineButton\nclick 900 560\nwait 10\n" +   // in the left pane
+            "press horInpit\ntype 1.9\nkey Return\nwait 5\npress vertInput\ntype 1.6\nkey Return\nwait 5\n" +
             "mouse 928 508\nwait 3\nclick 928 508 1\nwait 5\npress DoorSection\nwait 3\nmouse 1052 459\nwait 3\npress SillButton\nwait 10\n" +   // a pane made a door, a sill on the bottom
+            "mouse 990 540\nwait 3\nclick 990 540 1\nwait 5\npress OpenLeft\nwait 3\n" +   // a pane that opens to the left
             "mouse 1052 560\nwait 3\npress VertMaldingButton\nwait 5\nmouse 924 591\nwait 3\npress HorMaldingButton\nwait 5\n" +   // a molding across a pane each way
-            "press CreateLotButton\nwait 5\npress newLotName\nwait 2\ntype Arched window\nkey Return\npress OkButton\nwait 60\n", 120000);
+            "press HMalding(Clone)/Malding\nwait 3\ntext MaldingEditor\npress MaldingWidth\ntype 0.05\nkey Return\npress MaldingDepth\ntype 0.03\nkey Return\nwait 3\n" +
+            "mouse 990 600\nwait 3\npress MaldingNetButton\nwait 5\npress NetHorInput\ntype 2\nkey Return\npress NetVertInput\ntype 1\nkey Return\npress CreateNetButton\nwait 5\n" +
+            "press CreateLotButton\nwait 5\npress newLotName\nwait 2\ntype Arched window\nkey Return\npress OkButton\nwait 60\n" +
+            "press ExitEditorButton\nwait 5\ntext ConfirmBaloon\ntext EditorUI\n", 120000);
         Assert.DoesNotContain("[Exception]", paid);
+        Assert.Contains("TEXT horInpit: 1.3\nTEXT horInpit: 1.8\n", paid);     // undone: the preset's 1.2 m in its frame; redone: 1.7 m
+        Assert.Contains("TEXT MaldingEditor: 0.02 | 0.02", paid);         // the molding's size before it is typed
+        Assert.Contains("No UI element named ConfirmBaloon", paid);       // saved, the editor closes without asking
+        Assert.Contains("No UI element named EditorUI", paid);
         Assert.Contains("libraries/editlot/ (", paid);
         var library = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("users/1/library.json")));
         var lot = library["lots"].AsArray().Single();
@@ -154,29 +168,46 @@ public class DoorsWindowsTests
         Assert.Equal(10, hole["points"].AsArray().Count);                  // the preset's 6, 2 for each new line
         Assert.Equal(new[] { 0, 0, 0, 1 }, hole["sections"].AsArray().Select(sec => (int)sec["type"]).Order());   // its two panes, each split in two
         Assert.Equal(2, hole["sillLines"].AsArray().Count);
-        Assert.Equal(2, hole["sections"].AsArray().Count(sec => sec["moldings"] != null));
+        Assert.Equal("pvc70", (string)hole["profileAlias"]);
+        var open = hole["sections"].AsArray().Single(sec => (int)sec["openType"] != 0);
+        Assert.Equal(2, (int)open["openType"]);                              // opens to the left, the molding net's 2 + 1 across it
+        Assert.Equal(3, open["moldings"].AsArray().Count);
+        Assert.Equal(3, hole["sections"].AsArray().Count(sec => sec["moldings"] != null));
+        Assert.Contains(hole["sections"].AsArray().SelectMany(sec => sec["moldings"]?.AsArray() ?? new System.Text.Json.Nodes.JsonArray()),
+            m => (float)m["size"]["x"] == 0.05f && (float)m["size"]["y"] == 0.03f);   // the molding's typed width and depth
         var x = hole["points"].AsArray().ToDictionary(p => (int)p["id"], p => (float)p["pos"]["x"]);
         Assert.Equal(0.6f / 1.7f, (x[3] - x[1]) / (x[4] - x[1]), 2);       // the preset's middle line, 0.6 m of 1.7 after the drag
         var cut = ((string)lot["allModifiers"]["CutContourData"][0]).Split('|').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-        Assert.Equal(1.8f, cut.Where((v, i) => i % 2 == 0).Max() - cut.Where((v, i) => i % 2 == 0).Min(), 3);   // the sizes typed
-        Assert.Equal(1.5f, cut.Where((v, i) => i % 2 == 1).Max() - cut.Where((v, i) => i % 2 == 1).Min(), 3);
+        Assert.Equal(1.9f, cut.Where((v, i) => i % 2 == 0).Max() - cut.Where((v, i) => i % 2 == 0).Min(), 3);   // the sizes typed, with the frame
+        Assert.Equal(1.6f, cut.Where((v, i) => i % 2 == 1).Max() - cut.Where((v, i) => i % 2 == 1).Min(), 3);
         Assert.EndsWith("/preview.png", (string)lot["preview"]);           // of the window the 3D view built
         Assert.Equal((string)lot["id"], (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My windows")["lotsId"]);
+
+        string edit = server.RunHost(signIn + "click 100 1060\nwait 60\npress LotsListRoot/InfoButton\nwait 10\npress ReloadLot\nwait 30\n" +   // its card's edit
+            "press ChooseProfileButton\nwait 3\npress Profiles/Profile(Clone)\nwait 3\npress horInpit\ntype 2.1\nkey Return\nwait 5\n" +
+            "press ExitEditorButton\nwait 3\ntext ConfirmBaloon\npress No\nwait 3\n" +   // changed: it asks, and stays
+            "press CreateLotButton\nwait 5\npress UpdateLotButton\nwait 60\npress ExitEditorButton\nwait 5\ntext EditorUI\n", 120000);
+        Assert.DoesNotContain("[Exception]", edit);
+        Assert.Contains("TEXT ConfirmBaloon: Warning | close windows editor", edit);
+        Assert.Contains("No UI element named EditorUI", edit);
+        library = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("users/1/library.json")));
+        Assert.Equal((string)lot["id"], (string)library["lots"].AsArray().Single()["id"]);   // the same lot, updated
 
         server.CreateProject("Flat");
         string again = server.RunHost(signIn.Replace("press UserCatButton\nwait 10\n", "") +   // started again, the user library lists it
             "web OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +
             "mouse 420 270\nwait 3\nclick 420 270\nwait 15\nmouse 960 270\nwait 3\nclick 960 270\nwait 15\nkey Escape\nwait 10\n" +
             "press UserCatButton\nwait 30\nclick 100 1060\nwait 60\n" +
-            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 270\nwait 10\nmouse 690 271\nwait 10\nkeyup Mouse0\nwait 60\n" +
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 270\nwait 10\nmouse 690 271\nwait 10\nkeyup Mouse0\nwait 60\ntext widthInput\n" +
             "web SetView \"3d\"\nwait 90\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n", 120000);
         Assert.Contains("SELECT MS: Window_2_Arched window", again);                   // ... and it goes into a wall as a window, built in 3D
+        Assert.Contains("TEXT widthInput: 2.1", again);                               // its settings window's width
         Assert.DoesNotContain("[Exception]", again);
         string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
         var window = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().walls.Single().windows.Single();
         Assert.Equal((string)lot["id"], window.lotID);
-        Assert.Equal(1.8f, window.width, 3);
-        Assert.Equal(1.5f, window.height, 3);
+        Assert.Equal(2.1f, window.width, 3);                                // the size it was updated to
+        Assert.Equal(1.6f, window.height, 3);
         Assert.Contains("\"name\":\"My windows\",\"icon\":\"\",\"options\":\"\",\"hidden\":false,\"lotsId\":\"1000001\"", again);
     }
 
