@@ -28,14 +28,23 @@ static partial class Program
         pro.camsList = manager.camsListParent = UIObject(panel, "CamsList");   // closed: the render window shows it (ShowCamsList)
         pro.camsList.SetActive(false);
 
-        // the add button saves the current view as a user camera, then the list shows it; the tariff's count of cameras locks it
-        var add = UIButton(pro.camsList, "AddCameraButton", "Text",
-            () => CamerasManager.AddCameraFrom(ProjectsManager.CurrentFlat, CCamera.current, "Camera"));
+        // the add button saves the current view as a user camera while the tariff allows one more, then the list shows it and
+        // the lock follows the count (the tariff's count of cameras locks it)
+        var add = UIButton(pro.camsList, "AddCameraButton", "Text", () =>
+        {
+            if (CamerasManager.canAddCamera)
+                CamerasManager.AddCameraFrom(ProjectsManager.CurrentFlat, CCamera.current, "Camera");
+        });
         add.GetComponent<Button>().onClick.AddListener(pro.ShowCamsList);
         var locked = add.AddComponent<LockedElementController>();
         locked.alias = "editor.maxCamerasCount";
         locked.graphicToLock = add.GetComponent<Button>();
         locked.myGraphic = UIButton(add, "AddCameraLocked", "Text", locked.OnPointerClick);   // the lock over it offers the store
+        add.GetComponent<Button>().onClick.AddListener(() => locked.SendMessage("UpdateLockedState"));
+        UIButton(pro.camsList, "SelectAllCameras", "Text", manager.SelectAllCameras);
+        UIButton(pro.camsList, "SaveSelectedCameras", "Text", manager.SaveAllSelectedCameras);
+        UIButton(pro.camsList, "UpdateCurrentCamera", "Text", manager.UpdateCurrentCam);
+        UIButton(pro.camsList, "RenderFromCameras", "Text", manager.OnCreateRenderFromCams);
 
         var item = Template(pro.camsList, "CameraItem");   // a camera: shown by its toggle, selected for renders, its name
         var cam = pro.camPrefab = item.AddComponent<FSCameraHandler>();
@@ -46,6 +55,18 @@ static partial class Program
         cam.noPrev = UIObject(item, "NoPreview");
         cam.updateCamera = UIObject(item, "UpdateCamera");
         cam.bottomButtons = UIObject(item, "BottomButtons");
+        cam.updateCamera.AddComponent<Button>();
+        UIObject(cam.bottomButtons, "Reset").AddComponent<Button>();
+        UIObject(cam.bottomButtons, "Delete").AddComponent<Button>();
+        RowListeners(item, row =>   // the name typed, the selection for renders, the camera updated, reset or deleted
+        {
+            var handler = row.GetComponent<FSCameraHandler>();
+            handler.i_caption.onEndEdit.AddListener(handler.SubmitCamName);
+            handler.selected.onValueChanged.AddListener(handler.OnSelect);
+            handler.updateCamera.GetComponent<Button>().onClick.AddListener(handler.UpdateThisCamera);
+            handler.bottomButtons.transform.Find("Reset").GetComponent<Button>().onClick.AddListener(handler.ResetThisCam);
+            handler.bottomButtons.transform.Find("Delete").GetComponent<Button>().onClick.AddListener(handler.DeleteCamera);
+        });
 
         var render = UIObject(panel, "RenderSettings");   // the render window (closed): the frame of the render's ratio
         render.SetActive(false);
@@ -53,4 +74,20 @@ static partial class Program
         renderGUI.camsManager = pro;
         renderGUI.renderViewControl = UIObject(render, "RenderView").AddComponent<RenderViewControl>();
     }
+
+    // Listeners the scene wires on a template's controls: Unity keeps them in the clones, a runtime listener is not cloned,
+    // so each clone wires its own when it wakes (SceneRow).
+    static void RowListeners(GameObject template, System.Action<GameObject> wire)
+    {
+        template.AddComponent<SceneRow>().wiring = SceneRow.Wirings.Count;
+        SceneRow.Wirings.Add(wire);
+    }
+}
+
+class SceneRow : MonoBehaviour
+{
+    internal static readonly List<System.Action<GameObject>> Wirings = new List<System.Action<GameObject>>();
+    public int wiring;
+
+    void Awake() => Wirings[wiring](gameObject);
 }

@@ -107,20 +107,33 @@ public class CamerasTests
         app.Run(Orbit);
         Assert.True(Distance(app.Position(camera.transform), second.Item1) > 0.5f, app.Log);
 
-        // C with ] goes to the user's cameras in turn: the first saved, then the second
+        // C with ] goes to the user's cameras in turn, in the order the project keeps them: the newest, then the first
         const string Next = "keydown C\nkey RightBracket\nkeyup C\nwait 45\n";
         app.Run(Next);
-        Assert.True(Distance(app.Position(camera.transform), first.Item1) < 0.01f, first + " " + app.Position(camera.transform));
-        Assert.True(Distance(app.Position(camera.transform, "eulerAngles"), first.Item2) < 0.1f);
-        app.Run(Next);
         Assert.True(Distance(app.Position(camera.transform), second.Item1) < 0.01f, second + " " + app.Position(camera.transform));
+        Assert.True(Distance(app.Position(camera.transform, "eulerAngles"), second.Item2) < 0.1f);
+        app.Run(Next);
+        Assert.True(Distance(app.Position(camera.transform), first.Item1) < 0.01f, first + " " + app.Position(camera.transform));
 
-        // saved with the project (Alt+Shift+S): the replacement keeps the project's file with both cameras
+        // the tariff's two cameras: a third is refused (the lock over the button offers the store)
+        app.Run("press AddCameraButton\nwait 1\n");
+        dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
+        Assert.Equal(2, (int)flat.cameras.Count);
+        Assert.False((bool)app.Static("CamerasManager", "canAddCamera"));
+        Assert.True((bool)app.Static("CamerasManager", "handler").proPanelGUI.camsList.transform.Find("AddCameraButton/AddCameraLocked").gameObject.activeSelf);
+
+        // the first camera's item deleted (confirmed), the other renamed in its field
+        app.Run("press CameraItem(Clone)/BottomButtons/Delete\nwait 1\npress Confirm\nwait 1\n" +
+            "press CameraItem(Clone)/Caption\ntype Kitchen\nkey Return\nwait 1\n");
+        Assert.Equal("Kitchen", (string)Assert.Single(flat.cameras).name);
+
+        // saved with the project (Alt+Shift+S): the replacement keeps the project's file with the renamed camera
         app.Run("keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n");
         string saved = Directory.GetFiles(app.DataPath("projects/1"), "v*.u3d").OrderBy(f => f.Length).ThenBy(f => f).Last();
         string file = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(saved));
-        Assert.Contains("Camera 1", file);
-        Assert.Contains("Camera 2", file);
+        Assert.Contains("Kitchen", file);
+        Assert.DoesNotContain("Camera 1", file);
+        Assert.DoesNotContain("Camera 2", file);
         Assert.DoesNotContain("[Exception]", app.Log.Substring(app.Log.IndexOf("ProjectAction scratch")));
     }
 

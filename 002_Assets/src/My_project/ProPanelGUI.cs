@@ -58,15 +58,16 @@ public class ProPanelGUI : MonoBehaviour
         }
         if (camPrefab == null)
             return;
-        foreach (FSCamera cam in cams)
+        for (int i = 0; i < cams.Count; i++)   // in the flat's order (a new camera is its first)
         {
+            FSCamera cam = cams[i];
             if (cam.myHandler != null && camObjs.Contains(cam.myHandler))
                 continue;
             FSCameraHandler item = Instantiate(camPrefab, camPrefab.transform.parent);
             item.gameObject.SetActive(true);
             item.SetupCamera(cam, flat);
             item.showCam.onValueChanged.AddListener(item.OnShowCam);
-            camObjs.Add(item);
+            camObjs.Insert(i, item);
         }
     }
 
