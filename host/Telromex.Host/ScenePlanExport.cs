@@ -22,7 +22,10 @@ static partial class Program
         plan.planRatiosDD = UIObject(plan.planRatioGroup, "Ratio").AddComponent<TMP_Dropdown>();
         plan.planRatiosDD.onValueChanged.AddListener(plan.OnChangeRatio);
         plan.albumOrientation = UIToggle(plan.planRatioGroup, "Album");
+        plan.albumOrientation.onValueChanged.AddListener(plan.OnChangeOrientation);
         plan.bookOrientation = UIToggle(plan.planRatioGroup, "Book");
+        plan.bookOrientation.onValueChanged.AddListener(plan.OnChangeOrientation);
+        plan.albumOrientation.group = plan.bookOrientation.group = plan.planRatioGroup.AddComponent<ToggleGroup>();
         plan.sizeGroup = UIObject(window, "SizeGroup");
         plan.res_x = UIInput(plan.sizeGroup, "ResX");
         plan.res_x.onEndEdit.AddListener(plan.SubmitXRes);
@@ -36,6 +39,7 @@ static partial class Program
         plan.cam_rot = UIInput(plan.rotationGroup, "Rotation");
         plan.topGroup = UIObject(window, "TopGroup");
         plan.restoreAreaParent = UIObject(window, "RestoreArea");
+        UIButton(plan.restoreAreaParent, "RestoreLastParams", "Text", plan.RestoreLastParams);   // the last export's area and size
         plan.cameraGroup = UIObject(window, "CameraGroup");
         plan.togglesGroup = UIObject(window, "TogglesGroup");
         plan.previewToggle = UIToggle(plan.togglesGroup, "Preview");
@@ -46,11 +50,13 @@ static partial class Program
         plan.enableWallSizes = UIToggle(plan.togglesGroup, "WallSizes");
         plan.enableDimensionLines = UIToggle(plan.togglesGroup, "DimensionLines");
         plan.showWPContours = UIToggle(plan.togglesGroup, "WallsPlanContours");
+        plan.showWPContours.onValueChanged.AddListener(plan.OnShowWPEdges);
         plan.simpleToggle = UIToggle(window, "SimpleToggle");
         plan.widgetToggle = UIToggle(window, "WidgetToggle");
         plan.schemesGroup = UIObject(window, "SchemesGroup");
         plan.schemePrefab = UIObject(plan.schemesGroup, "Scheme");
         plan.schemePrefab.SetActive(false);
+        UIButton(plan.schemesGroup, "ResetSchemes", "Text", plan.ResetSets);
         plan.closeButton = UIButton(window, "CloseButton", "Text", () => plan.OnShowSimpleExport(false)).GetComponent<Button>();
         UIButton(window, "ExportButton", "Text", plan.StartExport);
         plan.planFrame = UIObject(window, "PlanFrame").AddComponent<RectFollower>();

@@ -42,14 +42,33 @@ static partial class Program
         var right = gui.right.gameObject;
         gui.resolutionsBlock = UIObject(right, "Resolutions");
         gui.resolutionButtonPrefab = Resolution(gui.resolutionsBlock, "Resolution");
+        RowListeners(gui.resolutionButtonPrefab, row => row.GetComponent<Toggle>().onValueChanged.AddListener(_ => gui.OnResolutionChange(row.GetComponent<Toggle>())));
         gui.panoResPrefab = Resolution(gui.resolutionsBlock, "PanoResolution");
+        RowListeners(gui.panoResPrefab, row => row.GetComponent<Toggle>().onValueChanged.AddListener(_ => gui.OnPanoResChange(row.GetComponent<Toggle>())));
         gui.qualityParent = UIObject(right, "Quality");
         gui.qualityTG_object = UIObject(gui.qualityParent, "QualityToggles");
         gui.speed_quality_toggle = UIObject(gui.qualityTG_object, "Speed").AddComponent<Toggle>();
+        gui.speed_quality_toggle.onValueChanged.AddListener(_ => gui.OnChangeQuality(gui.speed_quality_toggle));
         gui.hd_quality_toggle = UIObject(gui.qualityTG_object, "HD").AddComponent<Toggle>();
+        gui.hd_quality_toggle.onValueChanged.AddListener(_ => gui.OnChangeQuality(gui.hd_quality_toggle));
         gui.quality = UIObject(gui.qualityParent, "QualityList").AddComponent<Dropdown>();
         gui.quality.onValueChanged.AddListener(gui.OnChangeRenderQuality);
+        gui.panoQality = UIObject(gui.qualityParent, "PanoQualityList").AddComponent<Dropdown>();
+        gui.panoQality.onValueChanged.AddListener(gui.OnChangePanoQuality);
         gui.enableAutoLight = UIObject(right, "AutoLight").AddComponent<Toggle>();
+        gui.enableAutoLight.onValueChanged.AddListener(gui.OnEnableAutoLight);
+        UIToggle(right, "DisableBackground").onValueChanged.AddListener(gui.OnDisableBG);
+        var views = right.AddComponent<ToggleGroup>();   // the view the render takes: from the top, the three-quarter 3D, or the user's own
+        foreach (var (name, show) in new (string, UnityEngine.Events.UnityAction<bool>)[] { ("TopView", gui.OnShowTop), ("ThreeDView", gui.OnShowThreeD), ("FreeView", gui.OnShowFreeView) })
+        {
+            var toggle = UIToggle(right, name);
+            toggle.group = views;
+            toggle.onValueChanged.AddListener(show);
+        }
+        var mouse = UIToggle(right, "MouseControl");   // the mouse turns the view (on) or is held
+        mouse.isOn = true;
+        mouse.onValueChanged.AddListener(gui.EnableMouseControl);
+        UIButton(right, "PanoDemo", "Text", gui.StartPanoDemo);
         gui.btnCreateRender = UIObject(right, "CreateRenderBlok");
         var create = UIObject(gui.btnCreateRender, "CreateRender");
         gui.buttonRender = create.AddComponent<PopButton>();
@@ -85,6 +104,7 @@ static partial class Program
         widgets.floorsCG = UIObject(go, "Floors").AddComponent<CanvasGroup>();
         widgets.statusColors = new List<Color> { Color.grey, Color.yellow, Color.green, Color.red, Color.black, Color.magenta };
         UIButton(go, "CloseWidget", "Text", WidgetGUICOntroller.Close);
+        UIButton(go, "WidgetPreview", "Text", widgets.ShowWidgetPreview);   // the project's widget page
         var toggles = UIObject(canvas, "WidgetToggles");
         roots.Find(r => r.name == "GLobalUI").GetComponent<GLobalUI>().rightCG = toggles.AddComponent<CanvasGroup>();   // the right-hand column, made interactable when the window closes
         widgets.tGroup = toggles.AddComponent<ToggleGroup>();
@@ -129,13 +149,31 @@ static partial class Program
 
         var panel = view.gameObject;
         view.canvGroup = panel.AddComponent<CanvasGroup>();
-        view.res_x = UIInput(panel, "Width"); view.res_y = UIInput(panel, "Height"); view.padding = UIInput(panel, "Padding");
-        view.cam_rot = UIInput(panel, "Rotation"); view.sectionHeight = UIInput(panel, "SectionHeight");
+        view.res_x = UIInput(panel, "Width");
+        view.res_x.onEndEdit.AddListener(_ => view.SubmitXRes());
+        view.res_y = UIInput(panel, "Height");
+        view.res_y.onEndEdit.AddListener(_ => view.SubmitYRes());
+        UIButton(panel, "SwapResolution", "Text", view.SubmitSwapResolution);
+        view.padding = UIInput(panel, "Padding");
+        view.padding.onEndEdit.AddListener(_ => view.SubmitPadding());
+        view.cam_rot = UIInput(panel, "Rotation");
+        view.cam_rot.onEndEdit.AddListener(_ => view.SubmitCamRot());
+        view.sectionHeight = UIInput(panel, "SectionHeight");
+        view.sectionHeight.onEndEdit.AddListener(_ => view.SubmitSectionHeight());
         view.sectionColor = UIObject(panel, "SectionColor").AddComponent<Image>();
+        view.sectionColor.gameObject.AddComponent<Button>().onClick.AddListener(() => view.ChooseSectionColor(view.sectionColor));
         view.sectionTexture = UIObject(panel, "SectionTexture").AddComponent<Image>();
-        view.enableWallCut = UIObject(panel, "WallCut").AddComponent<Toggle>();
-        view.enableBG = UIObject(panel, "Background").AddComponent<Toggle>();
-        view.enableLight = UIObject(panel, "Light").AddComponent<Toggle>();
+        view.enableWallCut = UIToggle(panel, "WallCut");
+        view.enableWallCut.onValueChanged.AddListener(on => view.onWallCutEnable = on);
+        view.enableBG = UIToggle(panel, "Background");
+        view.enableBG.onValueChanged.AddListener(on => view.onEnableBG = on);
+        var bgColor = UIObject(panel, "BackgroundColor");
+        var bgImage = bgColor.AddComponent<Image>();
+        view.chooseBGColor = bgColor.AddComponent<Button>();
+        view.chooseBGColor.onClick.AddListener(() => view.ChooseBGColor(bgImage));
+        view.enableLight = UIToggle(panel, "Light");
+        view.enableLight.onValueChanged.AddListener(on => view.onEnableLight = on);
+        UIButton(panel, "SunSettings", "Text", view.OnShowSunSettings);
         view.previewToggle = UIObject(panel, "Preview").AddComponent<Toggle>();
         view.previewToggle.onValueChanged.AddListener(view.OnPreviewChange);
         view.sunRect = (RectTransform)UIObject(panel, "Sun").transform;
@@ -146,16 +184,45 @@ static partial class Program
         view.status = UIObject(panel, "Status").AddComponent<TMPro.TextMeshProUGUI>();
         UIButton(panel, "ExportTopView", "Text", view.StartExport);
 
-        // the tour: its cameras' list (a template a pano camera), the camera's settings (closed), which cameras are sent;
-        // its render goes through ExportWidget with the Tour page, which no line of the app calls: no export button
+        // the tour: its pano cameras placed in the rooms (PanoManager, its list then made again), their list (a template a pano
+        // camera: its toggle opens its settings, its handle turns it), the camera's settings (closed: type, name, height,
+        // sent or not), which cameras are sent, and the export (the Tour page of ExportWidget)
         panel = widgets.tourMenu.gameObject;
+        var pano = new GameObject("PanoManager").AddComponent<PanoManager>();
+        roots.Add(pano.gameObject);
+        UIButton(panel, "BuildTour", "Text", () =>
+        {
+            pano.TryBuildTourAutomaticly();
+            widgets.tourMenu.SendMessage("CreateCamsGuis");
+        });
         var cam = Template(panel, "TourCamera").AddComponent<FSCameraGUI>();
         cam.camToggle = UIObject(cam.gameObject, "Toggle").AddComponent<Toggle>();
+        cam.changedIcon = UIObject(cam.gameObject, "Changed").AddComponent<Image>();
+        cam.toggleObj = UIObject(cam.gameObject, "Rotate").transform;
+        cam.toggleObj.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        RowListeners(cam.gameObject, row =>
+        {
+            var item = row.GetComponent<FSCameraGUI>();
+            item.camToggle.onValueChanged.AddListener(item.OnSelect);
+            Trigger(item.toggleObj.GetComponent<UnityEngine.EventSystems.EventTrigger>(), UnityEngine.EventSystems.EventTriggerType.PointerDown, item.OnStartRotation);
+        });
         widgets.tourMenu.camGUIPrefab = cam;
-        widgets.tourMenu.tourCamGUI = Template(panel, "TourCamSettings").AddComponent<TourCamGUI>();
+        var settings = widgets.tourMenu.tourCamGUI = Template(panel, "TourCamSettings").AddComponent<TourCamGUI>();
+        settings.camTypesList = UIObject(settings.gameObject, "CamType").AddComponent<TMPro.TMP_Dropdown>();
+        settings.camTypesList.captionText = UIObject(settings.camTypesList.gameObject, "Label").AddComponent<TMPro.TextMeshProUGUI>();
+        settings.camTypesList.onValueChanged.AddListener(settings.OnCamTypeChange);
+        settings.nameInput = UIInput(settings.gameObject, "Name");
+        settings.nameInput.onEndEdit.AddListener(settings.OnRenameSubmit);
+        settings.heightInput = UIInput(settings.gameObject, "CamHeight");
+        settings.heightInput.onEndEdit.AddListener(settings.OnChangeHeightSubmit);
+        settings.exportThis = UIToggle(settings.gameObject, "ExportThis");
+        settings.exportThis.onValueChanged.AddListener(settings.OnExportToggle);
+        settings.showOnPlanToggle = UIToggle(settings.gameObject, "ShowOnPlan");
+        settings.preview = UIObject(settings.gameObject, "Preview").AddComponent<Image>();
         widgets.tourMenu.dontSendCamsToggle = UIToggle(panel, "DontSendCams");
         widgets.tourMenu.sendAllCamsToggle = UIToggle(panel, "SendAllCams");
         widgets.tourMenu.sendAllCamsToggle.onValueChanged.AddListener(widgets.tourMenu.OnEnableExportOnAllCameras);
+        UIButton(panel, "ExportTour", "Text", widgets.tourMenu.StartExport);
 
         // the web walk: its options, preview, export (with the baked light) and its paint sets' list
         var web = widgets.webgl;
@@ -219,8 +286,8 @@ static partial class Program
         return view;
     }
 
-    // The web walk's paint sets (closed; ExportWebGLSettings.ShowPaintsList opens it): the paints' and groups' templates,
-    // the selected surfaces' list (closed) with its row template, and the buttons PaintsListUI's code has.
+    // The web walk's paint sets (closed; ExportWebGLSettings.ShowPaintsList opens it): the paints' and groups' templates (a
+    // paint's buttons), the selected surfaces' list beside it (closed) with its row template, and the buttons PaintsListUI's code has.
     static void PaintsList(GameObject canvas)
     {
         var go = UIObject(canvas, "PaintsList");
@@ -231,13 +298,33 @@ static partial class Program
         paint.paintList = list;
         paint.cg = paint.gameObject.AddComponent<CanvasGroup>();
         paint.caption = UIText(paint.gameObject, "Caption").GetComponent<Text>();
+        var selectGroup = UIObject(paint.gameObject, "SelectGroup");   // the paint's group: a line a group (and the reset), closed
+        selectGroup.AddComponent<Button>();
+        paint.captionSelectGroupButton = UIText(selectGroup, "Text").GetComponent<Text>();
+        paint.selectGroupRoot = UIObject(paint.gameObject, "Groups");
+        paint.selectGroupRoot.SetActive(false);
+        paint.groupLine = Template(paint.selectGroupRoot, "GroupLine");
+        paint.groupLine.AddComponent<Button>();
+        paint.groupLine.AddComponent<GUIElementSetter>();
+        UIText(paint.groupLine, "Caption");
+        foreach (var name in new[] { "ShowObjects", "UpdateObjects", "Delete" })
+            UIObject(paint.gameObject, name).AddComponent<Button>();
+        RowListeners(paint.gameObject, row =>   // its group chosen, its objects selected, its surfaces taken again from the selection, deleted
+        {
+            var item = row.GetComponent<PaintItem>();
+            Button Find(string name) => row.transform.Find(name).GetComponent<Button>();
+            Find("SelectGroup").onClick.AddListener(item.OnSelectGroup);
+            Find("ShowObjects").onClick.AddListener(item.OnShowObjects);
+            Find("UpdateObjects").onClick.AddListener(item.OnUpdateObjects);
+            Find("Delete").onClick.AddListener(item.OnDelete);
+        });
         list.paintItemGo = paint.gameObject;
         var group = Template(go, "PaintGroup").AddComponent<PaintGroup>();
         group.paintList = list;
         group.cg = group.gameObject.AddComponent<CanvasGroup>();
         group.caption = UIText(group.gameObject, "Caption").GetComponent<Text>();
         list.paintGroupGo = group.gameObject;
-        list.surfacesList = UIObject(go, "Surfaces");
+        list.surfacesList = UIObject(canvas, "Surfaces");   // beside the list, which is not interactable while it is open
         list.surfacesList.SetActive(false);
         list.goSurfaceItem = Template(list.surfacesList, "Surface");
         list.goSurfaceItem.AddComponent<Toggle>();

@@ -8,12 +8,13 @@ using Xunit;
 
 // Job 25 from the start: renders, panoramas and widgets, the app's part (the render service is not rebuilt). In 3D,
 // Shift+R opens the render window, which the free tariff refuses. Behind the gate (a paid tariff the test gives
-// in-process) the window's create button sends the render, its panorama mode the panorama, each after the app asks to
-// confirm the payment; the gallery and the window closed, Shift+5 opens the widgets' top view, whose export sends its task:
-// each reaches the replacement as a paid task whose camera string holds the 3D camera's position and rotation, with its
-// preview image, and the project's results (the app's getResults) list them. The free user's widgets are locked (Shift+4,
-// Shift+9 open nothing); the paid user's Shift+4, 6, 7, 9, 0 and 8 open the plan, 3D, 360, VR, web walk and tour panels, each
-// export sends its task, the web walk's paint sets open, and the replacement, restarted, lists the tasks.
+// in-process; a room with a chair in it) the window's create button sends the render, its panorama mode the panorama, each
+// after the app asks to confirm the payment; the gallery and the window closed, Shift+5 opens the widgets' top view, whose
+// export sends its task at the width typed: each reaches the replacement as a paid task whose camera string holds the 3D
+// camera's position and rotation, with its preview image, and the project's results (the app's getResults) list them. The
+// free user's widgets are locked (Shift+4, Shift+9 open nothing); the paid user's Shift+4, 6, 7, 9, 0 and 8 open the plan,
+// 3D, 360, VR, web walk and tour panels, each export sends its task, the web walk's paint sets take a paint of the selected
+// chair, the tour places a camera in the room and sends it with the plan's map, and the replacement, restarted, lists the tasks.
 public class RendersTests
 {
     const string SignInAnd3D = "wait 120\n" +
@@ -41,7 +42,10 @@ public class RendersTests
         var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["goods"] = goods,
             ["options"] = new JsonObject { ["editor.canCreateRender"] = true, ["editor.allowCreateWidget"] = true } };
         using var app = new CamerasTests.App(tariff);
-        app.Run(SignInAnd3D + ShiftR);
+        app.Run(SignInAnd3D.Replace("press 3DButton", "key Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +   // a 2 m square room
+            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
+            "key Escape\nwait 10\npress SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Malmo\nkey Return\nwait 30\n" +   // the chair dropped in it
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 540\nwait 10\nkeyup Mouse0\nwait 60\npress 3DButton") + ShiftR);
         dynamic camera = app.Static("CCamera", "main").transform;
         string position = CamString("camPos", camera.position), rotation = CamString("camRot", camera.eulerAngles);
         app.Run("press CreateRender\nwait 30\ntext ConfirmBaloon\npress Confirm\nwait 60\n" +   // the payment confirmed
@@ -49,19 +53,27 @@ public class RendersTests
         Assert.Contains("TEXT ConfirmBaloon: Confirm the payment", app.Log);
         Assert.Contains("UI: UIInvokeFunction(\"GalleryOpen\",{\"projectId\":\"1\"})", app.Log);
         dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
-        app.Run("web GalleryClose true\npress CloseRender\nwait 30\nkeydown LeftShift\nkey Alpha5\nkeyup LeftShift\nwait 60\npress ExportTopView\nwait 30\npress Confirm\nwait 60\n");   // the top view's widget
+        app.Run("web GalleryClose true\npress CloseRender\nwait 30\nkeydown LeftShift\nkey Alpha5\nkeyup LeftShift\nwait 60\n" +   // the top view's widget, its width typed
+            "press TopViewWidget/Width\ntype 1600\nkey Return\npress ExportTopView\nwait 30\npress Confirm\nwait 60\n");
         string topPosition = CamString("camPos", camera.position);   // the widget's page puts the camera above the plan
         const string Pay = "wait 30\npress Confirm\nwait 30\n";   // each widget's export: the payment confirmed; CloseWidget closes the window's widget
         app.Run("press CloseWidget\n" + Shift("Alpha4") + "wait 60\npress PlanSettings/ExportType\npress Item 2: SVG\npress PlanSettings/ExportButton\n" + Pay +
             "press CloseWidget\n" + Shift("Alpha6") + "wait 60\npress Export3D\n" + Pay + "press CloseWidget\n" + Shift("Alpha7") + "wait 30\npress Export360\n" + Pay +
             "press CloseWidget\n" + Shift("Alpha9") + "press ExportBuildVR\n" + Pay + "press CloseWidget\n" + Shift("Alpha0") + "wait 5\npress ExportWebGL\n" + Pay +
-            "press PaintSets\nwait 5\npress AddPaintGroup\npress CloseWidget\n" + Shift("Alpha8"));
-        Assert.True((bool)app.Static("PaintsListUI", "IsActive"), app.Log);   // the web walk's paint sets, a group added
-        Assert.True((bool)app.Static("TourSettings", "handler").gameObject.activeSelf);   // the tour's panel, with no export
-        Assert.Single(((dynamic)app.T("PaintsListUI").GetField("handler", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).paintGroups);
+            "press PaintSets\nwait 5\npress AddPaintGroup\n" +   // a paint of the chair, selected with its paint set's Alt+SelectAll
+            "keydown LeftAlt\nwait 1\npress SelectAll\nkeyup LeftAlt\nwait 1\npress AddPaint\npress Surface(Clone)\npress ApplySurfaces\n");
+        Assert.True((bool)app.Static("PaintsListUI", "IsActive"), app.Log);   // the web walk's paint sets, a group and a paint added
+        dynamic paints = app.T("PaintsListUI").GetField("handler", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.Single(paints.paintGroups);
+        Assert.Single(Assert.Single(paints.paintsGos).surfacesSets);
+        app.Run("press ClosePaints\npress CloseWidget\n" + Shift("Alpha8") + "wait 30\npress BuildTour\npress ExportTour\nwait 30\npress Confirm\nwait 60\n");   // the tour: a camera a room, sent
         var tasks = File.ReadAllLines(app.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToList();
-        Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView", "plan", "uploadWidget", "uploadWidget", "exportvrbuild", "exportprojectwebgl" },
+        Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView", "plan", "uploadWidget", "uploadWidget", "exportvrbuild", "exportprojectwebgl", "uploadTour" },
             tasks.Select(t => (string)t["act"]));
+        Assert.Contains(";res=1600x", (string)tasks[2]["data"]);   // the typed width
+        Assert.Contains(";action=uploadTour;useCustomCamsForTour;", (string)tasks[8]["task"]);   // the tour: the room's camera and the plan's map
+        Assert.NotNull(tasks[8]["cam_id[0]"]);
+        Assert.EndsWith("/map.png", (string)tasks[8]["map_url"]);
         Assert.Contains("/gallery/7/map.svg", tasks[3].ToJsonString());   // the plan's SVG, in the gallery
         Assert.Contains(";action=uploadWidget;", (string)tasks[4]["data"]);   // the 3D and 360 views: RoundView's turntable (View360)
         Assert.Contains(";animCameraAround", (string)tasks[5]["data"]);

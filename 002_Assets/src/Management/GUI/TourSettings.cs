@@ -35,6 +35,16 @@ public class TourSettings : MonoBehaviour, IScreenAreaWindow {
 
     void OnEnable() {
         CreateCamsGuis();
+        HiddenControlPanel.SwitchToPage(ProjectsManager.CurrentFlat, HiddenControlPanel.GUIWidgetPage.Tour, null);
+    }
+
+    void OnDisable() {
+        HiddenControlPanel.OnStopGUIWidgetPage();
+    }
+
+    // The tour's render: the map and the pano cameras to send (HiddenControlPanel's Tour page, PanoManager.SaveTour).
+    public void StartExport() {
+        HiddenControlPanel.ExportWidget(ProjectsManager.CurrentFlat, HiddenControlPanel.GUIWidgetPage.Tour, null);
     }
 
     public void HideWindow() {
