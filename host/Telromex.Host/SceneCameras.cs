@@ -58,9 +58,13 @@ static partial class Program
         cam.updateCamera.AddComponent<Button>();
         UIObject(cam.bottomButtons, "Reset").AddComponent<Button>();
         UIObject(cam.bottomButtons, "Delete").AddComponent<Button>();
-        RowListeners(item, row =>   // the name typed, the selection for renders, the camera updated, reset or deleted
+        item.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        RowListeners(item, row =>   // the pointer over it shows its buttons; the name typed, the selection for renders, the camera updated, reset or deleted
         {
             var handler = row.GetComponent<FSCameraHandler>();
+            var hover = row.GetComponent<UnityEngine.EventSystems.EventTrigger>();
+            Trigger(hover, UnityEngine.EventSystems.EventTriggerType.PointerEnter, handler.OnPointerEnter);
+            Trigger(hover, UnityEngine.EventSystems.EventTriggerType.PointerExit, handler.OnPointerExit);
             handler.i_caption.onEndEdit.AddListener(handler.SubmitCamName);
             handler.selected.onValueChanged.AddListener(handler.OnSelect);
             handler.updateCamera.GetComponent<Button>().onClick.AddListener(handler.UpdateThisCamera);

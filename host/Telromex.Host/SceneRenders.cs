@@ -301,11 +301,12 @@ static partial class Program
         var selectGroup = UIObject(paint.gameObject, "SelectGroup");   // the paint's group: a line a group (and the reset), closed
         selectGroup.AddComponent<Button>();
         paint.captionSelectGroupButton = UIText(selectGroup, "Text").GetComponent<Text>();
-        paint.selectGroupRoot = UIObject(paint.gameObject, "Groups");
+        paint.selectGroupRoot = UIObject(paint.gameObject, "Groups");   // over the paint, which is not interactable while it is open
         paint.selectGroupRoot.SetActive(false);
+        paint.selectGroupRoot.AddComponent<CanvasGroup>().ignoreParentGroups = true;
         paint.groupLine = Template(paint.selectGroupRoot, "GroupLine");
         paint.groupLine.AddComponent<Button>();
-        paint.groupLine.AddComponent<GUIElementSetter>();
+        paint.groupLine.AddComponent<GUIElementSetter>().shouldCollectElements = true;
         UIText(paint.groupLine, "Caption");
         foreach (var name in new[] { "ShowObjects", "UpdateObjects", "Delete" })
             UIObject(paint.gameObject, name).AddComponent<Button>();
