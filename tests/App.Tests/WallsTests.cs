@@ -46,6 +46,7 @@ public class WallsTests
             Clicks((420, 600)) + Field("heightInp", "2.4") + Field("widthInp", "0.2") + Field("WallLength", "2.5") +
             "press bendButton\nwait 5\n" + Drag((420, 540), (312, 540)) +         // the left wall's middle 0.4 m out
             Clicks((1800, 950)) +                                                 // empty space
+            "key Alpha4\nwait 10\n" + Clicks((1176, 891), (1662, 1026)) + "key Escape\nwait 10\n" +   // a room by two corners in the screen's top strip
             "press SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Rectangular\nkey Return\nwait 60\n" +
             "mouse 60 1020\nwait 2\nkeydown Mouse0\nwait 3\nmouse 400 800\nwait 5\nmouse 1770 27\nwait 20\nmouse 1771 27\nwait 5\nkeyup Mouse0\nwait 60\n" +
             "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
@@ -70,9 +71,10 @@ public class WallsTests
         Assert.Equal(0.2f, left.width, 3);
         Assert.Equal(2.5f, Length(left), 2);
         Assert.Equal(-2.4f, left.splinePOint.x, 2);    // bent: its middle at x -2.4
-        Assert.Equal(2, floor.rooms.Count);
+        Assert.Equal(3, floor.rooms.Count);
+        Assert.Contains(floor.rooms, r => r.pointsIds.Count == 4 && r.pointsIds.All(id => points[id].y > 1.1f));   // by two corners: at z 1.1 … 1.9
         Assert.Contains(floor.rooms, r => r.pointsIds.Count == 4 && r.area > 10f);   // the 4 × 3 m template
-        Assert.Equal(13, floor.walls.Count);          // 1 typed, 4 of the room, 2 halves, 2 dropped, 4 of the template
-        Assert.Equal(14, floor.points.Count);
+        Assert.Equal(17, floor.walls.Count);          // 1 typed, 4 of the room, 2 halves, 2 dropped, 4 by two corners, 4 of the template
+        Assert.Equal(18, floor.points.Count);
     }
 }
