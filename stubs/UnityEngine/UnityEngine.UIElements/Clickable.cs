@@ -1,4 +1,5 @@
-// Stand-in for Unity's Clickable (UnityEngine.UIElements): fires clicked when a matching button is pressed on its enabled target and released over it (pointer or mouse events), or on a ClickEvent sent on its own.
+// Stand-in for Unity's Clickable (UnityEngine.UIElements): fires clicked when a matching button is pressed on its enabled target and released over it (pointer or mouse events), or on a ClickEvent sent on its own;
+// as in UI Toolkit, the clickable that takes the press stops it for the others on the same element.
 using System;
 
 namespace UnityEngine.UIElements
@@ -47,15 +48,14 @@ namespace UnityEngine.UIElements
             foreach (var a in activators) if (a.Matches(e.button < 0 ? 0 : e.button, e.clickCount, e.modifiers)) matches = true;
             if (!matches) return;
             clicked?.Invoke();
-            e.StopPropagation();
+            e.StopImmediatePropagation();
         }
 
         void Down(EventBase e)
         {
-            if (m_Active || target == null || !target.enabledInHierarchy) return;
-            m_Active = true;
-            target.CaptureMouse();
-            e.StopPropagation();
+            if (target == null || !target.enabledInHierarchy) return;
+            if (!m_Active) { m_Active = true; target.CaptureMouse(); }
+            e.StopImmediatePropagation();
         }
 
         void Up(EventBase e)
