@@ -46,6 +46,7 @@ static partial class Program
         LoadSceneManagers(roots, camera);
         LoadSceneNotifications(roots);
         LoadScenePages(roots);
+        LoadSceneAccount(roots);
         LoadSceneCameras(roots);
         LoadScenePlanExport(roots);
         LoadSceneWalls(roots);

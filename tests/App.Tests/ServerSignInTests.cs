@@ -5,8 +5,9 @@ using Xunit;
 // Job 4, sign-in, teams and profile, from the start: the host with the server replacement, the page's calls as input lines.
 public class ServerSignInTests
 {
-    // A user signs in, switches to a team (its licence refused) and signs out; the app loads its start scene again and
-    // another user signs in there, opens a project and sets the floor's height in the floors window, whose field shows it.
+    // A user signs in, sets URGui's own settings, switches to a team (its licence refused; its goods panel shown, the store
+    // opened from it, closed) and signs out; the app loads its start scene again (the settings read back) and another user
+    // signs in there, opens a project and sets the floor's height in the floors window, whose field shows it.
     [Fact]
     public void PageSignsInTeamLicenceIsRefusedUserSignsOutAndAnotherSignsIn()
     {
@@ -21,10 +22,20 @@ public class ServerSignInTests
             "web ScreenEntrySuccess",
             "web ScreenEntryClose true",
             "wait 60",
+            "press InfoButton",                                                            // URGui's own controls
+            "press SizeTextInput", "type 30", "key Return",
+            "press DownFloorAlphaInput", "type 0.4", "key Return",
+            "press SSAOToggle",
             "web SetUser {\"team_id\":7}",
             "wait 5",
             "web IssueLicense",
             "wait 30",
+            "text StoreGoods",                                                             // the team's goods, shown by the switch
+            "press BuyMoreButton",
+            "press UpTariffButton",
+            "wait 10",
+            "press StoreGoodsClose",
+            "text StoreGoods",
             "web ApplicationLogout",
             "wait 120",
             "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}",
@@ -51,6 +62,15 @@ public class ServerSignInTests
         Assert.Equal(2, Regex.Matches(output, "Process init done").Count);                // InitOtherProgramComponents ended: each user is initialised
         Assert.Contains("\"errorText\":\"Method not allowed\"", output);                  // the team's licence is refused ...
         Assert.Contains("UI: UIInvokeFunction(\"LicenseUpdate\",null)", output);          // ... and the page is told there is none
+        Assert.DoesNotContain("[Exception]", output);                                     // the switch opens the goods panel ...
+        Assert.Contains("TEXT StoreGoods: \n[Warning] No UI element named BuyMoreButton", output);   // ... without buy-more in a team
+        Assert.Matches("UI: UIInvokeFunction\\(\"StoreOpen\",\\{.*\"cartTariff\":null", output);   // the tariff's up button: the store
+        Assert.Contains("No UI element named StoreGoods", output);                         // closed
+        string settings = File.ReadAllText(server.DataPath("users/2/settings.json"));        // zoe's, sent at the switch:
+        Assert.Contains("`sizeText`=`30`", settings);                                     // the wall sizes' text ...
+        Assert.Contains("`downFloorAlpha`=0.4", settings);                                // ... the lower floor's transparency
+        Assert.Contains("\"currentInfoVersion\":\"0\"", settings);                        // the info button: the info read
+        Assert.Contains("unitySSAOEffect\":1", File.ReadAllText(Path.Combine(server.Dir, "home/config/Telromex/Telromex/prefs.dat")));   // the SSAO toggle
         Assert.Contains("POST telromex.example/en/logout/ -> 200", log);                   // signed out
         Assert.Contains("\"userName\":\"anna\"", output);                                 // the second sign-in's profile (anna made by CreateProject)
         Assert.Contains("\"name\":\"zoe\"", File.ReadAllText(server.DataPath("users.json")));   // the token named its user

@@ -181,13 +181,13 @@ public class URGui : MonoBehaviour {
         UserActivityManager.Init();
         
         if (LocalPrefs.HasKey("unitySSAOEffect")) {
-            GraphicSetting.SSAOEffect = !currentProject.ViewOnly ? LocalPrefs.GetInt("unitySSAOEffect", 0) == 1 : true;
+            GraphicSetting.SSAOEffect = currentProject?.ViewOnly != true ? LocalPrefs.GetInt("unitySSAOEffect", 0) == 1 : true;
         } else {
             GraphicSetting.SSAOEffect = false;
         }
 
         if (LocalPrefs.HasKey("unityantiAliasing")) {
-            GraphicSetting.antiAliasing = !currentProject.ViewOnly ? LocalPrefs.GetInt("unityantiAliasing", 0) == 1 : true;
+            GraphicSetting.antiAliasing = currentProject?.ViewOnly != true ? LocalPrefs.GetInt("unityantiAliasing", 0) == 1 : true;
         } else {
             GraphicSetting.antiAliasing = false;
         }
@@ -661,7 +661,7 @@ public class URGui : MonoBehaviour {
 
         AddShifts();
         if(Screen.fullScreen != localFullScreen) {
-            onFullScreenChanged();
+            onFullScreenChanged?.Invoke();
             localFullScreen = Screen.fullScreen;
         }
     }
