@@ -187,8 +187,27 @@ namespace OLDE
 		public void Slice(CSG cut, out CSG outside, out CSG inside)
 		{
 			CSG src = this;
+			if (cut != null && cut.SignedVolume() < 0f)
+				cut = cut.Inverse();   // its faces turned to its inside (a reversed outline): outside is in front of them
 			outside = src.SubtractMySelfOnly(cut);
 			inside = src.IntersectMySelfOnly(cut);
+		}
+
+		/// <summary>
+		/// The volume its surfaces enclose, below zero where they face inward; an open tube (a cutter with no caps) keeps the
+		/// sign of its sides' winding.
+		/// </summary>
+		float SignedVolume()
+		{
+			Vector3 c = bounds.center;
+			float v = 0f;
+			for (int i = 0; i < polygons.Length; i++)
+			{
+				Vertex[] vs = polygons[i].Vertices;
+				for (int j = 2; j < vs.Length; j++)
+					v += Vector3.Dot(vs[0].Position - c, Vector3.Cross(vs[j - 1].Position - c, vs[j].Position - c));
+			}
+			return v / 6f;
 		}
 
 		/// <summary>

@@ -644,12 +644,12 @@ public class ModificableSurfacedObject : SurfacedObject
 
         for (int i = 0; i < parents.Count; i++) Destroy(parents[i].gameObject);
 
-        if (ms != null && ms.confs != null)
+        yield return null;
+        if (ms != null && ms.confs != null)   // the old parts are gone after the frame
         {
             for (int i = 0; i < ms.confs.Count; i++) { if (ms.confs[i].mr == null) ms.confs.RemoveAt(i--); }
         }
 
-        yield return null;
         if (mrsParts != null) CollectMaterialSetter(part, mrsParts);
         else CollectMaterialSetter(part);
 
@@ -667,6 +667,7 @@ public class ModificableSurfacedObject : SurfacedObject
         else yield return SetupMatsTo(part, false);
 
         CollectMatsIds();
+        ClearMatsOfObject();   // no container is left for a part that is gone
 
         if (rebuildPattern) yield return StartCoroutine(RebuildPatternForWallPart(part));
         if (callback != null) callback();
