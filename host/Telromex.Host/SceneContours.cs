@@ -83,17 +83,57 @@ static partial class Program
         shapes.shapesParent.SetActive(false);
         shapes.shapesParent.transform.position = new Vector3(0f, 0f, -10000f);   // where the edited surface stands, away from the floor
         roots.Add(shapes.shapesParent);
-        shapes.squarePrefab = ShapeTemplate(shapes.shapesParent, "Square", Shape.ShapeType.Rectangle);
-        shapes.ellipsePrefab = ShapeTemplate(shapes.shapesParent, "Ellipse", Shape.ShapeType.Ellipse);
-        shapes.polygonPrefab = ShapeTemplate(shapes.shapesParent, "Polygon", Shape.ShapeType.Polygon);
+        shapes.squarePrefab = ShapeTemplate(shapes.shapesParent, "Square", Shape.ShapeType.Rectangle, 36f);
+        shapes.ellipsePrefab = ShapeTemplate(shapes.shapesParent, "Ellipse", Shape.ShapeType.Ellipse, shapes.ellipseSegments);
+        shapes.polygonPrefab = ShapeTemplate(shapes.shapesParent, "Polygon", Shape.ShapeType.Polygon, shapes.defaultPolygonSegments);
         shapes.tTransform = new GameObject("ShapeTransform");
         shapes.tTransform.transform.SetParent(shapes.shapesParent.transform, false);
         shapes.mapCam = UIObject(shapes.shapesUI, "MapCamera").AddComponent<Camera>();
         shapes.transparentShader = Shader.Find("Transparent/Diffuse");
+        // the selected shape's resizer, placed as the shapes are: the plan's resize and rotate options draw its handles,
+        // its corner and rotation marks follow the shape
+        var resizer = new GameObject("ShapeResizer");
+        resizer.SetActive(false);
+        resizer.transform.SetParent(shapes.shapesParent.transform, false);
+        resizer.AddComponent<POPObject>();
+        resizer.AddComponent<SettingsOption>();
+        resizer.AddComponent<RotateOption>();
+        resizer.AddComponent<ResizeOption>();
+        var changer = shapes.shapeResizer = resizer.AddComponent<ShapeSizeChanger>();
+        changer.tl = ShapeMark(resizer, "tl"); changer.tr = ShapeMark(resizer, "tr");
+        changer.bl = ShapeMark(resizer, "bl"); changer.br = ShapeMark(resizer, "br");
+        changer.rotationIcon = ShapeMark(resizer, "RotationIcon");
+        changer.frame = ShapeMark(resizer, "Frame").gameObject.AddComponent<UI3DLines>();
+        shapes.gameObject.AddComponent<ShapeDragger>();   // a press on the selected shape drags it over the surface
+        var menu = shapes.shapeMenu;   // its fields, each sending its edit to its setter
+        (menu.inputX = UIInput(menu.gameObject, "ShapeX")).onEndEdit.AddListener(menu.SetupPosX);
+        (menu.inputY = UIInput(menu.gameObject, "ShapeY")).onEndEdit.AddListener(menu.SetupPosY);
+        (menu.inputWidth = UIInput(menu.gameObject, "ShapeWidth")).onEndEdit.AddListener(menu.SetupWidth);
+        (menu.inputHeight = UIInput(menu.gameObject, "ShapeHeight")).onEndEdit.AddListener(menu.SetupHeight);
+        (menu.inputRotation = UIInput(menu.gameObject, "ShapeRotation")).onEndEdit.AddListener(menu.SetupRotation);
+        (menu.shapeSegments = UIInput(menu.gameObject, "ShapeSegments")).onEndEdit.AddListener(menu.SetSegments);
+        (menu.inputP_width = UIInput(menu.gameObject, "PatternJointWidth")).onEndEdit.AddListener(menu.SetupPatternJointWidth);
+        (menu.inputP_Rotation = UIInput(menu.gameObject, "PatternAngle")).onEndEdit.AddListener(menu.SetupPatternAngle);
         SceneFields(shapes, shapes.shapesUI, 2);
-        SceneFields(shapes.shapeMenu, shapes.shapeMenu.gameObject, 1);   // the shape menu is made bare with the materials (SceneMaterials.cs)
+        SceneFields(menu, menu.gameObject, 1);   // the shape menu is made bare with the materials (SceneMaterials.cs)
+        // the pattern's controls: paints or pattern, the pattern's list (its preview), its joint's colour, its shift arrows
+        menu.patternToggle.onValueChanged.AddListener(menu.OnEnterPattern);
+        menu.paintsToggle.onValueChanged.AddListener(menu.OnExitPattern);
+        menu.patternPreviewImage.gameObject.AddComponent<Button>().onClick.AddListener(menu.ShowPattern);
+        menu.jointColorImage.gameObject.AddComponent<Button>().onClick.AddListener(menu.ChooseJointColor);
+        UIButton(menu.patternGroup, "ShiftLeft", "Text", () => menu.SetHorShift(-0.01f));
+        UIButton(menu.patternGroup, "ShiftRight", "Text", () => menu.SetHorShift(0.01f));
+        UIButton(menu.patternGroup, "ShiftDown", "Text", () => menu.SetVertShift(-0.01f));
+        UIButton(menu.patternGroup, "ShiftUp", "Text", () => menu.SetVertShift(0.01f));
+        // the window's walls plan button and its furniture toggle
+        shapes.wallsPlanButtonCG.gameObject.AddComponent<Button>().onClick.AddListener(shapes.OnOpenWallsPlanMode);
+        UIObject(shapes.shapesUI, "ShowFurniture").AddComponent<Toggle>().onValueChanged.AddListener(shapes.ShowFurnitureRoots);
         for (int i = 0; i < 9; i++)   // its pattern start corners, one a TextAnchor
-            shapes.shapeMenu.patternStartToggles.Add(UIObject(shapes.shapeMenu.gameObject, "PatternStart" + i).AddComponent<Toggle>());
+        {
+            var start = UIObject(menu.patternGroup, "PatternStart" + i).AddComponent<Toggle>();
+            start.onValueChanged.AddListener(_ => menu.ChangePatternStart(start));
+            menu.patternStartToggles.Add(start);
+        }
         shapes.clickedGO = shapes.furnitureParent = null;   // the edited surface and its furniture's parent: set by ShowUI
         var line = shapes.wallOnMapPrefab.gameObject.AddComponent<UILineHoverChecker>();   // a wall of the room's map
         line.normalElemnt = shapes.wallOnMapPrefab;
@@ -121,13 +161,24 @@ static partial class Program
         trigger.triggers.Add(entry);
     }
 
-    static GameObject ShapeTemplate(GameObject parent, string name, Shape.ShapeType type)
+    static GameObject ShapeTemplate(GameObject parent, string name, Shape.ShapeType type, float segments)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         go.SetActive(false);
-        go.AddComponent<Shape>().shapeType = type;
+        go.layer = LayerMask.NameToLayer("Furniture");   // the shapes' layer: a press on one picks it (ShapeDragger)
+        go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0.01f);
+        var shape = go.AddComponent<Shape>();
+        shape.shapeType = type;
+        shape.segments = segments;
         return go;
+    }
+
+    static Transform ShapeMark(GameObject resizer, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(resizer.transform, false);
+        return go.transform;
     }
 
     // The unset serialized fields of a scene object that hold UI: a GameObject, a transform, a uGUI, TMPro or the app's UI
