@@ -188,6 +188,11 @@ static partial class Program
         var rotate = p.rotateOptionCPrefab.AddComponent<RotateOptionController>();
         rotate.line = UIObject(p.rotateOptionCPrefab, "Line").AddComponent<UILines>();
         rotate.line.points = new Vector2[2];
+        controls.AddComponent<Canvas>();   // the small (edge) resize handle takes the pointer (the rest of the plan's UI lets it through):
+        controls.AddComponent<GraphicRaycaster>();   // its press, drag and release go to its controller's mouse handlers
+        p.resizeOptionCPrefab_small.AddComponent<Image>();
+        ((RectTransform)p.resizeOptionCPrefab_small.transform).sizeDelta = new Vector2(16f, 16f);
+        p.resizeOptionCPrefab_small.AddComponent<SceneMouseHandle>();
         p.openDirPrefab = Template(controls, "OpenDirOption");
         p.openDirPrefab.AddComponent<OpenDirectOptionController>();
 
@@ -246,4 +251,13 @@ static partial class Program
         go.SetActive(false);
         return go;
     }
+}
+
+// A plan option handle's pointer, as its prefab's trigger hands it on: press, drag and release to the controller's
+// OnMouseDown, OnMouseDrag and OnMouseUp.
+class SceneMouseHandle : MonoBehaviour, UnityEngine.EventSystems.IPointerDownHandler, UnityEngine.EventSystems.IDragHandler, UnityEngine.EventSystems.IPointerUpHandler
+{
+    public void OnPointerDown(UnityEngine.EventSystems.PointerEventData data) => SendMessage("OnMouseDown");
+    public void OnDrag(UnityEngine.EventSystems.PointerEventData data) => SendMessage("OnMouseDrag");
+    public void OnPointerUp(UnityEngine.EventSystems.PointerEventData data) => SendMessage("OnMouseUp");
 }

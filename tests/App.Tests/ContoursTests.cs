@@ -72,9 +72,11 @@ public class ContoursTests
         Assert.True(Vector2.Distance(new Vector2(0f, 3f), Assert.Single(undone.contours).points[3]) < 0.01f);   // its drop is not in the undo history (only its changes)
     }
 
-    // The wall surface's shapes editor: the top wall's inner side selected in 3D, the wall design button opens it; the
-    // square and the circle of the top panel's shapes block dragged onto the surface cut it (the wall's option s_slicePart1
-    // holds the rectangle and the ellipse); two Ctrl+Z take the cuts back.
+    // The wall surface's shapes editor: the top wall's inner side selected in 3D, the wall design button opens it; the top
+    // panel's shapes dragged onto the surface cut it, each into its own part: a full-height strip typed 0.2 m wide, an
+    // ellipse and a polygon typed 0.4 by 0.4 (the polygon typed 5 sides), a rectangle typed 0.6 by 0.5, made 0.2 m higher
+    // by its top handle, typed 90° and dragged up; the wall's option s_slicePart1 holds them. Undone step by step, the
+    // surface is whole again with no part left.
     [Fact]
     public void WallSurfaceIsCutIntoAShapeAndUndone()
     {
@@ -83,19 +85,44 @@ public class ContoursTests
         string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
             string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
             "wait 10\nkey Escape\nwait 10\n";
+        // a shape's button of the top panel (its y) dragged to a point of the surface, and a value typed into a field of its menu
+        static string Onto(int button, int x, int y) => $"mouse 960 {button}\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse {x} {y}\nwait 10\nmouse {x + 1} {y}\nwait 5\nkeyup Mouse0\nwait 30\n";
+        static string Typed(string field, string value) => $"press {field}\ntype {value}\nkey Return\nwait 10\n";
+        static string Drag(int x, int y1, int y2) => $"mouse {x} {y1}\nwait 2\nkeydown Mouse0\nwait 2\nmouse {x} {(y1 + y2) / 2}\nwait 2\nmouse {x} {y2}\nwait 2\nkeyup Mouse0\nwait 20\n";
         string output = server.RunHost(SignIn + room + "web SetView \"3d\"\nwait 150\nkey Escape\nwait 5\n" +
             "mouse 960 300\nwait 5\nclick 960 300\nwait 20\npress WallDesignButton\nwait 60\n" +      // the top wall's inner side, its shapes editor
-            "mouse 960 1060\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse 960 540\nwait 10\nmouse 961 540\nwait 5\nkeyup Mouse0\nwait 60\n" +   // the square onto the wall
-            "mouse 960 1000\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse 960 380\nwait 10\nmouse 961 380\nwait 5\nkeyup Mouse0\nwait 120\n" +   // the circle below it
-            Save + Undo + Undo + "wait 20\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            Onto(940, 840, 540) + Typed("ShapeWidth", "0.2") +                                          // the full-height strip near the side's left end
+            Onto(1020, 920, 380) + Typed("ShapeWidth", "0.4") + Typed("ShapeHeight", "0.4") +              // the ellipse
+            Onto(980, 1040, 380) + Typed("ShapeWidth", "0.4") + Typed("ShapeHeight", "0.4") + Typed("ShapeSegments", "5") +   // the polygon
+            Onto(1060, 1000, 620) + Typed("ShapeWidth", "0.6") + Typed("ShapeHeight", "0.5") +             // the rectangle, its top edge at y 660
+            Drag(1000, 660, 692) + "text ShapeMenu\n" +                                                 // its top handle up 32 px (0.2 m)
+            Typed("ShapeRotation", "90") + Drag(1000, 620, 660) + "text ShapeMenu\n" +                   // turned, then dragged up 40 px (0.25 m)
+            Save + string.Concat(Enumerable.Repeat(Undo, 15)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_Part1", output);
         Assert.Contains("SELECT WALL", output);
-        var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => int.Parse(m.Groups[1].Value)).ToList();
-        var cut = Floor(server, saves[^2]).walls.Single(w => w.id == 1).options;
-        Assert.Contains("s_slicePart1:", cut);
-        Assert.Contains("%22type%22%3a2", cut);   // a rectangle (Shape.ShapeType.Rectangle)
-        Assert.Contains("%22type%22%3a1", cut);   // an ellipse
-        Assert.DoesNotContain("s_slice", Floor(server, saves[^1]).walls.Single(w => w.id == 1).options);
+        Assert.DoesNotContain("[Exception]", output);
+        Assert.Contains("TEXT ShapeMenu: 0.907 | 1.651 | 0.6 | 0.701 | 0 |", output);   // x, y, width, the height the handle made, the angle
+        Assert.Contains("TEXT ShapeMenu: 0.91 | 1.9 | 0.6 | 0.701 | 90 |", output);     // turned and moved
+        var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => (m.Index, int.Parse(m.Groups[1].Value))).ToList();
+        var cut = Floor(server, saves.First(v => v.Index > output.LastIndexOf("TEXT ShapeMenu")).Item2).walls.Single(w => w.id == 1);
+        string option = cut.options.Split(';').Single(o => o.StartsWith("s_slicePart1:"));
+        var shapes = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(option.Substring(13))).RootElement.GetProperty("shapes").EnumerateArray().ToList();
+        Assert.Equal(new[] { 2, 0, 1, 2 }, shapes.Select(s => s.GetProperty("type").GetInt32()));   // rectangles, an ellipse, a polygon (Shape.ShapeType)
+        Assert.Equal("1", shapes[0].GetProperty("fullHeight").GetString());
+        Assert.Equal(5, shapes[2].GetProperty("segments").GetInt32());
+        Assert.Equal(90, shapes[3].GetProperty("rot").GetProperty("z").GetDouble(), 0.01);
+        // each part holds its shape's area, the side (1.9 × 2.8 m) the rest
+        double Area(string id) => cut.myMats.Single(m => m.containerId == id).area;
+        Assert.Equal(0.56, Area("part_1_part1"), 0.005);             // 0.2 × 2.8
+        Assert.Equal(0.125, Area("part_2_part1"), 0.005);            // the 36-sided ellipse, 0.4 across
+        Assert.Equal(0.095, Area("part_3_part1"), 0.005);            // the pentagon, 0.4 across
+        Assert.Equal(0.42, Area("part_4_part1"), 0.005);             // 0.6 × 0.7
+        Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.42, Area("wall3d_1_part1"), 0.01);
+
+        var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
+        Assert.DoesNotContain("s_slice", undone.options);
+        Assert.DoesNotContain(undone.myMats, m => m.containerId.StartsWith("part_"));
+        Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_part1").area, 0.01);
     }
 }
