@@ -5,9 +5,10 @@
 // camera's render texture, the pointer's events wired to the manager), the width and height marks and texts, the buttons
 // wired to its methods as the scene wires them and the "include to plan" toggle. ShapesUI, the wall surface's shapes
 // editor (its window in SceneManagers.cs, closed): its serialized objects, the shape templates (rectangle, ellipse,
-// polygon) under the shapes' parent, the map's camera and wall line, its modules (shape menu, list, resizer) with theirs,
-// the Resources "CornerUI" template; the object window's wall design button that opens it, and the materials module its
-// shape menu reads (MaterialSetterGUI's).
+// polygon: on the Furniture layer with a collider) under the shapes' parent, the resizer beside them, the shape dragger,
+// the map's camera and wall line, its modules (shape menu, list) with theirs, the menu's fields and pattern controls wired
+// to its setters, the Resources "CornerUI" template; the object window's wall design button that opens it, and the
+// materials module its shape menu reads (MaterialSetterGUI's).
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -114,6 +115,13 @@ static partial class Program
         (menu.shapeSegments = UIInput(menu.gameObject, "ShapeSegments")).onEndEdit.AddListener(menu.SetSegments);
         (menu.inputP_width = UIInput(menu.gameObject, "PatternJointWidth")).onEndEdit.AddListener(menu.SetupPatternJointWidth);
         (menu.inputP_Rotation = UIInput(menu.gameObject, "PatternAngle")).onEndEdit.AddListener(menu.SetupPatternAngle);
+        // a pattern material's row: the materials module's row (SceneMaterials.cs), its colour opening the pattern's chooser
+        menu.patternGroup = UIObject(menu.gameObject, "patternGroup");
+        var materialRow = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>().planObjectGUI.materialsUIModule.matContGUIPrefab;
+        menu.patternMatPrefab = Object.Instantiate(materialRow, menu.patternGroup.transform);
+        var rowColor = menu.patternMatPrefab.GetComponent<MatContGUI>().colorImage.gameObject;
+        Object.DestroyImmediate(rowColor.GetComponent<SceneCall>());
+        rowColor.AddComponent<ScenePatternColor>();
         SceneFields(shapes, shapes.shapesUI, 2);
         SceneFields(menu, menu.gameObject, 1);   // the shape menu is made bare with the materials (SceneMaterials.cs)
         // the pattern's controls: paints or pattern, the pattern's list (its preview), its joint's colour, its shift arrows
@@ -207,4 +215,10 @@ static partial class Program
             }
         }
     }
+}
+
+// A pattern material row's colour in the shape menu: a click opens the pattern's colour chooser for that row.
+class ScenePatternColor : MonoBehaviour, IPointerClickHandler
+{
+    public void OnPointerClick(PointerEventData data) => ShapesUI.handler.shapeMenu.OnChooseMatColor(GetComponentInParent<MatContGUI>());
 }

@@ -97,7 +97,7 @@ public class ContoursTests
             Onto(1060, 1000, 620) + Typed("ShapeWidth", "0.6") + Typed("ShapeHeight", "0.5") +             // the rectangle, its top edge at y 660
             Drag(1000, 660, 692) + "text ShapeMenu\n" +                                                 // its top handle up 32 px (0.2 m)
             Typed("ShapeRotation", "90") + Drag(1000, 620, 660) + "text ShapeMenu\n" +                   // turned, then dragged up 40 px (0.25 m)
-            Save + string.Concat(Enumerable.Repeat(Undo, 15)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 15)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_Part1", output);
         Assert.Contains("SELECT WALL", output);
