@@ -55,14 +55,15 @@ public class MaterialsTests
         // saved (Alt+Shift+S) with all three on the walls (v2), then after each undone: the colour (v3), the eyedropper's copy
         // (v4; each click on a side is a selection of the undo list too, so two Ctrl+Z), the brick (v5); then on back past
         // the Blue drop, the room's selections and its four walls (v6: an empty floor), all twelve redone (Ctrl+Y), kept (v7).
-        // A change of the walls undone or redone in 3D builds the 3D view again: the next key waits for it (Long). ScrollLock
-        // is held (from the first save) so that the app's own idle save adds no version between them.
+        // ScrollLock is held (from the first save) so that the app's own idle save adds no version between them.
         const string Undo = "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 20\n", SaveNow = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
-        const string Long = "wait 60\n";
-        string redo = "keydown LeftControl\n" + string.Concat(Enumerable.Repeat("key Y\nwait 20\n" + Long, 4)) + string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 8)) + "keyup LeftControl\n";
+        // Quick presses: a change of the walls undone or redone in 3D builds the 3D view again for many frames; the presses
+        // made meanwhile (20 frames apart) are done after it, in order (Long: the frames the last of them take).
+        const string Long = "wait 300\n";
+        string redo = "keydown LeftControl\n" + string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 12)) + "keyup LeftControl\n" + Long;
         server.RunHost(SignIn + room + Drop("Blue", 960, 540, true) + Drop("Red", 960, 540) + Undo + Drop("brick", 700, 540) + Eyedropper +
             "keydown ScrollLock\n" + SaveNow + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + Undo +
-            string.Concat(Enumerable.Repeat(Undo + Long, 4)) + SaveNow + redo + "keyup ScrollLock\n" + Save, 240000);
+            string.Concat(Enumerable.Repeat(Undo, 4)) + Long + SaveNow + redo + "keyup ScrollLock\n" + Save, 240000);
         byte[] Saved(int v) => File.ReadAllBytes(server.DataPath($"projects/1/v{v}.u3d"));
         byte[] saved = Saved(2);
         Assert.Equal("202", Surface(saved, "wall3d_4_part1"));                  // the wall's side: Red brick

@@ -1713,14 +1713,14 @@ public class URGui : MonoBehaviour {
     }
 
     public void TryUndo() {
-        if(UndoRedo.UndoCount == 0) {
+        if(UndoRedo.UndoCount == 0 && !UndoRedo.Processing) {
             return;
         }
         StartCoroutine(UndoRedo.Undo(1));
     }
 
     public void TryRedo() {
-        if(UndoRedo.RedoCount == 0) {
+        if(UndoRedo.RedoCount == 0 && !UndoRedo.Processing) {
             return;
         }
         StartCoroutine(UndoRedo.Redo(1));

@@ -169,14 +169,14 @@ public class HotKeysManager : MonoBehaviour
         {
             if (ControlDown && ShiftDown)
             {
-                if (!FloorsManager.In3DBuildProgress && !UndoRedo.Processing && !GLobalUI.PointerOnHTMLInterface && UndoRedo.RedoCount > 0)
+                if (!GLobalUI.PointerOnHTMLInterface && (UndoRedo.Processing || !FloorsManager.In3DBuildProgress && UndoRedo.RedoCount > 0))
                 {
                     StartCoroutine(UndoRedo.Redo());
                 }
             }
             else if (ControlDown)
             {
-                if (!FloorsManager.In3DBuildProgress && !UndoRedo.Processing && !GLobalUI.PointerOnHTMLInterface && UndoRedo.UndoCount > 0)
+                if (!GLobalUI.PointerOnHTMLInterface && (UndoRedo.Processing || !FloorsManager.In3DBuildProgress && UndoRedo.UndoCount > 0))
                 {
                     StartCoroutine(UndoRedo.Undo());
                 }
@@ -186,7 +186,7 @@ public class HotKeysManager : MonoBehaviour
         {
             if (ControlDown)
             {
-                if (!FloorsManager.In3DBuildProgress && !UndoRedo.Processing && !GLobalUI.PointerOnHTMLInterface && UndoRedo.RedoCount > 0)
+                if (!GLobalUI.PointerOnHTMLInterface && (UndoRedo.Processing || !FloorsManager.In3DBuildProgress && UndoRedo.RedoCount > 0))
                 {
                     StartCoroutine(UndoRedo.Redo());
                 }

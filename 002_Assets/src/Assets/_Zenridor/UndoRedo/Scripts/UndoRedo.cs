@@ -23,6 +23,7 @@ public static class UndoRedo
     public static void SetCurrentUndoRedoStack(UndoRedoStack stack)
     {
         CurrentStack = stack;
+        pending.Clear();
         OnUpdateURList?.Invoke();
     }
 
@@ -73,21 +74,35 @@ public static class UndoRedo
         yield return Run(count, false);
     }
 
+    /// <summary>Presses of undo (true) and redo (false) not yet done: those made while a step runs wait for it, in order.</summary>
+    static readonly Queue<bool> pending = new Queue<bool>();
+
     static IEnumerator Run(int count, bool undo)
     {
         UndoRedoStack stack = CurrentStack;
-        if (stack == null || stack.Processing)
+        if (stack == null)
             yield break;
-        Stack<ICommand> from = undo ? stack.undo : stack.redo;
-        Stack<ICommand> to = undo ? stack.redo : stack.undo;
+        for (int i = 0; i < count; i++)
+            pending.Enqueue(undo);
+        // the run under way does this press after its own
+        if (stack.Processing)
+            yield break;
         stack.Processing = true;
-        for (int i = 0; i < count && from.Count > 0; i++)
+        while (pending.Count > 0 && CurrentStack == stack)
         {
-            // a command that throws stays where it was, and the commands after it are not run
+            undo = pending.Dequeue();
+            Stack<ICommand> from = undo ? stack.undo : stack.redo;
+            Stack<ICommand> to = undo ? stack.redo : stack.undo;
+            if (from.Count == 0)
+                continue;
+            // a command that throws stays where it was, and the presses after it are not done
             ICommand command = from.Peek();
             yield return Guarded(undo ? command.UnExecute() : command.Execute());
             if (failed)
+            {
+                pending.Clear();
                 break;
+            }
             to.Push(from.Pop());
             onURAction?.Invoke(command);
             // the 3D view is built again for the plan it changed, before the next command works in it
