@@ -9,7 +9,7 @@ using Xunit;
 // label's and note's texts typed, saved with the project (Alt+Shift+S); a figure is dragged, its line set dashed and red
 // in its settings (the colour chooser), the dimension line, polyline, note, label and table dragged, the label's size and
 // colour and the dimension line's length typed in their settings, the image deleted; all is there after reopening; then
-// a frame drawn over the plan selects the drawings and Delete deletes them.
+// a frame drawn over the plan selects the drawings and Delete deletes them, and Ctrl+Z brings them all back.
 public class DrawingsTests
 {
     const string SignIn = "wait 120\n" +
@@ -65,7 +65,8 @@ public class DrawingsTests
         int saved = Versions(server);   // the edits' save (the app may save on its own in between)
         // reopened: all there (saved again), then a frame drawn over the plan selects them and Delete deletes them
         string second = server.RunHost(SignIn + "text DrawingObjects\n" + Save +
-            "click 10 10\nwait 5\nkeydown Mouse0\nwait 2\nmouse 25 25\nwait 2\nmouse 1910 1070\nwait 3\nkeyup Mouse0\nwait 5\nkey Delete\nwait 5\n" + Save);
+            "click 10 10\nwait 5\nkeydown Mouse0\nwait 2\nmouse 25 25\nwait 2\nmouse 1910 1070\nwait 3\nkeyup Mouse0\nwait 5\nkey Delete\nwait 5\n" + Save +
+            "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 30\n" + Save);   // the deletion undone
         Assert.Contains("TEXT DrawingObjects: 1.5 | Hall | Door", second);   // the length typed, the label's and note's texts
         Assert.Contains("Selected 6 count", second);
         floor = SavedFloor(server, saved + 1);   // saved again after reopening: each drawing loaded back
@@ -79,13 +80,19 @@ public class DrawingsTests
         Assert.Single(floor.noteObjects);
         Assert.Single(floor.tables);
         AssertEditedFigure(floor);
-        floor = SavedFloor(server, Versions(server));   // deleted
+        floor = SavedFloor(server, Versions(server) - 1);   // deleted
         Assert.Empty(floor.dimensionLines);
         Assert.Empty(floor.polygonalChains);
         Assert.Empty(floor.labels);
         Assert.Empty(floor.noteObjects);
         Assert.Empty(floor.tables);
         Assert.Empty(floor.figures);
+        floor = SavedFloor(server, Versions(server));   // undone (Ctrl+Z): each back, the label with its text
+        Assert.Equal(("Hall", "Door"), (Assert.Single(floor.labels).caption, Assert.Single(floor.noteObjects).text));
+        Assert.Single(floor.dimensionLines);
+        Assert.Single(floor.polygonalChains);
+        Assert.Single(floor.tables);
+        AssertEditedFigure(floor);
     }
 
     static float F(int bits) => (float)System.Math.Round(System.BitConverter.Int32BitsToSingle(bits), 3);

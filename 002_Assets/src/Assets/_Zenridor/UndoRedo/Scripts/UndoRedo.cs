@@ -153,6 +153,7 @@ public static class UndoRedo
     {
         return type == typeof(GroupControl).ToString()
             || type == typeof(PolyLineControl).ToString()
+            || type == typeof(LabelControl).ToString()
             || type == typeof(NoteObject).ToString()
             || type == typeof(DimensionLine).ToString()
             || type == typeof(DrawedTable).ToString()
