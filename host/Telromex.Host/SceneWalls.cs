@@ -68,6 +68,7 @@ static partial class Program
             (t.tgCameraVisibility, t.OnCameraVisibility), (t.tgCutOn360, t.OnCut360), (t.tgCutOn3D, t.OnCut3D),
             (t.tgDisableOnTour, t.OnDontShowOnTour), (t.splitInSpec, t.OnSplitInSpec), (t.tgBuildInPlinth, t.OnBuildInPlinth) })
             toggle.onValueChanged.AddListener(handler);
+        UIObject(t.gameObject, "blockedToggle").AddComponent<Toggle>().onValueChanged.AddListener(t.OnBlockedToggle);   // a roof's lock (no field)
 
         var wall = gui.wallObjUIModule;
         wall.heightInp.onEndEdit.AddListener(wall.OnHeightChange);

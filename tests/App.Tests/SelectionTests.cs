@@ -10,7 +10,8 @@ using Xunit;
 // RedoButton) to the same state; the chairs selected with a click and a Ctrl+click, copied and pasted (two more); after a
 // visit to 3D, grouped (undone and redone) and ungrouped, cloned by an Alt+drag; one moved with the arrow, left out of the
 // plan (the object panel's toggle), another aligned to it (the group panel's button); the first moved with the 3D gizmo,
-// mirrored (Y) and deleted; back in 2D, two roofs (the old object window) aligned and their toggles turned off. Each step
+// mirrored (Y) and deleted; back in 2D, two roofs (the old object window) aligned and their toggles turned off, one locked
+// and not moved by a drag. Each step
 // is saved (Alt+Shift+S); ScrollLock is held all along so that the app's own idle save (ProjectSerializer) adds no version
 // between them. The plan: 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
 public class SelectionTests
@@ -57,12 +58,13 @@ public class SelectionTests
             "key Y\nwait 10\n" + Save + "key Delete\nwait 10\n" + Save + "web SetView \"2d\"\nwait 60\n" +                       // v10, v11
             Drop("Gable", 1700, 300) + Drop("Gable", 1800, 800) + Clicks((1700, 300)) + "keydown LeftControl\n" + Clicks((1800, 800)) +
             "keyup LeftControl\npress AlignTop\npress alwaysDraw\npress tggDontShowOnRender\nwait 10\n" + Save +                 // v12: roofs
+            "key Escape\nwait 5\n" + Clicks((1700, 800)) + "press blockedToggle\nmouse 1300 1000\nwait 5\n" + Drag((1700, 800), (1700, 950)) + Save + // v13: locked
             "keyup ScrollLock\nquit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.DoesNotContain("[Exception]", output);
         var saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1)))
             .Select(f => ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(f)).floors.Single()).ToList();
-        Assert.Equal(12, saved.Count);
+        Assert.Equal(13, saved.Count);
         string State(FSFloor f) => FormattableString.Invariant($"h {f.height} points {string.Join(" ", (f.points ?? new List<FSPoint>()).Select(p => $"{p.Position.x:0.00},{p.Position.z:0.00}"))} ") +
             FormattableString.Invariant($"walls {f.walls?.Count ?? 0} doors {(f.walls ?? new List<FSWall>()).Sum(w => w.doors?.Count ?? 0)} rooms {f.rooms?.Count ?? 0} chairs {string.Join(" ", (f.furnitures ?? new List<FSFurniture>()).Select(c => $"{c.id}:{c.position.x:0.00},{c.position.z:0.00}"))}");
         Assert.Matches(@"^h 3.2 points (-?[0-9.]+,-?[0-9.]+ ){4}walls 4 doors 1 rooms 1 chairs 7:-?0.00,-?0.00 8:1.63,-?0.00$", State(saved[0]));
@@ -90,6 +92,8 @@ public class SelectionTests
         Assert.Equal(roofs[0].pos.z, roofs[1].pos.z, 2);
         Assert.All(roofs, r => Assert.False(r.alwaysDraw));
         Assert.All(roofs, r => Assert.Contains("b_dontShowOnRender:True", r.options));
+        Assert.Single(saved[12].roofs, r => r.isBlocked);                                   // a roof locked (its toggle) is not dragged
+        Assert.Equal(roofs.Select(r => (r.pos.x, r.pos.z)), saved[12].roofs.Select(r => (r.pos.x, r.pos.z)));
     }
 
     // An undo whose command throws (logged) leaves the command on the undo list and the history free for the next undo,
