@@ -222,6 +222,14 @@ static partial class Program
         ColorButton(tableModule.cellBGColorImage, tableModule.OnChangeBGColor);
         ColorButton(tableModule.textColorImage, tableModule.OnChangeTextColor);
 
+        // the polyline's middle points (clones of the template of SceneManagers.cs), on the plan under a raycaster of their own:
+        // a press on one adds a point there and drags it
+        globals.pLineControlDrawer.gameObject.AddComponent<Canvas>();
+        globals.pLineControlDrawer.gameObject.AddComponent<GraphicRaycaster>();
+        globals.pLineControlDrawer.middleControlPrefab.AddComponent<Image>();
+        ((RectTransform)globals.pLineControlDrawer.middleControlPrefab.transform).sizeDelta = new Vector2(16f, 16f);
+        globals.pLineControlDrawer.middleControlPrefab.AddComponent<MiddlePointPress>();
+
         foreach (var t in prefabs.GetComponentsInChildren<Transform>(true))   // UI objects: on the UI layer the plan's view picks
             t.gameObject.layer = LayerMask.NameToLayer("UI");
     }
@@ -284,4 +292,11 @@ sealed class DrawingText : MonoBehaviour
         var drawing = GetComponentInParent<POPObject>();
         GetComponent<TMPro.TMP_InputField>().onValueChanged.AddListener(text => drawing.SendMessage("OnChangeText", text));
     }
+}
+
+// The scene's listener on the polyline's middle point template, which Unity keeps in its clones (a runtime listener is not
+// cloned): a press on a clone calls PolyLineControlDrawer.OnStartDragMiddlePoint with it.
+class MiddlePointPress : MonoBehaviour, UnityEngine.EventSystems.IPointerDownHandler
+{
+    public void OnPointerDown(UnityEngine.EventSystems.PointerEventData data) => GetComponentInParent<PolyLineControlDrawer>().OnStartDragMiddlePoint(gameObject);
 }

@@ -54,6 +54,7 @@ static partial class Program
         gui.contentScroll = scroll.AddComponent<ScrollRect>();
         gui.contentRect = (RectTransform)UIObject(scroll, "Content").transform;
         gui.contentScroll.content = gui.contentRect;
+        UIButton(window, "CloseButton", "Text", gui.OnTryToClose);   // the window's close: the object unselected
         foreach (var field in typeof(PlanObjectGUI).GetFields())
             if (typeof(ObjUIModule).IsAssignableFrom(field.FieldType))
                 field.SetValue(gui, Module(gui.contentRect.gameObject, field.FieldType));
