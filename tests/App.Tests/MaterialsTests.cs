@@ -59,7 +59,7 @@ public class MaterialsTests
         const string Undo = "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 20\n", SaveNow = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
         // Quick presses: a change of the walls undone or redone in 3D builds the 3D view again for many frames; the presses
         // made meanwhile (20 frames apart) are done after it, in order (Long: the frames the last of them take).
-        const string Long = "wait 300\n";
+        const string Long = "wait 150\n";
         string redo = "keydown LeftControl\n" + string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 12)) + "keyup LeftControl\n" + Long;
         server.RunHost(SignIn + room + Drop("Blue", 960, 540, true) + Drop("Red", 960, 540) + Undo + Drop("brick", 700, 540) + Eyedropper +
             "keydown ScrollLock\n" + SaveNow + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + Undo +
