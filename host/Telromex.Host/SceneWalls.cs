@@ -54,6 +54,7 @@ static partial class Program
         gui.contentScroll = scroll.AddComponent<ScrollRect>();
         gui.contentRect = (RectTransform)UIObject(scroll, "Content").transform;
         gui.contentScroll.content = gui.contentRect;
+        UIButton(window, "CloseButton", "Text", gui.OnTryToClose);   // the window's close: the object unselected
         foreach (var field in typeof(PlanObjectGUI).GetFields())
             if (typeof(ObjUIModule).IsAssignableFrom(field.FieldType))
                 field.SetValue(gui, Module(gui.contentRect.gameObject, field.FieldType));
@@ -68,6 +69,7 @@ static partial class Program
             (t.tgCameraVisibility, t.OnCameraVisibility), (t.tgCutOn360, t.OnCut360), (t.tgCutOn3D, t.OnCut3D),
             (t.tgDisableOnTour, t.OnDontShowOnTour), (t.splitInSpec, t.OnSplitInSpec), (t.tgBuildInPlinth, t.OnBuildInPlinth) })
             toggle.onValueChanged.AddListener(handler);
+        UIObject(t.gameObject, "blockedToggle").AddComponent<Toggle>().onValueChanged.AddListener(t.OnBlockedToggle);   // a roof's lock (no field)
 
         var wall = gui.wallObjUIModule;
         wall.heightInp.onEndEdit.AddListener(wall.OnHeightChange);
