@@ -1,14 +1,16 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // Job 19, materials on surfaces, from the start: in a room drawn on the plan, material lots of the catalogue dropped in
 // the 3D view on a wall's side (Red brick) and on the floor (Blue, then Red, undone with Ctrl+Z); a second wall's side
 // given the brick by the eyedropper and coloured red in the colour chooser; each of the three undone with Ctrl+Z (the
 // project saved after each shows the state before it), then on back past the first drop and the room's walls, and all
-// redone; the saved project keeps them, and the host restarted opens it with them, shows the side's material in its
-// settings, and its brush copies it onto two other walls' sides (undone with Ctrl+Z).
+// redone; the saved project keeps them, and the host restarted opens it with them, and after a visit to 2D and 3D again
+// (the second 3D build) shows the side's material in its settings, and its brush copies it onto two other walls' sides
+// (undone with Ctrl+Z); the scene's OBJ export lists all walls' sides and the room's wall elevations show its walls.
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -83,12 +85,20 @@ public class MaterialsTests
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", projects);                    // the floor: Blue, its Red undone
         Assert.DoesNotContain("\\\"name\\\":\\\"Red\\\"", projects);
 
+        // the 3D view, 2D and 3D again (its second build: the walls' inner sides live on under the room); after the undos
+        // below, the developer panel's OBJ export of the scene and the room's wall elevations (clicked in 2D)
+        string obj = Path.Combine(server.Dir, "out", "scene.obj");
+        Directory.CreateDirectory(Path.GetDirectoryName(obj));
+        const string SecondVisit = "web SetView \"2d\"\nwait 60\nweb SetView \"3d\"\nwait 150\n";
+        string objAndElevation = "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n" +
+            $"file {obj}\npress SaveSceneObj\nwait 30\nweb SetView \"2d\"\nwait 60\nclick 690 540\nwait 20\npress WallsPlanButton\nwait 120\ntext Walls plans\n";
+
         // the right wall's side clicked: its material; its brush (the row's apply buttons, "to other surfaces") clicked on the
         // top and bottom walls' sides, Escape; saved (v8), then Ctrl+Z three times (the deselection, both copies), saved (v9)
-        string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" +
+        string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" + SecondVisit +
             "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\npress MatCont(Clone)/applyButtonsBlokButton\nwait 5\n" +
             "press ApplyToOtherSurface\nwait 5\nmouse 960 300\nwait 3\nclick 960 300\nwait 20\nmouse 960 780\nwait 3\nclick 960 780\nwait 20\nkey Escape\nwait 10\n" +
-            SaveNow + Undo + Undo + Undo + Save, 180000);
+            SaveNow + Undo + Undo + Undo + SaveNow + objAndElevation + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v7.u3d'", second);
         Assert.Contains("TEXT MaterialsUIModule: Red brick | 5.32m² — 93_colwall", second);   // (red is no colour of the tables)
         byte[] again = Saved(8);
@@ -101,5 +111,10 @@ public class MaterialsTests
         Assert.Equal("", Surface(Saved(9), "wall3d_3_part1"));
         Assert.Equal("202", Surface(Saved(9), "wall3d_2_part1"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", File.ReadAllText(server.DataPath("projects.json")));   // the floor's Blue kept
+        // after the second build the scene keeps every wall's sides (the inner ones under the room), and the room's wall
+        // elevations show its walls with their corners
+        var walls = File.ReadAllLines(obj).Where(l => l.StartsWith("g wall3d_")).Select(l => Regex.Replace(l.Substring(2), "_\\d+$", "")).OrderBy(n => n);
+        Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_Part1", $"wall3d_{i}_Part2", $"wall3d_{i}_pu" }), walls);
+        Assert.Contains("TEXT Walls plans: C | A | E | B", second);
     }
 }
