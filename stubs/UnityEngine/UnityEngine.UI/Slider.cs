@@ -1,10 +1,12 @@
-// Stand-in for Unity's uGUI Slider (UnityEngine.UI): a value kept between minValue and maxValue; onValueChanged reports changes.
+// Stand-in for Unity's uGUI Slider (UnityEngine.UI): a value kept between minValue and maxValue; onValueChanged reports changes;
+// a press or a drag on it sets the value under the pointer, left to right along its rect.
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
@@ -28,6 +30,23 @@ namespace UnityEngine.UI
         {
             get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
             set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
+        }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            if (eventData.button == PointerEventData.InputButton.Left && IsInteractable()) SetFromPointer(eventData.position);
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && IsInteractable()) SetFromPointer(eventData.position);
+        }
+
+        void SetFromPointer(Vector2 screenPoint)
+        {
+            var rect = ((RectTransform)transform).rect;
+            normalizedValue = Mathf.InverseLerp(rect.xMin, rect.xMax, transform.InverseTransformPoint(screenPoint).x);
         }
 
         protected virtual void Set(float input, bool sendCallback)
