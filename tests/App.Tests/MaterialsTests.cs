@@ -10,7 +10,9 @@ using Xunit;
 // project saved after each shows the state before it), then on back past the first drop and the room's walls, and all
 // redone; the saved project keeps them, and the host restarted opens it with them, and after a visit to 2D and 3D again
 // (the second 3D build) shows the side's material in its settings, and its brush copies it onto two other walls' sides
-// (undone with Ctrl+Z); the scene's OBJ export lists all walls' sides and the room's wall elevations show its walls.
+// (undone with Ctrl+Z); the scene's OBJ export lists all walls' sides and the room's wall elevations show its walls. The
+// side's row sets its material type (the types' menu) and texture rotation (its additional settings), and the colour
+// chooser's sliders, field, saved colours and table set its colour.
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -93,12 +95,24 @@ public class MaterialsTests
         string objAndElevation = "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n" +
             $"file {obj}\npress SaveSceneObj\nwait 30\nweb SetView \"2d\"\nwait 60\nclick 690 540\nwait 20\npress WallsPlanButton\nwait 120\ntext Walls plans\n";
 
+        // the right wall's side clicked again: its row's type image opens the material types' menu where the mouse is, and
+        // Glossy (the second, at 1180 540) is set; its colour saved (SaveColor), then changed by the saturation and brightness
+        // sliders (clicked at their middles) and a drag on the colour field, OK; its additional settings: rotation 45; saved
+        // (v10). The chooser again: the saved colour's image puts it back (red), the saved colour removed, the RAL table's
+        // first colour taken (RAL 1000), OK; saved (v11)
+        const string Colours = "keydown ScrollLock\nmouse 1150 540\nwait 3\nclick 1150 540\nwait 20\npress MatCont(Clone)/matTypeImage\nwait 5\ntext Types\nclick 1180 540\nwait 10\n" +
+            "press MatCont(Clone)/colorImage\nwait 5\npress SaveColor\nwait 2\nclick 960 240\nwait 3\nclick 960 200\nwait 3\n" +
+            "mouse 1360 640\nwait 2\nkeydown Mouse0\nwait 2\nmouse 1400 700\nwait 3\nmouse 1401 700\nwait 3\nkeyup Mouse0\nwait 3\ntext Hex\npress OK\nwait 10\n" +
+            "press MatCont(Clone)/settingsButton\nwait 5\npress Rotation\ntype 45\nkey Return\nwait 5\npress Close\nwait 5\n" + SaveNow +
+            "press MatCont(Clone)/colorImage\nwait 5\npress SavedColor(Clone)/Image\nwait 3\ntext Hex\npress SavedColor(Clone)/Remove\nwait 3\n" +
+            "press Tables\nwait 2\npress Item 1: RAL\nwait 3\npress ColorItem(Clone)/Item\nwait 3\ntext Hex\npress OK\nwait 10\ntext MaterialsUIModule\n" + SaveNow + "keyup ScrollLock\n";
+
         // the right wall's side clicked: its material; its brush (the row's apply buttons, "to other surfaces") clicked on the
         // top and bottom walls' sides, Escape; saved (v8), then Ctrl+Z three times (the deselection, both copies), saved (v9)
         string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" + SecondVisit +
             "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\npress MatCont(Clone)/applyButtonsBlokButton\nwait 5\n" +
             "press ApplyToOtherSurface\nwait 5\nmouse 960 300\nwait 3\nclick 960 300\nwait 20\nmouse 960 780\nwait 3\nclick 960 780\nwait 20\nkey Escape\nwait 10\n" +
-            SaveNow + Undo + Undo + Undo + SaveNow + objAndElevation + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            SaveNow + Undo + Undo + Undo + SaveNow + Colours + objAndElevation + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v7.u3d'", second);
         Assert.Contains("TEXT MaterialsUIModule: Red brick | 5.32m² — 93_colwall", second);   // (red is no colour of the tables)
         byte[] again = Saved(8);
@@ -116,5 +130,17 @@ public class MaterialsTests
         var walls = File.ReadAllLines(obj).Where(l => l.StartsWith("g wall3d_")).Select(l => Regex.Replace(l.Substring(2), "_\\d+$", "")).OrderBy(n => n);
         Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_Part1", $"wall3d_{i}_Part2", $"wall3d_{i}_pu" }), walls);
         Assert.Contains("TEXT Walls plans: C | A | E | B", second);
+
+        // the side's material type, colour and rotation set by the row's and the colour chooser's controls
+        Assert.Contains("TEXT Types: Matte | Glossy", second);
+        Assert.Contains("TEXT Hex: CC3C3CFF", second);                          // saturation 0.7, brightness 0.8 from the drag
+        string set = Part(Saved(10), "wall3d_2_part1");
+        Assert.Contains("type=Glossy", set);
+        Assert.DoesNotContain(Red, set);
+        Assert.Contains("\x10\x80\x80\xd0\x91\x04", set);                       // mapingRotate 45 (0x42340000)
+        Assert.Contains("TEXT Hex: FF0000FF", second);                          // the saved colour put back
+        Assert.Contains("TEXT MaterialsUIModule: RAL 1000 / Red brick | 5.32m² — 93_colwall", second);   // the table's first colour
+        Assert.Contains("type=Glossy", Part(Saved(11), "wall3d_2_part1"));
+        Assert.Contains("(`colors`=<>)", File.ReadAllText(server.DataPath("users/1/settings.json")));   // the saved colour removed
     }
 }
