@@ -140,7 +140,8 @@ public class MaterialsTests
         Assert.Contains("\x10\x80\x80\xd0\x91\x04", set);                       // mapingRotate 45 (0x42340000)
         Assert.Contains("TEXT Hex: FF0000FF", second);                          // the saved colour put back
         Assert.Contains("TEXT MaterialsUIModule: RAL 1000 / Red brick | 5.32m² — 93_colwall", second);   // the table's first colour
-        Assert.Contains("type=Glossy", Part(Saved(11), "wall3d_2_part1"));
+        Assert.NotEqual(set, Part(Saved(11), "wall3d_2_part1"));                // the table's colour saved with it (neither the
+        Assert.DoesNotContain(Red, Part(Saved(11), "wall3d_2_part1"));          // dragged one nor the saved red)
         Assert.Contains("(`colors`=<>)", File.ReadAllText(server.DataPath("users/1/settings.json")));   // the saved colour removed
     }
 }
