@@ -188,11 +188,15 @@ static partial class Program
         var rotate = p.rotateOptionCPrefab.AddComponent<RotateOptionController>();
         rotate.line = UIObject(p.rotateOptionCPrefab, "Line").AddComponent<UILines>();
         rotate.line.points = new Vector2[2];
-        controls.AddComponent<Canvas>();   // the small (edge) resize handle takes the pointer (the rest of the plan's UI lets it through):
-        controls.AddComponent<GraphicRaycaster>();   // its press, drag and release go to its controller's mouse handlers
-        p.resizeOptionCPrefab_small.AddComponent<Image>();
-        ((RectTransform)p.resizeOptionCPrefab_small.transform).sizeDelta = new Vector2(16f, 16f);
-        p.resizeOptionCPrefab_small.AddComponent<SceneMouseHandle>();
+        controls.AddComponent<Canvas>();   // the resize handles (corner and edge) and the rotate handle take the pointer (the rest of
+        controls.AddComponent<GraphicRaycaster>();   // the plan's UI lets it through): press, drag and release go to their controller's mouse handlers
+        rotate.line.raycastTarget = false;   // the rotate handle's line only shows
+        foreach (var handle in new[] { p.resizeOptionCPrefab, p.resizeOptionCPrefab_small, p.rotateOptionCPrefab })
+        {
+            handle.AddComponent<Image>();
+            ((RectTransform)handle.transform).sizeDelta = new Vector2(16f, 16f);
+            handle.AddComponent<SceneMouseHandle>();
+        }
         p.openDirPrefab = Template(controls, "OpenDirOption");
         p.openDirPrefab.AddComponent<OpenDirectOptionController>();
 

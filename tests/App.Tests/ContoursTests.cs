@@ -88,22 +88,26 @@ public class ContoursTests
         // a shape's button of the top panel (its y) dragged to a point of the surface, and a value typed into a field of its menu
         static string Onto(int button, int x, int y) => $"mouse 960 {button}\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse {x} {y}\nwait 10\nmouse {x + 1} {y}\nwait 5\nkeyup Mouse0\nwait 30\n";
         static string Typed(string field, string value) => $"press {field}\ntype {value}\nkey Return\nwait 10\n";
-        static string Drag(int x, int y1, int y2) => $"mouse {x} {y1}\nwait 2\nkeydown Mouse0\nwait 2\nmouse {x} {(y1 + y2) / 2}\nwait 2\nmouse {x} {y2}\nwait 2\nkeyup Mouse0\nwait 20\n";
+        static string Drag(int x1, int y1, int x2, int y2) => $"mouse {x1} {y1}\nwait 2\nkeydown Mouse0\nwait 2\nmouse {(x1 + x2) / 2} {(y1 + y2) / 2}\nwait 2\nmouse {x2} {y2}\nwait 2\nkeyup Mouse0\nwait 20\n";
         string output = server.RunHost(SignIn + room + "web SetView \"3d\"\nwait 150\nkey Escape\nwait 5\n" +
             "mouse 960 300\nwait 5\nclick 960 300\nwait 20\npress WallDesignButton\nwait 60\n" +      // the top wall's inner side, its shapes editor
             Onto(940, 840, 540) + Typed("ShapeWidth", "0.2") +                                          // the full-height strip near the side's left end
             Onto(1020, 920, 380) + Typed("ShapeWidth", "0.4") + Typed("ShapeHeight", "0.4") +              // the ellipse
             Onto(980, 1040, 380) + Typed("ShapeWidth", "0.4") + Typed("ShapeHeight", "0.4") + Typed("ShapeSegments", "5") +   // the polygon
             Onto(1060, 1000, 620) + Typed("ShapeWidth", "0.6") + Typed("ShapeHeight", "0.5") +             // the rectangle, its top edge at y 660
-            Drag(1000, 660, 692) + "text ShapeMenu\n" +                                                 // its top handle up 32 px (0.2 m)
-            Typed("ShapeRotation", "90") + Drag(1000, 620, 660) + "text ShapeMenu\n" +                   // turned, then dragged up 40 px (0.25 m)
-            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 15)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            Drag(1000, 660, 1000, 692) + "text ShapeMenu\n" +                                          // its top handle up 32 px (0.2 m)
+            Typed("ShapeRotation", "90") + Drag(1000, 620, 1000, 660) + "text ShapeMenu\n" +            // turned, then dragged up 40 px (0.25 m)
+            Drag(1057, 628, 1073, 612) + "text ShapeMenu\n" +                                          // a corner handle 16 px right and down (0.1 m each way)
+            Drag(916, 668, 946, 731) + "text ShapeMenu\n" +                                            // the rotate handle turned 45° about the middle
+            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 17)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_Part1", output);
         Assert.Contains("SELECT WALL", output);
         Assert.DoesNotContain("[Exception]", output);
         Assert.Contains("TEXT ShapeMenu: 0.907 | 1.651 | 0.6 | 0.701 | 0 |", output);   // x, y, width, the height the handle made, the angle
         Assert.Contains("TEXT ShapeMenu: 0.91 | 1.9 | 0.6 | 0.701 | 90 |", output);     // turned and moved
+        Assert.Contains("TEXT ShapeMenu: 0.91 | 1.799 | 0.7 | 0.801 | 90 |", output);   // resized by its corner
+        Assert.Contains("TEXT ShapeMenu: 0.91 | 1.799 | 0.7 | 0.801 | 45 |", output);   // turned by its handle
         var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => (m.Index, int.Parse(m.Groups[1].Value))).ToList();
         var cut = Floor(server, saves.First(v => v.Index > output.LastIndexOf("TEXT ShapeMenu")).Item2).walls.Single(w => w.id == 1);
         string option = cut.options.Split(';').Single(o => o.StartsWith("s_slicePart1:"));
@@ -111,14 +115,14 @@ public class ContoursTests
         Assert.Equal(new[] { 2, 0, 1, 2 }, shapes.Select(s => s.GetProperty("type").GetInt32()));   // rectangles, an ellipse, a polygon (Shape.ShapeType)
         Assert.Equal("1", shapes[0].GetProperty("fullHeight").GetString());
         Assert.Equal(5, shapes[2].GetProperty("segments").GetInt32());
-        Assert.Equal(90, shapes[3].GetProperty("rot").GetProperty("z").GetDouble(), 0.01);
+        Assert.Equal(45, shapes[3].GetProperty("rot").GetProperty("z").GetDouble(), 0.01);
         // each part holds its shape's area, the side (1.9 × 2.8 m) the rest
         double Area(string id) => cut.myMats.Single(m => m.containerId == id).area;
         Assert.Equal(0.56, Area("part_1_part1"), 0.005);             // 0.2 × 2.8
         Assert.Equal(0.125, Area("part_2_part1"), 0.005);            // the 36-sided ellipse, 0.4 across
         Assert.Equal(0.095, Area("part_3_part1"), 0.005);            // the pentagon, 0.4 across
-        Assert.Equal(0.42, Area("part_4_part1"), 0.005);             // 0.6 × 0.7
-        Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.42, Area("wall3d_1_part1"), 0.01);
+        Assert.Equal(0.56, Area("part_4_part1"), 0.005);             // 0.7 × 0.8
+        Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_part1"), 0.01);
 
         var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
         Assert.DoesNotContain("s_slice", undone.options);

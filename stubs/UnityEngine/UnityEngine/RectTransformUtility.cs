@@ -11,6 +11,8 @@ namespace UnityEngine
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             if (rect == null) return false;
+            var scale = rect.lossyScale;   // a rectangle scaled to nothing covers no point of the screen
+            if (scale.x == 0f || scale.y == 0f) return false;
             if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local)) return false;
             return rect.rect.Contains(local);
         }
