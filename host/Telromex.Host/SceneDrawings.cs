@@ -222,12 +222,16 @@ static partial class Program
         ColorButton(tableModule.cellBGColorImage, tableModule.OnChangeBGColor);
         ColorButton(tableModule.textColorImage, tableModule.OnChangeTextColor);
 
-        // the polyline's middle points (clones of the template of SceneManagers.cs), on the plan under a raycaster of their own:
-        // a press on one adds a point there and drags it
+        // the polyline's points and middle points (clones of the templates of SceneManagers.cs), on the plan under a raycaster of
+        // their own: a press on a point drags it, a press on a middle point adds a point there and drags it
         globals.pLineControlDrawer.gameObject.AddComponent<Canvas>();
         globals.pLineControlDrawer.gameObject.AddComponent<GraphicRaycaster>();
-        globals.pLineControlDrawer.middleControlPrefab.AddComponent<Image>();
-        ((RectTransform)globals.pLineControlDrawer.middleControlPrefab.transform).sizeDelta = new Vector2(16f, 16f);
+        foreach (var handle in new[] { globals.pLineControlDrawer.pointControlPrefab, globals.pLineControlDrawer.middleControlPrefab })
+        {
+            handle.AddComponent<Image>();
+            ((RectTransform)handle.transform).sizeDelta = new Vector2(16f, 16f);
+        }
+        globals.pLineControlDrawer.pointControlPrefab.AddComponent<PointPress>();
         globals.pLineControlDrawer.middleControlPrefab.AddComponent<MiddlePointPress>();
 
         foreach (var t in prefabs.GetComponentsInChildren<Transform>(true))   // UI objects: on the UI layer the plan's view picks
@@ -299,4 +303,10 @@ sealed class DrawingText : MonoBehaviour
 class MiddlePointPress : MonoBehaviour, UnityEngine.EventSystems.IPointerDownHandler
 {
     public void OnPointerDown(UnityEngine.EventSystems.PointerEventData data) => GetComponentInParent<PolyLineControlDrawer>().OnStartDragMiddlePoint(gameObject);
+}
+
+// The same on the polyline's point template: a press on a clone calls PolyLineControlDrawer.OnStartDragPoint with it.
+class PointPress : MonoBehaviour, UnityEngine.EventSystems.IPointerDownHandler
+{
+    public void OnPointerDown(UnityEngine.EventSystems.PointerEventData data) => GetComponentInParent<PolyLineControlDrawer>().OnStartDragPoint(gameObject);
 }
