@@ -1,6 +1,6 @@
 // The start scene (see SceneManagers.cs), the rest of FloorsManager's floors window: its "add floor" button, and in a
 // floor's row (the template FloorsManager copies for each floor) the copy button, the height and floor thickness fields
-// with their group, and the listeners that the window's prefab wires to FloorController's own methods.
+// with their group and its "apply to all floors" button, and the listeners that the window's prefab wires to FloorController's own methods.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,6 +19,9 @@ static partial class Program
         controller.heightInputCG = heights.AddComponent<CanvasGroup>();
         controller.height = UIInput(heights, "Height");
         controller.floorThickness = UIInput(heights, "FloorThickness");
+        var applyToAll = UIObject(heights, "ApplyToAll");
+        applyToAll.AddComponent<Button>();
+        UIText(applyToAll, "Text");
         floor.AddComponent<FloorRow>();
     }
 }
@@ -38,5 +41,6 @@ sealed class FloorRow : MonoBehaviour
         transform.Find("Copy").GetComponent<Button>().onClick.AddListener(floor.CopyThisFloor);
         floor.height.onEndEdit.AddListener(floor.SetupHeight);
         floor.floorThickness.onEndEdit.AddListener(floor.SetupFloorThickness);
+        transform.Find("Heights/ApplyToAll").GetComponent<Button>().onClick.AddListener(floor.ApplyToAll);
     }
 }

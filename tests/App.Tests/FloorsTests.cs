@@ -33,7 +33,7 @@ public class FloorsTests
     // The copy and the add each save the project and ask /projects/addfloor; the move asks /projects/changefloor, the
     // delete (confirmed in its balloon) /projects/deletefloor. The floors window lists the top floor first, so each press
     // below acts on the top floor's row: copy floor 1 (two walls drawn on it) as floor 2, move it down, add floor 3 on top,
-    // delete it.
+    // delete it; then the top floor's height, typed, is applied to all floors.
     [Fact]
     public void BehindAPaidTariffAFloorIsCopiedWithItsWallsMovedDownAndAFloorAddedAndDeleted()
     {
@@ -48,7 +48,8 @@ public class FloorsTests
             "press FloorsSettingsButton\nwait 2\npress Copy\nwait 60\n" +
             "press Down\nwait 10\n" +
             "press AddFloor\nwait 60\n" +
-            "press Delete\nwait 2\npress Confirm\nwait 10\n" + Save);
+            "press Delete\nwait 2\npress Confirm\nwait 10\n" +
+            "press Height\ntype 3.2\nkey Return\npress ApplyToAll\nwait 2\n" + Save);
 
         // the replacement's answers, in this order, as the app logs them
         string Answer(string call, string order) => Regex.Escape($"/projects/{call} (") + @"\d+" +
@@ -61,6 +62,7 @@ public class FloorsTests
         Assert.Equal(2, floors[1].walls.Count);
         Assert.Equal(floors[1].points.Select(p => p.Position), floors[0].points.Select(p => p.Position));
         Assert.Equal(floors[1].walls.Count, floors[0].walls.Count);
+        Assert.All(floors, f => Assert.Equal(3.2f, f.height));   // the top floor's height applied to all
         var project = JsonNode.Parse(File.ReadAllText(server.DataPath("projects.json")))[0];
         Assert.Equal("2,1", (string)project["fields"]["floorsOrder"]);
     }
