@@ -9,7 +9,7 @@ namespace Telromex.Server
 {
     static class Users
     {
-        public const long QuotaLimit = 10L * 1024 * 1024 * 1024;   // the free account's disk quota
+        public const long QuotaLimit = 10L * 1024 * 1024;   // the free account's disk quota, in KB as the app reads it (FUtilities.KBytesToSpace)
         static readonly object settingsSync = new object();
 
         // POST /<lang>/users/initdata/: the profile, read by InitData at the top level.
@@ -81,7 +81,7 @@ namespace Telromex.Server
         }
 
         internal static object DiskUsage(DataStore data, string dir) =>
-            new { success = true, data = new { quota_limit = QuotaLimit, quota_usage = data.SizeOf(dir) } };
+            new { success = true, data = new { quota_limit = QuotaLimit, quota_usage = data.SizeOf(dir) / 1024 } };
 
         // POST /<lang>/status/ (field k): the status entries stored for the key ("project_<id>_<action>", "lot_<id>": Unix time).
         [Route(RouteAttribute.Root, "/status", "POST")]

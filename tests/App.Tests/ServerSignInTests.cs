@@ -7,13 +7,16 @@ public class ServerSignInTests
 {
     // A user signs in, sets URGui's own settings, switches to a team (its licence refused; its goods panel shown, the store
     // opened from it, closed) and signs out; the app loads its start scene again (the settings read back) and another user
-    // signs in there, opens a project and sets the floor's height in the floors window, whose field shows it.
+    // signs in there, opens a project and sets the floor's height in the floors window, whose field shows it; switched to the
+// team, whose disk is nearly full, she is shown the low disk space modal, and its button opens the store.
     [Fact]
     public void PageSignsInTeamLicenceIsRefusedUserSignsOutAndAnotherSignsIn()
     {
         using var server = ServerAndHost.Start();
         server.CreateProject();   // anna's project 1
-        File.WriteAllText(server.DataPath("teams.json"), "[{\"id\":7,\"caption\":\"Studio\",\"members\":{\"zoe\":\"owner\"}}]");
+        File.WriteAllText(server.DataPath("teams.json"), "[{\"id\":7,\"caption\":\"Studio\",\"members\":{\"zoe\":\"owner\",\"anna\":\"member\"}}]");
+        Directory.CreateDirectory(server.DataPath("teams/7"));
+        using (var big = File.Create(server.DataPath("teams/7/big.bin"))) big.SetLength(37L << 28);   // 9.25 of the team's 10 GiB, sparse
 
         string output = server.RunHost(string.Join("\n",
             "wait 120",
@@ -50,7 +53,12 @@ public class ServerSignInTests
             "press FloorsSettingsButton",
             "wait 2",
             "press Height", "type 2.5", "key Return",
-            "text Height", ""));
+            "text Height",
+            "web SetUser {\"team_id\":7}",                                                 // the team's disk nearly full
+            "wait 30",
+            "text DiskUsageModal",
+            "press IncreaseDiskSpace",
+            "wait 5", ""));
         string log = server.Log;
 
         Assert.Contains("Auth data error!", output);                                      // the empty token is refused by the app
@@ -76,5 +84,7 @@ public class ServerSignInTests
         Assert.Contains("\"name\":\"zoe\"", File.ReadAllText(server.DataPath("users.json")));   // the token named its user
         Assert.Contains("user.startsession", File.ReadAllText(server.DataPath("users/2/stat.jsonl")));   // zoe's statistics kept
         Assert.Contains("TEXT Height: 2.5", output);                                      // the loaded scene's floors window, its field's text
+        Assert.Matches(@"TEXT DiskUsageModal: Disk space is running out \| Less than 10% .* \| Cache used: 9.2 gb of 10.0 gb\n" +
+            @".*\nUI: UIInvokeFunction\(""StoreOpen"",", output);                            // the low disk modal, its button: the store
     }
 }
