@@ -308,13 +308,15 @@ static partial class Program
         paint.groupLine.AddComponent<Button>();
         paint.groupLine.AddComponent<GUIElementSetter>().shouldCollectElements = true;
         UIText(paint.groupLine, "Caption");
-        foreach (var name in new[] { "ShowObjects", "UpdateObjects", "Delete" })
+        foreach (var name in new[] { "EditPaint", "ShowObjects", "UpdateObjects", "Delete" })
             UIObject(paint.gameObject, name).AddComponent<Button>();
-        RowListeners(paint.gameObject, row =>   // its group chosen, its objects selected, its surfaces taken again from the selection, deleted
+        paint.setsUI = PaintSets(canvas);
+        RowListeners(paint.gameObject, row =>   // its group chosen, its sets edited, its objects selected, its surfaces taken again from the selection, deleted
         {
             var item = row.GetComponent<PaintItem>();
             Button Find(string name) => row.transform.Find(name).GetComponent<Button>();
             Find("SelectGroup").onClick.AddListener(item.OnSelectGroup);
+            Find("EditPaint").onClick.AddListener(item.OnEditPaint);
             Find("ShowObjects").onClick.AddListener(item.OnShowObjects);
             Find("UpdateObjects").onClick.AddListener(item.OnUpdateObjects);
             Find("Delete").onClick.AddListener(item.OnDelete);
@@ -336,6 +338,36 @@ static partial class Program
         UIButton(go, "AddPaintGroup", "Text", list.AddNewGroup);
         UIButton(go, "SelectAll", "Text", list.OnClickSelectAll);
         UIButton(go, "ClosePaints", "Text", PaintsListUI.CloseStatic);
+    }
+
+    // A paint's sets editor (closed; PaintItem.OnEditPaint opens it): a line a surface of the paint (a template: its caption,
+    // its lot fields with their previews, one a set, from a template, and its toggles), the templates of a set's delete, apply and caption
+    // buttons (PaintSetsUI adds their listeners), and its add-set and close buttons.
+    static PaintSetsUI PaintSets(GameObject canvas)
+    {
+        var go = UIObject(canvas, "PaintSetsEditor");
+        go.SetActive(false);
+        var sets = go.AddComponent<PaintSetsUI>();
+        sets.cgThis = go.AddComponent<CanvasGroup>();
+        var surface = Template(go, "SurfaceLine").AddComponent<SurfacePaintItem>();
+        surface.cgParent = sets.cgThis;
+        surface.caption = UIText(surface.gameObject, "Caption").GetComponent<Text>();
+        surface.goLotItem = Template(surface.gameObject, "Lot");   // a set's lot: its id and its preview
+        surface.goLotItem.AddComponent<InputField>();
+        surface.goLotItem.AddComponent<RawImage>();
+        surface.tgFixMapping = UIToggle(surface.gameObject, "FixMapping");
+        surface.tgToEstimate = UIToggle(surface.gameObject, "ToEstimate");
+        surface.tgToShowList = UIToggle(surface.gameObject, "ToShowList");
+        sets.goSurfaceLine = surface.gameObject;
+        var buttons = UIObject(go, "SetButtons");
+        foreach (var name in new[] { "DeleteSet", "ApplySet", "SetCaption" })
+            Template(buttons, name).AddComponent<Button>();
+        sets.goDeleteSetButton = buttons.transform.Find("DeleteSet").gameObject;
+        sets.goApplySetButton = buttons.transform.Find("ApplySet").gameObject;
+        sets.goCaptionSetButton = buttons.transform.Find("SetCaption").gameObject;
+        UIButton(go, "AddSet", "Text", sets.OnAddSet);
+        UIButton(go, "CloseEditPaint", "Text", sets.OnClose);
+        return sets;
     }
 
     // A resolution of a good: its toggle, and the texts CreateResolutionsByGoods sets (caption, resolution, price)

@@ -61,11 +61,13 @@ public class RendersTests
             "press CloseWidget\n" + Shift("Alpha6") + "wait 60\npress Export3D\n" + Pay + "press CloseWidget\n" + Shift("Alpha7") + "wait 30\npress Export360\n" + Pay +
             "press CloseWidget\n" + Shift("Alpha9") + "press ExportBuildVR\n" + Pay + "press CloseWidget\n" + Shift("Alpha0") + "wait 5\npress ExportWebGL\n" + Pay +
             "press PaintSets\nwait 5\npress AddPaintGroup\n" +   // a paint of the chair, selected with its paint set's Alt+SelectAll
-            "keydown LeftAlt\nwait 1\npress SelectAll\nkeyup LeftAlt\nwait 1\npress AddPaint\npress Surface(Clone)\npress ApplySurfaces\n");
+            "keydown LeftAlt\nwait 1\npress SelectAll\nkeyup LeftAlt\nwait 1\npress AddPaint\npress Surface(Clone)\npress ApplySurfaces\n" +
+            "press EditPaint\nwait 10\npress AddSet\npress CloseEditPaint\n");   // the paint's sets edited: a second set added
         Assert.True((bool)app.Static("PaintsListUI", "IsActive"), app.Log);   // the web walk's paint sets, a group and a paint added
         dynamic paints = app.T("PaintsListUI").GetField("handler", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         Assert.Single(paints.paintGroups);
-        Assert.Single(Assert.Single(paints.paintsGos).surfacesSets);
+        Hashtable surfaces = Assert.Single(paints.paintsGos).surfacesSets;
+        Assert.Equal(2, ((ArrayList)((Hashtable)Assert.Single(surfaces.Values.Cast<object>()))["lots"]).Count);
         app.Run("press ClosePaints\npress CloseWidget\n" + Shift("Alpha8") + "wait 30\npress BuildTour\npress ExportTour\nwait 30\npress Confirm\nwait 60\n");   // the tour: a camera a room, sent
         var tasks = File.ReadAllLines(app.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToList();
         Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView", "plan", "uploadWidget", "uploadWidget", "exportvrbuild", "exportprojectwebgl", "uploadTour" },
