@@ -54,8 +54,8 @@ static partial class Program
         plan.simpleToggle = UIToggle(window, "SimpleToggle");
         plan.widgetToggle = UIToggle(window, "WidgetToggle");
         plan.schemesGroup = UIObject(window, "SchemesGroup");
-        plan.schemePrefab = UIObject(plan.schemesGroup, "Scheme");
-        plan.schemePrefab.SetActive(false);
+        plan.schemePrefab = Scheme(plan);
+        UIButton(plan.schemesGroup, "AddScheme", "Text", plan.AddNewScheme);
         UIButton(plan.schemesGroup, "ResetSchemes", "Text", plan.ResetSets);
         plan.closeButton = UIButton(window, "CloseButton", "Text", () => plan.OnShowSimpleExport(false)).GetComponent<Button>();
         UIButton(window, "ExportButton", "Text", plan.StartExport);
@@ -75,7 +75,8 @@ static partial class Program
         var client = svg.AddComponent<StandClient>();
         client.src = svg.AddComponent<ScanRoomContainer>();
         client.type = UGlobalParameters.TypeOfRun;
-        svg.AddComponent<CustomPlanColors>();
+        svg.AddComponent<CustomPlanColors>().defPlanColors =   // the handler's default plan colours: the app's standard scheme
+            new PlanColorSet { name = "Standard colors", id = 1, isDefault = true };
         roots.Add(svg);
 
         // The wall elevations' mode (closed): its panel, the map, the snaps toggle, the export button, its camera, and the
@@ -115,6 +116,43 @@ static partial class Program
         Resources.Prefabs["CornerUI"] = corner;
         var shapes = roots.Find(r => r.GetComponent<ShapesUI>() != null).GetComponent<ShapesUI>();
         shapes.shapeMenu ??= UIObject(shapes.shapesUI, "ShapeMenu").AddComponent<ShapeMenu>();
+    }
+
+    // A colour scheme's row (a template PlanSettingsGUI copies for each scheme): the scheme's toggle, its name field, the
+    // room type's caption, the swatches and toggles SchemeColorController.CreateScheme sets, its colour settings, and its
+    // copy and delete buttons, wired in each copy as the prefab wires them to the window's and the row's own methods.
+    static GameObject Scheme(PlanSettingsGUI plan)
+    {
+        var row = Template(plan.schemesGroup, "Scheme");
+        var scheme = row.AddComponent<SchemeColorController>();
+        scheme.settingsGUI = plan;
+        scheme.myToggle = UIToggle(row, "Choose");
+        scheme.captionInput = UIInput(row, "Caption");
+        scheme.floorTypeCaption = UIObject(row, "FloorType").AddComponent<TextMeshProUGUI>();
+        Image Swatch(string name) => UIObject(row, name).AddComponent<Image>();
+        scheme.wallImg = Swatch("Walls"); scheme.windowsImg = Swatch("Windows"); scheme.doorsImg = Swatch("Doors");
+        scheme.floorImg = Swatch("Floor"); scheme.wcImg = Swatch("Bath"); scheme.balconyImg = Swatch("Balcony");
+        scheme.furnImg = Swatch("Furniture"); scheme.sanitaryImg = Swatch("Sanitary"); scheme.floorImage = Swatch("FloorTypeColor");
+        scheme.textImage = Swatch("Text"); scheme.planBGImage = Swatch("Background");
+        scheme.colorSettings = UIObject(row, "ColorSettings");
+        scheme.settingsCG = scheme.colorSettings.AddComponent<CanvasGroup>();
+        scheme.disDoors = UIToggle(scheme.colorSettings, "DisableDoors");
+        scheme.disWindows = UIToggle(scheme.colorSettings, "DisableWindows");
+        scheme.disBG = UIToggle(scheme.colorSettings, "TransparentBackground");
+        UIObject(row, "Copy").AddComponent<Button>();
+        scheme.deleteButton = UIObject(row, "Delete").AddComponent<Button>();
+        RowListeners(row, copy =>
+        {
+            var sc = copy.GetComponent<SchemeColorController>();
+            sc.myToggle.onValueChanged.AddListener(sc.OnChooseScheme);
+            sc.captionInput.onEndEdit.AddListener(sc.OnCaptionSubmit);
+            sc.disDoors.onValueChanged.AddListener(on => sc.disableDoors = on);
+            sc.disWindows.onValueChanged.AddListener(on => sc.disableWindows = on);
+            sc.disBG.onValueChanged.AddListener(sc.OnBGEnable);
+            copy.transform.Find("Copy").GetComponent<Button>().onClick.AddListener(() => plan.CopyScheme(sc));
+            sc.deleteButton.onClick.AddListener(() => plan.DeleteScheme(sc));
+        });
+        return row;
     }
 
     static Toggle UIToggle(GameObject parent, string name) => UIObject(parent, name).AddComponent<Toggle>();

@@ -29,21 +29,27 @@ public class PlanExportTests
     // Behind the gate, from the start: a room drawn; Shift+E opens the export window: its PNG plan at the A4 preset (upright:
     // 1240 x 1754) and its SVG plan (ScanRoomContainer.FloorToSVG, the scene's StandClient: the walls as polygons), then
     // the room's wall elevations (its settings window's WallsPlanButton, in 3D) exported as a JPG 1200 pixels wide; each
-    // payment confirmed. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
+    // payment confirmed; the standard colour scheme (a tariff with plan colours) copied, kept when the window closes, and
+    // the copy deleted when it opens again. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
     [Fact]
     public void BehindTheGatePngAndSvgPlansAndAWallElevationOfTheAskedSizeAreKept()
     {
         using var server = ServerAndHost.StartInProcess();
-        server.GivePaidTariff(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true } });
+        server.GivePaidTariff(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true, ["editor.planColors"] = true } });
         server.CreateProject("Flat");
         const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
         string output = server.RunHost(SpecificationTests.SignIn + SpecificationTests.Room +
-            "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\npress PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
+            "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\n" +
+            "press Scheme(Clone)/Copy\n" +   // the standard colour scheme copied
+            "press PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
             "press PlanSettings/ExportType\npress Item 2: SVG\n" + Pay +
-            "press PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
+            "press PlanSettings/CloseButton\nwait 10\n" +
+            "web GalleryClose true\nkeydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\npress Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\n" +   // the copy deleted
+            "text SchemesGroup\npress PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
             "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
             "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n", 120000);
         Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
+        Assert.Contains("TEXT SchemesGroup: Standard colors copy | 4 | Standard colors | 4\nTEXT SchemesGroup: Standard colors | 4\n", output);   // copied, kept, deleted
         Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
         Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
         Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
