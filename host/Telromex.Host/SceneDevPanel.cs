@@ -103,6 +103,7 @@ static partial class Program
         hcp.allFurnProgressText = UIText(go, "AllFurnProgressText").GetComponent<Text>();
         UIButton(go, "DestroyAll3DTextures", "Text", hcp.OnDEstroyAll3dTextures);
         UIButton(go, "DestroyAll2DTextures", "Text", hcp.OnDestroyAll2DTextures);
+        UIButton(go, "ApplyUgolColorSet", "Text", hcp.ApplyUgolColorSet);   // the default plan colours (CustomPlanColors, ScenePlanExport.cs)
         hcp.sun = roots.Find(r => r.name == "Sun").GetComponentInChildren<Light>(true);   // the scene's sun (SceneLights.cs)
         hcp.lightColor = Color.white;
         UIButton(go, "ImageEffects", "Text", hcp.ActivateImageEffects);
