@@ -246,8 +246,8 @@ static partial class Program
         UIButton(panel, "ExportBuildVR", "Text", vr.ExportBuildVR);
     }
 
-    // The 3D or 360 view's panel (RoundView): size, section, camera angles, frames, light and background toggles, the sun's
-    // place, quality, price, and its preview and export buttons (Preview3D, Export3D; Preview360, Export360).
+    // The 3D or 360 view's panel (RoundView): size, section (its colour opens the colour chooser), camera angles, frames,
+    // light and background toggles, the background's colour, the sun's settings and place, quality, price, and its preview and export buttons (Preview3D, Export3D; Preview360, Export360).
     static RoundView RoundView(RoundView view, string name)
     {
         var panel = view.gameObject;
@@ -265,14 +265,19 @@ static partial class Program
         view.framesCount = UIInput(panel, "Frames");
         view.framesCount.onEndEdit.AddListener(_ => view.SubmitFramesCount());
         view.sectionColor = UIObject(panel, "SectionColor").AddComponent<Image>();
+        view.sectionColor.gameObject.AddComponent<Button>().onClick.AddListener(() => view.ChooseSectionColor(view.sectionColor));
         view.sectionTexture = UIObject(panel, "SectionTexture").AddComponent<Image>();
         view.enableWallCut = UIToggle(panel, "WallCut");
         view.enableWallCut.onValueChanged.AddListener(on => view.onWallCutEnable = on);
         view.enableBG = UIToggle(panel, "Background");
         view.enableBG.onValueChanged.AddListener(on => view.onEnableBG = on);
-        view.chooseBGColor = UIButton(panel, "BackgroundColor", "Text", () => { }).GetComponent<Button>();
+        var bgColor = UIObject(panel, "BackgroundColor");
+        var bgImage = bgColor.AddComponent<Image>();
+        view.chooseBGColor = bgColor.AddComponent<Button>();
+        view.chooseBGColor.onClick.AddListener(() => view.ChooseBGColor(bgImage));
         view.enableLight = UIToggle(panel, "Light");
         view.enableLight.onValueChanged.AddListener(on => view.onEnableLight = on);
+        UIButton(panel, "SunSettings", "Text", view.OnShowSunSettings);
         view.previewToggle = UIToggle(panel, "Preview");
         view.previewToggle.onValueChanged.AddListener(view.OnPreviewChange);
         view.sunRect = (RectTransform)UIObject(panel, "Sun").transform;

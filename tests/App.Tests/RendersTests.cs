@@ -53,12 +53,16 @@ public class RendersTests
         Assert.Contains("TEXT ConfirmBaloon: Confirm the payment", app.Log);
         Assert.Contains("UI: UIInvokeFunction(\"GalleryOpen\",{\"projectId\":\"1\"})", app.Log);
         dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
+        dynamic sliceColor() => app.Static("UGlobalParameters", "sliceColor");
+        Assert.NotEqual(1f, (float)sliceColor().r);
         app.Run("web GalleryClose true\npress CloseRender\nwait 30\nkeydown LeftShift\nkey Alpha5\nkeyup LeftShift\nwait 60\n" +   // the top view's widget, its width typed
             "press TopViewWidget/Width\ntype 1600\nkey Return\npress ExportTopView\nwait 30\npress Confirm\nwait 60\n");
         string topPosition = CamString("camPos", camera.position);   // the widget's page puts the camera above the plan
         const string Pay = "wait 30\npress Confirm\nwait 30\n";   // each widget's export: the payment confirmed; CloseWidget closes the window's widget
         app.Run("press CloseWidget\n" + Shift("Alpha4") + "wait 60\npress PlanSettings/ExportType\npress Item 2: SVG\npress PlanSettings/ExportButton\n" + Pay +
-            "press CloseWidget\n" + Shift("Alpha6") + "wait 60\npress Export3D\n" + Pay + "press CloseWidget\n" + Shift("Alpha7") + "wait 30\npress Export360\n" + Pay +
+            "press CloseWidget\n" + Shift("Alpha6") + "wait 60\n" +
+            "press View3DWidget/SectionColor\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 5\n" +   // the section red
+            "press Export3D\n" + Pay + "press CloseWidget\n" + Shift("Alpha7") + "wait 30\npress Export360\n" + Pay +
             "press CloseWidget\n" + Shift("Alpha9") + "press ExportBuildVR\n" + Pay + "press CloseWidget\n" + Shift("Alpha0") + "wait 5\npress ExportWebGL\n" + Pay +
             "press PaintSets\nwait 5\npress AddPaintGroup\n" +   // a paint of the chair, selected with its paint set's Alt+SelectAll
             "keydown LeftAlt\nwait 1\npress SelectAll\nkeyup LeftAlt\nwait 1\npress AddPaint\npress Surface(Clone)\npress ApplySurfaces\n" +
@@ -66,6 +70,7 @@ public class RendersTests
         Assert.True((bool)app.Static("PaintsListUI", "IsActive"), app.Log);   // the web walk's paint sets, a group and a paint added
         dynamic paints = app.T("PaintsListUI").GetField("handler", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         Assert.Single(paints.paintGroups);
+        Assert.Equal((1f, 0f, 0f), ((float)sliceColor().r, (float)sliceColor().g, (float)sliceColor().b));   // the 3D view's section, red
         Hashtable surfaces = Assert.Single(paints.paintsGos).surfacesSets;
         Assert.Equal(2, ((ArrayList)((Hashtable)Assert.Single(surfaces.Values.Cast<object>()))["lots"]).Count);
         app.Run("press ClosePaints\npress CloseWidget\n" + Shift("Alpha8") + "wait 30\npress BuildTour\npress ExportTour\nwait 30\npress Confirm\nwait 60\n");   // the tour: a camera a room, sent
