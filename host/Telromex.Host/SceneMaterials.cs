@@ -132,7 +132,7 @@ static partial class Program
             field.onEndEdit.AddListener(_ => chooser.OnRGBChange(name));
         UIButton(window, "Pipette", "Text", chooser.StartPipette);
         UIButton(window, "SaveColor", "Text", chooser.SaveCurrentColor);
-        UIButton(window, "OK", "Text", chooser.StartClose);
+        UIButton(window, "OK", "Text", chooser.Close);   // runs the caller's close (it keeps the colour), then closes
         UIButton(window, "Cancel", "Text", chooser.ApplyOldColor);
 
         chooser.colorTables = UIObject(window, "Tables").AddComponent<TMPro.TMP_Dropdown>();
