@@ -47,6 +47,7 @@ static partial class Program
         cont.applyButtonsBlokButton.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.OnShowApplyButtonsBlok);
         cont.matTypeImage.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.OpenMatTypeSetter);
         cont.settingsButton.AddComponent<SceneCall>().method = nameof(MatContGUI.OpenAdditionalSettings);
+        cont.previewImage.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.CreateMatCatObj);
 
         // the material types' menu (closed) the row's type image opens where the mouse is: a type each (MatTypesGUI's template,
         // in a row of 60 pixels each), its image sets the side's material type
