@@ -178,6 +178,13 @@ static partial class Program
         UIText(hcp.customFavManager.element, "Caption");
         UIObject(hcp.customFavManager.element, "Preview").AddComponent<Image>();
         UIInput(hcp.customFavManager.element, "InputField");
+        var favManager = hcp.customFavManager;   // a favourite's name typed renames it; the save button keeps the sets
+        RowListeners(favManager.element, row =>
+        {
+            var field = row.transform.Find("InputField").GetComponent<InputField>();
+            field.onEndEdit.AddListener(_ => favManager.RenameCustomFav(field));
+        });
+        UIButton(favs, "SaveFavs", "Text", favManager.SaveFavs);
         UIButton(favs, "CloseCustomFavs", "Text", hcp.CloseCustomFavs);
         UIButton(go, "ShowCustomFavs", "Text", hcp.ShowCustomFavs);
         var sets = UIObject(tools, "CustomSets");

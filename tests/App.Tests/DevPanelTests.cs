@@ -9,7 +9,8 @@ using Xunit;
 // meshes (the walls' sides and tops, the room's floor and ceiling, the chair) to the file the save dialog answers, its
 // XML export writes the project XML to the app's Data folder, and its send puts the same XML on the user's drive of the
 // replacement (/projects/sendFile). Its lists: a step undone (Ctrl+Z takes the chair away) is redone from the history
-// list's entry, the furniture list selects the chair, the materials' list lists the scene's surfaces, the paint sets open.
+// list's entry, the furniture list selects the chair, the materials' list lists the scene's surfaces, the paint sets open,
+// the custom favourites' set kept in the user's settings is listed, renamed and saved.
 public class DevPanelTests
 {
     [Fact]
@@ -19,6 +20,10 @@ public class DevPanelTests
         server.CreateProject("Flat");   // the page's cabinet creates the project
         string obj = Path.Combine(server.Dir, "out", "house.obj");
         Directory.CreateDirectory(Path.GetDirectoryName(obj));
+        // a custom favourites' set the user keeps in the settings (as the old object window adds it): "Corner", the chair
+        Directory.CreateDirectory(server.DataPath("users/1"));
+        File.WriteAllText(server.DataPath("users/1/settings.json"), "{\"checksum\":\"1\",\"settings\":{\"custom_favourite_lots\":\"" +
+            System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("\n\r\n\u0006Corner\u0012\u0003104")) + "\"}}");
 
         string output = server.RunHost("wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
             "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
@@ -33,6 +38,7 @@ public class DevPanelTests
             "press ShowURList\ntext URList\npress URLabel(Clone)\nwait 30\npress HideURList\n" +   // the history's first entry redoes it
             "press ShowFurnList\ntext FurnitureList\npress SelectFurn(Clone)\npress CloseFurnList\npress ShowMatList\ntext HiddenMatLister\npress CloseMatList\n" +
             "press ShowPaintsList\nwait 5\ntext PaintsList\npress ClosePaintsList\ntext PaintsList\n" +
+            "press ShowCustomFavs\nwait 20\ntext CustomFavs\npress CustomFav(Clone)/InputField\ntype Reading corner\nkey Return\npress SaveFavs\npress CloseCustomFavs\n" +
             "quit\nwait 5\npress Confirm\nwait 150\n");
 
         Assert.Contains("VPN connection", output);   // the panel's OnEnable ran: the chord opened it
@@ -40,8 +46,12 @@ public class DevPanelTests
         // (the chair back, selected by its item), the scene's materials (a row each), the paint sets (opened, then closed)
         Assert.Matches("TEXT FurnitureList: \n[\\s\\S]*TEXT URList: undo.actions\nundo.object.add <color=#9e9e9eff>Chair Malmo[\\s\\S]*" +
             "TEXT FurnitureList: Chair Malmo\nSELECT MS: 2DFurn_\\d+_104_Chair Malmo\n", output);
-        Assert.Matches("TEXT HiddenMatLister: RAL 9010 \\| [\\d.]+m² — \\d+_colwall \\| .*Oak parquet", output);
+        Assert.Matches("TEXT HiddenMatLister: RAL 9010 / Oak parquet \\| [\\d.]+m² — \\d+_colfloor \\| .*RAL 9010 \\| [\\d.]+m² — \\d+_colwall", output);
         Assert.Matches("TEXT PaintsList: \n[\\s\\S]*No UI element named PaintsList", output);
+        // the favourites' set listed, renamed and saved: the user's settings keep the new name
+        Assert.Contains("TEXT CustomFavs: Chair Malmo; cols: 0 | Corner", output);
+        string favs = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("users/1/settings.json")))["settings"]["custom_favourite_lots"].ToString();
+        Assert.Contains("\n\u000eReading corner\u0012\u0003104", System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(favs)));
         // the OBJ's objects, each with its vertices (before its group line) and triangles (after it)
         var groups = new List<(string name, int v, int f)>();
         int v = 0;
