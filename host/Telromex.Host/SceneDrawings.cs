@@ -233,6 +233,17 @@ static partial class Program
         }
         globals.pLineControlDrawer.pointControlPrefab.AddComponent<PointPress>();
         globals.pLineControlDrawer.middleControlPrefab.AddComponent<MiddlePointPress>();
+        // the dimension line's (or note's) end handles and its indent handle, under a raycaster of their own too: a drag begun on
+        // one goes to DimLineControlDrawer.OnBeginDrag with it
+        var dimControls = globals.dimLineControlDrawer;
+        dimControls.gameObject.AddComponent<Canvas>();
+        dimControls.gameObject.AddComponent<GraphicRaycaster>();
+        foreach (var handle in new[] { dimControls.p1, dimControls.p2, dimControls.indentPoint })
+        {
+            handle.gameObject.AddComponent<Image>();
+            handle.sizeDelta = new Vector2(16f, 16f);
+            handle.gameObject.AddComponent<DimHandleDrag>();
+        }
 
         foreach (var t in prefabs.GetComponentsInChildren<Transform>(true))   // UI objects: on the UI layer the plan's view picks
             t.gameObject.layer = LayerMask.NameToLayer("UI");
@@ -309,4 +320,14 @@ class MiddlePointPress : MonoBehaviour, UnityEngine.EventSystems.IPointerDownHan
 class PointPress : MonoBehaviour, UnityEngine.EventSystems.IPointerDownHandler
 {
     public void OnPointerDown(UnityEngine.EventSystems.PointerEventData data) => GetComponentInParent<PolyLineControlDrawer>().OnStartDragPoint(gameObject);
+}
+
+// The scene's trigger on a dimension line's handle: the drag's start calls DimLineControlDrawer.OnBeginDrag with the handle
+// (the drawer then follows the mouse until the button is released). While a drawing is being drawn the handle lets the
+// pointer through: the line being drawn is selected by the press on it and its end, under the mouse, must take the click.
+class DimHandleDrag : MonoBehaviour, UnityEngine.EventSystems.IBeginDragHandler, UnityEngine.EventSystems.IDragHandler
+{
+    void Update() => GetComponent<Image>().raycastTarget = !DrawingManager.Drawing;
+    public void OnBeginDrag(UnityEngine.EventSystems.PointerEventData data) => GetComponentInParent<DimLineControlDrawer>().OnBeginDrag((RectTransform)transform);
+    public void OnDrag(UnityEngine.EventSystems.PointerEventData data) { }
 }

@@ -8,9 +8,9 @@ using Xunit;
 // note, table, figure and image (a picture file, uploaded as the user's lot) are made by their keys and clicks, the
 // label's and note's texts typed, saved with the project (Alt+Shift+S); a figure is dragged, its line set dashed and red
 // in its settings (the colour chooser), the dimension line, polyline, note, label and table dragged, the label's size and
-// colour and the dimension line's length typed in their settings, the image deleted, the polyline's middle point dragged
-// (a point added); all is there after reopening; then a frame drawn over the plan selects the drawings and Delete deletes
-// them, and Ctrl+Z brings them all back.
+// colour and the dimension line's length typed in their settings, its end and indent dragged by their handles, the image
+// deleted, the polyline's middle point dragged (a point added); all is there after reopening; then a frame drawn over the
+// plan selects the drawings and Delete deletes them, and Ctrl+Z brings them all back.
 public class DrawingsTests
 {
     const string SignIn = "wait 120\n" +
@@ -54,6 +54,9 @@ public class DrawingsTests
             // the label dragged by its text, its size and colour set; the table dragged; the dimension line's length typed
             Drag(330, 200, 0, -30) + "press i_size\nwait 2\ntype 30\nkey Return\nwait 3\npress colorImage\nwait 5\npress Hex\nwait 2\ntype 0000FF\nkey Return\nwait 5\npress OK\nwait 5\n" +
             Drag(200, 500, 0, 40) + "click 100 100\nwait 5\nclick 400 380\nwait 5\npress lengthInput\nwait 2\ntype 1.5\nkey Return\nwait 5\n" +
+            // its handles: its second point's dragged 27 pixels right (1.6 m), its indent's 20 pixels down from where the drag begins
+            "mouse 705 330\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 330\nwait 2\nmouse 732 330\nwait 3\nkeyup Mouse0\nwait 5\n" +
+            "mouse 516 380\nwait 3\nkeydown Mouse0\nwait 2\nmouse 516 390\nwait 2\nmouse 516 410\nwait 3\nkeyup Mouse0\nwait 5\n" +
             // the polyline selected, its middle point pressed and dragged 40 pixels: a point added there
             "click 100 100\nwait 5\nclick 400 440\nwait 5\nmouse 400 441\nwait 3\nkeydown Mouse0\nwait 2\nmouse 400 460\nwait 2\nmouse 400 480\nwait 3\nkeyup Mouse0\nwait 5\n" + Save);
         Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
@@ -70,12 +73,13 @@ public class DrawingsTests
         string second = server.RunHost(SignIn + "text DrawingObjects\n" + Save +
             "click 10 10\nwait 5\nkeydown Mouse0\nwait 2\nmouse 25 25\nwait 2\nmouse 1910 1070\nwait 3\nkeyup Mouse0\nwait 5\nkey Delete\nwait 5\n" + Save +
             "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 30\n" + Save);   // the deletion undone
-        Assert.Contains("TEXT DrawingObjects: 1.5 | Hall | Door", second);   // the length typed, the label's and note's texts
+        Assert.Contains("TEXT DrawingObjects: 1.6 | Hall | Door", second);   // the length typed and dragged, the label's and note's texts
         Assert.Contains("Selected 6 count", second);
         floor = SavedFloor(server, saved + 1);   // saved again after reopening: each drawing loaded back
         Assert.Equal((-0.778f, -0.37f, -1.407f), (F(floor.dimensionLines[0].p1.pos.z), F(floor.polygonalChains[0].points[0].pos.z), F(floor.noteObjects[0].p1.pos.z)));   // dragged 30, 40, -40 pixels
         Assert.Equal((-1.37f, 0f), (F(floor.labels[0].pos.z), F(floor.tables[0].pos.z)));   // from -1.259 and -0.148: -30, 40 pixels
-        Assert.Equal(1.5f, F(floor.dimensionLines[0].p2.pos.x) - F(floor.dimensionLines[0].p1.pos.x), 3);
+        Assert.Equal(1.6f, F(floor.dimensionLines[0].p2.pos.x) - F(floor.dimensionLines[0].p1.pos.x), 3);   // typed 1.5, then its end's handle
+        Assert.Equal(0.259f, System.BitConverter.Int32BitsToSingle(floor.dimensionLines[0].indent), 3);   // from 0.185: its indent's handle
         Assert.Equal((3, -0.222f), (floor.polygonalChains[0].points.Count, F(floor.polygonalChains[0].points[1].pos.z)));   // its middle point dragged 40 pixels
         Assert.Equal(("Hall", 30, 1f, "Door"), (floor.labels[0].caption, floor.labels[0].size, System.BitConverter.Int32BitsToSingle(floor.labels[0].color.b), floor.noteObjects[0].text));
         Assert.Single(floor.dimensionLines);
