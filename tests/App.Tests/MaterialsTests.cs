@@ -4,15 +4,16 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Job 19, materials on surfaces, from the start: in a room drawn on the plan, material lots of the catalogue dropped in
-// the 3D view on a wall's side (Red brick) and on the floor (Blue, then Red, undone with Ctrl+Z); a second wall's side
-// given the brick by the eyedropper and coloured red in the colour chooser; each of the three undone with Ctrl+Z (the
-// project saved after each shows the state before it), then on back past the first drop and the room's walls, and all
-// redone; the saved project keeps them, and the host restarted opens it with them, and after a visit to 2D and 3D again
-// (the second 3D build) shows the side's material in its settings, and its brush copies it onto two other walls' sides
-// (undone with Ctrl+Z); the scene's OBJ export lists all walls' sides and the room's wall elevations show its walls. The
-// side's row sets its material type (the types' menu) and texture rotation (its additional settings), and the colour
-// chooser's sliders, field, saved colours and table set its colour.
+// Job 19, materials on surfaces, from the start: in a room drawn on the plan (its last steps undone and redone in 3D,
+// the view kept), material lots of the catalogue dropped in the 3D view on a wall's side (Red brick) and on the floor
+// (Blue, then Red, undone with Ctrl+Z); a second wall's side given the brick by the eyedropper and coloured red in the
+// colour chooser; each of the three undone with Ctrl+Z (the project saved after each shows the state before it), then
+// on back past the first drop and the room's walls, and all redone; the saved project keeps them, and the host
+// restarted opens it with them, and after a visit to 2D and 3D again (the second 3D build) shows the side's material in
+// its settings, and its brush copies it onto two other walls' sides (undone with Ctrl+Z); the scene's OBJ export lists
+// all walls' sides and the room's wall elevations show its walls. The side's row sets its material type (the types'
+// menu) and texture rotation (its additional settings), and the colour chooser's sliders, field, saved colours and
+// table set its colour.
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -28,7 +29,7 @@ public class MaterialsTests
 
     // The right wall's side clicked in 3D: its material row's eyedropper, then a click on the left wall's brick; the side
     // clicked again, its colour in the colour chooser: the hex typed, OK.
-    const string Eyedropper = "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\npress MatCont(Clone)/pickerButton\nwait 5\nmouse 700 540\nwait 3\nclick 700 540\nwait 20\n" +
+    const string Eyedropper = "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\npress MatCont(Clone)/pickerButton\nwait 5\nmouse 700 540\nwait 3\nclick 700 540\nwait 20\n" +
         "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\npress MatCont(Clone)/colorImage\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 10\n";
     const string Red = "\n\f\b\x80\x80\x80\xfc\x03 \x80\x80\x80\xfc\x03\x12\x06_Color";   // a colour set (1, 0, 0, 1) for _Color
 
@@ -55,7 +56,10 @@ public class MaterialsTests
         // a 2 m square room (key 2: walls, clicks at its corners), then the 3D view, seen from above: its left wall at x 700
         string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
             string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
-            "wait 10\nkey Escape\nwait 10\nweb SetView \"3d\"\nwait 150\n";
+            "wait 10\nkey Escape\nwait 10\nweb SetView \"3d\"\nwait 150\n" +
+            // in 3D, three undos (the deselection, the selection, the last wall: the room's 3D built again) and three redos
+            // leave the 3D view where it was: the drops and clicks below find the floor and the walls' sides there
+            "keydown LeftControl\n" + string.Concat(Enumerable.Repeat("key Z\nwait 20\n", 3)) + string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 3)) + "keyup LeftControl\nwait 150\n";
         // saved (Alt+Shift+S) with all three on the walls (v2), then after each undone: the colour (v3), the eyedropper's copy
         // (v4; each click on a side is a selection of the undo list too, so two Ctrl+Z), the brick (v5); then on back past
         // the Blue drop, the room's selections and its four walls (v6: an empty floor), all twelve redone (Ctrl+Y), kept (v7).
@@ -65,9 +69,10 @@ public class MaterialsTests
         // made meanwhile (20 frames apart) are done after it, in order (Long: the frames the last of them take).
         const string Long = "wait 150\n";
         string redo = "keydown LeftControl\n" + string.Concat(Enumerable.Repeat("key Y\nwait 20\n", 12)) + "keyup LeftControl\n" + Long;
-        server.RunHost(SignIn + room + Drop("Blue", 960, 540, true) + Drop("Red", 960, 540) + Undo + Drop("brick", 700, 540) + Eyedropper +
+        string first = server.RunHost(SignIn + room + Drop("Blue", 960, 540, true) + Drop("Red", 960, 540) + Undo + Drop("brick", 700, 540) + Eyedropper +
             "keydown ScrollLock\n" + SaveNow + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + Undo +
             string.Concat(Enumerable.Repeat(Undo, 4)) + Long + SaveNow + redo + "keyup ScrollLock\n" + Save, 240000);
+        Assert.Contains("TEXT MaterialsUIModule: RAL 9010 | 5.32m² — 93_colwall", first);   // the right wall's side selected
         byte[] Saved(int v) => File.ReadAllBytes(server.DataPath($"projects/1/v{v}.u3d"));
         byte[] saved = Saved(2);
         Assert.Equal("202", Surface(saved, "wall3d_4_part1"));                  // the wall's side: Red brick

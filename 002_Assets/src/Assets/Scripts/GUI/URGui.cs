@@ -1392,6 +1392,7 @@ public class URGui : MonoBehaviour {
             CCamera.main.transform.rotation = Quaternion.Lerp(CCamera.main.transform.rotation, qDown, t);
             yield return null;
         }
+        if(in3D) yield break;
         ActivatePostEffects(false, GraphicSetting.antiAliasing);
         yield return null;
         CCamera.main.cullingMask = mask2D;

@@ -11,6 +11,8 @@ public class CamPoint
     public Vector3 target;
     public float fov;
     public float orthSize;
+    /// <summary>Taken in the 3D view (a 2D plan's view is no place for the 3D camera, nor the other way).</summary>
+    public bool in3D;
 
     /// <summary>The view of the main camera now; null when there is no camera.</summary>
     public static CamPoint FromCurrentCamera()
@@ -24,7 +26,8 @@ public class CamPoint
             pos = tr.position,
             rot = tr.eulerAngles,
             fov = cam.fieldOfView,
-            orthSize = cam.orthographicSize
+            orthSize = cam.orthographicSize,
+            in3D = URGui.in3D
         };
         point.target = MouseOrbit.handler != null && MouseOrbit.handler.target != null
             ? MouseOrbit.handler.target.position

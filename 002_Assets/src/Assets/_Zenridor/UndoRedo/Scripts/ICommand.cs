@@ -67,7 +67,7 @@ public abstract class ICommand
 
     public virtual IEnumerator MoveCameraToPosition()
     {
-        if (camPoint != null && UndoRedo.saveCameraPositionOnUndo)
+        if (camPoint != null && camPoint.in3D == URGui.in3D && UndoRedo.saveCameraPositionOnUndo)
             yield return URGui.MoveCameraToPos(camPoint);
     }
 
