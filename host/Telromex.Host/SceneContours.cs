@@ -122,6 +122,7 @@ static partial class Program
         var rowColor = menu.patternMatPrefab.GetComponent<MatContGUI>().colorImage.gameObject;
         Object.DestroyImmediate(rowColor.GetComponent<SceneCall>());
         rowColor.AddComponent<ScenePatternColor>();
+        menu.patternMatPrefab.GetComponent<MatContGUI>().previewImage.GetComponent<SceneCall>().method = nameof(MatContGUI.CreateSimpleMatCatObj);   // its preview: a tile's material
         SceneFields(shapes, shapes.shapesUI, 2);
         SceneFields(menu, menu.gameObject, 1);   // the shape menu is made bare with the materials (SceneMaterials.cs)
         // the pattern's controls: paints or pattern, the pattern's list (its preview), its joint's colour, its shift arrows

@@ -60,8 +60,8 @@ public class DevPanelTests
             else if (line.StartsWith("g ")) { groups.Add((line.Substring(2), v, 0)); v = 0; }
             else if (line.StartsWith("f ")) groups[^1] = (groups[^1].name, groups[^1].v, groups[^1].f + 1);
         var names = groups.Select(g => Regex.Replace(g.name, "_\\d+$", "")).ToList();
-        Assert.Equal(new[] { "floor", "ceil" }.Concat(Enumerable.Range(1, 4).Select(i => $"wall3d_{i}_Part1"))   // the room's, with its walls' inner sides
-            .Concat(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_Part2", $"wall3d_{i}_pu" })).Concat(new[] { "chair" }), names);
+        Assert.Equal(new[] { "floor", "ceil" }.Concat(Enumerable.Range(1, 4).Select(i => $"wall3d_{i}_part1"))   // the room's, with its walls' inner sides
+            .Concat(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_part2", $"wall3d_{i}_pu" })).Concat(new[] { "chair" }), names);
         foreach (var g in groups.Where(g => !g.name.StartsWith("chair")))
             Assert.True(g.f == g.v - 2 && g.v >= 4, g.name);   // each wall side, wall top, floor and ceiling: one flat polygon
         Assert.All(groups.Where(g => g.name.Contains("Part") || g.name.StartsWith("floor") || g.name.StartsWith("ceil")), g => Assert.Equal(4, g.v));

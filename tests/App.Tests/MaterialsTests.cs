@@ -131,7 +131,7 @@ public class MaterialsTests
         // after the second build the scene keeps every wall's sides (the inner ones under the room), and the room's wall
         // elevations show its walls with their corners
         var walls = File.ReadAllLines(obj).Where(l => l.StartsWith("g wall3d_")).Select(l => Regex.Replace(l.Substring(2), "_\\d+$", "")).OrderBy(n => n);
-        Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_Part1", $"wall3d_{i}_Part2", $"wall3d_{i}_pu" }), walls);
+        Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_part1", $"wall3d_{i}_part2", $"wall3d_{i}_pu" }), walls);
         Assert.Contains("TEXT Walls plans: C | A | E | B", second);
 
         // the side's material type, colour and rotation set by the row's and the colour chooser's controls
