@@ -100,7 +100,7 @@ public class ContoursTests
             Drag(1057, 628, 1073, 612) + "text ShapeMenu\n" +                                          // a corner handle 16 px right and down (0.1 m each way)
             Drag(916, 668, 946, 731) + "text ShapeMenu\n" +                                            // the rotate handle turned 45° about the middle
             "press patternToggle\nwait 20\npress PatternStart2\nwait 10\n" + Typed("PatternAngle", "45") +     // its pattern from the upper right corner
-            Typed("PatternJointWidth", "5") + "press ShiftRight\nwait 10\n" +                          // 5 mm joints, shifted 1 cm
+            Typed("PatternJointWidth", "5") + "press ShiftRight\nwait 20\n" +                          // 5 mm joints, shifted 1 cm
             Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 22)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_part1", output);
