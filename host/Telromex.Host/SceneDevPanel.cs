@@ -169,6 +169,8 @@ static partial class Program
         var row = Object.Instantiate(globals.planObjectGUI.materialsUIModule.matContGUIPrefab, lister.transform);
         row.name = "MatCont";
         globals.hiddenMatLister.matContGUI = row.GetComponent<MatContGUI>();
+        Object.DestroyImmediate(globals.hiddenMatLister.matContGUI.lightSourceUIModule.gameObject);   // a row of the scene's materials,
+        globals.hiddenMatLister.matContGUI.lightSourceUIModule = null;   // not of an object's: no light module (it reads the object's)
         UIButton(lister, "CloseMatList", "Text", () => lister.SetActive(false));
         UIButton(go, "ShowMatList", "Text", hcp.ShowMatList);
         var favs = UIObject(tools, "CustomFavs");

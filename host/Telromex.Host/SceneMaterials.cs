@@ -1,12 +1,14 @@
 // The start scene (see Scene.cs), what only the materials' job reads (materials and colours on surfaces, the eyedropper,
 // the brush, paint sets and colour tables): URGui's eyedropper and brush cursors, the material row's template with its
-// material types' menu and additional settings, the apply buttons' block (the brush's), and the colour chooser's window
-// (closed) with the controls POPColorChooser reads and the listeners the scene wires to its own methods: the hex field, the
-// hue, saturation and brightness sliders, the colour field, the RGB fields, the table drop-down, the search, the saved
-// colours' and a table's item templates.
+// material types' menu, additional settings and light module, the apply buttons' block (the brush's), and the colour
+// chooser's window (closed) with the controls POPColorChooser reads and the listeners the scene wires to its own methods:
+// the hex field, the hue, saturation and brightness sliders, the colour field, the RGB fields, the table drop-down, the
+// search, the saved colours' and a table's item templates.
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 static partial class Program
@@ -48,6 +50,13 @@ static partial class Program
         cont.matTypeImage.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.OpenMatTypeSetter);
         cont.settingsButton.AddComponent<SceneCall>().method = nameof(MatContGUI.OpenAdditionalSettings);
         cont.previewImage.gameObject.AddComponent<SceneCall>().method = nameof(MatContGUI.CreateMatCatObj);
+        // a light-emitting (self-luminous) material's light: the row's light module (its temperature and intensity) and its
+        // toggle, which switches the surface's light (wired in the template, so each row's calls its own row)
+        cont.lightSourceUIModule = (LightSourceUIModule)Module(row, typeof(LightSourceUIModule));
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+        var onLight = cont.enableMatLight.onValueChanged;
+        ((List<System.Delegate>)typeof(UnityEventBase).GetField("persistent", flags).GetValue(onLight)).Add((UnityAction<bool>)cont.OnEnableMatLight);
+        ((List<UnityEventCallState>)typeof(UnityEventBase).GetField("states", flags).GetValue(onLight)).Add(UnityEventCallState.RuntimeOnly);
 
         // the material types' menu (closed) the row's type image opens where the mouse is: a type each (MatTypesGUI's template,
         // in a row of 60 pixels each), its image sets the side's material type

@@ -13,7 +13,8 @@ using Xunit;
 // its settings, and its brush copies it onto two other walls' sides (undone with Ctrl+Z); the scene's OBJ export lists
 // all walls' sides and the room's wall elevations show its walls. The side's row sets its material type (the types'
 // menu) and texture rotation (its additional settings), and the colour chooser's sliders, field, saved colours and
-// table set its colour; its preview replaces its material from the catalogue.
+// table set its colour; its preview replaces its material from the catalogue; made self-luminous, its light toggle
+// switches it off.
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -106,14 +107,16 @@ public class MaterialsTests
         // sliders (clicked at their middles) and a drag on the colour field, OK; its additional settings: rotation 45; saved
         // (v10). The chooser again: the saved colour's image puts it back (red), the saved colour removed, the RAL table's
         // first colour taken (RAL 1000), OK; saved (v11). Its preview opens the catalogue's materials: Blue searched there and
-        // its first place clicked replaces the brick; saved (v12)
+        // its first place clicked replaces the brick; saved (v12). The types' menu again: Self-luminous (the third, at 1240 540)
+        // shows the row's light toggle, pressed: the side's light off; saved (v13)
         const string Colours = "keydown ScrollLock\nmouse 1150 540\nwait 3\nclick 1150 540\nwait 20\npress MatCont(Clone)/matTypeImage\nwait 5\ntext Types\nclick 1180 540\nwait 10\n" +
             "press MatCont(Clone)/colorImage\nwait 5\npress SaveColor\nwait 2\nclick 960 240\nwait 3\nclick 960 200\nwait 3\n" +
             "mouse 1360 640\nwait 2\nkeydown Mouse0\nwait 2\nmouse 1400 700\nwait 3\nmouse 1401 700\nwait 3\nkeyup Mouse0\nwait 3\ntext Hex\npress OK\nwait 10\n" +
             "press MatCont(Clone)/settingsButton\nwait 5\npress Rotation\ntype 45\nkey Return\nwait 5\npress Close\nwait 5\n" + SaveNow +
             "press MatCont(Clone)/colorImage\nwait 5\npress SavedColor(Clone)/Image\nwait 3\ntext Hex\npress SavedColor(Clone)/Remove\nwait 3\n" +
             "press Tables\nwait 2\npress Item 1: RAL\nwait 3\npress ColorItem(Clone)/Item\nwait 3\ntext Hex\npress OK\nwait 10\ntext MaterialsUIModule\n" + SaveNow +
-            "press MatCont(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nmouse 60 1020\nwait 2\nclick 60 1020\nwait 20\ntext MaterialsUIModule\n" + SaveNow + "keyup ScrollLock\n";
+            "press MatCont(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nmouse 60 1020\nwait 2\nclick 60 1020\nwait 20\ntext MaterialsUIModule\n" + SaveNow +
+            "mouse 1150 540\nwait 2\npress MatCont(Clone)/matTypeImage\nwait 5\ntext Types\nclick 1240 540\nwait 10\npress MatCont(Clone)/enableMatLight\nwait 5\n" + SaveNow + "keyup ScrollLock\n";
 
         // the right wall's side clicked: its material; its brush (the row's apply buttons, "to other surfaces") clicked on the
         // top and bottom walls' sides, Escape; saved (v8), then Ctrl+Z three times (the deselection, both copies), saved (v9)
@@ -152,5 +155,10 @@ public class MaterialsTests
         Assert.DoesNotContain(Red, Part(Saved(11), "wall3d_2_part1"));          // dragged one nor the saved red)
         Assert.Contains("(`colors`=<>)", File.ReadAllText(server.DataPath("users/1/settings.json")));   // the saved colour removed
         Assert.Equal("232", Surface(Saved(12), "wall3d_2_part1"));              // the catalogue's Blue in place of the brick
+        string lit = Encoding.Latin1.GetString(Saved(13));                     // made self-luminous (its light's power 710),
+        Assert.Contains("type=SelfLuminous", lit);                              // the row's light toggle switches it off
+        Assert.Contains("LightCoef_wall3d_2_part1:710", lit);
+        Assert.Contains("b_EnableLight_wall3d_2_part1:False", lit);
+        Assert.DoesNotContain("b_EnableLight_", Encoding.Latin1.GetString(Saved(12)));
     }
 }
