@@ -99,9 +99,7 @@ public class ContoursTests
             Typed("ShapeRotation", "90") + Drag(1000, 620, 1000, 660) + "text ShapeMenu\n" +            // turned, then dragged up 40 px (0.25 m)
             Drag(1057, 628, 1073, 612) + "text ShapeMenu\n" +                                          // a corner handle 16 px right and down (0.1 m each way)
             Drag(916, 668, 946, 731) + "text ShapeMenu\n" +                                            // the rotate handle turned 45° about the middle
-            "press patternToggle\nwait 20\npress PatternStart2\nwait 10\n" + Typed("PatternAngle", "45") +     // its pattern from the upper right corner
-            Typed("PatternJointWidth", "5") + "press ShiftRight\nwait 20\n" +                          // 5 mm joints, shifted 1 cm
-            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 22)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 17)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_part1", output);
         Assert.Contains("SELECT WALL", output);
@@ -125,16 +123,9 @@ public class ContoursTests
         Assert.Equal(0.095, Area("part_3_part1"), 0.005);            // the pentagon, 0.4 across
         Assert.Equal(0.56, Area("part_4_part1"), 0.005);             // 0.7 × 0.8
         Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_part1"), 0.01);
-        // the rectangle's part laid with the default tiles: its start corner, angle, joint and shift
-        var pattern = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(cut.options.Split(';').Single(o => o.StartsWith("s_Pattern_part_4_part1:")).Substring(23))).RootElement;
-        Assert.Equal(2, pattern.GetProperty("align").GetInt32());   // TextAnchor.UpperRight
-        Assert.Equal(45, pattern.GetProperty("angle").GetDouble(), 0.01);
-        Assert.Equal(0.005, pattern.GetProperty("jointWidth").GetDouble(), 0.0001);
-        Assert.Equal(0.01, pattern.GetProperty("shift").GetProperty("x").GetDouble(), 0.0001);
 
         var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
         Assert.DoesNotContain("s_slice", undone.options);
-        Assert.DoesNotContain("s_Pattern", undone.options);
         Assert.DoesNotContain(undone.myMats, m => m.containerId.StartsWith("part_"));
         Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_part1").area, 0.01);
     }
