@@ -75,8 +75,9 @@ public class ContoursTests
     // The wall surface's shapes editor: the top wall's inner side selected in 3D, the wall design button opens it; the top
     // panel's shapes dragged onto the surface cut it, each into its own part: a full-height strip typed 0.2 m wide, an
     // ellipse and a polygon typed 0.4 by 0.4 (the polygon typed 5 sides), a rectangle typed 0.6 by 0.5, made 0.2 m higher
-    // by its top handle, typed 90° and dragged up; the wall's option s_slicePart1 holds them. Undone step by step, the
-    // surface is whole again with no part left.
+    // by its top handle, typed 90° and dragged up; the wall's option s_slicePart1 holds them. The rectangle's part laid
+    // with tiles (their start corner, angle, joint, shift, the joints red). Undone step by step, the surface is whole
+    // again with no part left.
     [Fact]
     public void WallSurfaceIsCutIntoAShapeAndUndone()
     {
@@ -99,7 +100,10 @@ public class ContoursTests
             Typed("ShapeRotation", "90") + Drag(1000, 620, 1000, 660) + "text ShapeMenu\n" +            // turned, then dragged up 40 px (0.25 m)
             Drag(1057, 628, 1073, 612) + "text ShapeMenu\n" +                                          // a corner handle 16 px right and down (0.1 m each way)
             Drag(916, 668, 946, 731) + "text ShapeMenu\n" +                                            // the rotate handle turned 45° about the middle
-            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 17)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            "press patternToggle\nwait 20\npress PatternStart2\nwait 10\n" + Typed("PatternAngle", "45") +     // its pattern from the upper right corner
+            Typed("PatternJointWidth", "5") + "press ShiftRight\nwait 20\n" +                          // 5 mm joints, shifted 1 cm
+            "press jointColorImage\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 10\n" +   // red joints
+            Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 23)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_part1", output);
         Assert.Contains("SELECT WALL", output);
@@ -108,8 +112,10 @@ public class ContoursTests
         Assert.Contains("TEXT ShapeMenu: 0.91 | 1.9 | 0.6 | 0.701 | 90 |", output);     // turned and moved
         Assert.Contains("TEXT ShapeMenu: 0.91 | 1.799 | 0.7 | 0.801 | 90 |", output);   // resized by its corner
         Assert.Contains("TEXT ShapeMenu: 0.91 | 1.799 | 0.7 | 0.801 | 45 |", output);   // turned by its handle
+        Assert.Contains("| 5 | 45 | default tile |", output);                                // its tiles' joint (mm) and angle
+        // the last version saved before the undos (the app also saves by itself: then Alt+Shift+S may find no change to save)
         var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => (m.Index, int.Parse(m.Groups[1].Value))).ToList();
-        var cut = Floor(server, saves.First(v => v.Index > output.LastIndexOf("TEXT ShapeMenu")).Item2).walls.Single(w => w.id == 1);
+        var cut = Floor(server, saves.Last(v => v.Index < output.LastIndexOf("TEXT ShapeMenu")).Item2).walls.Single(w => w.id == 1);
         string option = cut.options.Split(';').Single(o => o.StartsWith("s_slicePart1:"));
         var shapes = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(option.Substring(13))).RootElement.GetProperty("shapes").EnumerateArray().ToList();
         Assert.Equal(new[] { 2, 0, 1, 2 }, shapes.Select(s => s.GetProperty("type").GetInt32()));   // rectangles, an ellipse, a polygon (Shape.ShapeType)
@@ -123,9 +129,18 @@ public class ContoursTests
         Assert.Equal(0.095, Area("part_3_part1"), 0.005);            // the pentagon, 0.4 across
         Assert.Equal(0.56, Area("part_4_part1"), 0.005);             // 0.7 × 0.8
         Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_part1"), 0.01);
+        // the rectangle's part laid with the default tiles: its start corner, angle, joint and shift
+        var pattern = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(cut.options.Split(';').Single(o => o.StartsWith("s_Pattern_part_4_part1:")).Substring(23))).RootElement;
+        Assert.Equal(2, pattern.GetProperty("align").GetInt32());   // TextAnchor.UpperRight
+        Assert.Equal(45, pattern.GetProperty("angle").GetDouble(), 0.01);
+        Assert.Equal(0.005, pattern.GetProperty("jointWidth").GetDouble(), 0.0001);
+        Assert.Equal(0.01, pattern.GetProperty("shift").GetProperty("x").GetDouble(), 0.0001);
+        var joint = cut.myMats.Single(m => m.containerId == "part_4_part1").matMod.colorSets.Single(c => c.propertyName == "_Color").color;
+        Assert.Equal((1f, 0f, 0f), (joint.r, joint.g, joint.b));
 
         var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
         Assert.DoesNotContain("s_slice", undone.options);
+        Assert.DoesNotContain("s_Pattern", undone.options);
         Assert.DoesNotContain(undone.myMats, m => m.containerId.StartsWith("part_"));
         Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_part1").area, 0.01);
     }
