@@ -99,7 +99,9 @@ public class ContoursTests
             Typed("ShapeRotation", "90") + Drag(1000, 620, 1000, 660) + "text ShapeMenu\n" +            // turned, then dragged up 40 px (0.25 m)
             Drag(1057, 628, 1073, 612) + "text ShapeMenu\n" +                                          // a corner handle 16 px right and down (0.1 m each way)
             Drag(916, 668, 946, 731) + "text ShapeMenu\n" +                                            // the rotate handle turned 45° about the middle
-            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 17)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            "press patternToggle\nwait 20\n" +                                                          // its default tiles
+            "press MatCont(Clone)(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nclick 60 1020\nwait 20\ntext ShapeMenu\n" +   // the tile row's preview: the catalogue's Blue
+            Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 19)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_part1", output);
         Assert.Contains("SELECT WALL", output);
@@ -123,6 +125,10 @@ public class ContoursTests
         Assert.Equal(0.095, Area("part_3_part1"), 0.005);            // the pentagon, 0.4 across
         Assert.Equal(0.56, Area("part_4_part1"), 0.005);             // 0.7 × 0.8
         Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_part1"), 0.01);
+        // the tile row's lot picked in the catalogue: the pattern's tile is Blue (lot 232)
+        Assert.Matches(@"TEXT ShapeMenu: .* \| Blue \|", output);
+        var tiles = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(cut.options.Split(';').Single(o => o.StartsWith("s_Pattern_part_4_part1:")).Substring(23))).RootElement;
+        Assert.Equal("232", tiles.GetProperty("materials")[0].GetProperty("lotId").GetString());
 
         var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
         Assert.DoesNotContain("s_slice", undone.options);
