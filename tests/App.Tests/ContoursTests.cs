@@ -103,7 +103,8 @@ public class ContoursTests
             "press patternToggle\nwait 20\npress PatternStart2\nwait 10\n" + Typed("PatternAngle", "45") +     // its pattern from the upper right corner
             Typed("PatternJointWidth", "5") + "press ShiftRight\nwait 20\n" +                          // 5 mm joints, shifted 1 cm
             "press jointColorImage\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 10\n" +   // red joints
-            Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 23)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            "press MatCont(Clone)(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nclick 60 1020\nwait 20\ntext ShapeMenu\n" +   // the tile row's preview: the catalogue's Blue
+            Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 24)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_part1", output);
         Assert.Contains("SELECT WALL", output);
@@ -137,6 +138,9 @@ public class ContoursTests
         Assert.Equal(0.01, pattern.GetProperty("shift").GetProperty("x").GetDouble(), 0.0001);
         var joint = cut.myMats.Single(m => m.containerId == "part_4_part1").matMod.colorSets.Single(c => c.propertyName == "_Color").color;
         Assert.Equal((1f, 0f, 0f), (joint.r, joint.g, joint.b));
+        // the tile row's lot picked in the catalogue: the pattern's tile is Blue (lot 232)
+        Assert.Matches(@"TEXT ShapeMenu: .* \| Blue \|", output);
+        Assert.Equal("232", pattern.GetProperty("materials")[0].GetProperty("lotId").GetString());
 
         var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
         Assert.DoesNotContain("s_slice", undone.options);
