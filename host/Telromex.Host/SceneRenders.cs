@@ -346,7 +346,7 @@ static partial class Program
     }
 
     // A paint's sets editor (closed; PaintItem.OnEditPaint opens it): a line a surface of the paint (a template: its caption,
-    // its lot fields with their previews, one a set, from a template, and its toggles), the templates of a set's delete, apply and caption
+    // its lot fields with their previews and eyedroppers, one a set, from a template, and its toggles), the templates of a set's delete, apply and caption
     // buttons (PaintSetsUI adds their listeners), and its add-set and close buttons.
     static PaintSetsUI PaintSets(GameObject canvas)
     {
@@ -358,8 +358,16 @@ static partial class Program
         surface.cgParent = sets.cgThis;
         surface.caption = UIText(surface.gameObject, "Caption").GetComponent<Text>();
         surface.goLotItem = Template(surface.gameObject, "Lot");   // a set's lot: its id and its preview
-        surface.goLotItem.AddComponent<InputField>();
+        Serialized(surface.goLotItem.AddComponent<InputField>(), ("m_TextComponent", UIText(surface.goLotItem, "Text").GetComponent<Text>()));
         surface.goLotItem.AddComponent<RawImage>();
+        UIObject(surface.goLotItem, "Picker").AddComponent<Button>();
+        RowListeners(surface.goLotItem, lot =>   // a lot typed (its id), or taken by the eyedropper from a surface clicked in 3D
+        {
+            var field = lot.GetComponent<InputField>();
+            var item = lot.GetComponentInParent<SurfacePaintItem>();
+            field.onEndEdit.AddListener(_ => item.OnEndLotChange(field));
+            lot.transform.Find("Picker").GetComponent<Button>().onClick.AddListener(() => item.OnSelectFromPicker(field));
+        });
         surface.tgFixMapping = UIToggle(surface.gameObject, "FixMapping");
         surface.tgToEstimate = UIToggle(surface.gameObject, "ToEstimate");
         surface.tgToShowList = UIToggle(surface.gameObject, "ToShowList");

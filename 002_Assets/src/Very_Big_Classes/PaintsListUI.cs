@@ -169,14 +169,14 @@ public class PaintsListUI : MonoBehaviour {
             }
           }
         } else {
-          goSelected.Add(forChnage3d[i].myPObject.instanceGO);
+          goSelected.Add(forChnage3d[i].gameObject);
         }
       }
     } else {
 
       goSelected = new List<GameObject>();
       if (MaterialSetterGUI.handler.clickedGO != null) {
-        goSelected.Add(MaterialSetterGUI.handler.clickedGO.myPObject.instanceGO);
+        goSelected.Add(MaterialSetterGUI.handler.clickedGO.gameObject);
       }
 
     }
