@@ -14,7 +14,7 @@ using Xunit;
 // all walls' sides and the room's wall elevations show its walls. The side's row sets its material type (the types'
 // menu) and texture rotation (its additional settings), and the colour chooser's sliders, field, saved colours and
 // table set its colour; its preview replaces its material from the catalogue; made self-luminous, its light toggle
-// switches it off.
+// switches it off. A paint set of the floor (the web walk's paint sets), its lot taken from the brick, applied to the floor.
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -117,13 +117,18 @@ public class MaterialsTests
             "press Tables\nwait 2\npress Item 1: RAL\nwait 3\npress ColorItem(Clone)/Item\nwait 3\ntext Hex\npress OK\nwait 10\ntext MaterialsUIModule\n" + SaveNow +
             "press MatCont(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nmouse 60 1020\nwait 2\nclick 60 1020\nwait 20\ntext MaterialsUIModule\n" + SaveNow +
             "mouse 1150 540\nwait 2\npress MatCont(Clone)/matTypeImage\nwait 5\ntext Types\nclick 1240 540\nwait 10\npress MatCont(Clone)/enableMatLight\nwait 5\n" + SaveNow + "keyup ScrollLock\n";
+        // the floor clicked, the web walk's paint sets (Shift+0, PaintSets): a paint of the clicked floor, its set's lot taken
+        // by the set's eyedropper from the left wall's brick, the set applied to the floor; kept at the quit's save
+        const string PaintSet = "mouse 960 540\nwait 3\nclick 960 540\nwait 20\nkeydown LeftShift\nkey Alpha0\nkeyup LeftShift\nwait 10\npress PaintSets\nwait 5\n" +
+            "press AddPaint\npress Surface(Clone)\npress ApplySurfaces\npress EditPaint\nwait 10\ntext PaintSetsEditor\npress Picker\nmouse 700 540\nwait 3\nclick 700 540\nwait 10\n" +
+            "text PaintSetsEditor\npress ApplySet(Clone)\nwait 20\npress CloseEditPaint\npress ClosePaints\npress CloseWidget\nwait 5\n";
 
         // the right wall's side clicked: its material; its brush (the row's apply buttons, "to other surfaces") clicked on the
         // top and bottom walls' sides, Escape; saved (v8), then Ctrl+Z three times (the deselection, both copies), saved (v9)
         string second = server.RunHost(SignIn + "wait 60\nweb SetView \"3d\"\nwait 60\n" + SecondVisit +
             "mouse 1150 540\nwait 3\nclick 1150 540\nwait 20\ntext MaterialsUIModule\npress MatCont(Clone)/applyButtonsBlokButton\nwait 5\n" +
             "press ApplyToOtherSurface\nwait 5\nmouse 960 300\nwait 3\nclick 960 300\nwait 20\nmouse 960 780\nwait 3\nclick 960 780\nwait 20\nkey Escape\nwait 10\n" +
-            SaveNow + Undo + Undo + Undo + SaveNow + Colours + objAndElevation + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            SaveNow + Undo + Undo + Undo + SaveNow + Colours + PaintSet + objAndElevation + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v7.u3d'", second);
         Assert.Contains("TEXT MaterialsUIModule: Red brick | 5.32m² — 93_colwall", second);   // (red is no colour of the tables)
         byte[] again = Saved(8);
@@ -135,7 +140,7 @@ public class MaterialsTests
         Assert.Equal("", Surface(Saved(9), "wall3d_1_part1"));                  // both undone
         Assert.Equal("", Surface(Saved(9), "wall3d_3_part1"));
         Assert.Equal("202", Surface(Saved(9), "wall3d_2_part1"));
-        Assert.Contains("\\\"name\\\":\\\"Blue\\\"", File.ReadAllText(server.DataPath("projects.json")));   // the floor's Blue kept
+        Assert.Matches(@"TEXT PaintSetsEditor: .* / \d+_colfloor\[\d+\] \| 232\n", second);   // the floor's Blue kept, its paint's set
         // after the second build the scene keeps every wall's sides (the inner ones under the room), and the room's wall
         // elevations show its walls with their corners
         var walls = File.ReadAllLines(obj).Where(l => l.StartsWith("g wall3d_")).Select(l => Regex.Replace(l.Substring(2), "_\\d+$", "")).OrderBy(n => n);
@@ -160,5 +165,10 @@ public class MaterialsTests
         Assert.Contains("LightCoef_wall3d_2_part1:710", lit);
         Assert.Contains("b_EnableLight_wall3d_2_part1:False", lit);
         Assert.DoesNotContain("b_EnableLight_", Encoding.Latin1.GetString(Saved(12)));
+        // the paint set: its lot the brick from the eyedropper, applied to the floor (the save's details), kept in the flat's paints
+        Assert.Matches(@"TEXT PaintSetsEditor: .* / \d+_colfloor\[\d+\] \| 202\n", second);
+        Assert.Matches(@"\d+_floor_202", File.ReadAllText(server.DataPath("projects.json")));
+        int last = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").Max(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1)));
+        Assert.Matches("\"paints\":\\[\\{.*\"floor:\\d+\":\\{[^}]*\"lots\":\\[\"202\"\\]", Encoding.Latin1.GetString(Saved(last)));
     }
 }
