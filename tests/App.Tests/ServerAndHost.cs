@@ -105,13 +105,13 @@ public sealed class ServerAndHost : IDisposable
         return output;
     }
 
-    // The page's cabinet creates a project for "anna" (project 1 on a fresh server), which `web OpenProject "1"` opens.
-    public void CreateProject(string name = "House")
+    // The page's cabinet creates a project for "anna" (or another user; project 1 on a fresh server), which `web OpenProject "1"` opens.
+    public void CreateProject(string name = "House", string user = "anna")
     {
         using var http = new HttpClient();
         var create = new HttpRequestMessage(HttpMethod.Post, Url + "/en/projects/create/") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", name) }) };
         create.Headers.Host = "telromex.example";
-        create.Headers.Add("Authorization", "Bearer anna");
+        create.Headers.Add("Authorization", "Bearer " + user);
         http.Send(create).EnsureSuccessStatusCode();
     }
 

@@ -6,14 +6,16 @@ using Xunit;
 public class ServerSignInTests
 {
     // A user signs in, sets URGui's own settings, switches to a team (its licence refused; its goods panel shown, the store
-    // opened from it, closed) and signs out; the app loads its start scene again (the settings read back) and another user
-    // signs in there, opens a project and sets the floor's height in the floors window, whose field shows it; switched to the
-// team, whose disk is nearly full, she is shown the low disk space modal, and its button opens the store.
+    // opened from it, closed), goes back to her own projects, opens one and signs out (the project uploaded before it); the
+    // app loads its start scene again once (the settings read back) and another user signs in there, opens a project and
+    // sets the floor's height in the floors window, whose field shows it; switched to the team, whose disk is nearly full,
+    // she is shown the low disk space modal, and its button opens the store.
     [Fact]
     public void PageSignsInTeamLicenceIsRefusedUserSignsOutAndAnotherSignsIn()
     {
         using var server = ServerAndHost.Start();
         server.CreateProject();   // anna's project 1
+        server.CreateProject("Flat", "zoe");   // zoe's project 2
         File.WriteAllText(server.DataPath("teams.json"), "[{\"id\":7,\"caption\":\"Studio\",\"members\":{\"zoe\":\"owner\",\"anna\":\"member\"}}]");
         Directory.CreateDirectory(server.DataPath("teams/7"));
         using (var big = File.Create(server.DataPath("teams/7/big.bin"))) big.SetLength(37L << 28);   // 9.25 of the team's 10 GiB, sparse
@@ -39,6 +41,10 @@ public class ServerSignInTests
             "wait 10",
             "press StoreGoodsClose",
             "text StoreGoods",
+            "web SetUser {\"team_id\":0}",                                                 // back to her own projects, one opened:
+            "wait 5",
+            "web OpenProject \"2\"",
+            "wait 15",                                                                    // not saved yet at the sign-out
             "web ApplicationLogout",
             "wait 120",
             "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}",
@@ -86,5 +92,7 @@ public class ServerSignInTests
         Assert.Contains("TEXT Height: 2.5", output);                                      // the loaded scene's floors window, its field's text
         Assert.Matches(@"TEXT DiskUsageModal: Disk space is running out \| Less than 10% .* \| Cache used: 9.2 gb of 10.0 gb\n" +
             @".*\nUI: UIInvokeFunction\(""StoreOpen"",", output);                            // the low disk modal, its button: the store
+        Assert.InRange(log.IndexOf("POST telromex.example/en/projects/save/ -> 200"), 0, log.IndexOf("POST telromex.example/en/logout/ -> 200"));   // zoe's project uploaded before the sign-out ...
+        Assert.Equal(2, Regex.Matches(output, "Url loaded\\.").Count);                       // ... which loads the scene once
     }
 }

@@ -107,7 +107,8 @@ public class ProjectSerializer : IDisposable
 			yield return null;
 		}
 		UpdateLastSerializedState();
-		yield return _projectSaver.SaveLastSerializedStateNow();
+		Task save = _projectSaver.SaveLastSerializedStateNow();
+		yield return new WaitUntil(() => save.IsCompleted);
 	}
 
 	public void Dispose()
