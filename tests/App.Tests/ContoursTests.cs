@@ -51,7 +51,7 @@ public class ContoursTests
         Assert.Contains("Add to MS3D ContourElement_", output);             // the contour's mesh, hit by the click
         Assert.Contains("TEXT ContourWindow: 50 | 20", output);             // its profile's width and height in the editor
         Assert.Contains("TEXT ContourWindow: 70 | 40", output);             // after the drag
-        int f7 = output.IndexOf("Add to MS3D wall3d_4_part1");
+        int f7 = output.IndexOf("Add to MS3D wall3d_4_p1");
         Assert.True(f7 > 0, output);
         Assert.Contains("Start rebuild plinths ceil", output.Substring(f7)); // F7 rebuilds the room's plinths
         Assert.DoesNotContain("Contour build error!", output);
@@ -101,7 +101,7 @@ public class ContoursTests
             Drag(916, 668, 946, 731) + "text ShapeMenu\n" +                                            // the rotate handle turned 45° about the middle
             Save + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 17)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
-        Assert.Contains("Add to MS3D wall3d_1_part1", output);
+        Assert.Contains("Add to MS3D wall3d_1_p1", output);
         Assert.Contains("SELECT WALL", output);
         Assert.DoesNotContain("[Exception]", output);
         Assert.Contains("TEXT ShapeMenu: 0.907 | 1.651 | 0.6 | 0.701 | 0 |", output);   // x, y, width, the height the handle made, the angle
@@ -118,15 +118,15 @@ public class ContoursTests
         Assert.Equal(45, shapes[3].GetProperty("rot").GetProperty("z").GetDouble(), 0.01);
         // each part holds its shape's area, the side (1.9 × 2.8 m) the rest
         double Area(string id) => cut.myMats.Single(m => m.containerId == id).area;
-        Assert.Equal(0.56, Area("part_1_part1"), 0.005);             // 0.2 × 2.8
-        Assert.Equal(0.125, Area("part_2_part1"), 0.005);            // the 36-sided ellipse, 0.4 across
-        Assert.Equal(0.095, Area("part_3_part1"), 0.005);            // the pentagon, 0.4 across
-        Assert.Equal(0.56, Area("part_4_part1"), 0.005);             // 0.7 × 0.8
-        Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_part1"), 0.01);
+        Assert.Equal(0.56, Area("part_1_p1"), 0.005);             // 0.2 × 2.8
+        Assert.Equal(0.125, Area("part_2_p1"), 0.005);            // the 36-sided ellipse, 0.4 across
+        Assert.Equal(0.095, Area("part_3_p1"), 0.005);            // the pentagon, 0.4 across
+        Assert.Equal(0.56, Area("part_4_p1"), 0.005);             // 0.7 × 0.8
+        Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_p1"), 0.01);
 
         var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
         Assert.DoesNotContain("s_slice", undone.options);
         Assert.DoesNotContain(undone.myMats, m => m.containerId.StartsWith("part_"));
-        Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_part1").area, 0.01);
+        Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_p1").area, 0.01);
     }
 }

@@ -46,7 +46,7 @@ public class DevPanelTests
         // (the chair back, selected by its item), the scene's materials (a row each), the paint sets (opened, then closed)
         Assert.Matches("TEXT FurnitureList: \n[\\s\\S]*TEXT URList: undo.actions\nundo.object.add <color=#9e9e9eff>Chair Malmo[\\s\\S]*" +
             "TEXT FurnitureList: Chair Malmo\nSELECT MS: 2DFurn_\\d+_104_Chair Malmo\n", output);
-        Assert.Matches("TEXT HiddenMatLister: RAL 9010 / Oak parquet \\| [\\d.]+m² — \\d+_colfloor \\| .*RAL 9010 \\| [\\d.]+m² — \\d+_colwall", output);
+        Assert.Matches("TEXT HiddenMatLister: RAL 9010 / Oak parquet \\| [\\d.]+m² — \\d+_colfloor \\| .*RAL 9010 / White paint \\| [\\d.]+m² — \\d+_colwall", output);
         Assert.Matches("TEXT PaintsList: \n[\\s\\S]*No UI element named PaintsList", output);
         // the favourites' set listed, renamed and saved: the user's settings keep the new name
         Assert.Contains("TEXT CustomFavs: Chair Malmo; cols: 0 | Corner", output);
@@ -60,8 +60,8 @@ public class DevPanelTests
             else if (line.StartsWith("g ")) { groups.Add((line.Substring(2), v, 0)); v = 0; }
             else if (line.StartsWith("f ")) groups[^1] = (groups[^1].name, groups[^1].v, groups[^1].f + 1);
         var names = groups.Select(g => Regex.Replace(g.name, "_\\d+$", "")).ToList();
-        Assert.Equal(new[] { "floor", "ceil" }.Concat(Enumerable.Range(1, 4).Select(i => $"wall3d_{i}_part1"))   // the room's, with its walls' inner sides
-            .Concat(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_part2", $"wall3d_{i}_pu" })).Concat(new[] { "chair" }), names);
+        Assert.Equal(new[] { "floor", "ceil" }.Concat(Enumerable.Range(1, 4).Select(i => $"wall3d_{i}_p1"))   // the room's, with its walls' inner sides
+            .Concat(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_p2", $"wall3d_{i}_pu" })).Concat(new[] { "chair" }), names);
         foreach (var g in groups.Where(g => !g.name.StartsWith("chair")))
             Assert.True(g.f == g.v - 2 && g.v >= 4, g.name);   // each wall side, wall top, floor and ceiling: one flat polygon
         Assert.All(groups.Where(g => g.name.Contains("Part") || g.name.StartsWith("floor") || g.name.StartsWith("ceil")), g => Assert.Equal(4, g.v));

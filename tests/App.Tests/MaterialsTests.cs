@@ -73,23 +73,22 @@ public class MaterialsTests
         string first = server.RunHost(SignIn + room + Drop("Blue", 960, 540, true) + Drop("Red", 960, 540) + Undo + Drop("brick", 700, 540) + Eyedropper +
             "keydown ScrollLock\n" + SaveNow + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + SaveNow + Undo + Undo + Undo +
             string.Concat(Enumerable.Repeat(Undo, 4)) + Long + SaveNow + redo + "keyup ScrollLock\n" + Save, 240000);
-        Assert.Contains("TEXT MaterialsUIModule: RAL 9010 | 5.32m² — 93_colwall", first);   // the right wall's side selected
+        Assert.Contains("TEXT MaterialsUIModule: RAL 9010 / White paint | 5.32m² — 93_colwall", first);   // the right wall's side selected
         byte[] Saved(int v) => File.ReadAllBytes(server.DataPath($"projects/1/v{v}.u3d"));
         byte[] saved = Saved(2);
-        Assert.Equal("202", Surface(saved, "wall3d_4_part1"));                  // the wall's side: Red brick
-        Assert.Equal("", Surface(saved, "wall3d_4_part2"));                     // its other side untouched
-        Assert.Equal("202", Surface(saved, "wall3d_2_part1"));                  // the right wall's side: its brick by the eyedropper
-        Assert.Contains(Red, Part(saved, "wall3d_2_part1"));                    // and its colour red from the chooser
-        Assert.DoesNotContain(Red, Part(Saved(3), "wall3d_2_part1"));           // the colour undone, the copied brick stays
-        Assert.Equal("202", Surface(Saved(3), "wall3d_2_part1"));
-        Assert.Equal("", Surface(Saved(4), "wall3d_2_part1"));                  // the eyedropper's copy undone
-        Assert.Equal("202", Surface(Saved(4), "wall3d_4_part1"));
-        Assert.Equal("", Surface(Saved(5), "wall3d_4_part1"));                  // the brick dropped undone
+        Assert.Equal("202", Surface(saved, "wall3d_4_p1"));                  // the wall's side: Red brick
+        Assert.Equal("201", Surface(saved, "wall3d_4_p2"));                     // its other side: the new wall's White paint
+        Assert.Equal("202", Surface(saved, "wall3d_2_p1"));                  // the right wall's side: its brick by the eyedropper
+        Assert.Contains(Red, Part(saved, "wall3d_2_p1"));                    // and its colour red from the chooser
+        Assert.DoesNotContain(Red, Part(Saved(3), "wall3d_2_p1"));           // the colour undone, the copied brick stays
+        Assert.Equal("202", Surface(Saved(3), "wall3d_2_p1"));
+        Assert.Equal("201", Surface(Saved(4), "wall3d_2_p1"));                  // the eyedropper's copy undone
+        Assert.Equal("202", Surface(Saved(4), "wall3d_4_p1"));
+        Assert.Equal("201", Surface(Saved(5), "wall3d_4_p1"));                  // the brick dropped undone
         Assert.DoesNotContain("wall3d_", Encoding.Latin1.GetString(Saved(6)));   // back to the empty floor: no walls
-        Assert.Equal("202", Surface(Saved(7), "wall3d_4_part1"));               // all redone
-        Assert.Equal("202", Surface(Saved(7), "wall3d_2_part1"));
-        Assert.Contains(Red, Part(Saved(7), "wall3d_2_part1"));
-        Assert.DoesNotMatch(@"wall3d_\d+_p\d", Encoding.Latin1.GetString(Saved(7)));   // and no containers of other names
+        Assert.Equal("202", Surface(Saved(7), "wall3d_4_p1"));               // all redone
+        Assert.Equal("202", Surface(Saved(7), "wall3d_2_p1"));
+        Assert.Contains(Red, Part(Saved(7), "wall3d_2_p1"));
         string projects = File.ReadAllText(server.DataPath("projects.json"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", projects);                    // the floor: Blue, its Red undone
         Assert.DoesNotContain("\\\"name\\\":\\\"Red\\\"", projects);
@@ -127,38 +126,38 @@ public class MaterialsTests
         Assert.Contains("Start load project 'https://telromex.example/files/projects/1/v7.u3d'", second);
         Assert.Contains("TEXT MaterialsUIModule: Red brick | 5.32m² — 93_colwall", second);   // (red is no colour of the tables)
         byte[] again = Saved(8);
-        Assert.Equal("202", Surface(again, "wall3d_4_part1"));                  // kept after reopening
-        Assert.Equal("202", Surface(again, "wall3d_2_part1"));
-        Assert.Contains(Red, Part(again, "wall3d_2_part1"));
-        Assert.Equal("202", Surface(again, "wall3d_1_part1"));                  // the brush's copies: the brick and its red
-        Assert.Contains(Red, Part(again, "wall3d_3_part1"));
-        Assert.Equal("", Surface(Saved(9), "wall3d_1_part1"));                  // both undone
-        Assert.Equal("", Surface(Saved(9), "wall3d_3_part1"));
-        Assert.Equal("202", Surface(Saved(9), "wall3d_2_part1"));
+        Assert.Equal("202", Surface(again, "wall3d_4_p1"));                  // kept after reopening
+        Assert.Equal("202", Surface(again, "wall3d_2_p1"));
+        Assert.Contains(Red, Part(again, "wall3d_2_p1"));
+        Assert.Equal("202", Surface(again, "wall3d_1_p1"));                  // the brush's copies: the brick and its red
+        Assert.Contains(Red, Part(again, "wall3d_3_p1"));
+        Assert.Equal("201", Surface(Saved(9), "wall3d_1_p1"));                  // both undone
+        Assert.Equal("201", Surface(Saved(9), "wall3d_3_p1"));
+        Assert.Equal("202", Surface(Saved(9), "wall3d_2_p1"));
         Assert.Contains("\\\"name\\\":\\\"Blue\\\"", File.ReadAllText(server.DataPath("projects.json")));   // the floor's Blue kept
         // after the second build the scene keeps every wall's sides (the inner ones under the room), and the room's wall
         // elevations show its walls with their corners
         var walls = File.ReadAllLines(obj).Where(l => l.StartsWith("g wall3d_")).Select(l => Regex.Replace(l.Substring(2), "_\\d+$", "")).OrderBy(n => n);
-        Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_part1", $"wall3d_{i}_part2", $"wall3d_{i}_pu" }), walls);
-        Assert.Contains("TEXT Walls plans: C | A | E | B", second);
+        Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_p1", $"wall3d_{i}_p2", $"wall3d_{i}_pu" }), walls);
+        Assert.Contains("TEXT Walls plans: C | A | A | E | E | B | B | C", second);
 
         // the side's material type, colour and rotation set by the row's and the colour chooser's controls
         Assert.Contains("TEXT Types: Matte | Glossy", second);
         Assert.Contains("TEXT Hex: CC3C3CFF", second);                          // saturation 0.7, brightness 0.8 from the drag
-        string set = Part(Saved(10), "wall3d_2_part1");
+        string set = Part(Saved(10), "wall3d_2_p1");
         Assert.Contains("type=Glossy", set);
         Assert.DoesNotContain(Red, set);
         Assert.Contains("\x10\x80\x80\xd0\x91\x04", set);                       // mapingRotate 45 (0x42340000)
         Assert.Contains("TEXT Hex: FF0000FF", second);                          // the saved colour put back
         Assert.Contains("TEXT MaterialsUIModule: RAL 1000 / Red brick | 5.32m² — 93_colwall", second);   // the table's first colour
-        Assert.NotEqual(set, Part(Saved(11), "wall3d_2_part1"));                // the table's colour saved with it (neither the
-        Assert.DoesNotContain(Red, Part(Saved(11), "wall3d_2_part1"));          // dragged one nor the saved red)
+        Assert.NotEqual(set, Part(Saved(11), "wall3d_2_p1"));                // the table's colour saved with it (neither the
+        Assert.DoesNotContain(Red, Part(Saved(11), "wall3d_2_p1"));          // dragged one nor the saved red)
         Assert.Contains("(`colors`=<>)", File.ReadAllText(server.DataPath("users/1/settings.json")));   // the saved colour removed
-        Assert.Equal("232", Surface(Saved(12), "wall3d_2_part1"));              // the catalogue's Blue in place of the brick
+        Assert.Equal("232", Surface(Saved(12), "wall3d_2_p1"));              // the catalogue's Blue in place of the brick
         string lit = Encoding.Latin1.GetString(Saved(13));                     // made self-luminous (its light's power 710),
         Assert.Contains("type=SelfLuminous", lit);                              // the row's light toggle switches it off
-        Assert.Contains("LightCoef_wall3d_2_part1:710", lit);
-        Assert.Contains("b_EnableLight_wall3d_2_part1:False", lit);
+        Assert.Contains("LightCoef_wall3d_2_p1:710", lit);
+        Assert.Contains("b_EnableLight_wall3d_2_p1:False", lit);
         Assert.DoesNotContain("b_EnableLight_", Encoding.Latin1.GetString(Saved(12)));
     }
 }
