@@ -51,7 +51,7 @@ public class ContoursTests
         Assert.Contains("Add to MS3D ContourElement_", output);             // the contour's mesh, hit by the click
         Assert.Contains("TEXT ContourWindow: 50 | 20", output);             // its profile's width and height in the editor
         Assert.Contains("TEXT ContourWindow: 70 | 40", output);             // after the drag
-        int f7 = output.IndexOf("Add to MS3D wall3d_4_part1");
+        int f7 = output.IndexOf("Add to MS3D wall3d_4_p1");
         Assert.True(f7 > 0, output);
         Assert.Contains("Start rebuild plinths ceil", output.Substring(f7)); // F7 rebuilds the room's plinths
         Assert.DoesNotContain("Contour build error!", output);
@@ -106,7 +106,7 @@ public class ContoursTests
             "press MatCont(Clone)(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nclick 60 1020\nwait 20\ntext ShapeMenu\n" +   // the tile row's preview: the catalogue's Blue
             Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 24)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
-        Assert.Contains("Add to MS3D wall3d_1_part1", output);
+        Assert.Contains("Add to MS3D wall3d_1_p1", output);
         Assert.Contains("SELECT WALL", output);
         Assert.DoesNotContain("[Exception]", output);
         Assert.Contains("TEXT ShapeMenu: 0.907 | 1.651 | 0.6 | 0.701 | 0 |", output);   // x, y, width, the height the handle made, the angle
@@ -125,18 +125,18 @@ public class ContoursTests
         Assert.Equal(45, shapes[3].GetProperty("rot").GetProperty("z").GetDouble(), 0.01);
         // each part holds its shape's area, the side (1.9 × 2.8 m) the rest
         double Area(string id) => cut.myMats.Single(m => m.containerId == id).area;
-        Assert.Equal(0.56, Area("part_1_part1"), 0.005);             // 0.2 × 2.8
-        Assert.Equal(0.125, Area("part_2_part1"), 0.005);            // the 36-sided ellipse, 0.4 across
-        Assert.Equal(0.095, Area("part_3_part1"), 0.005);            // the pentagon, 0.4 across
-        Assert.Equal(0.56, Area("part_4_part1"), 0.005);             // 0.7 × 0.8
-        Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_part1"), 0.01);
+        Assert.Equal(0.56, Area("part_1_p1"), 0.005);             // 0.2 × 2.8
+        Assert.Equal(0.125, Area("part_2_p1"), 0.005);            // the 36-sided ellipse, 0.4 across
+        Assert.Equal(0.095, Area("part_3_p1"), 0.005);            // the pentagon, 0.4 across
+        Assert.Equal(0.56, Area("part_4_p1"), 0.005);             // 0.7 × 0.8
+        Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_p1"), 0.01);
         // the rectangle's part laid with the default tiles: its start corner, angle, joint and shift
-        var pattern = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(cut.options.Split(';').Single(o => o.StartsWith("s_Pattern_part_4_part1:")).Substring(23))).RootElement;
+        var pattern = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(cut.options.Split(';').Single(o => o.StartsWith("s_Pattern_part_4_p1:")).Substring(23))).RootElement;
         Assert.Equal(2, pattern.GetProperty("align").GetInt32());   // TextAnchor.UpperRight
         Assert.Equal(45, pattern.GetProperty("angle").GetDouble(), 0.01);
         Assert.Equal(0.005, pattern.GetProperty("jointWidth").GetDouble(), 0.0001);
         Assert.Equal(0.01, pattern.GetProperty("shift").GetProperty("x").GetDouble(), 0.0001);
-        var joint = cut.myMats.Single(m => m.containerId == "part_4_part1").matMod.colorSets.Single(c => c.propertyName == "_Color").color;
+        var joint = cut.myMats.Single(m => m.containerId == "part_4_p1").matMod.colorSets.Single(c => c.propertyName == "_Color").color;
         Assert.Equal((1f, 0f, 0f), (joint.r, joint.g, joint.b));
         // the tile row's lot picked in the catalogue: the pattern's tile is Blue (lot 232)
         Assert.Matches(@"TEXT ShapeMenu: .* \| Blue \|", output);
@@ -146,6 +146,6 @@ public class ContoursTests
         Assert.DoesNotContain("s_slice", undone.options);
         Assert.DoesNotContain("s_Pattern", undone.options);
         Assert.DoesNotContain(undone.myMats, m => m.containerId.StartsWith("part_"));
-        Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_part1").area, 0.01);
+        Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_p1").area, 0.01);
     }
 }
