@@ -14,7 +14,8 @@ using Xunit;
 // all walls' sides and the room's wall elevations show its walls. The side's row sets its material type (the types'
 // menu) and texture rotation (its additional settings), and the colour chooser's sliders, field, saved colours and
 // table set its colour; its preview replaces its material from the catalogue; made self-luminous, its light toggle
-// switches it off. A paint set of the floor (the web walk's paint sets), its lot taken from the brick, applied to the floor.
+// switches it off. A paint set of the floor (the web walk's paint sets), its lot taken from the brick, applied to the floor,
+// then its surfaces taken again from the right wall's side, its set applied to the side.
 public class MaterialsTests
 {
     const string SignIn = "wait 120\n" +
@@ -117,10 +118,14 @@ public class MaterialsTests
             "press MatCont(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nmouse 60 1020\nwait 2\nclick 60 1020\nwait 20\ntext MaterialsUIModule\n" + SaveNow +
             "mouse 1150 540\nwait 2\npress MatCont(Clone)/matTypeImage\nwait 5\ntext Types\nclick 1240 540\nwait 10\npress MatCont(Clone)/enableMatLight\nwait 5\n" + SaveNow + "keyup ScrollLock\n";
         // the floor clicked, the web walk's paint sets (Shift+0, PaintSets): a paint of the clicked floor, its set's lot taken
-        // by the set's eyedropper from the left wall's brick, the set applied to the floor; kept at the quit's save
+        // by the set's eyedropper from the left wall's brick, the set applied to the floor; then the right wall's side clicked,
+        // the paint's surfaces taken again from it (UpdateObjects), its set's lot the brick by the eyedropper, applied to the
+        // side; kept at the quit's save
         const string PaintSet = "mouse 960 540\nwait 3\nclick 960 540\nwait 20\nkeydown LeftShift\nkey Alpha0\nkeyup LeftShift\nwait 10\npress PaintSets\nwait 5\n" +
             "press AddPaint\npress Surface(Clone)\npress ApplySurfaces\npress EditPaint\nwait 10\ntext PaintSetsEditor\npress Picker\nmouse 700 540\nwait 3\nclick 700 540\nwait 10\n" +
-            "text PaintSetsEditor\npress ApplySet(Clone)\nwait 20\npress CloseEditPaint\npress ClosePaints\npress CloseWidget\nwait 5\n";
+            "text PaintSetsEditor\npress ApplySet(Clone)\nwait 20\npress CloseEditPaint\nmouse 1150 540\nwait 3\nclick 1150 540\nwait 5\npress UpdateObjects\n" +
+            "press Surface(Clone)\npress ApplySurfaces\npress EditPaint\nwait 5\ntext PaintSetsEditor\npress Picker\nmouse 700 540\nwait 3\nclick 700 540\nwait 5\n" +
+            "text PaintSetsEditor\npress ApplySet(Clone)\nwait 10\npress CloseEditPaint\npress ClosePaints\npress CloseWidget\nwait 5\n";
 
         // the right wall's side clicked: its material; its brush (the row's apply buttons, "to other surfaces") clicked on the
         // top and bottom walls' sides, Escape; saved (v8), then Ctrl+Z three times (the deselection, both copies), saved (v9)
@@ -164,10 +169,14 @@ public class MaterialsTests
         Assert.Contains("LightCoef_wall3d_2_p1:710", lit);
         Assert.Contains("b_EnableLight_wall3d_2_p1:False", lit);
         Assert.DoesNotContain("b_EnableLight_", Encoding.Latin1.GetString(Saved(12)));
-        // the paint set: its lot the brick from the eyedropper, applied to the floor (the save's details), kept in the flat's paints
+        // the paint set: its lot the brick from the eyedropper, applied to the floor (the save's details); then to the right
+        // wall's side (its Blue before), kept in the flat's paints
         Assert.Matches(@"TEXT PaintSetsEditor: .* / \d+_colfloor\[\d+\] \| 202\n", second);
         Assert.Matches(@"\d+_floor_202", File.ReadAllText(server.DataPath("projects.json")));
+        Assert.Contains("TEXT PaintSetsEditor: key_roomtypes_living room / 93_colwall[2] | 232\n", second);
+        Assert.Contains("TEXT PaintSetsEditor: key_roomtypes_living room / 93_colwall[2] | 202\n", second);
         int last = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").Max(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1)));
-        Assert.Matches("\"paints\":\\[\\{.*\"floor:\\d+\":\\{[^}]*\"lots\":\\[\"202\"\\]", Encoding.Latin1.GetString(Saved(last)));
+        Assert.Equal("202", Surface(Saved(last), "wall3d_2_p1"));
+        Assert.Matches("\"paints\":\\[\\{.*\"wall3d_2_p1:2\":\\{[^}]*\"lots\":\\[\"202\"\\]", Encoding.Latin1.GetString(Saved(last)));
     }
 }
