@@ -113,7 +113,7 @@ public class ContoursTests
         Assert.Contains("TEXT ShapeMenu: 0.91 | 1.9 | 0.6 | 0.701 | 90 |", output);     // turned and moved
         Assert.Contains("TEXT ShapeMenu: 0.91 | 1.799 | 0.7 | 0.801 | 90 |", output);   // resized by its corner
         Assert.Contains("TEXT ShapeMenu: 0.91 | 1.799 | 0.7 | 0.801 | 45 |", output);   // turned by its handle
-        Assert.Contains("| 5 | 45 | default tile |", output);                                // its tiles' joint (mm) and angle
+        Assert.Contains("| 5 | 45 | Blue |", output);                                        // its tiles' joint (mm), angle and tile (Blue)
         // the last version saved before the undos (the app also saves by itself: then Alt+Shift+S may find no change to save)
         var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => (m.Index, int.Parse(m.Groups[1].Value))).ToList();
         var cut = Floor(server, saves.Last(v => v.Index < output.LastIndexOf("TEXT ShapeMenu")).Item2).walls.Single(w => w.id == 1);
@@ -131,7 +131,7 @@ public class ContoursTests
         Assert.Equal(0.56, Area("part_4_p1"), 0.005);             // 0.7 × 0.8
         Assert.Equal(5.32 - 0.56 - 0.125 - 0.095 - 0.56, Area("wall3d_1_p1"), 0.01);
         // the rectangle's part laid with the default tiles: its start corner, angle, joint and shift
-        var pattern = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(cut.options.Split(';').Single(o => o.StartsWith("s_Pattern_part_4_p1:")).Substring(23))).RootElement;
+        var pattern = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(cut.options.Split(';').Single(o => o.StartsWith("s_Pattern_part_4_p1:")).Substring(20))).RootElement;
         Assert.Equal(2, pattern.GetProperty("align").GetInt32());   // TextAnchor.UpperRight
         Assert.Equal(45, pattern.GetProperty("angle").GetDouble(), 0.01);
         Assert.Equal(0.005, pattern.GetProperty("jointWidth").GetDouble(), 0.0001);
@@ -139,7 +139,6 @@ public class ContoursTests
         var joint = cut.myMats.Single(m => m.containerId == "part_4_p1").matMod.colorSets.Single(c => c.propertyName == "_Color").color;
         Assert.Equal((1f, 0f, 0f), (joint.r, joint.g, joint.b));
         // the tile row's lot picked in the catalogue: the pattern's tile is Blue (lot 232)
-        Assert.Matches(@"TEXT ShapeMenu: .* \| Blue \|", output);
         Assert.Equal("232", pattern.GetProperty("materials")[0].GetProperty("lotId").GetString());
 
         var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
