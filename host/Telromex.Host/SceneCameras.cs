@@ -40,7 +40,6 @@ static partial class Program
         locked.alias = "editor.maxCamerasCount";
         locked.graphicToLock = add.GetComponent<Button>();
         locked.myGraphic = UIButton(add, "AddCameraLocked", "Text", locked.OnPointerClick);   // the lock over it offers the store
-        add.GetComponent<Button>().onClick.AddListener(() => locked.SendMessage("UpdateLockedState"));
         UIButton(pro.camsList, "SelectAllCameras", "Text", manager.SelectAllCameras);
         UIButton(pro.camsList, "SaveSelectedCameras", "Text", manager.SaveAllSelectedCameras);
         UIButton(pro.camsList, "UpdateCurrentCamera", "Text", manager.UpdateCurrentCam);

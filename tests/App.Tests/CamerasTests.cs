@@ -134,6 +134,10 @@ public class CamerasTests
         Assert.Contains("Kitchen", file);
         Assert.DoesNotContain("Camera 1", file);
         Assert.DoesNotContain("Camera 2", file);
+
+        // the deleted camera freed its place: the add button, unlocked, adds one again
+        app.Run("press AddCameraButton\nwait 1\n");
+        Assert.Equal(2, (int)flat.cameras.Count);
         Assert.DoesNotContain("[Exception]", app.Log.Substring(app.Log.IndexOf("ProjectAction scratch")));
     }
 

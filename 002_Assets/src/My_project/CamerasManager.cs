@@ -410,6 +410,8 @@ public class CamerasManager : MonoBehaviour
     public static bool CheckAddMoreCams(Flat flat)
     {
         canAddCamera = CamerasManager.CustomCameras(flat).Count < MaxCamsCount;
+        if (handler != null && handler.proPanelGUI != null && handler.proPanelGUI.camsList != null)   // the add button's lock follows the count
+            handler.proPanelGUI.camsList.BroadcastMessage("UpdateLockedState", SendMessageOptions.DontRequireReceiver);
         return canAddCamera;
     }
 
