@@ -184,7 +184,8 @@ public class DoorsWindowsTests
         Assert.Equal((string)lot["id"], (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My windows")["lotsId"]);
 
         string edit = server.RunHost(signIn + "click 100 1060\nwait 60\npress LotsListRoot/InfoButton\nwait 10\npress ReloadLot\nwait 30\n" +   // its card's edit
-            "press ChooseProfileButton\nwait 3\npress Profiles/Profile(Clone)\nwait 3\npress horInpit\ntype 2.1\nkey Return\nwait 5\n" +
+            "press ChooseProfileButton\nwait 3\npress Profiles/Profile(Clone)\nwait 3\npress horInpit\nkey Backspace\nkey Return\ntext horInpit\n" +   // an empty width
+            "press horInpit\ntype 2.1\nkey Return\nwait 5\n" +
             "press ExitEditorButton\nwait 3\ntext ConfirmBaloon\npress No\nwait 3\n" +   // changed: it asks, and stays
             "press CreateLotButton\nwait 5\npress UpdateLotButton\nwait 60\npress ExitEditorButton\nwait 5\ntext EditorUI\n", 120000);
         Assert.DoesNotContain("[Exception]", edit);
@@ -192,6 +193,9 @@ public class DoorsWindowsTests
         Assert.Contains("No UI element named EditorUI", edit);
         library = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("users/1/library.json")));
         Assert.Equal((string)lot["id"], (string)library["lots"].AsArray().Single()["id"]);   // the same lot, updated
+        Assert.Contains("TEXT horInpit: 0.11", edit);                                 // an empty width: the smallest, 1 cm in the frame
+        var x2 = System.Text.Json.Nodes.JsonNode.Parse((string)library["lots"].AsArray().Single()["allModifiers"]["ParametricHole"][0])["points"].AsArray().ToDictionary(p => (int)p["id"], p => (float)p["pos"]["x"]);
+        Assert.Equal(2.0f, x2[4] - x2[1], 2);                               // 2.1 with the frame, its panes not swapped
 
         server.CreateProject("Flat");
         string again = server.RunHost(signIn.Replace("press UserCatButton\nwait 10\n", "") +   // started again, the user library lists it

@@ -915,7 +915,7 @@ public class WECommonGUI : MonoBehaviour
     public void SetVertSize(string _s) {
         InitURState();
         Bounds t_b = outSection.GetRealBounds();
-        float ppp = (Mathf.Max(_s.StringToFloat(), 0.01f) - currentProfSize.y * 2) / t_b.size.y;
+        float ppp = Mathf.Max(_s.StringToFloat() - currentProfSize.y * 2, 0.01f) / t_b.size.y;
         WEPoint[] arr = point.transform.parent.GetComponentsInChildren<WEPoint>();
         Vector3 t_v;
         for (int i = 0; i < arr.Length; i++) {
@@ -936,7 +936,7 @@ public class WECommonGUI : MonoBehaviour
     public void SetHorSize(string _s) {
         InitURState();
         Bounds t_b = outSection.GetRealBounds();
-        float ppp = (Mathf.Max(_s.StringToFloat(), 0.01f) - currentProfSize.y * 2) / t_b.size.x;
+        float ppp = Mathf.Max(_s.StringToFloat() - currentProfSize.y * 2, 0.01f) / t_b.size.x;
         WEPoint[] arr = point.transform.parent.GetComponentsInChildren<WEPoint>();
         Vector3 t_v;
         for (int i = 0; i < arr.Length; i++) {
