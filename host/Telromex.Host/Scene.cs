@@ -89,7 +89,7 @@ static partial class Program
                 urGui.navigationArrows = UIObject(root.gameObject, "NavigationArrows");
                 urGui.infoIcon = UIObject(UIObject(root.gameObject, "InfoButton"), "InfoIcon");
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
-                urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
+                urGui.downFloorAlphaInput = UIInput(root.gameObject, "DownFloorAlphaInput");   // with its text child
                 urGui.onGoToWalk = new UnityEngine.Events.UnityEvent();   // the scene's (empty) events, which the right panel listens to
                 urGui.onGoTo3dFromWalk = new UnityEngine.Events.UnityEvent();
                 break;

@@ -23,11 +23,12 @@ public class LightsTests
             "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n" +
             "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
             "press SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Point\nkey Return\nwait 30\n" +          // the lot found ...
-            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 960 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // ... dropped on the plan
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 960 540\nwait 10\nkeyup Mouse0\nwait 60\ntext RightWindowsParent\n" +   // ... dropped on the plan
             "press IntensityBlok/units\nwait 2\ntype 1500\nkey Return\nwait 5\n" +
             "press TemperatureBlok/units\nwait 2\ntype 3000\nkey Return\nwait 5\n" +
             "keydown LeftControl\nkeydown LeftShift\nkey O\nkeyup LeftShift\nkeyup LeftControl\nwait 5\n");
         dynamic light = app.Static("ProjectsManager", "CurrentFlat").currentFloor.lightSources[0];
+        Assert.Contains("TEXT RightWindowsParent: Light source | Replace | Point light", app.Log);   // its settings' caption: its group's word
         Assert.Equal(1500f, (float)light.LightSettingsData.Intensity);
         Assert.Equal(3000, (int)light.LightSettingsData.Temperature);
         Assert.True((float)light.LightSettingsData.LightColor.b < 0.8f, app.Log);   // warm: less blue

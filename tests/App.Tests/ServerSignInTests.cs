@@ -29,7 +29,7 @@ public class ServerSignInTests
             "wait 60",
             "press InfoButton",                                                            // URGui's own controls
             "press SizeTextInput", "type 30", "key Return",
-            "press DownFloorAlphaInput", "type 0.4", "key Return",
+            "press DownFloorAlphaInput", "type 0.4", "key Return", "text DownFloorAlphaInput",
             "press SSAOToggle",
             "web SetUser {\"team_id\":7}",
             "wait 5",
@@ -83,6 +83,7 @@ public class ServerSignInTests
         string settings = File.ReadAllText(server.DataPath("users/2/settings.json"));        // zoe's, sent at the switch:
         Assert.Contains("`sizeText`=`30`", settings);                                     // the wall sizes' text ...
         Assert.Contains("`downFloorAlpha`=0.4", settings);                                // ... the lower floor's transparency
+        Assert.Contains("TEXT DownFloorAlphaInput: 0.40", output);                          // ... shown in its field
         Assert.Contains("\"currentInfoVersion\":\"0\"", settings);                        // the info button: the info read
         Assert.Contains("unitySSAOEffect\":1", File.ReadAllText(Path.Combine(server.Dir, "home/config/Telromex/Telromex/prefs.dat")));   // the SSAO toggle
         Assert.Contains("POST telromex.example/en/logout/ -> 200", log);                   // signed out
