@@ -50,6 +50,7 @@ static partial class Program
         cam.showCam = UIObject(item, "ShowCam").AddComponent<Toggle>();
         cam.selected = UIObject(item, "Selected").AddComponent<Toggle>();
         cam.i_caption = UIObject(item, "Caption").AddComponent<TMPro.TMP_InputField>();
+        cam.i_caption.textComponent = UIObject(cam.i_caption.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();   // the name it shows
         cam.prev = UIObject(item, "Preview").AddComponent<Image>();
         cam.noPrev = UIObject(item, "NoPreview");
         cam.updateCamera = UIObject(item, "UpdateCamera");

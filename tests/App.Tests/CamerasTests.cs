@@ -93,7 +93,7 @@ public class CamerasTests
     [Fact]
     public void PaidUserSavesCamerasAndGoesBackToThem()
     {
-        var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["options"] = new JsonObject { ["editor.userCameras"] = true, ["editor.maxCamerasCount"] = "2" } };
+        var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["options"] = new JsonObject { ["editor.userCameras"] = true, ["editor.maxCamerasCount"] = "3" } };
         using var app = new App(tariff);
         app.Run(SignInAndNewProject + "press 3DButton\nwait 60\n");
         dynamic camera = app.Static("CCamera", "main");
@@ -115,17 +115,20 @@ public class CamerasTests
         app.Run(Next);
         Assert.True(Distance(app.Position(camera.transform), first.Item1) < 0.01f, first + " " + app.Position(camera.transform));
 
-        // the tariff's two cameras: a third is refused (the lock over the button offers the store)
-        app.Run("press AddCameraButton\nwait 1\n");
+        // the tariff's three cameras, listed in the project's order (the newest first) with their names; a fourth is
+        // refused (the lock over the button offers the store)
+        app.Run("press AddCameraButton\nwait 1\ntext CamsList\npress AddCameraButton\nwait 1\n");
+        Assert.Contains("TEXT CamsList: Camera 3 | Camera 2 | Camera 1\n", app.Log);
         dynamic flat = app.Static("ProjectsManager", "CurrentFlat");
-        Assert.Equal(2, (int)flat.cameras.Count);
+        Assert.Equal(3, (int)flat.cameras.Count);
         Assert.False((bool)app.Static("CamerasManager", "canAddCamera"));
         Assert.True((bool)app.Static("CamerasManager", "handler").proPanelGUI.camsList.transform.Find("AddCameraButton/AddCameraLocked").gameObject.activeSelf);
 
-        // the first camera's item deleted (confirmed), the other renamed in its field
+        // the first camera's item deleted (confirmed), the second renamed in its field
         app.Run("press CameraItem(Clone)/BottomButtons/Delete\nwait 1\npress Confirm\nwait 1\n" +
-            "press CameraItem(Clone)/Caption\ntype Kitchen\nkey Return\nwait 1\n");
-        Assert.Equal("Kitchen", (string)Assert.Single(flat.cameras).name);
+            "press CameraItem(Clone)/Caption\ntype Kitchen\nkey Return\nwait 1\ntext CamsList\n");
+        Assert.Equal(new[] { "Camera 3", "Kitchen" }, ((IEnumerable)flat.cameras).Cast<dynamic>().Select(c => (string)c.name));
+        Assert.Contains("TEXT CamsList: Camera 3 | Kitchen\n", app.Log);
 
         // saved with the project (Alt+Shift+S): the replacement keeps the project's file with the renamed camera
         app.Run("keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n");
@@ -134,10 +137,11 @@ public class CamerasTests
         Assert.Contains("Kitchen", file);
         Assert.DoesNotContain("Camera 1", file);
         Assert.DoesNotContain("Camera 2", file);
+        Assert.Contains("Camera 3", file);
 
         // the deleted camera freed its place: the add button, unlocked, adds one again
         app.Run("press AddCameraButton\nwait 1\n");
-        Assert.Equal(2, (int)flat.cameras.Count);
+        Assert.Equal(3, (int)flat.cameras.Count);
         Assert.DoesNotContain("[Exception]", app.Log.Substring(app.Log.IndexOf("ProjectAction scratch")));
     }
 

@@ -67,6 +67,8 @@ public class ProPanelGUI : MonoBehaviour
             item.gameObject.SetActive(true);
             item.SetupCamera(cam, flat);
             item.showCam.onValueChanged.AddListener(item.OnShowCam);
+            if (i < camObjs.Count)   // the row before the one of the next camera, as in the flat
+                item.transform.SetSiblingIndex(camObjs[i].transform.GetSiblingIndex());
             camObjs.Insert(i, item);
         }
     }
