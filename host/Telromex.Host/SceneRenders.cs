@@ -334,6 +334,11 @@ static partial class Program
         list.paintGroupGo = group.gameObject;
         list.surfacesList = UIObject(canvas, "Surfaces");   // beside the list, which is not interactable while it is open
         list.surfacesList.SetActive(false);
+        Place(list.surfacesList, Half, Half, new Vector2(400f, 1000f), Vector2.zero);   // 100 high each from y 1040 down: its buttons, then a row a surface (the first at 960 790)
+        var rows = list.surfacesList.AddComponent<GridLayoutGroup>();
+        rows.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+        rows.constraintCount = 1;
+        rows.cellSize = new Vector2(400f, 100f);
         list.goSurfaceItem = Template(list.surfacesList, "Surface");
         list.goSurfaceItem.AddComponent<Toggle>();
         UIText(list.goSurfaceItem, "Caption").AddComponent<GUIElementSetter>();
@@ -346,7 +351,8 @@ static partial class Program
     }
 
     // A paint's sets editor (closed; PaintItem.OnEditPaint opens it): a line a surface of the paint (a template: its caption,
-    // its lot fields with their previews and eyedroppers, one a set, from a template, and its toggles), the templates of a set's delete, apply and caption
+    // its lot fields with their previews, eyedroppers and apply-to-all and apply-to-its-room buttons, one a set, from a template,
+    // its toggles, and its delete and select buttons), the templates of a set's delete, apply and caption
     // buttons (PaintSetsUI adds their listeners), and its add-set and close buttons.
     static PaintSetsUI PaintSets(GameObject canvas)
     {
@@ -354,23 +360,52 @@ static partial class Program
         go.SetActive(false);
         var sets = go.AddComponent<PaintSetsUI>();
         sets.cgThis = go.AddComponent<CanvasGroup>();
-        var surface = Template(go, "SurfaceLine").AddComponent<SurfacePaintItem>();
+        var lines = UIObject(go, "Lines");   // a line a surface, 100 high, from y 940 down over x 360-1560
+        Place(lines, Half, Half, new Vector2(1200f, 800f), Vector2.zero);
+        var grid = lines.AddComponent<GridLayoutGroup>();
+        grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+        grid.constraintCount = 1;
+        grid.cellSize = new Vector2(1200f, 100f);
+        var surface = Template(lines, "SurfaceLine").AddComponent<SurfacePaintItem>();
+        surface.gameObject.AddComponent<HorizontalLayoutGroup>();   // left to right: caption, toggles, delete and select (40 each), its lots (100 each)
         surface.cgParent = sets.cgThis;
         surface.caption = UIText(surface.gameObject, "Caption").GetComponent<Text>();
         surface.goLotItem = Template(surface.gameObject, "Lot");   // a set's lot: its id and its preview
         Serialized(surface.goLotItem.AddComponent<InputField>(), ("m_TextComponent", UIText(surface.goLotItem, "Text").GetComponent<Text>()));
         surface.goLotItem.AddComponent<RawImage>();
         UIObject(surface.goLotItem, "Picker").AddComponent<Button>();
-        RowListeners(surface.goLotItem, lot =>   // a lot typed (its id), or taken by the eyedropper from a surface clicked in 3D
+        foreach (var (name, y) in new[] { ("ApplyToAll", 30f), ("ApplyToAllInRoom", -30f) })   // 30x30 at the lot's right, above and below its middle
+        {
+            var apply = UIObject(surface.goLotItem, name);
+            Place(apply, Half, Half, new Vector2(30f, 30f), new Vector2(30f, y));
+            apply.AddComponent<Image>();
+            apply.AddComponent<Button>();
+        }
+        RowListeners(surface.goLotItem, lot =>   // a lot typed (its id), or taken by the eyedropper from a surface clicked in 3D; put on the paint's other surfaces, or those of its room
         {
             var field = lot.GetComponent<InputField>();
             var item = lot.GetComponentInParent<SurfacePaintItem>();
             field.onEndEdit.AddListener(_ => item.OnEndLotChange(field));
             lot.transform.Find("Picker").GetComponent<Button>().onClick.AddListener(() => item.OnSelectFromPicker(field));
+            lot.transform.Find("ApplyToAll").GetComponent<Button>().onClick.AddListener(() => item.OnApplyToAll(field));
+            lot.transform.Find("ApplyToAllInRoom").GetComponent<Button>().onClick.AddListener(() => item.OnApplyToAllInRoom(field));
         });
         surface.tgFixMapping = UIToggle(surface.gameObject, "FixMapping");
         surface.tgToEstimate = UIToggle(surface.gameObject, "ToEstimate");
         surface.tgToShowList = UIToggle(surface.gameObject, "ToShowList");
+        foreach (var name in new[] { "DeleteThis", "SelectItem" })   // the surface taken out of the paint; its material shown
+        {
+            var button = UIObject(surface.gameObject, name);
+            ((RectTransform)button.transform).sizeDelta = new Vector2(40f, 40f);
+            button.AddComponent<Image>();
+            button.AddComponent<Button>();
+        }
+        RowListeners(surface.gameObject, line =>
+        {
+            var item = line.GetComponent<SurfacePaintItem>();
+            line.transform.Find("DeleteThis").GetComponent<Button>().onClick.AddListener(item.OnDeleteThis);
+            line.transform.Find("SelectItem").GetComponent<Button>().onClick.AddListener(item.OnSelectItem);
+        });
         sets.goSurfaceLine = surface.gameObject;
         var buttons = UIObject(go, "SetButtons");
         foreach (var name in new[] { "DeleteSet", "ApplySet", "SetCaption" })

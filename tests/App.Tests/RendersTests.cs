@@ -14,7 +14,9 @@ using Xunit;
 // camera's position and rotation, with its preview image, and the project's results (the app's getResults) list them. The
 // free user's widgets are locked (Shift+4, Shift+9 open nothing); the paid user's Shift+4, 6, 7, 9, 0 and 8 open the plan,
 // 3D, 360, VR, web walk and tour panels, each export sends its task, the web walk's paint sets take a paint of the selected
-// chair, the tour places a camera in the room and sends it with the plan's map, and the replacement, restarted, lists the tasks.
+// chair, then its surfaces taken again from the two rooms' floors and a wall's side, whose lines in its sets editor put a
+// lot on all the paint's surfaces and on those of one room, and take a surface out (kept in the flat's paints); the tour
+// places a camera in each room and sends them with the plan's map, and the replacement, restarted, lists the tasks.
 public class RendersTests
 {
     const string SignInAnd3D = "wait 120\n" +
@@ -42,10 +44,9 @@ public class RendersTests
         var tariff = new JsonObject { ["alias"] = "pro", ["name"] = "Pro", ["goods"] = goods,
             ["options"] = new JsonObject { ["editor.canCreateRender"] = true, ["editor.allowCreateWidget"] = true } };
         using var app = new CamerasTests.App(tariff);
-        app.Run(SignInAnd3D.Replace("press 3DButton", "key Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +   // a 2 m square room
-            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
-            "key Escape\nwait 10\npress SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Malmo\nkey Return\nwait 30\n" +   // the chair dropped in it
-            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 540\nwait 10\nkeyup Mouse0\nwait 60\npress 3DButton") + ShiftR);
+        app.Run(SignInAnd3D.Replace("press 3DButton", "key Escape\nwait 5\n" + Room(420, 960) + Room(1100, 1500) +   // a 2 m square room and a smaller one beside it
+            "press SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Malmo\nkey Return\nwait 30\n" +   // the chair dropped in it
+            "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 540\nwait 10\nkeyup Mouse0\nwait 60\npress 3DButton\nwait 60") + ShiftR);
         dynamic camera = app.Static("CCamera", "main").transform;
         string position = CamString("camPos", camera.position), rotation = CamString("camRot", camera.eulerAngles);
         app.Run("press CreateRender\nwait 30\ntext ConfirmBaloon\npress Confirm\nwait 60\n" +   // the payment confirmed
@@ -73,7 +74,28 @@ public class RendersTests
         Assert.Equal((1f, 0f, 0f), ((float)sliceColor().r, (float)sliceColor().g, (float)sliceColor().b));   // the 3D view's section, red
         Hashtable surfaces = Assert.Single(paints.paintsGos).surfacesSets;
         Assert.Equal(2, ((ArrayList)((Hashtable)Assert.Single(surfaces.Values.Cast<object>()))["lots"]).Count);
+        // SelectAll: the floor's rooms and walls, whose surfaces UpdateObjects lists under the chair's (its rows 100 high from
+        // y 790 down): the first room's floor and a wall's side, the second room's floor ticked, the paint's sets editor opened
+        // (a line a surface, by room, 100 high from y 940 down; a line's lot fields from x 840, each with its apply buttons at
+        // its right, the line's delete and select buttons before them). The second room's floor's lot typed (202) and put on
+        // all (ApplyToAll, its lot's upper button), the first line's (232) on its room's (ApplyToAllInRoom, the lower); the
+        // second room's floor's material shown (SelectItem), the floor taken out of the paint (DeleteThis)
+        app.Run("press SelectAll\nwait 1\npress UpdateObjects\nwait 2\nclick 960 590\nwait 2\nclick 960 490\nwait 2\nclick 960 90\nwait 2\n" +
+            "press ApplySurfaces\npress EditPaint\nwait 10\ntext PaintSetsEditor\nclick 870 690\nwait 2\ntype 202\nkey Return\nwait 10\nclick 920 720\nwait 2\n" +
+            "text PaintSetsEditor\nclick 870 890\nwait 2\ntype 232\nkey Return\nwait 10\nclick 920 860\nwait 2\ntext PaintSetsEditor\n" +
+            "click 820 720\nwait 10\ntext MaterialsUIModule\nclick 780 720\nwait 2\ntext PaintSetsEditor\npress CloseEditPaint\n");
+        // each text of the editor: its lines (caption | the lots of its two sets), the room's two in the table's order, so sorted
+        var editor = System.Text.RegularExpressions.Regex.Matches(app.Log, "TEXT PaintSetsEditor: (.*)\n").Select(m => string.Join(" ; ",
+            m.Groups[1].Value.Split("key_roomtypes_living room / ", StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim(' ', '|')).Order(StringComparer.Ordinal)));
+        Assert.Equal(new[] { "93_colwall[1] | 201 | 201 ; 94_colfloor[10] | 221 | 221 ; 94_colfloor[5] | 221 | 221",   // their lots
+            "93_colwall[1] | 202 | 201 ; 94_colfloor[10] | 202 | 221 ; 94_colfloor[5] | 202 | 221",   // the second floor's, on all
+            "93_colwall[1] | 232 | 201 ; 94_colfloor[10] | 202 | 221 ; 94_colfloor[5] | 232 | 221",   // the first room's own
+            "93_colwall[1] | 232 | 201 ; 94_colfloor[5] | 232 | 221" }, editor);   // the second floor taken out
+        Assert.Contains("TEXT MaterialsUIModule: RAL 9010 / Oak parquet | 2.62m² — 94_colfloor", app.Log);
         app.Run("press ClosePaints\npress CloseWidget\n" + Shift("Alpha8") + "wait 30\npress BuildTour\npress ExportTour\nwait 30\npress Confirm\nwait 60\n");   // the tour: a camera a room, sent
+        Hashtable sets = (Hashtable)((Hashtable)Assert.Single((ArrayList)flat.GetOptionA("paints")))["surfacesSets"];   // kept in the flat
+        Assert.Equal(new[] { "floor:5", "wall3d_1_p1:1" }, sets.Keys.Cast<string>().Order());
+        Assert.All(sets.Values.Cast<Hashtable>(), set => Assert.Equal("232", ((ArrayList)set["lots"])[0]));
         var tasks = File.ReadAllLines(app.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToList();
         Assert.Equal(new[] { "uploadRender", "uploadPanorama", "uploadTopView", "plan", "uploadWidget", "uploadWidget", "exportvrbuild", "exportprojectwebgl", "uploadTour" },
             tasks.Select(t => (string)t["act"]));
@@ -126,6 +148,10 @@ public class RendersTests
         foreach (var kind in new[] { "top", "plan", "video", "vr", "webgl" })
             Assert.Equal(0, (int)data[kind]["task_status"]);   // waiting
     }
+
+    // a room from x to x2, y 270 to 810 (420 to 960: 2 m square): key 2, a click at each corner
+    static string Room(int x, int x2) => $"key Alpha2\nwait 10\nclick {x} 270\nwait 5\n" +
+        string.Concat(new[] { (x2, 270), (x2, 810), (x, 810), (x, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) + "wait 10\nkey Escape\nwait 10\n";
 
     static string Shift(string key) => $"keydown LeftShift\nkey {key}\nkeyup LeftShift\nwait 5\n";
 
