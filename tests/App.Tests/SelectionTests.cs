@@ -10,8 +10,8 @@ using Xunit;
 // RedoButton) to the same state; the chairs selected with a click and a Ctrl+click, copied and pasted (two more); after a
 // visit to 3D, grouped (undone and redone) and ungrouped, cloned by an Alt+drag; one moved with the arrow, left out of the
 // plan (the object panel's toggle), another aligned to it (the group panel's button); the first moved with the 3D gizmo,
-// mirrored (Y) and deleted; back in 2D, two roofs (the old object window) aligned and their toggles turned off, one locked
-// and not moved by a drag. Each step
+// mirrored (Y) and deleted; back in 2D, two roofs (the old object window) aligned and their toggles turned off, the window
+// closed and the roof under the pointer clicked again (selected, the window back), one locked and not moved by a drag. Each step
 // is saved (Alt+Shift+S); ScrollLock is held all along so that the app's own idle save (ProjectSerializer) adds no version
 // between them. The plan: 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
 public class SelectionTests
@@ -58,6 +58,7 @@ public class SelectionTests
             "key Y\nwait 10\n" + Save + "key Delete\nwait 10\n" + Save + "web SetView \"2d\"\nwait 60\n" +                       // v10, v11
             Drop("Gable", 1700, 300) + Drop("Gable", 1800, 800) + Clicks((1700, 300)) + "keydown LeftControl\n" + Clicks((1800, 800)) +
             "keyup LeftControl\npress AlignTop\npress alwaysDraw\npress tggDontShowOnRender\nwait 10\n" + Save +                 // v12: roofs
+            "press PlanObjectGUI/CloseButton\nwait 5\ntext PlanObjectGUI/Caption\nclick 1800 800\nwait 15\ntext PlanObjectGUI/Caption\n" + // closed, re-clicked
             "key Escape\nwait 5\n" + Clicks((1700, 800)) + "press blockedToggle\nmouse 1300 1000\nwait 5\n" + Drag((1700, 800), (1700, 950)) + Save + // v13: locked
             "keyup ScrollLock\nquit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
@@ -92,6 +93,8 @@ public class SelectionTests
         Assert.Equal(roofs[0].pos.z, roofs[1].pos.z, 2);
         Assert.All(roofs, r => Assert.False(r.alwaysDraw));
         Assert.All(roofs, r => Assert.Contains("b_dontShowOnRender:True", r.options));
+        int closed = output.IndexOf("No UI element named PlanObjectGUI/Caption");                // the old window closed, the roof
+        Assert.True(closed > 0 && output.IndexOf("TEXT PlanObjectGUI/Caption: setting_caption_group_Roof", closed) > closed);   // clicked again
         Assert.Single(saved[12].roofs, r => r.isBlocked);                                   // a roof locked (its toggle) is not dragged
         Assert.Equal(roofs.Select(r => (r.pos.x, r.pos.z)), saved[12].roofs.Select(r => (r.pos.x, r.pos.z)));
     }

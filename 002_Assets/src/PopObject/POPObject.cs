@@ -660,6 +660,8 @@ public class POPObject : MonoBehaviour, IFrameable, IDragable
 
     private void OnMouseEnter() { Hover(); }
 
+    private void OnMouseOver() { if (HoverManager.Hovered == null) Hover(); }   // still under the pointer, its hover dropped (by its selection)
+
     private void OnMouseExit() { UnHover(); }
 
     public virtual void ChooseColor() { }
