@@ -9,7 +9,7 @@ using Xunit;
 // label's and note's texts typed, saved with the project (Alt+Shift+S); a figure is dragged, its line set dashed and red
 // in its settings (the colour chooser), the dimension line, polyline, note, label and table dragged, the label's size and
 // colour and the dimension line's length typed in their settings, its end and indent dragged by their handles, the image
-// deleted, the polyline's middle point dragged (a point added); all is there after reopening; then a frame drawn over the
+// deleted, the polyline's middle point dragged (a point added), then its end; all is there after reopening; then a frame drawn over the
 // plan selects the drawings and Delete deletes them, and Ctrl+Z brings them all back.
 public class DrawingsTests
 {
@@ -57,8 +57,10 @@ public class DrawingsTests
             // its handles: its second point's dragged 27 pixels right (1.6 m), its indent's 20 pixels down from where the drag begins
             "mouse 705 330\nwait 3\nkeydown Mouse0\nwait 2\nmouse 720 330\nwait 2\nmouse 732 330\nwait 3\nkeyup Mouse0\nwait 5\n" +
             "mouse 516 380\nwait 3\nkeydown Mouse0\nwait 2\nmouse 516 390\nwait 2\nmouse 516 410\nwait 3\nkeyup Mouse0\nwait 5\n" +
-            // the polyline selected, its middle point pressed and dragged 40 pixels: a point added there
-            "click 100 100\nwait 5\nclick 400 440\nwait 5\nmouse 400 441\nwait 3\nkeydown Mouse0\nwait 2\nmouse 400 460\nwait 2\nmouse 400 480\nwait 3\nkeyup Mouse0\nwait 5\n" + Save);
+            // the polyline selected, its middle point pressed and dragged 40 pixels: a point added there; then its end dragged 40
+            // pixels (a quarter second on: a press before is the middle point's double click, which deletes it)
+            "click 100 100\nwait 5\nclick 400 440\nwait 5\nmouse 400 441\nwait 3\nkeydown Mouse0\nwait 2\nmouse 400 460\nwait 2\nmouse 400 480\nwait 3\nkeyup Mouse0\nwait 20\n" +
+            "mouse 500 440\nwait 3\nkeydown Mouse0\nwait 2\nmouse 500 420\nwait 2\nmouse 500 400\nwait 3\nkeyup Mouse0\nwait 5\n" + Save);
         Assert.Contains("TEXT DrawingObjects: 0.741", first);   // the dimension line's size over 200 pixels of the plan
         var floor = SavedFloor(server);
         Assert.Single(floor.dimensionLines);
@@ -80,7 +82,7 @@ public class DrawingsTests
         Assert.Equal((-1.37f, 0f), (F(floor.labels[0].pos.z), F(floor.tables[0].pos.z)));   // from -1.259 and -0.148: -30, 40 pixels
         Assert.Equal(1.6f, F(floor.dimensionLines[0].p2.pos.x) - F(floor.dimensionLines[0].p1.pos.x), 3);   // typed 1.5, then its end's handle
         Assert.Equal(0.259f, System.BitConverter.Int32BitsToSingle(floor.dimensionLines[0].indent), 3);   // from 0.185: its indent's handle
-        Assert.Equal((3, -0.222f), (floor.polygonalChains[0].points.Count, F(floor.polygonalChains[0].points[1].pos.z)));   // its middle point dragged 40 pixels
+        Assert.Equal((3, -0.222f, -0.519f), (floor.polygonalChains[0].points.Count, F(floor.polygonalChains[0].points[1].pos.z), F(floor.polygonalChains[0].points[2].pos.z)));   // its middle point, then its end dragged 40 pixels
         Assert.Equal(("Hall", 30, 1f, "Door"), (floor.labels[0].caption, floor.labels[0].size, System.BitConverter.Int32BitsToSingle(floor.labels[0].color.b), floor.noteObjects[0].text));
         Assert.Single(floor.dimensionLines);
         Assert.Single(floor.polygonalChains);
