@@ -6,8 +6,8 @@ using Xunit;
 
 // Jobs 7, 8 and 14, walls and rooms, from the start: in a new project, a wall of typed length (contour mode), a room by
 // four corners (key 2), a wall snapped to a corner, a point dropped on a point (merge) and on a wall (split), a corner
-// dragged, a wall's height, width and length from its settings panel, the wall bent, a click on empty space, a room
-// template dragged from the catalogue; the project the close flow saves holds them all.
+// dragged, a wall's height, width and length from its settings panel, the wall bent, a click on empty space, a wall
+// across a room's wall refused, a room template dragged from the catalogue; the project the close flow saves holds them all.
 // The plan's camera shows 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
 public class WallsTests
 {
@@ -47,6 +47,7 @@ public class WallsTests
             "press bendButton\nwait 5\n" + Drag((420, 540), (312, 540)) +         // the left wall's middle 0.4 m out
             Clicks((1800, 950)) +                                                 // empty space
             "key Alpha4\nwait 10\n" + Clicks((1176, 891), (1662, 1026)) + "key Escape\nwait 10\n" +   // a room by two corners in the screen's top strip
+            Walls((1000, 950), (1300, 950)) +                                     // across its wall, into it: refused (the line drawn red)
             "press SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Rectangular\nkey Return\nwait 60\n" +
             "mouse 60 1020\nwait 2\nkeydown Mouse0\nwait 3\nmouse 400 800\nwait 5\nmouse 1770 27\nwait 20\nmouse 1771 27\nwait 5\nkeyup Mouse0\nwait 60\n" +
             "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
@@ -74,7 +75,7 @@ public class WallsTests
         Assert.Equal(3, floor.rooms.Count);
         Assert.Contains(floor.rooms, r => r.pointsIds.Count == 4 && r.pointsIds.All(id => points[id].y > 1.1f));   // by two corners: at z 1.1 … 1.9
         Assert.Contains(floor.rooms, r => r.pointsIds.Count == 4 && r.area > 10f);   // the 4 × 3 m template
-        Assert.Equal(17, floor.walls.Count);          // 1 typed, 4 of the room, 2 halves, 2 dropped, 4 by two corners, 4 of the template
+        Assert.Equal(17, floor.walls.Count);          // 1 typed, 4 of the room, 2 halves, 2 dropped, 4 by two corners, 4 of the template (none across a wall)
         Assert.Equal(18, floor.points.Count);
     }
 }
