@@ -56,13 +56,22 @@ public abstract class ICommand
     /// <summary>Redo: the base moves the camera back to where the action was done.</summary>
     public virtual IEnumerator Execute()
     {
+        yield return AfterStepsBefore();
         yield return MoveCameraToPosition();
     }
 
     /// <summary>Undo: the base moves the camera back to where the action was done.</summary>
     public virtual IEnumerator UnExecute()
     {
+        yield return AfterStepsBefore();
         yield return MoveCameraToPosition();
+    }
+
+    /// <summary>A step starts once the steps before it have finished: in 3D, a piece they brought back has its model (a selection takes it).</summary>
+    IEnumerator AfterStepsBefore()
+    {
+        while (URGui.in3D && !ReadCreateManager.AllFurnituresLoaded(MyFloor))
+            yield return null;
     }
 
     public virtual IEnumerator MoveCameraToPosition()
