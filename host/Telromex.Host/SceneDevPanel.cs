@@ -2,7 +2,7 @@
 // SceneManagers.cs): the toggles, fields and texts that its OnEnable, Show and buttons read, as a plain uGUI panel, and
 // its buttons wired to the panel's own methods as the scene wires them (press NAME clicks them); the tools its buttons
 // open (the autodesigner, the apartment selector, the communications' edit mode, the colour schemes, the materials', custom
-// favourites' and custom sets' lists) as plain windows; its render switches, sliders and fields, its scene tools, its
+// favourites' and custom sets' lists) as plain windows (the materials' list and the custom sets' with their controls placed); its render switches, sliders and fields, its scene tools, its
 // furniture and history lists (an item's button hands the item to the panel); the scene's paint sets as its paint list;
 // VR: URGui's VR button (locked unless the tariff has editor.VR), VRManager and its rig (a plain object with a camera:
 // the headset is a device, not rebuilt).
@@ -162,16 +162,29 @@ static partial class Program
         // the lists the panel opens: the scene's colourable materials (a row each, the materials' row template), the custom
         // favourites and sets, the scene's paint sets (the web walk's list, SceneRenders.cs: it closes the panel's way too)
         var globals = roots.Find(r => r.name == "UGlobalParameters").GetComponent<UGlobalParameters>();
-        var lister = UIObject(tools, "HiddenMatLister");
-        lister.SetActive(false);
+        var lister = DevWindow(tools, "HiddenMatLister");
         globals.hiddenMatLister = lister.AddComponent<HiddenMatLister>();
         globals.hiddenMatLister.cg = lister.AddComponent<CanvasGroup>();
-        var row = Object.Instantiate(globals.planObjectGUI.materialsUIModule.matContGUIPrefab, lister.transform);
+        var matLister = globals.hiddenMatLister;   // its rows in a column at the upper right (x 1310-1810 from y 940 down, 40 px each)
+        var row = Object.Instantiate(globals.planObjectGUI.materialsUIModule.matContGUIPrefab, DevColumn(lister, "Rows", 500f, 40f, 1560f, 740f).transform);
         row.name = "MatCont";
-        globals.hiddenMatLister.matContGUI = row.GetComponent<MatContGUI>();
-        Object.DestroyImmediate(globals.hiddenMatLister.matContGUI.lightSourceUIModule.gameObject);   // a row of the scene's materials,
-        globals.hiddenMatLister.matContGUI.lightSourceUIModule = null;   // not of an object's: no light module (it reads the object's)
-        UIButton(lister, "CloseMatList", "Text", () => lister.SetActive(false));
+        matLister.matContGUI = row.GetComponent<MatContGUI>();
+        Object.DestroyImmediate(matLister.matContGUI.lightSourceUIModule.gameObject);   // a row of the scene's materials,
+        matLister.matContGUI.lightSourceUIModule = null;   // not of an object's: no light module (it reads the object's)
+        // a row takes clicks on its colour (x 1345-1375) and its clear button (x 1720-1800), handed to the list's own methods
+        foreach (var graphic in row.GetComponentsInChildren<Graphic>(true)) graphic.raycastTarget = false;
+        var rowColor = matLister.matContGUI.colorImage;
+        Object.DestroyImmediate(rowColor.GetComponent<SceneCall>());
+        DevPlaced(rowColor.gameObject, 30f, 30f, -200f, 0f).raycastTarget = true;
+        DevPlaced(UIButton(row, "ClearMat", "Text", () => { }), 80f, 30f, 200f, 0f);
+        RowListeners(row, copy =>
+        {
+            var cont = copy.GetComponent<MatContGUI>();
+            cont.colorImage.gameObject.AddComponent<Button>().onClick.AddListener(() => matLister.OnChooseColor(cont));
+            copy.transform.Find("ClearMat").GetComponent<Button>().onClick.AddListener(() => matLister.ClearMat(cont));
+        });
+        DevPlaced(UIButton(lister, "ClearAllMats", "Text", matLister.OnCearAll), 120f, 30f, 600f, -140f);   // x 1500-1620, y 385-415
+        DevPlaced(UIButton(lister, "CloseMatList", "Text", () => lister.SetActive(false)), 120f, 30f, 750f, -140f);
         UIButton(go, "ShowMatList", "Text", hcp.ShowMatList);
         var favs = UIObject(tools, "CustomFavs");
         favs.SetActive(false);
@@ -190,13 +203,26 @@ static partial class Program
         UIButton(favs, "SaveFavs", "Text", favManager.SaveFavs);
         UIButton(favs, "CloseCustomFavs", "Text", hcp.CloseCustomFavs);
         UIButton(go, "ShowCustomFavs", "Text", hcp.ShowCustomFavs);
-        var sets = UIObject(tools, "CustomSets");
-        sets.SetActive(false);
-        hcp.customSetsManager = sets.AddComponent<CustomSetsManager>();
-        hcp.customSetsManager.setPrefab = Template(sets, "CustomSet");
-        UIText(hcp.customSetsManager.setPrefab, "Caption");
-        hcp.customSetsManager.adder = Template(sets, "AddSet");
-        UIButton(sets, "CloseCustomSets", "Text", hcp.CloseCustomSets);
+        var sets = DevWindow(tools, "CustomSets");
+        var setsManager = hcp.customSetsManager = sets.AddComponent<CustomSetsManager>();
+        setsManager.setPrefab = Template(DevColumn(sets, "Sets", 400f, 40f, 1560f, 740f), "CustomSet");   // a row a set (x 1360-1760 from
+        var setCaption = UIText(setsManager.setPrefab, "Caption");   // y 940 down): its caption (its set's name), its button
+        setCaption.GetComponent<Text>().raycastTarget = false;   // that places it (x 1580-1660) and its remove button (x 1670-1750)
+        setCaption.AddComponent<GUIElementSetter>();
+        DevPlaced(UIButton(setsManager.setPrefab, "CreateSet", "Text", () => { }), 80f, 30f, 60f, 0f);
+        DevPlaced(UIButton(setsManager.setPrefab, "RemoveSet", "Text", () => { }), 80f, 30f, 150f, 0f);
+        RowListeners(setsManager.setPrefab, copy =>
+        {
+            copy.transform.Find("CreateSet").GetComponent<Button>().onClick.AddListener(() => setsManager.CreateCustomSet(copy));
+            copy.transform.Find("RemoveSet").GetComponent<Button>().onClick.AddListener(() => setsManager.RemoveCustomSet(copy));
+        });
+        DevPlaced(UIButton(sets, "AddSetButton", "Text", setsManager.TryAddSet), 120f, 30f, 500f, -140f);   // x 1400-1520, y 385-415
+        DevPlaced(UIButton(sets, "CloseCustomSets", "Text", hcp.CloseCustomSets), 120f, 30f, 650f, -140f);   // x 1550-1670
+        setsManager.adder = Template(sets, "AddSet");   // the new set's name (x 1400-1600, y 315-345; Return adds it) and cancel
+        var setName = UIInput(setsManager.adder, "SetName");   // (x 1610-1690)
+        DevPlaced(setName.gameObject, 200f, 30f, 540f, -210f);
+        setName.onSubmit.AddListener(_ => setsManager.StartAdding(setName));
+        DevPlaced(UIButton(setsManager.adder, "CancelSet", "Text", setsManager.StopAddingSet), 80f, 30f, 690f, -210f);
         UIButton(go, "ShowCustomSets", "Text", hcp.ShowCustomSets);
         hcp.paintsList = roots.Find(r => r.name == "LightsCanvas").transform.Find("PaintsList").gameObject;
         UIButton(hcp.paintsList, "ClosePaintsList", "Text", hcp.ClosePaintsList);
@@ -228,6 +254,38 @@ static partial class Program
         vrLock.alias = "editor.VR";
         vrLock.graphicToLock = vrButton.GetComponent<Button>();
         vrLock.myGraphic = UIObject(vrButton, "Locked");
+    }
+
+    // a tool's window (closed) whose controls take clicks at their places: its own canvas over the screen (a control's
+    // position counts from the screen's centre), over the editor's interface as the panel's windows are
+    static GameObject DevWindow(GameObject parent, string name)
+    {
+        var window = UIObject(parent, name);
+        window.SetActive(false);
+        window.AddComponent<Canvas>().sortingOrder = 10;
+        window.AddComponent<GraphicRaycaster>();
+        return window;
+    }
+
+    // a column of rows (w × h each, the first at the top) whose centre is at (x, y) on the screen, 400 px high
+    static GameObject DevColumn(GameObject window, string name, float w, float h, float x, float y)
+    {
+        var column = UIObject(window, name);
+        Place(column, Half, Half, new Vector2(w, 400f), new Vector2(x - 960f, y - 540f));
+        var grid = column.AddComponent<GridLayoutGroup>();
+        grid.cellSize = new Vector2(w, h);
+        grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+        grid.constraintCount = 1;
+        return column;
+    }
+
+    // a control's place (w × h at (x, y) from its parent's centre) and the image that takes its clicks (its texts don't)
+    static Image DevPlaced(GameObject control, float w, float h, float x, float y)
+    {
+        Place(control, Half, Half, new Vector2(w, h), new Vector2(x, y));
+        foreach (var text in control.GetComponentsInChildren<Text>(true)) text.raycastTarget = false;
+        var image = control.GetComponent<Image>();
+        return image != null ? image : control.AddComponent<Image>();
     }
 
     // a card template (closed) with its button and the "Name" text its GUIElementSetter fills

@@ -298,11 +298,8 @@ public class CustomSetsManager : MonoBehaviour {
 			FSLabel fsl = new FSLabel(_set.labels[i]);
 			Lot lot = CatalogObjectStatic.FindLotById(fsl.lotId);
 
-			if (lot == null) {
-				continue;
-			}
-
-			yield return StartCoroutine(lot.LoadObjects());
+			if (lot != null)   // a label drawn on the plan has none (DrawingManager.AddLabelIE)
+				yield return StartCoroutine(lot.LoadObjects());
 
 			LabelControl label = ProjectsManager.CurrentFlat.currentFloor.AddLabel(lot, -1, true);
 
