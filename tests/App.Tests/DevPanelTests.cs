@@ -8,15 +8,22 @@ using Xunit;
 // from the catalogue in it, in 3D, Ctrl+Shift+8 while holding 2 opens the panel; its OBJ export writes the floor's 3D
 // meshes (the walls' sides and tops, the room's floor and ceiling, the chair) to the file the save dialog answers, its
 // XML export writes the project XML to the app's Data folder, and its send puts the same XML on the user's drive of the
-// replacement (/projects/sendFile). Its lists: a step undone (Ctrl+Z takes the chair away) is redone from the history
-// list's entry, the furniture list selects the chair, the materials' list lists the scene's surfaces, the paint sets open,
-// the custom favourites' set kept in the user's settings is listed, renamed and saved.
+// replacement (/projects/sendFile). Its lists: two steps undone (Ctrl+Z takes the room's selection and the chair away) are
+// redone from the history list's entry, one after the other, the furniture list selects the chair, the materials' list lists
+// the scene's surfaces, a row's colour is changed, a row cleared and all cleared (clicks at their places), the paint sets
+// open, the custom favourites' set kept in the user's settings is listed, renamed and saved. Behind the drawings' gate (the
+// test's in-process tariff), in 2D a label is drawn; the chair and the label make a custom set, placed at a click, removed.
 public class DevPanelTests
 {
+    const string Chord = "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n";
+
+    static string Click(int x, int y) => $"mouse {x} {y}\nwait 3\nclick {x} {y}\nwait 10\n";
+
     [Fact]
     public void PanelOpensByItsChordAndExportsTheSceneToObjAndTheProjectToXml()
     {
-        using var server = ServerAndHost.Start();
+        using var server = ServerAndHost.StartInProcess();   // behind the drawings' gate (the label of the custom set)
+        server.GivePaidTariff(new System.Text.Json.Nodes.JsonObject { ["options"] = new System.Text.Json.Nodes.JsonObject { ["editor.drawings"] = true } });
         server.CreateProject("Flat");   // the page's cabinet creates the project
         string obj = Path.Combine(server.Dir, "out", "house.obj");
         Directory.CreateDirectory(Path.GetDirectoryName(obj));
@@ -31,27 +38,53 @@ public class DevPanelTests
             string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) +
             "key Escape\nwait 10\npress SearchButton\nwait 5\npress SearchButton\nwait 5\ntype Malmo\nkey Return\nwait 30\n" +
             "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 690 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // the chair at (-1, 0)
-            "web SetView \"3d\"\nwait 150\n" +
-            "keydown Alpha2\nkeydown LeftControl\nkeydown LeftShift\nkey Alpha8\nkeyup LeftShift\nkeyup LeftControl\nkeyup Alpha2\nwait 5\n" +
-            $"file {obj}\npress SaveSceneObj\nwait 30\npress ResaveProjectXML\nwait 5\npress ExportToU3D\nwait 60\n" +
-            "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 30\npress ShowFurnList\ntext FurnitureList\npress CloseFurnList\n" +   // the chair undone
-            "press ShowURList\ntext URList\npress URLabel(Clone)\nwait 30\npress HideURList\n" +   // the history's first entry redoes it
-            "press ShowFurnList\ntext FurnitureList\npress SelectFurn(Clone)\npress CloseFurnList\npress ShowMatList\ntext HiddenMatLister\npress CloseMatList\n" +
+            Click(550, 400) + "web SetView \"3d\"\nwait 150\n" +   // the room selected (the chair's deselection a step of its own)
+            Chord + $"file {obj}\npress SaveSceneObj\nwait 30\npress ResaveProjectXML\nwait 5\npress ExportToU3D\nwait 60\n" +
+            "keydown LeftControl\nkey Z\nwait 30\nkey Z\nkeyup LeftControl\nwait 30\npress ShowFurnList\ntext FurnitureList\npress CloseFurnList\n" +   // both undone
+            "press ShowURList\ntext URList\npress URLabel(Clone)\nwait 60\npress HideURList\n" +   // the history's first entry redoes both
+            "press ShowFurnList\ntext FurnitureList\npress SelectFurn(Clone)\npress CloseFurnList\npress ShowMatList\ntext HiddenMatLister\n" +
+            // the materials: the first row's (the floor's) colour made green, the third's (the walls' White paint) cleared, all cleared
+            Click(1360, 920) + "press Hex\ntype 00FF00\nkey Return\npress OK\nwait 5\n" + Click(1760, 840) + "wait 30\ntext HiddenMatLister\n" +
+            Click(1560, 400) + "wait 60\ntext HiddenMatLister\npress CloseMatList\n" +
             "press ShowPaintsList\nwait 5\ntext PaintsList\npress ClosePaintsList\ntext PaintsList\n" +
             "press ShowCustomFavs\nwait 20\ntext CustomFavs\npress CustomFav(Clone)/InputField\ntype Reading corner\nkey Return\npress SaveFavs\npress CloseCustomFavs\n" +
+            // in 2D a label drawn (T); the chair and the label selected, added as a custom set (its adder cancelled once), a second
+            // add with nothing selected refused, the set placed at a click and removed; saved
+            "web SetView \"2d\"\nwait 60\nkey T\nwait 3\n" + Click(560, 340) + "type Hall\nwait 3\nkey Escape\nwait 3\n" +
+            Click(690, 540) + "keydown LeftControl\n" + Click(565, 340) + "keyup LeftControl\n" + Chord + "press ShowCustomSets\nwait 5\n" +
+            Click(1460, 400) + Click(1650, 330) + "text AddSet\n" + Click(1460, 400) + Click(1500, 330) + "type Corner set\nkey Return\nwait 5\ntext CustomSets\n" +
+            Click(200, 950) + Click(1460, 400) + "text HintsParent\n" + Click(1620, 920) + Click(300, 500) + "wait 60\n" + Click(1710, 920) + "text CustomSets\n" +
+            Click(1610, 400) + "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n" +
             "quit\nwait 5\npress Confirm\nwait 150\n");
 
         Assert.Contains("VPN connection", output);   // the panel's OnEnable ran: the chord opened it
         // its lists: the furniture (empty after the undo), the history (the undone step first, a redo), the furniture again
         // (the chair back, selected by its item), the scene's materials (a row each), the paint sets (opened, then closed)
-        Assert.Matches("TEXT FurnitureList: \n[\\s\\S]*TEXT URList: undo.actions\nundo.object.add <color=#9e9e9eff>Chair Malmo[\\s\\S]*" +
+        // (the history's two steps redone one after the other: the chair's model there before its deselection)
+        Assert.Matches("TEXT FurnitureList: \n[\\s\\S]*TEXT URList: undo.actions\nundo.object.select.remove <color=#9e9e9eff>Chair Malmo[\\s\\S]*" +
+            "undo.object.add <color=#9e9e9eff>Chair Malmo[\\s\\S]*Instance model 2DFurn_\\d+_104_Chair Malmo .*\n[\\s\\S]*Remove from MS3D Chair\n[\\s\\S]*" +
             "TEXT FurnitureList: Chair Malmo\nSELECT MS: 2DFurn_\\d+_104_Chair Malmo\n", output);
+        Assert.DoesNotContain("[Exception]", output);
         Assert.Matches("TEXT HiddenMatLister: RAL 9010 / Oak parquet \\| [\\d.]+m² — \\d+_colfloor \\| .*RAL 9010 / White paint \\| [\\d.]+m² — \\d+_colwall", output);
+        // the floor's colour no longer white, the walls' paint cleared (all their sides: one row), then all cleared (one row a side's kind)
+        Assert.Matches("TEXT HiddenMatLister: Oak parquet \\| [\\d.]+m² — \\d+_colfloor \\| Ceiling white \\| .* \\| RAL 9010 \\| [\\d.]+m² — \\d+_colwall\n", output);
+        Assert.Matches("TEXT HiddenMatLister: RAL 9010 \\| [\\d.]+m² — \\d+_colfloor \\| RAL 9010 \\| [\\d.]+m² — \\d+_colwall\n", output);
         Assert.Matches("TEXT PaintsList: \n[\\s\\S]*No UI element named PaintsList", output);
         // the favourites' set listed, renamed and saved: the user's settings keep the new name
         Assert.Contains("TEXT CustomFavs: Chair Malmo; cols: 0 | Corner", output);
         string favs = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server.DataPath("users/1/settings.json")))["settings"]["custom_favourite_lots"].ToString();
         Assert.Contains("\n\u000eReading corner\u0012\u0003104", System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(favs)));
+        // the custom set: the chair and the label added, refused with nothing selected, placed at the click, removed
+        Assert.Matches("add set with 1 furns and 1 labels\nTEXT CustomSets: Corner set\nTEXT HintsParent: Select more than one object.[\\s\\S]*" +
+            "create 1 furns and 1 labels[\\s\\S]*TEXT CustomSets: \n", output);
+        Assert.Contains("No UI element named AddSet", output);   // its adder cancelled
+        string last = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
+        var floor = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(last)).floors.Single();
+        Assert.Equal(new[] { "104", "104" }, floor.furnitures.Select(f => f.lotId));
+        Assert.Equal(new[] { "Hall", "Hall" }, floor.labels.Select(l => l.caption));
+        string saved = System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(last));   // the surfaces' materials: the default one
+        Assert.Contains("\n\u0005floor\u0012\t\n\u0007default", saved);
+        Assert.Equal(4, Regex.Matches(saved, "wall3d_\\d_p1\u0012\t\n\u0007default").Count);
         // the OBJ's objects, each with its vertices (before its group line) and triangles (after it)
         var groups = new List<(string name, int v, int f)>();
         int v = 0;
