@@ -86,7 +86,7 @@ static partial class Program
                 break;
             case URGui urGui:   // the uGUI controls URGui.Start sets up
                 urGui.tutorialButton = UIButton(root.gameObject, "TutorialButton", "Text", urGui.OpenTutorial);
-                urGui.navigationArrows = UIObject(root.gameObject, "NavigationArrows");
+                urGui.navigationArrows = NavigationArrows(urGui);
                 urGui.infoIcon = UIObject(UIObject(root.gameObject, "InfoButton"), "InfoIcon");
                 urGui.downFloorAlphaSlider = UIObject(root.gameObject, "DownFloorAlphaSlider").AddComponent<UnityEngine.UI.Slider>();
                 urGui.downFloorAlphaInput = UIObject(root.gameObject, "DownFloorAlphaInput").AddComponent<UnityEngine.UI.InputField>();
@@ -127,6 +127,33 @@ static partial class Program
         UIButton(window, "Cancel", "_cancelText", confirm.CancelAction);
         confirm.baloon = baloon;
         confirm.baloonObject = (RectTransform)window.transform;
+    }
+
+    // URGui's navigation arrows (shown with the setting showNaviArrows), in a screen canvas of their own: a 120 px square
+    // whose left edge URGui.ArrowsLeftPosition puts beside the catalogue's left column, at mid-height. Each arrow (40 px)
+    // sets its flag of URGui while the mouse is held on it (the prefab's trigger: press true, release false), and
+    // URGui.AddShifts moves the plan (in 3D the orbit or the walk) each frame the flag is on.
+    static GameObject NavigationArrows(URGui urGui)
+    {
+        var canvas = UIObject(urGui.gameObject, "NavigationCanvas");
+        canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+        canvas.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+        var arrows = UIObject(canvas, "NavigationArrows");
+        ((RectTransform)arrows.transform).pivot = new Vector2(0f, 0.5f);
+        ((RectTransform)arrows.transform).sizeDelta = new Vector2(120f, 120f);
+        foreach (var (name, x, y, set) in new (string, float, float, System.Action<bool>)[] {
+            ("Left", -40f, 0f, on => urGui.aLeft = on), ("Right", 40f, 0f, on => urGui.aRight = on),
+            ("Top", 0f, 40f, on => urGui.aTop = on), ("Bottom", 0f, -40f, on => urGui.aBottom = on) })
+        {
+            var arrow = UIObject(arrows, name);
+            ((RectTransform)arrow.transform).sizeDelta = new Vector2(40f, 40f);
+            ((RectTransform)arrow.transform).anchoredPosition = new Vector2(x, y);
+            arrow.AddComponent<UnityEngine.UI.Image>();
+            var trigger = arrow.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+            Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown, () => set(true));
+            Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.PointerUp, () => set(false));
+        }
+        return arrows;
     }
 
     static GameObject UIObject(GameObject parent, string name)

@@ -1,20 +1,22 @@
+using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 // Job 26, settings, from the start: in an open project with a wall of 2 m drawn, the user opens the settings panel (top
 // panel's SettingsToggle), sets the units to feet (the wall's size labels turn to feet) and turns the grid off (project
-// settings, kept in the project file), turns the navigation arrows on (a profile setting, sent to the server) and the
-// interface to its large size; the page switches the language to Russian and back. Started again with -lang=ru, the app
-// speaks Russian, keeps the interface size and the project's units (its wall's labels in feet).
+// settings, kept in the project file), turns the navigation arrows on (a profile setting, sent to the server; the right
+// arrow held moves the plan, so the same clicks draw a second wall further right) and the interface to its large size;
+// the page switches the language to Russian and back. Started again with -lang=ru, the app speaks Russian, keeps the interface size and the project's units (its wall's labels in feet).
 public class SettingsTests
 {
     const string SignIn = "wait 120\n" +
         "web TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
         "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n";
     const string Settings = "press UserBlok/SettingsToggle\nwait 2\n";
-    const string Wall = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Alpha2\nwait 10\n" +   // from (-2, -1) to (0, -1)
-        "mouse 420 270\nwait 3\nclick 420 270\nwait 15\nmouse 960 270\nwait 3\nclick 960 270\nwait 15\nkey Escape\nwait 10\n";
-    const string Quit = "quit\nwait 30\npress Confirm\nwait 150\n";   // the app's close flow (it saves the settings and the project)
+    const string Wall = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" + Draw;
+    const string Draw = "key Alpha2\nwait 10\nmouse 420 270\nwait 3\nclick 420 270\nwait 15\nmouse 960 270\nwait 3\nclick 960 270\nwait 15\nkey Escape\nwait 10\n";
+    const string Quit = "quit\nwait 30\npress Confirm\nwait 200\n";   // the app's close flow (it saves the settings and the project)
 
     [Fact]
     public void SettingsChangeUnitsGridScaleAndLanguageAndAreKept()
@@ -24,7 +26,9 @@ public class SettingsTests
 
         string first = server.RunHost(SignIn + Wall + "text 2DWallSizes\n" + Settings +
             "text UnitsBlok\npress UnitsBlok/DropdownButton\nwait 2\npress Window/RootPanel\nwait 20\ntext UnitsBlok\ntext 2DWallSizes\n" +   // the first unit: feet
-            "press ProjectBlok/Grid\nwait 20\npress CommonToggle\nwait 2\npress ArrowsBlok/RootElement\npress macScale/Button\nwait 20\n" +
+            "press ProjectBlok/Grid\nwait 20\npress CommonToggle\nwait 2\npress ArrowsBlok/RootElement\nwait 15\n" +   // the panel syncs every 0.2 s
+            "press UserBlok/SettingsToggle\nwait 2\nmouse 148 540\nkeydown Mouse0\nwait 30\nkeyup Mouse0\nwait 2\n" + Draw +   // the right arrow held
+            Settings + "press macScale/Button\nwait 20\n" +
             "web ChangeLanguage \"ru\"\nwait 10\ntext ScaleBlok\nweb ChangeLanguage \"en\"\nwait 10\n" + Quit);
         Assert.Contains("TEXT UnitsBlok: Units | Meters", first);
         Assert.Contains("TEXT UnitsBlok: Units | Feet", first);
@@ -35,6 +39,9 @@ public class SettingsTests
         string project = File.ReadAllText(server.DataPath("projects/1/v1.u3d"));         // saved by the close flow
         Assert.Contains("\"metricSystem\":0", project);
         Assert.Contains("\"showGrid\":false", project);
+        var points = ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(server.DataPath("projects/1/v1.u3d"))).floors.Single().points;
+        var xs = points.Select(p => p.Position.x).Order().ToArray();   // the second wall's clicks, on the plan moved about 4 m to the right
+        Assert.True(Math.Abs(xs[0] + 2f) < 0.01f && Math.Abs(xs[1]) < 0.01f && xs[2] > 1.5f && Math.Abs(xs[3] - xs[2] - 2f) < 0.01f, string.Join(" ", xs));
         Assert.Contains("`showNaviArrows`=true", File.ReadAllText(server.DataPath("users/1/settings.json")));
 
         string second = server.RunHost(SignIn + "wait 30\ntext 2DWallSizes\n" + Settings + "text ProjectBlok/UnitsBlok\n" + Quit, 90000, false, "-lang=ru");

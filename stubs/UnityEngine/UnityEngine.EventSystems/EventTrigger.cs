@@ -1,10 +1,10 @@
-// Stand-in for Unity's EventTrigger (UnityEngine.EventSystems): a scene component that hands the pointer's enter, exit and press on its object to the callbacks its entries name.
+// Stand-in for Unity's EventTrigger (UnityEngine.EventSystems): a scene component that hands the pointer's enter, exit, press and release on its object to the callbacks its entries name.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
 {
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler
     {
         public class TriggerEvent : UnityEvent<BaseEventData> { }
 
@@ -27,5 +27,7 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
 
         public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
+
+        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
     }
 }

@@ -6,5 +6,6 @@ namespace UnityEngine.EventSystems
         PointerEnter = 0,
         PointerExit = 1,
         PointerDown = 2,
+        PointerUp = 3,
     }
 }
