@@ -2,6 +2,7 @@
 // Scene.cs as GLobalUI.planSettings), its size presets, the SVG plan maker (StandClient with its ScanRoomContainer) and
 // the plan's colour schemes (CustomPlanColors) and the wall elevations' mode (WallsPlanUI), as plain uGUI objects with the fields their code reads.
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,7 +54,10 @@ static partial class Program
         plan.showWPContours.onValueChanged.AddListener(plan.OnShowWPEdges);
         plan.simpleToggle = UIToggle(window, "SimpleToggle");
         plan.widgetToggle = UIToggle(window, "WidgetToggle");
-        plan.schemesGroup = UIObject(window, "SchemesGroup");
+        plan.schemesGroup = UIObject(window, "SchemesGroup");   // the rows side by side, 100 px from the left, 200 px from the top
+        plan.schemesGroup.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+        plan.schemesGroup.AddComponent<GraphicRaycaster>();
+        plan.schemesGroup.AddComponent<HorizontalLayoutGroup>().padding = new RectOffset { left = 100, top = 200 };
         plan.schemePrefab = Scheme(plan);
         UIButton(plan.schemesGroup, "AddScheme", "Text", plan.AddNewScheme);
         UIButton(plan.schemesGroup, "ResetSchemes", "Text", plan.ResetSets);
@@ -141,6 +145,22 @@ static partial class Program
         scheme.disBG = UIToggle(scheme.colorSettings, "TransparentBackground");
         UIObject(row, "Copy").AddComponent<Button>();
         scheme.deleteButton = UIObject(row, "Delete").AddComponent<Button>();
+        // its colour buttons, which CreateScheme fills (the images named *_button) and ChooseColor keys by name (a row of
+        // 20 px buttons at the row's bottom); at its top the room type's colour, its caption (the room types' menu) and the
+        // text colour's update. A row is 300 x 200: the first one's buttons at x 120-380, y 710, its top strip at y 850.
+        ((RectTransform)row.transform).sizeDelta = new Vector2(300f, 200f);
+        ((RectTransform)scheme.colorSettings.transform).anchoredPosition = new Vector2(0f, -70f);
+        var names = new[] { "wall_color_button", "railing_color_button", "windows_button", "door_button", "floor_color_button", "bath_color_button",
+            "balcony_color_button", "furn_color_button", "sanitary_color_button", "railing_contour_button", "lighting_color_button", "stairs_color_button", "text_button", "bg_button" };
+        for (int i = 0; i < names.Length; i++)
+            Place(UIObject(scheme.colorSettings, names[i]), -130f + 20f * i, 0f, 20f).AddComponent<Image>();
+        Place(scheme.floorImage.gameObject, -130f, 70f, 20f);
+        Place(scheme.floorTypeCaption.gameObject, -60f, 70f, 100f);
+        Place(UIObject(row, "UpdateTextColor"), 130f, 70f, 20f).AddComponent<Image>();
+        foreach (var button in row.GetComponentsInChildren<Image>(true).Where(i => i.name.EndsWith("_button") || i.name == "FloorTypeColor" || i.name == "UpdateTextColor"))
+            button.gameObject.AddComponent<Button>();
+        scheme.floorTypeCaption.gameObject.AddComponent<Button>();
+        scheme.roomTypesSelector = RoomTypes(plan.gameObject);
         RowListeners(row, copy =>
         {
             var sc = copy.GetComponent<SchemeColorController>();
@@ -151,8 +171,46 @@ static partial class Program
             sc.disBG.onValueChanged.AddListener(sc.OnBGEnable);
             copy.transform.Find("Copy").GetComponent<Button>().onClick.AddListener(() => plan.CopyScheme(sc));
             sc.deleteButton.onClick.AddListener(() => plan.DeleteScheme(sc));
+            foreach (var image in sc.colorSettings.GetComponentsInChildren<Image>(true))
+                image.GetComponent<Button>().onClick.AddListener(() => sc.ChooseColor(image));
+            sc.floorImage.GetComponent<Button>().onClick.AddListener(() => sc.OnChooseCurrentFloorColor(sc.floorImage));
+            sc.floorTypeCaption.GetComponent<Button>().onClick.AddListener(() => sc.ShowFloorsTypes(sc.floorTypeCaption.rectTransform));
+            copy.transform.Find("UpdateTextColor").GetComponent<Button>().onClick.AddListener(sc.OnUpdateTextColor);
         });
         return row;
+    }
+
+    static GameObject Place(GameObject go, float x, float y, float width)
+    {
+        var rect = (RectTransform)go.transform;
+        rect.sizeDelta = new Vector2(width, 20f);
+        rect.anchoredPosition = new Vector2(x, y);
+        return go;
+    }
+
+    // The room types' menu a scheme's caption opens (RoomTypeSelector, closed, in a canvas over the rows): a 100 px button
+    // a type in a row from where the caption is, each naming its type (SetText_GES) and choosing it (SetType).
+    static RoomTypeSelector RoomTypes(GameObject window)
+    {
+        var canvas = UIObject(window, "RoomTypesCanvas");
+        var over = canvas.AddComponent<Canvas>();
+        over.renderMode = RenderMode.ScreenSpaceOverlay;
+        over.sortingOrder = 1;
+        canvas.AddComponent<GraphicRaycaster>();
+        var menu = UIObject(canvas, "RoomTypes");
+        menu.SetActive(false);
+        ((RectTransform)menu.transform).pivot = new Vector2(0f, 0.5f);
+        ((RectTransform)menu.transform).sizeDelta = new Vector2(200f, 20f);
+        menu.AddComponent<HorizontalLayoutGroup>();
+        var selector = menu.AddComponent<RoomTypeSelector>();
+        selector.buttonPrefab = Template(menu, "Type");
+        ((RectTransform)selector.buttonPrefab.transform).sizeDelta = new Vector2(100f, 20f);
+        selector.buttonPrefab.AddComponent<Image>();
+        selector.buttonPrefab.AddComponent<Button>();
+        selector.buttonPrefab.AddComponent<GUIElementSetter>();
+        UIText(selector.buttonPrefab, "Text").GetComponent<Text>().raycastTarget = false;
+        RowListeners(selector.buttonPrefab, b => b.GetComponent<Button>().onClick.AddListener(() => selector.SetType(b)));
+        return selector;
     }
 
     static Toggle UIToggle(GameObject parent, string name) => UIObject(parent, name).AddComponent<Toggle>();

@@ -29,8 +29,10 @@ public class PlanExportTests
     // Behind the gate, from the start: a room drawn; Shift+E opens the export window: its PNG plan at the A4 preset (upright:
     // 1240 x 1754) and its SVG plan (ScanRoomContainer.FloorToSVG, the scene's StandClient: the walls as polygons), then
     // the room's wall elevations (its settings window's WallsPlanButton, in 3D) exported as a JPG 1200 pixels wide; each
-    // payment confirmed; the standard colour scheme (a tariff with plan colours) copied, kept when the window closes, and
-    // the copy deleted when it opens again. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
+    // payment confirmed; the standard colour scheme (a tariff with plan colours) copied, the copy's wall and text colours
+    // chosen by its colour buttons (the colour chooser), its room type by the types' menu, the plans made with it (the
+    // SVG's walls red), the copy kept when the window closes (its colours shown again by its buttons) and deleted when it
+    // opens again. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
     [Fact]
     public void BehindTheGatePngAndSvgPlansAndAWallElevationOfTheAskedSizeAreKept()
     {
@@ -40,16 +42,20 @@ public class PlanExportTests
         const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
         string output = server.RunHost(SpecificationTests.SignIn + SpecificationTests.Room +
             "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\n" +
-            "press Scheme(Clone)/Copy\n" +   // the standard colour scheme copied
+            "press Scheme(Clone)/Copy\n" +   // the standard colour scheme copied (the first row); its wall, text, room type and type's colours
+            "wait 2\nclick 120 710\n" + Color("FF0000") + "click 360 710\n" + Color("0000FF") +
+            "click 190 850\nwait 2\nclick 240 850\nwait 2\nclick 120 850\n" + Color("00FF00") + "click 380 850\n" +
             "press PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
             "press PlanSettings/ExportType\npress Item 2: SVG\n" + Pay +
             "press PlanSettings/CloseButton\nwait 10\n" +
-            "web GalleryClose true\nkeydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\npress Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\n" +   // the copy deleted
+            "web GalleryClose true\nkeydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\n" +
+            "click 320 710\nwait 5\ntext Hex\npress Cancel\nwait 5\nclick 560 710\nwait 5\ntext Hex\npress Cancel\nwait 5\n" +   // the copy now third
+            "press Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\n" +   // the copy deleted
             "text SchemesGroup\npress PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
             "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
             "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n", 120000);
         Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
-        Assert.Contains("TEXT SchemesGroup: Standard colors copy | 4 | Standard colors | 4\nTEXT SchemesGroup: Standard colors | 4\n", output);   // copied, kept, deleted
+        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| living room \| Standard colors \| 4\nTEXT Hex: FF0000FF\n(.*\n)*TEXT Hex: 0000FFFF\n(.*\n)*TEXT SchemesGroup: Standard colors \| 4\n", output);   // copied, its room type and colours kept, deleted
         Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
         Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
         Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
@@ -59,9 +65,12 @@ public class PlanExportTests
             orders.Select(o => ((string)o["act"], (string)o["file_ext"], (string)o["w"], (string)o["h"])));
         Assert.Equal((1240, 1754), ImageSize(server.DataPath("users/1/files/gallery/1/map.png")));
         string svg = File.ReadAllText(server.DataPath("users/1/files/gallery/2/map.svg"));   // the four walls, drawn by FloorToSVG
+        Assert.Contains(".Wall{stroke:rgb(255,0,0);fill:rgb(255,0,0)", svg);   // the copy's wall colour
         Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
         Assert.Equal((1200, 1754), ImageSize(server.DataPath("users/1/files/gallery/3/map.jpg")));
     }
+
+    static string Color(string hex) => $"wait 5\npress Hex\nwait 2\ntype {hex}\nkey Return\nwait 5\npress OK\nwait 10\n";   // in the colour chooser
 
     static (int, int) ImageSize(string file)
     {
