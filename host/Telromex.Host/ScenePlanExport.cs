@@ -2,7 +2,6 @@
 // Scene.cs as GLobalUI.planSettings), its size presets, the SVG plan maker (StandClient with its ScanRoomContainer) and
 // the plan's colour schemes (CustomPlanColors) and the wall elevations' mode (WallsPlanUI), as plain uGUI objects with the fields their code reads.
 using System.Collections.Generic;
-using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -153,13 +152,10 @@ static partial class Program
         var names = new[] { "wall_color_button", "railing_color_button", "windows_button", "door_button", "floor_color_button", "bath_color_button",
             "balcony_color_button", "furn_color_button", "sanitary_color_button", "railing_contour_button", "lighting_color_button", "stairs_color_button", "text_button", "bg_button" };
         for (int i = 0; i < names.Length; i++)
-            Place(UIObject(scheme.colorSettings, names[i]), -130f + 20f * i, 0f, 20f).AddComponent<Image>();
-        Place(scheme.floorImage.gameObject, -130f, 70f, 20f);
-        Place(scheme.floorTypeCaption.gameObject, -60f, 70f, 100f);
-        Place(UIObject(row, "UpdateTextColor"), 130f, 70f, 20f).AddComponent<Image>();
-        foreach (var button in row.GetComponentsInChildren<Image>(true).Where(i => i.name.EndsWith("_button") || i.name == "FloorTypeColor" || i.name == "UpdateTextColor"))
-            button.gameObject.AddComponent<Button>();
-        scheme.floorTypeCaption.gameObject.AddComponent<Button>();
+            Place(UIObject(scheme.colorSettings, names[i]), -130f + 20f * i, 0f, 20f).AddComponent<Image>().gameObject.AddComponent<Button>();
+        Place(scheme.floorImage.gameObject, -130f, 70f, 20f).AddComponent<Button>();
+        Place(scheme.floorTypeCaption.gameObject, -60f, 70f, 100f).AddComponent<Button>();
+        Place(UIObject(row, "UpdateTextColor"), 130f, 70f, 20f).AddComponent<Image>().gameObject.AddComponent<Button>();
         scheme.roomTypesSelector = RoomTypes(plan.gameObject);
         RowListeners(row, copy =>
         {
