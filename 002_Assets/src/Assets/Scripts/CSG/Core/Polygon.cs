@@ -47,23 +47,25 @@ namespace OLDE
 			planeW = 0f;
 			if (Vertices == null || Vertices.Length < 3)
 				return;
-			// Newell's method: robust for polygons whose first points are collinear.
+			// Newell's method: robust for polygons whose first points are collinear; taken about the polygon's centre,
+			// so a polygon far from the origin (a surface in the shapes editor) keeps its normal's precision.
 			Vector3 n = Vector3.zero;
 			Vector3 center = Vector3.zero;
 			for (int i = 0; i < Vertices.Length; i++)
+				center += Vertices[i].Position;
+			center /= Vertices.Length;
+			for (int i = 0; i < Vertices.Length; i++)
 			{
-				Vector3 a = Vertices[i].Position;
-				Vector3 b = Vertices[(i + 1) % Vertices.Length].Position;
+				Vector3 a = Vertices[i].Position - center;
+				Vector3 b = Vertices[(i + 1) % Vertices.Length].Position - center;
 				n.x += (a.y - b.y) * (a.z + b.z);
 				n.y += (a.z - b.z) * (a.x + b.x);
 				n.z += (a.x - b.x) * (a.y + b.y);
-				center += a;
 			}
 			float m = n.magnitude;
 			if (m < 1e-12f || float.IsNaN(m))
 				return;
 			planeNormal = n / m;
-			center /= Vertices.Length;
 			planeW = Vector3.Dot(planeNormal, center);
 		}
 
