@@ -149,7 +149,7 @@ public class MaterialsTests
         // elevations show its walls with their corners
         var walls = File.ReadAllLines(obj).Where(l => l.StartsWith("g wall3d_")).Select(l => Regex.Replace(l.Substring(2), "_\\d+$", "")).OrderBy(n => n);
         Assert.Equal(Enumerable.Range(1, 4).SelectMany(i => new[] { $"wall3d_{i}_p1", $"wall3d_{i}_p2", $"wall3d_{i}_pu" }), walls);
-        Assert.Contains("TEXT Walls plans: C | A | A | E | E | B | B | C", second);
+        Assert.Contains("TEXT Walls plans: D | A | A | B | B | C | C | D", second);
 
         // the side's material type, colour and rotation set by the row's and the colour chooser's controls
         Assert.Contains("TEXT Types: Matte | Glossy", second);

@@ -26,9 +26,9 @@ public class PlanExportTests
         Assert.Contains("TEXT HintsParent: The plan was not exported | Not allowed on your tariff", output);
     }
 
-    // Behind the gate, from the start: a room drawn; Shift+E opens the export window: its PNG plan at the A4 preset (upright:
+    // Behind the gate, from the start: an L-shaped room drawn; Shift+E opens the export window: its PNG plan at the A4 preset (upright:
     // 1240 x 1754) and its SVG plan (ScanRoomContainer.FloorToSVG, the scene's StandClient: the walls as polygons), then
-    // the room's wall elevations (its settings window's WallsPlanButton, in 3D) exported as a JPG 1200 pixels wide; each
+    // the room's wall elevations (its settings window's WallsPlanButton, in 3D: each wall named by its two corners) exported as a JPG 1200 pixels wide; each
     // payment confirmed; the standard colour scheme (a tariff with plan colours) copied, kept when the window closes, and
     // the copy deleted when it opens again. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
     [Fact]
@@ -38,28 +38,32 @@ public class PlanExportTests
         server.GivePaidTariff(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true, ["editor.planColors"] = true } });
         server.CreateProject("Flat");
         const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
-        string output = server.RunHost(SpecificationTests.SignIn + SpecificationTests.Room +
+        // an L-shaped room (key 2, its six corners; the notch at the top right)
+        string room = "key Alpha2\nwait 10\n" + string.Concat(new[] { (500, 300), (900, 300), (900, 520), (720, 520), (720, 760), (500, 760), (500, 300) }
+            .Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) + "key Escape\nwait 10\n";
+        string output = server.RunHost(SpecificationTests.SignIn + room +
             "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\n" +
             "press Scheme(Clone)/Copy\n" +   // the standard colour scheme copied
             "press PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
             "press PlanSettings/ExportType\npress Item 2: SVG\n" + Pay +
             "press PlanSettings/CloseButton\nwait 10\n" +
             "web GalleryClose true\nkeydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\npress Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\n" +   // the copy deleted
-            "text SchemesGroup\npress PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
+            "text SchemesGroup\npress PlanSettings/CloseButton\nwait 10\nclick 600 400\nwait 20\npress WallsPlanButton\nwait 120\ntext Walls plans\n" +
             "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
             "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n", 120000);
         Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
         Assert.Contains("TEXT SchemesGroup: Standard colors copy | 4 | Standard colors | 4\nTEXT SchemesGroup: Standard colors | 4\n", output);   // copied, kept, deleted
         Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
         Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
+        Assert.Contains("TEXT Walls plans: F | A | A | B | B | C | C | D | D | E | E | F", output);   // each wall's two corners
         Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
         Assert.Contains("TEXT HintsParent: The wall elevations are in the project's gallery", output);
         var orders = File.ReadAllLines(server.DataPath("users/1/orders.jsonl")).Select(l => JsonNode.Parse(l)).ToArray();
         Assert.Equal(new[] { ("eplan", "png", "1240", "1754"), ("eplan", "svg", "1240", "1754"), ("wallplan", "jpg", "1200", "1754") },
             orders.Select(o => ((string)o["act"], (string)o["file_ext"], (string)o["w"], (string)o["h"])));
         Assert.Equal((1240, 1754), ImageSize(server.DataPath("users/1/files/gallery/1/map.png")));
-        string svg = File.ReadAllText(server.DataPath("users/1/files/gallery/2/map.svg"));   // the four walls, drawn by FloorToSVG
-        Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
+        string svg = File.ReadAllText(server.DataPath("users/1/files/gallery/2/map.svg"));   // the six walls, drawn by FloorToSVG
+        Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
         Assert.Equal((1200, 1754), ImageSize(server.DataPath("users/1/files/gallery/3/map.jpg")));
     }
 

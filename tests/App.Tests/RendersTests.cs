@@ -129,5 +129,6 @@ public class RendersTests
 
     static string Shift(string key) => $"keydown LeftShift\nkey {key}\nkeyup LeftShift\nwait 5\n";
 
-    static string CamString(string name, dynamic v) => $"{name}=({(float)v.x:f4}, {(float)v.y:f4}, {(float)v.z:f4})";
+    static string CamString(string name, dynamic v) => $"{name}=({F4((float)v.x)}, {F4((float)v.y)}, {F4((float)v.z)})";
+    static string F4(float f) { string s = f.ToString("f4"); return s.Trim('-', '0', '.') == "" ? s.TrimStart('-') : s; }   // a zero without its sign, as Unity's runtime writes it
 }

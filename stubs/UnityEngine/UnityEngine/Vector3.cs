@@ -107,6 +107,8 @@ namespace UnityEngine
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
         public override string ToString() => ToString("F2");
-        public string ToString(string format) => string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})", x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture), z.ToString(format, CultureInfo.InvariantCulture));
+        public string ToString(string format) => string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})", Format(x, format), Format(y, format), Format(z, format));
+        // as Unity's runtime (Mono, the .NET Framework's formatting) writes a number: a zero has no sign ("0.000", not "-0.000")
+        static string Format(float v, string format) { string s = v.ToString(format, CultureInfo.InvariantCulture); return s.StartsWith("-") && s.Trim('-', '0', '.') == "" ? s.Substring(1) : s; }
     }
 }
