@@ -77,7 +77,7 @@ public class ContoursTests
     // ellipse and a polygon typed 0.4 by 0.4 (the polygon typed 5 sides), a rectangle typed 0.6 by 0.5, made 0.2 m higher
     // by its top handle, typed 90° and dragged up; the wall's option s_slicePart1 holds them. The rectangle's part laid
     // with tiles (their start corner, angle, joint, shift, the joints red). Undone step by step, the surface is whole
-    // again with no part left.
+    // again with no part left. Then the floor's editor: a polygon dropped, typed narrower and undone saves its own area.
     [Fact]
     public void WallSurfaceIsCutIntoAShapeAndUndone()
     {
@@ -104,7 +104,10 @@ public class ContoursTests
             Typed("PatternJointWidth", "5") + "press ShiftRight\nwait 20\n" +                          // 5 mm joints, shifted 1 cm
             "press jointColorImage\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 10\n" +   // red joints
             "press MatCont(Clone)(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nclick 60 1020\nwait 20\ntext ShapeMenu\n" +   // the tile row's preview: the catalogue's Blue
-            Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 24)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 24)) +
+            "press ShapesUICaptionBlok/BackButton\nwait 60\nmouse 960 560\nwait 3\nclick 960 560\nwait 20\npress WallDesignButton\nwait 60\n" +   // the floor's editor
+            Onto(980, 960, 540) + Typed("ShapeWidth", "0.8") + Undo.Replace("wait 40", "wait 20") +   // a polygon (a triangle 1 x 1), typed 0.8 wide, undone
+            Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_p1", output);
         Assert.Contains("SELECT WALL", output);
@@ -146,5 +149,9 @@ public class ContoursTests
         Assert.DoesNotContain("s_Pattern", undone.options);
         Assert.DoesNotContain(undone.myMats, m => m.containerId.StartsWith("part_"));
         Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_p1").area, 0.01);
+        // the floor's triangle back to 1 x 1 by the undo: its part holds the triangle's area (3√3/16), the floor the rest
+        var floor = Assert.Single(Floor(server, saves.Last().Item2).rooms).colors;
+        Assert.Equal(0.325, floor.Single(m => m.containerId.StartsWith("part_")).area, 0.005);
+        Assert.Equal(3.61 - 0.325, floor.Single(m => m.containerId == "floor").area, 0.01);
     }
 }
