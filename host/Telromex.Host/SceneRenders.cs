@@ -373,11 +373,10 @@ static partial class Program
         surface.goLotItem = Template(surface.gameObject, "Lot");   // a set's lot: its id and its preview
         Serialized(surface.goLotItem.AddComponent<InputField>(), ("m_TextComponent", UIText(surface.goLotItem, "Text").GetComponent<Text>()));
         surface.goLotItem.AddComponent<RawImage>();
-        UIObject(surface.goLotItem, "Picker").AddComponent<Button>();
-        foreach (var (name, y) in new[] { ("ApplyToAll", 30f), ("ApplyToAllInRoom", -30f) })   // 30x30 at the lot's right, above and below its middle
-        {
+        foreach (var (name, x, y) in new[] { ("Picker", -30f, 30f), ("ApplyToAll", 30f, 30f), ("ApplyToAllInRoom", 30f, -30f) })   // 30x30: the eyedropper
+        {   // at the lot's left above its middle (the first line's first lot: 860 920), the apply buttons at its right, above and below
             var apply = UIObject(surface.goLotItem, name);
-            Place(apply, Half, Half, new Vector2(30f, 30f), new Vector2(30f, y));
+            Place(apply, Half, Half, new Vector2(30f, 30f), new Vector2(x, y));
             apply.AddComponent<Image>();
             apply.AddComponent<Button>();
         }

@@ -122,7 +122,7 @@ public class MaterialsTests
         // the paint's surfaces taken again from it (UpdateObjects), its set's lot the brick by the eyedropper, applied to the
         // side; kept at the quit's save
         const string PaintSet = "mouse 960 540\nwait 3\nclick 960 540\nwait 20\nkeydown LeftShift\nkey Alpha0\nkeyup LeftShift\nwait 10\npress PaintSets\nwait 5\n" +
-            "press AddPaint\npress Surface(Clone)\npress ApplySurfaces\npress EditPaint\nwait 10\ntext PaintSetsEditor\npress Picker\nmouse 700 540\nwait 3\nclick 700 540\nwait 10\n" +
+            "press AddPaint\npress Surface(Clone)\npress ApplySurfaces\npress EditPaint\nwait 10\ntext PaintSetsEditor\nmouse 860 920\nwait 2\nclick 860 920\nwait 2\nmouse 700 540\nwait 3\nclick 700 540\nwait 10\n" +
             "text PaintSetsEditor\npress ApplySet(Clone)\nwait 20\npress CloseEditPaint\nmouse 1150 540\nwait 3\nclick 1150 540\nwait 5\npress UpdateObjects\n" +
             "press Surface(Clone)\npress ApplySurfaces\npress EditPaint\nwait 5\ntext PaintSetsEditor\npress Picker\nmouse 700 540\nwait 3\nclick 700 540\nwait 5\n" +
             "text PaintSetsEditor\npress ApplySet(Clone)\nwait 10\npress CloseEditPaint\npress ClosePaints\npress CloseWidget\nwait 5\n";
