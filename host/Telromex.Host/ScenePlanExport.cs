@@ -156,6 +156,7 @@ static partial class Program
         Place(scheme.floorImage.gameObject, -130f, 70f, 20f).AddComponent<Button>();
         Place(scheme.floorTypeCaption.gameObject, -60f, 70f, 100f).AddComponent<Button>();
         Place(UIObject(row, "UpdateTextColor"), 130f, 70f, 20f).AddComponent<Image>().gameObject.AddComponent<Button>();
+        Place(scheme.myToggle.gameObject, 100f, 70f, 20f).AddComponent<Image>();   // the scheme's toggle beside it (the first row's at 350 850)
         scheme.roomTypesSelector = RoomTypes(plan.gameObject);
         RowListeners(row, copy =>
         {

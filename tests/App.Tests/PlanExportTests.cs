@@ -30,9 +30,9 @@ public class PlanExportTests
     // 1240 x 1754) and its SVG plan (ScanRoomContainer.FloorToSVG, the scene's StandClient: the walls as polygons), then
     // the room's wall elevations (its settings window's WallsPlanButton, in 3D) exported as a JPG 1200 pixels wide; each
     // payment confirmed; the standard colour scheme (a tariff with plan colours) copied, the copy's wall and text colours
-    // chosen by its colour buttons (the colour chooser), its room type by the types' menu, the plans made with it (the
-    // SVG's walls red), the copy kept when the window closes (its colours shown again by its buttons) and deleted when it
-    // opens again. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
+    // chosen by its colour buttons (the colour chooser), its room type by the types' menu, the standard scheme chosen
+    // by its toggle and the copy again by its own, the plans made with it (the SVG's walls red), the copy kept when the
+    // window closes (its colours shown again by its buttons) and deleted when it opens again. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
     [Fact]
     public void BehindTheGatePngAndSvgPlansAndAWallElevationOfTheAskedSizeAreKept()
     {
@@ -45,6 +45,7 @@ public class PlanExportTests
             "press Scheme(Clone)/Copy\n" +   // the standard colour scheme copied (the first row); its wall, text, room type and type's colours
             "wait 2\nclick 120 710\n" + Color("FF0000") + "click 360 710\n" + Color("0000FF") +
             "click 190 850\nwait 2\nclick 240 850\nwait 2\nclick 120 850\n" + Color("00FF00") + "click 380 850\n" +
+            "click 850 850\nwait 2\nclick 350 850\nwait 2\nclick 350 850\nwait 2\n" +   // the standard scheme chosen, then the copy (its toggle off, on)
             "press PlanSettings/ExportType\npress Item 1: PNG\n" + Pay +
             "press PlanSettings/ExportType\npress Item 2: SVG\n" + Pay +
             "press PlanSettings/CloseButton\nwait 10\n" +
@@ -55,7 +56,7 @@ public class PlanExportTests
             "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
             "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n", 120000);
         Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
-        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| living room \| Standard colors \| 4\nTEXT Hex: FF0000FF\n(.*\n)*TEXT Hex: 0000FFFF\n(.*\n)*TEXT SchemesGroup: Standard colors \| 4\n", output);   // copied, its room type and colours kept, deleted
+        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| living room \| Standard colors \| 4\n(.*\n)*TEXT Hex: FF0000FF\n(.*\n)*TEXT Hex: 0000FFFF\n(.*\n)*TEXT SchemesGroup: Standard colors \| 4\n", output);   // copied, its room type and colours kept, deleted
         Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
         Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
         Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
