@@ -125,10 +125,13 @@ static partial class Program
 
         // the history list (URList, under the panel: SceneManagers.cs): an entry a step, its click goes back or forth to it
         hcp.urListObject.SetActive(false);
-        hcp.urLabel = DevListItem(hcp.urListObject, "URLabel", nameof(HiddenControlPanel.OnSetToURState));
+        hcp.urListObject.AddComponent<Canvas>().sortingOrder = 10;   // its entries in a column at the upper right (x 1360-1760
+        hcp.urListObject.AddComponent<GraphicRaycaster>();   // from y 940 down, 40 px each: the first at 1560 920)
+        hcp.urLabel = DevListItem(DevColumn(hcp.urListObject, "Entries", 400f, 40f, 1560f, 740f), "URLabel", nameof(HiddenControlPanel.OnSetToURState));
         hcp.urLabel.AddComponent<GUIElementSetter>().shouldCollectElements = true;
         UIText(hcp.urLabel, "Caption");
         UIText(hcp.urLabel, "Time");
+        DevPlaced(hcp.urLabel, 400f, 40f, 0f, 0f);   // the entry's image takes its clicks
         UIObject(hcp.urLabel, "active").SetActive(false);
         UIButton(hcp.urListObject, "HideURList", "Text", hcp.HideURList);
         UIButton(go, "ShowURList", "Text", hcp.ShowURList);

@@ -41,7 +41,7 @@ public class DevPanelTests
             Click(550, 400) + "web SetView \"3d\"\nwait 150\n" +   // the room selected (the chair's deselection a step of its own)
             Chord + $"file {obj}\npress SaveSceneObj\nwait 30\npress ResaveProjectXML\nwait 5\npress ExportToU3D\nwait 60\n" +
             "keydown LeftControl\nkey Z\nwait 30\nkey Z\nkeyup LeftControl\nwait 30\npress ShowFurnList\ntext FurnitureList\npress CloseFurnList\n" +   // both undone
-            "press ShowURList\ntext URList\npress URLabel(Clone)\nwait 60\npress HideURList\n" +   // the history's first entry redoes both
+            "press ShowURList\ntext URList\n" + Click(1560, 920) + "wait 50\npress HideURList\n" +   // the history's first entry, clicked at its place, redoes both
             "press ShowFurnList\ntext FurnitureList\npress SelectFurn(Clone)\npress CloseFurnList\npress ShowMatList\ntext HiddenMatLister\n" +
             // the materials: the first row's (the floor's) colour made green, the third's (the walls' White paint) cleared, all cleared
             Click(1360, 920) + "press Hex\ntype 00FF00\nkey Return\npress OK\nwait 5\n" + Click(1760, 840) + "wait 30\ntext HiddenMatLister\n" +
