@@ -82,7 +82,7 @@ static partial class Program
         var shapes = roots.Find(r => r.name == "ShapesUI").GetComponent<ShapesUI>();
         shapes.shapesParent = new GameObject("ShapesParent");
         shapes.shapesParent.SetActive(false);
-        shapes.shapesParent.transform.position = new Vector3(0f, 0f, -10000f);   // where the edited surface stands, away from the floor
+        shapes.shapesParent.transform.position = new Vector3(0f, 0f, -100f);   // where the edited surface stands, away from the floor (near enough for the cuts' float precision: at -10000 a shape's cut took in more of the side)
         roots.Add(shapes.shapesParent);
         shapes.squarePrefab = ShapeTemplate(shapes.shapesParent, "Square", Shape.ShapeType.Rectangle, 36f);
         shapes.ellipsePrefab = ShapeTemplate(shapes.shapesParent, "Ellipse", Shape.ShapeType.Ellipse, shapes.ellipseSegments);

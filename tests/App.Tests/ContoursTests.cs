@@ -104,7 +104,9 @@ public class ContoursTests
             Typed("PatternJointWidth", "5") + "press ShiftRight\nwait 20\n" +                          // 5 mm joints, shifted 1 cm
             "press jointColorImage\nwait 5\npress Hex\nwait 2\ntype FF0000\nkey Return\nwait 5\npress OK\nwait 10\n" +   // red joints
             "press MatCont(Clone)(Clone)/previewImage\nwait 10\npress replSearchInput\ntype Blue\nkey Return\nwait 30\nclick 60 1020\nwait 20\ntext ShapeMenu\n" +   // the tile row's preview: the catalogue's Blue
-            Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 24)) + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 24)) + Save +
+            "press ShapesUICaptionBlok/BackButton\nwait 30\nkey Escape\nwait 5\nmouse 700 540\nwait 5\nclick 700 540\nwait 20\npress WallDesignButton\nwait 60\n" +   // the left wall's inner side (a wall along y)
+            Onto(1060, 960, 540) + Typed("ShapeWidth", "0.6") + "text ShapeMenu\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_p1", output);
         Assert.Contains("SELECT WALL", output);
@@ -116,7 +118,9 @@ public class ContoursTests
         Assert.Contains("| 5 | 45 | Blue |", output);                                        // its tiles' joint (mm), angle and tile (Blue)
         // the last version saved before the undos (the app also saves by itself: then Alt+Shift+S may find no change to save)
         var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => (m.Index, int.Parse(m.Groups[1].Value))).ToList();
-        var cut = Floor(server, saves.Last(v => v.Index < output.LastIndexOf("TEXT ShapeMenu")).Item2).walls.Single(w => w.id == 1);
+        int left = output.LastIndexOf("Add to MS3D wall3d_4_p1");
+        Assert.True(left > 0, output);
+        var cut = Floor(server, saves.Last(v => v.Index < output.LastIndexOf("TEXT ShapeMenu", left)).Item2).walls.Single(w => w.id == 1);
         string option = cut.options.Split(';').Single(o => o.StartsWith("s_slicePart1:"));
         var shapes = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(option.Substring(13))).RootElement.GetProperty("shapes").EnumerateArray().ToList();
         Assert.Equal(new[] { 2, 0, 1, 2 }, shapes.Select(s => s.GetProperty("type").GetInt32()));   // rectangles, an ellipse, a polygon (Shape.ShapeType)
@@ -141,10 +145,17 @@ public class ContoursTests
         // the tile row's lot picked in the catalogue: the pattern's tile is Blue (lot 232)
         Assert.Equal("232", pattern.GetProperty("materials")[0].GetProperty("lotId").GetString());
 
-        var undone = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 1);
+        var undone = Floor(server, saves.Last(v => v.Index < left).Item2).walls.Single(w => w.id == 1);
         Assert.DoesNotContain("s_slice", undone.options);
         Assert.DoesNotContain("s_Pattern", undone.options);
         Assert.DoesNotContain(undone.myMats, m => m.containerId.StartsWith("part_"));
         Assert.Equal(5.32, undone.myMats.Single(m => m.containerId == "wall3d_1_p1").area, 0.01);
+
+        // a side of a wall drawn along y faces the editor too: a rectangle dropped on it, typed 0.6 wide, cuts it
+        Assert.Contains("TEXT ShapeMenu: 0.656 | 0.9 | 0.6 | 1 | 0 |", output.Substring(left));
+        var side = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 4);
+        Assert.Contains("s_slicePart1:", side.options);
+        Assert.Equal(0.6, side.myMats.Single(m => m.containerId.StartsWith("part_")).area, 0.005);
+        Assert.Equal(5.32 - 0.6, side.myMats.Single(m => m.containerId == "wall3d_4_p1").area, 0.01);
     }
 }
