@@ -65,7 +65,7 @@ public class DevPanelTests
         foreach (var g in groups.Where(g => !g.name.StartsWith("chair")))
             Assert.True(g.f == g.v - 2 && g.v >= 4, g.name);   // each wall side, wall top, floor and ceiling: one flat polygon
         Assert.All(groups.Where(g => g.name.Contains("Part") || g.name.StartsWith("floor") || g.name.StartsWith("ceil")), g => Assert.Equal(4, g.v));
-        Assert.Equal((24, 12), (groups[^1].v, groups[^1].f));   // the chair's box model: 24 vertices, 12 triangles
+        Assert.Equal((8, 12), (groups[^1].v, groups[^1].f));   // the chair's box model: its 8 corners (the 24 vertices merged by place, as the exporter merges them), 12 triangles
 
         string xml = File.ReadAllText(Path.Combine(server.Dir, "home", "Data", "tempProj.xml"));
         Assert.StartsWith("<CommonFlatConf", xml.Substring(xml.IndexOf('\n') + 1));

@@ -1427,7 +1427,7 @@ public class ObjExporter
             if (containsAt < 0)
             {
                 Vector3 v = mf.transform.TransformPoint(v3dArr[i]);
-                verts.Add(v);
+                verts.Add(v3dArr[i]);   // looked up by the mesh's own vertex, as the normals are
                 if (!switchYZ)
                 {
                     sb.Append(string.Format("v {0} {1} {2}\n", (-v.x).ToString("f3"), v.y.ToString("f3"), v.z.ToString("f3")));
