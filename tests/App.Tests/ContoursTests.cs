@@ -77,7 +77,8 @@ public class ContoursTests
     // ellipse and a polygon typed 0.4 by 0.4 (the polygon typed 5 sides), a rectangle typed 0.6 by 0.5, made 0.2 m higher
     // by its top handle, typed 90° and dragged up; the wall's option s_slicePart1 holds them. The rectangle's part laid
     // with tiles (their start corner, angle, joint, shift, the joints red). Undone step by step, the surface is whole
-    // again with no part left. Then the floor's editor: a polygon dropped, typed narrower and undone saves its own area.
+    // again with no part left. Then the floor's editor: a polygon dropped, typed narrower and undone saves its own area;
+    // and the left wall's side (a wall along y): a rectangle dropped and typed narrower cuts it.
     [Fact]
     public void WallSurfaceIsCutIntoAShapeAndUndone()
     {
@@ -107,7 +108,8 @@ public class ContoursTests
             Save + "text ShapeMenu\n" + string.Concat(Enumerable.Repeat(Undo.Replace("wait 40", "wait 20"), 24)) +
             "press ShapesUICaptionBlok/BackButton\nwait 60\nmouse 960 560\nwait 3\nclick 960 560\nwait 20\npress WallDesignButton\nwait 60\n" +   // the floor's editor
             Onto(980, 960, 540) + Typed("ShapeWidth", "0.8") + Undo.Replace("wait 40", "wait 20") +   // a polygon (a triangle 1 x 1), typed 0.8 wide, undone
-            Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
+            "press ShapesUICaptionBlok/BackButton\nwait 30\nkey Escape\nwait 5\nmouse 700 540\nwait 5\nclick 700 540\nwait 20\npress WallDesignButton\nwait 60\n" +   // the left wall's inner side (a wall along y)
+            Onto(1060, 960, 540) + Typed("ShapeWidth", "0.6") + "text ShapeMenu\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.Contains("Add to MS3D wall3d_1_p1", output);
         Assert.Contains("SELECT WALL", output);
@@ -119,7 +121,9 @@ public class ContoursTests
         Assert.Contains("| 5 | 45 | Blue |", output);                                        // its tiles' joint (mm), angle and tile (Blue)
         // the last version saved before the undos (the app also saves by itself: then Alt+Shift+S may find no change to save)
         var saves = Regex.Matches(output, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Select(m => (m.Index, int.Parse(m.Groups[1].Value))).ToList();
-        var cut = Floor(server, saves.Last(v => v.Index < output.LastIndexOf("TEXT ShapeMenu")).Item2).walls.Single(w => w.id == 1);
+        int left = output.LastIndexOf("Add to MS3D wall3d_4_p1");
+        Assert.True(left > 0, output);
+        var cut = Floor(server, saves.Last(v => v.Index < output.LastIndexOf("TEXT ShapeMenu", left)).Item2).walls.Single(w => w.id == 1);
         string option = cut.options.Split(';').Single(o => o.StartsWith("s_slicePart1:"));
         var shapes = System.Text.Json.JsonDocument.Parse(System.Net.WebUtility.UrlDecode(option.Substring(13))).RootElement.GetProperty("shapes").EnumerateArray().ToList();
         Assert.Equal(new[] { 2, 0, 1, 2 }, shapes.Select(s => s.GetProperty("type").GetInt32()));   // rectangles, an ellipse, a polygon (Shape.ShapeType)
@@ -153,5 +157,12 @@ public class ContoursTests
         var floor = Assert.Single(Floor(server, saves.Last().Item2).rooms).colors;
         Assert.Equal(0.325, floor.Single(m => m.containerId.StartsWith("part_")).area, 0.005);
         Assert.Equal(3.61 - 0.325, floor.Single(m => m.containerId == "floor").area, 0.01);
+
+        // a side of a wall drawn along y faces the editor too: a rectangle dropped on it, typed 0.6 wide, cuts it
+        Assert.Contains("TEXT ShapeMenu: 0.656 | 0.9 | 0.6 | 1 | 0 |", output.Substring(left));
+        var side = Floor(server, saves.Last().Item2).walls.Single(w => w.id == 4);
+        Assert.Contains("s_slicePart1:", side.options);
+        Assert.Equal(0.6, side.myMats.Single(m => m.containerId.StartsWith("part_")).area, 0.005);
+        Assert.Equal(5.32 - 0.6, side.myMats.Single(m => m.containerId == "wall3d_4_p1").area, 0.01);
     }
 }
