@@ -29,6 +29,7 @@ namespace Telromex.Server
                 ["i18nUnity"] = $"{c.RootUrl}/upload/i18n/unity3d_{lang}.xml",
                 ["config"] = "",
                 ["cfg"] = File.ReadAllText(DataStore.Shipped("clientconfig.json")),   // the client config, a JSON string: its links
+                ["roomTypes"] = JsonNode.Parse(File.ReadAllText(DataStore.Shipped("roomtypes.json"))),   // id, alias, caption, plan colour, options (InitData.AddRoomType)
             };
         }
 

@@ -173,8 +173,8 @@ public class MaterialsTests
         // wall's side (its Blue before), kept in the flat's paints
         Assert.Matches(@"TEXT PaintSetsEditor: .* / \d+_colfloor\[\d+\] \| 202\n", second);
         Assert.Matches(@"\d+_floor_202", File.ReadAllText(server.DataPath("projects.json")));
-        Assert.Contains("TEXT PaintSetsEditor: key_roomtypes_living room / 93_colwall[2] | 232\n", second);
-        Assert.Contains("TEXT PaintSetsEditor: key_roomtypes_living room / 93_colwall[2] | 202\n", second);
+        Assert.Contains("TEXT PaintSetsEditor: Living room / 93_colwall[2] | 232\n", second);
+        Assert.Contains("TEXT PaintSetsEditor: Living room / 93_colwall[2] | 202\n", second);
         int last = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").Max(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1)));
         Assert.Equal("202", Surface(Saved(last), "wall3d_2_p1"));
         Assert.Matches("\"paints\":\\[\\{.*\"wall3d_2_p1:2\":\\{[^}]*\"lots\":\\[\"202\"\\]", Encoding.Latin1.GetString(Saved(last)));

@@ -86,7 +86,7 @@ public class RendersTests
             "click 820 720\nwait 10\ntext MaterialsUIModule\nclick 780 720\nwait 2\ntext PaintSetsEditor\npress CloseEditPaint\n");
         // each text of the editor: its lines (caption | the lots of its two sets), the room's two in the table's order, so sorted
         var editor = System.Text.RegularExpressions.Regex.Matches(app.Log, "TEXT PaintSetsEditor: (.*)\n").Select(m => string.Join(" ; ",
-            m.Groups[1].Value.Split("key_roomtypes_living room / ", StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim(' ', '|')).Order(StringComparer.Ordinal)));
+            m.Groups[1].Value.Split("Living room / ", StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim(' ', '|')).Order(StringComparer.Ordinal)));
         Assert.Equal(new[] { "93_colwall[1] | 201 | 201 ; 94_colfloor[10] | 221 | 221 ; 94_colfloor[5] | 221 | 221",   // their lots
             "93_colwall[1] | 202 | 201 ; 94_colfloor[10] | 202 | 221 ; 94_colfloor[5] | 202 | 221",   // the second floor's, on all
             "93_colwall[1] | 232 | 201 ; 94_colfloor[10] | 202 | 221 ; 94_colfloor[5] | 232 | 221",   // the first room's own
