@@ -50,12 +50,13 @@ public class PlanExportTests
             "press PlanSettings/CloseButton\nwait 10\n" +
             "web GalleryClose true\nkeydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\n" +
             "click 320 710\nwait 5\ntext Hex\npress Cancel\nwait 5\nclick 560 710\nwait 5\ntext Hex\npress Cancel\nwait 5\n" +   // the copy now third
+            "click 320 850\nwait 5\ntext Hex\npress Cancel\nwait 5\n" +   // its room type's colour
             "press Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\n" +   // the copy deleted
             "text SchemesGroup\npress PlanSettings/CloseButton\nwait 10\nclick 500 700\nwait 20\npress WallsPlanButton\nwait 120\n" +
             "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
             "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n", 120000);
         Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
-        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| living room \| Standard colors \| 4\nTEXT Hex: FF0000FF\n(.*\n)*TEXT Hex: 0000FFFF\n(.*\n)*TEXT SchemesGroup: Standard colors \| 4\n", output);   // copied, its room type and colours kept, deleted
+        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| Living room \| Standard colors \| 4\nTEXT Hex: FF0000FF\n(.*\n)*TEXT Hex: 0000FFFF\n(.*\n)*TEXT Hex: 00FF00FF\n(.*\n)*TEXT SchemesGroup: Standard colors \| 4\n", output);   // copied, its room type and colours kept, deleted
         Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
         Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
         Assert.Contains("TEXT PlanSettings: Export wall elevations | JPG", output);
@@ -66,6 +67,7 @@ public class PlanExportTests
         Assert.Equal((1240, 1754), ImageSize(server.DataPath("users/1/files/gallery/1/map.png")));
         string svg = File.ReadAllText(server.DataPath("users/1/files/gallery/2/map.svg"));   // the four walls, drawn by FloorToSVG
         Assert.Contains(".Wall{stroke:rgb(255,0,0);fill:rgb(255,0,0)", svg);   // the copy's wall colour
+        Assert.Matches("class =\"Room room_\\d+\" stroke =\"rgb\\(213,200,183\\)\"", svg);   // the room in its type's colour (the served living room)
         Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
         Assert.Equal((1200, 1754), ImageSize(server.DataPath("users/1/files/gallery/3/map.jpg")));
     }

@@ -231,6 +231,7 @@ public class PlanColorSet
 		stairs = _s.stairs;
 		lightings = _s.lightings;
 		show = _s.show;
+		floorColors = new List<floorColor>(_s.floorColors);
 		colors = new Dictionary<string, Color>();
 		foreach (string key in _s.colors.Keys)
 		{
