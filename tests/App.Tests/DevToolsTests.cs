@@ -43,7 +43,7 @@ public class DevToolsTests
             "text VRRig\npress VRButton\nwait 200\ntext VRRig\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 150000);
 
         Assert.Contains("TEXT AutodesignWindow: Flat", output);                          // the user's projects
-        Assert.Contains("TEXT FlatInfo: Floor 1 | [ID5] default 3.6 м²", output);         // the saved project's floor and room
+        Assert.Contains("TEXT FlatInfo: Floor 1 | [ID5] Living room 3.6 м²", output);         // the saved project's floor and room
         Assert.Contains("TEXT ApartmentSelector: 2D_room_5", output);                     // the room picked by its click
         Assert.Matches("Available free Space: [1-9]\\d* MB", output);                 // the panel's test, confirmed
         Assert.Contains("TEXT ObjectInfo: tris count", output);                          // the clicked object's info (the chair's group)
