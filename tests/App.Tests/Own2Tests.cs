@@ -71,9 +71,9 @@ public class Own2Tests
         Assert.Equal(0.2f * 2.7f, Area(wall.solidWallPartE), 3);
         Assert.Equal(4f * 0.2f, Area(wall.upWallPlane), 3);
         Assert.Equal(2f * (1f + 1.2f) * 0.2f, Area(window.holeBorder), 3);
-        // the faces look outwards: part 1 to +z (left of the wall's direction), part 2 to -z
-        Assert.True(wall.solidWallPart1.GetComponent<MeshFilter>().sharedMesh.normals[0].z > 0.99f);
-        Assert.True(wall.solidWallPart2.GetComponent<MeshFilter>().sharedMesh.normals[0].z < -0.99f);
+        // the faces look outwards (each side in its own frame, turned with it): part 1 to +z (left of the wall's direction), part 2 to -z
+        Assert.True(wall.solidWallPart1.transform.TransformDirection(wall.solidWallPart1.GetComponent<MeshFilter>().sharedMesh.normals[0]).z > 0.99f);
+        Assert.True(wall.solidWallPart2.transform.TransformDirection(wall.solidWallPart2.GetComponent<MeshFilter>().sharedMesh.normals[0]).z < -0.99f);
     }
 
     [Fact]
