@@ -94,6 +94,7 @@ public class ProfileManager : MonoBehaviour
         teamSettings = new PopSettings();
         userRenderQualities = null;
         DiskUsage.Reset();
+        UserSettings.Reset();
     }
     /// <summary>Сброс настроек тимы перед перезагрузкой</summary>
     public static IEnumerator ReInitTeamSettingsFromServer()
@@ -167,6 +168,8 @@ public class ProfileManager : MonoBehaviour
              if (jsonResp != null)
              {
                  userSettings.InitSettings(CUtility.TryGetHash(jsonResp, "data"));
+                 UserSettings.Reset();
+                 URGui.UpdateSettingsValues();
              }
          }, error =>
          {
