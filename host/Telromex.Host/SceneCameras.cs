@@ -45,19 +45,27 @@ static partial class Program
         UIButton(pro.camsList, "UpdateCurrentCamera", "Text", manager.UpdateCurrentCam);
         UIButton(pro.camsList, "RenderFromCameras", "Text", manager.OnCreateRenderFromCams);
 
-        var item = Template(pro.camsList, "CameraItem");   // a camera: shown by its toggle, selected for renders, its name
+        // a camera's row: shown by its toggle, selected for renders, its name; the rows one under the other in the list's
+        // order on the list's own canvas (x 160-560, 40 px each from y 940 down: the first row's ShowCam at 180 920, its
+        // Caption over x 240-440, its Delete at 540 920)
+        pro.camsList.AddComponent<Canvas>().sortingOrder = 10;
+        pro.camsList.AddComponent<GraphicRaycaster>();
+        foreach (var label in pro.camsList.GetComponentsInChildren<Text>(true)) label.raycastTarget = false;   // the list's buttons (by name) leave the view its pointer
+        var item = Template(DevColumn(pro.camsList, "Rows", 400f, 40f, 360f, 740f), "CameraItem");
         var cam = pro.camPrefab = item.AddComponent<FSCameraHandler>();
-        cam.showCam = UIObject(item, "ShowCam").AddComponent<Toggle>();
-        cam.selected = UIObject(item, "Selected").AddComponent<Toggle>();
-        cam.i_caption = UIObject(item, "Caption").AddComponent<TMPro.TMP_InputField>();
+        cam.showCam = DevPlaced(UIObject(item, "ShowCam"), 40f, 40f, -180f, 0f).gameObject.AddComponent<Toggle>();
+        cam.selected = DevPlaced(UIObject(item, "Selected"), 40f, 40f, -140f, 0f).gameObject.AddComponent<Toggle>();
+        cam.i_caption = DevPlaced(UIObject(item, "Caption"), 200f, 40f, -20f, 0f).gameObject.AddComponent<TMPro.TMP_InputField>();
         cam.i_caption.textComponent = UIObject(cam.i_caption.gameObject, "Text").AddComponent<TMPro.TextMeshProUGUI>();   // the name it shows
-        cam.prev = UIObject(item, "Preview").AddComponent<Image>();
+        cam.i_caption.textComponent.raycastTarget = false;
+        cam.prev = DevPlaced(UIObject(item, "Preview"), 40f, 40f, 100f, 0f);
         cam.noPrev = UIObject(item, "NoPreview");
         cam.updateCamera = UIObject(item, "UpdateCamera");
         cam.bottomButtons = UIObject(item, "BottomButtons");
+        Place(cam.bottomButtons, Half, Half, new Vector2(80f, 40f), new Vector2(160f, 0f));
         cam.updateCamera.AddComponent<Button>();
-        UIObject(cam.bottomButtons, "Reset").AddComponent<Button>();
-        UIObject(cam.bottomButtons, "Delete").AddComponent<Button>();
+        DevPlaced(UIObject(cam.bottomButtons, "Reset"), 40f, 40f, -20f, 0f).gameObject.AddComponent<Button>();
+        DevPlaced(UIObject(cam.bottomButtons, "Delete"), 40f, 40f, 20f, 0f).gameObject.AddComponent<Button>();
         item.AddComponent<UnityEngine.EventSystems.EventTrigger>();
         RowListeners(item, row =>   // the pointer over it shows its buttons; the name typed, the selection for renders, the camera updated, reset or deleted
         {
