@@ -125,21 +125,21 @@ public class CamerasTests
         Assert.True((bool)app.Static("CamerasManager", "handler").proPanelGUI.camsList.transform.Find("AddCameraButton/AddCameraLocked").gameObject.activeSelf);
 
         // the middle row (Camera 2, from y 900 to 860) clicked at its places: its ShowCam shows the camera, its Caption
-        // takes a new name, its Delete deletes it (confirmed)
+        // takes a new name; the last row's (Camera 1) Delete deletes that one (confirmed)
         app.Run("click 180 880\nwait 45\n");
         Assert.True(Distance(app.Position(camera.transform), second.Item1) < 0.01f, second + " " + app.Position(camera.transform));
         app.Run("click 340 880\nwait 1\ntype Kitchen\nkey Return\nwait 1\ntext CamsList\n");
         Assert.Contains("TEXT CamsList: Camera 3 | Kitchen | Camera 1\n", app.Log);
-        app.Run("click 540 880\nwait 1\npress Confirm\nwait 1\ntext CamsList\n");
-        Assert.Equal(new[] { "Camera 3", "Camera 1" }, ((IEnumerable)flat.cameras).Cast<dynamic>().Select(c => (string)c.name));
-        Assert.Contains("TEXT CamsList: Camera 3 | Camera 1\n", app.Log);
+        app.Run("click 540 840\nwait 1\npress Confirm\nwait 1\ntext CamsList\n");
+        Assert.Equal(new[] { "Camera 3", "Kitchen" }, ((IEnumerable)flat.cameras).Cast<dynamic>().Select(c => (string)c.name));
+        Assert.Contains("TEXT CamsList: Camera 3 | Kitchen\n", app.Log);
 
-        // saved with the project (Alt+Shift+S): the replacement keeps the project's file without the deleted camera
+        // saved with the project (Alt+Shift+S): the replacement keeps the project's file with the renamed camera
         app.Run("keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n");
         string saved = Directory.GetFiles(app.DataPath("projects/1"), "v*.u3d").OrderBy(f => f.Length).ThenBy(f => f).Last();
         string file = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(saved));
-        Assert.DoesNotContain("Kitchen", file);
-        Assert.Contains("Camera 1", file);
+        Assert.Contains("Kitchen", file);
+        Assert.DoesNotContain("Camera 1", file);
         Assert.DoesNotContain("Camera 2", file);
         Assert.Contains("Camera 3", file);
 
