@@ -143,7 +143,7 @@ static partial class Program
         UIButton(window, "Pipette", "Text", chooser.StartPipette);
         UIButton(window, "SaveColor", "Text", chooser.SaveCurrentColor);
         UIButton(window, "OK", "Text", chooser.Close);   // runs the caller's close (it keeps the colour), then closes
-        UIButton(window, "Cancel", "Text", chooser.ApplyOldColor);
+        UIButton(window, "Cancel", "Text", chooser.ApplyOldColor).GetComponent<Button>().onClick.AddListener(chooser.Close);   // the old colour back, then closes
 
         chooser.colorTables = UIObject(window, "Tables").AddComponent<TMPro.TMP_Dropdown>();
         chooser.colorTables.onValueChanged.AddListener(chooser.OnChangeCurrentTable);

@@ -32,7 +32,8 @@ public class PlanExportTests
     // payment confirmed; the standard colour scheme (a tariff with plan colours) copied, the copy's wall and text colours
     // chosen by its colour buttons (the colour chooser), its room type by the types' menu, the standard scheme chosen
     // by its toggle and the copy again by its own, the plans made with it (the SVG's walls red), the copy kept when the
-    // window closes (its colours shown again by its buttons) and deleted when it opens again. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
+    // window closes (its colours shown again by its buttons; its room type's colour changed and cancelled, the chooser closed)
+    // and, the app started again, kept with that colour and deleted. The images are what the stand-in's camera gives (the renderer is not rebuilt): their size is the app's.
     [Fact]
     public void BehindTheGatePngAndSvgPlansAndAWallElevationOfTheAskedSizeAreKept()
     {
@@ -54,13 +55,12 @@ public class PlanExportTests
             "press PlanSettings/CloseButton\nwait 10\n" +
             "web GalleryClose true\nkeydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\n" +
             "click 320 710\nwait 5\ntext Hex\npress Cancel\nwait 5\nclick 560 710\nwait 5\ntext Hex\npress Cancel\nwait 5\n" +   // the copy now third
-            "click 320 850\nwait 5\ntext Hex\npress Cancel\nwait 5\n" +   // its room type's colour
-            "press Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\n" +   // the copy deleted
-            "text SchemesGroup\npress PlanSettings/CloseButton\nwait 10\nclick 600 400\nwait 20\npress WallsPlanButton\nwait 120\ntext Walls plans\n" +
+            "click 320 850\nwait 5\ntext Hex\npress Hex\nwait 2\ntype FFFF00\nkey Return\nwait 5\npress Cancel\nwait 5\ntext ColorPicker\n" +   // its room type's colour
+            "press PlanSettings/CloseButton\nwait 10\nclick 600 400\nwait 20\npress WallsPlanButton\nwait 120\ntext Walls plans\n" +
             "press WallsPlanPanel/ExportButton\nwait 10\npress PlanSettings/ExportType\npress Item 0: JPG\n" +
             "press PlanSettings/SizeGroup/ResX\ntype 1200\nkey Return\nwait 5\ntext PlanSettings\n" + Pay + "quit\nwait 30\n", 120000);
         Assert.Contains("TEXT PlanSettings: 2d plan settings", output);   // Shift+E opens the window for the paid user
-        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| Living room \| Standard colors \| 4\n(.*\n)*TEXT Hex: FF0000FF\n(.*\n)*TEXT Hex: 0000FFFF\n(.*\n)*TEXT Hex: 00FF00FF\n(.*\n)*TEXT SchemesGroup: Standard colors \| 4\n", output);   // copied, its room type and colours kept, deleted
+        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| Living room \| Standard colors \| 4\n(.*\n)*TEXT Hex: FF0000FF\n(.*\n)*TEXT Hex: 0000FFFF\n(.*\n)*TEXT Hex: 00FF00FF\n(.*\n)*\[Warning\] No UI element named ColorPicker\n", output);   // copied, its room type and colours kept
         Assert.Contains("TEXT ConfirmBaloon/Window: Confirm the payment | 1 × Plan export from your goods", output);
         Assert.Contains("TEXT HintsParent: The plan is in the project's gallery", output);
         Assert.Contains("TEXT Walls plans: F | A | A | B | B | C | C | D | D | E | E | F", output);   // each wall's two corners
@@ -75,6 +75,9 @@ public class PlanExportTests
         Assert.Matches("class =\"Room room_\\d+\" stroke =\"rgb\\(213,200,183\\)\"", svg);   // the room in its type's colour (the served living room)
         Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
         Assert.Equal((1200, 1754), ImageSize(server.DataPath("users/1/files/gallery/3/map.jpg")));
+        output = server.RunHost(SpecificationTests.SignIn + "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\nclick 320 850\nwait 5\ntext Hex\npress Cancel\nwait 5\n" +
+            "press Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\ntext SchemesGroup\nquit\nwait 30\n");   // the copy deleted
+        Assert.Matches(@"TEXT SchemesGroup: Standard colors copy \| Living room \| Standard colors \| 4\n(.*\n)*TEXT Hex: 00FF00FF\n(.*\n)*TEXT SchemesGroup: Standard colors \| 4\n", output);
     }
 
     static string Color(string hex) => $"wait 5\npress Hex\nwait 2\ntype {hex}\nkey Return\nwait 5\npress OK\nwait 10\n";   // in the colour chooser
