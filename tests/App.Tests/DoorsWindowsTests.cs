@@ -30,14 +30,16 @@ public class DoorsWindowsTests
         string output = server.RunHost(SignIn + "key Alpha2\nwait 10\n" +   // a 2 m room, corners (-2, -1) … (0, 1), 270 pixels a metre
             string.Concat(new[] { (420, 270), (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) +
             "key Escape\nwait 10\npress SearchButton\nwait 5\n" +
-            DragFound("door", 690, 270) + "key Y\nwait 10\n" +                                // onto the bottom wall at (-1, -1), flipped
-            DragFound("Window", 420, 540) + "press widthInput\nwait 2\ntype 1.8\nkey Return\nwait 10\nkey Y\nwait 10\n" +   // the left wall at (-2, 0)
+            DragFound("door", 690, 270) + "text PlanObjectGUI/Caption\nkey Y\nwait 10\n" +   // onto the bottom wall at (-1, -1), flipped
+            DragFound("Window", 420, 540) + "text PlanObjectGUI/Caption\npress widthInput\nwait 2\ntype 1.8\nkey Return\nwait 10\nkey Y\nwait 10\n" +   // the left wall at (-2, 0)
             "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n" +
             "web SetView \"3d\"\nwait 120\nquit\nwait 5\npress Confirm\nwait 150\n", 120000);
 
         Assert.DoesNotContain("[Exception]", output);
         Assert.Contains("SELECT MS: Door_6_Interior door", output);           // the dropped door, selected
         Assert.Contains("SELECT MS: Window_7_Window two-pane", output);
+        Assert.Contains("TEXT PlanObjectGUI/Caption: Door\n", output);      // their settings window headed by their group's word
+        Assert.Contains("TEXT PlanObjectGUI/Caption: Window\n", output);
         string log = server.Log;
         Assert.Contains("GET catalog.telromex.example/files/catalog/models/111.pab -> 200", log);   // the 3D build loads their models
         Assert.Contains("GET catalog.telromex.example/files/catalog/models/121.pab -> 200", log);
