@@ -94,7 +94,7 @@ public class SelectionTests
         Assert.All(roofs, r => Assert.False(r.alwaysDraw));
         Assert.All(roofs, r => Assert.Contains("b_dontShowOnRender:True", r.options));
         int closed = output.IndexOf("No UI element named PlanObjectGUI/Caption");                // the old window closed, the roof
-        Assert.True(closed > 0 && output.IndexOf("TEXT PlanObjectGUI/Caption: setting_caption_group_Roof", closed) > closed);   // clicked again
+        Assert.True(closed > 0 && output.IndexOf("TEXT PlanObjectGUI/Caption: Roof", closed) > closed);   // clicked again
         Assert.Single(saved[12].roofs, r => r.isBlocked);                                   // a roof locked (its toggle) is not dragged
         Assert.Equal(roofs.Select(r => (r.pos.x, r.pos.z)), saved[12].roofs.Select(r => (r.pos.x, r.pos.z)));
     }
