@@ -1,6 +1,7 @@
 // Stand-in for Unity's Input (UnityEngine): keys, mouse and axes as the host delivers them each frame. The virtual axes
 // and buttons are the project's input settings (Unity's InputManager), read from InputManager.json beside the app's
-// resources: a key axis reads -1, 0 or 1 from its negative/positive keys at once (no smoothing), a mouse axis the
+// resources: a key axis reads -1, 0 or 1 from its negative/positive keys, at once or, where it has a gravity, moving there
+// by its sensitivity a second (back to 0 by its gravity; snap: a turn starts from 0), once a frame, as Unity's; a mouse axis the
 // mouse's move or the wheel times its sensitivity; a joystick axis reads 0 (no joystick).
 using System;
 using System.Collections.Generic;
@@ -100,7 +101,9 @@ namespace UnityEngine
         {
             public string type;
             public int axis;
-            public float sensitivity = 1f;
+            public float sensitivity = 1f, gravity, value;
+            public bool snap;
+            public int frame = -1;
             public KeyCode[] positive, negative;
             public List<KeyCode> Keys = new List<KeyCode>();
         }
@@ -128,6 +131,8 @@ namespace UnityEngine
                     type = (string)a["type"] ?? "KeyOrMouseButton",
                     axis = (int?)a["axis"] ?? 0,
                     sensitivity = (float?)a["sensitivity"] ?? 1f,
+                    gravity = (float?)a["gravity"] ?? 0f,
+                    snap = (bool?)a["snap"] ?? false,
                     positive = Keys("positiveButton", "altPositiveButton"),
                     negative = Keys("negativeButton", "altNegativeButton"),
                 };
@@ -148,7 +153,16 @@ namespace UnityEngine
                     float move = a.axis == 0 ? mouse.x - mouseBefore.x : a.axis == 1 ? mouse.y - mouseBefore.y : scroll.y;
                     return move * a.sensitivity;
                 case "KeyOrMouseButton":
-                    return (Array.Exists(a.positive, GetKey) ? 1f : 0f) - (Array.Exists(a.negative, GetKey) ? 1f : 0f);
+                    float target = (Array.Exists(a.positive, GetKey) ? 1f : 0f) - (Array.Exists(a.negative, GetKey) ? 1f : 0f);
+                    if (a.gravity <= 0f) return target;
+                    if (a.frame != Time.frameCount)
+                    {
+                        a.frame = Time.frameCount;
+                        if (a.snap && target * a.value < 0f) a.value = 0f;
+                        float rate = (target == 0f ? a.gravity : a.sensitivity) * Time.deltaTime;
+                        a.value = Math.Abs(target - a.value) <= rate ? target : a.value + Math.Sign(target - a.value) * rate;
+                    }
+                    return a.value;
                 default:
                     return 0f;
             }
