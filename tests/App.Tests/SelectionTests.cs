@@ -11,9 +11,10 @@ using Xunit;
 // visit to 3D, grouped (undone and redone) and ungrouped, cloned by an Alt+drag; one moved with the arrow, left out of the
 // plan (the object panel's toggle), another aligned to it (the group panel's button); the first moved with the 3D gizmo,
 // mirrored (Y) and deleted; back in 2D, two roofs (the old object window) aligned and their toggles turned off, the window
-// closed and the roof under the pointer clicked again (selected, the window back), one locked and not moved by a drag. Each step
-// is saved (Alt+Shift+S); ScrollLock is held all along so that the app's own idle save (ProjectSerializer) adds no version
-// between them. The plan: 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
+// closed and the roof under the pointer clicked again (selected, the window back), one locked and not moved by a drag; after three
+// more saves (their S does not pan the plan) the other clicked where it was dropped and deleted. Each step is saved
+// (Alt+Shift+S); ScrollLock is held all along so that the app's own idle save (ProjectSerializer) adds no version between them.
+// The plan: 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
 public class SelectionTests
 {
     const string SignIn = "wait 120\nweb TokensUpdate {\"access_token\":\"anna\",\"refresh_token\":\"anna\",\"expires_in\":86400}\n" +
@@ -60,12 +61,13 @@ public class SelectionTests
             "keyup LeftControl\npress AlignTop\npress alwaysDraw\npress tggDontShowOnRender\nwait 10\n" + Save +                 // v12: roofs
             "press PlanObjectGUI/CloseButton\nwait 5\ntext PlanObjectGUI/Caption\nclick 1800 800\nwait 15\ntext PlanObjectGUI/Caption\n" + // closed, re-clicked
             "key Escape\nwait 5\n" + Clicks((1700, 800)) + "press blockedToggle\nmouse 1300 1000\nwait 5\n" + Drag((1700, 800), (1700, 950)) + Save + // v13: locked
+            "key Escape\nmouse 1000 150\nwait 5\n" + Save + Save + Save + Clicks((1800, 800)) + "key Delete\nwait 10\n" + Save +       // v14: the other deleted
             "keyup ScrollLock\nquit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.DoesNotContain("[Exception]", output);
         var saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1)))
             .Select(f => ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(f)).floors.Single()).ToList();
-        Assert.Equal(13, saved.Count);
+        Assert.Equal(14, saved.Count);
         string State(FSFloor f) => FormattableString.Invariant($"h {f.height} points {string.Join(" ", (f.points ?? new List<FSPoint>()).Select(p => $"{p.Position.x:0.00},{p.Position.z:0.00}"))} ") +
             FormattableString.Invariant($"walls {f.walls?.Count ?? 0} doors {(f.walls ?? new List<FSWall>()).Sum(w => w.doors?.Count ?? 0)} rooms {f.rooms?.Count ?? 0} chairs {string.Join(" ", (f.furnitures ?? new List<FSFurniture>()).Select(c => $"{c.id}:{c.position.x:0.00},{c.position.z:0.00}"))}");
         Assert.Matches(@"^h 3.2 points (-?[0-9.]+,-?[0-9.]+ ){4}walls 4 doors 1 rooms 1 chairs 7:-?0.00,-?0.00 8:1.63,-?0.00$", State(saved[0]));
@@ -97,6 +99,7 @@ public class SelectionTests
         Assert.True(closed > 0 && output.IndexOf("TEXT PlanObjectGUI/Caption: setting_caption_group_Roof", closed) > closed);   // clicked again
         Assert.Single(saved[12].roofs, r => r.isBlocked);                                   // a roof locked (its toggle) is not dragged
         Assert.Equal(roofs.Select(r => (r.pos.x, r.pos.z)), saved[12].roofs.Select(r => (r.pos.x, r.pos.z)));
+        Assert.True(Assert.Single(saved[13].roofs).isBlocked);                               // the saves left the plan where it was: the other roof clicked
     }
 
     // An undo whose command throws (logged) leaves the command on the undo list and the history free for the next undo,

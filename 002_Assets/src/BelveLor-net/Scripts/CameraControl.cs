@@ -197,7 +197,8 @@ public class CameraControl : MonoBehaviour
             }
         }
 
-        if (needSwitchToVer && !GLobalUI.PointerOnHTMLInterface && !GLobalUI.FocusInInputField && !HotKeysManager.ControlDown)
+        if (needSwitchToVer && !GLobalUI.PointerOnHTMLInterface && !GLobalUI.FocusInInputField && !HotKeysManager.ControlDown &&
+            !InputVCR.handler.GetKey(KeyCode.LeftAlt) && !InputVCR.handler.GetKey(KeyCode.RightAlt))   // Alt+Shift+S saves (HotKeysManager)
             tempCamPos += (InputVCR.handler.GetAxis("Vertical") * transform.up * dtime * URGui.scaleDist * 10);
 
         bool dragCam = InputVCR.handler.GetMouseButtonDown(1) && !InputVCR.handler.GetMouseButton(0);
