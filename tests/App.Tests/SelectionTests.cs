@@ -12,7 +12,8 @@ using Xunit;
 // plan (the object panel's toggle), another aligned to it (the group panel's button); the first moved with the 3D gizmo,
 // mirrored (Y) and deleted; back in 2D, two roofs (the old object window) aligned and their toggles turned off, the window
 // closed and the roof under the pointer clicked again (selected, the window back), one locked and not moved by a drag; after three
-// more saves (their one frame of S pans the plan a little) the other clicked where it was dropped and deleted. Each step is saved
+// more saves and 14 one-frame presses of S (each pans the plan a twentieth of a frame's pan, the axis back at 0 between them) the
+// other clicked where it was dropped and deleted. Each step is saved
 // (Alt+Shift+S); ScrollLock is held all along so that the app's own idle save (ProjectSerializer) adds no version between them.
 // The plan: 270 pixels a metre, the floor's origin at the screen's centre (960, 540).
 public class SelectionTests
@@ -61,7 +62,7 @@ public class SelectionTests
             "keyup LeftControl\npress AlignTop\npress alwaysDraw\npress tggDontShowOnRender\nwait 10\n" + Save +                 // v12: roofs
             "press PlanObjectGUI/CloseButton\nwait 5\ntext PlanObjectGUI/Caption\nclick 1800 800\nwait 15\ntext PlanObjectGUI/Caption\n" + // closed, re-clicked
             "key Escape\nwait 5\n" + Clicks((1700, 800)) + "press blockedToggle\nmouse 1300 1000\nwait 5\n" + Drag((1700, 800), (1700, 950)) + Save + // v13: locked
-            "key Escape\nmouse 1000 150\nwait 5\n" + Save + Save + Save + Clicks((1800, 800)) + "key Delete\nwait 10\n" + Save +       // v14: the other deleted
+            "key Escape\nmouse 1000 150\nwait 5\n" + Save + Save + Save + string.Concat(Enumerable.Repeat("key S\nwait 3\n", 14)) + Clicks((1800, 800)) + "key Delete\nwait 10\n" + Save +       // v14: the other deleted
             "keyup ScrollLock\nquit\nwait 5\npress Confirm\nwait 150\n", 180000);
 
         Assert.DoesNotContain("[Exception]", output);

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Input (UnityEngine): keys, mouse and axes as the host delivers them each frame. The virtual axes
 // and buttons are the project's input settings (Unity's InputManager), read from InputManager.json beside the app's
 // resources: a key axis reads -1, 0 or 1 from its negative/positive keys, at once or, where it has a gravity, moving there
-// by its sensitivity a second (back to 0 by its gravity; snap: a turn starts from 0), once a frame, as Unity's; a mouse axis the
+// by its sensitivity a second (back to 0 by its gravity; snap: a turn starts from 0), once every frame, read or not, as Unity's; a mouse axis the
 // mouse's move or the wheel times its sensitivity; a joystick axis reads 0 (no joystick).
 using System;
 using System.Collections.Generic;
@@ -46,6 +46,8 @@ namespace UnityEngine
         // Called once at the end of each frame: this frame's presses and releases become the previous state.
         public static void EndFrame()
         {
+            // a key axis with a gravity moves once every frame, read or not, as Unity's (a released key's axis goes back to 0)
+            if (s_Axes != null) foreach (var list in s_Axes.Values) foreach (var a in list) if (a.type == "KeyOrMouseButton") AxisValue(a);
             downNow.Clear();
             upNow.Clear();
             typed.Clear();
