@@ -49,9 +49,9 @@ public class SelectionTests
             "press FloorsSettingsButton\nwait 5\npress Height\ntype 3.2\nkey Return\nwait 10\nkey Escape\nwait 10\n" + Save +   // v1
             Ctrl("ZZZZZZZZZZZ") + "press UndoButton\nwait 30\n" + Save +                                                          // v2: all undone
             Ctrl("YYYYYY") + Ctrl("ZZZ", true) + "press RedoButton\nwait 30\npress RedoButton\nwait 30\n" + Save +                 // v3: all redone
-            both + Ctrl("CV") + Clicks((1180, 300)) + Save +                                                                      // v4: pasted there
+            both + "text RightWindowsParent\n" + Ctrl("CV") + Clicks((1180, 300)) + Save +                                         // v4: pasted there
             "web SetView \"3d\"\nwait 150\nweb SetView \"2d\"\nwait 60\n" +                                                       // plan clicks after 3D
-            both + Ctrl("G") + Save + Ctrl("ZY") + Ctrl("G", true) + Save +                                                       // v5, v6
+            both + Ctrl("G") + "text RightWindowsParent\n" + Save + Ctrl("ZY") + Ctrl("G", true) + Save +                          // v5, v6
             "mouse 1180 400\nwait 3\nkeydown LeftAlt\n" + Drag((1400, 540), (1400, 700)) + "keyup LeftAlt\n" + Save +                     // v7: clones stay
             Clicks((960, 150), (960, 540)) + "keydown RightArrow\nwait 3\nkeyup RightArrow\nwait 20\npress showOnPlan\n" +         // v8: a step right,
             "keydown LeftControl\n" + Clicks((1400, 699)) + "keyup LeftControl\npress align-bottom\nwait 10\n" + Save +            // out of plan, aligned
@@ -74,6 +74,8 @@ public class SelectionTests
         Assert.Matches(@"^h 2.8 points  walls 0 doors 0 rooms 0 chairs $", State(saved[1]));    // nothing left to undo
         Assert.Equal(State(saved[0]), State(saved[2]));                                          // redone: the same again
 
+        Assert.Contains("TEXT RightWindowsParent: Objects settings | Replace | Selected objects: 2 |", output);   // the two chairs' window
+        Assert.Contains("TEXT RightWindowsParent: Group | Replace | Group name |", output);                     // the group's, its name field
         Assert.Equal(4, saved[3].furnitures.Count);                                          // two copies, where the mouse let them go
         Assert.Contains(saved[3].furnitures, c => Math.Abs(c.position.z + 0.89f) < 0.01f);
         Assert.Equal(new[] { "7,8" }, saved[4].groups.Select(g => g.furnIds));              // grouped; undone, redone, ungrouped
