@@ -52,6 +52,7 @@ static partial class Program
         pro.camsList.AddComponent<GraphicRaycaster>();
         foreach (var label in pro.camsList.GetComponentsInChildren<Text>(true)) label.raycastTarget = false;   // the list's buttons (by name) leave the view its pointer
         var item = Template(DevColumn(pro.camsList, "Rows", 400f, 40f, 360f, 740f), "CameraItem");
+        item.AddComponent<Image>();   // the row's background takes the pointer over all of it (its buttons hidden too), as a list row's
         var cam = pro.camPrefab = item.AddComponent<FSCameraHandler>();
         cam.showCam = DevPlaced(UIObject(item, "ShowCam"), 40f, 40f, -180f, 0f).gameObject.AddComponent<Toggle>();
         cam.selected = DevPlaced(UIObject(item, "Selected"), 40f, 40f, -140f, 0f).gameObject.AddComponent<Toggle>();

@@ -124,13 +124,21 @@ public class CamerasTests
         Assert.False((bool)app.Static("CamerasManager", "canAddCamera"));
         Assert.True((bool)app.Static("CamerasManager", "handler").proPanelGUI.camsList.transform.Find("AddCameraButton/AddCameraLocked").gameObject.activeSelf);
 
-        // the middle row (Camera 2, from y 900 to 860) clicked at its places: its ShowCam shows the camera, its Caption
-        // takes a new name; the last row's (Camera 1) Delete deletes that one (confirmed)
+        // the rows clicked at their places: the middle row's (Camera 2, from y 900 to 860) ShowCam shows the camera, the
+        // last row's (Camera 1) Caption takes a new name
         app.Run("click 180 880\nwait 45\n");
         Assert.True(Distance(app.Position(camera.transform), second.Item1) < 0.01f, second + " " + app.Position(camera.transform));
-        app.Run("click 340 880\nwait 1\ntype Kitchen\nkey Return\nwait 1\ntext CamsList\n");
-        Assert.Contains("TEXT CamsList: Camera 3 | Kitchen | Camera 1\n", app.Log);
-        app.Run("click 540 840\nwait 1\npress Confirm\nwait 1\ntext CamsList\n");
+        app.Run("click 340 840\nwait 1\ntype Kitchen\nkey Return\nwait 1\ntext CamsList\n");
+        Assert.Contains("TEXT CamsList: Camera 3 | Camera 2 | Kitchen\n", app.Log);
+
+        // the pointer away over the 3D view hides the rows' buttons; moved back to the middle row's Delete place, the row
+        // shows them: the click there asks, No keeps the camera, the confirm deletes it; the view is not turned
+        var view = app.Position(camera.transform, "eulerAngles");
+        app.Run("mouse 960 540\nwait 1\nmouse 540 880\nwait 1\nclick 540 880\nwait 1\ntext ConfirmBaloon\npress No\nwait 1\n");
+        Assert.Contains("confirm delete custom camera", app.Log);
+        Assert.Equal(3, (int)flat.cameras.Count);
+        Assert.True(Distance(app.Position(camera.transform, "eulerAngles"), view) < 0.01f, view + " " + app.Position(camera.transform, "eulerAngles"));
+        app.Run("click 540 880\nwait 1\npress Confirm\nwait 1\ntext CamsList\n");
         Assert.Equal(new[] { "Camera 3", "Kitchen" }, ((IEnumerable)flat.cameras).Cast<dynamic>().Select(c => (string)c.name));
         Assert.Contains("TEXT CamsList: Camera 3 | Kitchen\n", app.Log);
 
