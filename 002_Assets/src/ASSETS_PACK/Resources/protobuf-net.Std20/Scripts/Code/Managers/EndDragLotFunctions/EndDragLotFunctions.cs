@@ -129,6 +129,7 @@ public class EndDragLotFunctions : MonoBehaviour
                             pn[i].SetMat(wallsSet);
                             wallsSet.id = "wall3d_" + pn[i].id + "_p2";
                             pn[i].SetMat(wallsSet);
+                            wallsSet.id = "walls";
                         }
                     }
                     if (lot.sets != null && lot.sets.Count > 0)
