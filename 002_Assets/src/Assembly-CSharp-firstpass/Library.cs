@@ -313,6 +313,7 @@ public class Library : IParentable, IBaseCatalogStructure
 
         if (idx < 0 || idx >= categories.Count || !categories.Contains(cat))//добавляем в конец
         {
+            categories.Remove(cat);
             categories.Add(cat);
         }
         else //перемещаем элемент в заданый индекс

@@ -498,7 +498,10 @@ public class Category : Optionable, IParentable, IBaseCatalogStructure
             categories = new List<Category>();
 
         if (idx < 0 || idx >= categories.Count || !categories.Contains(cat))
+        {
+            categories.Remove(cat);
             categories.Add(cat);
+        }
         else
             CUtility.MoveTo(categories, cat, idx);
 
