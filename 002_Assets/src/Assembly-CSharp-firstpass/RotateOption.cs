@@ -66,19 +66,19 @@ public class RotateOption : OptionBase
 		}
 		else if (Mathf.Abs((rotation - Mathf.PI) % (Mathf.PI * 2f)) <= 0.2f)
 		{
-			targetTr.Rotate(Vector3.up, Mathf.PI);
+			targetTr.Rotate(Vector3.up, Mathf.PI * Mathf.Rad2Deg);
 		}
 		else if (Mathf.Abs((rotation - Mathf.PI / 2f) % (Mathf.PI * 2f)) <= 0.2f)
 		{
-			targetTr.Rotate(Vector3.up, Mathf.PI / 2f);
+			targetTr.Rotate(Vector3.up, Mathf.PI / 2f * Mathf.Rad2Deg);
 		}
 		else if (Mathf.Abs((rotation - 4.712389f) % (Mathf.PI * 2f)) <= 0.2f)
 		{
-			targetTr.Rotate(Vector3.up, 4.712389f);
+			targetTr.Rotate(Vector3.up, 4.712389f * Mathf.Rad2Deg);
 		}
 		else
 		{
-			targetTr.Rotate(Vector3.up, rotation);
+			targetTr.Rotate(Vector3.up, rotation * Mathf.Rad2Deg);
 		}
 	}
 
