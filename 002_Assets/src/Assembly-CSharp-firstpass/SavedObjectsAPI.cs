@@ -68,10 +68,10 @@ public class SavedObjectsAPI
 
     public IEnumerator AddPopObjectToSaved(POPObject pobj, string caption = "", string id = "", Category category = null, Action callback = null, Action<string> errorCalback = null)
     {
-        yield return AddPopObjectToSaved(new List<POPObject>() { pobj }, id, category, callback, errorCalback);
+        yield return AddPopObjectToSaved(new List<POPObject>() { pobj }, id, category, callback, errorCalback, caption);
     }
 
-    private IEnumerator AddPopObjectToSaved(List<POPObject> pobjs, string id = "", Category category = null, Action callback = null, Action<string> errorCalback = null)
+    private IEnumerator AddPopObjectToSaved(List<POPObject> pobjs, string id = "", Category category = null, Action callback = null, Action<string> errorCalback = null, string customCaption = "")
     {
         List<Hashtable> hDatas = new List<Hashtable>();
         Dictionary<string, object> wForm = new Dictionary<string, object>();
@@ -89,7 +89,7 @@ public class SavedObjectsAPI
 
             if (pobj.CanAddToFavorite)
             {
-                string caption = pobj.Caption;
+                string caption = !string.IsNullOrEmpty(customCaption) ? customCaption : pobj.Caption;
 
                 Hashtable hData = new Hashtable()
                 {
@@ -409,7 +409,9 @@ public class SavedObjectsAPI
             lot.size = FUtilities.CreateV3(CUtility.TryGetHash(hData, "size"));
         }
 
-        category.AddLot(lot, true, true);
+        AddLotToCache(lot);
+
+        category?.AddLot(lot, true, true);
 
         return true;
     }
