@@ -659,11 +659,9 @@ public class ScreenShotManager : MonoBehaviour
 		RenderTexture.active = null;
 		RenderTexture.ReleaseTemporary(cam.targetTexture);
 		cam.enabled = false;
-		if (usePNG)
-		{
-			return texture2D.EncodeToPNG();
-		}
-		return texture2D.EncodeToJPG();
+		byte[] bytes = usePNG ? texture2D.EncodeToPNG() : texture2D.EncodeToJPG();
+		UnityEngine.Object.Destroy(texture2D);
+		return bytes;
 	}
 
 	public static Texture2D[] CreatePanorama(Camera _cam)
@@ -733,6 +731,10 @@ public class ScreenShotManager : MonoBehaviour
         component.Render();
         array[5].ReadPixels(new Rect(0f, 0f, (float)array[5].width, (float)array[5].height), 0, 0);
         array[5].Apply();
+        RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(component.targetTexture);
+        component.targetTexture = null;
+        UnityEngine.Object.Destroy(gameObject);
         for (int j = 0; j < array2.Length; j++)
         {
             array2[j].enabled = true;
