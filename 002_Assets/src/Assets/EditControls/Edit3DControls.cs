@@ -350,15 +350,15 @@ public class Edit3DControls : MonoBehaviour
                         transform.rotation = bQ;
                         if (go == goXAxis)
                         {
-                            transform.Rotate(transform.right, signedAngle);
+                            transform.Rotate(transform.right, signedAngle, Space.World);
                         }
                         else if (go == goYAxis)
                         {
-                            transform.Rotate(transform.up, signedAngle);
+                            transform.Rotate(transform.up, signedAngle, Space.World);
                         }
                         else if (go == goZAxis)
                         {
-                            transform.Rotate(transform.forward, signedAngle);
+                            transform.Rotate(transform.forward, signedAngle, Space.World);
                         }
                     }
                 }
