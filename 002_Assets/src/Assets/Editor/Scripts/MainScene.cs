@@ -566,7 +566,7 @@ public override bool Equals(object res){
 			return this.id.Equals(item.id);
 		}
 		public override int GetHashCode(){
-			return base.GetHashCode();
+			return this.id == null ? 0 : this.id.GetHashCode();
 		}}
     
     [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"PProjectSettings")]
