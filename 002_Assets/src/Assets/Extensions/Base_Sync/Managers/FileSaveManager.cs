@@ -47,7 +47,7 @@ public class FileSaveManager
             string path = PopFileBrowser.SaveFilePanel(LanguageManager.GetTranslateWord("83_saving"),
                 UGlobalParameters.lastOpenedFolder,
                 name,
-                new ExtFilter("Files", Path.GetExtension(name).Remove(0,1))
+                new ExtFilter("Files", Path.GetExtension(name).TrimStart('.'))
             );
             if (!string.IsNullOrEmpty(path))
             {
