@@ -1513,7 +1513,7 @@ public partial class MaterialGUI : MonoBehaviour {
             string lotIdsForSave = string.Empty;
             for (int i = 0; i < subFurnLEs.Length; i++)
             {
-                if (subFurnLEs[i].selectToggle.isOn)
+                if (subFurnLEs[i].selectToggle != null && subFurnLEs[i].selectToggle.isOn)
                 {
                     lotIdsForSave += string.Format("{0}{1}", i > 0 ? "," : string.Empty, subFurnLEs[i].myLot.id);
                 }
@@ -2499,7 +2499,7 @@ public partial class MaterialGUI : MonoBehaviour {
         string spliterVals = string.Empty;
         for(int i = 0; i < les.Count; i++)
         {
-            if(les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id))
+            if(les[i].selectToggle != null && les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id))
             {
                 if (!string.IsNullOrEmpty(spliterVals))
                 {

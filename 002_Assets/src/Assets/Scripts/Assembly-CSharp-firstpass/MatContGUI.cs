@@ -662,7 +662,7 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
         string js = string.Empty;
         for (int i = 0; i < les.Count; i++)
         {
-            if (les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id))
+            if (les[i].selectToggle != null && les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id))
             {
                 if (!string.IsNullOrEmpty(js))
                 {

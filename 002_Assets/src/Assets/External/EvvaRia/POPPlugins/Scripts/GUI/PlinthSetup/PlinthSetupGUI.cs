@@ -133,7 +133,7 @@ public class PlinthSetupGUI : MonoBehaviour
         string guids = string.Empty;
         for (int i = 0; i < les.Count; i++)
         {
-            if (les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id))
+            if (les[i].selectToggle != null && les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id))
             {
                 if (!string.IsNullOrEmpty(guids))
                     guids += string.Format(",{0}", les[i].myLot.id);
