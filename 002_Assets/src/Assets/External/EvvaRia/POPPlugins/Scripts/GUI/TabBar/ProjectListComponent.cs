@@ -82,7 +82,7 @@ public class ProjectListComponent : Selectable, IBeginDragHandler, IDragHandler,
 
     public override void OnPointerExit(PointerEventData _d)
     {
-        if (!IsInteractable())
+        if (IsInteractable())
             pointerExit?.Invoke();
     }
 
