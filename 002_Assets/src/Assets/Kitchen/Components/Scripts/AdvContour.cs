@@ -31,7 +31,7 @@ public class AdvPoint
         set 
         {
             if (myCol != null)
-                myCol.transform.localPosition = value - myCol.transform.parent.localPosition;
+                myCol.transform.localPosition = Quaternion.Inverse(myCol.transform.parent.rotation) * (value - myCol.transform.parent.localPosition);
         }
     }
 
