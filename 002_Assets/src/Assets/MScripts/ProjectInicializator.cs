@@ -125,15 +125,16 @@ public class ProjectInicializator : MonoBehaviour
 
         Debug.Log("INIT DATA: " + www.downloadHandler.text);
 
-        var iData = new InitData(JSON.JsonDecodeH(www.downloadHandler.text));
+        var initHash = WWWHelper.IsUWRError(www) ? null : JSON.JsonDecodeH(www.downloadHandler.text);
+        var iData = initHash != null ? new InitData(initHash) : null;
         if (iData == null)
         {
             iData = new InitData
             {
                 unityXML      = UGlobalParameters.handler.unityXMLUrl,
                 lang          = "ru",
-                i18nUnity     = WWWHelper.ServerApi + "upload/i18n/unity3d_"  + iData.lang + ".xml",
-                i18nCatalog   = WWWHelper.ServerApi + "upload/i18n/catalog_" + iData.lang + ".xml"
+                i18nUnity     = WWWHelper.ServerApi + "upload/i18n/unity3d_"  + "ru" + ".xml",
+                i18nCatalog   = WWWHelper.ServerApi + "upload/i18n/catalog_" + "ru" + ".xml"
             };
         }
 
