@@ -444,6 +444,11 @@ public class FSPattern {
 
     public bool TryGetVector(FSShift fsShift, out Vector2 res)
     {
+        if (fsShift == null || fsShift.sPoint == null || fsShift.ePoint == null)
+        {
+            res = Vector2.zero;
+            return false;
+        }
         var tile1 = GetTile(fsShift.sPoint.tileId);
         var tile2 = GetTile(fsShift.ePoint.tileId);
         if (tile1 == null || tile2 == null)
