@@ -283,7 +283,7 @@ public class FurnitureScaler : MonoBehaviour {
 			}
 			sourceGO.SetActive(false);
 			float dtDem = nRootSize.x * 0.5F;
-			if (rootGO != null && Vector3.Dot(rootGO.transform.forward, sourceGO.transform.forward) == 0f) {
+			if (rootGO != null && Mathf.Abs(Vector3.Dot(rootGO.transform.forward, sourceGO.transform.forward)) < 0.5f) {
 				dtDem = nRootSize.z * 0.5F;
 			}
 			GameObject go = UFWallsSolid.BuildWallFromMesh(sourceGO, transform.position - transform.forward * dtDem, transform.position + transform.forward * dtDem, sourceGO.name + "_DUP", false);
