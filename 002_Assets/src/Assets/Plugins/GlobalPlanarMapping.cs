@@ -11,7 +11,7 @@ public class GlobalPlanarMapping : MonoBehaviour {
 
 	void Start () 
 	{
-		ms = GetComponent<MeshFilter>().sharedMesh;
+		ms = GetComponent<MeshFilter>().sharedMesh != null ? GetComponent<MeshFilter>().mesh : null;
         if (ms == null) {
 			enabled = false;
             return;
