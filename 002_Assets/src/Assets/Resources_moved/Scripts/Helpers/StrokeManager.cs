@@ -109,7 +109,7 @@ public static class StrokeManagher
                 {
                     var stroke = GetStroke(par[p]);
                     temp = par[p].Insert(strokeIndex,
-                        $"vector-effect=\"non-scaling-stroke\" style=\"{(ignoreSystemStrokeColor? "" : ("stroke:#" + (stroke == null? ColorHelper.HexFromRGB(UGlobalParameters.handler.wallColor).ToUpper() : ColorHelper.HexFromRGB(stroke.color).ToUpper())))};stroke-width:{(stroke == null ? "1" : stroke.thickness.ToString())};opacity=1\" ");
+                        $"vector-effect=\"non-scaling-stroke\" style=\"{(ignoreSystemStrokeColor? "" : ("stroke:#" + (stroke == null? ColorHelper.HexFromRGB(UGlobalParameters.handler.wallColor).ToUpper() : ColorHelper.HexFromRGB(stroke.color).ToUpper())))};stroke-width:{(stroke == null ? "1" : stroke.thickness.ToString(System.Globalization.CultureInfo.InvariantCulture))};opacity:1\" ");
                     
                     if (!ignoreSystemStrokeColor)
                     {

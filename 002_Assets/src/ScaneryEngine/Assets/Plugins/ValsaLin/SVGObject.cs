@@ -207,14 +207,14 @@ public class SVGObject
     public void AddLine(float x1, float y1, float x2, float y2, Color color, string strokeWidth)
     {
         sb.AppendFormat("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" style=\"stroke:{4};stroke-width:{5};" +
-            "opacity=1\" />\n",
+            "opacity:1\" />\n",
         x1*cof, y1*cof, x2 * cof, y2 * cof, ColorToSVG(color), strokeWidth);
     }
 
     public void AddLineScaled(float x1, float y1, float x2, float y2, Color color, float strokeWidth)
     {
         sb.AppendFormat("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" style=\"stroke:{4};stroke-width:{5};" +
-            "opacity=1\" />\n",
+            "opacity:1\" />\n",
         x1 * cof, y1 * cof, x2 * cof, y2 * cof, ColorToSVG(color), strokeWidth * cof);
     }
 
