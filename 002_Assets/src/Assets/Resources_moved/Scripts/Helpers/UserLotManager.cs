@@ -84,19 +84,28 @@ public static class UserLotManager
         }
 
         Lot newLot = null;
+        string saveError = null;
         if (_asNew)
         {
             yield return
                 UGlobalParameters.CurrentUser.CurrentElibrary.CreateLot((_l) => { newLot = _l; },
-                    (err) => { }, l.caption, _category?? UGlobalParameters.CurrentUser.CurrentElibrary.CommonObjects, null, false, null, null, null, null, null, "fbx", null, "jpg", _tex);
+                    (err) => { saveError = err ?? ""; }, l.caption, _category?? UGlobalParameters.CurrentUser.CurrentElibrary.CommonObjects, null, false, null, null, null, null, null, "fbx", null, "jpg", _tex);
         }
         else
         {
             yield return
                 UGlobalParameters.CurrentUser.CurrentElibrary.SaveLot(l,
-                    (_l) => { newLot = _l; }, (err) => { }, _category?? UGlobalParameters.CurrentUser.CurrentElibrary.CommonObjects, null, false, false, _tex, ext);
+                    (_l) => { newLot = _l; }, (err) => { saveError = err ?? ""; }, _category?? UGlobalParameters.CurrentUser.CurrentElibrary.CommonObjects, null, false, false, _tex, ext);
         }
 		
+        if (saveError != null)
+        {
+            UITHintManager.ShowHintFromTranslation("textures.save.error");
+            UGlobalParameters.Busy = false;
+            errorCallback?.Invoke();
+            yield break;
+        }
+
         if (_asNew == false)
         {
             CommonHelper.RunCoroutine(ApplyNewTextureToObjects(ProjectsManager.CurrentFlat, lot), null);
