@@ -1844,7 +1844,13 @@ public class ScanRoomContainer : MonoBehaviour {
         iH = 293;
         iW = (int)(iH * bbDetal.size.x / bbDetal.size.z);
         if (iW / iH > 4 || iW < 1)
+        {
+            for (int i = 0; i < cornerNumbers.Count; i++)
+                UnityEngine.Object.Destroy(cornerNumbers[i]);
+            for (int i = 0; i < mrsRoom.Count; i++)
+                mrsRoom[i].transform.Translate(-Vector3.up * 20, Space.World);
             yield break;
+        }
 
         yield return new WaitForEndOfFrame();
 
