@@ -425,6 +425,7 @@ public class APITelromex
         if (!string.IsNullOrEmpty(err))
         {
             Debug.LogError(www.error);
+            errorCalback?.Invoke(err);
             yield break;
         }
 
