@@ -181,6 +181,7 @@ public class TogglesUIModule : ObjUIModule
 
     void CheckActiveElements()
     {
+        includeToPlan.transform.parent.gameObject.SetActive(true);
         includeToPlan.transform.parent.gameObject.SetActive(
             includeToPlan.transform.parent.gameObject.GetComponentsInChildren<Toggle>().Length != 0);
     }
