@@ -194,6 +194,14 @@ public class UFDoor : UFHole, IMovable
 				pobj.SetOption("s_re" + dumName, lot.id);
 			}
 		}
+		else
+		{
+			CommonHelper.RunCoroutine(PlaceSubFurniture(go, dumName, lot), () => { callback?.Invoke(); });
+			if (pobj != null)
+			{
+				pobj.SetOption("s_re" + dumName, lot.id);
+			}
+		}
 	}
 
 	public static IEnumerator PlaceSubFurniture(GameObject goOn, string dumName, Lot lot)
@@ -382,7 +390,7 @@ public class UFDoor : UFHole, IMovable
 						if (fs != null && fs.Length > 0)
 						{
 							for (int fss = 0; fss < fs.Length; fss++) fs[fss].shiftDummiesByThis = true;
-							go.SendMessage("SetRootSize", newHoleSize + currentSize - currentHls, SendMessageOptions.DontRequireReceiver);
+							go.BroadcastMessage("SetRootSize", newHoleSize + currentSize - currentHls, SendMessageOptions.DontRequireReceiver);
 						}
 						else
 						{
