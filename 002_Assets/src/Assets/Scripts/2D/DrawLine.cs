@@ -7,7 +7,7 @@ public class UFDrawLine : MonoBehaviour
 {
 	public Material lineMaterial;
 	public bool drag;
-	public static List<SimplePoint> pointsToDraw;
+	public static List<SimplePoint> pointsToDraw = new List<SimplePoint>();
 
     void OnPostRender()
 	{
