@@ -940,7 +940,7 @@ public class AdvContour : SurfacedObject, ISelectable
             var col = _p.colDetector.cols[i];
             if (col == null)
                 continue;
-            if (col.transform.parent == transform.parent && col.tag.Equals("advancedContourPoint"))
+            if (col.transform.parent == transform && col.tag.Equals("advancedContourPoint"))
             {
                 tuts = col.gameObject;
                 break;
