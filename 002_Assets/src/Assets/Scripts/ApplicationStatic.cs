@@ -101,7 +101,7 @@ public static class CApplication
                 fileName = fileName.Substring(0, spaceIndex + 4);
             }
             process0.EnableRaisingEvents = false;
-            process0.StartInfo.FileName = fileName;
+            process0.StartInfo.FileName = fileName.TrimStart('"');
             process0.StartInfo.Arguments = string.Format("-popupwindow");
             Debug.LogFormat("{0} {1}", process0.StartInfo.FileName, process0.StartInfo.Arguments);
             process0.Start();
