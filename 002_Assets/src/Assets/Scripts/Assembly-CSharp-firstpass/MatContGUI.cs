@@ -814,7 +814,7 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
         {
             WECommonGUI.handler.InitURState();
         }
-        else if (materialsUIModule.pobj != null)
+        else if (materialsUIModule != null && materialsUIModule.pobj != null)
         {
             materialsUIModule.pobj.InitURState();
         }
@@ -996,7 +996,7 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
         {
             mySO = WECommonGUI.handler.surface;
         }
-        else mySO = materialsUIModule.pobj as SurfacedObject;
+        else mySO = materialsUIModule != null ? materialsUIModule.pobj as SurfacedObject : null;
 
         if (mySO != null) mySO.InitURState();
         matTypesSetter.transform.parent.gameObject.SetActive(true);
@@ -1131,7 +1131,7 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
             WECommonGUI.handler.InitURState();
             return;
         }
-        else materialsUIModule.pobj.InitURState();
+        else if (materialsUIModule != null) materialsUIModule.pobj.InitURState();
     }
 
     void CheckAddUR()
@@ -1146,7 +1146,7 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
             WECommonGUI.handler.CheckAddUR();
             return;
         }
-        else materialsUIModule.pobj.CheckAddUR(null);
+        else if (materialsUIModule != null) materialsUIModule.pobj.CheckAddUR(null);
     }
 
     public void ResetTexture()
