@@ -163,7 +163,7 @@ public class PlanRecognitionWatcher : MonoBehaviour
         UnityWebRequest wr = UnityWebRequest.Get(url);
         yield return wr.SendWebRequest();
         string _res = wr.downloadHandler.text;
-        if (string.IsNullOrEmpty(_res))
+        if (wr.result != UnityWebRequest.Result.Success || string.IsNullOrEmpty(_res))
         {
             yield break;
         }
@@ -189,6 +189,7 @@ public class PlanRecognitionWatcher : MonoBehaviour
         if (planConf == null)
         {
             UGlobalParameters.Busy = false;
+            SimplePoint.ResumeWatchScale();
             Debug.LogError("Create flat from data error!");
             yield break;
         }
