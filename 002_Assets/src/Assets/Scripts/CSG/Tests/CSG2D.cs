@@ -254,7 +254,7 @@ public class CSG2D
 		{
 			for (int i=0; i<segments.Count; i++)
 				segments[i].flip();
-			line.flip();
+			if (line != null) line.flip();
 
 			if (right != null) right.invert();
 			if (left != null) left.invert();
