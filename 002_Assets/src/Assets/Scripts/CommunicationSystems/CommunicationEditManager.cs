@@ -235,7 +235,7 @@ public class CommunicationEditManager : MonoBehaviour
 			if (Input.GetKeyDown(KeyCode.Escape)) {
 				DestroyLine (currLineUI);
 				break;
-			} else if(Input.GetKeyDown(KeyCode.Space)) {
+			} else if(Input.GetKeyDown(KeyCode.Space) && currLine.points.Count > 0) {
 				showLastPointPlane = !showLastPointPlane;
 				ShowLastPointPlane (showLastPointPlane);
 			}
