@@ -57,10 +57,12 @@ public class PairRef<T1,T2> where T1:class where T2:class
 	public T2 Second;
 
 	public static bool operator ==(PairRef<T1,T2> p1, PairRef<T1,T2> p2) {		
+		if (ReferenceEquals(p1, null) || ReferenceEquals(p2, null)) return ReferenceEquals(p1, p2);
 		return p1.First == p2.First && p1.Second == p2.Second;
 	}
 
 	public static bool operator != (PairRef<T1,T2> p1, PairRef<T1,T2> p2) {		
+		if (ReferenceEquals(p1, null) || ReferenceEquals(p2, null)) return !ReferenceEquals(p1, p2);
 		return p1.First != p2.First || p1.Second != p2.Second;
 	}
 	
