@@ -136,6 +136,7 @@ public class HelperUI : MonoBehaviour
             return;
         handler.uiScale = handler.ui.lossyScale.x;
         handler._sizeScaleForShift = sizeScaleForShift;
+        handler.targetRectTransform = null;
 
         handler.element = HelperContent.GetElementByAlias(alias);
         if (IsValidElement(handler.element))
