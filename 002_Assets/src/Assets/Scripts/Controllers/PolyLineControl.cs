@@ -50,7 +50,7 @@ public class PolyLineControl : SurfacedObject
     {
         get
         {
-            return linePoints.ToArray();
+            return linePoints == null ? null : linePoints.ToArray();
         }
         set
         {
@@ -367,7 +367,7 @@ public class PolyLineControl : SurfacedObject
             options = GetOptions(),
             includeToPlan = this.includeToPlan,
             is2D = this.is2D,
-            points = new List<FSPolyLinePoint>(Points)
+            points = linePoints == null ? null : new List<FSPolyLinePoint>(Points)
         };
     }
 
