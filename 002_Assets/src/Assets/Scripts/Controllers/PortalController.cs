@@ -99,7 +99,7 @@ public class PortalController : MonoBehaviour
         if (!showTeleport)
             return;
         RaycastHit hit;
-        int step = displayPoints.Length / 20;
+        int step = Mathf.Max(1, displayPoints.Length / 20);
         for (int i = 0; i < displayPoints.Length - step; i += step)
         {
             if (
