@@ -155,6 +155,8 @@ public class UITObjectsList : IScreenAreaWindow
     void ExpandAll()
     {
         expanded = !expanded;
+        if (roomObjects == null)
+            return;
         foreach (UITRoomObject room in roomObjects)
         {
             room.ExpandChildren(expanded);
@@ -170,6 +172,9 @@ public class UITObjectsList : IScreenAreaWindow
     {
         if (currentFlat == null)
         {
+            allObjects?.ForEach(o => o.DestroyThis());
+            roomObjects?.ForEach(r => r.DestroyThis());
+            street = null;
             allObjects?.Clear();
             roomObjects?.Clear();            
             return;
@@ -526,7 +531,11 @@ public class UITObjectsList : IScreenAreaWindow
                     if (_g.HasPopObject(roomObjects[i].myObjects[j].pobj.id))
                     {
                         // add this object to group
-                        g.AddObject(roomObjects[i].myObjects[j]);
+                        UITObjInList _obj = roomObjects[i].myObjects[j];
+                        g.AddObject(_obj);
+                        roomObjects[i].RemoveObject(_obj);
+                        _obj.myroom = null;
+                        j--;
                     }
                 }
             }
@@ -922,6 +931,8 @@ public class UITObjectsList : IScreenAreaWindow
 
     public void OnFiltersChange()
     {
+        if (roomObjects == null)
+            return;
         for (int i = 0; i < roomObjects.Count; i++)
         {
             roomObjects[i].FilterObjects(filters.FilteredAlises, searchInput.value);
