@@ -36,10 +36,10 @@ public class COverFloorControl: OptionBase
 		
 		if (MultiselectManager.SelectedContains(this.gameObject))
 		{
-			MultiselectManager.SendAllMessage("SetupOverFloor", (object)this.currOF);
+			MultiselectManager.SendAllMessage("SetupOverFloor", (object)_of);
 			return;
 		}
-		this.gameObject.SendMessage("SetupOverFloor", (object)this.currOF, SendMessageOptions.RequireReceiver);
+		this.gameObject.SendMessage("SetupOverFloor", (object)_of, SendMessageOptions.RequireReceiver);
 	}
 
 	public override void OnDone(GameObject target)
