@@ -119,7 +119,7 @@ public class OpenDirectOptionController : MonoBehaviour
 
 			tempGO.localScale = size;
 			
-			tempGO.forward *= Mathf.Sin(dir2rght.y);
+			tempGO.forward *= Mathf.Sign(dir2rght.y);
 
 			FUtilities.SetBit (ref ot, 0, (Vector3.Dot (tempGO.forward, ud.myWall.transform.forward) < 0) ? 1 : 0); 
 			FUtilities.SetBit (ref ot, 1, (size.x < 0) ? 1 : 0); 
