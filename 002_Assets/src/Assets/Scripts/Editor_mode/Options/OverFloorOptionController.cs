@@ -90,7 +90,7 @@ public class OverFloorOptionController : MonoBehaviour
 		currDist =
 			COverFloorControl.GetOF(myParent) +
 			(diff - currDist) *	Mathf.Cos(Vector3.Angle(transform.forward,
-			FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos) - transform.position));
+			FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos) - transform.position) * Mathf.Deg2Rad);
 
 		if (currDist < 0)
 		{
@@ -114,7 +114,7 @@ public class OverFloorOptionController : MonoBehaviour
 				FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos)).magnitude;
 			window.over_floor += (diff - currDist) *
 				Mathf.Cos(Vector3.Angle(transform.forward,
-					FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos) - transform.position));
+					FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos) - transform.position) * Mathf.Deg2Rad);
 			if (window.over_floor < 0)
 			{
 				window.over_floor = 0;
@@ -138,7 +138,7 @@ public class OverFloorOptionController : MonoBehaviour
                 FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos)).magnitude;
             door.over_floor += (diff - currDist) *
                 Mathf.Cos(Vector3.Angle(transform.forward,
-                    FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos) - transform.position));
+                    FUtilities.MinDistToLinePos(transform.position, transform.position + transform.forward, FUtilities.MouseRayToPlanePos) - transform.position) * Mathf.Deg2Rad);
             if (door.over_floor < 0)
             {
                 door.over_floor = 0;
