@@ -46,7 +46,7 @@ public class ResourceCollector : MonoBehaviour
         GameObject _uiRoot = GameObject.FindGameObjectWithTag("UIRoot");
         if(_uiRoot != null)
         {
-            images = _uiRoot.GetComponentsInChildren<Sprite>(true);
+            images = _uiRoot.GetComponentsInChildren<UnityEngine.UI.Image>(true).Select(x => x.sprite).Where(s => s != null).ToArray();
             graphicsInScene = _uiRoot.GetComponentsInChildren<UnityEngine.UI.Graphic>(true);
         }
         else
@@ -159,7 +159,7 @@ public class ResourceCollector : MonoBehaviour
 
         while (!end) yield return null;
 
-        UnityEngine.Object[] objects = texturesInScene.ToArray();
+        UnityEngine.Object[] objects = texturesInScene?.ToArray();
         DestroyObjects(objects);
         yield return null;
         
