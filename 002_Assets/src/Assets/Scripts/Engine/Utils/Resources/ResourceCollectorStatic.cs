@@ -95,11 +95,15 @@ public static class ResourceCollectorStatic
             Renderer _rend = renderersInScene[i];
 
             if (_rend == null) continue;
-            if (_rend.sharedMaterial == null) continue;
-
-            if (_rend.sharedMaterial.GetInstanceID().Equals(mat.GetInstanceID()))
+            Material[] _mats = _rend.sharedMaterials;
+            for (int j = 0; j < _mats.Length; j++)
             {
-                return true;
+                if (_mats[j] == null) continue;
+
+                if (_mats[j].GetInstanceID().Equals(mat.GetInstanceID()))
+                {
+                    return true;
+                }
             }
         }
 
