@@ -2522,7 +2522,8 @@ public class Room : WallsPlanObject
         var comboList = new List<WallSizesCombine>();
         var allWalls = new List<UFWallsPlan>();
         allWalls.AddRange(walls);
-        allWalls.AddRange(wallsIn);
+        if (wallsIn != null)
+            allWalls.AddRange(wallsIn);
         foreach (UFWallsPlan wall in allWalls)
         {
             if (wall.curve || wall.unlinkable || ZeroHeightWallCheck(wall))
