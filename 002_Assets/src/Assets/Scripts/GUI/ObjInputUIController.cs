@@ -474,7 +474,7 @@ public class ObjInputUIModule : ObjUIModule {	// GUI-module for editing objects
 			if(wndow == null){
 				return;
 			}
-			wndow.shiftOnWall = 2*((fVal + window.lot.size.z * 0.5f) / window.myWall.width - 0.5f);
+			wndow.shiftOnWall = 2*((fVal + wndow.lot.size.z * 0.5f) / wndow.myWall.width - 0.5f);
 			wndow.Update2DDrawer();
 			wndow.SetMyWallDirty();
 		}, "Change POPObject");
@@ -536,7 +536,7 @@ public class ObjInputUIModule : ObjUIModule {	// GUI-module for editing objects
 			}
 			if(URGui.in3D && go.instanceGO != null){
 				go.instanceGO.transform.RotateAround(go.rotationCenter, go.instanceGO.transform.up, _degree);
-				if(!(pobj is GroupControl)){
+				if(!(go is GroupControl)){
 					go.Update2DFrom3D();
 				}
 			}else{
@@ -576,7 +576,7 @@ public class ObjInputUIModule : ObjUIModule {	// GUI-module for editing objects
 				}
 				if(URGui.in3D && go.instanceGO != null){
 					go.instanceGO.transform.RotateAround(go.rotationCenter, go.instanceGO.transform.up, angle - go.transform.localEulerAngles.y);
-					if(!(pobj is GroupControl)){
+					if(!(go is GroupControl)){
 						go.Update2DFrom3D();
 					}
 				}else{
@@ -660,7 +660,7 @@ public class ObjInputUIModule : ObjUIModule {	// GUI-module for editing objects
 					if(setupRadius){
 						go.SendMessage("SetupSize", new Vector3(width, resh.y, width), SendMessageOptions.DontRequireReceiver);
 					}else if(fixedScale){
-						resh.z *= width / pobj.Size.x;
+						resh.z *= width / go.Size.x;
 						go.SendMessage("SetupSize", new Vector3(width, resh.y, resh.z), SendMessageOptions.DontRequireReceiver);
 						UpdateLengthString(FUtilities.FloatToString(resh.z));
 					}else{
