@@ -843,7 +843,7 @@ public class WallsPresets : MonoBehaviour
         }
         directions.Sort((a, b) => { return b.Value.CompareTo(a.Value); });
         Vector3 mainDir = directions[0].Key;
-        float angle = Vector3.Angle(mainDir, Vector3.right) * Mathf.Sign(Vector3.Dot(mainDir, Vector3.right)) + 90;
+        float angle = Vector3.SignedAngle(mainDir, Vector3.right, Vector3.up) + 90;
         HiddenControlPanel.RotatePlan(floor.myFlat, angle);
         Bounds bounds = CameraControl.GetBoundsOfCurrentFloor(false, true);
         yield return null;
@@ -1957,6 +1957,7 @@ public class WallsPresets : MonoBehaviour
         Vector3 dir = _to - _p.thisTransform.position;
         SimplePoint simplePoint = null;
         RaycastHit[] hits = Physics.RaycastAll(new Ray(_p.thisTransform.position, dir), dir.magnitude, FUtilities.GetMaskForLayers(new int[] { LayerMask.NameToLayer("SimplePoint") }));
+        hits = hits.OrderBy(h => h.distance).ToArray();
         float defWallWidth = 1;
 
         foreach (var hit in hits)
