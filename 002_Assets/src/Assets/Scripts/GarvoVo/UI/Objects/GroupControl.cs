@@ -427,7 +427,10 @@ public class GroupControl : SurfacedObject, ISelectable
 
 		if (los.Count > 0)
 		{
-			AddFurnitures(los);
+			for (int i = 0; i < los.Count; i++)
+			{
+				AddFurniture(los[i]);
+			}
 		}
 
 		transform.eulerAngles = fsg.rotationEuler;
