@@ -14,7 +14,8 @@ public static class NTPClient
     {
         var netTime = GetNetworkTime("pool.ntp.org");
 
-        yield return netTime;
+        while (!netTime.IsCompleted)
+            yield return null;
 
         if (!netTime.Result.HasValue)
             yield break;
