@@ -71,7 +71,7 @@ public class KSMesh
         for (int i = 0; i < materials.Count; i++)
         {
             mats[i] = materials[i].CreateMat();
-            addrefl = mats[i].HasProperty("_ReflectionTex");
+            addrefl |= mats[i].HasProperty("_ReflectionTex");
         }
         mr.sharedMaterials = mats;
         mf.sharedMesh = mesh;
