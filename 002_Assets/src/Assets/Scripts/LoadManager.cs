@@ -175,7 +175,7 @@ public class LoadManager : MonoBehaviour
         UnityWebRequest wr = UnityWebRequest.Get(url);
         yield return wr.SendWebRequest();
 
-        byte[] res = !wr.isNetworkError ? wr.downloadHandler.data : null;
+        byte[] res = wr.result == UnityWebRequest.Result.Success ? wr.downloadHandler.data : null;
         callback?.Invoke(res);
     }
 
@@ -574,11 +574,7 @@ public class LoadManager : MonoBehaviour
 
             if (dItem.responseCode == 200 || dItem.responseCode == 0)
             {
-                if (dItem.Model != null)
-                {
-                    callback?.Invoke(dItem.Model);
-                }
-                else if (errorCallback != null)
+                if (dItem.Model == null && errorCallback != null)
                 {
                     errorCallback.Invoke("Object in Model null!");
                     yield break;
@@ -1030,7 +1026,7 @@ public class LoadManager : MonoBehaviour
             return null;
 
         for (int i = 0; i < objects.Count; i++)
-            if (objects[i].md5.Equals(md5) || objects[i].url.Equals(url))
+            if ((!string.IsNullOrEmpty(md5) && objects[i].md5.Equals(md5)) || objects[i].url.Equals(url))
                 return objects[i];
 
         return null;
