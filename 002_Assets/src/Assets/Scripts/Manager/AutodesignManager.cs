@@ -257,7 +257,8 @@ public class AutodesignManager : MonoBehaviour
         {
             UITHintManager.ShowHint("Apply design error: " + errorText);
         }
-        else
+        else if (designFlat.floors != null && designFlat.floors.Count > 0 && designFlat.floors[0] != null && designFlat.floors[0].rooms != null && designFlat.floors[0].rooms.Count > 0
+            && ProjectsManager.CurrentFlat.currentFloor.rooms != null && ProjectsManager.CurrentFlat.currentFloor.rooms.Count > 0)
         {
             yield return ApplyDisignFrom(designFlat.floors[0].rooms[0], ProjectsManager.CurrentFlat.currentFloor.rooms[0], designFlat.floors[0]);
         }
@@ -541,14 +542,15 @@ public class AutodesignManager : MonoBehaviour
             }
             urs.Add(new URAddPOPObj(g, true));
             urs.Add(new URGroup(g));
-            UndoRedo.InsertIntoUndoRedo(new URList(LanguageManager.GetTranslateWord("undo.room.applydesign"), urs));
         }
+        UndoRedo.InsertIntoUndoRedo(new URList(LanguageManager.GetTranslateWord("undo.room.applydesign"), urs));
     }
 
     public static IEnumerator SetupWallDesign(List<FSSurface> _mats, UFWallsPlan wall, FSWall fsWall, bool usePart2, bool fsUsePart2)
     {
         if (_mats != null)
         {
+            _mats = _mats.ConvertAll(m => new FSSurface(m.containerId, m.indxSurfsce) { lot = m.lot, matMod = m.matMod, area = m.area });
             for (int i = 0; i < _mats.Count; ++i)
             {
                 if (_mats[i].containerId.Contains("wall3d"))
