@@ -180,7 +180,7 @@ public static class BuildLotsManager
 				}
 				
 
-				Bounds bb = FUtilities.GetTrullyBoundsOfGameObjects(new List<GameObject> { door1.instanceGO, door1.instanceGO});
+				Bounds bb = FUtilities.GetTrullyBoundsOfGameObjects(new List<GameObject> { door1.instanceGO, door2 != null ? door2.instanceGO : door1.instanceGO});
 				currGO = new GameObject("HoleObjectRoot");
 				currGO.transform.position = bb.center;
 				door1.instanceGO.transform.SetParent(currGO.transform);
