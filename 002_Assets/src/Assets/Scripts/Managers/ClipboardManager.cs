@@ -260,6 +260,7 @@ public static class ClipboardManager
 				{
 					CommonHelper.RunCoroutine(DragObjects(goses), () => {});
 				}
+				else pasted = false;
 				_onPaste?.Invoke(goses);
 			}
 			else pasted = false;
