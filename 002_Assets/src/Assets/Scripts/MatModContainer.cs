@@ -19,7 +19,7 @@ public class MatModContainer
                     return Vector2.zero;
                 return this.lot.size;
             }
-            return new Vector2(1f / this.mod.textureScale.x, 1f / this.mod.textureScale.x);
+            return new Vector2(1f / this.mod.textureScale.x, 1f / this.mod.textureScale.y);
         }
     }
 
