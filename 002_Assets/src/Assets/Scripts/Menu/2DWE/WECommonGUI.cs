@@ -582,7 +582,7 @@ public class WECommonGUI : MonoBehaviour
           {
             otherUnion.AddChild(mySection);
             otherUnion.AddChild(otherSection);
-        } else //were was у обоих, сносим одного, остальных перетаскиваем
+        } else if (myUnion != otherUnion) //were was у обоих, сносим одного, остальных перетаскиваем
           {
             if (otherUnion.children != null) {
                 for (int i = 0; i < otherUnion.children.Count; i++) {
@@ -745,6 +745,7 @@ public class WECommonGUI : MonoBehaviour
                 go.transform.localPosition = Vector3.zero;
                 go.transform.Translate(Vector3.forward * 0.09f);
                 sec.id = _h.sections[i].id;
+                AllocateId = sec.id;
                 if (sec.id == 0) {
                     sec.id = AllocateId;
                 }
@@ -756,6 +757,7 @@ public class WECommonGUI : MonoBehaviour
 
             if (_h.unions != null) {
                 for (int i = 0; i < _h.unions.Length; i++) {
+                    AllocateId = _h.unions[i].id;
                     WESection un = CreateUnion(_h.unions[i].id);
                     un.CreateFromPHSectionUR(_h.unions[i]);
                     un.CollectChildren();
