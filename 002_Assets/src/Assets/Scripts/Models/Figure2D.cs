@@ -654,7 +654,7 @@ public class Figure2D : SurfacedObject
                     if (floor.figures[i].ShapeType == Shape.ShapeType.Rectangle)
                     {
                         Vector3[] pts = floor.figures[i].GlobalPoints;
-                        for (int j = 0; j < pts.Length; j += 9)
+                        for (int j = 0; j < pts.Length; j++)
                         {
                             points.Add(pts[j]);
                         }
