@@ -1331,6 +1331,10 @@ public class BaseLibrary
 
     private void AddIfNotInStructure(List<string> ids, ref List<string> onlyLots)
     {
+        if (ids == null)
+        {
+            return;
+        }
         foreach (string id in ids)
         {
             if (!InStruct(id))
@@ -1369,7 +1373,13 @@ public class BaseLibrary
         do
         {
             string resp = null;
-            yield return WWWHelper.WWWPop(GetFullUrl(action), fields, (string res) => { resp = res; }, errorCallback, false, true, false);
+            string netErr = null;
+            yield return WWWHelper.WWWPop(GetFullUrl(action), fields, (string res) => { resp = res; }, (string err) => { netErr = err ?? ""; }, false, true, false);
+            if (netErr != null)
+            {
+                errorText = netErr;
+                break;
+            }
 
             Hashtable hData;
             if (ServerErrorAnalizer.AnalizeResponse(JSON.JsonDecodeH(resp), out hData, out errorText))
