@@ -45,7 +45,7 @@ public class PostUtility
 				string body = string.Empty;
 				foreach (string key in nvc.Keys)
 				{
-					body += string.Format(formItemTemplate, key, nvc[key]);
+					body += string.Format(formItemTemplate, Uri.EscapeDataString(key), Uri.EscapeDataString(nvc[key] ?? string.Empty));
 				}
 				byte[] bodyBytes = Encoding.UTF8.GetBytes(body);
 				requestStream.Write(bodyBytes, 0, bodyBytes.Length);
