@@ -290,7 +290,7 @@ public class ProjectSaverStatic
         {
             www = WWWHelper.GetUWR("/api/unitylog", wForm);
         }
-        yield return www;
+        yield return www.SendWebRequest();
         Debug.Log(string.Format("On sendMsg res: {0}, error: {1}", www.downloadHandler.text, www.error));
     }
 
@@ -398,11 +398,12 @@ public class ProjectSaverStatic
             var headers = WWWHelper.GetStandaloneReuesrtHeaders(wForm.headers);
             www = WWWHelper.GetUWR(WWWHelper.ServerApi + url, wForm, headers);
             Debug.Log("Try save to: " + www.url);
-            yield return www;
+            yield return www.SendWebRequest();
         }
         else
         {
             www = WWWHelper.GetUWR(url, wForm);
+            www.SendWebRequest();
             while (!www.isDone)
             {
                 pi.progress = start + (www.uploadProgress * delta);
