@@ -320,6 +320,7 @@ public class RoofManager : MonoBehaviour
                     if (s.Contains("point"))
                     {
                         rp.id = int.Parse(s.Split(':')[1]);
+                        AllocateId = rp.id;
                     }
                     else
                     {
@@ -339,6 +340,7 @@ public class RoofManager : MonoBehaviour
                 RLine rl = new RLine();
                 string[] ln = lines[i].Split(';');
                 rl.id = int.Parse(ln[0].Split(':')[1]);
+                AllocateId = rl.id;
                 rl.p1_s = ln[1].Split(',')[0];
                 rl.p2_s = ln[1].Split(',')[1];
                 rl.props = ln[2];
@@ -374,7 +376,7 @@ public class RoofManager : MonoBehaviour
         for (int i = 0; i < roof.points.Count; i++)
         {
             sb.AppendFormat("point:{0};", roof.points[i].id);
-            sb.AppendFormat("{0},{1},{2}|", roof.points[i].p.x.ToString(), roof.points[i].p.y.ToString(), roof.points[i].p.z.ToString());
+            sb.AppendFormat("{0},{1},{2}|", roof.points[i].p.x.ToString(System.Globalization.CultureInfo.InvariantCulture), roof.points[i].p.y.ToString(System.Globalization.CultureInfo.InvariantCulture), roof.points[i].p.z.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         for (int i = 0; i < roof.lines.Count; i++)
