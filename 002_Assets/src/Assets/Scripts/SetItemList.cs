@@ -10,6 +10,7 @@ public class SetItemList : MonoBehaviour {
 	public GameObject tooltipObj;
 	private Lot currHoveredLot;
 	private static GameObject myTooltip;
+	private bool creatingLotList;
 
 	public void SetMyItemList( SetItemGUI _i ) {
 		myItem = _i;
@@ -24,6 +25,7 @@ public class SetItemList : MonoBehaviour {
 
 	IEnumerator CreateLotList() {
 		GLobalUI.enableGlobalUI = false;
+		creatingLotList = true;
 		List<Lot> lots = new List<Lot>();
 		lotObjs = new Dictionary<GameObject, Lot>();
 
@@ -49,11 +51,16 @@ public class SetItemList : MonoBehaviour {
 
 			lotObjs.Add( g, lots[ i ] );
 		}
+		creatingLotList = false;
 		GLobalUI.enableGlobalUI = true;
 	}
 
 	public void OnDisable() {
 		myItem.matGUI.cg.interactable = true;
+		if( creatingLotList ) {
+			creatingLotList = false;
+			GLobalUI.enableGlobalUI = true;
+		}
 		if( lotObjs != null ) {
 			foreach( GameObject g in lotObjs.Keys ) {
 				GameObject.Destroy( g );
