@@ -89,10 +89,10 @@ public class ShapeFrameDrawer : MonoBehaviour {
 				figure.Height + localDelta.y < 0.1f ) {
 			} else {
 				if( HotKeysManager.ShiftDown ) {
-					if( Mathf.Abs( localDelta.x ) > Mathf.Abs( localDelta.z ) ) {
-						localDelta.z = localDelta.x;
+					if( Mathf.Abs( localDelta.x ) > Mathf.Abs( localDelta.y ) ) {
+						localDelta.y = localDelta.x;
 					} else {
-						localDelta.x = localDelta.z;
+						localDelta.x = localDelta.y;
 					}
 				}
 				fTransform.position += new Vector3( delta.x * 0.5f, 0, 0 );
