@@ -656,7 +656,7 @@ public class SunControlGUI : MonoBehaviour, IScreenAreaWindow
         i_north.SetText(_v.ToString("f0"));
         float northDif = currentFlat.northDir - _v;
         currentFlat.northDir = _v;
-        sParent.eulerAngles = new Vector3(sParent.eulerAngles.x, sParent.eulerAngles.y - northDif, sParent.eulerAngles.z);
+        SunRotation = new Vector3(sParent.eulerAngles.x, sParent.eulerAngles.y - northDif, sParent.eulerAngles.z);
 
         sunAzimutBG.eulerAngles = new Vector3(sunAzimutBG.eulerAngles.x, sunAzimutBG.eulerAngles.y, -currentFlat.northDir);
     }
@@ -774,11 +774,11 @@ public class SunControlGUI : MonoBehaviour, IScreenAreaWindow
         DateTime localTime;
         if ((DateTime.Now.Hour - DateTime.UtcNow.Hour) > 0)
         {
-            localTime = new DateTime(_time.Ticks - new TimeSpan(Mathf.Abs(DateTime.Now.Hour - DateTime.UtcNow.Hour), 0, 0).Ticks);
+            localTime = new DateTime(_time.Ticks - TimeZoneInfo.Local.GetUtcOffset(_time).Ticks);
         }
         else
         {
-            localTime = new DateTime(_time.Ticks + new TimeSpan(-Mathf.Abs(DateTime.Now.Hour - DateTime.UtcNow.Hour), 0, 0).Ticks);
+            localTime = new DateTime(_time.Ticks - TimeZoneInfo.Local.GetUtcOffset(_time).Ticks);
         }
 
         TimeSpan ts = new TimeSpan(localTime.Hour, localTime.Minute, localTime.Second);
@@ -794,8 +794,8 @@ public class SunControlGUI : MonoBehaviour, IScreenAreaWindow
 
         AZ += currentFlat.northDir;
 
-        sParent.eulerAngles = new Vector3(sParent.eulerAngles.x, AZ, sParent.eulerAngles.z);
-        sParent.eulerAngles = new Vector3(alt, sParent.eulerAngles.y, sParent.eulerAngles.z);
+        SunRotation = new Vector3(sParent.eulerAngles.x, AZ, sParent.eulerAngles.z);
+        SunRotation = new Vector3(alt, sParent.eulerAngles.y, sParent.eulerAngles.z);
         CalculateSunPositions();
     }
 
