@@ -304,6 +304,10 @@ public class UITObjImporter : IIsolateMode {
         yield return ActivateCameraControl(cam);
         var data = JSON.JsonDecodeH(l.Get2DModifierValue(MODIFIER_NAME_ObjectImporterConfig, ""));
         yield return LoadObject(l,CUtility.TryGetString(data, "options", ""),null, progressBar);
+        if (currModel == null) {
+            UGlobalParameters.Busy = false;
+            yield break;
+        }
         CenterCamera();
         UGlobalParameters.Busy = false;
 
