@@ -10,6 +10,7 @@ public class ObjectHiderByResolution : MonoBehaviour
     void Awake()
     {
         currentwidth = Screen.width;
+        if (objectToHide != null && width > currentwidth) objectToHide.SetActive(false);
     }
 
     void Update()
