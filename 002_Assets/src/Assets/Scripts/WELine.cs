@@ -175,9 +175,9 @@ public class WELine : MonoBehaviour
                 if (FUtilities.IsLinesCross(thisSegment, newLine))
                     return true;
                 // point crossing check
-                if ((thisSegment.A - thisSegment.B).magnitude == (thisSegment.A - newLine.A).magnitude + (newLine.A - thisSegment.B).magnitude)
+                if (Mathf.Approximately((thisSegment.A - thisSegment.B).magnitude, (thisSegment.A - newLine.A).magnitude + (newLine.A - thisSegment.B).magnitude))
                 { return true; }
-                else if ((thisSegment.A - thisSegment.B).magnitude == (thisSegment.A - newLine.B).magnitude + (newLine.B - thisSegment.B).magnitude)
+                else if (Mathf.Approximately((thisSegment.A - thisSegment.B).magnitude, (thisSegment.A - newLine.B).magnitude + (newLine.B - thisSegment.B).magnitude))
                 { return true; }
             }
         }
@@ -334,7 +334,7 @@ public class WELine : MonoBehaviour
 
     public Vector3 PointOnThis(Vector3 _p)
     {
-        return curved ? localcenter + (transform.parent.InverseTransformPoint(_p) - localcenter).normalized * radius : FUtilities.MinDistToLinePosXY(start.transform.localPosition, end.transform.localPosition, _p);
+        return curved ? localcenter + (transform.parent.InverseTransformPoint(_p) - localcenter).normalized * radius : FUtilities.MinDistToLinePosXY(start.transform.localPosition, end.transform.localPosition, transform.parent.InverseTransformPoint(_p));
     }
 
     public void DestroyThis()
