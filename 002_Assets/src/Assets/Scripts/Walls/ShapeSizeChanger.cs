@@ -159,13 +159,13 @@ public class ShapeSizeChanger : MonoBehaviour
         {
             transform.localPosition = clickedGO.transform.localPosition - Vector3.forward * (0.1f + ShapesUI.handler.goBounds.size.z);
             transform.rotation = clickedGO.rotation;
-            if (myShape.fullHeight)
+            if (myShape != null && myShape.fullHeight)
             {
                 tl.transform.localPosition = new Vector3(clickedGO.transform.localScale.x + ShapesUI.CamSizeCoef, 0, -0.01f) * 0.5f;
                 tr.transform.localPosition = new Vector3(-clickedGO.transform.localScale.x - ShapesUI.CamSizeCoef, 0, -0.01f) * 0.5f;
 
             }
-            else if (myShape.fullWidth)
+            else if (myShape != null && myShape.fullWidth)
             {
                 tl.transform.localPosition = new Vector3(0, clickedGO.transform.localScale.y + ShapesUI.CamSizeCoef, -0.01f) * 0.5f;
                 bl.transform.localPosition = new Vector3(0, -clickedGO.transform.localScale.y - ShapesUI.CamSizeCoef, -0.01f) * 0.5f;
