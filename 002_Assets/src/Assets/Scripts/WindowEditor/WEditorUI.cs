@@ -599,6 +599,10 @@ public class WEditorUI : MonoBehaviour
             }
             yield return null;
         }
+        if (temp != null)
+        {
+            Destroy(temp);
+        }
 
         FSParametricHole preset = null;
         for (int i = 0; i < presets.Count; i++)
@@ -838,11 +842,11 @@ public class WEditorUI : MonoBehaviour
         }
 
         wPos = new Vector2(_h.points[0].pos.x, _h.points[0].pos.y) + _pos;
-        CheckIfLineIsCurved(_h, ep, _h.points[0], _pos, (_p) => {
+        if (!CheckIfLineIsCurved(_h, ep, _h.points[0], _pos, (_p) => {
             WEDragger.CheckDragedPoint(_p);
             pts.Add(_p);
-        });
-        CheckNextPoint(ep, new Vector3(wPos.x, wPos.y, 10000f), _h.points[0].id);
+        }))
+            CheckNextPoint(ep, new Vector3(wPos.x, wPos.y, 10000f), _h.points[0].id);
         for (int i = 0; i < pts.Count; i++)
         {
             pts[i].RecountLines(false);
