@@ -66,7 +66,7 @@ public class PToggleGroupElement : VisualElement
     }
     public void UpdateToggles()
     {
-        toggles.Clear();
+        toggles?.Clear();
         Value = -1;
     }
     public void UpdateView()
@@ -93,7 +93,7 @@ public class PToggleGroupElement : VisualElement
         {
             if (!AllowSwitchOff)
             {
-                if (!toggles[Value].Value)
+                if (!GetCurrentToggleValue())
                 {
                     SetCurrentToggleValue(true);
                 }
@@ -181,6 +181,7 @@ public class PToggleGroupElement : VisualElement
     public void SwitchOff( bool callOnValueChageEvent = false)
     {
         CheckToggles();
+        Value = -1;
         for (int t = 0; t < toggles.Count; t++)
         {
             toggles[t].SetValue(false,callOnValueChageEvent);
@@ -197,6 +198,12 @@ public class PToggleGroupElement : VisualElement
         tContainer.Add(_element);
         tContainer.Init();
         this.Add(tContainer);
+        toggles?.Clear();
+        CheckToggles();
+        if (_value)
+        {
+            SetValue(toggles.IndexOf(tContainer as IToggle));
+        }
         return tContainer;
 
     }
