@@ -148,7 +148,7 @@ public class ParametricDoor : MonoBehaviour
         {
             if (frameProfileType == 1)
             {
-                frameProfilString = string.Format("0.0,-0.002|0.0,-0.04|0.002,-0.042|0.0133,-0.042|0.0135,-0.044|0.0135,-{0}|0.0133,-{1}|-0.0315,-{0}|-0.0315,-0.002",
+                frameProfilString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "0.0,-0.002|0.0,-0.04|0.002,-0.042|0.0133,-0.042|0.0135,-0.044|0.0135,-{0}|0.0133,-{1}|-0.0315,-{0}|-0.0315,-0.002",
                     wallWidth - doorShift,
                     wallWidth);
             }
@@ -357,6 +357,7 @@ public class ParametricDoor : MonoBehaviour
                 MeshFilter dstMF = commPlatband.GetComponent<MeshFilter>();
                 Mesh dstOldMesh = dstMF.sharedMesh;
                 dstMF.sharedMesh = srcMF.sharedMesh;
+                commPlatband.GetComponent<MeshCollider>().sharedMesh = srcMF.sharedMesh;
                 UnityEngine.Object.Destroy(dstOldMesh);
                 UnityEngine.Object.Destroy(combined);
             }
