@@ -27,7 +27,7 @@ public class PLine
 	public PLine(Vector3 v1, Vector3 v3)
 	{
 		p1 = new Vector2(v1.x, v1.z);
-		p2 = (v1 + v3) * 0.5f;
+		p2 = new Vector2((v1.x + v3.x) * 0.5f, (v1.z + v3.z) * 0.5f);
 		p3 = new Vector2(v3.x, v3.z);
 		curve = false;
 	}
