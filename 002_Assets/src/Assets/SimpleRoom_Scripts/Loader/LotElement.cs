@@ -426,7 +426,7 @@ public class LotElement : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 			bool alreadyLoaded = false;
 			for (int j = 0; j < loadedPreviews.Count; j++)
 			{
-				if (loadedPreviews[j].StartsWith(string.Format("{0}_", lots[i].id)))
+				if (loadedPreviews[j] == string.Format("{0}", lots[i].id))
 				{
 					alreadyLoaded = true;
 					break;
