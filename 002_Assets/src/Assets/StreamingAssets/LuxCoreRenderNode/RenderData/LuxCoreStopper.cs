@@ -215,7 +215,7 @@ namespace Rendering
                     if (lines[i].Contains(key))
                     {
                         var repSplit = lines[i].Split('=');
-                        res.Add(repSplit[1].Replace("\"", ""));
+                        res.Add(repSplit[1].Trim().Replace("\"", ""));
                     }
                 }
             }
