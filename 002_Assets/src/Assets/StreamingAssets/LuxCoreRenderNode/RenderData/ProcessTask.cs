@@ -24,15 +24,16 @@ namespace Rendering
                 RenderLogger.Log($"Run: \"{imp.StartInfo.FileName}\" {imp.StartInfo.Arguments}");
 
                 imp.Start();
+                imp.StandardError.ReadToEndAsync();
                 StreamReader reader = imp.StandardOutput;
-                STDOut = reader.ReadToEnd();
+                var outTask = reader.ReadToEndAsync();
+                bool exited = imp.WaitForExit(timeOut * 60 * 1000);
+                STDOut = exited ? outTask.Result : string.Empty;
 
                 if (writeAllLog)
                 {
                     RenderLogger.Log(STDOut);
                 }
-
-                imp.WaitForExit(timeOut * 60 * 1000);
             }
             catch (Exception ex)
             {
