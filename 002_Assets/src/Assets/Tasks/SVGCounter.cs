@@ -116,7 +116,7 @@ public class SVGCounter : MonoBehaviour
 
     public void ResetAngle()
     {
-        UpdateView(true, currentAngle, false);
+        UpdateView(true, -currentAngle, false);
         currentAngle = 0;
     }
 
@@ -221,7 +221,7 @@ public class SVGCounter : MonoBehaviour
         var scale = new Vector2(tSize.x / (svgBaseSize.x), tSize.y / (svgBaseSize.y));
         Scale = scale;
 
-        svgBaseSize = TargetSize;
+        svgBaseSize = tSize;
 
         var spite = Unity.VectorGraphics.VectorUtils.BuildSprite(
             GetGeoms(scale),
