@@ -475,6 +475,7 @@ public class UIAPI : MonoBehaviour
     {
         var funcName = string.Empty;
         object funcData = null;
+        if (!onInterfacePage) return;
         if (data is ArrayList _data && _data.Count > 0)
         {
             funcName = _data[0].ToString();
@@ -521,12 +522,15 @@ public class UIAPI : MonoBehaviour
     }
 
     private bool returnToStoreInProgress = false;
+    private bool onInterfacePage = false;
     void OnLoad(Hashtable obj)
     {
         RegistryCallback();
 
         var url = CUtility.TryGetString(obj, "url", "");
         if (string.IsNullOrEmpty(url)) return;
+
+        onInterfacePage = url.StartsWith("https://" + webUIUrlCropped) || url.StartsWith("http://" + webUIUrlCropped);
 
         if (url.Contains(webUIUrlCropped))
         {
