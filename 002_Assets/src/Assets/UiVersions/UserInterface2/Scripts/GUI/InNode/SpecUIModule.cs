@@ -68,7 +68,7 @@ public class SpecUIModule : ObjUIModule
         }
         else
         {
-            myObjects.AddRange(MultiselectManager.GetSelectedPOPobjects());
+            myObjects = new List<POPObject>(MultiselectManager.GetSelectedPOPobjects());
             for (int i = 0; i < myObjects.Count; i++)
             {
                 if (myObjects[i].isSpecificable)
