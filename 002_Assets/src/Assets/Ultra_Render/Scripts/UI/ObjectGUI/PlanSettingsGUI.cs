@@ -908,10 +908,7 @@ public class PlanSettingsGUI : WidgetCommonElement
 
     public void ResetToCustom()
     {
-        if (currentPlanResolution == null)
-            return;
-        
-        if(currentPlanResolution.captionKey.Equals("Custom"))
+        if(currentPlanResolution != null && currentPlanResolution.captionKey.Equals("Custom"))
             return;
 
         for (int i = 0; i < limitedPlanResolutions.Count; i++)
