@@ -22,6 +22,7 @@ public class RoofObject : SurfacedObject, ISelectable, IDestroyable
     BoxCollider bCol;
     GameObject botObj;
     GameObject sideObj;
+    GameObject modelObj;
     bool dragged = false;
     bool fromCat = false;
     public UFWallsPlan snapedWall;
@@ -256,7 +257,7 @@ public class RoofObject : SurfacedObject, ISelectable, IDestroyable
 
     void SetupHeight(Vector3 _size)
     {
-        if (!fixTiltAngle)
+        if (!fixTiltAngle && type != RoofType.model)
         {
             float tilt_angle = GetTiltAngleForHeight(_size.y);
             SetupTilAngle(tilt_angle);
@@ -1011,8 +1012,13 @@ public class RoofObject : SurfacedObject, ISelectable, IDestroyable
         switch (type)
         {
             case RoofType.model:
+                if (modelObj != null)
+                {
+                    Destroy(modelObj);
+                }
                 yield return BuildLotsManager.BuildLot(lot, transform.localPosition, transform.rotation, lo =>
                 {
+                    modelObj = lo;
                     lo.layer = LayerMask.NameToLayer("3DMoveObjects");
                     lo.transform.parent = instanceGO.transform;
                     lo.ApplyToAllHierarchy(g2 =>
