@@ -19,11 +19,11 @@ public class SimpleWalker : MonoBehaviour
         tBody.Translate(new Vector3(Input.GetAxis("Horizontal") * speedWalk * Time.deltaTime, 0, Input.GetAxis("Vertical") * speedWalk * Time.deltaTime), Space.Self);
         if (Input.GetMouseButton(0))
         {
-            rotationX += Input.GetAxis("Mouse X") * speedLook * Time.deltaTime;
+            rotationX += Input.GetAxis("Mouse X") * speedLook;
             Quaternion xQuaternion = Quaternion.AngleAxis(rotationX, Vector3.up);
             tBody.localRotation = originalRotation * xQuaternion;
 
-            rotationY += Input.GetAxis("Mouse Y") * speedLook * Time.deltaTime;
+            rotationY += Input.GetAxis("Mouse Y") * speedLook;
             Quaternion yQuaternion = Quaternion.AngleAxis(rotationY, -Vector3.right);
             tCamera.localRotation = originalCamRotation * yQuaternion;
         }
