@@ -204,14 +204,13 @@ public class PanoManager : MonoBehaviour
     {
         RemoveLinks(floor);
         List<FSCamera> cams = CamerasManager.PanoCameras(floor.myFlat);
-        if (camsIcons == null || camsIcons.Count == 0) return;
         for (int i = 0; i < cams.Count; i++)
         {
-            if (camsIcons.ContainsKey(cams[i]))
+            if (camsIcons != null && camsIcons.ContainsKey(cams[i]))
             {
                 UnityEngine.Object.Destroy(camsIcons[cams[i]]);
-                CamerasManager.RemoveCam(floor.myFlat, cams[i]);
             }
+            CamerasManager.RemoveCam(floor.myFlat, cams[i]);
 
         }
     }
