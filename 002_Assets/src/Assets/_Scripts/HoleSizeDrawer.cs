@@ -64,7 +64,7 @@ public class HoleSizeDrawer : SizeDrawerCommon
         {
             EnableAll(true);
         }
-        if (hole == null || hole.thisTransform == null)
+        if (hole == null || hole.thisTransform == null || hole.myWall == null)
             return;
         RecalcVectors();
         lPos = hole.transform.position;
