@@ -237,7 +237,7 @@ public class SimpleSizeDrawer : POPObject, ISelectable, IDragable
                 var curPart = allPieces[i];
                 if (curPart == null)
                     continue;
-                curPart.SendMessage("DragActivator", curPart.transform.localPosition - mousePos, SendMessageOptions.DontRequireReceiver);
+                curPart.SendMessage("DragActivator", curPart.transform.position - mousePos, SendMessageOptions.DontRequireReceiver);
             }
         }
         else
