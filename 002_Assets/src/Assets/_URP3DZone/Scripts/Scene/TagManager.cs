@@ -25,7 +25,7 @@ public class TagManager : MonoBehaviour
         for (int i = 0; i < tags.Length; i++)
         {
             int tagId = 1 << tags[i].id;
-            if ((tagId & tagsMask) == tagId)
+            if ((tagId & tagsMask) == tagId && !tags[i].active)
                 return true;
         }
         return false;
