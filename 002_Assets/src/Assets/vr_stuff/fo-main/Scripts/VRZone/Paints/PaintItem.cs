@@ -160,6 +160,9 @@ public class PaintItem : MonoBehaviour {
 						continue;
 					}
 				} else if (objs[i].type == SelObjConfig.SelType.Material) { 
+					if (objs[i].meshMatConfig == null) {
+						continue;
+					}
 					key = string.Format("{0}:{1}", objs[i].meshMatConfig.id, objs[i].pobj.id);
 					if (!surfacesSets.ContainsKey(key)) {
 						string currMatLot = string.Empty;
@@ -318,6 +321,9 @@ public class PaintItem : MonoBehaviour {
 			return;
 		MultiselectManager.DeselectAll3D();
 		MaterialSetterGUI.CloseMaterialBaloon();
+		if (surfacesSets == null) {
+			return;
+		}
 		foreach(string key in surfacesSets.Keys) {
 			POPObject pobj = UGlobalParameters.GetPopObjectById( key );
 			if (pobj != null) {
@@ -433,7 +439,7 @@ public class PaintItem : MonoBehaviour {
 	private void SetSelectedLots(List<LotElement> les, string filtersSelected) {
 		string lots = string.Empty;
 		for (int i = 0; i < les.Count; i++) {
-			if (les [i].selectToggle.isOn) {	
+			if (les [i].selectToggle != null && les [i].selectToggle.isOn) {	
 				if (!string.IsNullOrEmpty (les [i].myLot.id)) {
 					if (!string.IsNullOrEmpty (lots)) {
 						lots += string.Format (",{0}", les [i].myLot.id);
