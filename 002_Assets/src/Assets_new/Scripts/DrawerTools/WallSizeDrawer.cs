@@ -84,12 +84,12 @@ public class WallSizesManager : MonoBehaviour
                     primary = _wds[i];
                     if (primary.IsOutRoom && !primary.wall.myFlat.DrawOuterSizes)
                     {
-						_wds.RemoveAt(i);
+						_wds.RemoveAt(i--);
 						continue;
 					}
 					else if (!primary.IsOutRoom && !primary.wall.myFlat.DrawInnerSizes)
 					{
-                        _wds.RemoveAt(i);
+                        _wds.RemoveAt(i--);
                         continue;
 					}
 
@@ -140,6 +140,8 @@ public class WallSizesManager : MonoBehaviour
                 }
                 if (!hasAlready)
                     combinedSizes.Add(wsc);
+                else
+                    wsc.OnDestroy();
             }
 
             
