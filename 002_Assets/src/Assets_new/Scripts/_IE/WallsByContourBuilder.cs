@@ -301,7 +301,7 @@ public class WallsByContourBuilder : MonoBehaviour
             {
                 pointUnderClick = PlanManager.CreateNewPoint(wallUnderClick.myFloor, pos);
             }            
-            if(canShift)
+            else if(canShift)
             {
                 Vector3 from = pos + shiftDir * wallUnderClick.width;
                 Vector2 lineIntersection;
@@ -372,7 +372,7 @@ public class WallsByContourBuilder : MonoBehaviour
         Vector3 newPointV = points[points.Count - 1] + (p1 - points[points.Count - 1]).normalized * val;
         if (!SpaceLimiter.OutOfLimit(newPointV))
         {
-            if (points.Count > 0 && PlanManager.CheckForColid(points[points.Count - 1], newPointV, 0f) || points.Count > 1 && IntersectWithPrevSegments(points, p1))
+            if (points.Count > 0 && PlanManager.CheckForColid(points[points.Count - 1], newPointV, 0f) || points.Count > 1 && IntersectWithPrevSegments(points, newPointV))
             {
                 UITHintManager.ShowHintFromTranslation("action is impossible");
                 return;
