@@ -41,6 +41,7 @@ public class ObjectHoverrHelper : MonoBehaviour
     public void OnDisable()
     {
         mouseOnMoveAxis = false;
+        waiting = false;
     }
 
     private IEnumerator WaitMouse()
