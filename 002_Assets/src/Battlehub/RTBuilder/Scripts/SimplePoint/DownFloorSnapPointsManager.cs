@@ -142,10 +142,10 @@ public class DownFloorSnapPointsManager : MonoBehaviour {
                         GL.Color(UGlobalParameters.handler.downWallsColor);
 
                         if (!_w.curve) {
-                            Vector3 part1 = trCurr.TransformPoint(_w.p1);
-                            Vector3 part2 = trCurr.TransformPoint(_w.p2);
-                            Vector3 part3 = trCurr.TransformPoint(_w.p3);
-                            Vector3 part4 = trCurr.TransformPoint(_w.p4);
+                            Vector3 part1 = _w.p1;
+                            Vector3 part2 = _w.p2;
+                            Vector3 part3 = _w.p3;
+                            Vector3 part4 = _w.p4;
 
                             GL.Vertex(trCurr.TransformPoint(part1)); GL.Vertex(trCurr.TransformPoint(part4));
                             GL.Vertex(trCurr.TransformPoint(part2)); GL.Vertex(trCurr.TransformPoint(part3));
