@@ -203,7 +203,7 @@ public class ScanWallsRoomContainer : MonoBehaviour
 		if (rights.Count > 0)
 		{
 			AddLineHorizontalSizes(rights);
-			rightHorSize = rights[rights.Count - 1];
+			rightHorSize += rights[rights.Count - 1];
 		}
 
 		area += area4wall;
