@@ -138,9 +138,9 @@ public class MeshCreator
 
             for (var j = 2; j < polygonIndices.Count; j++)
             {
-                newTriangles.Add(polygonIndices[0]);
-                newTriangles.Add(polygonIndices[j - 1]);
-                newTriangles.Add(polygonIndices[j]);
+                newTriangles.Add(polygonIndices[0] + vertCount);
+                newTriangles.Add(polygonIndices[j - 1] + vertCount);
+                newTriangles.Add(polygonIndices[j] + vertCount);
             }
         }
 
@@ -152,6 +152,8 @@ public class MeshCreator
             newUV1.Add(index.Vertices[i].UV1);
             colors.Add(((CSGAddData)index.Vertices[i].Shared).BrushTintColor);
         }
+
+        vertCount += index.Vertices.Count;
     }
 
     /// <summary>
@@ -760,6 +762,7 @@ public class MeshCreator
         }
 
         newN.AddRange(ms.normals);
+        vertCount += ms.vertexCount;
     }
 
     public void AddMesh(Mesh ms, Matrix4x4 m)
@@ -786,6 +789,7 @@ public class MeshCreator
         {
             newN.Add(m.MultiplyVector(norms[i]));
         }
+        vertCount += verts.Length;
     }
 
     public void AddMesh(Mesh ms, Vector3 offset, Vector3 scale, Transform mx)
@@ -808,6 +812,7 @@ public class MeshCreator
         }
 
         newN.AddRange(ms.normals);
+        vertCount += verts.Length;
     }
 
     /// <summary>
@@ -969,6 +974,8 @@ public class MeshCreator
             var tri = new List<int>();
             var uv = new List<Vector2>();
             var uv1 = new List<Vector2>();
+            var uv2 = new List<Vector2>();
+            var cols = new List<Color>();
             for (int i = 0; i < newTriangles.Count; i++)
             {
                 int ind = IsWelding(verts, newVertices[newTriangles[i]], w);
@@ -984,6 +991,10 @@ public class MeshCreator
                     normals.Add(newN[newTriangles[i]]);
                     if (newUV1 != null && newUV1.Count > 0 && newUV1.Count == newUV.Count)
                         uv1.Add(newUV1[newTriangles[i]]);
+                    if (newUV2 != null && newUV2.Count > 0 && newUV2.Count == newUV.Count)
+                        uv2.Add(newUV2[newTriangles[i]]);
+                    if (colors != null && colors.Count > 0 && colors.Count == newVertices.Count)
+                        cols.Add(colors[newTriangles[i]]);
                     tri.Add(verts.Count - 1);
                 }
             }
@@ -993,6 +1004,8 @@ public class MeshCreator
             newN = normals;
             newUV = uv;
             if (newUV1 != null && newUV1.Count > 0) newUV1 = uv1;
+            if (newUV2 != null && newUV2.Count > 0) newUV2 = uv2;
+            if (colors != null && colors.Count > 0) colors = cols;
         }
         catch (System.Exception ex)
         {
@@ -1067,6 +1080,7 @@ public class MeshCreator
         Weld(w, angle, ref inTris, ref inVerts, ref inNorms, ref inUV, ref inUV2, ref inCols);
         ms.Clear();
         ms.vertices = inVerts;
+        ms.colors = inCols;
         ms.uv = inUV;
         ms.uv2 = inUV2;
         ms.normals = inNorms;
