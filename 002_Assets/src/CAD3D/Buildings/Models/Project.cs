@@ -214,7 +214,11 @@ public class Project {
 
                 if (loadProjectErr && !string.IsNullOrEmpty(pathFileFallback))
                 {
-                    yield return Build2DFlat(pathFileFallback, () => { }, substrates);
+                    yield return Build2DFlat(pathFileFallback, errorCallback, substrates);
+                }
+                else if (loadProjectErr)
+                {
+                    errorCallback?.Invoke();
                 }
             }
             
