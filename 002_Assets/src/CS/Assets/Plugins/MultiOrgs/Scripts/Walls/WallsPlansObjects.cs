@@ -38,6 +38,7 @@ public class WallsPlansManager {
     private static bool mouseLookActive = false;
     private static bool cWalkerActive = false;
     private static bool mouseOrbitActive = false;
+    private static bool cameraControlEnabled = true;
     private static CornersPreparer cornerPreparer;
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     public static void Reset() {
@@ -116,6 +117,7 @@ public class WallsPlansManager {
         mouseOrbitActive = MouseOrbit.Active;
         mouseLookActive = MouseLook.Active;
         cWalkerActive = CWalker.Active;
+        cameraControlEnabled = CameraControl.Enable;
         MouseOrbit.Active = false;
         CameraControl.Enable = false;
         MouseLook.Active = false;
@@ -171,6 +173,7 @@ public class WallsPlansManager {
         MouseOrbit.Active = mouseOrbitActive;
         MouseLook.Active = mouseLookActive;
         CWalker.Active = cWalkerActive;
+        CameraControl.Enable = cameraControlEnabled;
         SpaceLimiter.Paused = false;
         EditSettings.SnapGridStep = saveSnapGridStep;
         bgPlaneEnabled = false;
@@ -325,7 +328,7 @@ public class WallsPlansManager {
     private static IEnumerator BuildWallsPlans(Room room) {
         Vector3 wallPlanPos = RootCenter;
         wallsPlans = new List<WallPlanControl>(0);
-        List<UFWallsPlan> walls = room.walls;
+        List<UFWallsPlan> walls = new List<UFWallsPlan>(room.walls);
         if(room.wallsIn != null) {
             foreach(UFWallsPlan wallIn in room.wallsIn) {
                 walls.AddIfNotContains(wallIn);
