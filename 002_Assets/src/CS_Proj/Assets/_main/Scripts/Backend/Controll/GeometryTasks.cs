@@ -121,6 +121,7 @@ public class GeometryTaskScheduler
 
 	private void Run()
 	{
+		WorkInProgress = true;
 		Thread th = new Thread(TaskSheduler);
 		th.Start();
 		if (UseGeometry_PFile) RunResultWriter();
@@ -180,6 +181,7 @@ public class GeometryTaskScheduler
 		}
 		while (runningTasks.Count > 0 || tasks.Count > 0);
 		WorkInProgress = false;
+		currTaskSheduler = null;
 		Debug.Log("WorkInProgress = false");
 	}
 
@@ -199,7 +201,7 @@ public class GeometryTaskScheduler
 		Debug.Log(string.Format("Start TaskResultWriter[{0}] to file: {1}, WorkInProgress: {2}", tickNumber, FileGeometry, WorkInProgress));
 		using (FileStream geomfs = new FileStream(FileGeometry, FileMode.Append))
 		{
-			while (WorkInProgress)
+			while (WorkInProgress || endedTasks.Count > 0)
 			{
 				while (endedTasks.Count > 0)
 				{
