@@ -33,7 +33,7 @@ public class AnalogClockControl : MonoBehaviour
 		if (arrow != null)
 		{
 			arrow.localRotation = Quaternion.identity;
-			arrow.Rotate(rotateAxis, 6f * val * Mathf.Deg2Rad);
+			arrow.Rotate(rotateAxis, 6f * val);
 		}
 	}
 }
