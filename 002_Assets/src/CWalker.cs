@@ -19,11 +19,6 @@ public class CWalker : MonoBehaviour
     void Awake()
     {
         instance = this;
-        if (URGui.handler != null)
-        {
-            URGui.handler.OnMoveForward += MoveForward;
-            URGui.handler.OnMoveBackward += MoveBackward;
-        }
 
         tRigidbody = GetComponent<Rigidbody>();
         if (tRigidbody != null)
@@ -40,6 +35,15 @@ public class CWalker : MonoBehaviour
         }
 
         if (!_isCollidy) { transform.position = new Vector3(transform.position.x, 0f, transform.position.z); }
+    }
+
+    void OnEnable()
+    {
+        if (URGui.handler != null)
+        {
+            URGui.handler.OnMoveForward += MoveForward;
+            URGui.handler.OnMoveBackward += MoveBackward;
+        }
     }
 
     void OnDisable()
@@ -75,7 +79,7 @@ public class CWalker : MonoBehaviour
 
         moveByGUI = 0f;
 
-        transform.Translate(targetVelocity * Time.fixedDeltaTime, Space.World);
+        transform.Translate(targetVelocity * Time.deltaTime, Space.World);
     }
 
     void OnCollisionStay()
