@@ -2,10 +2,14 @@ using UnityEngine;
 
 public class CWalkerOrbit : MonoBehaviour
 {
-    void Awake()
+    void OnEnable()
     {
         URGui.handler.OnMoveForward += MoveForward;
         URGui.handler.OnMoveBackward += MoveBackward;
+    }
+
+    void Awake()
+    {
         tRigidbody = GetComponent<Rigidbody>();
     }
 
