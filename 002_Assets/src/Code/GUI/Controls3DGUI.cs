@@ -388,7 +388,7 @@ public class Controls3DGUI : MonoBehaviour {
 
 					if (saveMSGoses.Count > 1) {
 						for (int i = 0; i < saveMSGoses.Count; i++) {
-							if (saveMSGoses [i] != target) {
+							if (saveMSGoses [i].gameObject != target) {
 								Vector3 delt = target.transform.localPosition - by;
 								POPObjectPart ps = saveMSGoses [i];
 								ps.transform.position += delt;
@@ -415,6 +415,7 @@ public class Controls3DGUI : MonoBehaviour {
 
 		if (saveMSGoses.Count > 1) {
             List<ICommand> urs = new List<ICommand>();
+            int fIndex = 0;
             for (int i = 0; i < saveMSGoses.Count; i++) {
 				Reference22D rm = saveMSGoses [i].GetComponent<Reference22D> ();
 				if (rm != null && rm.object2D != null) {
@@ -422,8 +423,9 @@ public class Controls3DGUI : MonoBehaviour {
 					rm.object2D.SendMessage ("SetupOverFloor", rm.object2D.transform.position.y, SendMessageOptions.DontRequireReceiver);
 
 					if (rm.pobj as FurnitureControl != null) {
-						fmvs[i].UpdateNewState();
-						urs.Add(fmvs[i]);
+						fmvs[fIndex].UpdateNewState();
+						urs.Add(fmvs[fIndex]);
+						fIndex++;
 					}
 				}
 			}
