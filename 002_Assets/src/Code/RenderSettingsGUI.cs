@@ -1579,11 +1579,16 @@ public class RenderSettingsGUI : MonoBehaviour
 
         if (shouldWaitToBuy)
         {
-            yield return StartCoroutine(WaitToBuyRenderGoods(goodsId));
+            yield return StartCoroutine(WaitToBuyRenderGoods(goodsId, aiPrompt, aiCount));
         }
     }
 
     IEnumerator WaitToBuyRenderGoods(int goodsId)
+    {
+        return WaitToBuyRenderGoods(goodsId, null, 1);
+    }
+
+    private IEnumerator WaitToBuyRenderGoods(int goodsId, string aiPrompt, int aiCount)
     {
         yield return null;
         while (UIAPI.FullScreenWidgetOpened)
@@ -1602,7 +1607,7 @@ public class RenderSettingsGUI : MonoBehaviour
         StoreManager.StoreGood goods = StoreManager.GetGoods(goodsId);
         if (goods != null && (goods.count > 0 || goods.Price <= 0 || goods.Price <= StoreManager.CurrentBalance.Total))
         {
-            yield return TryCreateScreenshotIE(goodsId, CCamera.current.transform.position, CCamera.current.transform.eulerAngles, CCamera.current.fieldOfView, (CamerasManager.inCamera && CamerasManager.currCamera != null ? CamerasManager.currCamera.name : string.Empty), CamerasManager.dof, CamerasManager.clipping);
+            yield return TryCreateScreenshotIE(goodsId, CCamera.current.transform.position, CCamera.current.transform.eulerAngles, CCamera.current.fieldOfView, (CamerasManager.inCamera && CamerasManager.currCamera != null ? CamerasManager.currCamera.name : string.Empty), CamerasManager.dof, CamerasManager.clipping, null, null, null, aiPrompt, aiCount);
             yield break;
         }
         UITHintManager.ShowHintFromTranslation("Error sent task to render");
