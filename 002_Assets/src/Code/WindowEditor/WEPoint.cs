@@ -177,7 +177,7 @@ public class WEPoint : MonoBehaviour
 		}
 		Vector3 vector3 = this.lines[0].GetOtherpoint(this).transform.position - this.transform.position;
 		Vector3 vector31 = this.lines[1].GetOtherpoint(this).transform.position - this.transform.position;
-		if (Vector3.Dot(vector3, vector31) < 0.998f)
+		if (Vector3.Dot(vector3.normalized, vector31.normalized) > -0.998f)
 		{
 			return;
 		}
