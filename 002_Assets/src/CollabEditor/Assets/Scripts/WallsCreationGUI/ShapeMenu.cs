@@ -510,7 +510,7 @@ public class ShapeMenu : MonoBehaviour
 
             materials = PatternManager.GetDefaultMaterialsForPattern(currentPattern);
 
-            if (materials != null && myMatGO.cmc.setupedLot!=null)
+            if (materials != null && myMatGO != null && myMatGO.cmc != null && myMatGO.cmc.setupedLot!=null)
             {
                 for (int i = 0; i < materials.Count; i++)
                 {
@@ -523,7 +523,8 @@ public class ShapeMenu : MonoBehaviour
             }
 
 
-            ApplyJointColor(jointColorImage.color);
+            if (myMatGO != null && myMatGO.cmc != null)
+                ApplyJointColor(jointColorImage.color);
 
             ApplyPattern(() =>
             {
@@ -750,7 +751,7 @@ public class ShapeMenu : MonoBehaviour
         if (FUtilities.TryStringToFloat(ref _w, out width, false))
         {
             width = width / 1000;//convert to meters
-            if (width <= 0.001f || width > 0.02f)
+            if (width < 0.001f || width > 0.02f)
             {
                 UpdateStrings();
                 return;
