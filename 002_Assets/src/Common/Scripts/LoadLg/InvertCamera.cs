@@ -3,7 +3,7 @@ using UnityEngine;
 [RequireComponent(typeof(Camera))]
 public class InvertCamera : MonoBehaviour
 {
-	static float g = 1f, v = 1f;
+	float g = 1f, v = 1f;
 
 	public bool flipHorizontal = false;
 	public bool flipVertical = false;
@@ -33,7 +33,7 @@ public class InvertCamera : MonoBehaviour
 		if (!thisCamera.enabled)
 			return;
 
-		GL.invertCulling = true;
+		GL.invertCulling = g * v < 0f;
 	}
 
 	void OnPostRender()
