@@ -98,7 +98,7 @@ public class Element
 
 			FabricatorManager.AddListElements(array);
 		}
-		else
+		else if (array == null)
 		{
 			string strV = CUtility.TryGetValue(el, "elements", string.Empty).ToString();
 			if (!string.IsNullOrEmpty(strV))
@@ -117,9 +117,9 @@ public class Element
 		newEl.article = article;
 		newEl.brandId = brandId;
 		
-		newEl.elementsIds = new List<string>();
 		if (elementsIds != null)
 		{
+			newEl.elementsIds = new List<string>();
 			newEl.elementsIds.AddRange(elementsIds.ToArray());
 		}
 		
