@@ -951,7 +951,7 @@ public class SurfacedObject : POPObject
         List<FSSurface> surfs = GetColors();
 
         ArrayList arr = new ArrayList();
-        for(int i = 0; i < surfs.Count; i++)
+        for(int i = 0; surfs != null && i < surfs.Count; i++)
         {
             arr.Add(surfs[i].GetHSurface());
         }

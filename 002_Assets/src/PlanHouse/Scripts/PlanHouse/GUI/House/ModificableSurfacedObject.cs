@@ -957,7 +957,7 @@ public class ModificableSurfacedObject : SurfacedObject
                 string sufix = GetSufixForPart(part);
                 List<FSSurface> surfaces = GetColors();
                 ArrayList arraySurface = new ArrayList();
-                for (int i = 0; i < surfaces.Count; i++)
+                for (int i = 0; surfaces != null && i < surfaces.Count; i++)
                 {
                     if (!string.IsNullOrEmpty(sufix))
                     {
