@@ -64,7 +64,7 @@ public class ProgressBarManager : MonoBehaviour
 
         if (currentAdvancedItem != null)
         {
-            Destroy(currentAdvancedItem);
+            currentAdvancedItem.SetActive(false);
             GLobalUI.enableGlobalUI = true;
             if (currentAdvancedItem != null)
                 currentAdvancedItem = null;
