@@ -716,7 +716,7 @@ public class UITLotCard : ActionsWindow
 	{
 		if (_lot != null && !_lot.id.Equals(myLot.id))
 		{
-			UpdateLot(_lot);
+			InitLot(_lot);
 		}
 		else
 		{
