@@ -53,6 +53,8 @@ public class ProjectEventsSubscriber
 	{
 		ProjectsManager.UnSubscribeOnCurrentProjectChange(OnCurrentProjectChange);
 		UnsubscribeOnEventsForCurrentProject();
+		UnsubscribeOnChangesForFloor(prevFloor);
+		prevFloor = null;
 	}
 
 	private void OnCurrentProjectChange(Project project)
