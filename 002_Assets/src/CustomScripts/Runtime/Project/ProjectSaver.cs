@@ -138,6 +138,10 @@ public class ProjectSaver : IDisposable
 			_lastSaveProjectStatus = SaveProjectStatus.SuccessfullyLocal;
 			Log("save project local successfuly");
 		}
+		else if (_lastSaveProjectStatus == SaveProjectStatus.Successfully)
+		{
+			_lastSaveProjectStatus = SaveProjectStatus.SuccessfullyLocal;
+		}
 		ProjectSaverStatic.AddTemporaryProjectBackup(_project.ProjectId, bts, showDialog: false);
 		ProjectSaverStatic.TryGetTemporaryProject(_project.ProjectId, out var _, out var timeStump);
 		timeStump += (int)NTPClient.DeltaTimeInSeconds;
