@@ -529,7 +529,7 @@ public class ObjPreviewModule : ObjUIModule {
 	private void SetSelectedLots(List<LotElement> les, string filtersSelected) {
 		string s = string.Empty;
 		for(int i = 0; i < les.Count; i++) {
-			if(les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id)) {
+			if(les[i].selectToggle != null && les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id)) {
 				if(!string.IsNullOrEmpty(s)) {
 					s += string.Format(",{0}", les[i].myLot.id);
 				} else {
