@@ -2418,8 +2418,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             float am = 45;
             float ap = 45;
 
-            float.TryParse(flat.wSettings.camAnY, out am);
-            float.TryParse(flat.wSettings.camAnX, out ap);
+            if (!float.TryParse(flat.wSettings.camAnY, out am)) am = 45;
+            if (!float.TryParse(flat.wSettings.camAnX, out ap)) ap = 45;
 
             float w = CUtility.ToFloat(flat.wSettings.s3DWidth, 320);
             float h = CUtility.ToFloat(flat.wSettings.s3DHeight, 240);
@@ -2431,8 +2431,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             float am = 45;
             float ap = 45;
 
-            float.TryParse(flat.wSettings.camAnY, out am);
-            float.TryParse(flat.wSettings.camAnX, out ap);
+            if (!float.TryParse(flat.wSettings.camAnY, out am)) am = 45;
+            if (!float.TryParse(flat.wSettings.camAnX, out ap)) ap = 45;
 
             float w = CUtility.ToFloat(flat.wSettings.s360Width, 320);
             float h = CUtility.ToFloat(flat.wSettings.s360Height, 240);
@@ -2451,8 +2451,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             float am = 45;
             float ap = 45;
 
-            float.TryParse(flat.wSettings.camAnY, out am);
-            float.TryParse(flat.wSettings.camAnX, out ap);
+            if (!float.TryParse(flat.wSettings.camAnY, out am)) am = 45;
+            if (!float.TryParse(flat.wSettings.camAnX, out ap)) ap = 45;
 
             float w = CUtility.ToFloat(flat.wSettings.s3DWidth, 320);
             float h = CUtility.ToFloat(flat.wSettings.s3DHeight, 240);
@@ -3033,8 +3033,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 float h = CUtility.ToFloat(flat.wSettings.s3DHeight, 240);
                 float a = 45;
                 float b = 45;
-                float.TryParse(flat.wSettings.camAnY, out a);
-                float.TryParse(flat.wSettings.camAnX, out b);
+                if (!float.TryParse(flat.wSettings.camAnY, out a)) a = 45;
+                if (!float.TryParse(flat.wSettings.camAnX, out b)) b = 45;
                 ScreenShotManager.texCoef = (w) / (h);
 
                 var strW = flat.wSettings.s3DWidth;
@@ -3113,8 +3113,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 float a = 45;
                 float b = 45;
 
-                float.TryParse(flat.wSettings.camAnY, out a);
-                float.TryParse(flat.wSettings.camAnX, out b);
+                if (!float.TryParse(flat.wSettings.camAnY, out a)) a = 45;
+                if (!float.TryParse(flat.wSettings.camAnX, out b)) b = 45;
                 ScreenShotManager.texCoef = (w) / (h);
 
                 var strW = flat.wSettings.s360Width;

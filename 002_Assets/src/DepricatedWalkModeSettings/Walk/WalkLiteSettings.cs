@@ -296,13 +296,13 @@ public class WalkLiteSettings : MonoBehaviour
 
 			if (links != null)
 			{
-				foreach (Link l in links)
+				for (int i = links.Count - 1; i >= 0; i--)
 				{
-					if (l.point1 == null || l.point2 == null)
+					Link l = links[i];
+					if (l.point1 == point || l.point2 == point)
 					{
-						links.Remove(l);
+						links.RemoveAt(i);
 						Destroy(l.link);
-						return;
 					}
 				}
 			}
@@ -617,6 +617,7 @@ public class WalkLiteSettings : MonoBehaviour
 		if (point1 != null && point2 != null && point1 != point2)
 		{
 			AddLink(point1, point2, (point1.transform.position + point2.transform.position) * 0.5f);
+			SaveData();
 		}
 	}
 
@@ -652,6 +653,7 @@ public class WalkLiteSettings : MonoBehaviour
 					{
 						inBaloon = false;
 						RemoveLink(clickedLink);
+						SaveData();
 					},
 					true, true);
 				while (inBaloon)
@@ -754,8 +756,8 @@ public class WalkLiteSettings : MonoBehaviour
 				{
 					float rotation = 45;
 					float altitude = 45;
-					float.TryParse(flatSubscriber.CurrentFlat.wSettings.camAnY, out rotation);
-					float.TryParse(flatSubscriber.CurrentFlat.wSettings.camAnX, out altitude);
+					if (!float.TryParse(flatSubscriber.CurrentFlat.wSettings.camAnY, out rotation)) rotation = 45;
+					if (!float.TryParse(flatSubscriber.CurrentFlat.wSettings.camAnX, out altitude)) altitude = 45;
 					HiddenControlPanel.SetupCamToPosition(CCamera.main,
 						90 - rotation,
 						altitude,
