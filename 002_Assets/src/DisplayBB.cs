@@ -13,6 +13,6 @@ public class DisplayBB : MonoBehaviour
     {
         Gizmos.color = Color.green;
         Gizmos.DrawWireCube(bb.center, bb.size);
-        orientSize = transform.InverseTransformPoint(bb.size);
+        orientSize = transform.InverseTransformVector(bb.size);
     }
 }
