@@ -1031,7 +1031,7 @@ public class DrawedTable : SurfacedObject, IFrameable
         basedTable.rows.RemoveAt( cellCoords.y );
         basedTable._rows--;
         basedTable.RowsData.RemoveAt( cellCoords.y );
-        basedTable.selectionGrid.Values.RemoveAt( cellCoords.y );
+        basedTable.selectionGrid.Values.RemoveAt( cellCoords.y + 1 );
         basedTable._rowsHeight.RemoveAt(cellCoords.y);
         Destroy(deletedRow);
         UpdateCellCoords();
@@ -1109,9 +1109,9 @@ public class DrawedTable : SurfacedObject, IFrameable
         basedTable.RowsData.RemoveAt(lastIndex);
         basedTable.RowsData.Insert(index.y, list);
 
-        var bools = basedTable.selectionGrid.Values[lastIndex];
-        basedTable.selectionGrid.Values.RemoveAt(lastIndex);
-        basedTable.selectionGrid.Values.Insert(index.y, bools);
+        var bools = basedTable.selectionGrid.Values[lastIndex + 1];
+        basedTable.selectionGrid.Values.RemoveAt(lastIndex + 1);
+        basedTable.selectionGrid.Values.Insert(index.y + 1, bools);
 
         var width = basedTable._rowsHeight[lastIndex];
         basedTable._rowsHeight.RemoveAt(lastIndex);
