@@ -1763,7 +1763,7 @@ public class Floor : Optionable
 				currGO.transform.parent = currRoom.transform;
 				currGO.transform.position += (currRoom.closeCeil ? ((Height + 0.1f) * Vector3.up) : (-Vector3.up));
 				MatModContainer mmc = currRoom.GetMatWithId("floor");
-				if (currRoom.sType == "custom" || (UGlobalParameters.RoomTypeHasOption(currRoom.typeId, "SetupRealMaterialOnPlan") && mmc != null))
+				if ((currRoom.sType == "custom" || UGlobalParameters.RoomTypeHasOption(currRoom.typeId, "SetupRealMaterialOnPlan")) && mmc != null)
 				{
 					if (mmc.lot != null)
 					{
