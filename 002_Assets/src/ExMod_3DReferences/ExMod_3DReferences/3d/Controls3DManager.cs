@@ -359,10 +359,10 @@ public class Controls3DManager : MonoBehaviour
         this.canScale = false;
       }
     }
-    this.canRotate = (UnityEngine.Object) this.target2D.GetComponent<RotateOption>() != (UnityEngine.Object) null;
-    this.canUp = (UnityEngine.Object) this.target2D.GetComponent<COverFloorControl>() != (UnityEngine.Object) null;
+    this.canRotate = ((UnityEngine.Object) target2DpobjSave == (UnityEngine.Object) null || target2DpobjSave.isTransformable) && (UnityEngine.Object) this.target2D.GetComponent<RotateOption>() != (UnityEngine.Object) null;
+    this.canUp = ((UnityEngine.Object) target2DpobjSave == (UnityEngine.Object) null || target2DpobjSave.isTransformable) && (UnityEngine.Object) this.target2D.GetComponent<COverFloorControl>() != (UnityEngine.Object) null;
 
-    this.canScale = (UnityEngine.Object) this.target2D.GetComponent<ResizeOption>() != (UnityEngine.Object) null;
+    this.canScale = ((UnityEngine.Object) target2DpobjSave == (UnityEngine.Object) null || target2DpobjSave.isTransformable) && (UnityEngine.Object) this.target2D.GetComponent<ResizeOption>() != (UnityEngine.Object) null;
     if ((UnityEngine.Object) target2DpobjSave != (UnityEngine.Object) null)
       this.uniformSquareScale = target2DpobjSave.fixWidthAndLength || target2DpobjSave.fixRadius;
     else
@@ -1353,7 +1353,7 @@ public class Controls3DManager : MonoBehaviour
       this.colZAxis = this.selectedAxis;
       castOffset = (Controls3DManager.GlobalAxis ? Vector3.forward : this.target.transform.forward) * size.z * 0.5f;
       castNormal = go.transform.forward;
-      moveAxis = (Controls3DManager.GlobalAxis ? Vector3.right : this.target2D.transform.forward) * size.x * 0.5f;
+      moveAxis = (Controls3DManager.GlobalAxis ? Vector3.forward : this.target2D.transform.forward) * size.x * 0.5f;
       castHalfUp = (Controls3DManager.GlobalAxis ? Vector3.up : this.target.transform.up) * (size.y * 0.5f - 0.001f);
       castHalfRight = (Controls3DManager.GlobalAxis ? Vector3.right : this.target.transform.right) * (size.x * 0.5f - 0.001f);
     }
