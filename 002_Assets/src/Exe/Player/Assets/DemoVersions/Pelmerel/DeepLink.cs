@@ -16,6 +16,7 @@ public class DeepLink : MonoBehaviour
 
     void OnAbsoluteURLUpdate()
     {
+        AbsoluteURL = Application.absoluteURL ?? string.Empty;
         Debug.Log($"OnAbsoluteURLUpdate {AbsoluteURL}");
         if (AbsoluteURL.Contains($"{protocol}:open") && !UGlobalParameters.CurrentUser.Authorized)
         {
