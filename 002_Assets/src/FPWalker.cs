@@ -103,7 +103,7 @@ public class FPWalker : MonoBehaviour
         accelX = InputVCR.handler.GetAxis("Horizontal");
 
         tTransform.Rotate(Vector3.up, keySensitivityLook * InputVCR.handler.GetAxis("Mouse X"));
-        tTransform.Rotate(-tTransform.right, keySensitivityLook * InputVCR.handler.GetAxis("Mouse Y"));
+        tTransform.Rotate(-tTransform.right, keySensitivityLook * InputVCR.handler.GetAxis("Mouse Y"), Space.World);
     }
 
     void OnGUI()
