@@ -198,7 +198,7 @@ public class UITCatsList : UIRoot
                     break;
                 }
             }
-            if (!exists)
+            if (!exists && !myLib.categories[i].hidden)
                 newChildBloks.Add(CreateChildren(catsParent, myLib.categories[i]));
         }
         for (int j = 0; j < childBloks.Count; j++)

@@ -121,7 +121,7 @@ public class CategoryBlok{
                         break;
                     }
                 }
-                if (!isFind)
+                if (!isFind && !myCat.categories[i].hidden)
                 {
                     existsBloks.Add(myList.CreateChildren(children, myCat.categories[i], this, false));
                 }
