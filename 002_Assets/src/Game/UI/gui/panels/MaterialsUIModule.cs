@@ -303,10 +303,10 @@ public class MaterialsUIModule : ObjUIModule
 
     void OnSubFurnLotClick(Lot l)
     {
-        UGlobalParameters.Busy = true;
         pobj.InitURState();
         if (pobj is UFDoor)
         {
+            UGlobalParameters.Busy = true;
             (pobj as UFDoor).SetupSubFurniture(clickedSubFurnDumName, l, () => {
                 UGlobalParameters.Busy = false;
                 pobj.CheckAddUR();
@@ -346,6 +346,11 @@ public class MaterialsUIModule : ObjUIModule
                     return;
                 }
             }
+            SetItem newSet = new SetItem();
+            newSet.id = id;
+            newSet.mapping = new ComponentMapping();
+            newSet.mapping.overrideScale = val;
+            pobj.lot.sets.Add(newSet);
         }
     }
 
@@ -430,6 +435,11 @@ public class MaterialsUIModule : ObjUIModule
                     return;
                 }
             }
+            SetItem newSet = new SetItem();
+            newSet.id = id;
+            newSet.mapping = new ComponentMapping();
+            newSet.mapping.matProps = matProp;
+            surfObj.lot.sets.Add(newSet);
         }
     }
 
