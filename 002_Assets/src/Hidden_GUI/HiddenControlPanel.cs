@@ -798,6 +798,10 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             return;
         }
         string path = PopFileBrowser.SaveFilePanel("Save scene to OBJ", Application.persistentDataPath, UGlobalParameters.ProjectName, new ExtFilter("3D model", "obj"));
+        if (string.IsNullOrEmpty(path))
+        {
+            return;
+        }
         Transform[] ts = currentFlat.currentFloor.root3DObject.GetComponentsInChildren<Transform>(true);
         List<Transform> _ts = new List<Transform>();
         for (int i = 0; i < ts.Length; i++)
@@ -2633,10 +2637,10 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             {
                 callback();
             }
-            else if (cancleCallback != null)
-            {
-                cancleCallback();
-            }
+        }
+        else if (cancleCallback != null)
+        {
+            cancleCallback();
         }
     }
 
@@ -3180,10 +3184,12 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         else if (_type == GUIWidgetPage.Walk)
         {
             UITHintManager.ShowHintFromTranslation("deprecated");
+            end = true;
         }
         else if (_type == GUIWidgetPage.QR)
         {
             UITHintManager.ShowHintFromTranslation("deprecated");
+            end = true;
         }
         else if (_type == GUIWidgetPage.Tour)
         {
