@@ -487,7 +487,7 @@ public class Flat : Optionable
                     unions = GetUnionHoleborderByHole(hole0, hole1);
                     CutHoleborderByHole(hole0, hole1);
                     CutHoleborderByHole(hole1, hole0);
-                    for (var k = 0; k < unions.Count; k++)
+                    for (var k = 0; unions != null && k < unions.Count; k++)
                     {
                         if(unions[k] == null)
                             continue;
