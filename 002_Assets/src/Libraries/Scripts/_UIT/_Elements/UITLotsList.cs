@@ -343,7 +343,9 @@ public class UITLotsList : UIRoot
         }
 
         searchString = string.Empty;
+        searchBrandId = string.Empty;
         filters = null;
+        replacements = null;
         searchType = CatalogType.None;
         CheckEmptySearch();
         SetFilterActivatedIndicator(false);
