@@ -28,7 +28,7 @@ public class ColorChanger : MonoBehaviour
 
         savedColors = new Dictionary<Material, Color>();
         matsToHightlight = new List<Material>();
-        foreach (Material mat in GetComponent<Renderer>().sharedMaterials)
+        foreach (Material mat in GetComponent<Renderer>().materials)
         {
             if (mat.HasProperty("_Color"))
             {                               // Add Materials to List , For sorting out unique materials

@@ -47,6 +47,14 @@ namespace UnityEngine
             }
             set => sharedMaterial = value;
         }
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < m_Materials.Length; i++) Instance(i);
+                return (Material[])m_Materials.Clone();
+            }
+        }
         void Instance(int i)
         {
             if (m_Instanced[i] || m_Materials[i] == null) return;
