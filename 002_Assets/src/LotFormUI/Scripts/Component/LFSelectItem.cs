@@ -23,7 +23,7 @@ public class LFSelectItem : LotFormItemUI
                 {
                     object _val = CUtility.TryGetValue(_ht, "value", null);
                     string _label = CUtility.TryGetValue(_ht, "label", "").ToString();
-                    values.Add(value);
+                    values.Add(_val);
                     list.options.Add(new Dropdown.OptionData(_label));
                     if (Equals(value, _val))
                     {
@@ -38,6 +38,6 @@ public class LFSelectItem : LotFormItemUI
 
     public void OnEValueChanged(int val)
     {
-        value = val;
+        value = values[val];
     }
 }
