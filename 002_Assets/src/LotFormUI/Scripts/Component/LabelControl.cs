@@ -442,7 +442,10 @@ public class LabelControl : SurfacedObject
         StartCoroutine(CountWidthAfterFrame());
         yield return DragLabelIE(Vector3.zero, false);
         fromCat = false;
-        UndoRedo.InsertIntoUndoRedo(new URAddPOPObj(this,true));
+        if (this != null && !IsOutOfLimit)
+        {
+            UndoRedo.InsertIntoUndoRedo(new URAddPOPObj(this,true));
+        }
     }
 
     IEnumerator DragActivator(Vector3 d)
