@@ -46,7 +46,7 @@ public class LotFormUI : MonoBehaviour
                 }
                 break;
             case "group":
-                if (string.IsNullOrEmpty(CUtility.TryGetValue(data, "label", "").ToString()) && group != null)
+                if (!string.IsNullOrEmpty(CUtility.TryGetValue(data, "label", "").ToString()) && group != null)
                 {
                     item = Instantiate(group).GetComponent<LotFormItemUI>();
                 }
