@@ -237,7 +237,7 @@ internal class CMCObjMaterial : BaseObjMaterial
         {
             foreach (var conf in matSetter.confs)
             {
-                if (conf.mr.enabled && !conf.id.Equals(_cmc.mmConfig.id))
+                if (conf != null && conf.mr != null && conf.mr.enabled && !conf.id.Equals(_cmc.mmConfig.id))
                 {
                     num++;
                 }
@@ -256,7 +256,7 @@ internal class CMCObjMaterial : BaseObjMaterial
         {
             foreach (var conf in matSetter.confs)
             {
-                if (conf.id.Equals(_cmc.mmConfig.id))
+                if (conf != null && conf.mr != null && conf.id.Equals(_cmc.mmConfig.id))
                 {
                     conf.mr.enabled = false;
                     conf.canBeColored = false;
