@@ -14,6 +14,7 @@ public class RefRect
 
     public static implicit operator Rect(RefRect rRect)
     {
+        rRect._rect = new Rect(rRect.x, rRect.y, rRect.width, rRect.height);
         return rRect._rect;
     }
 }
