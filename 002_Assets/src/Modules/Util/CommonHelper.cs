@@ -264,7 +264,14 @@ public class CommonHelper : MonoBehaviour
                 if (queueFunctions.Count > 0)
                 {
                     var f = queueFunctions.Dequeue();
-                    f();
+                    try
+                    {
+                        f();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
             }
             yield return null;
