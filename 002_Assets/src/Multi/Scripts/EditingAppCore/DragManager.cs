@@ -128,7 +128,11 @@ public class DragManager : MonoBehaviour
                 for(int i = 0; i < pastedObjs.Count; i++)
                     pastedObjs[i].Key.SimpleDrag(startCenter + pastedObjs[i].Value);
 
-                yield break;
+                if(MultiselectManager.Selected != null)
+                    MultiselectManager.Selected.SendMessage("UpdateCenter", startCenter - startPos, SendMessageOptions.DontRequireReceiver);
+
+                startPos = startCenter;
+                break;
             }
 
             var sMP = MouseOrbit.FramedScreenMousePosition;
