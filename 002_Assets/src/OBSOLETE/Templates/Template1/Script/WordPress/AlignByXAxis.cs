@@ -32,6 +32,9 @@ public class AlignByXAxis : MonoBehaviour {
         AlignByX();
     }
     private void AlignByX () {
+		if (mylot == null) {
+			return;
+		}
 		//Find size
 		float sizeOfTransform = transform.localScale.x;
 
@@ -52,6 +55,7 @@ public class AlignByXAxis : MonoBehaviour {
 			Vector3 p = startPos + transform.right * (float)i * realSize;
 			GameObject g = GameObject.Instantiate(sourceObject, p, transform.rotation);
 			goses[i] = g;
+			g.SetActive(true);
 			g.transform.localScale = localScale;
 		}
 
