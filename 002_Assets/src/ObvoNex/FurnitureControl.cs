@@ -2659,8 +2659,8 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		if (body != null)
 			Destroy(body);
 		instanceGO.transform.position = transform.position;
-		instanceGO.transform.Translate(-delta2D_3D, Space.Self);
 		instanceGO.transform.rotation = transform.rotation;
+		instanceGO.transform.Translate(delta2D_3D, Space.Self);
 		instanceGO.SendMessage("Reinstall", SendMessageOptions.DontRequireReceiver);
 	}
 
