@@ -132,7 +132,7 @@ public class RulerTool : MonoBehaviour
                 if (DoBreak())
                 {
                     MouseModeManager.SetupMode(MouseMode.SelectAndMove);
-                    if (URGui.in2D) SnapsManager.ClearSnaps();
+                    if (startIn2D) SnapsManager.ClearSnaps();
                     else ClearSnapPoints();
                     yield break;
                 }
@@ -152,14 +152,14 @@ public class RulerTool : MonoBehaviour
                 yield return null;
                 if (!enabled)
                 {
-                    if (URGui.in2D) SnapsManager.ClearSnaps();
+                    if (startIn2D) SnapsManager.ClearSnaps();
                     else ClearSnapPoints();
                     yield break;
                 }
                 if (DoBreak())
                 {
                     MouseModeManager.SetupMode(MouseMode.SelectAndMove);
-                    if (URGui.in2D) SnapsManager.ClearSnaps();
+                    if (startIn2D) SnapsManager.ClearSnaps();
                     else ClearSnapPoints();
                     yield break;
                 }
@@ -182,7 +182,7 @@ public class RulerTool : MonoBehaviour
                             enabled = false;
                             ActivateTools(false);
                             MouseModeManager.SetupMode(MouseMode.SelectAndMove);
-                            if (URGui.in2D) SnapsManager.ClearSnaps();
+                            if (startIn2D) SnapsManager.ClearSnaps();
                             else ClearSnapPoints();
                             yield break;
                         }
@@ -236,7 +236,7 @@ public class RulerTool : MonoBehaviour
                         enabled = false;
                         ActivateTools(false);
                         MouseModeManager.SetupMode(MouseMode.SelectAndMove);
-                        if (URGui.in2D) SnapsManager.ClearSnaps();
+                        if (startIn2D) SnapsManager.ClearSnaps();
                         else ClearSnapPoints();
                         yield break;
                     }
@@ -262,7 +262,7 @@ public class RulerTool : MonoBehaviour
                 ActivateTools(false);
             }
         }
-        if (URGui.in2D) SnapsManager.ClearSnaps();
+        if (startIn2D) SnapsManager.ClearSnaps();
         else ClearSnapPoints();
     }
 
@@ -347,6 +347,8 @@ public class RulerTool : MonoBehaviour
     static int maskForSecondCast = 0;
     static int snapType = 0;
     static RaycastHit[] hits = new RaycastHit[10];
+    private static readonly IComparer<RaycastHit> hitDistanceComparer =
+        Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance));
 
 
     public static Vector3 GetSnapPoint(out RaycastHit outHitInfo, bool snapToZeroByY)
@@ -419,6 +421,7 @@ public class RulerTool : MonoBehaviour
 
         int hitCount = Physics.RaycastNonAlloc(CCamera.current.ScreenPointToRay(InputVCR.handler.mousePosition), hits,
             1000, maskSnapPoint);
+        System.Array.Sort(hits, 0, hitCount, hitDistanceComparer);
         if (hitCount > 0)
         {
             outHitInfo = hits[0];
