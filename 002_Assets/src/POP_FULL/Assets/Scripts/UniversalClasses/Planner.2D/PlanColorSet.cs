@@ -215,6 +215,10 @@ public class PlanColorSet
 	{
 		name = _s.name;
 		isDefault = _s.isDefault;
+		disableDoors = _s.disableDoors;
+		disableWindows = _s.disableWindows;
+		transpBG = _s.transpBG;
+		wallContours = _s.wallContours;
 		windows = _s.windows;
 		doors = _s.doors;
 		walls = _s.walls;
@@ -233,9 +237,12 @@ public class PlanColorSet
 		show = _s.show;
 		floorColors = new List<floorColor>(_s.floorColors);
 		colors = new Dictionary<string, Color>();
-		foreach (string key in _s.colors.Keys)
+		if (_s.colors != null)
 		{
-			colors.Add(key, _s.colors[key]);
+			foreach (string key in _s.colors.Keys)
+			{
+				colors.Add(key, _s.colors[key]);
+			}
 		}
 	}
 
