@@ -20,9 +20,10 @@ public class CreateMaldingNetUI : MonoBehaviour
     }
     public void CreateNet()
     {
+        int hor, vert;
+        if (!int.TryParse(horInput.text, out hor) || !int.TryParse(vertInput.text, out vert))
+            return;
         WECommonGUI.handler.InitURState();
-        int hor = int.Parse(horInput.text);
-        int vert = int.Parse(vertInput.text);
         float stepHor = mySection.bounds.size.x/(hor+1);
         float stepVert = mySection.bounds.size.y/(vert+1);
          
