@@ -966,8 +966,7 @@ public class ModificableSurfacedObject : SurfacedObject
                     else arraySurface.Add(surfaces[i].GetHSurface());
                 }
 
-                if (arraySurface.Count <= 0) return partSlices;
-                hTempl.TrySetValue("colors", arraySurface);
+                if (arraySurface.Count > 0) hTempl.TrySetValue("colors", arraySurface);
             }
         }
 
