@@ -283,7 +283,7 @@ public class UITObjPositionModule : UITObjCommonModule
         UpdateOverFloorString(myHole.OverFloor);
         overFloor.main.SetEnabled(myLot.HasModifier("COverFloorControl"));
 
-        if (myHole is UFWindow)
+        if (myHole is UFWindow && windowShift != null)
         {
             windowShift.main.SetEnabled(true);
 
@@ -374,7 +374,8 @@ public class UITObjPositionModule : UITObjCommonModule
             return;
 
         fVal = Mathf.Clamp(fVal, 0, window.myWall.width - window.lot.size.z);
-        windowShift.SetValueWithoutNotify(fVal);
+        if (windowShift != null)
+            windowShift.SetValueWithoutNotify(fVal);
 
         MultiselectManager.ApplyToSelectedPOPObjects((go) =>
         {
