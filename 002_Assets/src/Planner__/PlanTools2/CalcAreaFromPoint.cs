@@ -442,17 +442,17 @@ public class CalcAreaFromPoint : MonoBehaviour
                         list1.AddIfLastNotEqual(
                             wp2.WallIsZeroWidth && wp1.pointStart.walls.Count == 2 ? wp1.p2 : wp1.p2x);
                         list1.Add(
-                            wp3.WallIsZeroWidth && wp1.pointEnd.walls.Count == 2 ? wp1.p2 : wp1.p2x);
+                            wp3.WallIsZeroWidth && wp1.pointEnd.walls.Count == 2 ? wp1.p3 : wp1.p3x);
                     }
                 }
                 else
                 {
                     if (wp1.curve && calcCurveSpline)
                     {
-                        int max = wp1.leftBorder.Count - 2;
+                        int max = wp1.rightBorder.Count - 2;
                         for (int j = max; j >= 0; j--)
                         {
-                            list1.Add(wp1.leftBorder[j]);
+                            list1.Add(wp1.rightBorder[j]);
                         }
                     }
                     else
