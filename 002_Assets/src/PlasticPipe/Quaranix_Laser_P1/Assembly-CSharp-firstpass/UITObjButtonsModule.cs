@@ -151,7 +151,10 @@ public class UITObjButtonsModule : UITObjCommonModule
 				CheckEnableSaveFavoriteButon();
 				deleteButton.SetEnabled(actionsIn3d);
 				cloneButton.SetEnabled(actionsIn3d);
-				saveButton.SetVisible(myObj.CanAddToFavorite);
+				if (!myObj.CanAddToFavorite)
+				{
+						saveButton.SetVisible(visible: false);
+				}
 				if (myLot != null)
 				{
 						favToggle.main.SetEnabled(true);
