@@ -566,7 +566,14 @@ public static class CUtility
             var convertible = value as IConvertible;
             if (convertible != null)
             {
-                return convertible.ToSingle(System.Globalization.CultureInfo.InvariantCulture);
+                try
+                {
+                    return convertible.ToSingle(System.Globalization.CultureInfo.InvariantCulture);
+                }
+                catch (Exception)
+                {
+                    return value.ToString().ToFloat(defaultValue);
+                }
             }
             return value.ToString().ToFloat(defaultValue);
         }
@@ -1147,10 +1154,17 @@ public static class CUtility
         return dotxMap;
     }
 
+    [ThreadStatic]
+    private static HashSet<Type> sLogTypes;
+
     public static string ToSLog(this object obj)
     {
         if (obj == null)
             return "object is NULL!";
+        if (sLogTypes == null)
+            sLogTypes = new HashSet<Type>();
+        if (!sLogTypes.Add(obj.GetType()))
+            return obj.ToString();
         StringBuilder sb = new StringBuilder(obj.GetType().ToString());
         PropertyInfo[] propInf = obj.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
         for (int i = 0; i < propInf.Length; i++)
@@ -1202,6 +1216,7 @@ public static class CUtility
                 sb.AppendFormat("Exeption: {0}", ex);
             }
         }
+        sLogTypes.Remove(obj.GetType());
         return sb.ToString();
     }
 
