@@ -140,7 +140,8 @@ public class AnimatedObject
     }
     public void PlayBackForce(string anim_name)
     {
-        go.localEulerAngles = new Vector3(0, initValue, 0);
+        if (type == AnymationType.Slide) { go.localPosition = new Vector3(initValue, go.localPosition.y, go.localPosition.z); }
+        else { go.localEulerAngles = new Vector3(0, initValue, 0); }
     }
 
     public void PlayForwForce(string anim_name)
