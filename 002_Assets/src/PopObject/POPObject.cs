@@ -4,6 +4,7 @@ using UnityEngine;
 using ModelsEngine;
 
 using System.Collections;
+using System.Globalization;
 using System.Threading.Tasks;
 
 public class POPObject : MonoBehaviour, IFrameable, IDragable
@@ -538,7 +539,7 @@ public class POPObject : MonoBehaviour, IFrameable, IDragable
         foreach (RaycastHit r in hits)
         {
             Room hittedRoom = CUtility.GetPOPObject(r.collider.gameObject) as Room;
-            if (hittedRoom == null || hittedRoom.myFloor == null || hittedRoom.myFloor.id == myFloor.id)
+            if (hittedRoom == null || hittedRoom.myFloor == null || hittedRoom.myFloor.id == myFloor?.id)
                 myRoom = hittedRoom;
         }
     }
@@ -848,7 +849,7 @@ public class POPObject : MonoBehaviour, IFrameable, IDragable
         if (!TryGetValueFromModifers(vName, out sRes))
             return false;
 
-        return float.TryParse(sRes, out res);
+        return float.TryParse(sRes, NumberStyles.Float, CultureInfo.InvariantCulture, out res);
     }
 
     public bool TryGetValueFromModifers(string vName, out string res)
