@@ -90,7 +90,7 @@ public class FileBrowser : MonoBehaviour {
         // устанавливаем начальную директорию
         selectedPath = string.Empty;
         if (string.IsNullOrEmpty(current_directory))
-            current_directory = Application.dataPath;
+            current_directory = Application.dataPath + Path.DirectorySeparatorChar;
             
         CreateDirectoryContent(current_directory);         
     }
@@ -296,7 +296,7 @@ public class FileBrowser : MonoBehaviour {
         if (!pathList.ContainsKey(_g))
             return;
 
-        string path = "";
+        string path = current_directory.StartsWith(Path.DirectorySeparatorChar.ToString()) ? Path.DirectorySeparatorChar.ToString() : "";
         Debug.Log(path);
         foreach (GameObject go in pathList.Keys) {
             path += pathList[go] + Path.DirectorySeparatorChar;
