@@ -440,7 +440,9 @@ public class WESection : MonoBehaviour {
             Vector3 pN = result[TriangulatorD.GetCircleIndex(i + 1, result.Count)];
             Vector3 nT = (pC - pT);
             Vector3 nN = (pN - pC);
-            w += Mathf.Sign(Vector3.Cross(nT.normalized, nN.normalized).z);
+            float turn = Vector3.Cross(nT.normalized, nN.normalized).z;
+            if (Mathf.Abs(turn) > 0.0001f)
+                w += Mathf.Sign(turn);
         }
         if (w > 0)
             result.Reverse();
