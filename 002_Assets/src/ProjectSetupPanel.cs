@@ -146,7 +146,8 @@ public class ProjectSettings
             if (_showGridThis != ShowGrid)
             {
                 _showGridCurrent = _showGridThis = ShowGrid;
-                flatSubscriber.CurrentFlat.showGrid = ShowGrid;
+                if (flatSubscriber.CurrentFlat != null)
+                    flatSubscriber.CurrentFlat.showGrid = ShowGrid;
             }
 
             if (_showGridCurrent != CurrentShowGrid)
@@ -159,7 +160,9 @@ public class ProjectSettings
             // Walls Inner
             if (_showInnerWallSizes != ShowInnerWallSizes)
             {
-                flatSubscriber.CurrentFlat.DrawInnerSizes = _showInnerWallSizes = ShowInnerWallSizes;
+                _showInnerWallSizes = ShowInnerWallSizes;
+                if (flatSubscriber.CurrentFlat != null)
+                    flatSubscriber.CurrentFlat.DrawInnerSizes = _showInnerWallSizes;
                 URGui.handler.UpdateDrawInnerSizes(true);
             }
 
@@ -173,7 +176,9 @@ public class ProjectSettings
             // Walls Outer
             if (_showOuterWallSizes != ShowOuterWallSizes)
             {
-                flatSubscriber.CurrentFlat.DrawOuterSizes = _showOuterWallSizes = ShowOuterWallSizes;
+                _showOuterWallSizes = ShowOuterWallSizes;
+                if (flatSubscriber.CurrentFlat != null)
+                    flatSubscriber.CurrentFlat.DrawOuterSizes = _showOuterWallSizes;
                 URGui.handler.UpdateDrawSizes(true);
             }
 
