@@ -31,6 +31,7 @@ public static class HoleManager
                     {
                         yield return new WaitForEndOfFrame();
                         UnityEngine.Object.Destroy (hole.gameObject);
+                        yield break;
                     }
                     else
                     {
@@ -223,6 +224,11 @@ public static class HoleManager
         {
             parsedValue = 0f;
         }
+        if (PlanManager.hoveredWall == null)
+        {
+            UITHintManager.ShowHintFromTranslation("Hovered wall is null!");
+            return null;
+        }
         UFWindow window = CreateWindow(PlanManager.hoveredWall, _lot.size.x, _lot.size.y, parsedValue, _lot.id);
         if (window != null)
         {
@@ -232,7 +238,10 @@ public static class HoleManager
             commandList.Add((ICommand) new URSelectObject((POPObject) window));
             UndoRedo.InsertIntoUndoRedo((ICommand) new URList(commandList, false));
             CommonHelper.RunCoroutine(window.SetupSets(_lot), null);
-            UGlobalParameters.handler.hcp.customFavManager.SetDraggedlot(window.lot, window);
+            if(UGlobalParameters.handler.hcp != null)
+            {
+                UGlobalParameters.handler.hcp.customFavManager.SetDraggedlot(window.lot, window);
+            }
         }
         PlanManager.hoveredWall = null;
         return window;
@@ -249,6 +258,11 @@ public static class HoleManager
         if (!FUtilities.FloatTryParse(_lot.Get2DModifierValue("SetupBeginOverfloor"), out parsedValue))
         {
             parsedValue = 0f;
+        }
+        if (_wall == null)
+        {
+            UITHintManager.ShowHintFromTranslation("Hovered wall is null!");
+            return null;
         }
         
         Vector3 vector3Value = FUtilities.MinDistToLinePos(_wall, pos);
