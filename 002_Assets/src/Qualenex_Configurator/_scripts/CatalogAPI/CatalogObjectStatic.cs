@@ -112,7 +112,7 @@ public static class CatalogObjectStatic
             }
         }
 
-        for (int i = 0; i < lot.filters.Count; i++)
+        for (int i = 0; lot.filters != null && i < lot.filters.Count; i++)
         {
             if (FiltersManager.GetGroupId(lot.filters[i]) == filtersGroup)
             {
