@@ -124,6 +124,7 @@ public class UITObjSizeModule : UITObjCommonModule
         }
 
         constrainToggle.SetEnabled(!fixedScale);
+        thicknessInput.main.SetVisible(false);
 
         if (myObj is FurnitureControl || myObj is LightSourceControl || myObj is AdvContour)
         {
@@ -226,6 +227,7 @@ public class UITObjSizeModule : UITObjCommonModule
         else
         {
             heightInput.main.SetEnabled(!roofObject.fixTiltAngle);
+            thicknessInput.main.SetEnabled(true);
         }
     }
 
