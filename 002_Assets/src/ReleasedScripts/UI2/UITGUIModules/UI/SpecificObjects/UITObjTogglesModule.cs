@@ -107,8 +107,10 @@ public class UITObjTogglesModule : UITObjCommonModule
             myObj.DontCut = !_value;
             myObj.CheckAddUR();
         }
-        
-        MultiselectManager.ApplyToSelectedPOPObjects(go => go.SendMessage("SetDontCutValue", !_value, SendMessageOptions.DontRequireReceiver), "Change POPObject");
+        else
+        {
+            MultiselectManager.ApplyToSelectedPOPObjects(go => go.SendMessage("SetDontCutValue", !_value, SendMessageOptions.DontRequireReceiver), "Change POPObject");
+        }
     }
     
     private void OnCameraVisibility(bool _value)
