@@ -57,8 +57,13 @@ public class SpecificationTests
         server.GivePaidTariff(new JsonObject { ["options"] = options });
         server.CreateProject("Flat");
         string output = server.RunHost(SignIn + Furnished + "press SpecButton\nwait 5\npress objectsandmaterials\nwait 30\ntext DrawingObjects\n" +
+            "key Escape\nwait 5\nmouse 600 500\nwait 3\nclick 600 500\nwait 15\nkeydown LeftControl\nmouse 800 650\nwait 3\nclick 800 650\nwait 15\n" +
+            "mouse 690 270\nwait 3\nclick 690 270\nwait 15\nkeyup LeftControl\npress SpecButton\nwait 10\npress SpecButton\nwait 10\ntext DrawingObjects\n" +
             Estimate + "quit\nwait 5\npress Confirm\nwait 150\n", 120000, false, "-lang=ru");
-        Assert.Contains("TEXT DrawingObjects: Наименование | Количество | Цена | Комментарий | Стул Мальмё (Nordwood) | 1 шт. | Тумба Норд (Nordwood) | 1 шт.", output);
+        const string table = "Наименование | Количество | Цена | Комментарий | Стул Мальмё (Nordwood) | 1 шт. | Тумба Норд (Nordwood) | 1 шт.";
+        Assert.Contains("TEXT DrawingObjects: " + table, output);
+        // the chair, the cabinet and the door (its old settings window) selected, the table made twice: each still 1 pc
+        Assert.Contains("TEXT DrawingObjects: " + string.Join(" | ", Enumerable.Repeat(table, 3)), output);
         Assert.Contains("TEXT HintsParent: Смета экспортирована", output);
         var order = JsonNode.Parse(File.ReadAllLines(server.DataPath("users/1/orders.jsonl")).Single());
         Assert.Equal("/projects/saveEstimate", (string)order["path"]);
