@@ -7,7 +7,7 @@ using Xunit;
 // Job 20 from the start: lights, the sun and the environment. In a new project the user drops the catalogue's Point light
 // on the plan, sets its power and colour (its temperature) in its panel and switches it off with Ctrl+Shift+O; opens the
 // sun's panel (Shift+L), drags its altitude handle and types an hour, which turn the sun; picks the replacement's lighting
-// preset, then the user's own settings again (the dragged altitude), presses on the intensity slider and types the north;
+// preset, then the user's own settings again (the dragged altitude), types noon, presses on the intensity slider and types the north;
 // in 3D opens the environments (the top panel's PanoToggle) and picks the catalogue's panorama, built around the house;
 // saves, and the project opened again keeps all of it.
 // The host runs in this process (CamerasTests.App), so the test reads the scene where the app logs nothing of it.
@@ -54,8 +54,12 @@ public class LightsTests
         Assert.Equal("evening", (string)flat.GetOption("sunPresetAlias", ""));
         Assert.Equal(10f, (float)flat.sunRot.x, 0.01f);
         Assert.Equal(0.1f, (float)flat.sunIntensity);
-        app.Run("press Custom\nwait 1\nclick 1770 590\nwait 1\npress North\nwait 1\ntype 90\nkey Return\nwait 1\n");   // the slider at 3/4
+        app.Run("press Custom\nwait 1\n");
         Assert.Equal(45f, (float)flat.sunRot.x, 1f);   // the user's own: the dragged altitude
+        app.Run("press Hour\nwait 2\ntype 12\nkey Return\nwait 5\nclick 1770 590\nwait 1\npress North\nwait 1\ntype 90\nkey Return\nwait 1\n");   // the slider at 3/4
+        (float, float, float) noon = app.Position(sun, "forward");
+        Assert.Equal(System.Math.Asin(-noon.Item2) * 180 / System.Math.PI, (float)flat.sunRot.x, 1f);   // the flat's sun is the typed hour's, and so are the user's settings
+        Assert.Equal((float)flat.sunRot.x, (float)flat.GetOption("userSunPreset")["altitude"], 0.01f);
         Assert.Equal(0.75f, (float)flat.sunIntensity);
         Assert.Equal(0.75f, (float)flat.GetOption("userSunPreset")["sunIntensity"]);   // the user's own settings, which the panel opened again applies
         Assert.Equal(90f, (float)flat.northDir);
@@ -80,8 +84,8 @@ public class LightsTests
         light = flat.currentFloor.lightSources[0];
         Assert.Equal(1500f, (float)light.LightSettingsData.Intensity);
         Assert.False((bool)light.GetOptionEnableLight(true, ""));
-        Assert.Equal(17, (int)flat.dateInfo.hour);
-        Assert.Equal(45f, (float)flat.sunRot.x, 1f);
+        Assert.Equal(12, (int)flat.dateInfo.hour);
+        Assert.Equal(noon, app.Position(sun, "forward"));   // the sun where the typed hour put it
         Assert.Equal(0.75f, (float)flat.sunIntensity);
         Assert.Equal(90f, (float)flat.northDir);
         pano = flat.environments[0];
