@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.UIElements;
 using Xunit;
 using static InProcess;
 
@@ -144,6 +145,38 @@ public class MendsTests
                 MultiselectManager.handler = null;
             }
         });
+
+    // The QR widget's export (QRSettings.StartExport → ExportWidget(flat, QR)), deprecated: it ends, its panel and the global UI enabled again.
+    [Fact]
+    public void TheQrWidgetsExportEndsAndGivesTheUIBack()
+    {
+        GameObject scene = new GameObject("scene");
+        scene.SetActive(false);
+        UIDocument doc = scene.AddComponent<UIDocument>();
+        doc.visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/MainDocument");
+        UITHintManager hints = scene.AddComponent<UITHintManager>();
+        hints.myDoc = doc;
+        hints.elements = UXMLElements.DefaultElements;
+        QRSettings qr = scene.AddComponent<QRSettings>();
+        qr.canvGroup = scene.AddComponent<CanvasGroup>();
+        ProjectsManager.SetupCurrentProject(new Project());
+        scene.SetActive(true);
+        try
+        {
+            qr.StartExport();
+            FramesUntil(() => qr.canvGroup.interactable);
+
+            Assert.True(qr.canvGroup.interactable);
+            Assert.True(GLobalUI.enableGlobalUI);
+        }
+        finally
+        {
+            GLobalUI.enableGlobalUI = true;
+            Object.Destroy(scene);
+            ProjectsManager.SetupCurrentProject(null);
+            UITHintManager.handler = null;
+        }
+    }
 
     // A composite cabinet built with its options (FurnitureBuilder.StartBuild, as FurnitureControl builds it): its height is the
     // chosen tabletop height (FurnitureScaler stretches its mesh by the vertex colours), its parts stand on the chosen socle,
