@@ -798,6 +798,10 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             return;
         }
         string path = PopFileBrowser.SaveFilePanel("Save scene to OBJ", Application.persistentDataPath, UGlobalParameters.ProjectName, new ExtFilter("3D model", "obj"));
+        if (string.IsNullOrEmpty(path))
+        {
+            return;
+        }
         Transform[] ts = currentFlat.currentFloor.root3DObject.GetComponentsInChildren<Transform>(true);
         List<Transform> _ts = new List<Transform>();
         for (int i = 0; i < ts.Length; i++)
@@ -2418,8 +2422,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             float am = 45;
             float ap = 45;
 
-            float.TryParse(flat.wSettings.camAnY, out am);
-            float.TryParse(flat.wSettings.camAnX, out ap);
+            if (!float.TryParse(flat.wSettings.camAnY, out am)) am = 45;
+            if (!float.TryParse(flat.wSettings.camAnX, out ap)) ap = 45;
 
             float w = CUtility.ToFloat(flat.wSettings.s3DWidth, 320);
             float h = CUtility.ToFloat(flat.wSettings.s3DHeight, 240);
@@ -2431,8 +2435,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             float am = 45;
             float ap = 45;
 
-            float.TryParse(flat.wSettings.camAnY, out am);
-            float.TryParse(flat.wSettings.camAnX, out ap);
+            if (!float.TryParse(flat.wSettings.camAnY, out am)) am = 45;
+            if (!float.TryParse(flat.wSettings.camAnX, out ap)) ap = 45;
 
             float w = CUtility.ToFloat(flat.wSettings.s360Width, 320);
             float h = CUtility.ToFloat(flat.wSettings.s360Height, 240);
@@ -2451,8 +2455,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             float am = 45;
             float ap = 45;
 
-            float.TryParse(flat.wSettings.camAnY, out am);
-            float.TryParse(flat.wSettings.camAnX, out ap);
+            if (!float.TryParse(flat.wSettings.camAnY, out am)) am = 45;
+            if (!float.TryParse(flat.wSettings.camAnX, out ap)) ap = 45;
 
             float w = CUtility.ToFloat(flat.wSettings.s3DWidth, 320);
             float h = CUtility.ToFloat(flat.wSettings.s3DHeight, 240);
@@ -2633,10 +2637,10 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             {
                 callback();
             }
-            else if (cancleCallback != null)
-            {
-                cancleCallback();
-            }
+        }
+        else if (cancleCallback != null)
+        {
+            cancleCallback();
         }
     }
 
@@ -3033,8 +3037,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 float h = CUtility.ToFloat(flat.wSettings.s3DHeight, 240);
                 float a = 45;
                 float b = 45;
-                float.TryParse(flat.wSettings.camAnY, out a);
-                float.TryParse(flat.wSettings.camAnX, out b);
+                if (!float.TryParse(flat.wSettings.camAnY, out a)) a = 45;
+                if (!float.TryParse(flat.wSettings.camAnX, out b)) b = 45;
                 ScreenShotManager.texCoef = (w) / (h);
 
                 var strW = flat.wSettings.s3DWidth;
@@ -3113,8 +3117,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 float a = 45;
                 float b = 45;
 
-                float.TryParse(flat.wSettings.camAnY, out a);
-                float.TryParse(flat.wSettings.camAnX, out b);
+                if (!float.TryParse(flat.wSettings.camAnY, out a)) a = 45;
+                if (!float.TryParse(flat.wSettings.camAnX, out b)) b = 45;
                 ScreenShotManager.texCoef = (w) / (h);
 
                 var strW = flat.wSettings.s360Width;
@@ -3180,10 +3184,12 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         else if (_type == GUIWidgetPage.Walk)
         {
             UITHintManager.ShowHintFromTranslation("deprecated");
+            end = true;
         }
         else if (_type == GUIWidgetPage.QR)
         {
             UITHintManager.ShowHintFromTranslation("deprecated");
+            end = true;
         }
         else if (_type == GUIWidgetPage.Tour)
         {

@@ -957,7 +957,7 @@ public class ModificableSurfacedObject : SurfacedObject
                 string sufix = GetSufixForPart(part);
                 List<FSSurface> surfaces = GetColors();
                 ArrayList arraySurface = new ArrayList();
-                for (int i = 0; i < surfaces.Count; i++)
+                for (int i = 0; surfaces != null && i < surfaces.Count; i++)
                 {
                     if (!string.IsNullOrEmpty(sufix))
                     {
@@ -966,8 +966,7 @@ public class ModificableSurfacedObject : SurfacedObject
                     else arraySurface.Add(surfaces[i].GetHSurface());
                 }
 
-                if (arraySurface.Count <= 0) return partSlices;
-                hTempl.TrySetValue("colors", arraySurface);
+                if (arraySurface.Count > 0) hTempl.TrySetValue("colors", arraySurface);
             }
         }
 
