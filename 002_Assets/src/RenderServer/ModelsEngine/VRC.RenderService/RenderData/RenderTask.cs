@@ -26,8 +26,18 @@ namespace Rendering
 
         private void Start()
         {
-            LuxCoreEngine.StartRender(workDir, resultPath);
-            IsDone = true;
+            try
+            {
+                LuxCoreEngine.StartRender(workDir, resultPath);
+            }
+            catch (Exception ex)
+            {
+                RenderLogger.Log($"Render ex: {ex.Message}");
+            }
+            finally
+            {
+                IsDone = true;
+            }
         }
 
         public void Clear()
