@@ -195,10 +195,10 @@ public class WEDragger : MonoBehaviour
 
 		RaycastHit _hit;
 		foreach (WEDragPoint _p in _s.points) {//нахождения расстоения до следующих сечений для ограничения дистанции перетаскивания
-			if(Physics.Raycast(_p.point.transform.position, _normal, out _hit, 1 << LayerMask.NameToLayer ("SimplePoint")) && _hit.distance < forward){
+			if(Physics.Raycast(_p.point.transform.position, _normal, out _hit, Mathf.Infinity, 1 << LayerMask.NameToLayer ("SimplePoint")) && _hit.distance < forward){
 				forward = _hit.distance;
 			}
-			if(Physics.Raycast(_p.point.transform.position, -_normal, out _hit, 1 << LayerMask.NameToLayer ("SimplePoint")) && _hit.distance < back){
+			if(Physics.Raycast(_p.point.transform.position, -_normal, out _hit, Mathf.Infinity, 1 << LayerMask.NameToLayer ("SimplePoint")) && _hit.distance < back){
 				back = _hit.distance;
 			}
 		}
