@@ -39,6 +39,8 @@ public class ApplyButtonsBlok : MonoBehaviour
 
 		myRT = transform as RectTransform;
 		gameObject.SetActive(true);
+		prevParent = null;
+		myVisualElement = null;
 		if (parentRect != null) {
 			prevParent = parentRect;
 		} else if (parentElement != null) {
