@@ -230,7 +230,7 @@ public class Lot
     {
         get
         {
-            if (!planImageURL.Contains(".svg"))
+            if (string.IsNullOrEmpty(planImageURL) || !planImageURL.Contains(".svg"))
             {
                 if (!unity3dURL.Contains(".svg"))
                     return string.Empty; ;
@@ -526,7 +526,7 @@ public class Lot
         isMyLot = _l.isMyLot;
         isScalable = _l.isScalable;
         sourceLotId = _l.sourceLotId;
-        SetModifiers(_l.hModifiers.Clone() as Hashtable);
+        SetModifiers(_l.hModifiers?.Clone() as Hashtable);
         modifiers3D = _l.modifiers3D;
         myCaptionID = _l.myCaptionID;
         offset = _l.offset;
