@@ -197,25 +197,28 @@ public static class FUtilities
                         if (x - 1 >= 0 && map[y, x - 1] != -2 && map[y, x - 1] == -1)
                         {
                             map[y, x - 1] = step + 1;
+                            add = true;
                         }
                         if (y - 1 >= 0 && map[y - 1, x] != -2 && map[y - 1, x] == -1)
                         {
                             map[y - 1, x] = step + 1;
+                            add = true;
                         }
                         if (x + 1 < mapWidth && map[y, x + 1] != -2 && map[y, x + 1] == -1)
                         {
                             map[y, x + 1] = step + 1;
+                            add = true;
                         }
                         if (y + 1 < mapHeight && map[y + 1, x] != -2 && map[y + 1, x] == -1)
                         {
                             map[y + 1, x] = step + 1;
+                            add = true;
                         }
                     }
                 }
             }
 
             step++;
-            add = true;
 
             if (step > mapWidth * mapHeight)
             {
@@ -223,7 +226,7 @@ public static class FUtilities
             }
         }
 
-        return add;
+        return map[startY, startX] >= 0;
     }
 
     #endregion
@@ -827,6 +830,7 @@ public static class FUtilities
         vertices[3] = new Vector3(_width * 0.5f, -_height * 0.5f, 0);
 
         m.vertices = vertices;
+        m.triangles = new int[] { 0, 1, 2, 2, 1, 3 };
         m.RecalculateBounds();
         m.RecalculateNormals();
         mf.sharedMesh = m;
@@ -993,6 +997,7 @@ public static class FUtilities
             {
                 break;
             }
+            curr = null;
 
         }
 
@@ -1309,7 +1314,7 @@ public static class FUtilities
             }
             else
             {
-                _bounds.Encapsulate(fSFloor.points[i].Position);
+                _bounds.Encapsulate(fSFloor.points[i].Position + _offset);
             }
         }
         return _bounds;
@@ -1507,7 +1512,7 @@ public static class FUtilities
 
     public static RenderTexture GetScreenShotRT(int _width, int _height)
     {
-        return new RenderTexture(_width, _height, 32, RenderTextureFormat.ARGB32);
+        return RenderTexture.GetTemporary(_width, _height, 32, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 1);
     }
 
     public static Vector3 ClampVector(Vector3 _pos)
@@ -2527,6 +2532,7 @@ public static class FUtilities
         else
         {
             RaycastHit hit;
+            result = float.MaxValue;
             Vector3 pos = MinDistToLinePosWShift(_wall, _pos);
             if (Physics.Raycast(new Ray(pos + _wall.thisTransform.forward * _wall.width * 0.45f, _wall.shiftRight), out hit, Mathf.Infinity, FUtilities.GetMaskForLayers(LayerMask.NameToLayer("WallObjects"), LayerMask.NameToLayer("SimplePoint"), LayerMask.NameToLayer("WallLimit"))))
             {
@@ -2546,6 +2552,11 @@ public static class FUtilities
             if (Physics.Raycast(new Ray(pos - _wall.thisTransform.forward * _wall.width * 0.45f, -_wall.shiftRight), out hit, Mathf.Infinity, FUtilities.GetMaskForLayers(LayerMask.NameToLayer("WallObjects"), LayerMask.NameToLayer("SimplePoint"), LayerMask.NameToLayer("WallLimit"))))
             {
                 result = Mathf.Min(result, hit.distance * 2);
+            }
+
+            if (result == float.MaxValue)
+            {
+                result = 0f;
             }
         }
 
@@ -3140,7 +3151,7 @@ public static class FUtilities
         point.thisTransform.forward = _d1.normalized;
 
         int chooseIndex = -1;
-        float angle = -180f;
+        float angle = 180f;
 
         if (NonIgnoredWallCount(point, ignoredWallsId) == 1)
         {
@@ -3513,7 +3524,7 @@ public static class FUtilities
     public static bool TryStringToFloat(ref string _val, out float _f, bool shoulCheckMetricSystem = true)
     {
         _val = _val.Replace(',', '.');
-        if (!float.TryParse(_val, out _f))
+        if (!float.TryParse(_val, NumberStyles.Float, CultureInfo.InvariantCulture, out _f))
         {
             return false;
         }
@@ -3529,7 +3540,7 @@ public static class FUtilities
     public static bool TryStringToFloat(string _val, out float _f)
     {
         _val = _val.Replace(',', '.');
-        if (!float.TryParse(_val, out _f))
+        if (!float.TryParse(_val, NumberStyles.Float, CultureInfo.InvariantCulture, out _f))
         {
             return false;
         }
