@@ -182,6 +182,7 @@ public class ProfileManager : MonoBehaviour
         if (TeamObject.CurrentTeamId == newTeamId) yield break;//уже тут
 
         yield return SaveSettingsOnServer();
+        yield return SaveTeamSettingsOnServer();
         UGlobalParameters.Busy = true;
         MultiselectManager.UnselectAll(true, true);
         MultiselectManager.UnselectAll(true, true);
