@@ -118,6 +118,11 @@ namespace Rendering
             cameraOverFloorHeight = _cameraOverFloorHeight;
 
             Prepare();
+            if (vertices == null)
+            {
+                IsDone = true;
+                return;
+            }
 
             Thread thr = new Thread(Export);
             thr.Start();
@@ -138,11 +143,14 @@ namespace Rendering
                 mmc = CUtility.GetMeshMatConfig(pobj, mr);
             }
             angle = matcont != null ? MaterialsManager.GetMaterialAngle(matcont) : 0;
-            textureOffset = matcont.mainTextureOffset;            
-            materialScale = MaterialsManager.GetMaterialScale(matcont, "_MainTex");
-            matColor = matcont.color;            
-            hasTexture = matcont.mainTexture != null;
-            matAlias = MaterialsManager.GetMaterialTypeAlias(matcont);
+            if (matcont != null)
+            {
+                textureOffset = matcont.mainTextureOffset;
+                materialScale = MaterialsManager.GetMaterialScale(matcont, "_MainTex");
+                matColor = matcont.color;
+                hasTexture = matcont.mainTexture != null;
+                matAlias = MaterialsManager.GetMaterialTypeAlias(matcont);
+            }
             vertices = ms.vertices;
             normals = ms.normals;
             triangles = ms.triangles;
@@ -152,6 +160,7 @@ namespace Rendering
 
         void Export()
         {
+            Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             if (isMeshLight && trianglesCount > 128)
             {
                 if (uvs.Length != vertices.Length)
@@ -360,7 +369,7 @@ namespace Rendering
             {
                 case "glass":
                     sb.AppendLine(String.Format("scene.materials.{0}.cauchyc = {1}", mat_name, 0.8f));
-                    sb.AppendLine("scene.materials." + mat_name + ".kr = " + ColorToSC(mat.color, "f6", false));
+                    sb.AppendLine("scene.materials." + mat_name + ".kr = " + ColorToSC(matColor, "f6", false));
                     sb.AppendLine("scene.materials." + mat_name + ".kt = 1.0 1.0 1.0");
                     sb.AppendLine("scene.materials." + mat_name + ".ioroutside = 1.0");
                     sb.AppendLine("scene.materials." + mat_name + ".iorinside = 1.5");
@@ -374,7 +383,7 @@ namespace Rendering
                         gain = "0 0 0";
                         eff = 0;
                     }
-                    sb.AppendLine("scene.materials." + mat_name + ".emission = " + ColorToSC(mat.color, "f6", false));
+                    sb.AppendLine("scene.materials." + mat_name + ".emission = " + ColorToSC(matColor, "f6", false));
                     sb.AppendLine(String.Format("scene.materials.{0}.emission.power = {1}", mat_name, bulbIntensity));
                     sb.AppendLine(String.Format("scene.materials.{0}.emission.gain = {1}", mat_name, gain));
                     sb.AppendLine(String.Format("scene.materials.{0}.emission.efficency = {1}", mat_name, eff));
