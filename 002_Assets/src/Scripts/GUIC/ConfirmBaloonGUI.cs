@@ -91,6 +91,7 @@ public class ConfirmBaloonGUI : MonoBehaviour
 		);
 
 		no = _cancel;
+		cancel = null;
 		confirm = _confirm;
 		invokeCancel = _invokeCancel;
 		invokeNoOnClose = _invokeNoOnClose;
@@ -104,8 +105,8 @@ public class ConfirmBaloonGUI : MonoBehaviour
 
 	public void CreateConfirmationBaloonWithKeys(string _captionKey, string _descriptionKey, Action _cancel, Action _confirm, bool _invokeCancel = true, bool _invokeNoOnClose = true)
 	{
-		CreateConfirmationBaloonWithKeys(_captionKey, _descriptionKey,
-			new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0), _cancel, _confirm, _invokeCancel);
+		CreateConfirmationBaloonWithKeys(_captionKey, _descriptionKey, "confirm", "33_cancel",
+			new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0), _cancel, _confirm, null, _invokeCancel, _invokeNoOnClose);
 	}
 
 	public void CreateConfirmationBaloonWithKeys(string _captionKey, string _descriptionKey, Vector3 _pos, Action _cancel, Action _confirm, bool _invokeCancel = true)
@@ -190,6 +191,7 @@ public class ConfirmBaloonGUI : MonoBehaviour
 		}
 
 		no = _no;
+		cancel = _cancel;
 		confirm = _yes;
 		invokeCancel = _invokeCancel;
 		invokeNoOnClose = _invokeNoOnClose;
