@@ -93,8 +93,8 @@ public class LotEditGUI : MonoBehaviour {
 			if (dums != null && dums.Count > 0) {
 				List<string> names = new List<string>();
 				Hashtable allDums = JSON.JsonDecodeH(pobj.lot.Get2DModifierValue ("ConfigureLights", ""));
+				lightElements = new List<LightSetupGUI> ();
 				if (allDums != null) {
-					lightElements = new List<LightSetupGUI> ();
 					foreach (string key in allDums.Keys) {
 						if (!names.Contains (key)) {
 							AddLS (key, allDums [key] as Hashtable);
@@ -145,6 +145,8 @@ public class LotEditGUI : MonoBehaviour {
 
 	public void OnAddNewRE()
 	{
+		if(repElements == null)
+			repElements = new List<ReplacedElementGUI>();
 		AddRE(null);
 	}
 	public void OnClose()
