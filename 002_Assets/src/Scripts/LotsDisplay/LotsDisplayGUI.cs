@@ -68,7 +68,8 @@ public class LotsDisplayGUI : MonoBehaviour
 		handler.onLotClick = _onLotClick;
 		handler.onDefaultLotClick = _onDefaultLotClick;
 		handler.onFiltersOrSelectLotCahnge = _onFiltersOrSelectLotCahnge;
-		handler.defaultLotButton.SetActive(_onDefaultLotClick != null);
+		if(handler.defaultLotButton != null)
+			handler.defaultLotButton.SetActive(_onDefaultLotClick != null);
 		if(selectedFilters != null && selectedFilters.Count > 0)
 		{
 			for(int i = 0; i < selectedFilters.Count; i ++)
