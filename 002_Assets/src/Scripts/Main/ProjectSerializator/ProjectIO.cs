@@ -491,9 +491,9 @@ namespace MainScene
             PCamera a = res as PCamera;
             if (a == null)
                 return false;
-            return a.name == name && a.euler.Equals(euler) && a.position.Equals(position)
+            return a.name == name && object.Equals(a.euler, euler) && object.Equals(a.position, position)
                 && a.fov == fov && a.isForPano == isForPano && a.id == id && type_of_cam == a.type_of_cam
-                && target_position.Equals(a.target_position) && dof_enabled == a.dof_enabled && dof_focusLength.Equals(a.dof_focusLength)
+                && object.Equals(target_position, a.target_position) && dof_enabled == a.dof_enabled && dof_focusLength.Equals(a.dof_focusLength)
                 && dof_aperture.Equals(a.dof_aperture);
         }
         public override int GetHashCode()
