@@ -796,7 +796,7 @@ public class FSNoteObject
         fontSize = CUtility.TryGetInt(_d, "fontSize", 12);
         text = CUtility.TryGetString(_d, "text");
         flipText = CUtility.TryGetBool(_d, "flipText", false);
-        textAlign = CUtility.TryGetInt(_d, "textAlighn", 257);
+        textAlign = CUtility.TryGetInt(_d, "textAlign", 257);
         sortIndex = CUtility.TryGetInt(_d, "sortIndex", 0);
         options = CUtility.TryGetString(_d, "options", "");
     }
