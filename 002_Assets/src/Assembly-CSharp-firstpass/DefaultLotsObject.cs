@@ -53,11 +53,11 @@ public class DefaultLotsObject
                     {
                         wall = res.lots[i];
                     }
-                    else if (res.lots[i].id.Contains(catObj.Options.GetOption("floor.defaultLotID", "")))
+                    else if (res.lots[i].id.Equals(catObj.Options.GetOption("floor.defaultLotID", "")))
                     {
                         floor = res.lots[i];
                     }
-                    else if (res.lots[i].id.Contains(catObj.Options.GetOption("ceil.defaultLotID", "")))
+                    else if (res.lots[i].id.Equals(catObj.Options.GetOption("ceil.defaultLotID", "")))
                     {
                         ceil = res.lots[i];
                     }

@@ -28,6 +28,7 @@ public class DailyAdvice : MonoBehaviour
 
     void OnDisable() {
         StopAllCoroutines();
+        showingBanner = false;
 
         if (banner != null)
             banner.SetActive(false);
@@ -152,8 +153,10 @@ public class DailyAdvice : MonoBehaviour
         ApplyBannerButtonColors(closeButton, ban.tags);
 
         yield return LoadGUITexture(ban.image, (t) => {
-            if (t == null)
+            if (t == null) {
+                showingBanner = false;
                 return;
+            }
                 
             FUtilities.SetTextureToImage(bannerImg, t, false);
             banner.SetActive(true);
@@ -215,8 +218,10 @@ public class DailyAdvice : MonoBehaviour
         
         yield return new WaitForSeconds(120f);
 
-        if (ban.id == lastDisplayedBannerId)
+        if (ban.id == lastDisplayedBannerId) {
             banner.SetActive(false);
+            showingBanner = false;
+        }
     }
 
     public static IEnumerator LoadGUITexture(string url, Action<Texture2D> callback)
@@ -723,11 +728,11 @@ public class DefaultLotsManager : MonoBehaviour
                 for (int i = 0; i < res.lots.Count; i++) {
                     if (res.lots[i].id.Equals(options.GetOption("wall.defaultLotID", "")))
                         wall = res.lots[i];
-                    else if (res.lots[i].id.Contains(options.GetOption("floor.defaultLotID", "")))
+                    else if (res.lots[i].id.Equals(options.GetOption("floor.defaultLotID", "")))
                         floor = res.lots[i];
-                    else if (res.lots[i].id.Contains(options.GetOption("ceil.defaultLotID", "")))
+                    else if (res.lots[i].id.Equals(options.GetOption("ceil.defaultLotID", "")))
                         ceil = res.lots[i];
-                    else if (res.lots[i].id.Contains(options.GetOption("wall.default.balcony.LotID", "")))
+                    else if (res.lots[i].id.Equals(options.GetOption("wall.default.balcony.LotID", "")))
                         balkonyWall = res.lots[i];
                 }
             }
