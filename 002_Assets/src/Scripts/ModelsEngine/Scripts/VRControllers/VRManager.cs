@@ -17,6 +17,11 @@ public class VRManager : MonoBehaviour
         URGui.OnVRButtonClick += OnVRButtonClick;
     }
 
+    void OnDestroy()
+    {
+        URGui.OnVRButtonClick -= OnVRButtonClick;
+    }
+
     private void Start()
     {
         handler = this;
