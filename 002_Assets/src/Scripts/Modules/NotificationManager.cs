@@ -394,7 +394,7 @@ public static class NotificationManager {
                             List<Notification> newNotis = new List<Notification>();
                             for (int i = 0; i < lastNotices.Length; i++)
                             {
-                                if (lastNotices[i].type != NotificationType.None && !requestedNotisIds.Contains(lastNotices[i].id))
+                                if (lastNotices[i].type != NotificationType.None && (i >= notisCntFromServer || !requestedNotisIds.Contains(lastNotices[i].id)))
                                 {
                                     requestedNotisIds.Add(lastNotices[i].id);
                                     newNotis.Add(lastNotices[i]);
