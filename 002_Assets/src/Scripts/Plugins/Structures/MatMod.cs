@@ -69,7 +69,7 @@ public class MatMod
     public MatMod(MatMod _m)
     {
         colorSets = new List<ColorSet>();
-        for(int i = 0; i < _m.colorSets.Count; i++)
+        for(int i = 0; _m.colorSets != null && i < _m.colorSets.Count; i++)
         {
             colorSets.Add(new ColorSet(_m.colorSets[i].color, _m.colorSets[i].propertyName));
         }
@@ -176,15 +176,15 @@ public class MatMod
         {
             return false;
         }
-        if (!this.props.Equals(m.props))
+        if (!string.Equals(this.props, m.props))
         {
             return false;
         }
-        if (this.colorSets.Count != m.colorSets.Count)
+        if ((this.colorSets == null ? 0 : this.colorSets.Count) != (m.colorSets == null ? 0 : m.colorSets.Count))
         {
             return false;
         }
-        for (int i = 0; i < colorSets.Count; i++)
+        for (int i = 0; colorSets != null && i < colorSets.Count; i++)
         {
             if (!this.colorSets[i].EqualsTo(m.colorSets[i]))
             {
