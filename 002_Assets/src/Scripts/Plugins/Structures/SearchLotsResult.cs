@@ -70,7 +70,7 @@ public class SearchLotsResult
     {
         SearchLotsResult sr = new SearchLotsResult();
         sr.brands.AddRange(this.brands);
-        sr.childrenLots.AddRange(this.childrenLots);
+        if (this.childrenLots != null) sr.childrenLots.AddRange(this.childrenLots);
         sr.filters.AddRange(this.filters);
         sr.lots.AddRange(this.lots);
         sr.maxSize = this.maxSize;
