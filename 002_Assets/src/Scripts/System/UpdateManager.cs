@@ -363,8 +363,8 @@ public class UpdateManager
                       _descriptionKey: "install update now",
                       _confirmKey: "install and reboot",
                       _cancelKey: "install later",
-                      _confirm: () => { waitForAsk = false; },
-                      _cancel: () => { waitForAsk = false; doUpdate = true; });
+                      _confirm: () => { waitForAsk = false; doUpdate = true; },
+                      _cancel: () => { waitForAsk = false; });
 
         while (waitForAsk)
         {
