@@ -12,6 +12,7 @@ public static class ZipExtractor
         return Task.Run(() =>
         {
             string root = Path.GetFullPath(outputFolder);
+            string rootPrefix = root.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal) ? root : root + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(root);
             using (var archive = ZipFile.OpenRead(zipPath))
             {
@@ -19,7 +20,7 @@ public static class ZipExtractor
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     string path = Path.GetFullPath(Path.Combine(root, entry.FullName));
-                    if (!path.StartsWith(root, StringComparison.Ordinal))
+                    if (!path.StartsWith(rootPrefix, StringComparison.Ordinal))
                         throw new IOException($"Entry {entry.FullName} is outside of {outputFolder}");
                     if (string.IsNullOrEmpty(entry.Name))
                     {
