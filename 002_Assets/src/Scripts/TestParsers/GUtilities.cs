@@ -94,7 +94,7 @@ public static class GUtilities
                     {
                         es.RemoveAt(i);
                         es.RemoveAt(i);
-                        i = 0;
+                        i = -2;
                     }
                 }
                 if (l[0] == l[l.Count - 1]) l.RemoveAt(0);
@@ -411,7 +411,7 @@ public static class GUtilities
         {
             t.parent = pparents[t];
         }
-        go.transform.parent = null;
+        go.transform.parent = pparents[go.transform];
         MonoBehaviour.Destroy(rootGO);
 
         ContourContainer tt = go.GetComponent<ContourContainer>();
@@ -780,10 +780,11 @@ public static class GUtilities
         }
         if (maxX < 0.0f)
         {
+            profile = new List<Vector2>(profile);
             for (int i = 0; i < profile.Count; i++)
             {
                 Vector2 k = profile[i];
-                k.x += maxX;
+                k.x -= maxX;
                 profile[i] = k;
             }
         }
