@@ -114,7 +114,7 @@ public partial class UFWallsPlan : WallsPlanObject
 
 	public override Vector3 center3d {
 		get {
-			return StartPointWithShift+Vector3.Lerp(StartPointWithShift,EndPointWithShift,0.5f)+Vector3.up*height*0.5f;
+			return Vector3.Lerp(StartPointWithShift,EndPointWithShift,0.5f)+Vector3.up*height*0.5f;
 		}
 	}
 
