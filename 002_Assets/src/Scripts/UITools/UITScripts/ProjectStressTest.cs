@@ -22,7 +22,8 @@ public class ProjectStressTest
         await GetTestLots();
         UITHintManager.ShowHint($"Found {testLots?.Count} test lots");
 
-        while (!Input.anyKeyDown)
+        var stop = false;
+        while (!stop)
         {
             switch (Random.Range(0, 2))
             {
@@ -33,7 +34,12 @@ public class ProjectStressTest
                     await DoUndoOrRedo();
                     break;
             }
-            await Task.Delay(Random.Range(100, 1000));
+            var waitUntil = Time.realtimeSinceStartup + Random.Range(100, 1000) / 1000f;
+            while (!stop && Time.realtimeSinceStartup < waitUntil)
+            {
+                stop = Input.anyKeyDown;
+                await Task.Yield();
+            }
         }
         UITHintManager.ShowHint("Project stress test stopped");
     }
