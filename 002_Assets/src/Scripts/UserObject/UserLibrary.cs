@@ -202,13 +202,16 @@ public class UserLibrary : BaseLibrary, IDisposable
             return;
 
         Favorite.RemoveLot(l);
+        pendingFavIds?.Remove(l.id);
 
         UpdateFavorites(Favorite.lots);
     }
 
+    private List<string> pendingFavIds;
+
     void UpdateFavorites(List<Lot> favLots)
     {
-        var favIds = string.Join(",", favLots.Select(l => l.id));
+        var favIds = string.Join(",", (pendingFavIds ?? new List<string>()).Union(favLots.Select(l => l.id)));
 
 
         ProfileManager.SetSetting(ProfileManager.FavoritesLotsIdsSettingName, favIds);
@@ -243,6 +246,7 @@ public class UserLibrary : BaseLibrary, IDisposable
                         },
                         errId =>
                         {
+                            pendingFavIds = new List<string>(ss);
                         }, 200, SortingType.Unsorting);
                 }
             }
