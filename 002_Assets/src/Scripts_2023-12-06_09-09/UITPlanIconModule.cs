@@ -178,7 +178,8 @@ public class UITPlanIconModule : UITObjCommonModule
         {
             return;
         }
-        bool mirror = !planElementMirrored;
+        planElementMirrored = !planElementMirrored;
+        bool mirror = planElementMirrored;
         MultiselectManager.ApplyToSelectedPOPObjects((go) =>
         {
             FurnitureControl fc = go as FurnitureControl;
