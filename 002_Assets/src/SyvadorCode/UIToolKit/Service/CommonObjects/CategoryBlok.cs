@@ -403,6 +403,8 @@ public class CategoryBlok{
         if (myCat == null || myCat != null && !myCat.Lib.IsEditable) yield break;
 
 
+        if (myList == null) yield break;
+
         myList.StartDragCategory(true, this);
         catSettings.draggingCategory = true;
 
