@@ -160,7 +160,7 @@ public class VisioReader : MonoBehaviour
             var vToS = new Vector3(currentWall.xs, 0, currentWall.ys);
             var vToF = new Vector3(currentWall.xe, 0, currentWall.ye);
             var dir = (vToS - vToF).normalized;
-            var nsShift = (Vector3)shift.normalized;
+            var nsShift = new Vector3(shift.normalized.x, 0, shift.normalized.y);
             if (Vector3.Cross(dir, nsShift).y > 0)
             {
                 currentWall.shiftSign *= -1;
