@@ -57,7 +57,10 @@ public class BackfacesEnableAround : MonoBehaviour
         {
             if (!currentRenderers.Contains(renderer))
             {
-                renderer.material.SetFloat("_Cull", originalCullModes[renderer]);
+                if (renderer != null)
+                {
+                    renderer.material.SetFloat("_Cull", originalCullModes[renderer]);
+                }
                 originalCullModes.Remove(renderer);
             }
         }
@@ -67,7 +70,10 @@ public class BackfacesEnableAround : MonoBehaviour
     {
         foreach (Renderer renderer in globalCurrentRenderers)
         {
-            renderer.material.SetFloat("_Cull", originalCullModes[renderer]);
+            if (renderer != null)
+            {
+                renderer.material.SetFloat("_Cull", originalCullModes[renderer]);
+            }
         }
         
         originalCullModes.Clear();
