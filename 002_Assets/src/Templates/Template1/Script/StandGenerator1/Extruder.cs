@@ -75,7 +75,7 @@ public class Extruder : SurfaceHole {
         int layerMask = 1 << mySurface.gameObject.layer;
 
         for (int i = 0; i < points.Count; i++) {
-            if (Physics.Raycast(new Ray(points[i], -transform.up), out hit, 1000f, layerMask)) {
+            if (Physics.Raycast(new Ray(transform.TransformPoint(points[i]), -transform.up), out hit, 1000f, layerMask)) {
                 if (hit.collider.gameObject.GetComponent(mySurface.GetType()) != mySurface) {
                     return false;
                 }
