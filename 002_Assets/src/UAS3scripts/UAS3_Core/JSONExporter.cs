@@ -178,10 +178,12 @@ public static class JSONExporter
         {
             if (child != tr && child.parent == tr)
             {
+                Vector3 savedLocalPosition = child.localPosition;
                 child.localPosition = new Vector3(child.localPosition.x, child.localPosition.y, -child.localPosition.z);
                 if (childrenJSON == null)
                     childrenJSON = new ArrayList();
                 Hashtable childJSON = TransformToJSON(child, ref geometries, ref materials, ref textures, ref images);
+                child.localPosition = savedLocalPosition;
                 childrenJSON.Add(childJSON);					
             }
         }
@@ -252,10 +254,12 @@ public static class JSONExporter
         Hashtable jsonAttributes = new Hashtable();
 
         ArrayList jsonVertices = new ArrayList();
-        ArrayList jsonNormals = new ArrayList();
+        ArrayList jsonNormals = null;
 
         ArrayList jsonUVs = null;
         int vertNumber = msvertices.Length;
+        if (msnormals != null && msnormals.Length >= vertNumber)
+            jsonNormals = new ArrayList();
         if (msuv != null && msuv.Length >= vertNumber)
             jsonUVs = new ArrayList();
 
@@ -287,20 +291,23 @@ public static class JSONExporter
             jsonVertices.Add(global_v_3.z.RoundFloat());			
 
             // normals
-            Vector3 global_n = FlipVector(msnormals[i2], localToWorldMatrix, worldToLocalMatrix);
-            jsonNormals.Add(global_n.x.RoundFloat());
-            jsonNormals.Add(global_n.y.RoundFloat());
-            jsonNormals.Add(global_n.z.RoundFloat());
+            if (jsonNormals != null)
+            {
+                Vector3 global_n = FlipVector(msnormals[i2], localToWorldMatrix, worldToLocalMatrix);
+                jsonNormals.Add(global_n.x.RoundFloat());
+                jsonNormals.Add(global_n.y.RoundFloat());
+                jsonNormals.Add(global_n.z.RoundFloat());
 
-            global_n = FlipVector(msnormals[i1], localToWorldMatrix, worldToLocalMatrix);
-            jsonNormals.Add(global_n.x.RoundFloat());
-            jsonNormals.Add(global_n.y.RoundFloat());
-            jsonNormals.Add(global_n.z.RoundFloat());
+                global_n = FlipVector(msnormals[i1], localToWorldMatrix, worldToLocalMatrix);
+                jsonNormals.Add(global_n.x.RoundFloat());
+                jsonNormals.Add(global_n.y.RoundFloat());
+                jsonNormals.Add(global_n.z.RoundFloat());
 
-            global_n = FlipVector(msnormals[i0], localToWorldMatrix, worldToLocalMatrix);
-            jsonNormals.Add(global_n.x.RoundFloat());
-            jsonNormals.Add(global_n.y.RoundFloat());
-            jsonNormals.Add(global_n.z.RoundFloat());
+                global_n = FlipVector(msnormals[i0], localToWorldMatrix, worldToLocalMatrix);
+                jsonNormals.Add(global_n.x.RoundFloat());
+                jsonNormals.Add(global_n.y.RoundFloat());
+                jsonNormals.Add(global_n.z.RoundFloat());
+            }
 
             // UVs
             if (jsonUVs != null)
@@ -336,12 +343,15 @@ public static class JSONExporter
         jsonAttributes.Add("position", attributeValue);
 
         // normal attribute
-        attributeValue = new Hashtable();
-        attributeValue.Add("itemSize", 3);
-        attributeValue.Add("type", "Float32Array");
-        attributeValue.Add("array", jsonNormals);
-        attributeValue.Add("normalized", false);
-        jsonAttributes.Add("normal", attributeValue);
+        if (jsonNormals != null)
+        {
+            attributeValue = new Hashtable();
+            attributeValue.Add("itemSize", 3);
+            attributeValue.Add("type", "Float32Array");
+            attributeValue.Add("array", jsonNormals);
+            attributeValue.Add("normalized", false);
+            jsonAttributes.Add("normal", attributeValue);
+        }
 
         //UVs
         if (jsonUVs != null)
