@@ -41,14 +41,15 @@ public class LightsExporter : MonoBehaviour {
 
                 // Add boost intensity for special lamps
                 FurnitureControl light = GraphicsManager.GetFurnitureControlOfObject(lights[i].gameObject);
+                KSLight ksl = new KSLight(lights[i]);
 
                 if (light != null)
                 {
                     float intensityCoef = light.GetOptionLightCoef(1.0f);
-                    lights[i].intensity *= intensityCoef;
+                    ksl.intensity *= intensityCoef;
                 }
 
-                lh.lights.Add(new KSLight(lights[i]));
+                lh.lights.Add(ksl);
             }
         }
         UFWindow[] ufWindows = FindObjectsOfType(typeof(UFWindow)) as UFWindow[];
