@@ -536,7 +536,7 @@ public partial class UFWallsPlan : WallsPlanObject
 
             prevPCast = pCast;
             pCast = pCast + dir * step;
-            if ((pCast - bP).magnitude > (eP - bP).magnitude)
+            if ((pCast - bP).magnitude >= (eP - bP).magnitude)
             {
                 pCast = eP;
                 end = true;
@@ -633,7 +633,7 @@ public partial class UFWallsPlan : WallsPlanObject
 
             prevPCast = pCast;
             pCast = pCast + dir * step;
-            if ((pCast - bP).magnitude > (eP - bP).magnitude)
+            if ((pCast - bP).magnitude >= (eP - bP).magnitude)
             {
                 pCast = eP;
                 end = true;
