@@ -44,6 +44,7 @@ public class PFloatInputBlok
         main = _ve;
         myField = main.Q<PFloatInputField>();
         myField.Init();
+        myField.shoulCheckMetricSystem = shouldCheckMetricSystem_local;
 
         caption = main.Q<Label>("Caption");
 
