@@ -214,6 +214,7 @@ public class UITRightPanel
 
 	void OnEndDrag(PointerUpEvent _ev)
 	{
+		if (!draggingWalk) return;
 		AnalitycsSender.AddAction("uiright.walktoggle", "true", true);
         draggingWalk = false;
 		MouseCaptureController.ReleaseMouse(buttonWalk);
