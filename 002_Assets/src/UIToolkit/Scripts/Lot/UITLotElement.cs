@@ -82,6 +82,17 @@ public class UITLotElement
 		myLot.OnLotChange += OnLotChange;
 		myLot.OnLotDelete += OnLotDelete;
 		StoreManager.OnTariffChange += OnTariffChange;
+		
+		main.RegisterCallback<DetachFromPanelEvent>(_ => Clear());
+		main.RegisterCallback<AttachToPanelEvent>(_ => Subscribe());
+	}
+	
+	private void Subscribe()
+	{
+		Clear();
+		myLot.OnLotChange += OnLotChange;
+		myLot.OnLotDelete += OnLotDelete;
+		StoreManager.OnTariffChange += OnTariffChange;
 	}
 	
 	private void OnTariffChange(Hashtable data)
@@ -375,7 +386,7 @@ public class UITLotElement
 
 	void UpdateLotCaption()
 	{
-		if (!myLot.isMyLot || myLot.rootType != CatalogType.Object3D || preview.resolvedStyle.backgroundImage != (Texture2D)null)
+		if (!myLot.isMyLot || myLot.rootType != CatalogType.Object3D || preview.resolvedStyle.backgroundImage != (Texture2D)null || preview.style.backgroundImage.value.texture != null)
 		{
 			lotCaptionBlok.SetVisible(false);
 			return;
