@@ -612,7 +612,9 @@ public class ContourControl : SurfacedObject, ISelectable
         ContourControl cc = myFloor.myFlat.currentFloor.AddContourElement(lot, true);
         if (cc != null)
         {
-            cc.UpdateFromFS(SerializeToFS(), null);
+            FSContourElement cloneFs = SerializeToFS();
+            cloneFs.controlId = 0;
+            cc.UpdateFromFS(cloneFs, null);
             cc.transform.position = (Vector3.up * transform.position.y + (shift)) + FUtilities.MouseRayToPlanePos;
             cc.transform.rotation = transform.rotation;
             yield return null;
