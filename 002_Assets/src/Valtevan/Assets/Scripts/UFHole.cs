@@ -334,8 +334,8 @@ public class UFHole : SurfacedObject
         while (!PresetManager.isInit) yield return null;
 
         opObject = PresetManager.GetPreset(this.lot.typeOnPlan.ToString(), PlanViewFormula);
-        if (this.lot.flipOnPlanByX) opObject.FlipByX();
-        if (this.lot.flipOnPlanByY) opObject.FlipByY();
+        if (opObject != null && this.lot.flipOnPlanByX) opObject.FlipByX();
+        if (opObject != null && this.lot.flipOnPlanByY) opObject.FlipByY();
         UpdateOPO();
         RecalcDrawerMesh();
         if (GetOption("b_DisableTransformation", false)) isTransformable = false;
