@@ -145,6 +145,7 @@ public class PaintsListUI : MonoBehaviour {
   public void AddSelectedToPaint() {
     if (!MultiselectManager.HasSelected3D && MultiselectManager.Selected == null && MaterialSetterGUI.handler.clickedGO == null) {
       UITHintManager.ShowHint("Nothing to add. Select objects");
+      paintForUpdate = null;
       return;
     }
     bool forceADD = HotKeysManager.AltDown;
@@ -183,6 +184,7 @@ public class PaintsListUI : MonoBehaviour {
 
     if (goSelected == null || goSelected.Count <= 0) {
       UITHintManager.ShowHint("Nothing to add. Select objects");
+      paintForUpdate = null;
       return;
     }
     cg.interactable = false;
