@@ -602,6 +602,7 @@ public class ObjExporter
     public static void TrulyExportSelectionToSingle(Transform[] selection, string targetFolder)
     {
 
+        ResetOffsets();
         string filename = selection[0].name;
         Debug.Log(targetFolder + "/" + filename + ".obj");
         using (StreamWriter sw = new StreamWriter(targetFolder + "/" + filename + ".obj"))
@@ -620,6 +621,7 @@ public class ObjExporter
 
     public static byte[] TrulyExportSelectionToSingle(Transform[] selection)
     {
+        ResetOffsets();
         MemoryStream stream = new MemoryStream();
         using (BinaryWriter sw = new BinaryWriter(stream))
         {
@@ -629,11 +631,11 @@ public class ObjExporter
 
                 for (int j = 0; j < mfs.Length; j++)
                 {
-                    sw.Write(MeshToString(mfs[j]));
+                    sw.Write(Encoding.UTF8.GetBytes(MeshToString(mfs[j])));
                 }
             }
         }
-        var res = stream.GetBuffer();
+        var res = stream.ToArray();
         stream.Close();
         return res;
     }
@@ -801,14 +803,15 @@ public class ObjExporter
         Transform transform = new GameObject().transform;
         transform.position = Vector3.zero;
         transform.rotation = Quaternion.identity * Quaternion.LookRotation(-Vector3.forward, Vector3.up);
-        MeshToFilePelverex(matCont, 1f, mc.Vertices, mc.Normals, mc.UV, mc.Triangles, transform, matList, 0, sw, false, string.Empty, filename);
+        var body = new StringWriter();
+        MeshToFilePelverex(matCont, 1f, mc.Vertices, mc.Normals, mc.UV, mc.Triangles, transform, matList, 0, body, false, string.Empty, filename);
 
         if (matList != null && matList.Count > 0)
         {
-            fs.Seek(0, SeekOrigin.Begin);
             sw.WriteLine("\nmtllib ./" + filename + ".mtl");
             MaterialsToFilePelverex(matList, Path.GetDirectoryName(filePath), filename);
         }
+        sw.Write(body.ToString());
         sw.Close();
         fs.Close();
     }
