@@ -252,12 +252,12 @@ public class HotKeysManager : MonoBehaviour
         {
             if (ControlDown && ShiftDown)
             {
-                var newStatus = MultiselectManager.Selected != null
-                    && !(MultiselectManager.Selected as SurfacedObject).GetOptionEnableLight();
+                var newStatus = MultiselectManager.Selected is SurfacedObject selectedSurfaced
+                    && !selectedSurfaced.GetOptionEnableLight();
 
                 MultiselectManager.ApplyToSelectedPOPObjects((POPObject pobj) =>
                 {
-                    (pobj as SurfacedObject).SetOptionEnableLight(newStatus);
+                    (pobj as SurfacedObject)?.SetOptionEnableLight(newStatus);
                 }, "On/Off lights");
             }
             else
@@ -1061,7 +1061,7 @@ public class HotKeysManager : MonoBehaviour
         bool result = false;
         distance = 0f;
         var hashTable = FurnitureControl.SetupIgnoreRaycastLayer(instanceGO);
-        if (Physics.Raycast(new Ray(instanceGO.transform.localPosition + Vector3.up * 0.05f, -Vector3.up), out var hit, 5f, mask))
+        if (Physics.Raycast(new Ray(instanceGO.transform.position + Vector3.up * 0.05f, -Vector3.up), out var hit, 5f, mask))
         {
             if (hit.distance < 0.049f || hit.distance > 0.052f)
             {
