@@ -95,7 +95,7 @@ public class FileSearcher
         {
             if (file.Equals(temp[i])) continue;
 
-            string extension = Path.GetExtension(temp[i]);
+            string extension = Path.GetExtension(temp[i]).ToLowerInvariant();
             if (otherFile.Contains(extension))
             {
                 searchString.Add(Path.GetFileName(temp[i]));

@@ -227,7 +227,7 @@ public class UITAddToCategoryWindow : ActionsWindow
         for (int i = 0; i < allfiles.Length; i++)
         {
             if (file.Equals(allfiles[i])) continue; // skip sel file
-            if (!checkEx.Contains(Path.GetExtension(allfiles[i]))) continue;
+            if (!checkEx.Contains(Path.GetExtension(allfiles[i]).ToLowerInvariant())) continue;
             names.Add(Path.GetFileName(allfiles[i]));
         }
         containedFiles = FileSearch.ContainsStrings(file, names, System.StringComparison.Ordinal);
