@@ -276,13 +276,14 @@ public class Category : Optionable, IParentable, IBaseCatalogStructure
 
         this.lotsIdForDisplay = CUtility.TryGetString(data, "lotsId");
         this.type = (CatalogType)Enum.Parse(typeof(CatalogType), CUtility.TryGetString(data, "type", "None"));
-        this.tags = CUtility.TryGetString(data, "tags");
+        this.tags = (string.IsNullOrEmpty(_tags) ? "" : _tags + ",") + CUtility.TryGetString(data, "tags");
         this.description = CUtility.TryGetString(data, "description");
         this.modifiers = CUtility.TryGetString(data, "modifiers");
         this.priority = CUtility.TryGetInt(data, "priority", 0);
         this.hidden = CUtility.TryGetBool(data, "hidden", false);
         this.icon = CUtility.TryGetString(data, "image");
         this.filters = new List<string>();
+        lots = new List<Lot>();
         name = CUtility.TryGetString(data, "name");
         shared = CUtility.TryGetBool(data, "shared", false);
         string fText = CUtility.TryGetString(data, "filters", "0");
@@ -307,7 +308,6 @@ public class Category : Optionable, IParentable, IBaseCatalogStructure
             for (int i = 0; i < catArray.Count; i++)
             {
                 var cat = new Category(catArray[i] as System.Collections.Hashtable, lib, this, this.tags);
-                cat.tags = (string.IsNullOrEmpty(_tags) ? "" : _tags + ",") + cat.tags;
                 this.categories.Add(cat);
             }
         }
@@ -340,7 +340,7 @@ public class Category : Optionable, IParentable, IBaseCatalogStructure
         }
         if (categories != null && categories.Count > 0)
         {
-            int lotsCount = this.lotsCount;
+            int lotsCount = isCustom ? this.lotsCount : 0;
             for (int i = 0; i < categories.Count; i++)
             {
                 categories[i].CountLots();
@@ -694,7 +694,7 @@ public class Category : Optionable, IParentable, IBaseCatalogStructure
         if (lotIdsForDisplay != null)
             return lotIdsForDisplay;
         List<string> ids = new List<string>();
-        if (categories.Count == 0)
+        if (categories == null || categories.Count == 0)
         {
             if (string.IsNullOrEmpty(lotsIdForDisplay))
                 return ids;
@@ -734,7 +734,7 @@ public class Category : Optionable, IParentable, IBaseCatalogStructure
 
     void GetChildPrevs(ref List<List<string>> _list)
     {
-        if (categories.Count > 0)
+        if (categories != null && categories.Count > 0)
         {
             for (int i = 0; i < categories.Count; i++)
             {
