@@ -226,7 +226,7 @@ public class PlanObjectGUI : MonoBehaviour, IScreenAreaWindow
 	public static void CloseSettingsFor(POPObject pobj = null)
 	{
 		CheckHandler();
-		if (!(handler == null) && !(handler.clickedGO != pobj.gameObject))
+		if (!(handler == null) && (pobj == null || !(handler.clickedGO != pobj.gameObject)))
 		{
 			handler.gameObject.SetActive(value: false);
 			UITMain.UITObjectSettings?.HideWindow();
