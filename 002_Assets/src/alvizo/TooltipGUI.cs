@@ -85,7 +85,7 @@ public class TooltipGUI : MonoBehaviour
 				vc.x -= width - 10;
 				
 			if(vc.y < height)//если высота по экрану выйдет за экран показываем его ещё выше 
-				vc.y = vc.y + width + 31; 
+				vc.y = vc.y + height + 31; 
 
 			vc.x = Mathf.Clamp(vc.x, 0, Screen.width - width);
 			vc.y = Mathf.Clamp(vc.y, 0, Screen.height - height);
