@@ -893,7 +893,7 @@ public class Flat2DBuilder
                 Debug.LogWarning("No lot " + _fl.advContours[i].lotId);
                 continue;
             }
-            var adv = floor.AddAdvancedContour(lot, _fl.id != 0 ? _fl.id : POPObject.AllocateId, callOnFloorChange);
+            var adv = floor.AddAdvancedContour(lot, _fl.advContours[i].id != 0 ? _fl.advContours[i].id : POPObject.AllocateId, callOnFloorChange);
             adv.UpdateFromFS(_fl.advContours[i]);
         }
 
@@ -912,7 +912,7 @@ public class Flat2DBuilder
                 Debug.LogWarning("No lot " + _fl.lightSources[i].lotId);
                 continue;
             }
-            var light = floor.AddLightSource(lot, _fl.id != 0 ? _fl.id : POPObject.AllocateId, callOnFloorChange);
+            var light = floor.AddLightSource(lot, _fl.lightSources[i].id != 0 ? _fl.lightSources[i].id : POPObject.AllocateId, callOnFloorChange);
             light.UpdateFromFS(_fl.lightSources[i]);
         }
     }
