@@ -33,7 +33,18 @@ public class BaseTask
         Status = TaskStatus.Running;
         try
         {
-            Thread thread = new Thread(Execute);
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    Execute();
+                }
+                catch (Exception ex)
+                {
+                    Debug.Log("Task execute ex: " + ex.Message);
+                    Status = TaskStatus.Error;
+                }
+            });
             thread.Start();
 			return true;
         }
