@@ -65,6 +65,8 @@ public static class TaskManager
     private static async Task Processing() {
         while (true)
         {
+            try
+            {
             for (int i = 0; i < workers.Length; i++)
             {
                 if (workers[i].Status == BaseTask.TaskStatus.None)
@@ -75,6 +77,11 @@ public static class TaskManager
 
                     workers[i].SetNewTask(task);
                 }
+            }
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
             }
 
             await Task.Yield();
