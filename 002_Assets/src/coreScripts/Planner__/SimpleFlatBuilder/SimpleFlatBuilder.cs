@@ -16,6 +16,11 @@ public class SimpleFlatBuilder
         {
             UnityWebRequest www = UnityWebRequest.Get(uri);
             yield return www.SendWebRequest();
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                Debug.LogError(www.error);
+                yield break;
+            }
             data = www.downloadHandler.data;
         }
 
