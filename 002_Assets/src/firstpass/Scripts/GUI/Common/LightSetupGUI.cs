@@ -72,6 +72,12 @@ public class LightSetupGUI : MonoBehaviour
 		}
 	}
 
+	private static float ParseOrDefault(string text, float fallback)
+	{
+		float value;
+		return float.TryParse(text, out value) ? value : fallback;
+	}
+
 	public Hashtable Serialize()
 	{
 		Hashtable fullData = new Hashtable();
@@ -80,8 +86,8 @@ public class LightSetupGUI : MonoBehaviour
 		{
 			Hashtable serData = new Hashtable();
 			serData.Add("color", col);
-			serData.Add("intensity", float.Parse(ifSphereIntensity.text));
-			serData.Add("radius", float.Parse(ifSphereRadius.text));
+			serData.Add("intensity", ParseOrDefault(ifSphereIntensity.text, 0));
+			serData.Add("radius", ParseOrDefault(ifSphereRadius.text, 0.01f));
 			serData.Add("invisible", tgSphereInvisible.isOn);
 			serData.Add("segments", 16);
 			serData.Add("subdivs", 8);
@@ -93,9 +99,9 @@ public class LightSetupGUI : MonoBehaviour
 		{
 			Hashtable serData = new Hashtable();
 			serData.Add("color", col);
-			serData.Add("intensity", float.Parse(ifRectIntensity.text));
-			serData.Add("uSize", float.Parse(ifRectSizeU.text));
-			serData.Add("vSize", float.Parse(ifRectSizeV.text));
+			serData.Add("intensity", ParseOrDefault(ifRectIntensity.text, 0));
+			serData.Add("uSize", ParseOrDefault(ifRectSizeU.text, 0.01f));
+			serData.Add("vSize", ParseOrDefault(ifRectSizeV.text, 0.01f));
 			serData.Add("invisible", tgRectInvisible.isOn);
 			serData.Add("doubleSided", tgRectDoubleSided.isOn);
 			serData.Add("noDecay", false);
