@@ -107,6 +107,7 @@ public static class CCamera
         CreateCamera(pos, ref tempCamera);
         CreateCubeMap(ref cubeMap, _size);
         tempCamera.RenderToCubemap(cubeMap);
+        GameObject.DestroyImmediate(tempCamera.gameObject);
 
         return cubeMap;
     }
