@@ -115,7 +115,7 @@ public class URFloorConstructChange : ICommand
         yield return null;
 
         //  points
-        for (int i = 0; i < floor.points.Count; i++)
+        for (int i = floor.points.Count - 1; i >= 0; i--)
         {
             SimplePoint item = floor.points[i];
             if (item == null || item.thisTransform == null) continue;
@@ -189,7 +189,7 @@ public class URFloorConstructChange : ICommand
         }
 
         //  rooms
-        for (int i = 0; i < floor.rooms.Count; i++)
+        for (int i = floor.rooms.Count - 1; i >= 0; i--)
         {
             Room item = floor.rooms[i];
             if (item == null) continue;
