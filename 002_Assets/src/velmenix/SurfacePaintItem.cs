@@ -193,6 +193,8 @@ public class SurfacePaintItem : MonoBehaviour
                 }
             }
 
+            if (ifsLots == null)
+                ifsLots = new List<InputField>();
             ifsLots.Add(ifItem);
         }
     }
