@@ -64,6 +64,10 @@ namespace ModelsEngine.Data
             {
                 return false;
             }
+            if (!playAutomatically.Equals(other.playAutomatically))
+            {
+                return false;
+            }
             if (!cullingType.Equals(other.cullingType))
             {
                 return false;
