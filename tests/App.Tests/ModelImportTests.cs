@@ -53,15 +53,21 @@ public class ModelImportTests
         Assert.Equal("1000001", (string)library["categories"].AsArray().Single(c => (string)c["name"] == "My models")["lotsId"]);   // in the category of the add window
 
         server.CreateProject("Flat");
+        string model = Path.Combine(server.Dir, "house");   // a SketchUp model beside its texture, named with upper-case letters
+        Directory.CreateDirectory(model);
+        File.WriteAllText(Path.Combine(model, "house.skp"), "material wood WOOD.JPG\n");
+        File.Copy(Path.Combine(shipped, "images", "202.png"), Path.Combine(model, "WOOD.JPG"));
         string again = server.RunHost(SignIn + "web OpenProject \"1\"\nwait 120\nweb ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\n" +
             "press UserCatButton\nwait 30\nclick 100 1060\nwait 60\n" +                       // started again: the user library, its category My models (the first) opened
             "mouse 60 1020\nkeydown Mouse0\nwait 2\nmouse 400 800\nwait 5\nmouse 960 540\nwait 10\nkeyup Mouse0\nwait 60\n" +   // its lot dragged onto the plan
-            "web SetView \"3d\"\nwait 90\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n", 120000);
+            "web SetView \"3d\"\nwait 90\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 60\n" +
+            "press AddButton\nwait 5\nfile " + Path.Combine(model, "house.skp") + "\npress AddSKPModelButton\nwait 60\n", 120000);
         Assert.Contains("\"lotsId\":\"1000001\",\"shared\":false,\"categories\":[]}],\"textures\":[],\"lotGroups\":[],\"models\":[\"1000001\"]", again);
         Assert.Contains("SELECT MS: 2DFurn_1_1000001_My chair", again);                   // placed on the plan
         Assert.Contains("My chair from https://catalog.telromex.example/files/users/1/1000001/chair.pab", again);   // its model in 3D
         string saved = Directory.GetFiles(server.DataPath("projects/1"), "v*.u3d").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(1))).Last();
         Assert.Equal("1000001", ProjectSaverStatic.DeserializeProject(File.ReadAllBytes(saved)).floors.Single().furnitures.Single().lotId);
+        Assert.True(File.Exists(server.DataPath("users/1/files/1000002/WOOD.JPG")));   // the model's texture zipped and uploaded with it
     }
 
 }
