@@ -30,7 +30,7 @@ public class UpdateTests
             "web ProjectAction \"scratch\"",
             "web CloseProjects true",
             "wait 4300",
-            "press No",          // "install later": the code installs now ("install and reboot" stages it for the next start)
+            "press Confirm",     // "install and reboot": installs now ("install later" stages it for the next start)
             "wait 600", ""), 180000, checkUpdate: true);
         string updateDir = Path.Combine(home, "Updates", "Telromex_1.0.1");
 
