@@ -223,7 +223,7 @@ public class SVGObject
         string opacityStr = string.Empty;
         if (opacity < 1)
         {
-            opacityStr = string.Format(";opacity={0}", opacity.ToString("f1"));
+            opacityStr = string.Format(";opacity:{0}", opacity.ToString("f1"));
         }
         sb.AppendFormat("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" style=\"stroke:{4};stroke-width:{5}{6}\"/>\n",
         x1 * cof, y1 * cof, x2 * cof, y2 * cof, ColorToSVG(color), width, opacityStr);
@@ -234,7 +234,7 @@ public class SVGObject
         string opacityStr = string.Empty;
         if (opacity < 1)
         {
-            opacityStr = string.Format(";opacity={0}", opacity.ToString("f1"));
+            opacityStr = string.Format(";opacity:{0}", opacity.ToString("f1"));
         }
         sb.AppendFormat("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" style=\"stroke:{4};stroke-width:{5}{6}\" " +
             "marker-start=\"url(#{7})\" marker-end=\"url(#{8})\"/>\n",
@@ -257,7 +257,7 @@ public class SVGObject
         string opacityStr = string.Empty;
         if (opacity < 1)
         {
-            opacityStr = string.Format(";opacity={0}", opacity.ToString("f1"));
+            opacityStr = string.Format(";opacity:{0}", opacity.ToString("f1"));
         }
         sb.AppendFormat("<circle cx=\"{0}\" cy=\"{1}\" r=\"{2}\" style=\"stroke-width:{3};fill:{4};stroke:{5}{6}\"/>\n",
          cx * cof, cy * cof, r * cof, strokeWidth, ColorToSVG(fill), ColorToSVG(stroke),opacityStr);
@@ -274,7 +274,7 @@ public class SVGObject
         string opacityStr = string.Empty;
         if (opacity < 1)
         {
-            opacityStr = string.Format(";opacity={0}", opacity.ToString("f1"));
+            opacityStr = string.Format(";opacity:{0}", opacity.ToString("f1"));
         }
         sb.AppendFormat("<rect x=\"{6}\" y=\"{7}\" {8}width=\"{0}\" height=\"{1}\" style=\"stroke-width:{2};fill:{3};" +
             "stroke:{4}{5}\"/>\n",
@@ -290,7 +290,7 @@ public class SVGObject
     {
         sb.AppendFormat("<text x=\"{0}\" y=\"{1}\" font-size=\"{3}\" " +
             "style=\"fill:{2};font-family:Roboto Condensed, sans-serif;text-anchor:{5}\">{4}</text>\n",
-            x * cof, y * cof, ColorToSVG(color), fontSize, text, textAnchor.ToString());
+            x * cof, y * cof, ColorToSVG(color), fontSize, System.Security.SecurityElement.Escape(text), textAnchor.ToString());
     }
 
     public void AddText(string text, float x, float y, Color color, int fontSize, SVGTextAnchor textAnchor, float rotate)
@@ -306,7 +306,7 @@ public class SVGObject
             "style=\"fill:{2};font-family:Roboto Condensed, sans-serif;text-anchor:{5}\">{4}</text>\n",
         x * cof, y * cof,
         ColorToSVG(color),
-        fontSize, text, textAnchor.ToString(), rotate, x * cof, y * cof);
+        fontSize, System.Security.SecurityElement.Escape(text), textAnchor.ToString(), rotate, x * cof, y * cof);
     }
 
     public void AddText(string[] text, float x, float y, Color color, int fontSize, SVGTextAnchor textAnchor, float rotate)
@@ -315,7 +315,7 @@ public class SVGObject
         for (int i = 0; i < text.Length; i++)
         {
             outFormText.AppendFormat("<tspan x=\"{0}\" dy=\"1em\">{1}</tspan>\n",
-                    x * cof, text[i]);
+                    x * cof, System.Security.SecurityElement.Escape(text[i]));
         }
 
         sb.AppendFormat(
