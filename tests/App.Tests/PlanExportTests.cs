@@ -38,13 +38,14 @@ public class PlanExportTests
     public void BehindTheGatePngAndSvgPlansAndAWallElevationOfTheAskedSizeAreKept()
     {
         using var server = ServerAndHost.StartInProcess();
-        server.GivePaidTariff(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true, ["editor.planColors"] = true } });
+        server.GivePaidTariff(new JsonObject { ["options"] = new JsonObject { ["editor.exportPlan"] = true, ["editor.planColors"] = true, ["editor.drawings"] = true } });
         server.CreateProject("Flat");
         const string Pay = "press PlanSettings/ExportButton\nwait 60\ntext ConfirmBaloon/Window\npress Confirm\nwait 60\ntext HintsParent\n";
         // an L-shaped room (key 2, its six corners; the notch at the top right)
         string room = "key Alpha2\nwait 10\n" + string.Concat(new[] { (500, 300), (900, 300), (900, 520), (720, 520), (720, 760), (500, 760), (500, 300) }
             .Select(p => $"mouse {p.Item1} {p.Item2}\nwait 3\nclick {p.Item1} {p.Item2}\nwait 15\n")) + "key Escape\nwait 10\n";
         string output = server.RunHost(SpecificationTests.SignIn + room +
+            "key T\nwait 3\nmouse 300 600\nwait 3\nclick 300 600\nwait 3\ntype Hall & kitchen\nwait 3\nkey Escape\nwait 3\n" +   // a label, its text with an ampersand
             "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext PlanSettings\n" +
             "press Scheme(Clone)/Copy\n" +   // the standard colour scheme copied (the first row); its wall, text, room type and type's colours
             "wait 2\nclick 120 710\n" + Color("FF0000") + "click 360 710\n" + Color("0000FF") +
@@ -74,6 +75,7 @@ public class PlanExportTests
         Assert.Contains(".Wall{stroke:rgb(255,0,0);fill:rgb(255,0,0)", svg);   // the copy's wall colour
         Assert.Matches("class =\"Room room_\\d+\" stroke =\"rgb\\(213,200,183\\)\"", svg);   // the room in its type's colour (the served living room)
         Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(svg, "<polygon id=\"wall_\\d+\" points=\"[-0-9., ]+\" class =\"Wall\"/>").Count);
+        Assert.Contains(">Hall &amp; kitchen</text>", svg);   // the label's text escaped
         Assert.Equal((1200, 1754), ImageSize(server.DataPath("users/1/files/gallery/3/map.jpg")));
         output = server.RunHost(SpecificationTests.SignIn + "keydown LeftShift\nkey E\nkeyup LeftShift\nwait 10\ntext SchemesGroup\nclick 320 850\nwait 5\ntext Hex\npress Cancel\nwait 5\n" +
             "press Scheme(Clone)/Delete\nwait 2\npress Confirm\nwait 2\ntext SchemesGroup\nquit\nwait 30\n");   // the copy deleted
