@@ -74,6 +74,12 @@ public class RendersTests
         Assert.Equal((1f, 0f, 0f), ((float)sliceColor().r, (float)sliceColor().g, (float)sliceColor().b));   // the 3D view's section, red
         Hashtable surfaces = Assert.Single(paints.paintsGos).surfacesSets;
         Assert.Equal(2, ((ArrayList)((Hashtable)Assert.Single(surfaces.Values.Cast<object>()))["lots"]).Count);
+        // nothing selected (a click on the sky), the paint's surfaces taken again from it are refused: the chair then added
+        // again makes a new paint (deleted), the first one is not taken for it
+        app.Run("mouse 1850 60\nwait 3\nclick 1850 60\nwait 10\npress UpdateObjects\nwait 2\n" +
+            "keydown LeftAlt\nwait 1\npress SelectAll\nkeyup LeftAlt\nwait 1\npress AddPaint\npress Surface(Clone)\npress ApplySurfaces\n");
+        Assert.Equal(2, paints.paintsGos.Count);
+        paints.paintsGos[1].OnDelete();
         // SelectAll: the floor's rooms and walls, whose surfaces UpdateObjects lists under the chair's (its rows 100 high from
         // y 790 down): the first room's floor and a wall's side, the second room's floor ticked, the paint's sets editor opened
         // (a line a surface, by room, 100 high from y 940 down; a line's lot fields from x 840, each with its apply buttons at
