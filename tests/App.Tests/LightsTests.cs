@@ -59,7 +59,7 @@ public class LightsTests
         app.Run("press Hour\nwait 2\ntype 12\nkey Return\nwait 5\nclick 1770 590\nwait 1\npress North\nwait 1\ntype 90\nkey Return\nwait 1\n");   // the slider at 3/4
         (float, float, float) noon = app.Position(sun, "forward");
         Assert.Equal(0, (System.Math.Asin(-noon.Item2) * 180 / System.Math.PI - (float)flat.sunRot.x + 540) % 360 - 180, 1f);   // the flat's sun is the typed hour's (round the circle: in December noon's sun may stand below the horizon, 359°), and so are the user's settings
-        Assert.Equal((float)flat.sunRot.x, (float)flat.GetOption("userSunPreset")["altitude"], 0.01f);
+        Assert.Equal(0, ((float)flat.sunRot.x - (float)flat.GetOption("userSunPreset")["altitude"] + 540) % 360 - 180, 0.01f);   // the same angle, round the circle
         Assert.Equal(0.75f, (float)flat.sunIntensity);
         Assert.Equal(0.75f, (float)flat.GetOption("userSunPreset")["sunIntensity"]);   // the user's own settings, which the panel opened again applies
         Assert.Equal(90f, (float)flat.northDir);
