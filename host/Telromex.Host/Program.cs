@@ -1,4 +1,4 @@
-// The start: a short host that does the Unity player's part for the app's scripts (002_Assets) on the Unity stand-in.
+// The start: a short host that does the Unity player's part for the app's scripts (Assets) on the Unity stand-in.
 // It runs the [RuntimeInitializeOnLoadMethod]s, loads the start scene (its root MonoBehaviours created by type, plus the
 // plain scene objects the code uses but does not create; again when the app loads it), runs frames at 60 a second until
 // the app quits or the input ends, and delivers the user's input read as plain lines (see README).
@@ -13,7 +13,7 @@
 //                 file [PATH...] (answers the next open/save dialog; none: cancel)
 //                 wait N (frames)   quit (close the window: the app asks, answer press Confirm or press No)
 //                 web NAME [JSON] (the HTML interface calls EditorInvokeFunction(NAME, JSON))
-// Resources.Load reads 002_Assets/Resources (found above the program's folder, or env TELROMEX_RESOURCES).
+// Resources.Load reads Assets/Resources (found above the program's folder, or env TELROMEX_RESOURCES).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

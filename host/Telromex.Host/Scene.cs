@@ -70,7 +70,7 @@ static partial class Program
     {
         switch (root)
         {
-            case UITMain uitMain:   // UITMain takes the UIDocument beside it, and the action windows' document; their views ship in 002_Assets/Resources
+            case UITMain uitMain:   // UITMain takes the UIDocument beside it, and the action windows' document; their views ship in Assets/Resources
                 root.gameObject.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/MainDocument");
                 root.gameObject.AddComponent<GlobalUIScaleWatcher>();   // the settings' interface size scales the document's panel
                 uitMain.actWindows = new GameObject("ActionWindows").AddComponent<UIDocument>();

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using Xunit;
 
-// Runs the built updater.exe (001_MilaNo) under mono and xvfb-run on folders of its own.
+// Runs the built updater.exe (MilaNo) under mono and xvfb-run on folders of its own.
 public class UpdaterTests : IDisposable
 {
     readonly string root = Directory.CreateTempSubdirectory("updater-test").FullName;
@@ -29,7 +29,7 @@ public class UpdaterTests : IDisposable
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(dir.FullName, "Telromex.slnx"))) dir = dir.Parent!;
-        return Directory.GetFiles(Path.Combine(dir.FullName, "001_MilaNo/src/MilaNo/bin"), "updater.exe", SearchOption.AllDirectories)
+        return Directory.GetFiles(Path.Combine(dir.FullName, "MilaNo/bin"), "updater.exe", SearchOption.AllDirectories)
             .OrderByDescending(File.GetLastWriteTimeUtc).First();
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application (UnityEngine): paths under Player.HomePath (StreamingAssets: the project's 002_Assets/StreamingAssets beside Resources, shipped with the player), quit handling through the player loop, log event, product info; OpenURL only logs.
+// Stand-in for Unity's Application (UnityEngine): paths under Player.HomePath (StreamingAssets: the project's Assets/StreamingAssets beside Resources, shipped with the player), quit handling through the player loop, log event, product info; OpenURL only logs.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -46,7 +46,7 @@ namespace UnityEngine
             set => s_HomePath = value;
         }
 
-        /// <summary>Folder Resources.Load reads assets from. Default: env TELROMEX_RESOURCES, else the first 002_Assets/Resources above the program's folder.</summary>
+        /// <summary>Folder Resources.Load reads assets from. Default: env TELROMEX_RESOURCES, else the first Assets/Resources above the program's folder.</summary>
         public static string ResourcesPath
         {
             get
@@ -55,7 +55,7 @@ namespace UnityEngine
                 {
                     s_ResourcesPath = Environment.GetEnvironmentVariable("TELROMEX_RESOURCES");
                     for (var d = new DirectoryInfo(AppContext.BaseDirectory); string.IsNullOrEmpty(s_ResourcesPath) && d != null; d = d.Parent)
-                        if (Directory.Exists(Path.Combine(d.FullName, "002_Assets", "Resources"))) s_ResourcesPath = Path.Combine(d.FullName, "002_Assets", "Resources");
+                        if (Directory.Exists(Path.Combine(d.FullName, "Assets", "Resources"))) s_ResourcesPath = Path.Combine(d.FullName, "Assets", "Resources");
                 }
                 return s_ResourcesPath;
             }

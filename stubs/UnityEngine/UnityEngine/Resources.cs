@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources (UnityEngine): Load reads assets from the files under Player.ResourcesPath (002_Assets/Resources): text and bytes as TextAsset, .uxml as VisualTreeAsset, .png/.jpg as Texture2D/Sprite, .json as a ScriptableObject of its fields; missing → null; GameObject prefabs are the templates the host names in Prefabs. FindObjectsOfTypeAll lists loaded objects.
+// Stand-in for Unity's Resources (UnityEngine): Load reads assets from the files under Player.ResourcesPath (Assets/Resources): text and bytes as TextAsset, .uxml as VisualTreeAsset, .png/.jpg as Texture2D/Sprite, .json as a ScriptableObject of its fields; missing → null; GameObject prefabs are the templates the host names in Prefabs. FindObjectsOfTypeAll lists loaded objects.
 using System;
 using System.Collections.Generic;
 using System.IO;
