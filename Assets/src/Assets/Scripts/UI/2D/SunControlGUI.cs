@@ -753,16 +753,16 @@ public class SunControlGUI : MonoBehaviour, IScreenAreaWindow
         float l = w + m;
         l = rev(l);
 
-        float E = m + 57.295776f * e * Mathf.Sin(m * 0.017453292f) * (1 + e * Mathf.Cos(m * 0.017453292f));
+        float E = m + 57.295776f * e * Mathf.Sin(m * Mathf.Deg2Rad) * (1 + e * Mathf.Cos(m * Mathf.Deg2Rad));
 
-        Vector2 xv = new Vector2(Mathf.Cos(E * 0.017453292f) - e, Mathf.Sin(E * 0.017453292f) * Mathf.Sqrt((1 - e * e)));
+        Vector2 xv = new Vector2(Mathf.Cos(E * Mathf.Deg2Rad) - e, Mathf.Sin(E * Mathf.Deg2Rad) * Mathf.Sqrt((1 - e * e)));
 
         float r = Mathf.Sqrt(xv.x * xv.x + xv.y * xv.y);
         float v = Mathf.Atan2(xv.y, xv.x) * 57.29578f + w;
         v = rev(v);
 
-        Vector3 xyz = new Vector3(r * Mathf.Cos(v * 0.017453292f), r * Mathf.Sin(v * 0.017453292f), 0);
-        Vector3 xe = new Vector3(xyz.x, xyz.y * Mathf.Cos(oblEcl * 0.017453292f) - xyz.z * Mathf.Sin(oblEcl * 0.017453292f), xyz.y * Mathf.Sin(oblEcl * 0.017453292f) + xyz.z * Mathf.Cos(oblEcl * 0.017453292f));
+        Vector3 xyz = new Vector3(r * Mathf.Cos(v * Mathf.Deg2Rad), r * Mathf.Sin(v * Mathf.Deg2Rad), 0);
+        Vector3 xe = new Vector3(xyz.x, xyz.y * Mathf.Cos(oblEcl * Mathf.Deg2Rad) - xyz.z * Mathf.Sin(oblEcl * Mathf.Deg2Rad), xyz.y * Mathf.Sin(oblEcl * Mathf.Deg2Rad) + xyz.z * Mathf.Cos(oblEcl * Mathf.Deg2Rad));
         float RA = l / 15 + 12;
         RA = rev(RA);
 
@@ -786,8 +786,8 @@ public class SunControlGUI : MonoBehaviour, IScreenAreaWindow
         float st = RA + fHr + myPos.y / 15 - RADec;
         st *= 15;
 
-        Vector3 xh = new Vector3(Mathf.Cos(st * 0.017453292f) * Mathf.Cos(dec * 0.017453292f), Mathf.Sin(st * 0.017453292f) * Mathf.Cos(dec * 0.017453292f), Mathf.Sin(dec * 0.017453292f));
-        Vector3 xhh = new Vector3(xh.x * Mathf.Sin(myPos.x * 0.017453292f) - xh.z * Mathf.Cos(myPos.x * 0.017453292f), xh.y, xh.x * Mathf.Cos(myPos.x * 0.017453292f) + xh.z * Mathf.Sin(myPos.x * 0.017453292f));
+        Vector3 xh = new Vector3(Mathf.Cos(st * Mathf.Deg2Rad) * Mathf.Cos(dec * Mathf.Deg2Rad), Mathf.Sin(st * Mathf.Deg2Rad) * Mathf.Cos(dec * Mathf.Deg2Rad), Mathf.Sin(dec * Mathf.Deg2Rad));
+        Vector3 xhh = new Vector3(xh.x * Mathf.Sin(myPos.x * Mathf.Deg2Rad) - xh.z * Mathf.Cos(myPos.x * Mathf.Deg2Rad), xh.y, xh.x * Mathf.Cos(myPos.x * Mathf.Deg2Rad) + xh.z * Mathf.Sin(myPos.x * Mathf.Deg2Rad));
 
         float AZ = Mathf.Atan2(xhh.y, xhh.x) * 57.29578f;
         float alt = Mathf.Asin(xhh.z) * 57.29578f;
