@@ -400,10 +400,10 @@ public static class BuildLotsManager
 						platband.AddComponent<ShowHintClickMe>().forGO = currGO;
 
 
-						// #5517 -- clone
+						// clone the material
 						platband.GetComponent<Renderer>().material = new Material(platband.GetComponent<Renderer>().sharedMaterial);
 
-						// #5517 -- setup MaterialSetter
+						// setup MaterialSetter
 						MaterialSetter ms = currGO.GetComponent<MaterialSetter>();
 						if (ms == null)
 						{
