@@ -33,8 +33,7 @@ public class DrawingObject : SurfacedObject
     {
         Vector3 childLocal = root.transform.InverseTransformPoint(tr.TransformPoint(pos));
         childLocal = new Vector3(childLocal.x, DrawingManager.GetColliderSortedYPosition(sortIndex, floor), childLocal.z);
-        Vector3 res = tr.InverseTransformPoint(root.transform.TransformPoint(childLocal));
-        return res;
+        return tr.InverseTransformPoint(root.transform.TransformPoint(childLocal));
     }
 
     public virtual Bounds BB

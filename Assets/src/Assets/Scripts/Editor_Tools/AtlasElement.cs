@@ -94,8 +94,7 @@ public class AtlasElement: MonoBehaviour
 
     public Color[] GetPixels(int atlasSize)
     {
-        Color[] pixels = image.GetPixels((int)blockImage.x, (int)blockImage.y, (int)blockImage.width, (int)blockImage.height);
-        return pixels;
+        return image.GetPixels((int)blockImage.x, (int)blockImage.y, (int)blockImage.width, (int)blockImage.height);
     }
 
     public void PutPixelsToAtlas(Texture2D atlas)
