@@ -223,14 +223,14 @@ public class SVGCounter : MonoBehaviour
 
         svgBaseSize = tSize;
 
-        var spite = Unity.VectorGraphics.VectorUtils.BuildSprite(
+        var sprite = Unity.VectorGraphics.VectorUtils.BuildSprite(
             GetGeoms(scale),
             100, Unity.VectorGraphics.VectorUtils.Alignment.Center, Vector2.zero, 128,
             flipYAxis);
 
         var mat = new UnityEngine.Material(Shader.Find("Sprites/Default"));
 
-        var texture = VectorUtils.RenderSpriteToTexture2D(spite, 1024, 1024, mat, 8, false);
+        var texture = VectorUtils.RenderSpriteToTexture2D(sprite, 1024, 1024, mat, 8, false);
         texture.filterMode = FilterMode.Trilinear;
         texture.wrapMode = TextureWrapMode.Clamp;
         texture.anisoLevel = 8;

@@ -700,13 +700,13 @@ public class SunControlGUI : MonoBehaviour, IScreenAreaWindow
 
     public void ApplyPos()
     {
-        float tempVal = 0;
-        if (float.TryParse(i_lat.text, out tempVal) && float.TryParse(i_long.text, out float tempVal2))
+        float latitude = 0;
+        if (float.TryParse(i_lat.text, out latitude) && float.TryParse(i_long.text, out float longitude))
         {
-            tempVal = Mathf.Clamp(tempVal, -90, 90);
-            tempVal2 = Mathf.Clamp(tempVal2, -180, 180);
+            latitude = Mathf.Clamp(latitude, -90, 90);
+            longitude = Mathf.Clamp(longitude, -180, 180);
 
-            myPos = new Vector2(tempVal, tempVal2);
+            myPos = new Vector2(latitude, longitude);
         }
         UpdateDate();
     }
