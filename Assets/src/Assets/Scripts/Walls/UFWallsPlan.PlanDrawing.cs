@@ -98,17 +98,17 @@ public partial class UFWallsPlan : WallsPlanObject
                         }
                         else if (this.length != 0f)
                         {
-                            float num = 0f;
-                            float num2 = 0.1f / this.length;
-                            while (num <= 1f)
+                            float t = 0f;
+                            float step = 0.1f / this.length;
+                            while (t <= 1f)
                             {
-                                GL.Vertex(this.GetPosition(num));
-                                num += num2;
-                                if (num > 1f)
+                                GL.Vertex(this.GetPosition(t));
+                                t += step;
+                                if (t > 1f)
                                 {
-                                    num = 1.001f;
+                                    t = 1.001f;
                                 }
-                                GL.Vertex(this.GetPosition(num));
+                                GL.Vertex(this.GetPosition(t));
                             }
                         }
                         GL.End();
@@ -247,8 +247,8 @@ public partial class UFWallsPlan : WallsPlanObject
             vector3 = w1.thisTransform.forward * w1.width * 0.5f + w1.endShift;
             vector4 = -w1.thisTransform.forward * w1.width * 0.5f + w1.endShift;
         }
-        float num = 0.01f;
-        if (vector3.EqualsAp(vector, num))
+        float tolerance = 0.01f;
+        if (vector3.EqualsAp(vector, tolerance))
         {
             if (_mouseCoef < 0.5f)
             {
@@ -260,7 +260,7 @@ public partial class UFWallsPlan : WallsPlanObject
             _shiftSnapped = true;
             return;
         }
-        else if (vector3.EqualsAp(vector2, num))
+        else if (vector3.EqualsAp(vector2, tolerance))
         {
             if (_mouseCoef < 0.5f)
             {
@@ -272,7 +272,7 @@ public partial class UFWallsPlan : WallsPlanObject
             _shiftSnapped = true;
             return;
         }
-        else if (vector4.EqualsAp(vector, num))
+        else if (vector4.EqualsAp(vector, tolerance))
         {
             if (_mouseCoef < 0.5f)
             {
@@ -286,7 +286,7 @@ public partial class UFWallsPlan : WallsPlanObject
         }
         else
         {
-            if (!vector4.EqualsAp(vector2, num))
+            if (!vector4.EqualsAp(vector2, tolerance))
             {
                 return;
             }
@@ -352,15 +352,15 @@ public partial class UFWallsPlan : WallsPlanObject
         Vector3 forward = this.thisTransform.forward;
         Vector3 startPointWithShift = this.StartPointWithShift;
         float num = this.length + 0.1f;
-        float num2 = Mathf.Clamp(Mathf.Floor(num), 1f, 100f);
-        float num3 = (num - 0.1f) / num2;
-        vector *= num3;
+        float segmentCount = Mathf.Clamp(Mathf.Floor(num), 1f, 100f);
+        float segmentLength = (num - 0.1f) / segmentCount;
+        vector *= segmentLength;
         if (this.perilaPointsForDraw == null)
         {
             if (!this.curve)
             {
                 this.perilaPointsForDraw = new List<Vector3>();
-                for (int i = 0; i < (int)num2; i++)
+                for (int i = 0; i < (int)segmentCount; i++)
                 {
                     this.perilaPointsForDraw.Add(startPointWithShift + vector * (float)i);
                 }
@@ -368,7 +368,7 @@ public partial class UFWallsPlan : WallsPlanObject
             }
             else
             {
-                this.perilaPointsForDraw = this.PointsForPerila(num3, Vector3.zero);
+                this.perilaPointsForDraw = this.PointsForPerila(segmentLength, Vector3.zero);
             }
         }
         GLDrawer.AddDrawer(delegate
@@ -498,9 +498,9 @@ public partial class UFWallsPlan : WallsPlanObject
         this.curve = true;
         float magnitude = (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude;
         r = Mathf.Sign(r) * Mathf.Max(Mathf.Abs(r), magnitude * 0.5f + 0.1f);
-        float num = Mathf.Sqrt(r * r - magnitude * magnitude * 0.25f);
+        float centerToChord = Mathf.Sqrt(r * r - magnitude * magnitude * 0.25f);
         Vector3 a = Vector3.Cross(this.Direction, Vector3.up) * Mathf.Sign(r);
-        this.splinePoint = (this.pointEnd.thisTransform.position + this.pointStart.thisTransform.position) * 0.5f + 2f * a * (Mathf.Abs(r) - num);
+        this.splinePoint = (this.pointEnd.thisTransform.position + this.pointStart.thisTransform.position) * 0.5f + 2f * a * (Mathf.Abs(r) - centerToChord);
     }
     public override void ChooseColor()
     {
@@ -689,11 +689,11 @@ public partial class UFWallsPlan : WallsPlanObject
     }
     public float CountPosForWidth(float _width)
     {
-        for (float num = 0f; num <= 1f; num += 0.01f)
+        for (float t = 0f; t <= 1f; t += 0.01f)
         {
-            if (FUtilities.MaxWidthOnWall(this, this.PointOnThisWShift(num)) >= _width)
+            if (FUtilities.MaxWidthOnWall(this, this.PointOnThisWShift(t)) >= _width)
             {
-                return num;
+                return t;
             }
         }
         return 0f;
