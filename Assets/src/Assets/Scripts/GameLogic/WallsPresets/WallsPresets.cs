@@ -2233,7 +2233,7 @@ public class WallsPresets : MonoBehaviour
 
     
 
-    static void GetSnapToWall(Vector3 pos, ref bool xh, ref bool zh, ref Vector3 mPos, ref Vector3 xHitPos, ref Vector3 zHitPos)
+    static void GetSnapToWall(Vector3 pos, ref bool zh, ref bool xh, ref Vector3 mPos, ref Vector3 xHitPos, ref Vector3 zHitPos)
     {
         int wallLayerMask = LayerMask.GetMask(new string[] { "2DWalls" });
         RaycastHit hit;
@@ -2252,19 +2252,19 @@ public class WallsPresets : MonoBehaviour
                 Vector3 pointAtX = Vector3.Project(x - pos, Vector3.right);
                 Vector3 pointAtZ = Vector3.Project(x - pos, Vector3.forward);
 
-                if (pointAtZ.magnitude < wp.width * 0.5f && !xh)
+                if (pointAtZ.magnitude < wp.width * 0.5f && !zh)
                 {
                     mPos = mPos + pointAtZ;
-                    xh = true;
+                    zh = true;
                     xHitPos = x;
                 }
 
 
-                if (pointAtX.magnitude < wp.width * 0.5f && !zh)
+                if (pointAtX.magnitude < wp.width * 0.5f && !xh)
                 {
                     mPos = mPos + pointAtX;
                     zHitPos = x;
-                    zh = true;
+                    xh = true;
                 }
             }
         }

@@ -728,17 +728,17 @@ public class BaseLibrary
     public IEnumerator MoveLots(List<Lot> lots, Category catFrom, Category catTo, Action callback, Action<string> errorCallback)
     {
         var wform = GetWForm();
-        bool containsNotEmptyLots = false;
+        bool hasLotsToMove = false;
         for(int i = 0; i < lots.Count; i++)
         {
             if(!catTo.HasLot(lots[i].id))
             {
                 wform.Add(string.Format("id[{0}]", i), lots[i].id);
-                containsNotEmptyLots = true;
+                hasLotsToMove = true;
             }
         }
 
-        if(!containsNotEmptyLots)
+        if(!hasLotsToMove)
         {
             errorCallback?.Invoke("Category already contains lots.");
             yield break;

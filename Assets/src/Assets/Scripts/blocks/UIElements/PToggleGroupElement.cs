@@ -99,16 +99,16 @@ public class PToggleGroupElement : VisualElement
                 }
                 return;
             }
-            bool allFalse = false;
+            bool anyOn = false;
             for (int t = 0; t < toggles.Count; t++)
             {
                 if (toggles[t].Value)
                 {
-                    allFalse = true;
+                    anyOn = true;
                     break;
                 }                
             }
-            if (!allFalse)
+            if (!anyOn)
             {
                 Value = -1;
             }
