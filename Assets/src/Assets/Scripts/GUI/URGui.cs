@@ -1157,11 +1157,9 @@ public class URGui : MonoBehaviour {
     }
 
     string SplitLength(float _l) {
-        string str =
+        return
         Mathf.FloorToInt(_l) + LanguageManager.GetTranslateWord("64_meters") + " " +
           Mathf.FloorToInt((_l - Mathf.FloorToInt(_l)) * 100) + LanguageManager.GetTranslateWord("68_santimeters");
-
-        return str;
     }
 
     public bool onAutosaveChange { get { return true; } set { } }
