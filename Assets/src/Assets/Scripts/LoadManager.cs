@@ -379,8 +379,8 @@ public class LoadManager : MonoBehaviour
     static string GetLocalFileName(string url, string md5)
     {
         string folder = Path.GetDirectoryName(url);
-        string tmp = Path.GetDirectoryName(folder);
-        string folderName = folder.Substring(tmp.Length + 1);
+        string parentFolder = Path.GetDirectoryName(folder);
+        string folderName = folder.Substring(parentFolder.Length + 1);
 
         string ext = Path.GetExtension(url);
 

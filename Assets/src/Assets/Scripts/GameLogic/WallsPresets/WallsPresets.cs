@@ -256,17 +256,17 @@ public class WallsPresets : MonoBehaviour
             {
                 List<SimplePoint> neighbours = new List<SimplePoint>();
                 Vector3 average = Vector3.zero;
-                bool flag = false; 
+                bool averageSet = false; 
                 for (int j = 0; j < cols.Length; j++)
                 {
                     SimplePoint p = cols[j].GetComponent<SimplePoint>();
                     if (p != null)
                     {
                         neighbours.Add(p);
-                        if (!flag)
+                        if (!averageSet)
                         {
                             average = p.thisTransform.position;
-                            flag = true;
+                            averageSet = true;
                         }
                         else
                             average = (average + p.thisTransform.position) * 0.5f;

@@ -175,11 +175,11 @@ public class HiddenMatLister : MonoBehaviour
     private IEnumerator ClearAll(List<ChangeMatContainer> _c)
     {
         bool done;
-        Lot ltemp = CatalogObjectStatic.DefaultMaterialLot;
+        Lot defaultMaterialLot = CatalogObjectStatic.DefaultMaterialLot;
         for (int i = 0; i < _c.Count; i++)
         {
             done = false;
-            CommonHelper.RunCoroutine(UpdateMat(_c[i], ltemp), delegate
+            CommonHelper.RunCoroutine(UpdateMat(_c[i], defaultMaterialLot), delegate
             {
                 done = true;
             });
