@@ -1,4 +1,4 @@
-// The start scene (see Scene.cs), what only the doors' and windows' job reads: the caption of each room side in the settings
+// The start scene (see Scene.cs), what only the doors' and windows' paths read: the caption of each room side in the settings
 // window's belonging module (the room on either side of the selected door or window), its size fields wired to the input
 // module's methods as the scene wires them, and the window editor (WECommonGUI, its closed editor window with WEditorUI,
 // its camera, dragger and the templates of its points, lines, sections, moldings and sill; its tool buttons, preset, size

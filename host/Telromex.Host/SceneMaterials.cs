@@ -1,4 +1,4 @@
-// The start scene (see Scene.cs), what only the materials' job reads (materials and colours on surfaces, the eyedropper,
+// The start scene (see Scene.cs), what only the materials' paths read (materials and colours on surfaces, the eyedropper,
 // the brush, paint sets and colour tables): URGui's eyedropper and brush cursors, the material row's template with its
 // material types' menu, additional settings and light module, the apply buttons' block (the brush's), and the colour
 // chooser's window (closed) with the controls POPColorChooser reads and the listeners the scene wires to its own methods:

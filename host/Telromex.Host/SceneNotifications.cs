@@ -1,4 +1,4 @@
-// The start scene (see Scene.cs), job 29's objects: the notifications list the top panel opens (NotificationUI), the
+// The start scene (see Scene.cs), the notifications' objects: the notifications list the top panel opens (NotificationUI), the
 // feedback form that URGui.OpenFeedbackUI shows (FeedbackFormView) and the daily banners (DailyAdvice), as plain uGUI
 // objects with the fields their code reads.
 using System;

@@ -1,4 +1,4 @@
-// The start scene (see Scene.cs), job 22's objects: the plan export window's controls (PlanSettingsGUI, made closed in
+// The start scene (see Scene.cs), the plan export's objects: the plan export window's controls (PlanSettingsGUI, made closed in
 // Scene.cs as GLobalUI.planSettings), its size presets, the SVG plan maker (StandClient with its ScanRoomContainer) and
 // the plan's colour schemes (CustomPlanColors) and the wall elevations' mode (WallsPlanUI), as plain uGUI objects with the fields their code reads.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The start scene (see Scene.cs), job 24's objects: a room's specification in the object settings window that rooms show
+// The start scene (see Scene.cs), the specification's objects: a room's specification in the object settings window that rooms show
 // (PlanObjectGUI, its SpecUIModule made in SceneWalls.cs): the module's button, locked as the new window's specification
 // button is (editor.createspecification: a LockedElementController, whose lock opens the quick store), its dialog of the
 // three kinds of table (named as the new window's: objects, objects and materials, materials) and the rows' grey; and

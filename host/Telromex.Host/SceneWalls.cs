@@ -1,4 +1,4 @@
-// The start scene (see Scene.cs), what only the walls' jobs read (draw walls and rooms, edit walls and points, snapping):
+// The start scene (see Scene.cs), what only the walls' paths read (draw walls and rooms, edit walls and points, snapping):
 // the size label's material, the floor plane's height, the plan's screen canvas with the typed size input of contour mode (a Resources prefab).
 // Prefabs are templates under an inactive holder: the template itself is active, as a prefab asset is, so Instantiate
 // gives an active copy whose Awake runs, while the template stays out of the running scene.

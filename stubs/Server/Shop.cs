@@ -1,5 +1,5 @@
 // The product's store, tariffs and payments, answering "unpaid": the free tariff (no tariff object: the app keeps its
-// defaults and refuses every paid job), the goods with their prices (data/store/goods.json, none bought), and every
+// defaults and refuses every paid feature), the goods with their prices (data/store/goods.json, none bought), and every
 // payment refused. Only a test's own in-process call (GivePaidTariff) gives a user a paid tariff, for this run only.
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 // The product's translation files: upload/i18n/languages.json and upload/i18n/unity3d_<lang>.xml, made of the shipped
-// files data/i18n/<lang>/*.xml (each <words><w key="...">word</w></words>; every job adds its own file of keys).
+// files data/i18n/<lang>/*.xml (each <words><w key="...">word</w></words>; each part of the app adds its own file of keys).
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;

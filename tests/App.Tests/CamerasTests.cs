@@ -13,7 +13,7 @@ using System.Threading;
 using Xunit;
 using V = (float x, float y, float z);
 
-// Job 21 from the start: the views and cameras. The host runs in this process (its build output in a load context of its
+// The views and cameras, from the start. The host runs in this process (its build output in a load context of its
 // own, its input lines applied and its frames run as its Main does), so the test can read the camera where the app logs
 // nothing of it; the server replacement runs here too, so a test can give its user a paid tariff.
 public class CamerasTests

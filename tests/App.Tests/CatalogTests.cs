@@ -1,7 +1,7 @@
 using System.IO;
 using Xunit;
 
-// Job 17, the catalogue, from the start: the host with the server replacement's catalogue, signed in through the page's
+// The catalogue, from the start: the host with the server replacement's catalogue, signed in through the page's
 // calls; the left catalogue's buttons, the search field and the file dialog as a user works them.
 public class CatalogTests
 {

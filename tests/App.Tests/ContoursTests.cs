@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Job 15, contours, plinths and roofs, from the start: in a 2 m room drawn on the plan, a contour element (Cornice Arc)
+// Contours, plinths and roofs, from the start: in a 2 m room drawn on the plan, a contour element (Cornice Arc)
 // and a roof (Gable roof) dragged from the catalogue onto the plan are built in 3D (the roof, selected, and the contour,
 // clicked, are picked by their 3D meshes; the contour's profile editor shows, and a point of the profile is dragged in its
 // picture); a plinth (Skirting Line) dropped on the room's floor is built along its walls, and F7 on a selected wall side

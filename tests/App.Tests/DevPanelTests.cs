@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Job 23, the hidden developer panel's exports, from the start: in a new project, a 2 m room of four walls with a chair
+// The hidden developer panel's exports, from the start: in a new project, a 2 m room of four walls with a chair
 // from the catalogue in it, in 3D, Ctrl+Shift+8 while holding 2 opens the panel; its OBJ export writes the floor's 3D
 // meshes (the walls' sides and tops, the room's floor and ceiling, the chair) to the file the save dialog answers, its
 // XML export writes the project XML to the app's Data folder, and its send puts the same XML on the user's drive of the

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static InProcess;
 
-// Job 9, doors and windows, from the start: in a new project a room drawn by its corners, the catalogue's door dragged onto
+// Doors and windows, from the start: in a new project a room drawn by its corners, the catalogue's door dragged onto
 // its bottom wall and flipped (Y), its window onto its left wall, resized in the settings window and flipped; in 3D their
 // models load, and the saved project holds them on their walls as they were left.
 // In the test's process: a Doors and a Windows lot of the replacement's catalogue dropped on a wall as the drop

@@ -2,7 +2,7 @@ using System.IO;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Job 13, drawings on the plan, from the start: in an open project the ruler (Ctrl+6, not gated) measures between two
+// Drawings on the plan, from the start: in an open project the ruler (Ctrl+6, not gated) measures between two
 // clicks and shows the distance; a dimension line (M) is refused on the free tariff. Behind the gate (the test gives
 // the user a paid tariff in-process, on the replacement started in this process) a dimension line, polyline, label,
 // note, table, figure and image (a picture file, uploaded as the user's lot) are made by their keys and clicks, the

@@ -4,7 +4,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Job 10, floors, from the start: the top panel's floors settings open the floors window. Without a paid tariff a second
+// Floors, from the start: the top panel's floors settings open the floors window. Without a paid tariff a second
 // floor is refused with the app's limit message, and the floor's height is set from its field; behind the gate (a paid
 // tariff given in this process) floors are copied with their walls, added, reordered and deleted.
 public class FloorsTests

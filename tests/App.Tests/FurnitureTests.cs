@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Job 18, furniture from the catalogue, from the start: in a new project the user drags the chair Malmo and the composite
+// Furniture from the catalogue, from the start: in a new project the user drags the chair Malmo and the composite
 // cabinet Nord from the catalogue's search onto the plan, goes to 3D (the models come from their .pab files), clicks the
 // chair (its collider takes the click), moves and rotates it in the object settings, replaces it by its analog Chair Visby
 // and saves; the host started again opens the project with the analog where the chair stood and the cabinet rebuilt.

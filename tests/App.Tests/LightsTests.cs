@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using Xunit;
 
-// Job 20 from the start: lights, the sun and the environment. In a new project the user drops the catalogue's Point light
+// Lights, the sun and the environment, from the start. In a new project the user drops the catalogue's Point light
 // on the plan, sets its power and colour (its temperature) in its panel and switches it off with Ctrl+Shift+O; opens the
 // sun's panel (Shift+L), drags its altitude handle and types an hour, which turn the sun; picks the replacement's lighting
 // preset, then the user's own settings again (the dragged altitude), types noon, presses on the intensity slider and types the north;

@@ -4,7 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Job 19, materials on surfaces, from the start: in a room drawn on the plan (its last steps undone and redone in 3D,
+// Materials on surfaces, from the start: in a room drawn on the plan (its last steps undone and redone in 3D,
 // the view kept), material lots of the catalogue dropped in the 3D view on a wall's side (Red brick) and on the floor
 // (Blue, then Red, undone with Ctrl+Z); a second wall's side given the brick by the eyedropper and coloured red in the
 // colour chooser; each of the three undone with Ctrl+Z (the project saved after each shows the state before it), then

@@ -6,7 +6,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Job 41, a 3D model imported through the web loader, from the start: the host against the server replacement (started
+// A 3D model imported through the web loader, from the start: the host against the server replacement (started
 // in this process, so that the test's own call can give the user a paid tariff), signed in through the page's calls;
 // the user library's add window opens the loader (LoaderOpen), the page hands the model and a texture (ImportModel);
 // started again, the lot is dragged from its category onto the plan of a new project, its model loaded in 3D, saved.

@@ -2,7 +2,7 @@ using System.IO;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Job 29 from the start: a notification held by the server replacement is listed after the app's poll and marked read
+// Notifications, from the start: a notification held by the server replacement is listed after the app's poll and marked read
 // when the user opens the list; the feedback form's bug report lands with the log, not while its subject is empty; the
 // release notes of the version are asked of the page after the update check, on a home an earlier version left. Behind a
 // paid tariff (DailyAdvice waits for the tariff's options, which the free tariff has none of), the promo banner of the

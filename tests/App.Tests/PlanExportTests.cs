@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Job 22, the plan's export. From the start the unpaid user's export is refused (Shift+E by the tariff, the export window's
+// The plan's export. From the start the unpaid user's export is refused (Shift+E by the tariff, the export window's
 // SVG plan by the payment check); behind the gate (a paid tariff given by the test in-process) the export window makes a PNG
 // plan of the chosen preset, the SVG plan and a wall elevation of a typed width; the replacement keeps each in the user's gallery.
 public class PlanExportTests

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Job 5, projects, from the start: the page creates a project on the server replacement and opens it, the user turns the
+// Projects, from the start: the page creates a project on the server replacement and opens it, the user turns the
 // plan's grid off (an edit kept in the project file) and saves with Alt+Shift+S; the host restarted opens it again as saved,
 // the grid turned on is saved by the autosave (10 s without input), and the project settings' duplicate saves it as a second project.
 public class ProjectsTests

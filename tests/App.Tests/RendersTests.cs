@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Job 25 from the start: renders, panoramas and widgets, the app's part (the render service is not rebuilt). In 3D,
+// Renders, panoramas and widgets, from the start: the app's part (the render service is not rebuilt). In 3D,
 // Shift+R opens the render window, which the free tariff refuses. Behind the gate (a paid tariff the test gives
 // in-process; a room with a chair in it) the window's create button sends the render, its panorama mode the panorama, each
 // after the app asks to confirm the payment; the gallery and the window closed, Shift+5 opens the widgets' top view, whose

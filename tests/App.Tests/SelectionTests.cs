@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Jobs 11 and 12 from the start: in a new project, undo with nothing to undo; a room, a door in its wall, two chairs and
+// Selection and undo, from the start: in a new project, undo with nothing to undo; a room, a door in its wall, two chairs and
 // the floor's height, all undone (Ctrl+Z, the top panel's UndoButton) to the empty floor and redone (Ctrl+Y, Ctrl+Shift+Z,
 // RedoButton) to the same state; the chairs selected with a click and a Ctrl+click, copied and pasted (two more); after a
 // visit to 3D, grouped (undone and redone) and ungrouped, cloned by an Alt+drag; one moved with the arrow, left out of the

@@ -9,10 +9,10 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
 
-// For tests of a job from the start: the server replacement (stubs/Server) runs as its own process on a free loopback
+// For tests of a feature from the start: the server replacement (stubs/Server) runs as its own process on a free loopback
 // port with a fresh data folder, and the host (host/Telromex.Host) runs against it with --server and an input file.
 //   using var server = ServerAndHost.Start();
-//   File.WriteAllText(server.DataPath("teams.json"), "...");        // data the job needs
+//   File.WriteAllText(server.DataPath("teams.json"), "...");        // data the test needs
 //   string output = server.RunHost("wait 60\nweb ...\n");           // the host's console; server.Log: requests answered
 //   using var server = ServerAndHost.StartInProcess();   // the gate's paid side: server.GivePaidTariff(new JsonObject { ... })
 public sealed class ServerAndHost : IDisposable

@@ -2,7 +2,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Job 4, sign-in, teams and profile, from the start: the host with the server replacement, the page's calls as input lines.
+// Sign-in, teams and profile, from the start: the host with the server replacement, the page's calls as input lines.
 public class ServerSignInTests
 {
     // A user signs in, sets URGui's own settings, switches to a team (its licence refused; its goods panel shown, the store

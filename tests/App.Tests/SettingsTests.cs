@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Job 26, settings, from the start: in an open project with a wall of 2 m drawn, the user opens the settings panel (top
+// Settings, from the start: in an open project with a wall of 2 m drawn, the user opens the settings panel (top
 // panel's SettingsToggle), sets the units to feet (the wall's size labels turn to feet) and turns the grid off (project
 // settings, kept in the project file), turns the navigation arrows on (a profile setting, sent to the server; the right
 // arrow held moves the plan, so the same clicks draw a second wall further right) and the interface to its large size;

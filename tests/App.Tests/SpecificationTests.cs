@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Job 24, the specification and the estimate, from the start (in Russian: the estimate is offered in ru only): in a new
+// The specification and the estimate, from the start (in Russian: the estimate is offered in ru only): in a new
 // project a 1.9 m room by four corners, a door dropped on its top wall, a chair and a cabinet dropped into it; saved
 // (Alt+Shift+S), the project's specification and details go to the replacement with the save. The room's specification
 // table (its settings window's SpecButton) and the estimate (the top panel's OpenEstimate) are refused on the free tariff;

@@ -1,7 +1,7 @@
 using System.IO;
 using Xunit;
 
-// Job 6, the update, from the start: the server replacement holds a newer version; the host runs with the update check on,
+// The update, from the start: the server replacement holds a newer version; the host runs with the update check on,
 // a project open (the download waits for one), up to the updater's start (this machine can't start updater.exe itself).
 public class UpdateTests
 {

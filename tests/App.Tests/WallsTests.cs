@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 7, 8 and 14, walls and rooms, from the start: in a new project, a wall of typed length (contour mode), a room by
+// Walls and rooms, from the start: in a new project, a wall of typed length (contour mode), a room by
 // four corners (key 2), a wall snapped to a corner, a point dropped on a point (merge) and on a wall (split), a corner
 // dragged, a wall's height, width and length from its settings panel, the wall bent, a click on empty space, a wall
 // across a room's wall refused, a room template dragged from the catalogue; the project the close flow saves holds them all.
