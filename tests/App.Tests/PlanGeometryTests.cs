@@ -5,9 +5,9 @@ using Xunit;
 using static InProcess;
 
 // Geometry of the plan's 3D: walls with holes cut by CSG, curved walls, closed contours.
-// The scene of GameObjects is shared static state, so these run in the same collection as Own1Tests.
-[Collection("Own1 statics")]
-public class Own2Tests
+// The scene of GameObjects is shared static state, so these run in the same collection as UndoJsonTranslationsAndInputTests.
+[Collection("Scene statics")]
+public class PlanGeometryTests
 {
     static SimplePoint Point(Vector3 pos)
     {

@@ -9,7 +9,7 @@ using static InProcess;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Undo/redo of a real command, the JSON of project files, the interface's translations, recorded input.
-public class Own1Tests
+public class UndoJsonTranslationsAndInputTests
 {
     static Floor CurrentProjectFloor(float height)
     {
@@ -96,7 +96,7 @@ public class Own1Tests
     [Fact]
     public void AWordIsTranslatedAndAMissingOneShowsItsKey()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "own1tests-" + System.Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Path.GetTempPath(), "translationstests-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         string file = Path.Combine(dir, "unity3d_de.xml");
         File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<words>\n  <word key=\"33_cancel\">Abbrechen</word>\n  <word key=\"warning\">Warnung &amp; Hinweis</word>\n</words>\n");

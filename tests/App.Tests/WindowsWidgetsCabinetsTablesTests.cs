@@ -8,8 +8,8 @@ using UnityEngine.UIElements;
 using Xunit;
 using static InProcess;
 
-// Added code mended to do what its callers need: hole models in 3D, window lots saved, SVG plans, furniture options, tables.
-public class MendsTests
+// Added code doing what its callers need: hole models in 3D, window lots saved, SVG plans, furniture options, tables.
+public class WindowsWidgetsCabinetsTablesTests
 {
     // A rectangular parametric window, w x h, as the window editor stores it in its lot.
     static Lot WindowLot(float w, float h)

@@ -7,7 +7,7 @@ using Xunit;
 using static InProcess;
 
 // Catalogue filters of lots, materials applied to surfaces, zips of the update path.
-public class Own3Tests
+public class LotFiltersMaterialsAndUpdateZipTests
 {
     static Hashtable Item(string id, string name, string alias = "", string related = "")
     {
@@ -97,7 +97,7 @@ public class Own3Tests
     [Fact]
     public async System.Threading.Tasks.Task UpdateZipIsWrittenAndUnpackedByTheUpdater()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "own3_" + Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Path.GetTempPath(), "updatezip_" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         try
         {
@@ -126,7 +126,7 @@ public class Own3Tests
     [Fact]
     public void BrokenUpdateZipIsReportedAsError()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "own3_" + Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Path.GetTempPath(), "updatezip_" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         try
         {
