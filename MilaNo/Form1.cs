@@ -128,19 +128,19 @@ namespace MilaNo
             {
                 try
                 {
-                    bool appClosed = false;
+                    bool appStillRunning = false;
                     Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(launchProgram));
                     foreach (Process p in processes)
                     {
                         if (p.MainModule.FileName.Equals(launchProgram, StringComparison.OrdinalIgnoreCase))
                         {
                             Logger.Debug("Application: '{0}' still running.", launchProgram);
-                            appClosed = true;
+                            appStillRunning = true;
                             break;
                         }
                     }
 
-                    if (!appClosed)
+                    if (!appStillRunning)
                     {
                         Logger.Debug("Application: '{0}' closed.", launchProgram);
                         return true;
