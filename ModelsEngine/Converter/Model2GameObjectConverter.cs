@@ -447,19 +447,19 @@ namespace ModelsEngine.Converter
         }
         public static int GetMEInstanceID(this GameObject go)
         {
-            var idc = go.GetComponent<IIDC>();
+            var idc = go.GetComponent<MEInstanceIdHolder>();
             return idc != null ? idc.MEInstanceId : -1;
         }
         private static void SetMEInstanceID(this GameObject go, int id)
         {
-            var idc = go.AddComponent<IIDC>();
+            var idc = go.AddComponent<MEInstanceIdHolder>();
             idc.MEInstanceId = id;
         }
 
         #endregion
     }
 
-    internal class IIDC : MonoBehaviour
+    internal class MEInstanceIdHolder : MonoBehaviour
     {
         public int MEInstanceId { get; set; }
     }
