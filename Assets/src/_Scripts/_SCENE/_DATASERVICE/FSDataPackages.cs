@@ -498,12 +498,12 @@ public class FSSubstrate {
         Hashtable subs = new Hashtable() {
             {"url",this.url},
             {"scale",this.scale},
-            {"size",(float)this.size},
-            {"angle",(float)this.angle},
+            {"size",this.size},
+            {"angle",this.angle},
             {"pos",FUtilities.CreateHVector3(this.position)},
             {"p1",FUtilities.CreateHVector3(this.p1)},
             {"p2",FUtilities.CreateHVector3(this.p2)},
-            {"show",(bool)this.show}
+            {"show",this.show}
         };
 
         return subs;
