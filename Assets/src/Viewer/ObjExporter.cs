@@ -1050,15 +1050,15 @@ public class ObjExporter
             }
             else
             {
-                string crM5 = CEncrypt.Md5Sum(data);
-                if (!objHash.ContainsKey(crM5))
+                string fileMd5 = CEncrypt.Md5Sum(data);
+                if (!objHash.ContainsKey(fileMd5))
                 {
-                    objHash.Add(crM5, objName);
+                    objHash.Add(fileMd5, objName);
                 }
                 else
                 {
                     File.Delete(objName);
-                    objName = objHash[crM5];
+                    objName = objHash[fileMd5];
                 }
                 KSSimpleTransform t = new KSSimpleTransform(mfs[i].gameObject, objName);
                 objs.exportObjs.Add(t);

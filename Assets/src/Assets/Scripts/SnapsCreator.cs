@@ -15,8 +15,8 @@ public class SnapsCreator : System.IDisposable
 
     public GameObject PointSnapsObject;
     
-    readonly Vector3 a45v1 = new Vector3(50, 0, 50);
-    readonly Vector3 a45v2 = new Vector3(50, 0, -50);
+    readonly Vector3 diagonalOffset45 = new Vector3(50, 0, 50);
+    readonly Vector3 diagonalOffsetMinus45 = new Vector3(50, 0, -50);
     public SnapsCreator()
     {
         CreateSnapsObject();
@@ -237,7 +237,7 @@ public class SnapsCreator : System.IDisposable
     {   
         if (angleSnapsCreated)
             ClearAngleSnaps();
-        angleSnaps = new List<SnapObject>() { CreateSnapLine(point - a45v1, point + a45v1), CreateSnapLine(point - a45v2, point + a45v2) };
+        angleSnaps = new List<SnapObject>() { CreateSnapLine(point - diagonalOffset45, point + diagonalOffset45), CreateSnapLine(point - diagonalOffsetMinus45, point + diagonalOffsetMinus45) };
         angleSnapsCreated = true;
     }
 

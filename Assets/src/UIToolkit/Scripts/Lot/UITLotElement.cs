@@ -242,10 +242,10 @@ public class UITLotElement
 		if (catSettings.currentCatsList == null || myCat == null || myCat.Lib == null || !myCat.Lib.IsEditable)
 			return;
 
-		var ee = new List<VisualElement>();
-		catSettings.currentCatsList.main.panel.PickAll(new Vector2(Input.mousePosition.x / UITMain.uiScale, (Screen.height - Input.mousePosition.y) / UITMain.uiScale), ee);
+		var pickedElements = new List<VisualElement>();
+		catSettings.currentCatsList.main.panel.PickAll(new Vector2(Input.mousePosition.x / UITMain.uiScale, (Screen.height - Input.mousePosition.y) / UITMain.uiScale), pickedElements);
 		
-		foreach (var t in ee)
+		foreach (var t in pickedElements)
 		{
 			var cat = (catSettings.currentCatsList as UITCatsList).FindCategoryByElemennt(t);
 			if (cat != null)

@@ -834,7 +834,7 @@ public class HotKeysManager : MonoBehaviour
         else
         {
             var list = new List<ICommand>();
-            bool ddd = false;
+            bool floorConstructChanged = false;
 
             URFloorConstructChange ur_floor_construct_change = new URFloorConstructChange(floor);
 
@@ -898,7 +898,7 @@ public class HotKeysManager : MonoBehaviour
                     {
                         if (!skipWalls)
                         {
-                            ddd = true;
+                            floorConstructChanged = true;
                             (temp as UFWallsPlan).DestroyThis(false);//FI-6647 undo redo destoryed wall after delete selected
                         }
                     }
@@ -925,7 +925,7 @@ public class HotKeysManager : MonoBehaviour
                     }
                 }
 
-                if (ddd)
+                if (floorConstructChanged)
                 {
                     ur_floor_construct_change.UpdateNewState();
                     list.Add(ur_floor_construct_change);
@@ -934,11 +934,11 @@ public class HotKeysManager : MonoBehaviour
             }
             else if (PlanManager.hoveredPoint != null)//remove selected part of room object
             {
-                ddd = true;
+                floorConstructChanged = true;
                 PlanManager.hoveredPoint.DestroyPoint(false, false);
             }
 
-            if (ddd)
+            if (floorConstructChanged)
             {
                 if (ur_floor_construct_change != null)
                 {

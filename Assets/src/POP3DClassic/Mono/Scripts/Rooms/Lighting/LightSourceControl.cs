@@ -714,16 +714,16 @@ public class LightSourceControl : SurfacedObject
                     float angs = i * 2f * Mathf.PI / vc;
                     float angse = (i + 1) * 2f * Mathf.PI / vc;
 
-                    List<Vector3> asdf = new List<Vector3>();
+                    List<Vector3> triangle = new List<Vector3>();
 
                     vec = Quaternion.AngleAxis(angs * Mathf.Rad2Deg, Vector3.up) * Vector3.right * 0.5f;
-                    asdf.Add(vec);
+                    triangle.Add(vec);
 
                     vec = Quaternion.AngleAxis(angse * Mathf.Rad2Deg, Vector3.up) * Vector3.right * 0.5f;
-                    asdf.Add(vec);
+                    triangle.Add(vec);
 
-                    asdf.Add(Vector3.zero);
-                    creator.AddTriangle(asdf, -Vector3.up);
+                    triangle.Add(Vector3.zero);
+                    creator.AddTriangle(triangle, -Vector3.up);
                 }
                 break;
             default:
