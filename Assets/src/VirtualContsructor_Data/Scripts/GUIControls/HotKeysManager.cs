@@ -899,7 +899,7 @@ public class HotKeysManager : MonoBehaviour
                         if (!skipWalls)
                         {
                             floorConstructChanged = true;
-                            (temp as UFWallsPlan).DestroyThis(false);//FI-6647 undo redo destoryed wall after delete selected
+                            (temp as UFWallsPlan).DestroyThis(false);//undo redo destoryed wall after delete selected
                         }
                     }
                     else if (temp is UFHole)
