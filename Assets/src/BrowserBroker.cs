@@ -367,7 +367,7 @@ public class BrowserBroker
         {
             string jsCode = name + "(";
 
-            string temp = "";
+            string separator = "";
             foreach (var argument in arguments)
             {
                 if (argument is Hashtable)
@@ -387,8 +387,8 @@ public class BrowserBroker
                     paramsToPass = argument.ToString();
                 }
 
-                jsCode += temp + paramsToPass;
-                temp = ", ";
+                jsCode += separator + paramsToPass;
+                separator = ", ";
             }
 
             jsCode += ");";

@@ -289,13 +289,13 @@ public class PlanObjectGUI : MonoBehaviour, IScreenAreaWindow
 		}
 	}
 
-	private void SetupLightSource(LightSourceControl _ac)
+	private void SetupLightSource(LightSourceControl _lightSource)
 	{
-		clickedGO = _ac.gameObject;
-		SetupStartData(_ac);
+		clickedGO = _lightSource.gameObject;
+		SetupStartData(_lightSource);
 		if (MultiselectManager.HasSelected)
 		{
-			CheckForMultiSelect(_ac.gameObject, _select: true);
+			CheckForMultiSelect(_lightSource.gameObject, _select: true);
 		}
 	}
 
