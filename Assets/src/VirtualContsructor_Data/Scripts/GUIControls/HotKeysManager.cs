@@ -904,8 +904,8 @@ public class HotKeysManager : MonoBehaviour
                     }
                     else if (temp is UFHole)
                     {
-                        var hlsTemp = selectedObjects.Contains((temp as UFHole).myWall);
-                        if (!hlsTemp || skipWalls)
+                        var wallAlsoSelected = selectedObjects.Contains((temp as UFHole).myWall);
+                        if (!wallAlsoSelected || skipWalls)
                         {
                             if (temp is UFDoor) list.Add(new URDoorRemove(temp as UFDoor));
                             else if (temp is UFWindow) list.Add(new URWindowRemove(temp as UFWindow));
