@@ -1299,7 +1299,7 @@ public static class CUtility
         {
             using (BinaryReader br = new BinaryReader(ms))
             {
-                result = (int)br.ReadInt32();
+                result = br.ReadInt32();
             }
         }
         return result;
@@ -1312,7 +1312,7 @@ public static class CUtility
         {
             using (BinaryReader br = new BinaryReader(ms))
             {
-                result = (float)br.ReadSingle();
+                result = br.ReadSingle();
             }
         }
         if (float.IsNaN(result))

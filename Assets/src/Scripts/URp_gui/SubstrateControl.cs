@@ -751,7 +751,7 @@ public class SubstrateControl : MonoBehaviour
             UGlobalParameters.Busy = false;
             yield break;
         }
-        if ((bool)CUtility.TryGetBool(hash, "success", false))
+        if (CUtility.TryGetBool(hash, "success", false))
         {
             ClearSubstrate();
             if (callback != null)

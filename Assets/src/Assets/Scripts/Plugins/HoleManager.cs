@@ -109,15 +109,15 @@ public static class HoleManager
             {
                 MultiselectManager.CheckAddSelect(door, true, false, false);
                 List<ICommand> commandList = new List<ICommand>();
-                commandList.Add((ICommand) new URDoorAdd(door));
-                commandList.Add((ICommand) new URSelectObject((POPObject) door));
-                UndoRedo.InsertIntoUndoRedo((ICommand) new URList(commandList, false));
+                commandList.Add(new URDoorAdd(door));
+                commandList.Add(new URSelectObject(door));
+                UndoRedo.InsertIntoUndoRedo(new URList(commandList, false));
             }
             else
             {
                 List<ICommand> commandList = new List<ICommand>();
-                commandList.Add((ICommand) new URDoorAdd(door));
-                UndoRedo.InsertIntoUndoRedo((ICommand) new URList(commandList, false));
+                commandList.Add(new URDoorAdd(door));
+                UndoRedo.InsertIntoUndoRedo(new URList(commandList, false));
             }
             door.SendMessage("OnEndDragFromCatalog", SendMessageOptions.DontRequireReceiver);
             CommonHelper.RunCoroutine(door.SetupSets(door.lot), null);
@@ -234,9 +234,9 @@ public static class HoleManager
         {
             MultiselectManager.Selected = window;
             List<ICommand> commandList = new List<ICommand>();
-            commandList.Add((ICommand) new URWindowAdd(window));
-            commandList.Add((ICommand) new URSelectObject((POPObject) window));
-            UndoRedo.InsertIntoUndoRedo((ICommand) new URList(commandList, false));
+            commandList.Add(new URWindowAdd(window));
+            commandList.Add(new URSelectObject(window));
+            UndoRedo.InsertIntoUndoRedo(new URList(commandList, false));
             CommonHelper.RunCoroutine(window.SetupSets(_lot), null);
             if(UGlobalParameters.handler.hcp != null)
             {

@@ -282,7 +282,7 @@ public static class FUtilities
         {
             return;
         }
-        float parentRatio = (float)_parent.rect.height / _parent.rect.width;
+        float parentRatio = _parent.rect.height / _parent.rect.width;
         float imageRatio = (float)_image.sprite.texture.height / _image.sprite.texture.width;
 
         RectTransform imageRT = _image.rectTransform;

@@ -178,7 +178,7 @@ public class UITObjPositionModule : UITObjCommonModule
                 return;
         }
 
-        xRot.SetValueWithoutNotify((int)Mathf.RoundToInt(_val));
+        xRot.SetValueWithoutNotify(Mathf.RoundToInt(_val));
     }
 
     void UpdateZRotString(float _val)
@@ -191,7 +191,7 @@ public class UITObjPositionModule : UITObjCommonModule
                 return;
         }
 
-        zRot.SetValueWithoutNotify((int)Mathf.RoundToInt(_val));
+        zRot.SetValueWithoutNotify(Mathf.RoundToInt(_val));
     }
 
     void UpdateYRotString(float _val)
@@ -204,7 +204,7 @@ public class UITObjPositionModule : UITObjCommonModule
                 return;
         }
 
-        yRot.SetValueWithoutNotify((int)Mathf.RoundToInt(_val));
+        yRot.SetValueWithoutNotify(Mathf.RoundToInt(_val));
     }
 
     void UpdateOverFloorString(float _val)
