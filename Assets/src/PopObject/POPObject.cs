@@ -874,8 +874,7 @@ public class POPObject : MonoBehaviour, IFrameable, IDragable
             if (this == null || transform == null)
                 return false;
 
-            var r = SpaceLimiter.OutOfLimit(transform.localPosition);
-            return r;
+            return SpaceLimiter.OutOfLimit(transform.localPosition);
         }
     }
 

@@ -669,8 +669,7 @@ public class FSMatMod
     {
         if (mod == null)
             return null;
-        FSMatMod res = new FSMatMod(mod.colorSets, mod.textureScale, mod.textureOffset, mod.mapingRotate, mod.props);
-        return res;
+        return new FSMatMod(mod.colorSets, mod.textureScale, mod.textureOffset, mod.mapingRotate, mod.props);
     }
 
     public Color GetColor()

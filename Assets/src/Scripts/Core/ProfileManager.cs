@@ -282,8 +282,7 @@ public class ProfileManager : MonoBehaviour
             return null;
         }
 
-        var ret = XmlParser.DeserializeObject(val, t);
-        return ret;
+        return XmlParser.DeserializeObject(val, t);
     }
     public static string GetSetting(string settingName, string def = "")
     {

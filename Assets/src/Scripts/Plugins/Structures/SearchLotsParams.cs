@@ -29,8 +29,7 @@ public class SearchLotsParams
     {
         get
         {
-            bool val = (timeForGoingBack > Time.realtimeSinceStartup);
-            return val;
+            return timeForGoingBack > Time.realtimeSinceStartup;
         }
         set
         {
