@@ -203,7 +203,7 @@ public class SimpleMouseOrbit : MonoBehaviour
 			Vector3 up = thisCamera.transform.up;
 			Vector3 right = thisCamera.transform.right;
 
-			tempos += (up * delta.y + right * delta.x * kofAtt) * Mathf.Clamp( distance, 2, 1000 ) / Mathf.Sin( 0.017453292f * thisCamera.fieldOfView );
+			tempos += (up * delta.y + right * delta.x * kofAtt) * Mathf.Clamp( distance, 2, 1000 ) / Mathf.Sin( Mathf.Deg2Rad * thisCamera.fieldOfView );
 
 			yield return null;
 		}
