@@ -1190,9 +1190,9 @@ public class Lot
         if (!string.IsNullOrEmpty(unity3dURL))
         {
             if (previewImage != null)
-                previewImage.wrapMode = TextureWrapMode.Repeat; //#009 for correct calculate aspect
+                previewImage.wrapMode = TextureWrapMode.Repeat; // for correct calculate aspect
             if (sourceTexture != null)
-                sourceTexture.wrapMode = TextureWrapMode.Repeat; //#009 for correct calculate aspect
+                sourceTexture.wrapMode = TextureWrapMode.Repeat; // for correct calculate aspect
         }
     }
 
@@ -1284,7 +1284,7 @@ public class Lot
                 LoadManager.MarkTextureAsGUITexture(tex);
                 if (previewImage != null)
                     if(type != CatalogType.Material)
-                        previewImage.wrapMode = TextureWrapMode.Repeat; //#009 for correct calculate aspect
+                        previewImage.wrapMode = TextureWrapMode.Repeat; // for correct calculate aspect
             }, false, TextureFormat.RGB24, true), () => { end = true; });
             while (!end)
             {
@@ -1382,7 +1382,7 @@ public class Lot
         CommonHelper.RunCoroutine(LoadManager.LoadGUITexture(url, (Texture tex) => {
             if (tex != null)
                 if(type != CatalogType.Material)
-                    tex.wrapMode = TextureWrapMode.Repeat; //#009 for correct calculate aspect
+                    tex.wrapMode = TextureWrapMode.Repeat; // for correct calculate aspect
             if (!previews.ContainsKey(size))
                 previews.Add(size, tex);
         }), () => { end = true; });
@@ -1469,7 +1469,7 @@ public class Lot
         if (!string.IsNullOrEmpty(unity3dURL))
             if (sourceTexture != null)
             {
-                sourceTexture.wrapMode = TextureWrapMode.Repeat; //#009 for correct calculate aspect
+                sourceTexture.wrapMode = TextureWrapMode.Repeat; // for correct calculate aspect
             }
         #endregion
     }
@@ -1493,13 +1493,13 @@ public class Lot
         {
             if (sourceTexture != null)
             {
-                sourceTexture.wrapMode = TextureWrapMode.Clamp;  //#009 for target size calculation
+                sourceTexture.wrapMode = TextureWrapMode.Clamp;  // for target size calculation
             }
         }
 
         else
         {
-            // #DS #009 for correct calculate aspect
+            // #DS for correct calculate aspect
             if (sourceTexture != null)
             {
                 sourceTexture.wrapMode = TextureWrapMode.Repeat;
@@ -1546,13 +1546,13 @@ public class Lot
         {
             if (sourceTexture != null)
             {
-                sourceTexture.wrapMode = TextureWrapMode.Clamp;  //#009 for target size calculation
+                sourceTexture.wrapMode = TextureWrapMode.Clamp;  // for target size calculation
             }
         }
 
         else
         {
-            // #DS #009 for correct calculate aspect
+            // #DS for correct calculate aspect
             if (sourceTexture != null)
             {
                 sourceTexture.wrapMode = TextureWrapMode.Repeat;
