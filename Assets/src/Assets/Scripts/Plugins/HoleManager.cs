@@ -93,16 +93,16 @@ public static class HoleManager
             parsedValue = 0f;
         }
         
-        Vector3 vector3Value = _lot.GetRealLotGOSize;
-        Vector3 vector3_1 = FUtilities.MinDistToLinePos(wall, _mousePos);
-        float floatValue = UnityEngine.Mathf.Min(vector3Value.y, wall.height - 0.005f);
-        float _height = vector3Value.x;
-        if (floatValue <= 0)
+        Vector3 lotSize = _lot.GetRealLotGOSize;
+        Vector3 wallPoint = FUtilities.MinDistToLinePos(wall, _mousePos);
+        float doorHeight = UnityEngine.Mathf.Min(lotSize.y, wall.height - 0.005f);
+        float doorWidth = lotSize.x;
+        if (doorHeight <= 0)
         {
             UITHintManager.ShowHintFromTranslation("wall height is low");
             return null;
         }
-        UFDoor door = CreateDoor(wall, _height, floatValue, (wall.pointStart.thisTransform.position - vector3_1).magnitude / (wall.pointStart.thisTransform.position - wall.pointEnd.thisTransform.position).magnitude, 1, _lot.id, parsedValue);
+        UFDoor door = CreateDoor(wall, doorWidth, doorHeight, (wall.pointStart.thisTransform.position - wallPoint).magnitude / (wall.pointStart.thisTransform.position - wall.pointEnd.thisTransform.position).magnitude, 1, _lot.id, parsedValue);
         if (door != null)
         {
             if (selectAfterCreate)
@@ -265,8 +265,8 @@ public static class HoleManager
             return null;
         }
         
-        Vector3 vector3Value = FUtilities.MinDistToLinePos(_wall, pos);
-        return CreateWindow(_wall, _lot.size.x, _lot.size.y, parsedValue, (_wall.pointStart.thisTransform.position - vector3Value).magnitude / _wall.length, _lot.id);
+        Vector3 wallPoint = FUtilities.MinDistToLinePos(_wall, pos);
+        return CreateWindow(_wall, _lot.size.x, _lot.size.y, parsedValue, (_wall.pointStart.thisTransform.position - wallPoint).magnitude / _wall.length, _lot.id);
     }
 
     public static UFWindow CreateWindow(int _id, UFWallsPlan _wall, FSWindow _window)
@@ -295,8 +295,8 @@ public static class HoleManager
 
     public static UFWindow CreateWindow(UFWallsPlan _wall, float _width, float _height, float _over_floor, string _lotID)
     {
-        Vector3 vector3Value = FUtilities.MinDistToLinePos(PlanManager.hoveredWall, FUtilities.MouseRayToPlanePos);
-        return CreateWindow(_wall, _width, _height, _over_floor, (_wall.pointStart.thisTransform.position - vector3Value).magnitude / (_wall.pointStart.thisTransform.position - _wall.pointEnd.thisTransform.position).magnitude, _lotID);
+        Vector3 wallPoint = FUtilities.MinDistToLinePos(PlanManager.hoveredWall, FUtilities.MouseRayToPlanePos);
+        return CreateWindow(_wall, _width, _height, _over_floor, (_wall.pointStart.thisTransform.position - wallPoint).magnitude / (_wall.pointStart.thisTransform.position - _wall.pointEnd.thisTransform.position).magnitude, _lotID);
     }
 
     public static UFWindow CreateWindow(UFWallsPlan _wall, float _width, float _height, float _over_floor, float _startPointDist, string _lotID)
