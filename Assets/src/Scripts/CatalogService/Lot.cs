@@ -825,9 +825,9 @@ public class Lot
                 {
                     try
                     {
-                        DateTime ddd = new DateTime(1970, 1, 1);
-                        ddd = ddd.ToLocalTime();
-                        DateTime dtLastModifity = ddd.AddMilliseconds(lastModifiedLocal);
+                        DateTime epoch = new DateTime(1970, 1, 1);
+                        epoch = epoch.ToLocalTime();
+                        DateTime dtLastModifity = epoch.AddMilliseconds(lastModifiedLocal);
                         System.TimeSpan dif = DateTime.Now - dtLastModifity;
                         if (dif.TotalHours > 4)
                         {
