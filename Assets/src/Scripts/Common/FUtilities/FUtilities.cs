@@ -3419,12 +3419,12 @@ public static class FUtilities
         {
             return;
         }
-        var tempList = floor.points;;
-        if (tempList != null)
+        var points = floor.points;;
+        if (points != null)
         {
-            for (int i = 0; i < tempList.Count; i++)
+            for (int i = 0; i < points.Count; i++)
             {
-                tempList[i].RecalculateAllWalls();
+                points[i].RecalculateAllWalls();
             }
         }
     }

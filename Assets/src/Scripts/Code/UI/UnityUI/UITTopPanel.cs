@@ -486,11 +486,11 @@ public class UITTopPanel
 
     private IEnumerator SetFov(float step)
     {
-        float temp = URGui.handler.mainCameraFov;
+        float fov = URGui.handler.mainCameraFov;
         while(Input.GetMouseButton(0))
         {
-            temp += step * Time.deltaTime;
-            URGui.handler.mainCameraFov = Mathf.Clamp(temp, fovSlider.MinLimit, fovSlider.MaxLimit);
+            fov += step * Time.deltaTime;
+            URGui.handler.mainCameraFov = Mathf.Clamp(fov, fovSlider.MinLimit, fovSlider.MaxLimit);
             yield return null;
         }
     }
