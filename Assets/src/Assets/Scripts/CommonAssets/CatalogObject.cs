@@ -556,9 +556,9 @@ public class CatalogObject
         if (allLots == null)
             allLots = new List<Lot>();
         allLots.AddIfNotContains(l);
-        l.viewOnly = LotLockedVaidator == null ? false : LotLockedVaidator((string)l.id);
+        l.viewOnly = LotLockedVaidator == null ? false : LotLockedVaidator(l.id);
         if (LotSelfSharedVaidator != null)
-            l.shared = LotSelfSharedVaidator((string)l.id);
+            l.shared = LotSelfSharedVaidator(l.id);
     }
 
     public void AddArrayLotsToCache(ArrayList arLots)
@@ -582,7 +582,7 @@ public class CatalogObject
             return;
 
         foreach(var lot in allLots)
-            lot.viewOnly = LotLockedVaidator == null ? false : LotLockedVaidator((string)lot.id);
+            lot.viewOnly = LotLockedVaidator == null ? false : LotLockedVaidator(lot.id);
     }
 
     public void DeleteLot(string id)

@@ -28,7 +28,7 @@ public class OpenDirectOption: OptionBase
 	{
 		if (this.optionObject == null)
 		{
-			this.optionObject = (GameObject)GameObject.Instantiate(UGlobalParameters.handler.openDirPrefab, UGlobalParameters.handler.openDirPrefab.transform.parent);
+			this.optionObject = GameObject.Instantiate(UGlobalParameters.handler.openDirPrefab, UGlobalParameters.handler.openDirPrefab.transform.parent);
 			this.optionObject.SetActive (true);
 			if (this.tag == "UFDoor" || this.tag == "UFWindow") {
 				OpenDirectOptionController odoc = this.optionObject.GetComponent<OpenDirectOptionController> ();
