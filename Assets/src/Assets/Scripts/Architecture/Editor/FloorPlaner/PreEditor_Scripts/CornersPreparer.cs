@@ -72,8 +72,7 @@ public class CornersPreparer {
       }
     }
     if (nearestSqrMag > 0.011f) {
-      WallPlanCorner ret = new WallPlanCorner() { caption = "", idx = corner.idx + 1, point = corner.point };
-      return ret;
+      return new WallPlanCorner() { caption = "", idx = corner.idx + 1, point = corner.point };
     } else {
       return corner;
     }
