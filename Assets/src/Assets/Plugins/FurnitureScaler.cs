@@ -327,8 +327,8 @@ public class FurnitureScaler : MonoBehaviour {
 						uvs[i] = new Vector2(nUvX, nUvY);
 
 						if (addWorldSpaceUVMap) {
-							var babs = transform.TransformPoint(new Vector3(-uvs[i].x, 0f, -uvs[i].y));
-							uv2s[i] = new Vector2(babs.x, babs.z);
+							var worldPoint = transform.TransformPoint(new Vector3(-uvs[i].x, 0f, -uvs[i].y));
+							uv2s[i] = new Vector2(worldPoint.x, worldPoint.z);
 						}
 					}
 				}

@@ -43,8 +43,8 @@ public class GlobalPlanarMapping : MonoBehaviour {
 		var nuvs = new Vector2[ms.vertexCount];
 
 		for (int i = 0; i < ms.vertexCount; i++) {
-			var babs = transform.TransformPoint(new Vector3(-initUVs[i].x, 0f, -initUVs[i].y));
-			nuvs[i] = new Vector2(babs.x, babs.z);
+			var worldPoint = transform.TransformPoint(new Vector3(-initUVs[i].x, 0f, -initUVs[i].y));
+			nuvs[i] = new Vector2(worldPoint.x, worldPoint.z);
 		}
 
 		ms.uv = nuvs;

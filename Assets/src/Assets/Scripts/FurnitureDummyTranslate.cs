@@ -15,11 +15,11 @@ public class FurnitureDummyTranslate : MonoBehaviour {
 	} 
 	
 	void			SetScale(FurnitureScaler.SS oScale){
-		Vector3 xz0Locser = oScale.newRootSize - oScale.rootSize;
+		Vector3 sizeDelta = oScale.newRootSize - oScale.rootSize;
 		
 		Transform t = transform;
 		
 		if(t.parent!=null)
-			FurnitureScaler.TryShiftByName (t,xz0Locser);
+			FurnitureScaler.TryShiftByName (t,sizeDelta);
 	}
 }

@@ -105,9 +105,9 @@ public class UFDoor : UFHole, IMovable
 			List<Hashtable> rElH = new List<Hashtable>();
 			for (int i = 0; i < rEl.Count; i++)
 			{
-				Hashtable rrr = JSON.JsonDecodeH(rEl[i]);
-				if (rrr != null)
-					rElH.Add(rrr);
+				Hashtable replaceableElement = JSON.JsonDecodeH(rEl[i]);
+				if (replaceableElement != null)
+					rElH.Add(replaceableElement);
 			}
 
 			rElH.Sort((Hashtable a,Hashtable b)=>
@@ -120,14 +120,14 @@ public class UFDoor : UFHole, IMovable
 			
 			for (int i = 0; i < rElH.Count; i++)
 			{
-				Hashtable rrr = rElH[i];
-				if (!string.IsNullOrEmpty(rrr.TryGetValue("type", string.Empty).ToString()))
+				Hashtable replaceableElement = rElH[i];
+				if (!string.IsNullOrEmpty(replaceableElement.TryGetValue("type", string.Empty).ToString()))
 				{
-					string dumName = rrr.TryGetValue("dumName", string.Empty).ToString();
+					string dumName = replaceableElement.TryGetValue("dumName", string.Empty).ToString();
 					if (!string.IsNullOrEmpty(dumName))
 					{
 						string lotId = pobj != null ? pobj.GetOption("s_re" + dumName, string.Empty).ToString() : "";
-						string defLotId = rrr.TryGetValue("default", string.Empty).ToString();
+						string defLotId = replaceableElement.TryGetValue("default", string.Empty).ToString();
 						if (string.IsNullOrEmpty(lotId))
 						{
 							lotId = defLotId;
@@ -140,7 +140,7 @@ public class UFDoor : UFHole, IMovable
 
 						if (!string.IsNullOrEmpty(lotId))
 						{
-							string otherLotsString = rrr.TryGetValue("other", string.Empty).ToString();
+							string otherLotsString = replaceableElement.TryGetValue("other", string.Empty).ToString();
 							if (!string.IsNullOrEmpty(otherLotsString))
 							{
 								otherLotsString = defLotId + "," + otherLotsString;
@@ -149,7 +149,7 @@ public class UFDoor : UFHole, IMovable
 									pobj.SetOption("s_SelectedLotsFor_" + dumName, otherLotsString);
 								}
 							}
-							string otherFiltersString = rrr.TryGetValue("otherFilters", string.Empty).ToString();
+							string otherFiltersString = replaceableElement.TryGetValue("otherFilters", string.Empty).ToString();
 							if (!string.IsNullOrEmpty(otherFiltersString) && pobj != null)
 							{
 								pobj.SetOption("s_SelectedFiltersFor_" + dumName, otherFiltersString);

@@ -922,13 +922,13 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
                               ShowHintClickMe showHint = hit.transform.GetComponent<ShowHintClickMe>();
                               if (showHint == null || showHint.forGO == null) return;
                               MaterialSetter ms = showHint.forGO.GetComponent<MaterialSetter>();
-                              MeshRenderer mink = hit.transform.GetComponent<MeshRenderer>();
+                              MeshRenderer hitRenderer = hit.transform.GetComponent<MeshRenderer>();
 
-                              if (mink != null && ms != null && ms.confs != null)
+                              if (hitRenderer != null && ms != null && ms.confs != null)
                               {
                                   for (int j = 0; j < ms.confs.Count; j++)
                                   {
-                                      if (ms.confs[j].mr == mink)
+                                      if (ms.confs[j].mr == hitRenderer)
                                       {
                                           POPObject pobj = hit.transform.gameObject.GetPOPObject();
                                           if (pobj != null) pobj.InitURState();
@@ -1072,23 +1072,23 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
                 DevDebug.Log("== Pipetka click on UI, break.");
                 return;
             }
-            POPObject whp = materialsUIModule.clickedGO!=null?materialsUIModule.clickedGO.GetPOPObject():null;
-            if (whp != null) whp.InitURState();
+            POPObject clickedPOPObject = materialsUIModule.clickedGO!=null?materialsUIModule.clickedGO.GetPOPObject():null;
+            if (clickedPOPObject != null) clickedPOPObject.InitURState();
             int msk = FUtilities.RemoveLayersFromMask(URGui.mask3D, LayerMask.NameToLayer("SnapPoint"), LayerMask.NameToLayer("Substrate"));
             RaycastHit hit;
             if (Physics.Raycast(FUtilities.MouseRay, out hit, 1000, msk))
             {
                 DevDebug.Log("== Pipetka hit: " + hit.transform.name);
                 ShowHintClickMe showHint = hit.transform.GetComponent<ShowHintClickMe>();
-                MeshRenderer mink = hit.transform.GetComponent<MeshRenderer>();
+                MeshRenderer hitRenderer = hit.transform.GetComponent<MeshRenderer>();
 
-                if (showHint != null && showHint.forGO != null && mink != null)
+                if (showHint != null && showHint.forGO != null && hitRenderer != null)
                 {
                     MaterialSetter ms = showHint.forGO.GetComponent<MaterialSetter>();
                     if (ms != null && ms.confs != null)
                         for (int j = 0; j < ms.confs.Count; j++)
                         {
-                            if (ms.confs[j].mr == mink)
+                            if (ms.confs[j].mr == hitRenderer)
                             {
                                 DevDebug.Log(string.Format("== Pipetka hit: setupedLot: {0}, mainTexture: {1}", ms.confs[j].setupedLot, (ms.confs[j].mr.sharedMaterial != null ? (object)ms.confs[j].mr.sharedMaterial.mainTexture : "null")));
                                 if (ms.confs[j].setupedLot == null && ms.confs[j].mr.sharedMaterial != null && ms.confs[j].mr.sharedMaterial.mainTexture != null)
@@ -1098,21 +1098,21 @@ public class MatContGUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
                                 }
                                 foreach (ColorSet cs in cmc.mod.colorSets)
                                 {
-                                    cs.color = mink.sharedMaterial.color;
+                                    cs.color = hitRenderer.sharedMaterial.color;
                                 }
                                 cmc.mType = ms.confs[j].typeOfMat;
 
-                                cmc.mod.props = MaterialsManager.GetMaterialProp(mink.sharedMaterial);
-                                cmc.mod.textureScale = MaterialsManager.GetMaterialScale(mink.sharedMaterial, "_MainTex");
-                                cmc.mod.mapingRotate = MaterialsManager.GetMaterialAngle(mink.sharedMaterial);
-                                cmc.mod.textureOffset = mink.sharedMaterial.GetTextureOffset("_MainTex");
+                                cmc.mod.props = MaterialsManager.GetMaterialProp(hitRenderer.sharedMaterial);
+                                cmc.mod.textureScale = MaterialsManager.GetMaterialScale(hitRenderer.sharedMaterial, "_MainTex");
+                                cmc.mod.mapingRotate = MaterialsManager.GetMaterialAngle(hitRenderer.sharedMaterial);
+                                cmc.mod.textureOffset = hitRenderer.sharedMaterial.GetTextureOffset("_MainTex");
 
                                 ApplyMatToMyGo(ms.confs[j].setupedLot != null ? ms.confs[j].setupedLot : CatalogObjectStatic.DefaultMaterialLot, cmc);
                                 materialsUIModule.msg.lastClickedLot = ms.confs[j].setupedLot;
                             }
                         }
                 }
-                if (whp != null) whp.CheckAddUR(null);
+                if (clickedPOPObject != null) clickedPOPObject.CheckAddUR(null);
                 DevDebug.Log("== Pipetka end hit");
             }
             DevDebug.Log("== Pipetka end");

@@ -934,7 +934,7 @@ public class AdvContour : SurfacedObject, ISelectable
         }
         yield return new WaitForFixedUpdate();
 
-        GameObject tuts = null;
+        GameObject touchedPoint = null;
         for (int i = 0; i < _p.colDetector.cols.Count; i++)
         {
             var col = _p.colDetector.cols[i];
@@ -942,11 +942,11 @@ public class AdvContour : SurfacedObject, ISelectable
                 continue;
             if (col.transform.parent == transform && col.tag.Equals("advancedContourPoint"))
             {
-                tuts = col.gameObject;
+                touchedPoint = col.gameObject;
                 break;
             }
         }
-        if (tuts != null)
+        if (touchedPoint != null)
         {
             if (points.Count < 4)
             {
@@ -956,7 +956,7 @@ public class AdvContour : SurfacedObject, ISelectable
             }
             for (int i = 0; i < nodes.Count; i++)
             {
-                if (nodes[i].HasPoint(_p) && nodes[i].HasPoint(tuts))
+                if (nodes[i].HasPoint(_p) && nodes[i].HasPoint(touchedPoint))
                 {
                     DeletePoint(_p);
                     yield break;
@@ -1117,11 +1117,11 @@ public class AdvContour : SurfacedObject, ISelectable
 
     GameObject ElementUnderMouse()
     {
-        RaycastHit haha;
+        RaycastHit hit;
 
-        if (Physics.Raycast(FUtilities.MouseRay, out haha, 1000f, 1 << ObjsLayer))
+        if (Physics.Raycast(FUtilities.MouseRay, out hit, 1000f, 1 << ObjsLayer))
         {
-            return haha.collider.gameObject;
+            return hit.collider.gameObject;
         }
 
         return null;
