@@ -870,14 +870,13 @@ public class FSPolyLinePoint
 
     public System.Collections.Hashtable GetHPolyLinePoint()
     {
-        var res = new System.Collections.Hashtable()
+        return new System.Collections.Hashtable()
         {
             { "pos", this.pos.CreateHVector3() },
             { "localPos", this.localPos.CreateHVector3() },
             { "normal", this.normal.CreateHVector3() },
             { "linkedObjectId", this.linkedObjectId },
         };
-        return res;
     }
 }
 
