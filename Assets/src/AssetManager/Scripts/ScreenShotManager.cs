@@ -549,12 +549,10 @@ public class ScreenShotManager : MonoBehaviour
 				int height = Mathf.Min((int)cell, _h - (int)(row * cell));
 				res.SetPixels((int)(col * cell), (int)(row * cell), width, height, shot.GetPixels(0, 0, width, height));
 				yield return null;
-				float num3 = col;
-				col = num3 + 1f;
+				col += 1f;
 			}
 			col = 0f;
-			float num4 = row;
-			row = num4 + 1f;
+			row += 1f;
 		}
 		_cam.backgroundColor = backgroundColor;
 		_cam.clearFlags = prevCameraClearFlags;
