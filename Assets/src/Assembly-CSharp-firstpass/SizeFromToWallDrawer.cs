@@ -60,27 +60,27 @@ public class SizeFromToWallDrawer : MonoBehaviour
         int maskForLayers = FUtilities.GetMaskForLayers("Wall3D", "Default", "3DMoveObjects", "floor");
         vector = thisTransform.position + thisTransform.forward * bb.center.z - thisTransform.forward * (bb.size.z * 0.5f - 0.01f) + thisTransform.right * bb.center.x - thisTransform.right * (bb.size.x * 0.5f) + thisTransform.up * bb.center.y;
         Vector3 vector2 = pC - thisTransform.right * bb.size.x * 0.5f;
-        float num = 100000f;
+        float leftDistance = 100000f;
         if (Physics.Raycast(vector, -thisTransform.right, out hitInfo, 100f, maskForLayers))
         {
             vector2 = hitInfo.point;
-            num = Vector3.Magnitude(vector2 - vector);
+            leftDistance = Vector3.Magnitude(vector2 - vector);
             result = true;
         }
         vector = thisTransform.position + thisTransform.forward * bb.center.z - thisTransform.forward * (bb.size.z * 0.5f - 0.01f) + thisTransform.right * bb.center.x + thisTransform.right * (bb.size.x * 0.5f) + thisTransform.up * bb.center.y;
         Vector3 vector3 = pC + thisTransform.right * bb.size.x * 0.5f;
-        float num2 = 100000f;
+        float rightDistance = 100000f;
         if (Physics.Raycast(vector, thisTransform.right, out hitInfo, 100f, maskForLayers))
         {
             vector3 = hitInfo.point;
-            num2 = Vector3.Magnitude(vector3 - vector);
+            rightDistance = Vector3.Magnitude(vector3 - vector);
             result = true;
         }
-        textHOut = num2;
+        textHOut = rightDistance;
         ph2 = vector3;
-        if (num2 > num)
+        if (rightDistance > leftDistance)
         {
-            textHOut = num;
+            textHOut = leftDistance;
             ph2 = vector2;
         }
         ph1 = pC + Vector3.Normalize(ph2 - pC) * bb.size.x * 0.5f;

@@ -88,11 +88,11 @@ public class ScreenShotManager : MonoBehaviour
 	{
 		Mesh mesh = new Mesh();
 		Vector3[] vertices = new Vector3[4];
-		float num = 0.5f * h / w;
-		vertices[0] = new Vector3(-0.5f, -num, 10f);
-		vertices[1] = new Vector3(-0.5f, num, 10f);
-		vertices[2] = new Vector3(0.5f, num, 10f);
-		vertices[3] = new Vector3(0.5f, -num, 10f);
+		float halfHeight = 0.5f * h / w;
+		vertices[0] = new Vector3(-0.5f, -halfHeight, 10f);
+		vertices[1] = new Vector3(-0.5f, halfHeight, 10f);
+		vertices[2] = new Vector3(0.5f, halfHeight, 10f);
+		vertices[3] = new Vector3(0.5f, -halfHeight, 10f);
 		mesh.vertices = vertices;
 		Vector3[] normals = new Vector3[4];
 		normals[0] = -cam.transform.forward;
@@ -118,7 +118,7 @@ public class ScreenShotManager : MonoBehaviour
 		mesh.RecalculateBounds();
 		mesh.RecalculateNormals();
 		meshF.sharedMesh = mesh;
-		cam.orthographicSize = num;
+		cam.orthographicSize = halfHeight;
 	}
 
     public IEnumerator Create2DPlan(float planWidth, float planHeight, float padding, bool usePNG)
@@ -511,27 +511,27 @@ public class ScreenShotManager : MonoBehaviour
 		float w = Screen.width;
 		float h = (float)Screen.height - topPadding * GLobalUI.GlobalUIScale;
 		float aspect = (float)_w / (float)_h;
-		float num, num2;
+		float areaWidth, areaHeight;
 		if (w < h * aspect)
 		{
-			num = w;
-			num2 = w / aspect;
+			areaWidth = w;
+			areaHeight = w / aspect;
 		}
 		else
 		{
-			num = h * aspect;
-			num2 = h;
+			areaWidth = h * aspect;
+			areaHeight = h;
 		}
 		Texture2D res = new Texture2D(_w, _h, TextureFormat.ARGB32, false);
 		Texture2D shot = new Texture2D((int)cell, (int)cell, TextureFormat.ARGB32, false);
 		int saveAA = QualitySettings.antiAliasing;
 		QualitySettings.antiAliasing = 8;
-		float d = cell * (num / (float)_w);
-		Vector3 vector = FUtilities.ScreenToPointOnPlane(new Vector3((w - num) * 0.5f, (h - num2) * 0.5f, 0f), _cam);
-		Vector3 right = FUtilities.ScreenToPointOnPlane(new Vector3((w - num) * 0.5f + d, (h - num2) * 0.5f, 0f), _cam) - vector;
-		Vector3 up = FUtilities.ScreenToPointOnPlane(new Vector3((w - num) * 0.5f, (h - num2) * 0.5f + d, 0f), _cam) - vector;
+		float d = cell * (areaWidth / (float)_w);
+		Vector3 vector = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f, 0f), _cam);
+		Vector3 right = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f + d, (h - areaHeight) * 0.5f, 0f), _cam) - vector;
+		Vector3 up = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f + d, 0f), _cam) - vector;
 		float orthographicSize = _cam.orthographicSize;
-		_cam.orthographicSize = (FUtilities.ScreenToPointOnPlane(new Vector3((w - num) * 0.5f, (h - num2) * 0.5f + d, 0f), _cam) - vector).magnitude * 0.5f;
+		_cam.orthographicSize = (FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f + d, 0f), _cam) - vector).magnitude * 0.5f;
 		_cam.targetTexture = RenderTexture.GetTemporary(shot.width, shot.height, 32, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 8);
 		UIBase.SetOverrideScreenParameters(shot.height, _cam.orthographicSize);
 		yield return null;
@@ -644,9 +644,9 @@ public class ScreenShotManager : MonoBehaviour
 		screenPlane.GetComponent<MeshRenderer>().sharedMaterial.SetFloat("_Multipiler", kof);
 		screenPlane.GetComponent<MeshRenderer>().sharedMaterial.color = col;
 		cam.enabled = true;
-		int num = Mathf.Clamp(Mathf.RoundToInt((float)_tex.width * reduceKof), 16, 1024);
-		int num2 = Mathf.Clamp(Mathf.RoundToInt((float)_tex.height * reduceKof), 16, 1024);
-		Texture2D texture2D = new Texture2D(num, num2);
+		int width = Mathf.Clamp(Mathf.RoundToInt((float)_tex.width * reduceKof), 16, 1024);
+		int height = Mathf.Clamp(Mathf.RoundToInt((float)_tex.height * reduceKof), 16, 1024);
+		Texture2D texture2D = new Texture2D(width, height);
 		cam.ResetAspect();
 		cam.targetTexture = RenderTexture.GetTemporary(texture2D.width, texture2D.height);
 		RecalcMesh(texture2D.width, texture2D.height);
@@ -742,11 +742,11 @@ public class ScreenShotManager : MonoBehaviour
 
     private static Color[] RevertArray(Color[] _arr)
     {
-        int num = _arr.Length;
-        Color[] array = new Color[num];
-        for (int i = 0; i < num; i++)
+        int length = _arr.Length;
+        Color[] array = new Color[length];
+        for (int i = 0; i < length; i++)
         {
-            array[i] = _arr[num - (i + 1)];
+            array[i] = _arr[length - (i + 1)];
         }
         return array;
     }
