@@ -230,23 +230,23 @@ public class RotateOptionController : MonoBehaviour
 			PlanObjectGUI.handler.UpdateStrings();
 		}
 		parentSize = sOption.boundsSize;
-		Vector3 vector;
+		Vector3 rotationAxis;
 		string text;
 		if (sOption.workingAxisIs_Y)
 		{
-			vector = sOption.up;
+			rotationAxis = sOption.up;
 			text = (isTempGroup ? sOption.currentRot.eulerAngles.z.ToString("f0") : myParent.transform.eulerAngles.z.ToString("f0"));
 		}
 		else
 		{
-			vector = sOption.forward;
+			rotationAxis = sOption.forward;
 			text = (isTempGroup ? sOption.currentRot.eulerAngles.y.ToString("f0") : myParent.transform.eulerAngles.y.ToString("f0"));
 		}
 		if (sOption.workingAxisIs_Y)
 		{
 			parentSize = new Vector3(sOption.boundsSize.x, sOption.boundsSize.z, sOption.boundsSize.y);
 		}
-		Vector3 vector3;
+		Vector3 screenAxis;
 		switch (posType)
 		{
 		case ControlPositionType.TopRight:
@@ -266,18 +266,18 @@ public class RotateOptionController : MonoBehaviour
 			bPos = corner + (sOption.right - sOption.forward) * SettingsOption.conSize * 0.5f;
 			break;
 		case ControlPositionType.UpForward:
-			corner = sOption.center + vector * (parentSize.z * 0.5f);
+			corner = sOption.center + rotationAxis * (parentSize.z * 0.5f);
 			bPos = corner;
 			break;
 		}
 		float z = (sOption.workingAxisIs_Y ? base.transform.lossyScale.z : base.transform.lossyScale.y);
-		vector3 = CCamera.current.WorldToScreenPoint(bPos + vector) - CCamera.current.WorldToScreenPoint(bPos);
-		Vector3 vector2 = vector3.normalized;
-		bPos = CCamera.current.WorldToScreenPoint(bPos) + vector2 * 29f * z;
+		screenAxis = CCamera.current.WorldToScreenPoint(bPos + rotationAxis) - CCamera.current.WorldToScreenPoint(bPos);
+		Vector3 screenDirection = screenAxis.normalized;
+		bPos = CCamera.current.WorldToScreenPoint(bPos) + screenDirection * 29f * z;
 		bPos = new Vector3(bPos.x, bPos.y, bPos.z * sOption.Zcoef + sOption.Ycoef);
 		base.transform.position = bPos;
 		line.points[0] = base.transform.InverseTransformPoint(bPos);
-		line.points[1] = base.transform.InverseTransformPoint(CCamera.current.WorldToScreenPoint(sOption.center + vector * parentSize.z * 0.5f));
+		line.points[1] = base.transform.InverseTransformPoint(CCamera.current.WorldToScreenPoint(sOption.center + rotationAxis * parentSize.z * 0.5f));
 		line.Recalc();
 		if (null != tooltip)
 		{

@@ -56,9 +56,9 @@ public class DoubleSliderGUI : MonoBehaviour
     }
     public void OnDragMin()
     {
-        Vector3 text = bg.transform.InverseTransformPoint(InputVCR.handler.mousePosition);
-        text.x = Mathf.Clamp(text.x, 0f, currentMax);
-        left.anchoredPosition = new Vector3(text.x, 0, 0f);
+        Vector3 localMouse = bg.transform.InverseTransformPoint(InputVCR.handler.mousePosition);
+        localMouse.x = Mathf.Clamp(localMouse.x, 0f, currentMax);
+        left.anchoredPosition = new Vector3(localMouse.x, 0, 0f);
         if(onMinChange != null)
         {
             onMinChange(left.anchoredPosition.x / bg.rect.width * (max - min) + min);
@@ -71,9 +71,9 @@ public class DoubleSliderGUI : MonoBehaviour
     }
     public void OnDragMax()
     {
-        Vector3 text2 = bg.transform.InverseTransformPoint(InputVCR.handler.mousePosition);
-        text2.x = Mathf.Clamp(text2.x - bg.rect.width, currentMin, 0f);
-        right.anchoredPosition = new Vector3(text2.x, 0, 0);
+        Vector3 localMouse = bg.transform.InverseTransformPoint(InputVCR.handler.mousePosition);
+        localMouse.x = Mathf.Clamp(localMouse.x - bg.rect.width, currentMin, 0f);
+        right.anchoredPosition = new Vector3(localMouse.x, 0, 0);
         if (onMaxChange != null)
         {
             onMaxChange(right.anchoredPosition.x / bg.rect.width * (max - min) + max);
