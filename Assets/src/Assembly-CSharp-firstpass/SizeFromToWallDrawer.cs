@@ -41,9 +41,9 @@ public class SizeFromToWallDrawer : MonoBehaviour
         bb = FUtilities.GetBoundsOfHierarchy(base.gameObject, _includeDisabled: true);
         UFWallsPlan uFWallsPlan = null;
         wallNormal = Vector3.forward;
-        Vector3 vector = thisTransform.position + thisTransform.forward * bb.center.z + thisTransform.right * bb.center.x + thisTransform.up * bb.center.y;
+        Vector3 rayOrigin = thisTransform.position + thisTransform.forward * bb.center.z + thisTransform.right * bb.center.x + thisTransform.up * bb.center.y;
         pC = Vector3.zero;
-        if (Physics.Raycast(vector, -thisTransform.forward, out var hitInfo, bb.size.z * 0.5f + 0.05f, 1 << LayerMask.NameToLayer("Wall3D")))
+        if (Physics.Raycast(rayOrigin, -thisTransform.forward, out var hitInfo, bb.size.z * 0.5f + 0.05f, 1 << LayerMask.NameToLayer("Wall3D")))
         {
             POPObjectPart component = hitInfo.collider.gameObject.GetComponent<POPObjectPart>();
             if (component != null && component.myPObject != null && component.myPObject is UFWallsPlan)
@@ -58,30 +58,30 @@ public class SizeFromToWallDrawer : MonoBehaviour
             return false;
         }
         int maskForLayers = FUtilities.GetMaskForLayers("Wall3D", "Default", "3DMoveObjects", "floor");
-        vector = thisTransform.position + thisTransform.forward * bb.center.z - thisTransform.forward * (bb.size.z * 0.5f - 0.01f) + thisTransform.right * bb.center.x - thisTransform.right * (bb.size.x * 0.5f) + thisTransform.up * bb.center.y;
-        Vector3 vector2 = pC - thisTransform.right * bb.size.x * 0.5f;
+        rayOrigin = thisTransform.position + thisTransform.forward * bb.center.z - thisTransform.forward * (bb.size.z * 0.5f - 0.01f) + thisTransform.right * bb.center.x - thisTransform.right * (bb.size.x * 0.5f) + thisTransform.up * bb.center.y;
+        Vector3 leftPoint = pC - thisTransform.right * bb.size.x * 0.5f;
         float leftDistance = 100000f;
-        if (Physics.Raycast(vector, -thisTransform.right, out hitInfo, 100f, maskForLayers))
+        if (Physics.Raycast(rayOrigin, -thisTransform.right, out hitInfo, 100f, maskForLayers))
         {
-            vector2 = hitInfo.point;
-            leftDistance = Vector3.Magnitude(vector2 - vector);
+            leftPoint = hitInfo.point;
+            leftDistance = Vector3.Magnitude(leftPoint - rayOrigin);
             result = true;
         }
-        vector = thisTransform.position + thisTransform.forward * bb.center.z - thisTransform.forward * (bb.size.z * 0.5f - 0.01f) + thisTransform.right * bb.center.x + thisTransform.right * (bb.size.x * 0.5f) + thisTransform.up * bb.center.y;
-        Vector3 vector3 = pC + thisTransform.right * bb.size.x * 0.5f;
+        rayOrigin = thisTransform.position + thisTransform.forward * bb.center.z - thisTransform.forward * (bb.size.z * 0.5f - 0.01f) + thisTransform.right * bb.center.x + thisTransform.right * (bb.size.x * 0.5f) + thisTransform.up * bb.center.y;
+        Vector3 rightPoint = pC + thisTransform.right * bb.size.x * 0.5f;
         float rightDistance = 100000f;
-        if (Physics.Raycast(vector, thisTransform.right, out hitInfo, 100f, maskForLayers))
+        if (Physics.Raycast(rayOrigin, thisTransform.right, out hitInfo, 100f, maskForLayers))
         {
-            vector3 = hitInfo.point;
-            rightDistance = Vector3.Magnitude(vector3 - vector);
+            rightPoint = hitInfo.point;
+            rightDistance = Vector3.Magnitude(rightPoint - rayOrigin);
             result = true;
         }
         textHOut = rightDistance;
-        ph2 = vector3;
+        ph2 = rightPoint;
         if (rightDistance > leftDistance)
         {
             textHOut = leftDistance;
-            ph2 = vector2;
+            ph2 = leftPoint;
         }
         ph1 = pC + Vector3.Normalize(ph2 - pC) * bb.size.x * 0.5f;
         if (!result)
