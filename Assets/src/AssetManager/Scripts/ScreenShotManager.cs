@@ -527,11 +527,11 @@ public class ScreenShotManager : MonoBehaviour
 		int saveAA = QualitySettings.antiAliasing;
 		QualitySettings.antiAliasing = 8;
 		float d = cell * (areaWidth / (float)_w);
-		Vector3 vector = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f, 0f), _cam);
-		Vector3 right = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f + d, (h - areaHeight) * 0.5f, 0f), _cam) - vector;
-		Vector3 up = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f + d, 0f), _cam) - vector;
+		Vector3 areaOrigin = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f, 0f), _cam);
+		Vector3 right = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f + d, (h - areaHeight) * 0.5f, 0f), _cam) - areaOrigin;
+		Vector3 up = FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f + d, 0f), _cam) - areaOrigin;
 		float orthographicSize = _cam.orthographicSize;
-		_cam.orthographicSize = (FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f + d, 0f), _cam) - vector).magnitude * 0.5f;
+		_cam.orthographicSize = (FUtilities.ScreenToPointOnPlane(new Vector3((w - areaWidth) * 0.5f, (h - areaHeight) * 0.5f + d, 0f), _cam) - areaOrigin).magnitude * 0.5f;
 		_cam.targetTexture = RenderTexture.GetTemporary(shot.width, shot.height, 32, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 8);
 		UIBase.SetOverrideScreenParameters(shot.height, _cam.orthographicSize);
 		yield return null;
@@ -539,8 +539,8 @@ public class ScreenShotManager : MonoBehaviour
 		{
 			while (col < columns)
 			{
-				Vector3 vector2 = Vector3.Lerp(vector + right * col + up * row, vector + right * (col + 1f) + up * (row + 1f), 0.5f);
-				_cam.transform.position = new Vector3(vector2.x, _cam.transform.position.y, vector2.z);
+				Vector3 tileCenter = Vector3.Lerp(areaOrigin + right * col + up * row, areaOrigin + right * (col + 1f) + up * (row + 1f), 0.5f);
+				_cam.transform.position = new Vector3(tileCenter.x, _cam.transform.position.y, tileCenter.z);
 				RenderTexture.active = _cam.targetTexture;
 				_cam.Render();
 				shot.ReadPixels(new Rect(0f, 0f, (float)shot.width, (float)shot.height), 0, 0);
@@ -673,10 +673,10 @@ public class ScreenShotManager : MonoBehaviour
         {
             return new Texture2D[6];
         }
-        MirrorReflection[] array2 = UnityEngine.Object.FindObjectsOfType(typeof(MirrorReflection)) as MirrorReflection[];
-        for (int i = 0; i < array2.Length; i++)
+        MirrorReflection[] mirrors = UnityEngine.Object.FindObjectsOfType(typeof(MirrorReflection)) as MirrorReflection[];
+        for (int i = 0; i < mirrors.Length; i++)
         {
-            array2[i].enabled = false;
+            mirrors[i].enabled = false;
         }
         Texture2D[] array = new Texture2D[6];
         GameObject gameObject = new GameObject("rendCam", new Type[]
@@ -733,9 +733,9 @@ public class ScreenShotManager : MonoBehaviour
         RenderTexture.ReleaseTemporary(component.targetTexture);
         component.targetTexture = null;
         UnityEngine.Object.Destroy(gameObject);
-        for (int j = 0; j < array2.Length; j++)
+        for (int j = 0; j < mirrors.Length; j++)
         {
-            array2[j].enabled = true;
+            mirrors[j].enabled = true;
         }
         return array;
     }
