@@ -44,7 +44,7 @@ public class WEProfileDrawer : MonoBehaviour
 		{
 			return;
 		}
-		for (int i = 0; i < (int)line.points.Length; i++)
+		for (int i = 0; i < line.points.Length; i++)
 		{
 			FSParametricHole.FSProfile.FSProfileLine fSProfileLine = line;
 			fSProfileLine.points[i].x = fSProfileLine.points[i].x * -1f;
@@ -60,7 +60,7 @@ public class WEProfileDrawer : MonoBehaviour
 		{
 			return;
 		}
-		for (int i = 0; i < (int)lines.Length; i++)
+		for (int i = 0; i < lines.Length; i++)
 		{
 			this.FlipLine(lines[i]);
 		}
@@ -116,14 +116,14 @@ public class WEProfileDrawer : MonoBehaviour
 			if (this.pHole.sections != null)
 			{
 				Vector3 vector3 = Vector3.forward * 0.02f;
-				for (int j = 0; j < (int)this.pHole.sections.Length; j++)
+				for (int j = 0; j < this.pHole.sections.Length; j++)
 				{
 					Vector3[] sectionPoints = this.pHole.GetSectionPoints(this.pHole.sections[j], 0f);
-					for (int k = 0; k < (int)sectionPoints.Length; k++)
+					for (int k = 0; k < sectionPoints.Length; k++)
 					{
 						Gizmos.color = Color.yellow;
 						Vector2 vector21 = sectionPoints[k];
-						Vector2 vector22 = sectionPoints[TriangulatorD.GetCircleIndex(k + 1, (int)sectionPoints.Length)];
+						Vector2 vector22 = sectionPoints[TriangulatorD.GetCircleIndex(k + 1, sectionPoints.Length)];
 						Gizmos.DrawLine(base.transform.TransformPoint(new Vector3(vector21.x, vector21.y) - vector3), base.transform.TransformPoint(new Vector3(vector22.x, vector22.y) - vector3));
 						Gizmos.color = Color.magenta;
 						Gizmos.DrawSphere(base.transform.TransformPoint(new Vector3(vector21.x, vector21.y) - vector3), 0.005f);
@@ -135,7 +135,7 @@ public class WEProfileDrawer : MonoBehaviour
 
 	private void DrawProfileLines(FSParametricHole.FSProfile.FSProfileLine[] lines)
 	{
-		for (int i = 0; i < (int)lines.Length; i++)
+		for (int i = 0; i < lines.Length; i++)
 		{
 			Gizmos.color = (lines[i].matType == "matte" ? Color.white : (lines[i].matType == "chrome" ? Color.grey : Color.black));
 			if (lines[i].matId == "in")
@@ -150,19 +150,19 @@ public class WEProfileDrawer : MonoBehaviour
 			{
 				Gizmos.color = Color.magenta;
 			}
-			for (int j = 0; j < (int)lines[i].points.Length; j++)
+			for (int j = 0; j < lines[i].points.Length; j++)
 			{
 				Vector2 item = lines[i].points[j];
-				Vector2 vector2 = lines[i].points[TriangulatorD.GetCircleIndex(j + 1, (int)lines[i].points.Length)];
+				Vector2 vector2 = lines[i].points[TriangulatorD.GetCircleIndex(j + 1, lines[i].points.Length)];
 				Gizmos.DrawLine(new Vector3(item.x, item.y), new Vector3(vector2.x, vector2.y));
 			}
 			Gizmos.color = Color.white;
-			if (lines[i].backGlassIndex >= 0 && lines[i].backGlassIndex < (int)lines[i].points.Length)
+			if (lines[i].backGlassIndex >= 0 && lines[i].backGlassIndex < lines[i].points.Length)
 			{
 				Gizmos.DrawWireSphere(lines[i].points[lines[i].backGlassIndex], 0.00025f);
 				Gizmos.DrawRay(lines[i].points[lines[i].backGlassIndex], Vector3.right * 0.01f);
 			}
-			if (lines[i].frontGlassIndex >= 0 && lines[i].frontGlassIndex < (int)lines[i].points.Length)
+			if (lines[i].frontGlassIndex >= 0 && lines[i].frontGlassIndex < lines[i].points.Length)
 			{
 				Gizmos.DrawWireSphere(lines[i].points[lines[i].frontGlassIndex], 0.00025f);
 				Gizmos.DrawRay(lines[i].points[lines[i].frontGlassIndex], Vector3.right * 0.01f * -1f);
@@ -173,13 +173,13 @@ public class WEProfileDrawer : MonoBehaviour
 	public void LimitProfile()
 	{
 		Bounds bounds = new Bounds();
-		for (int i = 0; i < (int)this.profile.open.Length; i++)
+		for (int i = 0; i < this.profile.open.Length; i++)
 		{
 			bounds.Encapsulate(this.profile.open[i].bounds);
 		}
-		for (int j = 0; j < (int)this.profile.open_in.Length; j++)
+		for (int j = 0; j < this.profile.open_in.Length; j++)
 		{
-			for (int k = 0; k < (int)this.profile.open_in[j].points.Length; k++)
+			for (int k = 0; k < this.profile.open_in[j].points.Length; k++)
 			{
 				if (this.profile.open_in[j].points[k].y <= bounds.center.y)
 				{
@@ -187,9 +187,9 @@ public class WEProfileDrawer : MonoBehaviour
 				}
 			}
 		}
-		for (int l = 0; l < (int)this.profile.open_out.Length; l++)
+		for (int l = 0; l < this.profile.open_out.Length; l++)
 		{
-			for (int m = 0; m < (int)this.profile.open_out[l].points.Length; m++)
+			for (int m = 0; m < this.profile.open_out[l].points.Length; m++)
 			{
 				if (this.profile.open_out[l].points[m].y >= bounds.center.y)
 				{
