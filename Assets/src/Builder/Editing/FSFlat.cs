@@ -84,7 +84,7 @@ public class FSFlat
                     
         if (!string.IsNullOrEmpty(_p.options))
         {
-            options = (Hashtable) JSON.JsonDecodeH(_p.options);
+            options = JSON.JsonDecodeH(_p.options);
         }
 
         lastPlanColorScheme = _p.lastPlanColorScheme;

@@ -235,16 +235,16 @@ public class RoofObject : SurfacedObject, ISelectable, IDestroyable
     }
     public void GetStartData()
     {
-        width = (float)GetOption("f_Width", 4f);
-        length = (float)GetOption("f_Length", 4f);
-        thickness = (float)GetOption("f_Thickness", 0.3f);
+        width = GetOption("f_Width", 4f);
+        length = GetOption("f_Length", 4f);
+        thickness = GetOption("f_Thickness", 0.3f);
         if (HasOption("f_Tilt_angle"))
         {
-            tilt_angle = (float)GetOption("f_Tilt_angle", 30f);
+            tilt_angle = GetOption("f_Tilt_angle", 30f);
         }
         else
         {
-            tilt_angle = GetTiltAngleForHeight((float)GetOption("f_Height", 2f));
+            tilt_angle = GetTiltAngleForHeight(GetOption("f_Height", 2f));
             DeleteOption("f_Height");
             SetOption("f_Tilt_angle", tilt_angle);
         }
@@ -908,7 +908,7 @@ public class RoofObject : SurfacedObject, ISelectable, IDestroyable
         {
             ids = new List<string>();
         }
-        FSRoof fsR = new FSRoof((Hashtable)JSON.JsonDecodeH(data), ref ids);
+        FSRoof fsR = new FSRoof(JSON.JsonDecodeH(data), ref ids);
         UpdateFromFS(fsR, onDone);
     }
 
