@@ -148,7 +148,7 @@ public partial class UFWallsPlan : WallsPlanObject
 						hasShift = true;
 					}
 				}
-				if (Mathf.Abs(Mathf.Sin(angle * ((float)Math.PI / 180f))) > 0.0001f || otherWall.height != height || otherWall.width != width || hasShift)
+				if (Mathf.Abs(Mathf.Sin(angle * Mathf.Deg2Rad)) > 0.0001f || otherWall.height != height || otherWall.width != width || hasShift)
 				{
 					if (simplePoint == pointStart)
 					{
@@ -216,7 +216,7 @@ public partial class UFWallsPlan : WallsPlanObject
 						hasShift2 = true;
 					}
 				}
-				if (Mathf.Abs(Mathf.Sin(angle * ((float)Math.PI / 180f))) > 0.0001f || height != otherWall.height || width != otherWall.width || hasShift2)
+				if (Mathf.Abs(Mathf.Sin(angle * Mathf.Deg2Rad)) > 0.0001f || height != otherWall.height || width != otherWall.width || hasShift2)
 				{
 					if (simplePoint == pointStart)
 					{
@@ -335,7 +335,7 @@ public partial class UFWallsPlan : WallsPlanObject
 				if (intersection.x <= -11000f || intersection.x >= 11000f)
 				{
 					p1x = (p1 = simplePoint.GetShiftPos(this) + currentOffset);
-					if (!sameWidth || Mathf.Abs(Mathf.Sin(angle * ((float)Math.PI / 180f))) > 0.01f)
+					if (!sameWidth || Mathf.Abs(Mathf.Sin(angle * Mathf.Deg2Rad)) > 0.01f)
 					{
 						if (simplePoint == pointStart)
 						{
@@ -450,7 +450,7 @@ public partial class UFWallsPlan : WallsPlanObject
 				if (intersection2.x <= -11000f || intersection2.x >= 11000f)
 				{
 					p2x = (p2 = simplePoint.GetShiftPos(this) - currentOffset);
-					if (!sameWidthNext || Mathf.Abs(Mathf.Sin(angle * ((float)Math.PI / 180f))) > 0.01f)
+					if (!sameWidthNext || Mathf.Abs(Mathf.Sin(angle * Mathf.Deg2Rad)) > 0.01f)
 					{
 						if (simplePoint == pointStart)
 						{
