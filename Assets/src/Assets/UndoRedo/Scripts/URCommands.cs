@@ -26,7 +26,7 @@ public class URAddPOPObj : ICommand
     public override IEnumerator Execute()
     {
         URAddPOPObj urAddPopObj = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         Floor f = urAddPopObj.MyFloor;
         if (f != null)
         {
@@ -42,7 +42,7 @@ public class URAddPOPObj : ICommand
                     bool end = false;
                     pobj.Deserialize(urAddPopObj.state, (System.Action) (() => end = true));
                     while (!end)
-                        yield return (object) null;
+                        yield return null;
                     UITObjectsList.OnAddPopObj(pobj);
                 }
             }
@@ -52,7 +52,7 @@ public class URAddPOPObj : ICommand
     public override IEnumerator UnExecute()
     {
         URAddPOPObj urAddPopObj = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         POPObject o = urAddPopObj.pObject;
         if (!((Object) o == (Object) null))
         {
@@ -96,7 +96,7 @@ public class URAddToMSObject : ICommand
     public override IEnumerator Execute()
     {
         URAddToMSObject urAddToMsObject = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         Floor f = urAddToMsObject.MyFloor;
         if (f != null)
         {
@@ -114,7 +114,7 @@ public class URAddToMSObject : ICommand
     public override IEnumerator UnExecute()
     {
         URAddToMSObject urAddToMsObject = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         Floor f = urAddToMsObject.MyFloor;
         if (f != null)
         {
@@ -169,7 +169,7 @@ public class AddWall : ICommand
     public override IEnumerator Execute()
     {
         AddWall addWall = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         addWall.swall.CreateThisWall();
         addWall.MyFloor.ReBuildCommonFloor();
     }
@@ -177,7 +177,7 @@ public class AddWall : ICommand
     public override IEnumerator UnExecute()
     {
         AddWall addWall = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         UFWallsPlan wall = addWall.MyFloor.GetWall(addWall.swall.id);
         if ((Object) wall != (Object) null)
         {
@@ -212,12 +212,12 @@ public class URCameraMove : ICommand
 
     public override IEnumerator Execute()
     {
-        yield return (object) URGui.MoveCameraToPos(this.newPoint);
+        yield return URGui.MoveCameraToPos(this.newPoint);
     }
 
     public override IEnumerator UnExecute()
     {
-        yield return (object) URGui.MoveCameraToPos(this.oldPoint);
+        yield return URGui.MoveCameraToPos(this.oldPoint);
     }
 
     public override string Message
@@ -255,7 +255,7 @@ public class URChangeFloorHeight : ICommand
     public override IEnumerator Execute()
     {
         URChangeFloorHeight urChangeFloorHeight = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         if (urChangeFloorHeight.Floor != null)
         {
             urChangeFloorHeight.Floor.ApplyNewHeight(urChangeFloorHeight.nH);
@@ -266,7 +266,7 @@ public class URChangeFloorHeight : ICommand
     public override IEnumerator UnExecute()
     {
         URChangeFloorHeight urChangeFloorHeight = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         if (urChangeFloorHeight.Floor != null)
         {
             urChangeFloorHeight.Floor.ApplyNewHeight(urChangeFloorHeight.oH);
@@ -326,19 +326,19 @@ public class URChangeHoleBuildInPlinth : ICommand
     public override IEnumerator Execute()
     {
         URChangeHoleBuildInPlinth buildInPlinth = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         List<UFHole> ufHoleList = buildInPlinth.CollectHoles(buildInPlinth.floorId, buildInPlinth.holesIds);
         if (ufHoleList != null && ufHoleList.Count > 0)
-            yield return (object) UFWallsSolid.SetBuildInPlinthForHoles(ufHoleList, buildInPlinth.nBi);
+            yield return UFWallsSolid.SetBuildInPlinthForHoles(ufHoleList, buildInPlinth.nBi);
     }
 
     public override IEnumerator UnExecute()
     {
         URChangeHoleBuildInPlinth buildInPlinth = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         List<UFHole> ufHoleList = buildInPlinth.CollectHoles(buildInPlinth.floorId, buildInPlinth.holesIds);
         if (ufHoleList != null && ufHoleList.Count > 0)
-            yield return (object) UFWallsSolid.SetBuildInPlinthForHoles(ufHoleList, buildInPlinth.oBi);
+            yield return UFWallsSolid.SetBuildInPlinthForHoles(ufHoleList, buildInPlinth.oBi);
     }
 
     public override string Message
@@ -387,7 +387,7 @@ public class URChangePOPObj : ICommand
     public override IEnumerator Execute()
     {
         URChangePOPObj urChangePopObj = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         Floor f = urChangePopObj.MyFloor;
         if (f != null)
         {
@@ -397,7 +397,7 @@ public class URChangePOPObj : ICommand
                 bool end = false;
                 pobj.Deserialize(urChangePopObj.newState, (System.Action) (() => end = true));
                 while (!end)
-                    yield return (object) null;
+                    yield return null;
                 if (URGui.in3D)
                 {
                     if ((Object) Controls3DManager.handler != (Object) null && (Object) Controls3DManager.handler.control3dGUI != (Object) null)
@@ -406,7 +406,7 @@ public class URChangePOPObj : ICommand
                     Controls3DManager.handler.UpdateTargetBounds();
                 }
                 pobj.SendMessage("UpdateHightlight3D", SendMessageOptions.DontRequireReceiver);
-                yield return (object) null;
+                yield return null;
             }
         }
     }
@@ -414,7 +414,7 @@ public class URChangePOPObj : ICommand
     public override IEnumerator UnExecute()
     {
         URChangePOPObj urChangePopObj = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         Floor f = urChangePopObj.MyFloor;
         if (f != null)
         {
@@ -424,7 +424,7 @@ public class URChangePOPObj : ICommand
                 bool end = false;
                 pobj.Deserialize(urChangePopObj.oldState, (System.Action) (() => end = true));
                 while (!end)
-                    yield return (object) null;
+                    yield return null;
                 if (URGui.in3D)
                 {
                     if ((Object) Controls3DManager.handler != (Object) null && (Object) Controls3DManager.handler.control3dGUI != (Object) null)
@@ -433,7 +433,7 @@ public class URChangePOPObj : ICommand
                     Controls3DManager.handler.UpdateTargetBounds();
                 }
                 pobj.SendMessage("UpdateHightlight3D", SendMessageOptions.DontRequireReceiver);
-                yield return (object) null;
+                yield return null;
             }
         }
     }
@@ -494,7 +494,7 @@ public class URChangeRoomPlinth : ICommand
     public override IEnumerator Execute()
     {
         URChangeRoomPlinth urChangeRoomPlinth = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         if (urChangeRoomPlinth.MyFloor != null)
         {
             Room roomBySmask = urChangeRoomPlinth.MyFloor.GetRoomBySMask(urChangeRoomPlinth.mask);
@@ -511,7 +511,7 @@ public class URChangeRoomPlinth : ICommand
     public override IEnumerator UnExecute()
     {
         URChangeRoomPlinth urChangeRoomPlinth = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         if (urChangeRoomPlinth.MyFloor != null)
         {
             Room roomBySmask = urChangeRoomPlinth.MyFloor.GetRoomBySMask(urChangeRoomPlinth.mask);
@@ -522,7 +522,7 @@ public class URChangeRoomPlinth : ICommand
                 else
                     roomBySmask.SetupPlinthCeilLot(urChangeRoomPlinth.oPl, (System.Action) null);
                 if (urChangeRoomPlinth.nPl == null)
-                    yield return (object) roomBySmask.SetupColorsH(urChangeRoomPlinth.colors);
+                    yield return roomBySmask.SetupColorsH(urChangeRoomPlinth.colors);
             }
         }
     }
@@ -554,7 +554,7 @@ public class URChangeRoomType : ICommand
     public override IEnumerator Execute()
     {
         URChangeRoomType urChangeRoomType = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         if (urChangeRoomType.MyFloor != null)
         {
             urChangeRoomType.MyFloor.GetRoomBySMask(urChangeRoomType.mask);
@@ -564,7 +564,7 @@ public class URChangeRoomType : ICommand
     public override IEnumerator UnExecute()
     {
         URChangeRoomType urChangeRoomType = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         if (urChangeRoomType.MyFloor != null)
         {
             urChangeRoomType.MyFloor.GetRoomBySMask(urChangeRoomType.mask);
@@ -623,7 +623,7 @@ public class URChangeSelectStateTable : ICommand
     public override IEnumerator Execute()
     {
         URChangeSelectStateTable changeSelectStateTable = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         Floor f = changeSelectStateTable.MyFloor;
         if (f != null)
         {
@@ -641,7 +641,7 @@ public class URChangeSelectStateTable : ICommand
     public override IEnumerator UnExecute()
     {
         URChangeSelectStateTable changeSelectStateTable = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         Floor f = changeSelectStateTable.MyFloor;
         if (f != null)
         {
@@ -688,12 +688,12 @@ public class URChangeShapes : ICommand
 
     public override IEnumerator Execute()
     {
-        yield return (object) ShapesUI.RestoreFromState(this.current);
+        yield return ShapesUI.RestoreFromState(this.current);
     }
 
     public override IEnumerator UnExecute()
     {
-        yield return (object) ShapesUI.RestoreFromState(this.old);
+        yield return ShapesUI.RestoreFromState(this.old);
     }
 
     public override string Message
@@ -724,7 +724,7 @@ public class URChangeView : ICommand
             bool end = false;
             CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxTo, null), (System.Action) (() => end = true));
             while (!end)
-                yield return (object) null;
+                yield return null;
         }
     }
 
@@ -735,7 +735,7 @@ public class URChangeView : ICommand
             bool end = false;
             CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxFrom, null), (System.Action) (() => end = true));
             while (!end)
-                yield return (object) null;
+                yield return null;
         }
     }
 
@@ -775,12 +775,12 @@ public class URChangeWindow : ICommand
 
     public override IEnumerator Execute()
     {
-        yield return (object) WECommonGUI.handler.CreateFromFSPHUR(this.current);
+        yield return WECommonGUI.handler.CreateFromFSPHUR(this.current);
     }
 
     public override IEnumerator UnExecute()
     {
-        yield return (object) WECommonGUI.handler.CreateFromFSPHUR(this.old);
+        yield return WECommonGUI.handler.CreateFromFSPHUR(this.old);
     }
 
     public override string Message
@@ -886,7 +886,7 @@ public class CurveWall : ICommand
     public override IEnumerator Execute()
     {
         CurveWall curveWall = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         UFWallsPlan wall = curveWall.MyFloor.GetWall(curveWall.id);
         if ((Object) wall != (Object) null)
         {
@@ -901,7 +901,7 @@ public class CurveWall : ICommand
     public override IEnumerator UnExecute()
     {
         CurveWall curveWall = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         UFWallsPlan wall = curveWall.MyFloor.GetWall(curveWall.id);
         if ((Object) wall != (Object) null)
         {
@@ -954,21 +954,21 @@ public class URDoorAdd : ICommand
     public override IEnumerator Execute()
     {
         URDoorAdd urDoorAdd = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         UFWallsPlan wall = UFWallsPlan.GetById(urDoorAdd.wallId);
         if ((Object) wall != (Object) null)
         {
             UFDoor popObj = HoleManager.CreateDoor(wall, urDoorAdd.w, urDoorAdd.h, urDoorAdd.startPDist, urDoorAdd._openType, urDoorAdd.lotId, urDoorAdd.of);
             popObj.id = urDoorAdd.pobjId;
             UITObjectsList.OnAddPopObj((POPObject) popObj);
-            yield return (object) null;
+            yield return null;
         }
     }
 
     public override IEnumerator UnExecute()
     {
         URDoorAdd urDoorAdd = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         UFDoor door = urDoorAdd.MyFloor.GetDoor(urDoorAdd.pobjId);
         if ((Object) door != (Object) null)
         {
@@ -1029,7 +1029,7 @@ public class URDoorRemove : ICommand
     public override IEnumerator Execute()
     {
         URDoorRemove urDoorRemove = this;
-        yield return (object) base.Execute();
+        yield return base.Execute();
         UFDoor door = urDoorRemove.MyFloor.GetDoor(urDoorRemove.pobjId);
         if ((Object) door != (Object) null)
         {
@@ -1043,7 +1043,7 @@ public class URDoorRemove : ICommand
     public override IEnumerator UnExecute()
     {
         URDoorRemove urDoorRemove = this;
-        yield return (object) base.UnExecute();
+        yield return base.UnExecute();
         UFWallsPlan wall = UFWallsPlan.GetById(urDoorRemove.wallId);
         if ((Object) wall != (Object) null)
         {
@@ -1053,7 +1053,7 @@ public class URDoorRemove : ICommand
                 popObj.id = urDoorRemove.pobjId;
                 popObj.SetupOptions(urDoorRemove.options);
                 UITObjectsList.OnAddPopObj((POPObject) popObj);
-                yield return (object) null;
+                yield return null;
             }
             else
                 Debug.LogWarning((object) "Can't restore delted door: lot is null!");
@@ -1110,14 +1110,14 @@ public class FloorAdd : ICommand
     public override IEnumerator Execute()
     {
         bool allowAdd = false;
-        yield return (object) FloorsManager.CheckForAddFloor(this.newFloorId, (System.Action) (() => allowAdd = true), false);
+        yield return FloorsManager.CheckForAddFloor(this.newFloorId, (System.Action) (() => allowAdd = true), false);
         if (allowAdd)
         {
             if (this.sourceFloorId > 0)
             {
                 Floor floor = FloorsManager.GetFloor(this.sourceFloorId);
                 if (floor != null)
-                    yield return (object) FloorsManager.DuplicateFloor(this.newFloorId, floor, 1, true);
+                    yield return FloorsManager.DuplicateFloor(this.newFloorId, floor, 1, true);
             }
             else
                 FloorsManager.AddFloor(this.newFloorId);
@@ -1127,7 +1127,7 @@ public class FloorAdd : ICommand
     public override IEnumerator UnExecute()
     {
         bool allowDelete = false;
-        yield return (object) FloorsManager.RequestForDeleteFloor(this.newFloorId, (System.Action<bool>) (allow => allowDelete = allow));
+        yield return FloorsManager.RequestForDeleteFloor(this.newFloorId, (System.Action<bool>) (allow => allowDelete = allow));
         if (allowDelete)
             FloorsManager.DestroyFloor(this.newFloorId);
     }
