@@ -33,7 +33,7 @@ public class URAddPOPObj : ICommand
             Lot lot = CatalogObjectStatic.GetLotById(urAddPopObj.lotId);
             if (lot != null || UndoRedo.CanBeWithoutLot(urAddPopObj.poSType))
             {
-                UFWallsPlan invalidParent = (UFWallsPlan) null;
+                UFWallsPlan invalidParent = null;
                 List<string> invaloidParentCommands = new List<string>();
                 POPObject pobj = UndoRedo.CreatePOPObjectByStringType(urAddPopObj.poSType, f, urAddPopObj.pobjId, lot, urAddPopObj.state, ref invaloidParentCommands, ref invalidParent);
                 if ((Object) pobj != (Object) null)
@@ -66,7 +66,7 @@ public class URAddPOPObj : ICommand
         get
         {
             Floor myFloor = this.MyFloor;
-            return myFloor != null ? myFloor.GetPOPObject(this.pobjId) : (POPObject) null;
+            return myFloor != null ? myFloor.GetPOPObject(this.pobjId) : null;
         }
     }
 
@@ -316,7 +316,7 @@ public class URChangeHoleBuildInPlinth : ICommand
     private List<UFHole> CollectHoles(int floorId, int[] ids)
     {
         if (this.MyFloor == null)
-            return (List<UFHole>) null;
+            return null;
         List<UFHole> ufHoleList = new List<UFHole>();
         for (int index = 0; index < ids.Length; ++index)
             ufHoleList.AddIfNotNull<UFHole>(this.MyFloor.GetPOPObject(ids[index]) as UFHole);
@@ -960,7 +960,7 @@ public class URDoorAdd : ICommand
         {
             UFDoor popObj = HoleManager.CreateDoor(wall, urDoorAdd.w, urDoorAdd.h, urDoorAdd.startPDist, urDoorAdd._openType, urDoorAdd.lotId, urDoorAdd.of);
             popObj.id = urDoorAdd.pobjId;
-            UITObjectsList.OnAddPopObj((POPObject) popObj);
+            UITObjectsList.OnAddPopObj(popObj);
             yield return null;
         }
     }
@@ -972,7 +972,7 @@ public class URDoorAdd : ICommand
         UFDoor door = urDoorAdd.MyFloor.GetDoor(urDoorAdd.pobjId);
         if ((Object) door != (Object) null)
         {
-            UITObjectsList.OnRemovePopObject((POPObject) door);
+            UITObjectsList.OnRemovePopObject(door);
             door.DestroyThis();
         }
     }
@@ -982,7 +982,7 @@ public class URDoorAdd : ICommand
         get
         {
             Floor myFloor = this.MyFloor;
-            return myFloor != null ? myFloor.GetPOPObject(this.pobjId) : (POPObject) null;
+            return myFloor != null ? myFloor.GetPOPObject(this.pobjId) : null;
         }
     }
 
@@ -1033,11 +1033,11 @@ public class URDoorRemove : ICommand
         UFDoor door = urDoorRemove.MyFloor.GetDoor(urDoorRemove.pobjId);
         if ((Object) door != (Object) null)
         {
-            UITObjectsList.OnRemovePopObject((POPObject) door);
-            Object.Destroy((Object) door.gameObject);
+            UITObjectsList.OnRemovePopObject(door);
+            Object.Destroy(door.gameObject);
         }
         else
-            Debug.LogWarning((object) ("Can't find door to destroy with id = " + urDoorRemove.pobjId.ToString()));
+            Debug.LogWarning("Can't find door to destroy with id = " + urDoorRemove.pobjId.ToString());
     }
 
     public override IEnumerator UnExecute()
@@ -1052,11 +1052,11 @@ public class URDoorRemove : ICommand
                 UFDoor popObj = HoleManager.CreateDoor(wall, urDoorRemove.w, urDoorRemove.h, urDoorRemove.startPDist, urDoorRemove._openType, urDoorRemove.lotId, urDoorRemove.of);
                 popObj.id = urDoorRemove.pobjId;
                 popObj.SetupOptions(urDoorRemove.options);
-                UITObjectsList.OnAddPopObj((POPObject) popObj);
+                UITObjectsList.OnAddPopObj(popObj);
                 yield return null;
             }
             else
-                Debug.LogWarning((object) "Can't restore delted door: lot is null!");
+                Debug.LogWarning("Can't restore delted door: lot is null!");
         }
     }
 
@@ -1073,7 +1073,7 @@ public class URDoorRemove : ICommand
         get
         {
             Floor myFloor = this.MyFloor;
-            return myFloor != null ? myFloor.GetPOPObject(this.pobjId) : (POPObject) null;
+            return myFloor != null ? myFloor.GetPOPObject(this.pobjId) : null;
         }
     }
 
