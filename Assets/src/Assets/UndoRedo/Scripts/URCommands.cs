@@ -36,7 +36,7 @@ public class URAddPOPObj : ICommand
                 UFWallsPlan invalidParent = null;
                 List<string> invaloidParentCommands = new List<string>();
                 POPObject pobj = UndoRedo.CreatePOPObjectByStringType(urAddPopObj.poSType, f, urAddPopObj.pobjId, lot, urAddPopObj.state, ref invaloidParentCommands, ref invalidParent);
-                if ((Object) pobj != (Object) null)
+                if (pobj != null)
                 {
                     pobj.id = urAddPopObj.pobjId;
                     bool end = false;
@@ -54,7 +54,7 @@ public class URAddPOPObj : ICommand
         URAddPOPObj urAddPopObj = this;
         yield return base.UnExecute();
         POPObject o = urAddPopObj.pObject;
-        if (!((Object) o == (Object) null))
+        if (!(o == null))
         {
             UITObjectsList.OnRemovePopObject(o);
             o.DestroyThis();
@@ -101,11 +101,11 @@ public class URAddToMSObject : ICommand
         if (f != null)
         {
             POPObject o = f.GetPOPObject(urAddToMsObject.pobjId);
-            if (!((Object) o == (Object) null))
+            if (!(o == null))
             {
                 if (URGui.in2D)
                     MultiselectManager.AddToMultiSelect(o);
-                else if ((Object) o.instanceGO != (Object) null)
+                else if (o.instanceGO != null)
                     MultiselectManager.AddToMultiSelect3D(o.instanceGO.GetComponent<POPObjectPart>());
             }
         }
@@ -119,7 +119,7 @@ public class URAddToMSObject : ICommand
         if (f != null)
         {
             POPObject o = f.GetPOPObject(urAddToMsObject.pobjId);
-            if (!((Object) o == (Object) null))
+            if (!(o == null))
             {
                 if (URGui.in2D)
                 {
@@ -179,7 +179,7 @@ public class AddWall : ICommand
         AddWall addWall = this;
         yield return base.UnExecute();
         UFWallsPlan wall = addWall.MyFloor.GetWall(addWall.swall.id);
-        if ((Object) wall != (Object) null)
+        if (wall != null)
         {
             SimplePoint pointStart = wall.pointStart;
             SimplePoint pointEnd = wall.pointEnd;
@@ -359,7 +359,7 @@ public class URChangePOPObj : ICommand
 
     public URChangePOPObj(POPObject o)
     {
-        if ((Object) o == (Object) null)
+        if (o == null)
             return;
         this.caption = o.Caption;
         this.pobjId = o.id;
@@ -374,7 +374,7 @@ public class URChangePOPObj : ICommand
         if (myFloor == null)
             return;
         POPObject popObject = myFloor.GetPOPObject(this.pobjId);
-        if ((Object) popObject == (Object) null)
+        if (popObject == null)
             return;
         this.newState = popObject.Serialize();
     }
@@ -392,7 +392,7 @@ public class URChangePOPObj : ICommand
         if (f != null)
         {
             POPObject pobj = f.GetPOPObject(urChangePopObj.pobjId);
-            if (!((Object) pobj == (Object) null))
+            if (!(pobj == null))
             {
                 bool end = false;
                 pobj.Deserialize(urChangePopObj.newState, (System.Action) (() => end = true));
@@ -400,7 +400,7 @@ public class URChangePOPObj : ICommand
                     yield return null;
                 if (URGui.in3D)
                 {
-                    if ((Object) Controls3DManager.handler != (Object) null && (Object) Controls3DManager.handler.control3dGUI != (Object) null)
+                    if (Controls3DManager.handler != null && Controls3DManager.handler.control3dGUI != null)
                         Controls3DManager.handler.control3dGUI.UpdateStrings();
                     pobj.Update3D();
                     Controls3DManager.handler.UpdateTargetBounds();
@@ -419,7 +419,7 @@ public class URChangePOPObj : ICommand
         if (f != null)
         {
             POPObject pobj = f.GetPOPObject(urChangePopObj.pobjId);
-            if (!((Object) pobj == (Object) null))
+            if (!(pobj == null))
             {
                 bool end = false;
                 pobj.Deserialize(urChangePopObj.oldState, (System.Action) (() => end = true));
@@ -427,7 +427,7 @@ public class URChangePOPObj : ICommand
                     yield return null;
                 if (URGui.in3D)
                 {
-                    if ((Object) Controls3DManager.handler != (Object) null && (Object) Controls3DManager.handler.control3dGUI != (Object) null)
+                    if (Controls3DManager.handler != null && Controls3DManager.handler.control3dGUI != null)
                         Controls3DManager.handler.control3dGUI.UpdateStrings();
                     pobj.Update3D();
                     Controls3DManager.handler.UpdateTargetBounds();
@@ -498,7 +498,7 @@ public class URChangeRoomPlinth : ICommand
         if (urChangeRoomPlinth.MyFloor != null)
         {
             Room roomBySmask = urChangeRoomPlinth.MyFloor.GetRoomBySMask(urChangeRoomPlinth.mask);
-            if (!((Object) roomBySmask == (Object) null))
+            if (!(roomBySmask == null))
             {
                 if (urChangeRoomPlinth.plType == 0)
                     roomBySmask.SetupLot(urChangeRoomPlinth.nPl, (System.Action) null);
@@ -515,7 +515,7 @@ public class URChangeRoomPlinth : ICommand
         if (urChangeRoomPlinth.MyFloor != null)
         {
             Room roomBySmask = urChangeRoomPlinth.MyFloor.GetRoomBySMask(urChangeRoomPlinth.mask);
-            if (!((Object) roomBySmask == (Object) null))
+            if (!(roomBySmask == null))
             {
                 if (urChangeRoomPlinth.plType == 0)
                     roomBySmask.SetupLot(urChangeRoomPlinth.oPl, (System.Action) null);
@@ -592,7 +592,7 @@ public class URChangeSelectStateTable : ICommand
     public URChangeSelectStateTable(POPObject o)
     {
         DrawedTable drawedTable = o as DrawedTable;
-        if ((Object) drawedTable == (Object) null)
+        if (drawedTable == null)
             return;
         this.caption = drawedTable.Caption;
         this.pobjId = drawedTable.id;
@@ -607,7 +607,7 @@ public class URChangeSelectStateTable : ICommand
         if (myFloor == null)
             return;
         DrawedTable popObject = myFloor.GetPOPObject(this.pobjId) as DrawedTable;
-        if ((Object) popObject == (Object) null)
+        if (popObject == null)
             return;
         this.newCell = popObject.SelectedTableCell;
         this.newState = popObject.State;
@@ -615,7 +615,7 @@ public class URChangeSelectStateTable : ICommand
 
     public bool HasChanges()
     {
-        if ((Object) this.newCell == (Object) this.oldCell && this.newState == this.oldState)
+        if (this.newCell == this.oldCell && this.newState == this.oldState)
             return false;
         return true;
     }
@@ -628,7 +628,7 @@ public class URChangeSelectStateTable : ICommand
         if (f != null)
         {
             DrawedTable drawedTable = f.GetPOPObject(changeSelectStateTable.pobjId) as DrawedTable;
-            if (!((Object) drawedTable == (Object) null))
+            if (!(drawedTable == null))
             {
                 drawedTable.SelectedTableCell = changeSelectStateTable.newCell;
                 drawedTable.State = changeSelectStateTable.newState;
@@ -646,7 +646,7 @@ public class URChangeSelectStateTable : ICommand
         if (f != null)
         {
             DrawedTable drawedTable = f.GetPOPObject(changeSelectStateTable.pobjId) as DrawedTable;
-            if (!((Object) drawedTable == (Object) null))
+            if (!(drawedTable == null))
             {
                 drawedTable.SelectedTableCell = changeSelectStateTable.oldCell;
                 drawedTable.State = changeSelectStateTable.oldState;
@@ -719,7 +719,7 @@ public class URChangeView : ICommand
 
     public override IEnumerator Execute()
     {
-        if ((Object) URGui.handler != (Object) null)
+        if (URGui.handler != null)
         {
             bool end = false;
             CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxTo, null), (System.Action) (() => end = true));
@@ -730,7 +730,7 @@ public class URChangeView : ICommand
 
     public override IEnumerator UnExecute()
     {
-        if ((Object) URGui.handler != (Object) null)
+        if (URGui.handler != null)
         {
             bool end = false;
             CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxFrom, null), (System.Action) (() => end = true));
@@ -843,14 +843,14 @@ public class URCloseRenderMode : ICommand
 
     public override IEnumerator Execute()
     {
-        if ((Object) URGui.handler.renderSettingsGUI != (Object) null)
+        if (URGui.handler.renderSettingsGUI != null)
             URGui.handler.renderSettingsGUI.gameObject.SetActive(false);
         yield break;
     }
 
     public override IEnumerator UnExecute()
     {
-        if ((Object) URGui.handler.renderSettingsGUI != (Object) null)
+        if (URGui.handler.renderSettingsGUI != null)
             URGui.handler.renderSettingsGUI.SetEnabled(this.renderType);
         yield break;
     }
@@ -888,7 +888,7 @@ public class CurveWall : ICommand
         CurveWall curveWall = this;
         yield return base.Execute();
         UFWallsPlan wall = curveWall.MyFloor.GetWall(curveWall.id);
-        if ((Object) wall != (Object) null)
+        if (wall != null)
         {
             wall.curve = curveWall.nCurve;
             wall.splinePoint = curveWall.nSplinePoint;
@@ -903,7 +903,7 @@ public class CurveWall : ICommand
         CurveWall curveWall = this;
         yield return base.UnExecute();
         UFWallsPlan wall = curveWall.MyFloor.GetWall(curveWall.id);
-        if ((Object) wall != (Object) null)
+        if (wall != null)
         {
             wall.curve = curveWall.pCurve;
             wall.splinePoint = curveWall.pSplinePoint;
@@ -956,7 +956,7 @@ public class URDoorAdd : ICommand
         URDoorAdd urDoorAdd = this;
         yield return base.Execute();
         UFWallsPlan wall = UFWallsPlan.GetById(urDoorAdd.wallId);
-        if ((Object) wall != (Object) null)
+        if (wall != null)
         {
             UFDoor popObj = HoleManager.CreateDoor(wall, urDoorAdd.w, urDoorAdd.h, urDoorAdd.startPDist, urDoorAdd._openType, urDoorAdd.lotId, urDoorAdd.of);
             popObj.id = urDoorAdd.pobjId;
@@ -970,7 +970,7 @@ public class URDoorAdd : ICommand
         URDoorAdd urDoorAdd = this;
         yield return base.UnExecute();
         UFDoor door = urDoorAdd.MyFloor.GetDoor(urDoorAdd.pobjId);
-        if ((Object) door != (Object) null)
+        if (door != null)
         {
             UITObjectsList.OnRemovePopObject(door);
             door.DestroyThis();
@@ -1031,7 +1031,7 @@ public class URDoorRemove : ICommand
         URDoorRemove urDoorRemove = this;
         yield return base.Execute();
         UFDoor door = urDoorRemove.MyFloor.GetDoor(urDoorRemove.pobjId);
-        if ((Object) door != (Object) null)
+        if (door != null)
         {
             UITObjectsList.OnRemovePopObject(door);
             Object.Destroy(door.gameObject);
@@ -1045,7 +1045,7 @@ public class URDoorRemove : ICommand
         URDoorRemove urDoorRemove = this;
         yield return base.UnExecute();
         UFWallsPlan wall = UFWallsPlan.GetById(urDoorRemove.wallId);
-        if ((Object) wall != (Object) null)
+        if (wall != null)
         {
             if (urDoorRemove.lotId != null)
             {
