@@ -72,17 +72,17 @@ public class WEPoint : MonoBehaviour
 	{
 		if (!(this.tTransform == null))
 		{
-			RaycastHit[] raycastHit2Ds = Physics.RaycastAll(this.tTransform.position - Vector3.forward, Vector3.forward, 10f, LayerMask.GetMask(new string[] { "SimplePoint", "2DWalls" }));
-			for (int i = 0; i < raycastHit2Ds.Length; i++)
+			RaycastHit[] raycastHits = Physics.RaycastAll(this.tTransform.position - Vector3.forward, Vector3.forward, 10f, LayerMask.GetMask(new string[] { "SimplePoint", "2DWalls" }));
+			for (int i = 0; i < raycastHits.Length; i++)
 			{
-				if (!this.HasLine(raycastHit2Ds[i].transform))
+				if (!this.HasLine(raycastHits[i].transform))
 				{
-					WEPoint component = raycastHit2Ds[i].transform.GetComponent<WEPoint>();
+					WEPoint component = raycastHits[i].transform.GetComponent<WEPoint>();
 					if (component != null && component != this)
 					{
 						this.colPoint = component;
 					}
-					WELine lineI = raycastHit2Ds[i].transform.GetComponent<WELine>();
+					WELine lineI = raycastHits[i].transform.GetComponent<WELine>();
 					if (lineI != null)
 					{
 						this.colLine = lineI;
@@ -175,20 +175,20 @@ public class WEPoint : MonoBehaviour
 		{
 			return;
 		}
-		Vector3 vector3 = this.lines[0].GetOtherpoint(this).transform.position - this.transform.position;
-		Vector3 vector31 = this.lines[1].GetOtherpoint(this).transform.position - this.transform.position;
-		if (Vector3.Dot(vector3.normalized, vector31.normalized) > -0.998f)
+		Vector3 toFirstEnd = this.lines[0].GetOtherpoint(this).transform.position - this.transform.position;
+		Vector3 toSecondEnd = this.lines[1].GetOtherpoint(this).transform.position - this.transform.position;
+		if (Vector3.Dot(toFirstEnd.normalized, toSecondEnd.normalized) > -0.998f)
 		{
 			return;
 		}
-		WELine item = this.lines[0];
-		WELine wELine = this.lines[1];
-		WEPoint otherpoint = wELine.GetOtherpoint(this);
-		item.ReplacePoint(this, otherpoint);
-		otherpoint.lines.Remove(wELine);
-		otherpoint.AddLine(item);
-		this.lines.Remove(wELine);
-		UnityEngine.Object.Destroy(wELine.gameObject);
+		WELine keptLine = this.lines[0];
+		WELine removedLine = this.lines[1];
+		WEPoint otherpoint = removedLine.GetOtherpoint(this);
+		keptLine.ReplacePoint(this, otherpoint);
+		otherpoint.lines.Remove(removedLine);
+		otherpoint.AddLine(keptLine);
+		this.lines.Remove(removedLine);
+		UnityEngine.Object.Destroy(removedLine.gameObject);
 		otherpoint.RecountLines(false);
 		UnityEngine.Object.Destroy(base.gameObject);
 	}

@@ -106,27 +106,27 @@ public class WEProfileDrawer : MonoBehaviour
 				for (int i = 0; i < parametricHoleCutoutContour.Count; i++)
 				{
 					Gizmos.color = Color.green;
-					Vector2 item = parametricHoleCutoutContour[i];
-					Vector2 vector2 = parametricHoleCutoutContour[TriangulatorD.GetCircleIndex(i + 1, parametricHoleCutoutContour.Count)];
-					Gizmos.DrawLine(base.transform.TransformPoint(new Vector3(item.x, item.y)), base.transform.TransformPoint(new Vector3(vector2.x, vector2.y)));
+					Vector2 point = parametricHoleCutoutContour[i];
+					Vector2 nextPoint = parametricHoleCutoutContour[TriangulatorD.GetCircleIndex(i + 1, parametricHoleCutoutContour.Count)];
+					Gizmos.DrawLine(base.transform.TransformPoint(new Vector3(point.x, point.y)), base.transform.TransformPoint(new Vector3(nextPoint.x, nextPoint.y)));
 					Gizmos.color = Color.red;
-					Gizmos.DrawSphere(base.transform.TransformPoint(new Vector3(item.x, item.y)), 0.005f);
+					Gizmos.DrawSphere(base.transform.TransformPoint(new Vector3(point.x, point.y)), 0.005f);
 				}
 			}
 			if (this.pHole.sections != null)
 			{
-				Vector3 vector3 = Vector3.forward * 0.02f;
+				Vector3 sectionOffset = Vector3.forward * 0.02f;
 				for (int j = 0; j < this.pHole.sections.Length; j++)
 				{
 					Vector3[] sectionPoints = this.pHole.GetSectionPoints(this.pHole.sections[j], 0f);
 					for (int k = 0; k < sectionPoints.Length; k++)
 					{
 						Gizmos.color = Color.yellow;
-						Vector2 vector21 = sectionPoints[k];
-						Vector2 vector22 = sectionPoints[TriangulatorD.GetCircleIndex(k + 1, sectionPoints.Length)];
-						Gizmos.DrawLine(base.transform.TransformPoint(new Vector3(vector21.x, vector21.y) - vector3), base.transform.TransformPoint(new Vector3(vector22.x, vector22.y) - vector3));
+						Vector2 point = sectionPoints[k];
+						Vector2 nextPoint = sectionPoints[TriangulatorD.GetCircleIndex(k + 1, sectionPoints.Length)];
+						Gizmos.DrawLine(base.transform.TransformPoint(new Vector3(point.x, point.y) - sectionOffset), base.transform.TransformPoint(new Vector3(nextPoint.x, nextPoint.y) - sectionOffset));
 						Gizmos.color = Color.magenta;
-						Gizmos.DrawSphere(base.transform.TransformPoint(new Vector3(vector21.x, vector21.y) - vector3), 0.005f);
+						Gizmos.DrawSphere(base.transform.TransformPoint(new Vector3(point.x, point.y) - sectionOffset), 0.005f);
 					}
 				}
 			}
@@ -152,9 +152,9 @@ public class WEProfileDrawer : MonoBehaviour
 			}
 			for (int j = 0; j < lines[i].points.Length; j++)
 			{
-				Vector2 item = lines[i].points[j];
-				Vector2 vector2 = lines[i].points[TriangulatorD.GetCircleIndex(j + 1, lines[i].points.Length)];
-				Gizmos.DrawLine(new Vector3(item.x, item.y), new Vector3(vector2.x, vector2.y));
+				Vector2 point = lines[i].points[j];
+				Vector2 nextPoint = lines[i].points[TriangulatorD.GetCircleIndex(j + 1, lines[i].points.Length)];
+				Gizmos.DrawLine(new Vector3(point.x, point.y), new Vector3(nextPoint.x, nextPoint.y));
 			}
 			Gizmos.color = Color.white;
 			if (lines[i].backGlassIndex >= 0 && lines[i].backGlassIndex < lines[i].points.Length)
