@@ -795,9 +795,7 @@ public class ProjectsViewer : MonoBehaviour
 
     private UFolder GetParentFolder(UFolder _f)
     {
-        UFolder parFolder = null;
-
-        return parFolder;
+        return null;
     }
 
     private UFolder FindParentById(UFolder[] _folders, int _id)
