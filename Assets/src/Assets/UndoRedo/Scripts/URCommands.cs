@@ -74,8 +74,7 @@ public class URAddPOPObj : ICommand
     {
         get
         {
-            string str = "";
-            return str + LanguageManager.GetTranslateWord("undo.object.add") + " <color=#9e9e9eff>" + this.caption + "</color>";
+            return LanguageManager.GetTranslateWord("undo.object.add") + " <color=#9e9e9eff>" + this.caption + "</color>";
         }
     }
 }
@@ -442,8 +441,7 @@ public class URChangePOPObj : ICommand
     {
         get
         {
-            string str = "";
-            return str + LanguageManager.GetTranslateWord("undo.object.change") + " <color=#9e9e9eff>" + this.caption + "</color>";
+            return LanguageManager.GetTranslateWord("undo.object.change") + " <color=#9e9e9eff>" + this.caption + "</color>";
         }
     }
 
@@ -660,8 +658,7 @@ public class URChangeSelectStateTable : ICommand
     {
         get
         {
-            string str = "";
-            return str + LanguageManager.GetTranslateWord("undo.object.change") + " <color=#9e9e9eff>" + this.caption + "</color>";
+            return LanguageManager.GetTranslateWord("undo.object.change") + " <color=#9e9e9eff>" + this.caption + "</color>";
         }
     }
 }
