@@ -338,12 +338,12 @@ namespace VrayScene
 
         public override bool Equals(object obj)
         {
-            TexFresnel max = obj as TexFresnel;
-            if (!max.black_color.Equals(this.black_color))
+            TexFresnel fresnel = obj as TexFresnel;
+            if (!fresnel.black_color.Equals(this.black_color))
                 return false;
-            if (this.fresnel_ior != max.fresnel_ior)
+            if (this.fresnel_ior != fresnel.fresnel_ior)
                 return false;
-            if (this.refract_ior != max.refract_ior)
+            if (this.refract_ior != fresnel.refract_ior)
                 return false;
             return true;
         }
@@ -371,12 +371,12 @@ namespace VrayScene
 
         public override bool Equals(object obj)
         {
-            TexBitmap max = obj as TexBitmap;
-            if (this.bitmap != max.bitmap)
+            TexBitmap texBitmap = obj as TexBitmap;
+            if (this.bitmap != texBitmap.bitmap)
                 return false;
-            if (this.uvwgen != max.uvwgen)
+            if (this.uvwgen != texBitmap.uvwgen)
                 return false;
-            if (!this.nouvw_color.Equals(max.nouvw_color))
+            if (!this.nouvw_color.Equals(texBitmap.nouvw_color))
                 return false;
             return true;
         }
