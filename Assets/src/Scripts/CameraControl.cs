@@ -218,7 +218,7 @@ public class CameraControl : MonoBehaviour
                 dragCam = false;
 
             if (dragCam)
-                StartCoroutine(DragCamera1());
+                StartCoroutine(DragCamera());
         }
     }
 
@@ -338,7 +338,7 @@ public class CameraControl : MonoBehaviour
             tempCamPos += (Vector3.forward * _coef * smoothCoef * tempFloat);
     }
 
-    IEnumerator DragCamera1()
+    IEnumerator DragCamera()
     {
         if (!FUtilities.IsAllowMouseScrollOverInterface())
             yield break;
