@@ -40,7 +40,7 @@ public class URAddPOPObj : ICommand
                 {
                     pobj.id = urAddPopObj.pobjId;
                     bool end = false;
-                    pobj.Deserialize(urAddPopObj.state, (System.Action) (() => end = true));
+                    pobj.Deserialize(urAddPopObj.state, () => end = true);
                     while (!end)
                         yield return null;
                     UITObjectsList.OnAddPopObj(pobj);
@@ -394,7 +394,7 @@ public class URChangePOPObj : ICommand
             if (!(pobj == null))
             {
                 bool end = false;
-                pobj.Deserialize(urChangePopObj.newState, (System.Action) (() => end = true));
+                pobj.Deserialize(urChangePopObj.newState, () => end = true);
                 while (!end)
                     yield return null;
                 if (URGui.in3D)
@@ -421,7 +421,7 @@ public class URChangePOPObj : ICommand
             if (!(pobj == null))
             {
                 bool end = false;
-                pobj.Deserialize(urChangePopObj.oldState, (System.Action) (() => end = true));
+                pobj.Deserialize(urChangePopObj.oldState, () => end = true);
                 while (!end)
                     yield return null;
                 if (URGui.in3D)
@@ -499,9 +499,9 @@ public class URChangeRoomPlinth : ICommand
             if (!(roomBySmask == null))
             {
                 if (urChangeRoomPlinth.plType == 0)
-                    roomBySmask.SetupLot(urChangeRoomPlinth.nPl, (System.Action) null);
+                    roomBySmask.SetupLot(urChangeRoomPlinth.nPl, null);
                 else
-                    roomBySmask.SetupPlinthCeilLot(urChangeRoomPlinth.nPl, (System.Action) null);
+                    roomBySmask.SetupPlinthCeilLot(urChangeRoomPlinth.nPl, null);
             }
         }
     }
@@ -516,9 +516,9 @@ public class URChangeRoomPlinth : ICommand
             if (!(roomBySmask == null))
             {
                 if (urChangeRoomPlinth.plType == 0)
-                    roomBySmask.SetupLot(urChangeRoomPlinth.oPl, (System.Action) null);
+                    roomBySmask.SetupLot(urChangeRoomPlinth.oPl, null);
                 else
-                    roomBySmask.SetupPlinthCeilLot(urChangeRoomPlinth.oPl, (System.Action) null);
+                    roomBySmask.SetupPlinthCeilLot(urChangeRoomPlinth.oPl, null);
                 if (urChangeRoomPlinth.nPl == null)
                     yield return roomBySmask.SetupColorsH(urChangeRoomPlinth.colors);
             }
@@ -719,7 +719,7 @@ public class URChangeView : ICommand
         if (URGui.handler != null)
         {
             bool end = false;
-            CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxTo, null), (System.Action) (() => end = true));
+            CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxTo, null), () => end = true);
             while (!end)
                 yield return null;
         }
@@ -730,7 +730,7 @@ public class URChangeView : ICommand
         if (URGui.handler != null)
         {
             bool end = false;
-            CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxFrom, null), (System.Action) (() => end = true));
+            CommonHelper.RunCoroutine(URGui.handler.ChangeView(this.idxFrom, null), () => end = true);
             while (!end)
                 yield return null;
         }
@@ -1107,7 +1107,7 @@ public class FloorAdd : ICommand
     public override IEnumerator Execute()
     {
         bool allowAdd = false;
-        yield return FloorsManager.CheckForAddFloor(this.newFloorId, (System.Action) (() => allowAdd = true), false);
+        yield return FloorsManager.CheckForAddFloor(this.newFloorId, () => allowAdd = true, false);
         if (allowAdd)
         {
             if (this.sourceFloorId > 0)
@@ -1124,7 +1124,7 @@ public class FloorAdd : ICommand
     public override IEnumerator UnExecute()
     {
         bool allowDelete = false;
-        yield return FloorsManager.RequestForDeleteFloor(this.newFloorId, (System.Action<bool>) (allow => allowDelete = allow));
+        yield return FloorsManager.RequestForDeleteFloor(this.newFloorId, allow => allowDelete = allow);
         if (allowDelete)
             FloorsManager.DestroyFloor(this.newFloorId);
     }
