@@ -159,7 +159,7 @@ public class AddWall : ICommand
     public override void Deserialize(Hashtable hashComm)
     {
         base.Deserialize(hashComm);
-        Hashtable hashtable = (Hashtable) CUtility.TryGetValue(hashComm, "swall", (object) null);
+        Hashtable hashtable = (Hashtable) CUtility.TryGetValue(hashComm, "swall", null);
         if (hashtable == null)
             return;
         this.swall = new SimpleWallInfo(hashtable);
