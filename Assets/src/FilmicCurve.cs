@@ -299,7 +299,7 @@ public class FilmicCurve : MonoBehaviour
 
             if (y0 > 0f)
             {
-                x0 = (float)Mathf.Exp((Mathf.Log(y0) - m_lnA) / m_B);
+                x0 = Mathf.Exp((Mathf.Log(y0) - m_lnA) / m_B);
             }
 
             return x0 / m_scaleX + m_offsetX;
@@ -427,7 +427,7 @@ public class FilmicCurve : MonoBehaviour
 
     static float EvalDerivativeLinearGamma(float m, float b, float g, float x)
     {
-        float pow = (float)Mathf.Pow(m * x + b, g - 1);
+        float pow = Mathf.Pow(m * x + b, g - 1);
         return g * m * pow;
     }
 

@@ -963,7 +963,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
 
     private static float GetLightIntencity(FurnitureControl fc)
     {
-        float k = (float)fc.GetOptionLightCoef();
+        float k = fc.GetOptionLightCoef();
         float lightVal = 0.0f;
 
         var lightRectangles = fc.instanceGO.GetComponentsInChildren<VRLightRectangle>();
@@ -1092,7 +1092,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 continue;
             }
 
-            float amplify = (float)fcLights[i].GetOptionLightCoef() * fcLights[i].CoutSumLight() * k;
+            float amplify = fcLights[i].GetOptionLightCoef() * fcLights[i].CoutSumLight() * k;
             Light[] gj = fcLights[i].instanceGO.GetComponentsInChildren<Light>();
             if (gj != null && gj.Length > 0)
             {
@@ -1173,7 +1173,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             {
                 continue;
             }
-            fcLights[i].SetOptionLightCoef((float)fcLights[i].GetOptionLightCoef() + k);
+            fcLights[i].SetOptionLightCoef(fcLights[i].GetOptionLightCoef() + k);
         }
     }
 
@@ -3003,7 +3003,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 Dictionary<string, object> _data = new Dictionary<string, object>();
                 _data.Add("data", "{\"data\":\"" + data + "\"}");
                 int th = (int)((640f * h) / w);
-                byte[] prev = ScreenShotManager.CreateScreenShot(CCamera.current, 640, (int)th).EncodeToJPG();
+                byte[] prev = ScreenShotManager.CreateScreenShot(CCamera.current, 640, th).EncodeToJPG();
                 _data.Add("render_preview_image", new UnityEngine.Networking.MultipartFormFileSection("render_preview_image", prev, "preview.jpg", "image/jpeg"));
 
                 CommonHelper.RunCoroutine(WWWHelper.CheckSavePayProduct(StoreManager.widgetTop.id, "uploadTopView", "0", _data, LanguageManager.GetTranslateWord("top view cost"), string.Format(LanguageManager.GetTranslateWord("goods cost count"), 1, StoreManager.widgetTop.caption),
@@ -3082,7 +3082,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 Dictionary<string, object> _data = new Dictionary<string, object>();
                 _data.Add("data", "{\"data\":\"" + data + "\"}");
                 int th = (int)((640f * h) / w);
-                byte[] prev = ScreenShotManager.CreateScreenShot(CCamera.current, 640, (int)th).EncodeToJPG();
+                byte[] prev = ScreenShotManager.CreateScreenShot(CCamera.current, 640, th).EncodeToJPG();
                 _data.Add("render_preview_image", new UnityEngine.Networking.MultipartFormFileSection("render_preview_image", prev, "preview.jpg", "image/jpeg"));
 
                 CommonHelper.RunCoroutine(WWWHelper.CheckSavePayProduct(StoreManager.widget3D.id, "upload3DView", "0", _data, LanguageManager.GetTranslateWord("3d view cost"), string.Format(LanguageManager.GetTranslateWord("goods cost count"), 1, StoreManager.widget3D.caption),
