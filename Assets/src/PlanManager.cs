@@ -1667,26 +1667,26 @@ public class PlanManager : MonoBehaviour
     {
         Vector3 dir = (p - pother).normalized;
 
-        Vector3 fak = pother;
+        Vector3 origin = pother;
 
         float angle = Vector3.Angle(Vector3.right, dir) * -Mathf.Sign(Vector3.Cross(Vector3.right, dir).y);
 
         if (angle > -22.5f && angle <= 22.5f)
-            return FUtilities.MinDistToLinePos(fak, fak + Vector3.right, p);
+            return FUtilities.MinDistToLinePos(origin, origin + Vector3.right, p);
         else if (angle > 22.5f && angle <= 67.5f)
-            return FUtilities.MinDistToLinePos(fak, fak + Vector3.right + Vector3.forward, p);
+            return FUtilities.MinDistToLinePos(origin, origin + Vector3.right + Vector3.forward, p);
         else if (angle > 67.5f && angle <= 112.5f)
-            return FUtilities.MinDistToLinePos(fak, fak + Vector3.forward, p);
+            return FUtilities.MinDistToLinePos(origin, origin + Vector3.forward, p);
         else if (angle > 112.5f && angle <= 157.5f)
-            return FUtilities.MinDistToLinePos(fak, fak - Vector3.right + Vector3.forward, p);
+            return FUtilities.MinDistToLinePos(origin, origin - Vector3.right + Vector3.forward, p);
         else if ((angle > 157.5f && angle <= 180f) || (angle > -180f && angle <= -157.5f))
-            return FUtilities.MinDistToLinePos(fak, fak - Vector3.right, p);
+            return FUtilities.MinDistToLinePos(origin, origin - Vector3.right, p);
         else if (angle > -157.5f && angle <= -112.5f)
-            return FUtilities.MinDistToLinePos(fak, fak - Vector3.right - Vector3.forward, p);
+            return FUtilities.MinDistToLinePos(origin, origin - Vector3.right - Vector3.forward, p);
         else if (angle > -112.5f && angle <= -67.5f)
-            return FUtilities.MinDistToLinePos(fak, fak - Vector3.forward, p);
+            return FUtilities.MinDistToLinePos(origin, origin - Vector3.forward, p);
         else if (angle > -67.5f && angle <= -22.5f)
-            return FUtilities.MinDistToLinePos(fak, fak + Vector3.right - Vector3.forward, p);
+            return FUtilities.MinDistToLinePos(origin, origin + Vector3.right - Vector3.forward, p);
         else 
             return p;
     }

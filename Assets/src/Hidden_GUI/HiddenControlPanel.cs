@@ -1049,11 +1049,11 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                         {
                             if (floor.furnitures[j].GetOptionEnableLight(true)) // iterate lights
                             {
-                                Light[] gj = floor.furnitures[j].instanceGO.GetComponentsInChildren<Light>();
-                                for (int k = 0; k < gj.Length; k++)
+                                Light[] childLights = floor.furnitures[j].instanceGO.GetComponentsInChildren<Light>();
+                                for (int k = 0; k < childLights.Length; k++)
                                 {
-                                    gj[k].enabled = en;
-                                    gj[k].shadows = isCurrentF ? en ? LightShadows.Soft : LightShadows.None : LightShadows.None;
+                                    childLights[k].enabled = en;
+                                    childLights[k].shadows = isCurrentF ? en ? LightShadows.Soft : LightShadows.None : LightShadows.None;
                                 }
                             }
                         }
@@ -1093,14 +1093,14 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             }
 
             float amplify = fcLights[i].GetOptionLightCoef() * fcLights[i].CoutSumLight() * k;
-            Light[] gj = fcLights[i].instanceGO.GetComponentsInChildren<Light>();
-            if (gj != null && gj.Length > 0)
+            Light[] childLights = fcLights[i].instanceGO.GetComponentsInChildren<Light>();
+            if (childLights != null && childLights.Length > 0)
             {
-                for (int j = 0; j < gj.Length; j++)
+                for (int j = 0; j < childLights.Length; j++)
                 {
-                    gj[j].intensity = amplify;
-                    gj[j].enabled = true;
-                    gj[j].shadows = LightShadows.Soft;
+                    childLights[j].intensity = amplify;
+                    childLights[j].enabled = true;
+                    childLights[j].shadows = LightShadows.Soft;
                 }
             }
         }

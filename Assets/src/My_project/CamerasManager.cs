@@ -690,15 +690,15 @@ public class DOFValue
             fov = FOV.UnityToLuxFov(fov, widthByHeight);
         }
         float lens = ((1f - (fov - 30f) / (120f - 30f)) * (70f - 10f)) + 10f;
-        float francaime = 0.5f * lens / apert / 1000f;
+        float lensAperture = 0.5f * lens / apert / 1000f;
 
         if (luxcore)
         {
-            francaime *= 0.6437903f;
+            lensAperture *= 0.6437903f;
         }
 
-        Debug.LogFormat("aperure {0}({4} mm), f {3}, fov {1}, lens {2}", francaime, fov, lens, apert, francaime * 1000);
-        return francaime;
+        Debug.LogFormat("aperure {0}({4} mm), f {3}, fov {1}, lens {2}", lensAperture, fov, lens, apert, lensAperture * 1000);
+        return lensAperture;
     }
 }
 

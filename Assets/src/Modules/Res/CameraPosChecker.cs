@@ -16,35 +16,35 @@ public class CameraPosChecker
     static public float distance = 5f;
     static public bool CameraNearObject(Vector3 _pos, Vector3 _forward, float _nearClip)
     {
-        RaycastHit[] closest2ceol = Physics.RaycastAll(new Ray(_pos + _forward * _nearClip, _forward), distance, URGui.mask3D);
+        RaycastHit[] forwardHits = Physics.RaycastAll(new Ray(_pos + _forward * _nearClip, _forward), distance, URGui.mask3D);
         GameObject backSideHit = null;
         GameObject frontSideHit = null;
         float backSideDist = 0f;
         float frontSideDist = 0f;
 
-        if (closest2ceol.Length != 0)
+        if (forwardHits.Length != 0)
         {
-            RaycastHit min = closest2ceol[0];
-            for (int i = 0; i < closest2ceol.Length; i++)
+            RaycastHit min = forwardHits[0];
+            for (int i = 0; i < forwardHits.Length; i++)
             {
-                if (min.distance > closest2ceol[i].distance)
+                if (min.distance > forwardHits[i].distance)
                 {
-                    min = closest2ceol[i];
+                    min = forwardHits[i];
                 }
             }
             backSideDist = min.distance;
             backSideHit = min.collider.gameObject;
         }
 
-        RaycastHit[] closest2ceol2 = Physics.RaycastAll(new Ray(_pos + _forward * (distance + _nearClip), -_forward), distance, URGui.mask3D);
-        if (closest2ceol2.Length != 0)
+        RaycastHit[] backwardHits = Physics.RaycastAll(new Ray(_pos + _forward * (distance + _nearClip), -_forward), distance, URGui.mask3D);
+        if (backwardHits.Length != 0)
         {
-            RaycastHit max = closest2ceol2[0];
-            for (int i = 0; i < closest2ceol2.Length; i++)
+            RaycastHit max = backwardHits[0];
+            for (int i = 0; i < backwardHits.Length; i++)
             {
-                if (max.distance < closest2ceol2[i].distance)
+                if (max.distance < backwardHits[i].distance)
                 {
-                    max = closest2ceol2[i];
+                    max = backwardHits[i];
                 }
             }
             frontSideHit = max.collider.gameObject;
