@@ -748,8 +748,7 @@ public class FSParametricHole
     public Vector2 GetSize(float outbaseProfileHeight)
     {
         Vector3 ps = TestWBuild.ProfileSize(OutContour);
-        Vector2 size = new Vector2(ps.x + outbaseProfileHeight * 2f, ps.y + outbaseProfileHeight * 2f);
-        return size;
+        return new Vector2(ps.x + outbaseProfileHeight * 2f, ps.y + outbaseProfileHeight * 2f);
 
     }
 
