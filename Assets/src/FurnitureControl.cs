@@ -122,17 +122,17 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		float k = this.DummyShiftToDown ? -1f : 1f;
 		Vector3 size = this.thisTransform.localScale * 0.5f;
 		Vector3 pos = instanceGO.transform.position + k * size.y * instanceGO.transform.up;
-		List<KeyValuePair<Ray, float>> kys = new List<KeyValuePair<Ray, float>>();
-		kys.AddRange(Controls3DManager.GetPlaneRays(pos - size.z * instanceGO.transform.forward, instanceGO.transform.forward, size.y * instanceGO.transform.up, size.x * instanceGO.transform.right, Size.z + nearWallFindDelta, 0f));
-		kys.AddRange(Controls3DManager.GetPlaneRays(pos + size.z * instanceGO.transform.forward, -instanceGO.transform.forward, size.y * instanceGO.transform.up, size.x * instanceGO.transform.right, Size.z + nearWallFindDelta, 0f));
+		List<KeyValuePair<Ray, float>> rays = new List<KeyValuePair<Ray, float>>();
+		rays.AddRange(Controls3DManager.GetPlaneRays(pos - size.z * instanceGO.transform.forward, instanceGO.transform.forward, size.y * instanceGO.transform.up, size.x * instanceGO.transform.right, Size.z + nearWallFindDelta, 0f));
+		rays.AddRange(Controls3DManager.GetPlaneRays(pos + size.z * instanceGO.transform.forward, -instanceGO.transform.forward, size.y * instanceGO.transform.up, size.x * instanceGO.transform.right, Size.z + nearWallFindDelta, 0f));
 
-		kys.AddRange(Controls3DManager.GetPlaneRays(pos - size.y * instanceGO.transform.up, instanceGO.transform.up, size.z * instanceGO.transform.forward, size.x * instanceGO.transform.right, Size.y + nearWallFindDelta, 0f));
-		kys.AddRange(Controls3DManager.GetPlaneRays(pos + size.y * instanceGO.transform.up, -instanceGO.transform.up, size.z * instanceGO.transform.forward, size.x * instanceGO.transform.right, Size.y + nearWallFindDelta, 0f));
+		rays.AddRange(Controls3DManager.GetPlaneRays(pos - size.y * instanceGO.transform.up, instanceGO.transform.up, size.z * instanceGO.transform.forward, size.x * instanceGO.transform.right, Size.y + nearWallFindDelta, 0f));
+		rays.AddRange(Controls3DManager.GetPlaneRays(pos + size.y * instanceGO.transform.up, -instanceGO.transform.up, size.z * instanceGO.transform.forward, size.x * instanceGO.transform.right, Size.y + nearWallFindDelta, 0f));
 
-		kys.AddRange(Controls3DManager.GetPlaneRays(pos - size.x * instanceGO.transform.right, instanceGO.transform.right, size.y * instanceGO.transform.up, size.z * instanceGO.transform.forward, Size.x + nearWallFindDelta, 0f));
-		kys.AddRange(Controls3DManager.GetPlaneRays(pos + size.x * instanceGO.transform.right, -instanceGO.transform.right, size.y * instanceGO.transform.up, size.z * instanceGO.transform.forward, Size.x + nearWallFindDelta, 0f));
+		rays.AddRange(Controls3DManager.GetPlaneRays(pos - size.x * instanceGO.transform.right, instanceGO.transform.right, size.y * instanceGO.transform.up, size.z * instanceGO.transform.forward, Size.x + nearWallFindDelta, 0f));
+		rays.AddRange(Controls3DManager.GetPlaneRays(pos + size.x * instanceGO.transform.right, -instanceGO.transform.right, size.y * instanceGO.transform.up, size.z * instanceGO.transform.forward, Size.x + nearWallFindDelta, 0f));
 
-		foreach (var item in kys)
+		foreach (var item in rays)
 		{
 			var _go = GetNearWallPart(item.Key, item.Value);
 			if (_go != null) {
@@ -2732,9 +2732,9 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		float k = this.DummyShiftToDown ? -1f : 1f;
 		Vector3 size = this.Size * 0.5f;
 		Vector3 pos = this.transform.position + k * this.Size.y * transform.up;
-		var kys = Controls3DManager.GetPlaneRays(pos, -Vector3.up, size.x * transform.right, size.z * transform.forward, dist: 10f);
+		var rays = Controls3DManager.GetPlaneRays(pos, -Vector3.up, size.x * transform.right, size.z * transform.forward, dist: 10f);
 
-		foreach (var item in kys)
+		foreach (var item in rays)
 		{
 			var _room = GetNearFloorPart(item.Key, item.Value);
 			rooms.AddIfNotNull(_room);
