@@ -1747,7 +1747,7 @@ public class FurnitureControl : SurfacedObject, IPoolable
 			Vector3 pos = Vector3.zero, eul = Vector3.zero;
 			yield return ConfigureLight(go, lls, (gL, p, e) => { goL = gL; pos = p; eul = e; });
 
-			bool flag = true;
+			bool noLampPlaced = true;
 			for (int iLampc = 0; iLampc < currLgos.Count; iLampc++)
 			{
 				if (currLgos[iLampc] != null)
@@ -1771,10 +1771,10 @@ public class FurnitureControl : SurfacedObject, IPoolable
 					goL.transform.localPosition = pos;
 					goL.transform.localEulerAngles = eul;
 					goL.transform.localScale = Vector3.one;
-					flag = false;
+					noLampPlaced = false;
 				}
 			}
-			if (flag)
+			if (noLampPlaced)
 				Destroy(goL);
 			currLgos = null;
 		}
@@ -2349,18 +2349,18 @@ public class FurnitureControl : SurfacedObject, IPoolable
 		{
 			if (!string.IsNullOrEmpty(fbComponents[i].unit.article))
 			{
-				bool flag = false;
+				bool found = false;
 				for (int j = 0; j < arts.Count; j++)
 				{
 					var h = arts[j] as Hashtable;
 					if (h.ContainsKey(fbComponents[i].dummyName))
 					{
 						(h[fbComponents[i].dummyName] as ArrayList).Add(fbComponents[i].unit.article);
-						flag = true;
+						found = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!found)
 				{
 					Hashtable ht_art = new Hashtable();
 					ArrayList al_arts = new ArrayList();

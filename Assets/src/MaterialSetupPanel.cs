@@ -231,7 +231,7 @@ internal class CMCObjMaterial : BaseObjMaterial
 
     public override bool Delete()
     {
-        int num = 0;
+        int otherEnabledCount = 0;
 
         if (matSetter != null)
         {
@@ -239,13 +239,13 @@ internal class CMCObjMaterial : BaseObjMaterial
             {
                 if (conf != null && conf.mr != null && conf.mr.enabled && !conf.id.Equals(_cmc.mmConfig.id))
                 {
-                    num++;
+                    otherEnabledCount++;
                 }
             }
         }
 
 
-        if (num < 1)
+        if (otherEnabledCount < 1)
         {
             return false;
         }

@@ -211,17 +211,17 @@ public class ReplacedElementGUI : MonoBehaviour
 
 	private void SetSelectedLots(List<LotElement> les, string filtersSelected)
 	{
-		bool flag = false;
+		bool anySelected = false;
 		System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 		for (int i = 0; i < les.Count; i++)
 		{
 			if (les[i].selectToggle.isOn && !string.IsNullOrEmpty(les[i].myLot.id) && !les[i].myLot.id.Equals(defaultLot.text))
 			{
-				stringBuilder.AppendFormat(string.Format("{1}{0}", les[i].myLot.id, flag ? "," : ""));
-				flag = true;
+				stringBuilder.AppendFormat(string.Format("{1}{0}", les[i].myLot.id, anySelected ? "," : ""));
+				anySelected = true;
 			}
 		}
-		if (flag && !string.IsNullOrEmpty(defaultLot.text))
+		if (anySelected && !string.IsNullOrEmpty(defaultLot.text))
 		{
 			stringBuilder.AppendFormat(string.Format(",{0}", defaultLot.text));
 		}

@@ -20,52 +20,52 @@ public class RoomTypeSelector : MonoBehaviour
 			for (int i = 0; i < UGlobalParameters.roomTypes.Count; i++)
 			{
 				string text = UGlobalParameters.roomTypes[i].id.ToString();
-				GameObject gameObject = UnityEngine.Object.Instantiate(buttonPrefab, buttonPrefab.transform.parent);
-				gameObject.SetActive(value: true);
-				gameObject.SendMessage("SetText_GES", UGlobalParameters.roomTypes[i].Caption, SendMessageOptions.DontRequireReceiver);
+				GameObject button = UnityEngine.Object.Instantiate(buttonPrefab, buttonPrefab.transform.parent);
+				button.SetActive(value: true);
+				button.SendMessage("SetText_GES", UGlobalParameters.roomTypes[i].Caption, SendMessageOptions.DontRequireReceiver);
 				if (UGlobalParameters.roomTypes[i].options.Contains("SetupRealMaterialOnPlan"))
 				{
 					if (_myRoom != null)
 					{
 						Debug.LogWarning("Set roomfloor");
-						gameObject.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", _myRoom.GetComponent<Renderer>().sharedMaterial.color), SendMessageOptions.DontRequireReceiver);
+						button.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", _myRoom.GetComponent<Renderer>().sharedMaterial.color), SendMessageOptions.DontRequireReceiver);
 					}
 				}
 				else if (PlanSettingsGUI.lastAppliedScheme.ContainsColorCaption(text))
 				{
-					gameObject.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", PlanSettingsGUI.lastAppliedScheme.GetFloorColor(text)), SendMessageOptions.DontRequireReceiver);
+					button.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", PlanSettingsGUI.lastAppliedScheme.GetFloorColor(text)), SendMessageOptions.DontRequireReceiver);
 				}
 				else
 				{
-					gameObject.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", UGlobalParameters.roomTypes[i].color), SendMessageOptions.DontRequireReceiver);
+					button.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", UGlobalParameters.roomTypes[i].color), SendMessageOptions.DontRequireReceiver);
 				}
-				objs.Add(gameObject, UGlobalParameters.roomTypes[i].id.ToString());
+				objs.Add(button, UGlobalParameters.roomTypes[i].id.ToString());
 			}
 			return;
 		}
 		for (int j = 0; j < UGlobalParameters.handler.planColorsNames.Count; j++)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(buttonPrefab);
-			gameObject2.SetActive(value: true);
-			gameObject2.transform.SetParent(buttonPrefab.transform.parent, false);
-			gameObject2.SendMessage("SetText_GES", LanguageManager.GetTranslateWord(UGlobalParameters.handler.planColorsNames[j]), SendMessageOptions.DontRequireReceiver);
+			GameObject button = UnityEngine.Object.Instantiate(buttonPrefab);
+			button.SetActive(value: true);
+			button.transform.SetParent(buttonPrefab.transform.parent, false);
+			button.SendMessage("SetText_GES", LanguageManager.GetTranslateWord(UGlobalParameters.handler.planColorsNames[j]), SendMessageOptions.DontRequireReceiver);
 			if (UGlobalParameters.handler.planColorsNames[j].Equals("custom"))
 			{
 				if (_myRoom != null)
 				{
 					Debug.LogWarning("Set roomfloor");
-					gameObject2.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", _myRoom.GetComponent<Renderer>().sharedMaterial.color), SendMessageOptions.DontRequireReceiver);
+					button.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", _myRoom.GetComponent<Renderer>().sharedMaterial.color), SendMessageOptions.DontRequireReceiver);
 					if (_myRoom.GetComponent<Renderer>().sharedMaterial.mainTexture != null)
 					{
-						gameObject2.SendMessage("SetTextureWithName", new KeyValuePair<string, Texture>("Color", _myRoom.GetComponent<Renderer>().sharedMaterial.mainTexture), SendMessageOptions.DontRequireReceiver);
+						button.SendMessage("SetTextureWithName", new KeyValuePair<string, Texture>("Color", _myRoom.GetComponent<Renderer>().sharedMaterial.mainTexture), SendMessageOptions.DontRequireReceiver);
 					}
 				}
 			}
 			else if (PlanSettingsGUI.lastAppliedScheme.ContainsColorCaption(UGlobalParameters.handler.planColorsNames[j]))
 			{
-				gameObject2.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", PlanSettingsGUI.lastAppliedScheme.GetFloorColor(UGlobalParameters.handler.planColorsNames[j])), SendMessageOptions.DontRequireReceiver);
+				button.SendMessage("SetTextureColorWithName", new KeyValuePair<string, Color>("Color", PlanSettingsGUI.lastAppliedScheme.GetFloorColor(UGlobalParameters.handler.planColorsNames[j])), SendMessageOptions.DontRequireReceiver);
 			}
-			objs.Add(gameObject2, UGlobalParameters.handler.planColorsNames[j]);
+			objs.Add(button, UGlobalParameters.handler.planColorsNames[j]);
 		}
 	}
 

@@ -406,10 +406,10 @@ public class RoundView : WidgetCommonElement
 
 	public void SubmitSectionHeight()
 	{
-		float num = FUtilities.StringToFloat(sectionHeight.text);
-		num = Mathf.Clamp(num, 0f, currentFlat.currentFloor.Height);
-		sectionHeight.text = FUtilities.FloatToString(num, "", true, "#0.###");
-		currentFlat.wSettings.cut360Height = num.ToString();
+		float cutHeight = FUtilities.StringToFloat(sectionHeight.text);
+		cutHeight = Mathf.Clamp(cutHeight, 0f, currentFlat.currentFloor.Height);
+		sectionHeight.text = FUtilities.FloatToString(cutHeight, "", true, "#0.###");
+		currentFlat.wSettings.cut360Height = cutHeight.ToString();
 		HiddenControlPanel.UpdateWidgetSettings();
 		OnCutParametersChange();
 	}
