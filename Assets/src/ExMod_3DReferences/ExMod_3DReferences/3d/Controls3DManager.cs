@@ -284,9 +284,9 @@ public class Controls3DManager : MonoBehaviour
         Controls3DManager.handler.pobj = popObject;
         if ((UnityEngine.Object) _target.GetComponent<Reference22D>() != (UnityEngine.Object) null)
         {
-          bool flag = false;
+          bool targetChanged = false;
           if ((UnityEngine.Object) _target != (UnityEngine.Object) Controls3DManager.handler.target)
-            flag = true;
+            targetChanged = true;
           Controls3DManager.handler.target = _target;
           Controls3DManager.handler.targetTag = _target.tag;
           Renderer[] componentsInChildren = _target.GetComponentsInChildren<Renderer>();
@@ -299,7 +299,7 @@ public class Controls3DManager : MonoBehaviour
             Controls3DManager.handler.target2D.BroadcastMessage("StopShow3DControls", SendMessageOptions.DontRequireReceiver);
           Controls3DManager.handler.target2D = Controls3DManager.handler.target.GetComponent<Reference22D>().object2D;
           Controls3DManager.handler.CheckObject();
-          if (flag)
+          if (targetChanged)
           {
             if (Controls3DManager.handler.mode == Edite3DMode.Rotate && !Controls3DManager.handler.canRotate)
               Controls3DManager.handler.mode = Edite3DMode.Move;
@@ -1912,8 +1912,8 @@ public class Controls3DManager : MonoBehaviour
     if (!this.canScale || (UnityEngine.Object) this.target == (UnityEngine.Object) null || (UnityEngine.Object) this.target.transform == (UnityEngine.Object) null || (UnityEngine.Object) this.cam == (UnityEngine.Object) null)
       return;
     float magnitude = (this.cam.transform.position - this.target.transform.position).magnitude;
-    float num1 = (this.cam.ScreenToWorldPoint(new Vector3(100f, 0.0f, magnitude)) - this.cam.ScreenToWorldPoint(new Vector3(0.0f, 0.0f, magnitude))).magnitude;
-    float num2 = num1 * 0.1085f;
+    float worldPer100Px = (this.cam.ScreenToWorldPoint(new Vector3(100f, 0.0f, magnitude)) - this.cam.ScreenToWorldPoint(new Vector3(0.0f, 0.0f, magnitude))).magnitude;
+    float handleSize = worldPer100Px * 0.1085f;
     Vector3 size = this.targetBounds.size * 0.5f;
     if (this.myLot != null)
     {
@@ -1928,40 +1928,40 @@ public class Controls3DManager : MonoBehaviour
         size = new Vector3(this.target.transform.localScale.x * this.myLot.size.x, this.target.transform.localScale.y * this.myLot.size.y, this.target.transform.localScale.z * this.myLot.size.z) * 0.5f;
     }
     Vector3 tPos = this.target.transform.position + this.target.transform.rotation * this.targetBounds.center + this.centerShift;
-    Vector3 tF = this.target.transform.forward * (size.z + num2);
-    Vector3 tR = this.target.transform.right * (size.x + num2);
-    Vector3 tU = this.target.transform.up * (size.y + num2);
+    Vector3 tF = this.target.transform.forward * (size.z + handleSize);
+    Vector3 tR = this.target.transform.right * (size.x + handleSize);
+    Vector3 tU = this.target.transform.up * (size.y + handleSize);
     this.goXAxis.transform.position = tPos + tR;
-    this.goXAxis.GetComponent<BoxCollider>().size = Vector3.one * num2 * 2f;
+    this.goXAxis.GetComponent<BoxCollider>().size = Vector3.one * handleSize * 2f;
     this.goXAxis.transform.rotation = this.target.transform.rotation;
     if ((UnityEngine.Object) this.goXAxis1 != (UnityEngine.Object) null)
     {
       this.goXAxis1.transform.position = tPos - tR;
-      this.goXAxis1.GetComponent<BoxCollider>().size = Vector3.one * num2 * 2f;
+      this.goXAxis1.GetComponent<BoxCollider>().size = Vector3.one * handleSize * 2f;
       this.goXAxis1.transform.rotation = this.target.transform.rotation;
     }
     this.goYAxis.transform.position = tPos + tU;
-    this.goYAxis.GetComponent<BoxCollider>().size = Vector3.one * num2 * 2f;
+    this.goYAxis.GetComponent<BoxCollider>().size = Vector3.one * handleSize * 2f;
     this.goYAxis.transform.rotation = this.target.transform.rotation;
     if ((UnityEngine.Object) this.goYAxis1 != (UnityEngine.Object) null)
     {
       this.goYAxis1.transform.position = tPos - tU;
-      this.goYAxis1.GetComponent<BoxCollider>().size = Vector3.one * num2 * 2f;
+      this.goYAxis1.GetComponent<BoxCollider>().size = Vector3.one * handleSize * 2f;
       this.goYAxis1.transform.rotation = this.target.transform.rotation;
     }
     this.goZAxis.transform.position = tPos + tF;
-    this.goZAxis.GetComponent<BoxCollider>().size = Vector3.one * num2 * 2f;
+    this.goZAxis.GetComponent<BoxCollider>().size = Vector3.one * handleSize * 2f;
     this.goZAxis.transform.rotation = this.target.transform.rotation;
     if ((UnityEngine.Object) this.goZAxis1 != (UnityEngine.Object) null)
     {
       this.goZAxis1.transform.position = tPos - tF;
-      this.goZAxis1.GetComponent<BoxCollider>().size = Vector3.one * num2 * 2f;
+      this.goZAxis1.GetComponent<BoxCollider>().size = Vector3.one * handleSize * 2f;
       this.goZAxis1.transform.rotation = this.target.transform.rotation;
     }
     this.goCenter.transform.localPosition = tPos;
     BoxCollider component = this.goCenter.GetComponent<BoxCollider>();
     if ((UnityEngine.Object) component != (UnityEngine.Object) null)
-      component.size = new Vector3(num2, num2, num2);
+      component.size = new Vector3(handleSize, handleSize, handleSize);
     this.goCenter.transform.rotation = this.target.transform.rotation;
     GLDrawer.AddDrawer((System.Action) (() =>
     {
@@ -1969,21 +1969,21 @@ public class Controls3DManager : MonoBehaviour
         return;
       GL.LoadPixelMatrix();
       GL.Viewport(new Rect(0.0f, 0.0f, (float) Screen.width, (float) Screen.height));
-      Vector3 tfr = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * num2 + this.goCenter.transform.right * num2 + this.goCenter.transform.up * num2);
+      Vector3 tfr = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * handleSize + this.goCenter.transform.right * handleSize + this.goCenter.transform.up * handleSize);
       tfr.z = 0.0f;
-      Vector3 tbr = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * num2 + this.goCenter.transform.right * num2 + this.goCenter.transform.up * num2);
+      Vector3 tbr = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * handleSize + this.goCenter.transform.right * handleSize + this.goCenter.transform.up * handleSize);
       tbr.z = 0.0f;
-      Vector3 tbl = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * num2 - this.goCenter.transform.right * num2 + this.goCenter.transform.up * num2);
+      Vector3 tbl = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * handleSize - this.goCenter.transform.right * handleSize + this.goCenter.transform.up * handleSize);
       tbl.z = 0.0f;
-      Vector3 tfl = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * num2 - this.goCenter.transform.right * num2 + this.goCenter.transform.up * num2);
+      Vector3 tfl = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * handleSize - this.goCenter.transform.right * handleSize + this.goCenter.transform.up * handleSize);
       tfl.z = 0.0f;
-      Vector3 bfr = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * num2 + this.goCenter.transform.right * num2 - this.goCenter.transform.up * num2);
+      Vector3 bfr = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * handleSize + this.goCenter.transform.right * handleSize - this.goCenter.transform.up * handleSize);
       bfr.z = 0.0f;
-      Vector3 bbr = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * num2 + this.goCenter.transform.right * num2 - this.goCenter.transform.up * num2);
+      Vector3 bbr = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * handleSize + this.goCenter.transform.right * handleSize - this.goCenter.transform.up * handleSize);
       bbr.z = 0.0f;
-      Vector3 bbl = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * num2 - this.goCenter.transform.right * num2 - this.goCenter.transform.up * num2);
+      Vector3 bbl = this.cam.WorldToScreenPoint(tPos - this.goCenter.transform.forward * handleSize - this.goCenter.transform.right * handleSize - this.goCenter.transform.up * handleSize);
       bbl.z = 0.0f;
-      Vector3 bfl = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * num2 - this.goCenter.transform.right * num2 - this.goCenter.transform.up * num2);
+      Vector3 bfl = this.cam.WorldToScreenPoint(tPos + this.goCenter.transform.forward * handleSize - this.goCenter.transform.right * handleSize - this.goCenter.transform.up * handleSize);
       bfl.z = 0.0f;
       GL.Begin(7);
       GL.Color(this.colCenterScale);
@@ -2044,16 +2044,16 @@ public class Controls3DManager : MonoBehaviour
       
       GL.Color(this.colXAxis);
       
-      if ((tPos - cam.transform.position).magnitude + num2 * 2f < (tPos + tR - cam.transform.position).magnitude)
+      if ((tPos - cam.transform.position).magnitude + handleSize * 2f < (tPos + tR - cam.transform.position).magnitude)
         GL.Color(new Color(0.75f, 0.75f, 0.75f, 0.5f));
-      this.DrawCube(tPos + tR, num2);
+      this.DrawCube(tPos + tR, handleSize);
 
       GL.Color(this.colXAxis);
       
-      if ((tPos - cam.transform.position).magnitude + num2 * 2f < (tPos - tR - cam.transform.position).magnitude)
+      if ((tPos - cam.transform.position).magnitude + handleSize * 2f < (tPos - tR - cam.transform.position).magnitude)
         GL.Color(new Color(0.75f, 0.75f, 0.75f, 0.5f));
 
-      this.DrawCube(tPos - tR, num2);
+      this.DrawCube(tPos - tR, handleSize);
       
 
       if (!this.canScaleByY)
@@ -2061,34 +2061,34 @@ public class Controls3DManager : MonoBehaviour
       else
         GL.Color(this.colYAxis);
 
-      if ((tPos - cam.transform.position).magnitude + num2 * 2f < (tPos + tU - cam.transform.position).magnitude)
+      if ((tPos - cam.transform.position).magnitude + handleSize * 2f < (tPos + tU - cam.transform.position).magnitude)
         GL.Color(new Color(0.75f, 0.75f, 0.75f, 0.5f));
 
-      this.DrawCube(tPos + tU, num2);
+      this.DrawCube(tPos + tU, handleSize);
 
       if (!this.canScaleByY)
         GL.Color(Color.gray);
       else
         GL.Color(this.colYAxis);
       
-      if ((tPos - cam.transform.position).magnitude + num2 * 2f < (tPos - tU - cam.transform.position).magnitude)
+      if ((tPos - cam.transform.position).magnitude + handleSize * 2f < (tPos - tU - cam.transform.position).magnitude)
         GL.Color(new Color(0.75f, 0.75f, 0.75f, 0.5f));
       
-      this.DrawCube(tPos - tU, num2);
+      this.DrawCube(tPos - tU, handleSize);
 
       GL.Color(this.colZAxis);
 
-      if ((tPos - cam.transform.position).magnitude + num2 * 2f < (tPos + tF - cam.transform.position).magnitude)
+      if ((tPos - cam.transform.position).magnitude + handleSize * 2f < (tPos + tF - cam.transform.position).magnitude)
         GL.Color(new Color(0.75f, 0.75f, 0.75f, 0.5f));
 
-      this.DrawCube(tPos + tF, num2);
+      this.DrawCube(tPos + tF, handleSize);
 
       GL.Color(this.colZAxis);
       
-      if ((tPos - cam.transform.position).magnitude + num2 * 2f < (tPos - tF - cam.transform.position).magnitude)
+      if ((tPos - cam.transform.position).magnitude + handleSize * 2f < (tPos - tF - cam.transform.position).magnitude)
         GL.Color(new Color(0.75f, 0.75f, 0.75f, 0.5f));
       
-      this.DrawCube(tPos - tF, num2);
+      this.DrawCube(tPos - tF, handleSize);
       GL.End();
     }));
   }
