@@ -66,8 +66,7 @@ public class ReplacedElementGUI : MonoBehaviour
 		}
 		string[] array = lots.Split(',');
 		List<string> list = new List<string>();
-		string[] array2 = array;
-		foreach (string elem in array2)
+		foreach (string elem in array)
 		{
 			list.AddIfNotContains(elem);
 		}
