@@ -715,7 +715,7 @@ public class Floor : Optionable
 		gameObject.transform.parent = rootFor2DContourElementInstances.transform;
 		ContourControl contourControl = gameObject.AddComponent<ContourControl>();
 		contourControl.lot = lot;
-		int num = 1;
+		int maxId = 1;
 		if (contours == null)
 		{
 			contours = new List<ContourControl>();
@@ -724,10 +724,10 @@ public class Floor : Optionable
 		{
 			foreach (ContourControl contour in contours)
 			{
-				num = Mathf.Max(num, contour.id);
+				maxId = Mathf.Max(maxId, contour.id);
 				if (contour.id == _id)
 				{
-					_id = num + 1;
+					_id = maxId + 1;
 				}
 			}
 		}
@@ -762,7 +762,7 @@ public class Floor : Optionable
 		gameObject.transform.parent = rootFor2DAdvContourInstances.transform;
 		AdvContour advContour = gameObject.AddComponent<AdvContour>();
 		advContour.lot = lot;
-		int num = 1;
+		int maxId = 1;
 		if (advcontours == null)
 		{
 			advcontours = new List<AdvContour>();
@@ -771,10 +771,10 @@ public class Floor : Optionable
 		{
 			foreach (AdvContour advcontour in advcontours)
 			{
-				num = Mathf.Max(num, advcontour.id);
+				maxId = Mathf.Max(maxId, advcontour.id);
 				if (advcontour.id == _id)
 				{
-					_id = num + 1;
+					_id = maxId + 1;
 				}
 			}
 		}
@@ -846,16 +846,16 @@ public class Floor : Optionable
 
 	public PolyLineControl AddPolyLine(List<FSPolyLinePoint> points, Color color, bool for2D, int _id = 0, bool callOnFloorChange = true)
 	{
-		int num = ((_id <= 0) ? POPObject.AllocateId : _id);
+		int newId = ((_id <= 0) ? POPObject.AllocateId : _id);
 		GameObject gameObject = UnityEngine.Object.Instantiate(GLobalUI.PolyLinePrefab, Vector3.zero, Quaternion.identity, GetParentForPolyLine(for2D));
-		gameObject.name = $"PolyLine_{num}";
+		gameObject.name = $"PolyLine_{newId}";
 		PolyLineControl component = gameObject.GetComponent<PolyLineControl>();
 		if (component == null)
 		{
 			Debug.LogError("Create PolyLine control error!");
 			return null;
 		}
-		component.id = num;
+		component.id = newId;
 		component.is2D = for2D;
 		component.myFloor = this;
 		component.lineWidth = PolyLineControl.GetLineWidth(for2D);
@@ -882,18 +882,18 @@ public class Floor : Optionable
 
 	public NoteObject AddNoteObject(int _id = 0, bool callOnFloorChange = true)
 	{
-		int num = ((_id <= 0) ? POPObject.AllocateId : _id);
+		int newId = ((_id <= 0) ? POPObject.AllocateId : _id);
 		GameObject gameObject = UnityEngine.Object.Instantiate(GLobalUI.NoteObjectPrefab);
 		gameObject.transform.SetParent(GetParentForDrawingObjects(), false);
 		gameObject.SetActive(true);
-		gameObject.name = $"NoteObject_{num}";
+		gameObject.name = $"NoteObject_{newId}";
 		NoteObject component = gameObject.GetComponent<NoteObject>();
 		if (component == null)
 		{
 			Debug.LogError("Create NoteObject Error.");
 			return null;
 		}
-		component.id = num;
+		component.id = newId;
 		component.myFloor = this;
 		component.lineColor = ((NoteObject.LastSelectedNoteObject != null) ? NoteObject.LastSelectedNoteObject.lineColor : UGlobalParameters.WallColor);
 		component.fontColor = ((NoteObject.LastSelectedNoteObject != null) ? NoteObject.LastSelectedNoteObject.fontColor : UGlobalParameters.WallColor);
@@ -932,19 +932,19 @@ public class Floor : Optionable
 
 	public DimensionLine AddDimensionLine(int _id = 0, bool callOnFloorChange = true)
 	{
-		int num = ((_id <= 0) ? POPObject.AllocateId : _id);
+		int newId = ((_id <= 0) ? POPObject.AllocateId : _id);
 		GameObject gameObject = UnityEngine.Object.Instantiate(GLobalUI.DimensionLinePrefab);
 		gameObject.transform.SetParent(GetParentForDrawingObjects(), false);
 		gameObject.transform.localPosition = Vector3.zero;
 		gameObject.SetActive(true);
-		gameObject.name = $"DimensionLine_{num}";
+		gameObject.name = $"DimensionLine_{newId}";
 		DimensionLine component = gameObject.GetComponent<DimensionLine>();
 		if (component == null)
 		{
 			Debug.LogError("Create DimensionLine Error.");
 			return null;
 		}
-		component.id = num;
+		component.id = newId;
 		component.myFloor = this;
 		component.lineColor = ((DimensionLine.LastSelectedDimensionLine != null) ? DimensionLine.LastSelectedDimensionLine.lineColor : UGlobalParameters.WallColor);
 		component.fontColor = ((DimensionLine.LastSelectedDimensionLine != null) ? DimensionLine.LastSelectedDimensionLine.fontColor : UGlobalParameters.WallColor);
@@ -983,13 +983,13 @@ public class Floor : Optionable
 
 	public DrawedTable AddDrawedTable(int _id = 0, int rowsCount = 3, int columnsCount = 4, bool callOnFloorChange = true)
 	{
-		int num = ((_id <= 0) ? POPObject.AllocateId : _id);
+		int newId = ((_id <= 0) ? POPObject.AllocateId : _id);
 		GameObject gameObject = UnityEngine.Object.Instantiate(GLobalUI.TableUI);
 		gameObject.transform.SetParent(GetParentForDrawingObjects(), false);
 		gameObject.SetActive(true);
-		gameObject.name = $"DrawedTable_{num}";
+		gameObject.name = $"DrawedTable_{newId}";
 		DrawedTable component = gameObject.GetComponent<DrawedTable>();
-		component.id = num;
+		component.id = newId;
 		component.myFloor = this;
 		component.InitFirstCell();
 		component.Rows = rowsCount;
@@ -1030,18 +1030,18 @@ public class Floor : Optionable
 
 	public PolygonalChain AddPolygonalChain(int _id = 0, bool callOnFloorChange = true)
 	{
-		int num = ((_id <= 0) ? POPObject.AllocateId : _id);
+		int newId = ((_id <= 0) ? POPObject.AllocateId : _id);
 		GameObject gameObject = UnityEngine.Object.Instantiate(GLobalUI.PolygonalChainPrefab);
 		gameObject.transform.SetParent(GetParentForDrawingObjects(), false);
 		gameObject.SetActive(true);
-		gameObject.name = $"Polychain_{num}";
+		gameObject.name = $"Polychain_{newId}";
 		PolygonalChain component = gameObject.GetComponent<PolygonalChain>();
 		if (component == null)
 		{
 			Debug.LogError("Create PolygonalChain Error.");
 			return null;
 		}
-		component.id = num;
+		component.id = newId;
 		component.myFloor = this;
 		component.LineType = (UILineType)((PolygonalChain.LastSelectedPolygonalChain != null) ? PolygonalChain.LastSelectedPolygonalChain.lineType : 0);
 		component.LineThinckness = ((PolygonalChain.LastSelectedPolygonalChain != null) ? PolygonalChain.LastSelectedPolygonalChain.lineWidth : 2f);
@@ -1081,18 +1081,18 @@ public class Floor : Optionable
 
 	public Figure2D AddFigure2D(int _id = 0, bool callOnFloorChange = true)
 	{
-		int num = ((_id <= 0) ? POPObject.AllocateId : _id);
+		int newId = ((_id <= 0) ? POPObject.AllocateId : _id);
 		GameObject gameObject = UnityEngine.Object.Instantiate(GLobalUI.Figure2DPrefab);
 		gameObject.transform.SetParent(GetParentForDrawingObjects(), false);
 		gameObject.SetActive(true);
-		gameObject.name = $"Figure_{num}";
+		gameObject.name = $"Figure_{newId}";
 		Figure2D component = gameObject.GetComponent<Figure2D>();
 		if (component == null)
 		{
 			Debug.LogError("Create Figure2D Error.");
 			return null;
 		}
-		component.id = num;
+		component.id = newId;
 		component.myFloor = this;
 		component.sortIndex = LastDrawingSortingIndex;
 		component.LineThinckness = ((Figure2D.LastSelected != null) ? Figure2D.LastSelected.lineWidth : 2f);
@@ -1844,8 +1844,8 @@ public class Floor : Optionable
 		{
 			rooms = new List<Room>();
 		}
-		List<string> list = new List<string>();
-		float num = 0f;
+		List<string> roomMasks = new List<string>();
+		float maxArea = 0f;
 		Dictionary<string, Room> dictionary = new Dictionary<string, Room>();
 		foreach (Room room3 in rooms)
 		{
@@ -1858,7 +1858,7 @@ public class Floor : Optionable
 				dictionary.Add(room3.roomPointsMask, room3);
 			}
 		}
-		List<Room> list2 = new List<Room>();
+		List<Room> foundRooms = new List<Room>();
 		if (_ignoredWallsId != null)
 		{
 			ignoredWallsId = _ignoredWallsId;
@@ -1873,21 +1873,21 @@ public class Floor : Optionable
 		}
 		for (int i = 0; i < walls.Count; i++)
 		{
-			List<SimplePoint> list3 = new List<SimplePoint>();
-			int num2 = FUtilities.FindCloseAreaPoints(walls[i], list3, ignoredWallsId, true);
-			if (list3.Count > 2 && num2 == 0)
+			List<SimplePoint> areaPoints = new List<SimplePoint>();
+			int num2 = FUtilities.FindCloseAreaPoints(walls[i], areaPoints, ignoredWallsId, true);
+			if (areaPoints.Count > 2 && num2 == 0)
 			{
-				string sMaskByPoints = Room.GetSMaskByPoints(list3);
-				Room room = TryUpdateRoom(sMaskByPoints, list3);
+				string sMaskByPoints = Room.GetSMaskByPoints(areaPoints);
+				Room room = TryUpdateRoom(sMaskByPoints, areaPoints);
 				if (room == null)
 				{
-					if (list.Contains(sMaskByPoints))
+					if (roomMasks.Contains(sMaskByPoints))
 					{
 						continue;
 					}
-					room = Room.CreateRoom(list3, walls[i], 0, this);
-					list.Add(room.roomSMask);
-					num = Mathf.Max(num, room.area);
+					room = Room.CreateRoom(areaPoints, walls[i], 0, this);
+					roomMasks.Add(room.roomSMask);
+					maxArea = Mathf.Max(maxArea, room.area);
 					rooms.Add(room);
 				}
 				else if (string.IsNullOrEmpty(room.sType))
@@ -1895,46 +1895,46 @@ public class Floor : Optionable
 					room.sType = "living room";
 					room.typeId = UGlobalParameters.DefaultRoomTypeId;
 				}
-				if (room != null && !list2.Contains(room))
+				if (room != null && !foundRooms.Contains(room))
 				{
-					list2.Add(room);
+					foundRooms.Add(room);
 					room.RecalcArea();
 				}
 			}
-			list3 = new List<SimplePoint>();
-			num2 = FUtilities.FindCloseAreaPoints(walls[i], list3, ignoredWallsId, false);
-			if (list3.Count <= 2 || num2 != 0)
+			areaPoints = new List<SimplePoint>();
+			num2 = FUtilities.FindCloseAreaPoints(walls[i], areaPoints, ignoredWallsId, false);
+			if (areaPoints.Count <= 2 || num2 != 0)
 			{
 				continue;
 			}
-			int num3 = CheckDirection(list3);
-			string sMaskByPoints2 = Room.GetSMaskByPoints(list3);
-			Room room2 = TryUpdateRoom(sMaskByPoints2, list3);
+			int num3 = CheckDirection(areaPoints);
+			string sMaskByPoints2 = Room.GetSMaskByPoints(areaPoints);
+			Room room2 = TryUpdateRoom(sMaskByPoints2, areaPoints);
 			if (room2 == null && num3 > 0)
 			{
-				if (list.Contains(sMaskByPoints2))
+				if (roomMasks.Contains(sMaskByPoints2))
 				{
 					Debug.Log("KOSYK");
 					continue;
 				}
-				room2 = Room.CreateRoom(list3, walls[i], 0, this);
-				list.Add(room2.roomSMask);
-				num = Mathf.Max(num, room2.area);
+				room2 = Room.CreateRoom(areaPoints, walls[i], 0, this);
+				roomMasks.Add(room2.roomSMask);
+				maxArea = Mathf.Max(maxArea, room2.area);
 				rooms.Add(room2);
 			}
-			if (room2 != null && !list2.Contains(room2))
+			if (room2 != null && !foundRooms.Contains(room2))
 			{
-				list2.Add(room2);
+				foundRooms.Add(room2);
 				room2.RecalcArea();
 			}
 		}
-		if (list2.Count != rooms.Count)
+		if (foundRooms.Count != rooms.Count)
 		{
-			CopyOldRoomParamsToHeirNewRooms(dictionary, list2);
-			ClearRooms(list2, rooms);
+			CopyOldRoomParamsToHeirNewRooms(dictionary, foundRooms);
+			ClearRooms(foundRooms, rooms);
 		}
-		list2.Dispose();
-		list.Dispose();
+		foundRooms.Dispose();
+		roomMasks.Dispose();
 		GetParentForDrawingObjects().BroadcastMessage("UpdateFloor", SendMessageOptions.DontRequireReceiver);
 	}
 
