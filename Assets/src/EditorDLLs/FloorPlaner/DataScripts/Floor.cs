@@ -1874,8 +1874,8 @@ public class Floor : Optionable
 		for (int i = 0; i < walls.Count; i++)
 		{
 			List<SimplePoint> areaPoints = new List<SimplePoint>();
-			int num2 = FUtilities.FindCloseAreaPoints(walls[i], areaPoints, ignoredWallsId, true);
-			if (areaPoints.Count > 2 && num2 == 0)
+			int closeAreaResult = FUtilities.FindCloseAreaPoints(walls[i], areaPoints, ignoredWallsId, true);
+			if (areaPoints.Count > 2 && closeAreaResult == 0)
 			{
 				string sMaskByPoints = Room.GetSMaskByPoints(areaPoints);
 				Room room = TryUpdateRoom(sMaskByPoints, areaPoints);
@@ -1902,15 +1902,15 @@ public class Floor : Optionable
 				}
 			}
 			areaPoints = new List<SimplePoint>();
-			num2 = FUtilities.FindCloseAreaPoints(walls[i], areaPoints, ignoredWallsId, false);
-			if (areaPoints.Count <= 2 || num2 != 0)
+			closeAreaResult = FUtilities.FindCloseAreaPoints(walls[i], areaPoints, ignoredWallsId, false);
+			if (areaPoints.Count <= 2 || closeAreaResult != 0)
 			{
 				continue;
 			}
-			int num3 = CheckDirection(areaPoints);
+			int direction = CheckDirection(areaPoints);
 			string sMaskByPoints2 = Room.GetSMaskByPoints(areaPoints);
 			Room room2 = TryUpdateRoom(sMaskByPoints2, areaPoints);
-			if (room2 == null && num3 > 0)
+			if (room2 == null && direction > 0)
 			{
 				if (roomMasks.Contains(sMaskByPoints2))
 				{
@@ -1967,19 +1967,19 @@ public class Floor : Optionable
 		Dictionary<string, KeyValuePair<List<SimplePoint>, List<Room>>> dictionary2 = new Dictionary<string, KeyValuePair<List<SimplePoint>, List<Room>>>();
 		foreach (Room room3 in rooms)
 		{
-			var (flag, text, list) = CheckRoomForUpdate(room3, ignoredWallsId);
-			if (!flag)
+			var (canUpdate, roomSMask, areaPoints) = CheckRoomForUpdate(room3, ignoredWallsId);
+			if (!canUpdate)
 			{
 				continue;
 			}
-			if (dictionary2.ContainsKey(text))
+			if (dictionary2.ContainsKey(roomSMask))
 			{
-				dictionary2[text].Value.Add(room3);
+				dictionary2[roomSMask].Value.Add(room3);
 				continue;
 			}
-			dictionary2.Add(text, new KeyValuePair<List<SimplePoint>, List<Room>>(list, new List<Room> { room3 }));
+			dictionary2.Add(roomSMask, new KeyValuePair<List<SimplePoint>, List<Room>>(areaPoints, new List<Room> { room3 }));
 		}
-		List<Room> list2 = new List<Room>();
+		List<Room> foundRooms = new List<Room>();
 		foreach (KeyValuePair<string, KeyValuePair<List<SimplePoint>, List<Room>>> item in dictionary2)
 		{
 			if (item.Value.Value.Count > 1)
@@ -1987,34 +1987,34 @@ public class Floor : Optionable
 				item.Value.Value.Sort((Room a, Room b) => b.area.CompareTo(a.area));
 			}
 			UpdateRoomByNewPoints(item.Value.Value[0], item.Value.Key, item.Key);
-			list2.Add(item.Value.Value[0]);
+			foundRooms.Add(item.Value.Value[0]);
 		}
 		List<string> roomSMasks = new List<string>();
 		for (int i = 0; i < walls.Count; i++)
 		{
-			TryAddNewRoomByParams(roomSMasks, list2, walls[i]);
+			TryAddNewRoomByParams(roomSMasks, foundRooms, walls[i]);
 		}
-		ClearRooms(list2, rooms);
-		list2.Dispose();
+		ClearRooms(foundRooms, rooms);
+		foundRooms.Dispose();
 		roomSMasks.Dispose();
 		GetParentForDrawingObjects().BroadcastMessage("UpdateFloor", SendMessageOptions.DontRequireReceiver);
 	}
 
 	private void TryAddNewRoomByParams(List<string> roomSMasks, List<Room> newandUpdatedRooms, UFWallsPlan wall)
 	{
-		List<SimplePoint> list = new List<SimplePoint>();
-		int num = FUtilities.FindCloseAreaPoints(wall, list, ignoredWallsId, true);
-		if (list.Count > 2 && num == 0)
+		List<SimplePoint> areaPoints = new List<SimplePoint>();
+		int closeAreaResult = FUtilities.FindCloseAreaPoints(wall, areaPoints, ignoredWallsId, true);
+		if (areaPoints.Count > 2 && closeAreaResult == 0)
 		{
-			string sMaskByPoints = Room.GetSMaskByPoints(list);
-			Room room = TryUpdateRoom(sMaskByPoints, list);
+			string sMaskByPoints = Room.GetSMaskByPoints(areaPoints);
+			Room room = TryUpdateRoom(sMaskByPoints, areaPoints);
 			if (room == null)
 			{
 				if (roomSMasks.Contains(sMaskByPoints))
 				{
 					return;
 				}
-				room = Room.CreateRoom(list, wall, 0, this);
+				room = Room.CreateRoom(areaPoints, wall, 0, this);
 				roomSMasks.Add(room.roomSMask);
 				rooms.Add(room);
 			}
@@ -2029,23 +2029,23 @@ public class Floor : Optionable
 				room.RecalcArea();
 			}
 		}
-		list = new List<SimplePoint>();
-		num = FUtilities.FindCloseAreaPoints(wall, list, ignoredWallsId, false);
-		if (list.Count <= 2 || num != 0)
+		areaPoints = new List<SimplePoint>();
+		closeAreaResult = FUtilities.FindCloseAreaPoints(wall, areaPoints, ignoredWallsId, false);
+		if (areaPoints.Count <= 2 || closeAreaResult != 0)
 		{
 			return;
 		}
-		int num2 = CheckDirection(list);
-		string sMaskByPoints2 = Room.GetSMaskByPoints(list);
-		Room room2 = TryUpdateRoom(sMaskByPoints2, list);
-		if (room2 == null && num2 > 0)
+		int direction = CheckDirection(areaPoints);
+		string sMaskByPoints2 = Room.GetSMaskByPoints(areaPoints);
+		Room room2 = TryUpdateRoom(sMaskByPoints2, areaPoints);
+		if (room2 == null && direction > 0)
 		{
 			if (roomSMasks.Contains(sMaskByPoints2))
 			{
 				Debug.Log("KOSYK");
 				return;
 			}
-			room2 = Room.CreateRoom(list, wall, 0, this);
+			room2 = Room.CreateRoom(areaPoints, wall, 0, this);
 			roomSMasks.Add(room2.roomSMask);
 			rooms.Add(room2);
 		}
@@ -2062,7 +2062,7 @@ public class Floor : Optionable
 		room.roomSMask = roomSMask;
 	}
 
-	private (bool flag, string text, List<SimplePoint> linq) CheckRoomForUpdate(Room room, List<int> ignoredWallsId)
+	private (bool canUpdate, string roomSMask, List<SimplePoint> points) CheckRoomForUpdate(Room room, List<int> ignoredWallsId)
 	{
 		if (room == null)
 		{
@@ -2073,20 +2073,20 @@ public class Floor : Optionable
 		Debug.Log($"FARN, CheckRoomForUpdate: wall: {uFWallsPlan?.id}, sp: {simplePoint?.id}");
 		if (uFWallsPlan == null || simplePoint == null)
 		{
-			return (flag: false, text: null, linq: null);
+			return (canUpdate: false, roomSMask: null, points: null);
 		}
-		List<SimplePoint> list = new List<SimplePoint>();
-		int num = FUtilities.FindCloseAreaPoints(uFWallsPlan, list, ignoredWallsId, uFWallsPlan.pointStart == simplePoint);
-		Debug.Log($"FARN, CheckRoomForUpdate: fcaRes: {num}, points: {list?.Count} count");
-		if (list.Count > 2 && num == 0)
+		List<SimplePoint> areaPoints = new List<SimplePoint>();
+		int closeAreaResult = FUtilities.FindCloseAreaPoints(uFWallsPlan, areaPoints, ignoredWallsId, uFWallsPlan.pointStart == simplePoint);
+		Debug.Log($"FARN, CheckRoomForUpdate: fcaRes: {closeAreaResult}, points: {areaPoints?.Count} count");
+		if (areaPoints.Count > 2 && closeAreaResult == 0)
 		{
-			int num2 = CheckDirection(list);
-			Debug.Log($"FARN, CheckRoomForUpdate: dirRes: {num2}");
-			if (num2 > 0)
+			int direction = CheckDirection(areaPoints);
+			Debug.Log($"FARN, CheckRoomForUpdate: dirRes: {direction}");
+			if (direction > 0)
 			{
-				string sMaskByPoints = Room.GetSMaskByPoints(list);
+				string sMaskByPoints = Room.GetSMaskByPoints(areaPoints);
 				Debug.Log("FARN, CheckRoomForUpdate: TRUE newRoomSMask: " + sMaskByPoints);
-				return (flag: true, text: sMaskByPoints, linq: list);
+				return (canUpdate: true, roomSMask: sMaskByPoints, points: areaPoints);
 			}
 		}
 		Debug.Log("FARN, CheckRoomForUpdate: FALSE");
