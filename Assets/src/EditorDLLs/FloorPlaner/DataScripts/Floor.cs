@@ -2111,7 +2111,7 @@ public class Floor : Optionable
 
 	public static int CheckDirection(List<SimplePoint> pts)
 	{
-		int num = 0;
+		int turnSignSum = 0;
 		for (int i = 0; i < pts.Count; i++)
 		{
 			SimplePoint simplePoint = pts[CUtility.CircleIndex(pts, i - 1)];
@@ -2125,10 +2125,10 @@ public class Floor : Optionable
 				Vector3 from = position2 - position;
 				Vector3 vector = position3 - position2;
 				float y = Vector3.Cross(from, vector).y;
-				num += Math.Sign(y);
+				turnSignSum += Math.Sign(y);
 			}
 		}
-		return num;
+		return turnSignSum;
 	}
 
 	public IEnumerator DisableContainedRooms()
@@ -2155,7 +2155,7 @@ public class Floor : Optionable
 			{
 				continue;
 			}
-			bool flag = false;
+			bool isBadRoom = false;
 			for (int k = 0; k < room.walls.Count; k++)
 			{
 				UFWallsPlan uFWallsPlan = room.walls[k];
@@ -2166,17 +2166,17 @@ public class Floor : Optionable
 				float d = uFWallsPlan.width * 0.5f + 0.0055f;
 				Vector3 vector = uFWallsPlan.GetPosition(0.5f) + uFWallsPlan.myFloor.root2DObject.transform.position;
 				Vector3 vector2 = uFWallsPlan.GetNormal(0.5f) * d;
-				flag = CheckIfBadRoom(vector + vector2, room.id, uFWallsPlan.id);
-				if (!flag)
+				isBadRoom = CheckIfBadRoom(vector + vector2, room.id, uFWallsPlan.id);
+				if (!isBadRoom)
 				{
-					flag = CheckIfBadRoom(vector - vector2, room.id, uFWallsPlan.id);
+					isBadRoom = CheckIfBadRoom(vector - vector2, room.id, uFWallsPlan.id);
 				}
-				if (flag)
+				if (isBadRoom)
 				{
 					break;
 				}
 			}
-			if (flag)
+			if (isBadRoom)
 			{
 				room.gameObject.SetActive(false);
 			}
@@ -2188,20 +2188,20 @@ public class Floor : Optionable
 		List<Room> roomsBySphereCast = GetRoomsBySphereCast(p, id, 0.01f);
 		if (roomsBySphereCast != null && roomsBySphereCast.Count > 1)
 		{
-			bool flag = false;
-			bool flag2 = true;
+			bool containsRoom = false;
+			bool allHaveWall = true;
 			for (int i = 0; i < roomsBySphereCast.Count; i++)
 			{
 				if (roomsBySphereCast[i].id == roomId)
 				{
-					flag = true;
+					containsRoom = true;
 				}
 				if (!roomsBySphereCast[i].HasWall(wallId))
 				{
-					flag2 = false;
+					allHaveWall = false;
 				}
 			}
-			return flag2 && flag;
+			return allHaveWall && containsRoom;
 		}
 		return false;
 	}
@@ -2222,7 +2222,7 @@ public class Floor : Optionable
 			{
 				continue;
 			}
-			bool flag = IsRightPointsDirection(room.points);
+			bool isRightDirection = IsRightPointsDirection(room.points);
 			for (int j = 0; j < room.points.Count; j++)
 			{
 				SimplePoint simplePoint = room.points[j];
@@ -2232,7 +2232,7 @@ public class Floor : Optionable
 				{
 					continue;
 				}
-				if (flag)
+				if (isRightDirection)
 				{
 					if (simplePoint == commonWall.pointStart)
 					{
@@ -2369,7 +2369,7 @@ public class Floor : Optionable
 
 	public static bool IsRightPointsDirection(List<SimplePoint> points)
 	{
-		float num = 0f;
+		float turnSignSum = 0f;
 		for (int i = 0; i < points.Count; i++)
 		{
 			Vector3 position = points[TriangulatorD.GetCircleIndex(i - 1, points.Count)].thisTransform.position;
@@ -2379,15 +2379,15 @@ public class Floor : Optionable
 			Vector3 vector2 = Vector3.Normalize(position3 - position2);
 			if (Math.Abs(Vector3.Dot(vector, vector2)) < 1f)
 			{
-				float num2 = Vector3.Cross(vector.normalized, vector2.normalized).y;
-				num += Mathf.Sign(num2);
+				float crossY = Vector3.Cross(vector.normalized, vector2.normalized).y;
+				turnSignSum += Mathf.Sign(crossY);
 			}
 		}
-		if (num == 0f)
+		if (turnSignSum == 0f)
 		{
 			return IsRightPointDirNew(points);
 		}
-		return num > 0f;
+		return turnSignSum > 0f;
 	}
 
 	private static bool IsRightPointDirNew(List<SimplePoint> points)
