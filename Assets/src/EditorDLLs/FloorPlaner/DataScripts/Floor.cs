@@ -2560,29 +2560,29 @@ public class Floor : Optionable
 
 	public void ClearRooms(List<Room> newFoundRooms, List<Room> orignRooms)
 	{
-		bool flag = false;
-		int num = 0;
-		while (!flag && num < orignRooms.Count)
+		bool done = false;
+		int roomIndex = 0;
+		while (!done && roomIndex < orignRooms.Count)
 		{
-			bool flag2 = false;
+			bool found = false;
 			for (int i = 0; i < newFoundRooms.Count; i++)
 			{
-				if (!(newFoundRooms[i].roomSMask == orignRooms[num].roomSMask))
+				if (!(newFoundRooms[i].roomSMask == orignRooms[roomIndex].roomSMask))
 				{
 					continue;
 				}
-				num++;
-				flag2 = true;
+				roomIndex++;
+				found = true;
 				break;
 			}
-			if (!flag2)
+			if (!found)
 			{
-				if (orignRooms[num].instanceGO != null)
+				if (orignRooms[roomIndex].instanceGO != null)
 				{
-					UnityEngine.Object.Destroy(orignRooms[num].instanceGO);
+					UnityEngine.Object.Destroy(orignRooms[roomIndex].instanceGO);
 				}
-				UnityEngine.Object.Destroy(orignRooms[num].gameObject);
-				orignRooms.RemoveAt(num);
+				UnityEngine.Object.Destroy(orignRooms[roomIndex].gameObject);
+				orignRooms.RemoveAt(roomIndex);
 			}
 		}
 	}
@@ -2819,15 +2819,15 @@ public class Floor : Optionable
 	{
 		get
 		{
-			float num = height;
+			float maxHeight = height;
 			if (furnitures != null)
 			{
 				for (int i = 0; i < furnitures.Count; i++)
 				{
-					num = Mathf.Max(furnitures[i].transform.localPosition.y + furnitures[i].Size.y + 0.1f, num);
+					maxHeight = Mathf.Max(furnitures[i].transform.localPosition.y + furnitures[i].Size.y + 0.1f, maxHeight);
 				}
 			}
-			return num;
+			return maxHeight;
 		}
 		set
 		{
@@ -2992,7 +2992,7 @@ public class Floor : Optionable
 		RoofObject roofObject = gameObject.AddComponent<RoofObject>();
 		roofObject.lot = lot;
 		roofObject.myFloor = this;
-		int num = 1;
+		int maxId = 1;
 		if (roofs == null)
 		{
 			roofs = new List<RoofObject>();
@@ -3001,10 +3001,10 @@ public class Floor : Optionable
 		{
 			foreach (RoofObject roof in roofs)
 			{
-				num = Mathf.Max(num, roof.id);
+				maxId = Mathf.Max(maxId, roof.id);
 				if (roof.id == _id)
 				{
-					_id = num + 1;
+					_id = maxId + 1;
 				}
 			}
 		}
@@ -3210,20 +3210,20 @@ public class Floor : Optionable
 	{
 		get
 		{
-			float num = 0f;
+			float yPosition = 0f;
 			for (int i = 0; i < myFlat.floors.Count; i++)
 			{
 				if (myFlat.floors[i].id == id)
 				{
 					break;
 				}
-				num += myFlat.floors[i].Height;
+				yPosition += myFlat.floors[i].Height;
 				if (i < myFlat.floors.Count - 1)
 				{
-					num += myFlat.floors[i + 1].FloorThickness;
+					yPosition += myFlat.floors[i + 1].FloorThickness;
 				}
 			}
-			return num;
+			return yPosition;
 		}
 	}
 
@@ -3484,97 +3484,97 @@ public class Floor : Optionable
 			return null;
 		}
 		outWalls.Sort((UFWallsPlan a, UFWallsPlan b) => (a.pointStart.walls.Count + a.pointEnd.walls.Count).CompareTo(b.pointStart.walls.Count + b.pointEnd.walls.Count));
-		int num = 0;
-		List<int> list = new List<int>();
-		while (num < outWalls.Count)
+		int wallIndex = 0;
+		List<int> removedWallIds = new List<int>();
+		while (wallIndex < outWalls.Count)
 		{
-			if (outWalls[num].roomForPart1 == null && outWalls[num].roomForPart2 == null)
+			if (outWalls[wallIndex].roomForPart1 == null && outWalls[wallIndex].roomForPart2 == null)
 			{
-				outWalls.RemoveAt(num);
+				outWalls.RemoveAt(wallIndex);
 				continue;
 			}
-			int num2 = outWalls[num].pointStart.walls.Count;
-			for (int i = 0; i < outWalls[num].pointStart.walls.Count; i++)
+			int connectedCount = outWalls[wallIndex].pointStart.walls.Count;
+			for (int i = 0; i < outWalls[wallIndex].pointStart.walls.Count; i++)
 			{
-				if (list.Contains(outWalls[num].pointStart.walls[i].id))
+				if (removedWallIds.Contains(outWalls[wallIndex].pointStart.walls[i].id))
 				{
-					num2--;
+					connectedCount--;
 				}
 			}
-			if (num2 <= 1)
+			if (connectedCount <= 1)
 			{
-				list.Add(outWalls[num].id);
-				outWalls.RemoveAt(num);
+				removedWallIds.Add(outWalls[wallIndex].id);
+				outWalls.RemoveAt(wallIndex);
 				continue;
 			}
-			num2 = outWalls[num].pointEnd.walls.Count;
-			for (int j = 0; j < outWalls[num].pointEnd.walls.Count; j++)
+			connectedCount = outWalls[wallIndex].pointEnd.walls.Count;
+			for (int j = 0; j < outWalls[wallIndex].pointEnd.walls.Count; j++)
 			{
-				if (list.Contains(outWalls[num].pointEnd.walls[j].id))
+				if (removedWallIds.Contains(outWalls[wallIndex].pointEnd.walls[j].id))
 				{
-					num2--;
+					connectedCount--;
 				}
 			}
-			if (num2 <= 1)
+			if (connectedCount <= 1)
 			{
-				list.Add(outWalls[num].id);
-				outWalls.RemoveAt(num);
+				removedWallIds.Add(outWalls[wallIndex].id);
+				outWalls.RemoveAt(wallIndex);
 			}
 			else
 			{
-				num++;
+				wallIndex++;
 			}
 		}
-		List<List<SimplePoint>> list2 = new List<List<SimplePoint>>();
+		List<List<SimplePoint>> closedContours = new List<List<SimplePoint>>();
 		while (outWalls.Count > 0)
 		{
-			List<SimplePoint> list3 = new List<SimplePoint>();
+			List<SimplePoint> contour = new List<SimplePoint>();
 			UFWallsPlan uFWallsPlan = outWalls[0];
 			outWalls.RemoveAt(0);
-			list3.Add(uFWallsPlan.pointStart);
-			list3.Add(uFWallsPlan.pointEnd);
-			bool flag;
-			bool flag2;
+			contour.Add(uFWallsPlan.pointStart);
+			contour.Add(uFWallsPlan.pointEnd);
+			bool closed;
+			bool extended;
 			do
 			{
-				SimplePoint simplePoint = list3[list3.Count - 1];
-				flag = false;
-				flag2 = false;
+				SimplePoint simplePoint = contour[contour.Count - 1];
+				closed = false;
+				extended = false;
 				for (int j = 0; j < outWalls.Count; j++)
 				{
 					if (outWalls[j].pointEnd.id == simplePoint.id)
 					{
-						if (outWalls[j].pointStart.id != list3[0].id)
+						if (outWalls[j].pointStart.id != contour[0].id)
 						{
-							list3.Add(outWalls[j].pointStart);
-							flag2 = true;
+							contour.Add(outWalls[j].pointStart);
+							extended = true;
 						}
 						else
 						{
-							flag = true;
+							closed = true;
 						}
 						outWalls.RemoveAt(j);
 						break;
 					}
 					if (outWalls[j].pointStart.id == simplePoint.id)
 					{
-						if (outWalls[j].pointEnd.id != list3[0].id)
+						if (outWalls[j].pointEnd.id != contour[0].id)
 						{
-							list3.Add(outWalls[j].pointEnd);
-							flag2 = true;
+							contour.Add(outWalls[j].pointEnd);
+							extended = true;
 						}
 						else
 						{
-							flag = true;
+							closed = true;
 						}
 						outWalls.RemoveAt(j);
 						break;
 					}
 				}
 			}
-			while (!flag && outWalls.Count > 0 && flag2);
-			list2.Add(list3);
+			while (!closed && outWalls.Count > 0 && extended);
+			closedContours.Add(contour);
 		}
-		return list2;
+		return closedContours;
 	}
 }
