@@ -2090,7 +2090,7 @@ public class Floor : Optionable
 			}
 		}
 		Debug.Log("FARN, CheckRoomForUpdate: FALSE");
-		return (flag: false, text: null, linq: null);
+		return (canUpdate: false, roomSMask: null, points: null);
 	}
 
 	private (UFWallsPlan wall, SimplePoint point) GetExistsWallForUpdate(Room room)
