@@ -852,22 +852,22 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         }
         for (int i = 0; i < currentFlat.currentFloor.furnitures.Count;)
         {
-            var surE = currentFlat.currentFloor.furnitures[i];
-            if (surE == null)
+            var furniture = currentFlat.currentFloor.furnitures[i];
+            if (furniture == null)
             {
                 i++;
                 continue;
             }
             if (
-                surE.transform.localPosition.x > sceneBounds.center.x + sceneBounds.size.x * 0.5f + 10 ||
-                surE.transform.localPosition.y > sceneBounds.center.y + sceneBounds.size.y * 0.5f + 10 ||
-                surE.transform.localPosition.z > sceneBounds.center.z + sceneBounds.size.z * 0.5f + 10 ||
-                surE.transform.localPosition.x < sceneBounds.center.x - sceneBounds.size.x * 0.5f - 10 ||
-                surE.transform.localPosition.y < sceneBounds.center.y - sceneBounds.size.y * 0.5f - 10 ||
-                surE.transform.localPosition.z < sceneBounds.center.z - sceneBounds.size.z * 0.5f - 10
+                furniture.transform.localPosition.x > sceneBounds.center.x + sceneBounds.size.x * 0.5f + 10 ||
+                furniture.transform.localPosition.y > sceneBounds.center.y + sceneBounds.size.y * 0.5f + 10 ||
+                furniture.transform.localPosition.z > sceneBounds.center.z + sceneBounds.size.z * 0.5f + 10 ||
+                furniture.transform.localPosition.x < sceneBounds.center.x - sceneBounds.size.x * 0.5f - 10 ||
+                furniture.transform.localPosition.y < sceneBounds.center.y - sceneBounds.size.y * 0.5f - 10 ||
+                furniture.transform.localPosition.z < sceneBounds.center.z - sceneBounds.size.z * 0.5f - 10
                 )
             {
-                surE.DestroyThisMan();
+                furniture.DestroyThisMan();
             }
             else
             {
