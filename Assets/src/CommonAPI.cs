@@ -67,9 +67,9 @@ public static class CommonAPI
     {
         if (useLocalCache && LoadManager.TryGetFileFromCache(url, "", out var path, out var bytes))
         {
-            string str = System.Text.Encoding.UTF8.GetString(bytes);
+            string text = System.Text.Encoding.UTF8.GetString(bytes);
 
-            callback?.Invoke(url, str);
+            callback?.Invoke(url, text);
             DevDebug.LogPopDebug("From cache: " + url);
             yield break;
         }

@@ -1628,36 +1628,36 @@ public class RenderSettingsGUI : MonoBehaviour
         var saveFov = CCamera.current.fieldOfView;
         var viewFov = 80.0f;
         cRot.x = 0;
-        var temp = tr.transform.eulerAngles;
-        if (temp.x > 180.0f)
-            temp.x -= 360.0f;
+        var fromRot = tr.transform.eulerAngles;
+        if (fromRot.x > 180.0f)
+            fromRot.x -= 360.0f;
 
         float t = 0;
         while (t <= 1.0f)
         {
             CCamera.current.fieldOfView = Mathf.Lerp(saveFov, viewFov, t);
-            tr.transform.eulerAngles = Vector3.Lerp(temp, cRot, t);
+            tr.transform.eulerAngles = Vector3.Lerp(fromRot, cRot, t);
             t += Time.deltaTime * 2.0f;
             yield return null;
         }
         t = 0;
         tr.transform.eulerAngles = cRot;
         cRot.y += 360f;
-        temp = tr.transform.eulerAngles;
+        fromRot = tr.transform.eulerAngles;
         while (t <= 1.0f)
         {
-            tr.transform.eulerAngles = Vector3.Lerp(temp, cRot, t);
+            tr.transform.eulerAngles = Vector3.Lerp(fromRot, cRot, t);
             t += Time.deltaTime * 0.125f;
             yield return null;
         }
-        tr.transform.eulerAngles = temp;
+        tr.transform.eulerAngles = fromRot;
         t = 0;
         if (sRot.x > 180.0f)
             sRot.x -= 360.0f;
         while (t < 1.0f)
         {
             CCamera.current.fieldOfView = Mathf.Lerp(viewFov, saveFov, t);
-            tr.transform.eulerAngles = Vector3.Lerp(temp, sRot, t);
+            tr.transform.eulerAngles = Vector3.Lerp(fromRot, sRot, t);
             t += Time.deltaTime * 2.0f;
             yield return null;
         }

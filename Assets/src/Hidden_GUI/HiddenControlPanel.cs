@@ -4395,20 +4395,20 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
 
         if (cams != null)
         {
-            GameObject temp = new GameObject("temp");
+            GameObject camHelper = new GameObject("temp");
             for (int i = 0; i < cams.Count; i++)
             {
-                temp.transform.position = cams[i].position;
-                temp.transform.eulerAngles = cams[i].euler;
+                camHelper.transform.position = cams[i].position;
+                camHelper.transform.eulerAngles = cams[i].euler;
 
                 cams[i].position += 2.0f * Vector3.Project(cPoint - cams[i].position, normal);
                 cams[i].targetPosition += 2.0f * Vector3.Project(cPoint - cams[i].targetPosition, normal);
-                float angToY = Vector3.Angle(temp.transform.forward, normal);
-                angToY = 2.0f * (90.0f - angToY) * Mathf.Sign(Vector3.Cross(normal, temp.transform.forward).y);
-                temp.transform.Rotate(Vector3.up, angToY);
-                cams[i].euler = temp.transform.eulerAngles;
+                float angToY = Vector3.Angle(camHelper.transform.forward, normal);
+                angToY = 2.0f * (90.0f - angToY) * Mathf.Sign(Vector3.Cross(normal, camHelper.transform.forward).y);
+                camHelper.transform.Rotate(Vector3.up, angToY);
+                cams[i].euler = camHelper.transform.eulerAngles;
             }
-            Destroy(temp);
+            Destroy(camHelper);
         }
 
         var panoLinks = PanoManager.GetTourLinks(flat.currentFloor);

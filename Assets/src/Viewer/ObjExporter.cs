@@ -1146,26 +1146,26 @@ public class ObjExporter
 
         List<List<GameObject>> goTypes = new List<List<GameObject>>();
 
-        bool flag = false;
+        bool foundGroup = false;
         for (int i = 0; i < tempObjs.Count; i++)
         {
-            flag = false;
+            foundGroup = false;
             for (int j = 0; j < goTypes.Count; j++)
             {
                 for (int k = 0; k < goTypes[j].Count; k++)
                 {
                     if (MaterialsManager.CompareMaterials(tempObjs[i].GetComponent<Renderer>().sharedMaterial, goTypes[j][k].GetComponent<Renderer>().sharedMaterial))
                     {
-                        flag = true;
+                        foundGroup = true;
                         goTypes[j].Add(tempObjs[i]);
                         break;
                     }
                 }
-                if (flag)
+                if (foundGroup)
                     break;
             }
 
-            if (!flag)
+            if (!foundGroup)
             {
                 List<GameObject> lgo = new List<GameObject>();
                 lgo.Add(tempObjs[i]);
@@ -1519,10 +1519,10 @@ public class ObjExporter
         if (materialList != null)
         {
             string matStr = string.Empty;
-            bool flag = false;
-            foreach (string str in materialList.Keys)
+            bool matched = false;
+            foreach (string matKey in materialList.Keys)
             {
-                Material tM = (Material)materialList[str];
+                Material tM = (Material)materialList[matKey];
                 if (tM.HasProperty("_MainTex") && mat.HasProperty("_MainTex") && tM.HasProperty("_Angle") && mat.HasProperty("_Angle") &&
                     (tM.color == mat.color)
                     && (tM.mainTexture == mat.mainTexture)
@@ -1530,8 +1530,8 @@ public class ObjExporter
                     && (MaterialsManager.GetMaterialScale(tM, "_MainTex") == MaterialsManager.GetMaterialScale(mat, "_MainTex"))
                     && (tM.GetFloat("_Angle") == mat.GetFloat("_Angle")))
                 {
-                    matStr = str;
-                    flag = true;
+                    matStr = matKey;
+                    matched = true;
 
                     sb.Append("\n");
                     if (!string.IsNullOrEmpty(useCustomMat))
@@ -1543,7 +1543,7 @@ public class ObjExporter
                 }
             }
 
-            if (!flag)
+            if (!matched)
             {
                 matStr = string.Format("{0}_mtl{1}", mat.name, GlobalMatIdx);
                 if (!materialList.ContainsKey(matStr))
@@ -1698,10 +1698,10 @@ public class ObjExporter
         if (materialList != null && mat != null)
         {
             string matStr = string.Empty;
-            bool flag = false;
-            foreach (string str in materialList.Keys)
+            bool matched = false;
+            foreach (string matKey in materialList.Keys)
             {
-                Material tM = (Material)materialList[str];
+                Material tM = (Material)materialList[matKey];
                 if (tM.HasProperty("_MainTex") && mat.HasProperty("_MainTex") && tM.HasProperty("_Angle") && mat.HasProperty("_Angle") &&
                     (tM.color == mat.color)
                     && (tM.mainTexture == mat.mainTexture)
@@ -1709,8 +1709,8 @@ public class ObjExporter
                     && (MaterialsManager.GetMaterialScale(tM, "_MainTex") == MaterialsManager.GetMaterialScale(mat, "_MainTex"))
                     && (tM.GetFloat("_Angle") == mat.GetFloat("_Angle")))
                 {
-                    matStr = str;
-                    flag = true;
+                    matStr = matKey;
+                    matched = true;
 
                     sw.Write("\n");
                     if (!string.IsNullOrEmpty(useCustomMat))
@@ -1723,7 +1723,7 @@ public class ObjExporter
                 }
             }
 
-            if (!flag)
+            if (!matched)
             {
                 matStr = string.Format("{0}_mtl{1}", mat.name, GlobalMatIdx);
                 if (!materialList.ContainsKey(matStr))

@@ -51,34 +51,34 @@ public static class Intersections
         bool found = false;
         float minDist = 100000;
 
-        if (LinesIntersect3D(p1, p2, orign + Vector3.forward*dist, orign - Vector3.forward * dist, out var temp, accuracy))
+        if (LinesIntersect3D(p1, p2, orign + Vector3.forward*dist, orign - Vector3.forward * dist, out var intersection, accuracy))
         {
-            var d = Vector3.SqrMagnitude(target - temp);
+            var d = Vector3.SqrMagnitude(target - intersection);
             if(d < minDist)
             {
                 minDist = d;
-                res = temp;
+                res = intersection;
             }
             found = true;
 
         }
-        if (LinesIntersect3D(p1, p2, orign + Vector3.right * dist, orign - Vector3.right * dist, out temp, accuracy))
+        if (LinesIntersect3D(p1, p2, orign + Vector3.right * dist, orign - Vector3.right * dist, out intersection, accuracy))
         {
-            var d = Vector3.SqrMagnitude(target - temp);
+            var d = Vector3.SqrMagnitude(target - intersection);
             if (d < minDist)
             {
                 minDist = d;
-                res = temp;
+                res = intersection;
             }
             found = true;
 
         }
-        if (LinesIntersect3D(p1, p2, orign + Vector3.up * dist, orign - Vector3.up * dist, out temp, accuracy))
+        if (LinesIntersect3D(p1, p2, orign + Vector3.up * dist, orign - Vector3.up * dist, out intersection, accuracy))
         {
-            var d = Vector3.SqrMagnitude(target - temp);
+            var d = Vector3.SqrMagnitude(target - intersection);
             if (d < minDist)
             {
-                res = temp;
+                res = intersection;
             }
             found = true;
 

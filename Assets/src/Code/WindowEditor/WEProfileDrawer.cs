@@ -49,9 +49,9 @@ public class WEProfileDrawer : MonoBehaviour
 			FSParametricHole.FSProfile.FSProfileLine fSProfileLine = line;
 			fSProfileLine.points[i].x = fSProfileLine.points[i].x * -1f;
 		}
-		int num = line.backGlassIndex;
+		int oldBackGlassIndex = line.backGlassIndex;
 		line.backGlassIndex = line.frontGlassIndex;
-		line.frontGlassIndex = num;
+		line.frontGlassIndex = oldBackGlassIndex;
 	}
 
 	private void FlipLines(FSParametricHole.FSProfile.FSProfileLine[] lines)

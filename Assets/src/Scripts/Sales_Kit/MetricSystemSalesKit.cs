@@ -17,26 +17,26 @@ public static class MetricSystemManager
         {
             get
             {
-                string str;
+                string ending;
                 switch (MetricSystem)
                 {
                     case MetricType.Foot:
-                        str = "'";
+                        ending = "'";
                         break;
                     case MetricType.Meters:
-                        str = "m";
+                        ending = "m";
                         break;
                     case MetricType.Millimeters:
-                        str = "mm";
+                        ending = "mm";
                         break;
                     case MetricType.Inch:
-                        str = "\"";
+                        ending = "\"";
                         break;
                     default:
-                        str = "m";
+                        ending = "m";
                         break;
                 }
-                return str;
+                return ending;
             }
         }
 		
@@ -44,26 +44,26 @@ public static class MetricSystemManager
 		{
             get
 			{
-                string str;
+                string ending;
                 switch (MetricSystem)
                 {
                     case MetricType.Foot:
-                        str = LanguageManager.GetTranslateWord("foot");
+                        ending = LanguageManager.GetTranslateWord("foot");
                         break;
                     case MetricType.Meters:
-                        str = LanguageManager.GetTranslateWord("64_meters");
+                        ending = LanguageManager.GetTranslateWord("64_meters");
                         break;
                     case MetricType.Millimeters:
-                        str = LanguageManager.GetTranslateWord("millimeters");
+                        ending = LanguageManager.GetTranslateWord("millimeters");
                         break;
                     case MetricType.Inch:
-                        str = LanguageManager.GetTranslateWord("inch");
+                        ending = LanguageManager.GetTranslateWord("inch");
                         break;
                     default:
-                        str = LanguageManager.GetTranslateWord("64_meters");
+                        ending = LanguageManager.GetTranslateWord("64_meters");
                         break;
                 }
-                return str;
+                return ending;
             }
 		}
 
@@ -71,26 +71,26 @@ public static class MetricSystemManager
         {
             get
             {
-                string str;
+                string ending;
                 switch (MetricSystem)
                 {
                     case MetricType.Foot:
-                        str = "ft²";
+                        ending = "ft²";
                         break;
                     case MetricType.Meters:
-                        str = "m²";
+                        ending = "m²";
                         break;
                     case MetricType.Millimeters:
-                        str = "mm²";
+                        ending = "mm²";
                         break;
                     case MetricType.Inch:
-                        str = "in²";
+                        ending = "in²";
                         break;
                     default:
-                        str = "m²";
+                        ending = "m²";
                         break;
                 }
-                return str;
+                return ending;
             }
         }
         public static float MetricCoef

@@ -105,9 +105,9 @@ public class GroupUIModule : ObjUIModule
         for (int i = 0; i < tempFurnitures.Count; i++)
         {
             POPObject tempFC = tempFurnitures[i];
-            GameObject temp = Instantiate(groupFurniturePrefab, groupFurniturePrefab.transform.parent);
-            temp.SetActive(true);
-            GUIElementSetter gsetter = temp.GetComponent<GUIElementSetter>();
+            GameObject furnitureItem = Instantiate(groupFurniturePrefab, groupFurniturePrefab.transform.parent);
+            furnitureItem.SetActive(true);
+            GUIElementSetter gsetter = furnitureItem.GetComponent<GUIElementSetter>();
             if (tempFurnitures[i].lot != null)
             {
                 gsetter.SetTextWithName(new KeyValuePair<string, string>("Caption", tempFurnitures[i].lot.caption));
@@ -117,12 +117,12 @@ public class GroupUIModule : ObjUIModule
                         gsetter.SetTextureWithName(new KeyValuePair<string, Texture>("preview", tempFC.lot.GetPreviewImage(54)));
                 });
             }
-            GroupElementContGUI grContGUI = temp.GetComponent<GroupElementContGUI>();
+            GroupElementContGUI grContGUI = furnitureItem.GetComponent<GroupElementContGUI>();
             if (grContGUI != null)
             {
                 grContGUI.SetupContainer(tempFC);
             }
-            groupFurnitures.Add(temp, tempFC);
+            groupFurnitures.Add(furnitureItem, tempFC);
         }
     }
 

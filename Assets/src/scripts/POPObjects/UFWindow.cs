@@ -106,24 +106,24 @@ public class UFWindow : UFHole
 		}
 	}
 
-	private void CloneThisManWShift(Vector3 temp)
+	private void CloneThisManWShift(Vector3 _shift)
 	{
 		CloneThisMan();
 	}
 
 	public override void CloneThisMan(bool startDrag = true, System.Action<ICommand> _urCallback = null)
 	{
-		UFWindow temp = HoleManager.CreateWindow(POPObject.AllocateId, this);
-        if (temp != null)
+		UFWindow clone = HoleManager.CreateWindow(POPObject.AllocateId, this);
+        if (clone != null)
 		{
-			StartCoroutine(temp.SetupColors(this.GetColors()));
-			if(startDrag)StartCoroutine(HoleManager.DragClonedHole(temp));
+			StartCoroutine(clone.SetupColors(this.GetColors()));
+			if(startDrag)StartCoroutine(HoleManager.DragClonedHole(clone));
 				
-			temp.SetupOptions(this.GetOptions());
-			temp.mirrored = mirrored;
-			temp.shiftOnWall = shiftOnWall;
+			clone.SetupOptions(this.GetOptions());
+			clone.mirrored = mirrored;
+			clone.shiftOnWall = shiftOnWall;
             if (_urCallback != null)
-                _urCallback(new URAddPOPObj(temp,true));
+                _urCallback(new URAddPOPObj(clone,true));
 		}
 	}
 

@@ -117,30 +117,30 @@ public static class BuildLotsManager
 
 				if (!currLot.HasModifier("OneSidePreview"))
 				{
-					GameObject temp = new GameObject("temp");
+					GameObject doorGroup = new GameObject("temp");
 
-					temp.transform.position = door1.instanceGO.transform.position;
-					temp.transform.rotation = door1.instanceGO.transform.rotation;
-					temp.transform.parent = door1.instanceGO.transform.parent;
+					doorGroup.transform.position = door1.instanceGO.transform.position;
+					doorGroup.transform.rotation = door1.instanceGO.transform.rotation;
+					doorGroup.transform.parent = door1.instanceGO.transform.parent;
 
-					door1.instanceGO.transform.parent = temp.transform;
+					door1.instanceGO.transform.parent = doorGroup.transform;
 					if (drc != null && drc.root != null)
 					{
-						drc.root.transform.parent = temp.transform;
+						drc.root.transform.parent = doorGroup.transform;
 					}
 					if (door1.holeBorder != null)
 					{
-						door1.holeBorder.transform.SetParent(temp.transform);
+						door1.holeBorder.transform.SetParent(doorGroup.transform);
 					}
 
-					Bounds bbDoor = FUtilities.GetBoundsOfHierarchy(temp);
+					Bounds bbDoor = FUtilities.GetBoundsOfHierarchy(doorGroup);
 
-					door1.instanceGO.transform.parent = temp.transform.parent;
+					door1.instanceGO.transform.parent = doorGroup.transform.parent;
 					if (drc != null && drc.root != null)
 					{
-						drc.root.transform.parent = temp.transform.parent;
+						drc.root.transform.parent = doorGroup.transform.parent;
 					}
-					Object.Destroy(temp);
+					Object.Destroy(doorGroup);
 					yield return null;
 
 					door1.myFloor.Hide(false, true, true);

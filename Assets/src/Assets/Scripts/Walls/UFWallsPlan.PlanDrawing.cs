@@ -223,80 +223,80 @@ public partial class UFWallsPlan : WallsPlanObject
     private void CheckShiftSnapToWall(UFWallsPlan _w, UFWallsPlan w1, SimplePoint _p, float _mouseCoef, out bool _shiftSnapped)
     {
         _shiftSnapped = false;
-        Vector3 vector;
-        Vector3 vector2;
+        Vector3 frontEdge;
+        Vector3 backEdge;
         if (_mouseCoef < 0.5f)
         {
-            vector = this.thisTransform.forward * this.width * 0.5f + this.startShift;
-            vector2 = -this.thisTransform.forward * this.width * 0.5f + this.startShift;
+            frontEdge = this.thisTransform.forward * this.width * 0.5f + this.startShift;
+            backEdge = -this.thisTransform.forward * this.width * 0.5f + this.startShift;
         }
         else
         {
-            vector = this.thisTransform.forward * this.width * 0.5f + this.endShift;
-            vector2 = -this.thisTransform.forward * this.width * 0.5f + this.endShift;
+            frontEdge = this.thisTransform.forward * this.width * 0.5f + this.endShift;
+            backEdge = -this.thisTransform.forward * this.width * 0.5f + this.endShift;
         }
-        Vector3 vector3;
-        Vector3 vector4;
+        Vector3 w1FrontEdge;
+        Vector3 w1BackEdge;
         if (_p == w1.pointStart)
         {
-            vector3 = w1.thisTransform.forward * w1.width * 0.5f + w1.startShift;
-            vector4 = -w1.thisTransform.forward * w1.width * 0.5f + w1.startShift;
+            w1FrontEdge = w1.thisTransform.forward * w1.width * 0.5f + w1.startShift;
+            w1BackEdge = -w1.thisTransform.forward * w1.width * 0.5f + w1.startShift;
         }
         else
         {
-            vector3 = w1.thisTransform.forward * w1.width * 0.5f + w1.endShift;
-            vector4 = -w1.thisTransform.forward * w1.width * 0.5f + w1.endShift;
+            w1FrontEdge = w1.thisTransform.forward * w1.width * 0.5f + w1.endShift;
+            w1BackEdge = -w1.thisTransform.forward * w1.width * 0.5f + w1.endShift;
         }
         float tolerance = 0.01f;
-        if (vector3.EqualsAp(vector, tolerance))
+        if (w1FrontEdge.EqualsAp(frontEdge, tolerance))
         {
             if (_mouseCoef < 0.5f)
             {
-                this.startShift = _w.thisTransform.forward * (vector3.magnitude - _w.width * 0.5f);
+                this.startShift = _w.thisTransform.forward * (w1FrontEdge.magnitude - _w.width * 0.5f);
                 _shiftSnapped = true;
                 return;
             }
-            this.endShift = _w.thisTransform.forward * (vector3.magnitude - _w.width * 0.5f);
+            this.endShift = _w.thisTransform.forward * (w1FrontEdge.magnitude - _w.width * 0.5f);
             _shiftSnapped = true;
             return;
         }
-        else if (vector3.EqualsAp(vector2, tolerance))
+        else if (w1FrontEdge.EqualsAp(backEdge, tolerance))
         {
             if (_mouseCoef < 0.5f)
             {
-                this.startShift = -_w.thisTransform.forward * (vector3.magnitude - _w.width * 0.5f);
+                this.startShift = -_w.thisTransform.forward * (w1FrontEdge.magnitude - _w.width * 0.5f);
                 _shiftSnapped = true;
                 return;
             }
-            this.endShift = -_w.thisTransform.forward * (vector3.magnitude - _w.width * 0.5f);
+            this.endShift = -_w.thisTransform.forward * (w1FrontEdge.magnitude - _w.width * 0.5f);
             _shiftSnapped = true;
             return;
         }
-        else if (vector4.EqualsAp(vector, tolerance))
+        else if (w1BackEdge.EqualsAp(frontEdge, tolerance))
         {
             if (_mouseCoef < 0.5f)
             {
-                this.startShift = _w.thisTransform.forward * (vector4.magnitude - _w.width * 0.5f);
+                this.startShift = _w.thisTransform.forward * (w1BackEdge.magnitude - _w.width * 0.5f);
                 _shiftSnapped = true;
                 return;
             }
-            this.endShift = _w.thisTransform.forward * (vector4.magnitude - _w.width * 0.5f);
+            this.endShift = _w.thisTransform.forward * (w1BackEdge.magnitude - _w.width * 0.5f);
             _shiftSnapped = true;
             return;
         }
         else
         {
-            if (!vector4.EqualsAp(vector2, tolerance))
+            if (!w1BackEdge.EqualsAp(backEdge, tolerance))
             {
                 return;
             }
             if (_mouseCoef < 0.5f)
             {
-                this.startShift = -_w.thisTransform.forward * (vector4.magnitude - _w.width * 0.5f);
+                this.startShift = -_w.thisTransform.forward * (w1BackEdge.magnitude - _w.width * 0.5f);
                 _shiftSnapped = true;
                 return;
             }
-            this.endShift = -_w.thisTransform.forward * (vector4.magnitude - _w.width * 0.5f);
+            this.endShift = -_w.thisTransform.forward * (w1BackEdge.magnitude - _w.width * 0.5f);
             _shiftSnapped = true;
             return;
         }
@@ -347,14 +347,14 @@ public partial class UFWallsPlan : WallsPlanObject
     }
     private void DrawPerila()
     {
-        Vector3 vector = Vector3.Normalize(this.EndPointWithShift - this.StartPointWithShift);
-        Vector3 n = vector.normalized;
+        Vector3 step = Vector3.Normalize(this.EndPointWithShift - this.StartPointWithShift);
+        Vector3 n = step.normalized;
         Vector3 forward = this.thisTransform.forward;
         Vector3 startPointWithShift = this.StartPointWithShift;
-        float num = this.length + 0.1f;
-        float segmentCount = Mathf.Clamp(Mathf.Floor(num), 1f, 100f);
-        float segmentLength = (num - 0.1f) / segmentCount;
-        vector *= segmentLength;
+        float lengthWithMargin = this.length + 0.1f;
+        float segmentCount = Mathf.Clamp(Mathf.Floor(lengthWithMargin), 1f, 100f);
+        float segmentLength = (lengthWithMargin - 0.1f) / segmentCount;
+        step *= segmentLength;
         if (this.perilaPointsForDraw == null)
         {
             if (!this.curve)
@@ -362,7 +362,7 @@ public partial class UFWallsPlan : WallsPlanObject
                 this.perilaPointsForDraw = new List<Vector3>();
                 for (int i = 0; i < (int)segmentCount; i++)
                 {
-                    this.perilaPointsForDraw.Add(startPointWithShift + vector * (float)i);
+                    this.perilaPointsForDraw.Add(startPointWithShift + step * (float)i);
                 }
                 this.perilaPointsForDraw.Add(this.EndPointWithShift);
             }
@@ -377,7 +377,7 @@ public partial class UFWallsPlan : WallsPlanObject
             {
                 return;
             }
-            float num4 = 0.005f;
+            float halfThickness = 0.005f;
             Vector3 side = this.thisTransform.forward;
             Vector3 dir = n;
             GL.Begin(7);
@@ -429,36 +429,36 @@ public partial class UFWallsPlan : WallsPlanObject
                 Vector3 corner2 = this.perilaPointsForDraw[j] + side * 0.05f + dir * 0.05f;
                 Vector3 corner3 = this.perilaPointsForDraw[j] - side * 0.05f + dir * 0.05f;
                 Vector3 corner4 = this.perilaPointsForDraw[j] - side * 0.05f - dir * 0.05f;
-                GL.Vertex(corner1 + (forward - dir) * num4);
-                GL.Vertex(corner2 + (forward + dir) * num4);
-                GL.Vertex(corner2 + (-forward + dir) * num4);
-                GL.Vertex(corner1 - (forward + dir) * num4);
-                GL.Vertex(corner2 + (forward + dir) * num4);
-                GL.Vertex(corner3 + (-forward + dir) * num4);
-                GL.Vertex(corner3 - (forward + dir) * num4);
-                GL.Vertex(corner2 + (forward - dir) * num4);
-                GL.Vertex(corner3 + (-forward + dir) * num4);
-                GL.Vertex(corner4 - (forward + dir) * num4);
-                GL.Vertex(corner4 + (forward - dir) * num4);
-                GL.Vertex(corner3 + (forward + dir) * num4);
-                GL.Vertex(corner4 - (forward + dir) * num4);
-                GL.Vertex(corner1 + (forward - dir) * num4);
-                GL.Vertex(corner1 + (forward + dir) * num4);
-                GL.Vertex(corner4 + (-forward + dir) * num4);
+                GL.Vertex(corner1 + (forward - dir) * halfThickness);
+                GL.Vertex(corner2 + (forward + dir) * halfThickness);
+                GL.Vertex(corner2 + (-forward + dir) * halfThickness);
+                GL.Vertex(corner1 - (forward + dir) * halfThickness);
+                GL.Vertex(corner2 + (forward + dir) * halfThickness);
+                GL.Vertex(corner3 + (-forward + dir) * halfThickness);
+                GL.Vertex(corner3 - (forward + dir) * halfThickness);
+                GL.Vertex(corner2 + (forward - dir) * halfThickness);
+                GL.Vertex(corner3 + (-forward + dir) * halfThickness);
+                GL.Vertex(corner4 - (forward + dir) * halfThickness);
+                GL.Vertex(corner4 + (forward - dir) * halfThickness);
+                GL.Vertex(corner3 + (forward + dir) * halfThickness);
+                GL.Vertex(corner4 - (forward + dir) * halfThickness);
+                GL.Vertex(corner1 + (forward - dir) * halfThickness);
+                GL.Vertex(corner1 + (forward + dir) * halfThickness);
+                GL.Vertex(corner4 + (-forward + dir) * halfThickness);
                 if (j < this.perilaPointsForDraw.Count - 1)
                 {
                     corner1 = this.perilaPointsForDraw[j] + side * 0.03f + dir * 0.05f;
                     corner2 = this.perilaPointsForDraw[j + 1] + side * 0.03f - dir * 0.05f;
                     corner3 = this.perilaPointsForDraw[j + 1] - side * 0.03f - dir * 0.05f;
                     corner4 = this.perilaPointsForDraw[j] - side * 0.03f + dir * 0.05f;
-                    GL.Vertex(corner1 + (forward - dir) * num4);
-                    GL.Vertex(corner2 + (forward + dir) * num4);
-                    GL.Vertex(corner2 + (-forward + dir) * num4);
-                    GL.Vertex(corner1 - (forward + dir) * num4);
-                    GL.Vertex(corner3 + (-forward + dir) * num4);
-                    GL.Vertex(corner4 - (forward + dir) * num4);
-                    GL.Vertex(corner4 + (forward - dir) * num4);
-                    GL.Vertex(corner3 + (forward + n) * num4);
+                    GL.Vertex(corner1 + (forward - dir) * halfThickness);
+                    GL.Vertex(corner2 + (forward + dir) * halfThickness);
+                    GL.Vertex(corner2 + (-forward + dir) * halfThickness);
+                    GL.Vertex(corner1 - (forward + dir) * halfThickness);
+                    GL.Vertex(corner3 + (-forward + dir) * halfThickness);
+                    GL.Vertex(corner4 - (forward + dir) * halfThickness);
+                    GL.Vertex(corner4 + (forward - dir) * halfThickness);
+                    GL.Vertex(corner3 + (forward + n) * halfThickness);
                 }
             }
             GL.End();
@@ -700,16 +700,16 @@ public partial class UFWallsPlan : WallsPlanObject
     }
     public bool IsPointByRight(Vector3 p)
     {
-        Vector3 vector = (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).normalized;
-        Vector3 vector2 = (p - this.pointStart.thisTransform.position).normalized;
-        return Vector3.Cross(vector, vector2).y >= 0f;
+        Vector3 wallDir = (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).normalized;
+        Vector3 pointDir = (p - this.pointStart.thisTransform.position).normalized;
+        return Vector3.Cross(wallDir, pointDir).y >= 0f;
     }
     public float CoefBOnThis(Vector3 _point)
     {
-        Vector3 vector = FUtilities.MinDistToLinePos(this, _point);
-        if ((vector - this.pointEnd.thisTransform.position).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude || (this.pointStart.thisTransform.position - vector).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude)
+        Vector3 closest = FUtilities.MinDistToLinePos(this, _point);
+        if ((closest - this.pointEnd.thisTransform.position).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude || (this.pointStart.thisTransform.position - closest).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude)
         {
-            if ((vector - this.pointEnd.thisTransform.position).magnitude > (this.pointStart.thisTransform.position - vector).magnitude)
+            if ((closest - this.pointEnd.thisTransform.position).magnitude > (this.pointStart.thisTransform.position - closest).magnitude)
             {
                 return 0f;
             }
@@ -719,23 +719,23 @@ public partial class UFWallsPlan : WallsPlanObject
     }
     public float CoefOnThis(Vector3 _point)
     {
-        Vector3 vector = FUtilities.MinDistToLinePosN(this, _point);
-        if ((vector - this.pointEnd.thisTransform.position).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude || (this.pointStart.thisTransform.position - vector).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude)
+        Vector3 closest = FUtilities.MinDistToLinePosN(this, _point);
+        if ((closest - this.pointEnd.thisTransform.position).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude || (this.pointStart.thisTransform.position - closest).magnitude > (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude)
         {
-            if ((vector - this.pointEnd.thisTransform.position).magnitude > (this.pointStart.thisTransform.position - vector).magnitude)
+            if ((closest - this.pointEnd.thisTransform.position).magnitude > (this.pointStart.thisTransform.position - closest).magnitude)
             {
                 return 0f;
             }
             return 1f;
         }
-        return (vector - this.pointStart.thisTransform.position).magnitude / (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude;
+        return (closest - this.pointStart.thisTransform.position).magnitude / (this.pointEnd.thisTransform.position - this.pointStart.thisTransform.position).magnitude;
     }
     public float CoefOnThisWShift(Vector3 _point)
     {
-        Vector3 vector = FUtilities.MinDistToLinePos(this, _point);
-        if ((vector - (this.pointEnd.thisTransform.position + this.endShift)).magnitude > (this.pointEnd.thisTransform.position + this.endShift - (this.pointStart.thisTransform.position + this.startShift)).magnitude || (this.pointStart.thisTransform.position + this.startShift - vector).magnitude > (this.pointEnd.thisTransform.position + this.endShift - (this.pointStart.thisTransform.position + this.startShift)).magnitude)
+        Vector3 closest = FUtilities.MinDistToLinePos(this, _point);
+        if ((closest - (this.pointEnd.thisTransform.position + this.endShift)).magnitude > (this.pointEnd.thisTransform.position + this.endShift - (this.pointStart.thisTransform.position + this.startShift)).magnitude || (this.pointStart.thisTransform.position + this.startShift - closest).magnitude > (this.pointEnd.thisTransform.position + this.endShift - (this.pointStart.thisTransform.position + this.startShift)).magnitude)
         {
-            if ((vector - (this.pointEnd.thisTransform.position + this.endShift)).magnitude > (this.pointStart.thisTransform.position + this.startShift - vector).magnitude)
+            if ((closest - (this.pointEnd.thisTransform.position + this.endShift)).magnitude > (this.pointStart.thisTransform.position + this.startShift - closest).magnitude)
             {
                 return 0f;
             }
@@ -743,7 +743,7 @@ public partial class UFWallsPlan : WallsPlanObject
         }
         else
         {
-            return (vector - (this.pointStart.thisTransform.position + this.startShift)).magnitude / (this.pointEnd.thisTransform.position + this.endShift - (this.pointStart.thisTransform.position + this.startShift)).magnitude;
+            return (closest - (this.pointStart.thisTransform.position + this.startShift)).magnitude / (this.pointEnd.thisTransform.position + this.endShift - (this.pointStart.thisTransform.position + this.startShift)).magnitude;
         }
     }
     public Vector3 PointOnThisWOShift(Vector3 _point)

@@ -23,15 +23,15 @@ public partial class UFWallsPlan : WallsPlanObject
 
         drawedFlag = false;
 
-        Vector3 temp = pointEnd.thisTransform.localPosition - pointStart.thisTransform.localPosition;
-        tempVector3 = pointStart.thisTransform.localPosition + (0.5f * temp);
+        Vector3 wallVector = pointEnd.thisTransform.localPosition - pointStart.thisTransform.localPosition;
+        tempVector3 = pointStart.thisTransform.localPosition + (0.5f * wallVector);
         thisTransform.localPosition = new Vector3(tempVector3.x, 0f, tempVector3.z);
-        tempVector3 = temp.normalized;
+        tempVector3 = wallVector.normalized;
         thisTransform.right = new Vector3(tempVector3.x, 0f,tempVector3.z);
 
         if (curve == false)            
             thisTransform.localScale = new Vector3(
-                temp.magnitude,
+                wallVector.magnitude,
                 thisTransform.localScale.y,
                 width);
         else        

@@ -866,21 +866,21 @@ public class HotKeysManager : MonoBehaviour
             {
                 for (int i = 0; i < selectedObjects.Count; i++)//cleaning selected objects
                 {
-                    POPObject temp = selectedObjects[i];
+                    POPObject selectedObj = selectedObjects[i];
 
-                    if (temp == null || !temp.CanBeDeleteNow)
+                    if (selectedObj == null || !selectedObj.CanBeDeleteNow)
                         continue;
 
-                    MultiselectManager.RemoveFromSelecteObjectsList(temp);
+                    MultiselectManager.RemoveFromSelecteObjectsList(selectedObj);
 
-                    list.Add(new URRemoveFromMSObject(temp));
+                    list.Add(new URRemoveFromMSObject(selectedObj));
 
 
-                    if (temp.inGroup && temp.myGroup != null)
+                    if (selectedObj.inGroup && selectedObj.myGroup != null)
                     {
-                        GroupControl tempGroup = temp.myGroup;
+                        GroupControl tempGroup = selectedObj.myGroup;
                         tempGroup.InitURState();
-                        tempGroup.RemoveFurniture(temp);
+                        tempGroup.RemoveFurniture(selectedObj);
                         if (tempGroup.Furnitures.Count <= 1)
                         {
                             list.Add(new URUnGroup(tempGroup));
@@ -894,34 +894,34 @@ public class HotKeysManager : MonoBehaviour
                         }
                     }
 
-                    if (temp is UFWallsPlan)
+                    if (selectedObj is UFWallsPlan)
                     {
                         if (!skipWalls)
                         {
                             floorConstructChanged = true;
-                            (temp as UFWallsPlan).DestroyThis(false);//undo redo destoryed wall after delete selected
+                            (selectedObj as UFWallsPlan).DestroyThis(false);//undo redo destoryed wall after delete selected
                         }
                     }
-                    else if (temp is UFHole)
+                    else if (selectedObj is UFHole)
                     {
-                        var wallAlsoSelected = selectedObjects.Contains((temp as UFHole).myWall);
+                        var wallAlsoSelected = selectedObjects.Contains((selectedObj as UFHole).myWall);
                         if (!wallAlsoSelected || skipWalls)
                         {
-                            if (temp is UFDoor) list.Add(new URDoorRemove(temp as UFDoor));
-                            else if (temp is UFWindow) list.Add(new URWindowRemove(temp as UFWindow));
+                            if (selectedObj is UFDoor) list.Add(new URDoorRemove(selectedObj as UFDoor));
+                            else if (selectedObj is UFWindow) list.Add(new URWindowRemove(selectedObj as UFWindow));
 
-                            temp.DestroyThis();
+                            selectedObj.DestroyThis();
                         }
                     }
-                    else if (temp is GroupControl)
+                    else if (selectedObj is GroupControl)
                     {
-                        list.AddRange((temp as GroupControl).CollectURForDestroy());
-                        temp.DestroyThis();
+                        list.AddRange((selectedObj as GroupControl).CollectURForDestroy());
+                        selectedObj.DestroyThis();
                     }
                     else
                     {
-                        list.Add(new URRemovePOPObj(temp));
-                        temp.DestroyThis();
+                        list.Add(new URRemovePOPObj(selectedObj));
+                        selectedObj.DestroyThis();
                     }
                 }
 

@@ -248,9 +248,9 @@ public class FSRoom {
             ArrayList pIdsArr = CUtility.TryGetArray(_p, "pointid");
             if (pIdsArr != null) {
                 for (int i = 0; i < pIdsArr.Count; ++i) {
-                    int num = -1;
-                    if (int.TryParse(pIdsArr[i].ToString(), out num)) {
-                        this.pointsIds.Add(num);
+                    int pointId = -1;
+                    if (int.TryParse(pIdsArr[i].ToString(), out pointId)) {
+                        this.pointsIds.Add(pointId);
                     }
                 }
             }

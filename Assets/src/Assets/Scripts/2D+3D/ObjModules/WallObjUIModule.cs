@@ -205,9 +205,9 @@ public class WallObjUIModule : ObjUIModule
                 {
                     CommonHelper.RunCoroutine(WaitForSliderEnd(() =>
                     {
-                        float tmp = FUtilities.StringToFloat(length_1.text) - myWall.length1;
-                        myWall.ChangeLength1(tmp, currentLengthType);
-                        UndoRedo.InsertIntoUndoRedo(new WallLengthChange(myWall, tmp, currentLengthType, WallLengthChange.WallLength.Length1));
+                        float lengthDelta = FUtilities.StringToFloat(length_1.text) - myWall.length1;
+                        myWall.ChangeLength1(lengthDelta, currentLengthType);
+                        UndoRedo.InsertIntoUndoRedo(new WallLengthChange(myWall, lengthDelta, currentLengthType, WallLengthChange.WallLength.Length1));
                         UpdateStrings();
                     }));
 
@@ -239,9 +239,9 @@ public class WallObjUIModule : ObjUIModule
                 {
                     CommonHelper.RunCoroutine(WaitForSliderEnd(() =>
                     {
-                        float tmp = FUtilities.StringToFloat(length_2.text) - myWall.length2;
-                        myWall.ChangeLength2(tmp, currentLengthType);
-                        UndoRedo.InsertIntoUndoRedo(new WallLengthChange(myWall, tmp, currentLengthType, WallLengthChange.WallLength.Length2));
+                        float lengthDelta = FUtilities.StringToFloat(length_2.text) - myWall.length2;
+                        myWall.ChangeLength2(lengthDelta, currentLengthType);
+                        UndoRedo.InsertIntoUndoRedo(new WallLengthChange(myWall, lengthDelta, currentLengthType, WallLengthChange.WallLength.Length2));
                         UpdateStrings();
                     }));
                 }

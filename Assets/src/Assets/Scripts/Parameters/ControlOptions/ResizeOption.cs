@@ -304,17 +304,17 @@ public class ResizeOption : OptionBase
     }
     private ResizeOptionController CreateROO(ControlPositionType cpType, bool _smallResize = false)
     {
-        GameObject temp;
+        GameObject controllerGO;
         if (_smallResize)
         {
-            temp = GameObject.Instantiate(UGlobalParameters.handler.resizeOptionCPrefab_small, UGlobalParameters.handler.resizeOptionCPrefab.transform.parent);
+            controllerGO = GameObject.Instantiate(UGlobalParameters.handler.resizeOptionCPrefab_small, UGlobalParameters.handler.resizeOptionCPrefab.transform.parent);
         }
         else
         {
-            temp = GameObject.Instantiate(UGlobalParameters.handler.resizeOptionCPrefab, UGlobalParameters.handler.resizeOptionCPrefab.transform.parent);
+            controllerGO = GameObject.Instantiate(UGlobalParameters.handler.resizeOptionCPrefab, UGlobalParameters.handler.resizeOptionCPrefab.transform.parent);
         }
-        temp.SetActive(true);
-        var result = temp.GetComponent<ResizeOptionController>();
+        controllerGO.SetActive(true);
+        var result = controllerGO.GetComponent<ResizeOptionController>();
         result.posType = cpType;
         if (_smallResize)
         {
@@ -328,9 +328,9 @@ public class ResizeOption : OptionBase
     }
     private WidthOptionController CreateWOO(ControlPositionType cpType)
     {
-        GameObject temp = GameObject.Instantiate(UGlobalParameters.handler.widthOptionCPrefab, UGlobalParameters.handler.widthOptionCPrefab.transform.parent);
-        temp.SetActive(true);
-        var result = temp.GetComponent<WidthOptionController>();
+        GameObject controllerGO = GameObject.Instantiate(UGlobalParameters.handler.widthOptionCPrefab, UGlobalParameters.handler.widthOptionCPrefab.transform.parent);
+        controllerGO.SetActive(true);
+        var result = controllerGO.GetComponent<WidthOptionController>();
         result.posType = cpType;
         wControllers.Add(cpType, result);
         return result;

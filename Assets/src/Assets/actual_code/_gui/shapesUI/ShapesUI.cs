@@ -962,9 +962,9 @@ public class ShapesUI : MonoBehaviour {
                     
                     gr.transform.rotation = (pobj as ModificableSurfacedObject).GetRotationForEdit(gr);
                     Bounds _g = FUtilities.GetBoundsOfHierarchy(gr.gameObject, false);
-                    Vector3 temp2 = clickedGO.transform.position - currentBound.center + _g.center + clickedGO.transform.right * (currentBound.size.x * 0.5f + _g.size.x * 0.5f);
-                    temp2.y = -(savedPos.y - savedPosR.y);
-                    gr.transform.position = temp2;
+                    Vector3 newPos = clickedGO.transform.position - currentBound.center + _g.center + clickedGO.transform.right * (currentBound.size.x * 0.5f + _g.size.x * 0.5f);
+                    newPos.y = -(savedPos.y - savedPosR.y);
+                    gr.transform.position = newPos;
                 }
             }
             if (gl != null)
@@ -977,9 +977,9 @@ public class ShapesUI : MonoBehaviour {
                 {
                     gl.transform.rotation = (pobj as ModificableSurfacedObject).GetRotationForEdit(gl);
                     Bounds _g = FUtilities.GetBoundsOfHierarchy(gl.gameObject, false);
-                    Vector3 temp2 = clickedGO.transform.position - currentBound.center + _g.center - clickedGO.transform.right * (currentBound.size.x * 0.5f + _g.size.x * 0.5f);
-                    temp2.y = -(savedPos.y - savedPosL.y);
-                    gl.transform.position = temp2;
+                    Vector3 newPos = clickedGO.transform.position - currentBound.center + _g.center - clickedGO.transform.right * (currentBound.size.x * 0.5f + _g.size.x * 0.5f);
+                    newPos.y = -(savedPos.y - savedPosL.y);
+                    gl.transform.position = newPos;
                 }
             }
         }
@@ -1112,24 +1112,24 @@ public class ShapesUI : MonoBehaviour {
 
     static Hashtable FlipShapeBy(ModificableSurfacedObject _mso, Transform _parent, Hashtable _s, Vector3 _normal )
     {
-        Transform temp = new GameObject("temp").transform;
-        temp.SetParent(_parent);
-        temp.localPosition = Vector3FromHT(CUtility.TryGetHash(_s, "pos"));
-        temp.localEulerAngles = Vector3FromHT(CUtility.TryGetHash(_s, "rot"));
+        Transform shapeTransform = new GameObject("temp").transform;
+        shapeTransform.SetParent(_parent);
+        shapeTransform.localPosition = Vector3FromHT(CUtility.TryGetHash(_s, "pos"));
+        shapeTransform.localEulerAngles = Vector3FromHT(CUtility.TryGetHash(_s, "rot"));
 
 
         // rotate to up
-        float angle = Vector3.Angle(temp.up, Vector3.up);
-        angle = 2 * (90 - angle) * Mathf.Sign(Vector3.Cross(Vector3.up, temp.up).z);
-        temp.Rotate(Vector3.forward, angle);
+        float angle = Vector3.Angle(shapeTransform.up, Vector3.up);
+        angle = 2 * (90 - angle) * Mathf.Sign(Vector3.Cross(Vector3.up, shapeTransform.up).z);
+        shapeTransform.Rotate(Vector3.forward, angle);
 
         Vector3 p = (_mso is Room) ? _normal : _parent.right;
-        temp.localPosition -= 2 * Vector3.Project(temp.localPosition, p);
+        shapeTransform.localPosition -= 2 * Vector3.Project(shapeTransform.localPosition, p);
         
-        CUtility.TrySetVector3(_s, "pos", temp.localPosition);
+        CUtility.TrySetVector3(_s, "pos", shapeTransform.localPosition);
 
-        CUtility.TrySetVector3(_s, "rot", temp.localEulerAngles);
-        DestroyImmediate(temp.gameObject);
+        CUtility.TrySetVector3(_s, "rot", shapeTransform.localEulerAngles);
+        DestroyImmediate(shapeTransform.gameObject);
         return _s;
     }
 
@@ -1186,21 +1186,21 @@ public class ShapesUI : MonoBehaviour {
         {
             return _s;
         }
-        Transform temp = new GameObject("temp").transform;
-        temp.SetParent(_parent);
-        temp.localPosition = Vector3FromHT(CUtility.TryGetHash(_s, "pos"));
-        temp.localEulerAngles = Vector3FromHT(CUtility.TryGetHash(_s, "rot"));
+        Transform shapeTransform = new GameObject("temp").transform;
+        shapeTransform.SetParent(_parent);
+        shapeTransform.localPosition = Vector3FromHT(CUtility.TryGetHash(_s, "pos"));
+        shapeTransform.localEulerAngles = Vector3FromHT(CUtility.TryGetHash(_s, "rot"));
 
-        temp.RotateAround(_parent.position, -Vector3.forward, _angle);
+        shapeTransform.RotateAround(_parent.position, -Vector3.forward, _angle);
 
-        CUtility.TrySetVector3(_s, "pos", temp.localPosition);
+        CUtility.TrySetVector3(_s, "pos", shapeTransform.localPosition);
         bool full = CUtility.TryGetString(_s, "fullHeight", "0") == "1" || CUtility.TryGetString(_s, "fullWidth", "0") == "1";
         if (!full)
         {
-            CUtility.TrySetVector3(_s, "rot", temp.localEulerAngles);
+            CUtility.TrySetVector3(_s, "rot", shapeTransform.localEulerAngles);
         }
 
-        DestroyImmediate(temp.gameObject);
+        DestroyImmediate(shapeTransform.gameObject);
         return _s;
     }
 
@@ -1686,19 +1686,19 @@ public class ShapesUI : MonoBehaviour {
 
     static void SetPosition(Transform _parent, Transform _s, Vector3 _pos, Vector3 _rot)
     {
-        Transform temp = _s.parent;
+        Transform oldParent = _s.parent;
         _s.SetParent(_parent);
         _s.localPosition = _pos;
         _s.localEulerAngles = _rot;
-        _s.SetParent(temp);
+        _s.SetParent(oldParent);
     }
 
     static Vector3 GetLocalEuler(Transform _parent, Transform _s)
     {
-        Transform temp = _s.parent;
+        Transform oldParent = _s.parent;
         _s.SetParent(_parent);
         Vector3 result = _s.localEulerAngles;
-        _s.SetParent(temp);
+        _s.SetParent(oldParent);
         return result;
     }
     static Vector3 GetLocalPos(Transform _parent, Transform _s)

@@ -252,10 +252,10 @@ public class MaterialsUIModule : ObjUIModule
             if (surfObj.HasOption(string.Format("s_SelectedFiltersFor_{0}", geg.dumName)))
             {
                 organization = new List<string>();
-                string str = surfObj.GetOption(string.Format("s_SelectedFiltersFor_{0}", geg.dumName), string.Empty).ToString();
-                if (!string.IsNullOrEmpty(str))
+                string savedFilters = surfObj.GetOption(string.Format("s_SelectedFiltersFor_{0}", geg.dumName), string.Empty).ToString();
+                if (!string.IsNullOrEmpty(savedFilters))
                 {
-                    string[] strs = str.Split(',');
+                    string[] strs = savedFilters.Split(',');
                     for (int i = 0; i < strs.Length; i++)
                     {
                         if (!strs[i].StartsWith("f_"))

@@ -130,7 +130,7 @@ public class LabelFrameDrawer : MonoBehaviour
     IEnumerator RotateIE()
 	{
 		lc.InitURState();
-		Vector3 temp = lc.transform.eulerAngles;
+		Vector3 euler = lc.transform.eulerAngles;
 
 		Vector3 prevPos = FUtilities.MouseRayToPlanePos;
 		Vector3 tVec = prevPos - lc.transform.position;
@@ -144,8 +144,8 @@ public class LabelFrameDrawer : MonoBehaviour
 			Vector3 tVec2 = FUtilities.MouseRayToPlanePos - lc.transform.position;
 			tVec2.y = 0;
 
-			temp += Quaternion.FromToRotation(tVec, tVec2).eulerAngles;
-			lc.transform.eulerAngles = FUtilities.ClampVector(temp, 5);
+			euler += Quaternion.FromToRotation(tVec, tVec2).eulerAngles;
+			lc.transform.eulerAngles = FUtilities.ClampVector(euler, 5);
 			prevPos = FUtilities.MouseRayToPlanePos;
 			PlanObjectGUI.handler.labelUIModule.UpdateUI();
 		}
