@@ -528,14 +528,14 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
 
     public static Toggle AddNewToggle(GameObject source, string goName)
     {
-        GameObject tempGo = Instantiate(source, source.transform.parent);
-        tempGo.name = goName;
-        Text txt = tempGo.GetComponentInChildren<Text>();
+        GameObject toggleGO = Instantiate(source, source.transform.parent);
+        toggleGO.name = goName;
+        Text txt = toggleGO.GetComponentInChildren<Text>();
         if (txt != null)
         {
             txt.text = goName;
         }
-        return tempGo.GetComponent<Toggle>();
+        return toggleGO.GetComponent<Toggle>();
     }
 
     void AddNewInputButtonGroup(GameObject root, string capGroup, string capInput, string capButton, System.Action<string> buttonOnClick)
@@ -547,10 +547,10 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             return;
         }
 
-        GameObject tempGO = Instantiate(sampleGO, sampleGO.transform.parent);
-        tempGO.name = capGroup;
-        InputField inpt = tempGO.GetComponentInChildren<InputField>();
-        Button btt = tempGO.GetComponentInChildren<Button>();
+        GameObject groupGO = Instantiate(sampleGO, sampleGO.transform.parent);
+        groupGO.name = capGroup;
+        InputField inpt = groupGO.GetComponentInChildren<InputField>();
+        Button btt = groupGO.GetComponentInChildren<Button>();
         Text txt = btt.GetComponentInChildren<Text>();
         if (txt != null)
         {
@@ -570,9 +570,9 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         if (sampleGo == null)
             return;
 
-        var tempGo = Instantiate(sampleGo, sampleGo.transform.parent);
-        tempGo.name = capButton;
-        var btt = tempGo.GetComponentInChildren<Button>();
+        var buttonGO = Instantiate(sampleGo, sampleGo.transform.parent);
+        buttonGO.name = capButton;
+        var btt = buttonGO.GetComponentInChildren<Button>();
         var txt = btt.GetComponentInChildren<Text>();
 
         if (txt != null)
@@ -1394,12 +1394,12 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
 
         foreach (var f in currentFlat.currentFloor.furnitures)
         {
-            GameObject tempGO = Instantiate(selectFurnButton.gameObject);
-            tempGO.SetActive(true);
-            tempGO.transform.SetParent(selectFurnButton.transform.parent, false);
+            GameObject furnButtonGO = Instantiate(selectFurnButton.gameObject);
+            furnButtonGO.SetActive(true);
+            furnButtonGO.transform.SetParent(selectFurnButton.transform.parent, false);
 
-            tempGO.SendMessage("SetText_GES", f.lot.caption, SendMessageOptions.DontRequireReceiver);
-            furnDictionary.Add(tempGO, f);
+            furnButtonGO.SendMessage("SetText_GES", f.lot.caption, SendMessageOptions.DontRequireReceiver);
+            furnDictionary.Add(furnButtonGO, f);
         }
     }
 
@@ -3525,7 +3525,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
         Bounds currScene2DBounds = CameraControl.GetBoundsOfCurrentFloor(false, true);
         Vector3 planCenter = currScene2DBounds.center;
 
-        Vector3 tempCenter = planCenter;
+        Vector3 currentFloorCenter = planCenter;
 
         for (int i = 0; i < flat.floors.Count; i++)
         {
@@ -3536,7 +3536,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             }
             else
             {
-                planCenter = tempCenter;
+                planCenter = currentFloorCenter;
             }
             if (floor.points != null)
             {
@@ -4204,7 +4204,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             return;
         }
 		cPoint.y = 0;
-		Vector3 tempCenter = cPoint;
+		Vector3 currentFloorCenter = cPoint;
 		DevDebug.Log(string.Format("Flip scene by center: {0}, axis: {1}", cPoint, normal));
 
         for (int i = 0; i < flat.floors.Count; i++)
@@ -4216,7 +4216,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
             }
             else
             {
-                cPoint = tempCenter;
+                cPoint = currentFloorCenter;
             }
             if (floor.walls != null)
             {

@@ -101,28 +101,28 @@ public class GroupUIModule : ObjUIModule
         groupButton.gameObject.SetActive(false);
         ungroupButtonBlok.gameObject.SetActive(true);
         groupFurniturePrefab.transform.parent.gameObject.SetActive(true);
-        List<POPObject> tempFurnitures = _group.Furnitures;
-        for (int i = 0; i < tempFurnitures.Count; i++)
+        List<POPObject> furnitures = _group.Furnitures;
+        for (int i = 0; i < furnitures.Count; i++)
         {
-            POPObject tempFC = tempFurnitures[i];
+            POPObject furniture = furnitures[i];
             GameObject furnitureItem = Instantiate(groupFurniturePrefab, groupFurniturePrefab.transform.parent);
             furnitureItem.SetActive(true);
             GUIElementSetter gsetter = furnitureItem.GetComponent<GUIElementSetter>();
-            if (tempFurnitures[i].lot != null)
+            if (furnitures[i].lot != null)
             {
-                gsetter.SetTextWithName(new KeyValuePair<string, string>("Caption", tempFurnitures[i].lot.caption));
-                CommonHelper.RunCoroutine(tempFurnitures[i].lot.LoadPreviewImage(54), delegate
+                gsetter.SetTextWithName(new KeyValuePair<string, string>("Caption", furnitures[i].lot.caption));
+                CommonHelper.RunCoroutine(furnitures[i].lot.LoadPreviewImage(54), delegate
                 {
-                    if (gsetter != null && tempFC != null)
-                        gsetter.SetTextureWithName(new KeyValuePair<string, Texture>("preview", tempFC.lot.GetPreviewImage(54)));
+                    if (gsetter != null && furniture != null)
+                        gsetter.SetTextureWithName(new KeyValuePair<string, Texture>("preview", furniture.lot.GetPreviewImage(54)));
                 });
             }
             GroupElementContGUI grContGUI = furnitureItem.GetComponent<GroupElementContGUI>();
             if (grContGUI != null)
             {
-                grContGUI.SetupContainer(tempFC);
+                grContGUI.SetupContainer(furniture);
             }
-            groupFurnitures.Add(furnitureItem, tempFC);
+            groupFurnitures.Add(furnitureItem, furniture);
         }
     }
 

@@ -93,12 +93,12 @@ public static class BuildLotsManager
 				bool flip = currLot.HasModifier("FlipOnPreview");
                 UFDoor door1 = HoleManager.CreateDoor(currLot, wallForInstalation.Center, wallForInstalation, selectAfterCreate);
 
-				float tempfl;
-				if (!FUtilities.FloatTryParse(currLot.Get2DModifierValue("SetupBeginOverfloor"), out tempfl))
+				float overFloor;
+				if (!FUtilities.FloatTryParse(currLot.Get2DModifierValue("SetupBeginOverfloor"), out overFloor))
 				{
-					tempfl = 0.0f;
+					overFloor = 0.0f;
 				}
-				door1.SetupOverFloor(tempfl);
+				door1.SetupOverFloor(overFloor);
 
 				if (flip)
 				{
@@ -153,7 +153,7 @@ public static class BuildLotsManager
 					door1.CalculateVerts();
 
 					door2 = HoleManager.CreateDoor(currLot, addPos2, wallForInstalation, selectAfterCreate);
-					door2.SetupOverFloor(tempfl);
+					door2.SetupOverFloor(overFloor);
 
 					if (!flip)
 					{
@@ -239,12 +239,12 @@ public static class BuildLotsManager
 				bool flip = currLot.HasModifier("FlipOnPreview");
                 UFWindow window = HoleManager.CreateWindow(currLot, wallForInstalation.Center, wallForInstalation);
 
-                float tempfl;
-				if (!FUtilities.FloatTryParse(currLot.Get2DModifierValue("SetupBeginOverfloor"), out tempfl))
+                float overFloor;
+				if (!FUtilities.FloatTryParse(currLot.Get2DModifierValue("SetupBeginOverfloor"), out overFloor))
 				{
-					tempfl = 0.0f;
+					overFloor = 0.0f;
 				}
-				window.SetupOverFloor(tempfl);
+				window.SetupOverFloor(overFloor);
 
 				window.transform.right = (flip ? -1.0f : 1.0f) * window.myWall.transform.right;
 

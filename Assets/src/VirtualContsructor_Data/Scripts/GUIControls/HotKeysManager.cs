@@ -878,19 +878,19 @@ public class HotKeysManager : MonoBehaviour
 
                     if (selectedObj.inGroup && selectedObj.myGroup != null)
                     {
-                        GroupControl tempGroup = selectedObj.myGroup;
-                        tempGroup.InitURState();
-                        tempGroup.RemoveFurniture(selectedObj);
-                        if (tempGroup.Furnitures.Count <= 1)
+                        GroupControl group = selectedObj.myGroup;
+                        group.InitURState();
+                        group.RemoveFurniture(selectedObj);
+                        if (group.Furnitures.Count <= 1)
                         {
-                            list.Add(new URUnGroup(tempGroup));
-                            list.Add(new URRemovePOPObj(tempGroup));
-                            tempGroup.ClearFurnitures();
-                            floor.RemoveGroup(tempGroup);
+                            list.Add(new URUnGroup(group));
+                            list.Add(new URRemovePOPObj(group));
+                            group.ClearFurnitures();
+                            floor.RemoveGroup(group);
                         }
                         else
                         {
-                            list.AddIfNotNull(tempGroup.GetUR());
+                            list.AddIfNotNull(group.GetUR());
                         }
                     }
 

@@ -135,14 +135,14 @@ public class MaterialsUIModule : ObjUIModule
                 var exist = false;
                 for (int i = 0; i < oldConts.Count; i++)
                 {
-                    var matCont2 = oldConts[i] as MatContGUI;
-                    if (matCont2 == null)
+                    var oldCont = oldConts[i] as MatContGUI;
+                    if (oldCont == null)
                         continue;
-                    if (matCont2.cmc == null || matCont2.cmc.mmConfig == null)
+                    if (oldCont.cmc == null || oldCont.cmc.mmConfig == null)
                         continue;
-                    if (matCont2.cmc.mmConfig.id.Equals(matCont.mmConfig.id))
+                    if (oldCont.cmc.mmConfig.id.Equals(matCont.mmConfig.id))
                     {
-                        matCont2.SetupMatContainer(matCont);
+                        oldCont.SetupMatContainer(matCont);
                         oldConts.RemoveAt(i);
                         exist = true;
                         break;
