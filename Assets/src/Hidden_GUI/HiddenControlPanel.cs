@@ -444,43 +444,43 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
 
     private void CopySubstrateFromDownFloor()
     {
-        var f = ProjectsManager.CurrentFlat;
+        var flat = ProjectsManager.CurrentFlat;
 
-        if (f == null || URGui.in3D || f.DownFloor == null)
+        if (flat == null || URGui.in3D || flat.DownFloor == null)
         {
             UITHintManager.ShowHint("Open project and go to second floor in 2D");
             return;
         }
 
-        if (f.DownFloor.substrate == null)
+        if (flat.DownFloor.substrate == null)
         {
             UITHintManager.ShowHint("Down floor don't have substrate");
             return;
         }
 
-        if (f.currentFloor.substrate == null)
+        if (flat.currentFloor.substrate == null)
         {
             UITHintManager.ShowHint("Load substrate to current");
             return;
         }
 
-        var ss = f.DownFloor.substrate.SerializeToFS();
-        ss.url = f.currentFloor.substrate.Url;
+        var ss = flat.DownFloor.substrate.SerializeToFS();
+        ss.url = flat.currentFloor.substrate.Url;
 
-        f.currentFloor.substrate.UpdateFromFS(ss);
+        flat.currentFloor.substrate.UpdateFromFS(ss);
     }
 
     private void PlaceFurnituresByFloors()
     {
-        var f = ProjectsManager.CurrentFlat;
+        var flat = ProjectsManager.CurrentFlat;
 
-        if (f == null || f.floors == null || URGui.in2D || f.floors.Count < 2 || f.currentFloor != f.floors[f.floors.Count - 1])
+        if (flat == null || flat.floors == null || URGui.in2D || flat.floors.Count < 2 || flat.currentFloor != flat.floors[flat.floors.Count - 1])
         {
             UITHintManager.ShowHint("Open a project with two or more floors and switch to last floor in3D");
             return;
         }
 
-        foreach (var floor in f.floors)
+        foreach (var floor in flat.floors)
         {
             if (floor.furnitures == null || floor.furnitures.Count <= 0)
                 continue;
@@ -490,7 +490,7 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
                 var furniture = floor.furnitures[i];
                 var furnitureHeight = furniture.instanceGO.transform.position.y;
 
-                var floorByFurnitureHeight = f.GetFloorByHeight(furnitureHeight);
+                var floorByFurnitureHeight = flat.GetFloorByHeight(furnitureHeight);
 
                 if (floorByFurnitureHeight == floor) continue;
 
@@ -1347,8 +1347,8 @@ public class HiddenControlPanel : MonoBehaviour, IScreenAreaWindow
 
     public void OnTestLoadBandleSubmit(string text)
     {
-        var tt = text.Split('-');
-        StartCoroutine(TryFindBrockenWebglFilesLots(int.Parse(tt[0]), int.Parse(tt[1]), int.Parse(tt[2])));
+        var parts = text.Split('-');
+        StartCoroutine(TryFindBrockenWebglFilesLots(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2])));
     }
 
     private IEnumerator TestLoadBandle(string url)

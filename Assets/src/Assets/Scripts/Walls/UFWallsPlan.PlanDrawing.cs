@@ -206,18 +206,18 @@ public partial class UFWallsPlan : WallsPlanObject
         {
             return;
         }
-        List<UFWallsPlan> list = _p.SortWallsByAngle(_w, true);
-        if (list.Count <= 1)
+        List<UFWallsPlan> sortedWalls = _p.SortWallsByAngle(_w, true);
+        if (sortedWalls.Count <= 1)
         {
             return;
         }
-        if (list[1].type == WallType.Simple && _w.type == WallType.Simple)
+        if (sortedWalls[1].type == WallType.Simple && _w.type == WallType.Simple)
         {
-            this.CheckShiftSnapToWall(_w, list[1], _p, _mouseCoef, out _shiftSnapped);
+            this.CheckShiftSnapToWall(_w, sortedWalls[1], _p, _mouseCoef, out _shiftSnapped);
         }
-        if (list.Count > 2 && list[list.Count - 1].type == WallType.Simple && _w.type == WallType.Simple)
+        if (sortedWalls.Count > 2 && sortedWalls[sortedWalls.Count - 1].type == WallType.Simple && _w.type == WallType.Simple)
         {
-            this.CheckShiftSnapToWall(_w, list[list.Count - 1], _p, _mouseCoef, out _shiftSnapped);
+            this.CheckShiftSnapToWall(_w, sortedWalls[sortedWalls.Count - 1], _p, _mouseCoef, out _shiftSnapped);
         }
     }
     private void CheckShiftSnapToWall(UFWallsPlan _w, UFWallsPlan w1, SimplePoint _p, float _mouseCoef, out bool _shiftSnapped)

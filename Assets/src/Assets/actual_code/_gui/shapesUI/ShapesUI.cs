@@ -476,8 +476,8 @@ public class ShapesUI : MonoBehaviour {
         List<FurnitureControl> furns = room.GetFurnitures();
         for (int i = 0; i < furns.Count; i++)
         {
-            var f = isCeil ? furns[i].overFloor < room.myFloor.Height - 0.1f : furns[i].overFloor > 0.1f;
-            if (f)
+            var awayFromSurface = isCeil ? furns[i].overFloor < room.myFloor.Height - 0.1f : furns[i].overFloor > 0.1f;
+            if (awayFromSurface)
             {
                 furns.RemoveAt(i--);
             }

@@ -133,18 +133,18 @@ public class LabelFrameDrawer : MonoBehaviour
 		Vector3 euler = lc.transform.eulerAngles;
 
 		Vector3 prevPos = FUtilities.MouseRayToPlanePos;
-		Vector3 tVec = prevPos - lc.transform.position;
-		tVec.y = 0;
+		Vector3 prevDir = prevPos - lc.transform.position;
+		prevDir.y = 0;
 		while (InputVCR.handler.GetMouseButton(0))
 		{
 			yield return null;
-			tVec = prevPos - lc.transform.position;
-			tVec.y = 0;
+			prevDir = prevPos - lc.transform.position;
+			prevDir.y = 0;
 
-			Vector3 tVec2 = FUtilities.MouseRayToPlanePos - lc.transform.position;
-			tVec2.y = 0;
+			Vector3 currDir = FUtilities.MouseRayToPlanePos - lc.transform.position;
+			currDir.y = 0;
 
-			euler += Quaternion.FromToRotation(tVec, tVec2).eulerAngles;
+			euler += Quaternion.FromToRotation(prevDir, currDir).eulerAngles;
 			lc.transform.eulerAngles = FUtilities.ClampVector(euler, 5);
 			prevPos = FUtilities.MouseRayToPlanePos;
 			PlanObjectGUI.handler.labelUIModule.UpdateUI();
