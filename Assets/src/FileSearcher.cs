@@ -83,7 +83,7 @@ public class FileSearcher
     public async Task<List<string>> CollectFilesBySelected()
     {
         string dirPath = Path.GetDirectoryName(file);
-        string[] temp = Directory.GetFiles(dirPath);
+        string[] filesInDir = Directory.GetFiles(dirPath);
 
         //获取文件是否包含关键字
         List<string> files = new List<string>();
@@ -91,14 +91,14 @@ public class FileSearcher
         //先简单添加同目录下的其他文件
         List<string> otherFile = new List<string>() { ".jpg", ".png", ".bmp", ".mtl" };
         List<string> searchString = new List<string>();
-        for (int i = 0; i < temp.Length; i++)
+        for (int i = 0; i < filesInDir.Length; i++)
         {
-            if (file.Equals(temp[i])) continue;
+            if (file.Equals(filesInDir[i])) continue;
 
-            string extension = Path.GetExtension(temp[i]).ToLowerInvariant();
+            string extension = Path.GetExtension(filesInDir[i]).ToLowerInvariant();
             if (otherFile.Contains(extension))
             {
-                searchString.Add(Path.GetFileName(temp[i]));
+                searchString.Add(Path.GetFileName(filesInDir[i]));
             }
         }
 

@@ -220,10 +220,10 @@ public class LightSourceUIModule : ObjUIModule
 
     public void OnLightSourceKelvinChange(float _v)
     {
-        int num = ColorHelper.GetNearTemperature(_v);
-        s_lightTemp.SetValue(num);
-        i_light_temp.SetText(num.ToString("f0"), true);
-        Color color = ColorHelper.RGBFromTemp(num);
+        int temperature = ColorHelper.GetNearTemperature(_v);
+        s_lightTemp.SetValue(temperature);
+        i_light_temp.SetText(temperature.ToString("f0"), true);
+        Color color = ColorHelper.RGBFromTemp(temperature);
         lightHandleColor.color = color;
         lightSourceColor.color = color;
         onChangeColor?.Invoke(color);

@@ -140,14 +140,14 @@ public class SizeFromToWallDrawer : MonoBehaviour
     private IEnumerator StartCount()
     {
         bool showSizes = false;
-        bool flag = false;
+        bool hasSizes = false;
         while (base.enabled)
         {
             yield return null;
-            flag = UpdateValues();
-            if (flag != showSizes)
+            hasSizes = UpdateValues();
+            if (hasSizes != showSizes)
             {
-                showSizes = flag;
+                showSizes = hasSizes;
                 if (showSizes && !instantiated)
                 {
                     goHSize = Object.Instantiate(UGlobalParameters.handler.size3d);

@@ -247,14 +247,14 @@ public class UITRightPanel
 
     private IEnumerator ChangeScroll(bool _plus)
     {
-        float temp = URGui.ZoomViewValue;
+        float zoom = URGui.ZoomViewValue;
         float step = 0.1f;
         if (_plus) step *= -1;
         if (inWalk) step *= -10;
         while(Input.GetMouseButton(0))
         {
-            temp+=step * Time.deltaTime;
-            URGui.ZoomViewValue = temp;
+            zoom+=step * Time.deltaTime;
+            URGui.ZoomViewValue = zoom;
             yield return null;
         }
     }

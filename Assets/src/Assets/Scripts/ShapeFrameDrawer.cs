@@ -113,7 +113,7 @@ public class ShapeFrameDrawer : MonoBehaviour {
 
 	IEnumerator RotateIE() {
 		figure.InitURState();
-		Vector3 temp = fTransform.eulerAngles;
+		Vector3 euler = fTransform.eulerAngles;
 		Vector3 prevPos =  FUtilities.MouseRayToPlanePos;
 		Vector3 current = prevPos - fTransform.position;
 		current.y = 0;
@@ -123,8 +123,8 @@ public class ShapeFrameDrawer : MonoBehaviour {
 			current.y = 0;
 			Vector3 next = FUtilities.MouseRayToPlanePos - fTransform.position;
 			next.y = 0;
-			temp += Quaternion.FromToRotation( current, next ).eulerAngles;
-			fTransform.eulerAngles = FUtilities.ClampVector( temp, 5 );
+			euler += Quaternion.FromToRotation( current, next ).eulerAngles;
+			fTransform.eulerAngles = FUtilities.ClampVector( euler, 5 );
 			prevPos = FUtilities.MouseRayToPlanePos;
 		}
 

@@ -1365,9 +1365,9 @@ public class SurfacedObject : POPObject
     public virtual Hashtable GetOptionH(string nameOption)
     {
         if (options == null) return null;
-        string str = options.TryGetString(nameOption, string.Empty);
-        if (string.IsNullOrEmpty(str)) return null;
-        return JSON.JsonDecodeH(WWW.UnEscapeURL(str));
+        string escapedJson = options.TryGetString(nameOption, string.Empty);
+        if (string.IsNullOrEmpty(escapedJson)) return null;
+        return JSON.JsonDecodeH(WWW.UnEscapeURL(escapedJson));
     }
 
     public virtual bool HasOption(string nameOption)

@@ -300,8 +300,8 @@ public class ProfileManager : MonoBehaviour
         {
             return def;
         }
-        string str = settings.GetSetting(settingName, def.ToString());
-        long.TryParse(str, out long val);
+        string settingValue = settings.GetSetting(settingName, def.ToString());
+        long.TryParse(settingValue, out long val);
 
 #if UNITY_EDITOR
         Debug.Log($"<b> <color=#FF00FF> DEBUG: From profile manager you get setting </color></b>" +

@@ -481,16 +481,16 @@ public class ObjInputUIModule : ObjUIModule {	// GUI-module for editing objects
 	}
 	
 	public void SetupOverFloor(string _of){
-		float temp = 0;
-		if(FUtilities.TryStringToFloat(ref _of, out temp))
+		float overFloor = 0;
+		if(FUtilities.TryStringToFloat(ref _of, out overFloor))
 		{
-			if(temp<-1000 || temp>1000)
-			{ temp = Mathf.Clamp(temp, -1000, 1000); }
+			if(overFloor<-1000 || overFloor>1000)
+			{ overFloor = Mathf.Clamp(overFloor, -1000, 1000); }
 			MultiselectManager.ApplyToSelectedPOPObjects((POPObject go) => {	// by Mult
-				go.SendMessage("SetupOverFloor", temp, SendMessageOptions.DontRequireReceiver);
+				go.SendMessage("SetupOverFloor", overFloor, SendMessageOptions.DontRequireReceiver);
 			}, "Change object overfloor");
 			PlanObjectGUI.handler.aligmentUIModule.CheckForEqualDistance();
-			UpdateOverFloorString(FUtilities.FloatToString(temp));
+			UpdateOverFloorString(FUtilities.FloatToString(overFloor));
 		}
 	}
 	

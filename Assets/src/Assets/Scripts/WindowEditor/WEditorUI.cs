@@ -582,26 +582,26 @@ public class WEditorUI : MonoBehaviour
             yield return null;
         }
 
-        GameObject temp = Instantiate(_g, transform);
-        temp.AddComponent<LayoutElement>().ignoreLayout = true;
-        Graphic g = temp.GetComponent<Image>();
+        GameObject dragIcon = Instantiate(_g, transform);
+        dragIcon.AddComponent<LayoutElement>().ignoreLayout = true;
+        Graphic g = dragIcon.GetComponent<Image>();
         g.SetNativeSize();
         g.raycastTarget = false;
 
         while (InputVCR.handler.GetMouseButton(0))
         {
-            temp.transform.position = InputVCR.handler.mousePosition;
+            dragIcon.transform.position = InputVCR.handler.mousePosition;
             if (!FUtilities.IsPointOnInterface())
             {
                 Debug.Log("Start Drag");
-                Destroy(temp);
+                Destroy(dragIcon);
                 break;
             }
             yield return null;
         }
-        if (temp != null)
+        if (dragIcon != null)
         {
-            Destroy(temp);
+            Destroy(dragIcon);
         }
 
         FSParametricHole preset = null;

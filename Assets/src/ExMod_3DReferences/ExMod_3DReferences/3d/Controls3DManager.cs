@@ -696,19 +696,19 @@ public class Controls3DManager : MonoBehaviour
 
   private IEnumerator RotateIE()
   {
-    GameObject temp = new GameObject("TempGO");
-    temp.transform.position = this.target2D.transform.position;
-    temp.transform.rotation = this.target2D.transform.rotation;
+    GameObject rotationHelper = new GameObject("TempGO");
+    rotationHelper.transform.position = this.target2D.transform.position;
+    rotationHelper.transform.rotation = this.target2D.transform.rotation;
     while (InputVCR.handler.GetMouseButton(0))
     {
       yield return (object) null;
-      temp.transform.Rotate(Vector3.up, (-InputVCR.handler.GetAxis("Mouse X") - InputVCR.handler.GetAxis("Mouse Y")) * this.rotInt);
-      this.target2D.transform.eulerAngles = FUtilities.ClampVector(temp.transform.eulerAngles, 5f);
+      rotationHelper.transform.Rotate(Vector3.up, (-InputVCR.handler.GetAxis("Mouse X") - InputVCR.handler.GetAxis("Mouse Y")) * this.rotInt);
+      this.target2D.transform.eulerAngles = FUtilities.ClampVector(rotationHelper.transform.eulerAngles, 5f);
       this.target2D.SendMessage("Update3D", (object) Vector3.zero);
       this.UpdateStringValues();
     }
     yield return (object) null;
-    UnityEngine.Object.Destroy((UnityEngine.Object) temp);
+    UnityEngine.Object.Destroy((UnityEngine.Object) rotationHelper);
     GLobalUI.enableGlobalUI = true;
     this.UpdateStringValues();
   }

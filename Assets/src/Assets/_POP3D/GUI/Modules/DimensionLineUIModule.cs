@@ -84,12 +84,12 @@ public class DimensionLineUIModule : ObjUIModule
 
     public void ChangeLength(string _l)
     {
-        float temp = FUtilities.StringToFloat(_l);
-        temp = Mathf.Clamp(temp, 0.0f, 100000);
+        float newLength = FUtilities.StringToFloat(_l);
+        newLength = Mathf.Clamp(newLength, 0.0f, 100000);
 
         MultiselectManager.ApplyToSelectedPOPObjects((POPObject go) => {
             if (!(go is DimensionLine)) return;
-            (go as DimensionLine).length = temp;
+            (go as DimensionLine).length = newLength;
         }, "Change Dimension line length");
         lengthInput.SetText(FUtilities.FloatToString(line.length, ""), true);
     }

@@ -54,8 +54,8 @@ public class SupportedMaterialTypesManager :IDisposable {
         var surfacedObjects = new List<POPObject>();
         foreach (var floor in currProject.Flat.floors)
         {
-            var tmp = floor.GetPOPObjects();
-            if (tmp != null) surfacedObjects.AddRange(tmp);
+            var floorObjects = floor.GetPOPObjects();
+            if (floorObjects != null) surfacedObjects.AddRange(floorObjects);
         }
         foreach (var obj in surfacedObjects)
             if (obj as SurfacedObject != null)

@@ -9,7 +9,7 @@ public class LayOutElementHelper : MonoBehaviour
 	public void UpdateActiveElements()
 	{
 		Image[] ims = gameObject.GetComponentsInChildren<Image>(true);
-		bool flag = false;
+		bool foundEnabled = false;
 		for (int i = 0; i < ims.Length; i++)
 		{
 			if(ims[i].name.StartsWith("ignore"))
@@ -18,9 +18,9 @@ public class LayOutElementHelper : MonoBehaviour
             }
 			if(ims[i].enabled)
 			{
-				flag = true;
+				foundEnabled = true;
 			}
-			ims[i].gameObject.SetActive(flag);
+			ims[i].gameObject.SetActive(foundEnabled);
 		}
     }
 }
