@@ -163,7 +163,7 @@ public class CalcAreaFromPoint : MonoBehaviour
     {
         if (points == null || points.Count <= 0)
             return null;
-        List<Vector3> list1 = new List<Vector3>();
+        List<Vector3> contour = new List<Vector3>();
 
         int i;
         for (i = 0; i < points.Count; i++)
@@ -185,13 +185,13 @@ public class CalcAreaFromPoint : MonoBehaviour
                         int count = Mathf.Min(wp1.rightBorder.Count, wp1.leftBorder.Count);
                         for (int j = 1; j < count; j++)
                         {
-                            list1.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
+                            contour.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(wp1.pointStart.thisTransform.localPosition);
-                        list1.Add(wp1.pointEnd.thisTransform.localPosition);
+                        contour.AddIfLastNotEqual(wp1.pointStart.thisTransform.localPosition);
+                        contour.Add(wp1.pointEnd.thisTransform.localPosition);
                     }
                 }
                 else
@@ -201,13 +201,13 @@ public class CalcAreaFromPoint : MonoBehaviour
                         int index = Mathf.Min(wp1.rightBorder.Count, wp1.leftBorder.Count) - 1;
                         for (int j = index; j >= 0; j--)
                         {
-                            list1.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
+                            contour.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(wp1.pointEnd.thisTransform.localPosition);
-                        list1.Add(wp1.pointStart.thisTransform.localPosition);
+                        contour.AddIfLastNotEqual(wp1.pointEnd.thisTransform.localPosition);
+                        contour.Add(wp1.pointStart.thisTransform.localPosition);
                     }
                 }
             }
@@ -219,14 +219,14 @@ public class CalcAreaFromPoint : MonoBehaviour
                     {
                         for (int j = 1; j < wp1.rightBorder.Count; j++)
                         {
-                            list1.Add(wp1.rightBorder[j]);
+                            contour.Add(wp1.rightBorder[j]);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(
+                        contour.AddIfLastNotEqual(
                             wp2.WallIsZeroWidth && wp1.pointStart.walls.Count == 2 ? wp1.p1 : wp1.p1x);
-                        list1.Add(
+                        contour.Add(
                             wp3.WallIsZeroWidth && wp1.pointEnd.walls.Count == 2 ? wp1.p4 : wp1.p4x);
                     }
                 }
@@ -237,38 +237,38 @@ public class CalcAreaFromPoint : MonoBehaviour
                         int max = wp1.leftBorder.Count - 2;
                         for (int j = max; j >= 0; j--)
                         {
-                            list1.Add(wp1.leftBorder[j]);
+                            contour.Add(wp1.leftBorder[j]);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(
+                        contour.AddIfLastNotEqual(
                             wp2.WallIsZeroWidth && wp1.pointEnd.walls.Count == 2 ? wp1.p3 : wp1.p3x);
-                        list1.Add(
+                        contour.Add(
                             wp3.WallIsZeroWidth && wp1.pointStart.walls.Count == 2 ? wp1.p2 : wp1.p2x);
                     }
                 }
             }
         }
-        if (list1[0] == list1[list1.Count - 1])
-            list1.RemoveAt(list1.Count - 1);
-        for (i = 0; i < list1.Count; i++)
+        if (contour[0] == contour[contour.Count - 1])
+            contour.RemoveAt(contour.Count - 1);
+        for (i = 0; i < contour.Count; i++)
         {
             int ai = i;
-            int bi = TriangulatorD.GetCircleIndex(i + 1, list1.Count);
-            int ci = TriangulatorD.GetCircleIndex(i + 2, list1.Count);
+            int bi = TriangulatorD.GetCircleIndex(i + 1, contour.Count);
+            int ci = TriangulatorD.GetCircleIndex(i + 2, contour.Count);
 
-            Vector3 a = list1[ai];
-            Vector3 b = list1[bi];
-            Vector3 c = list1[ci];
+            Vector3 a = contour[ai];
+            Vector3 b = contour[bi];
+            Vector3 c = contour[ci];
 
             if (Mathf.Abs(Vector3.Dot(Vector3.Normalize(b - a), Vector3.Normalize(c - b))) > 0.99999f)
             {
-                list1.RemoveAt(bi);
+                contour.RemoveAt(bi);
             }
         }
-        list1 = CheckForIntersections(list1);
-        return list1.ToArray();
+        contour = CheckForIntersections(contour);
+        return contour.ToArray();
     }
 
     public static List<Vector3> CheckForIntersections(List<Vector3> points)
@@ -378,7 +378,7 @@ public class CalcAreaFromPoint : MonoBehaviour
     {
         if (points == null || points.Count <= 0)
             return null;
-        List<Vector3> list1 = new List<Vector3>();
+        List<Vector3> contour = new List<Vector3>();
 
         int i;
         for (i = 0; i < points.Count; i++)
@@ -400,13 +400,13 @@ public class CalcAreaFromPoint : MonoBehaviour
                         int count = Mathf.Min(wp1.rightBorder.Count, wp1.leftBorder.Count);
                         for (int j = 1; j < count; j++)
                         {
-                            list1.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
+                            contour.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(wp1.pointStart.thisTransform.localPosition);
-                        list1.Add(wp1.pointEnd.thisTransform.localPosition);
+                        contour.AddIfLastNotEqual(wp1.pointStart.thisTransform.localPosition);
+                        contour.Add(wp1.pointEnd.thisTransform.localPosition);
                     }
                 }
                 else
@@ -416,13 +416,13 @@ public class CalcAreaFromPoint : MonoBehaviour
                         int index = Mathf.Min(wp1.rightBorder.Count, wp1.leftBorder.Count) - 1;
                         for (int j = index; j >= 0; j--)
                         {
-                            list1.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
+                            contour.Add((wp1.rightBorder[j] + wp1.leftBorder[j]) * 0.5f);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(wp1.pointEnd.thisTransform.localPosition);
-                        list1.Add(wp1.pointStart.thisTransform.localPosition);
+                        contour.AddIfLastNotEqual(wp1.pointEnd.thisTransform.localPosition);
+                        contour.Add(wp1.pointStart.thisTransform.localPosition);
                     }
                 }
             }
@@ -434,14 +434,14 @@ public class CalcAreaFromPoint : MonoBehaviour
                     {
                         for (int j = 1; j < wp1.leftBorder.Count; j++)
                         {
-                            list1.Add(wp1.leftBorder[j]);
+                            contour.Add(wp1.leftBorder[j]);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(
+                        contour.AddIfLastNotEqual(
                             wp2.WallIsZeroWidth && wp1.pointStart.walls.Count == 2 ? wp1.p2 : wp1.p2x);
-                        list1.Add(
+                        contour.Add(
                             wp3.WallIsZeroWidth && wp1.pointEnd.walls.Count == 2 ? wp1.p3 : wp1.p3x);
                     }
                 }
@@ -452,39 +452,39 @@ public class CalcAreaFromPoint : MonoBehaviour
                         int max = wp1.rightBorder.Count - 2;
                         for (int j = max; j >= 0; j--)
                         {
-                            list1.Add(wp1.rightBorder[j]);
+                            contour.Add(wp1.rightBorder[j]);
                         }
                     }
                     else
                     {
-                        list1.AddIfLastNotEqual(
+                        contour.AddIfLastNotEqual(
                             wp2.WallIsZeroWidth && wp1.pointEnd.walls.Count == 2 ? wp1.p4 : wp1.p4x);
 
-                        list1.Add(
+                        contour.Add(
                             wp3.WallIsZeroWidth && wp1.pointStart.walls.Count == 2 ? wp1.p1 : wp1.p1x);
                     }
                 }
             }
         }
-        if (list1[0] == list1[list1.Count - 1])
-            list1.RemoveAt(list1.Count - 1);
-        for (i = 0; i < list1.Count; i++)
+        if (contour[0] == contour[contour.Count - 1])
+            contour.RemoveAt(contour.Count - 1);
+        for (i = 0; i < contour.Count; i++)
         {
             int ai = i;
-            int bi = TriangulatorD.GetCircleIndex(i + 1, list1.Count);
-            int ci = TriangulatorD.GetCircleIndex(i + 2, list1.Count);
+            int bi = TriangulatorD.GetCircleIndex(i + 1, contour.Count);
+            int ci = TriangulatorD.GetCircleIndex(i + 2, contour.Count);
 
-            Vector3 a = list1[ai];
-            Vector3 b = list1[bi];
-            Vector3 c = list1[ci];
+            Vector3 a = contour[ai];
+            Vector3 b = contour[bi];
+            Vector3 c = contour[ci];
 
             if (Mathf.Abs(Vector3.Dot(Vector3.Normalize(b - a), Vector3.Normalize(c - b))) > 0.99999f)
             {
-                list1.RemoveAt(bi);
+                contour.RemoveAt(bi);
             }
         }
-        list1 = CheckForIntersections(list1);
-        return list1.ToArray();
+        contour = CheckForIntersections(contour);
+        return contour.ToArray();
     }   
 
     public static bool Vector3Equals(Vector3 a, Vector3 b) { return a.ToString("f3").Equals(b.ToString("f3")); }

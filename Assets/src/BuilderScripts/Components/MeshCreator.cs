@@ -545,14 +545,14 @@ public class MeshCreator
     {
         var m = Matrix4x4.TRS(p1, Quaternion.LookRotation(normal, up), Vector3.one).inverse;
 
-        var temp = m.MultiplyPoint(p1);
-        var vuv1 = uvs == null ? new Vector2(temp.x, temp.y) : uvs[0];
-        temp = m.MultiplyPoint(p2);
-        var vuv2 = uvs == null ? new Vector2(temp.x, temp.y) : uvs[1];
-        temp = m.MultiplyPoint(p3);
-        var vuv3 = uvs == null ? new Vector2(temp.x, temp.y) : uvs[2];
-        temp = m.MultiplyPoint(p4);
-        var vuv4 = uvs == null ? new Vector2(temp.x, temp.y) : uvs[3];
+        var localPoint = m.MultiplyPoint(p1);
+        var vuv1 = uvs == null ? new Vector2(localPoint.x, localPoint.y) : uvs[0];
+        localPoint = m.MultiplyPoint(p2);
+        var vuv2 = uvs == null ? new Vector2(localPoint.x, localPoint.y) : uvs[1];
+        localPoint = m.MultiplyPoint(p3);
+        var vuv3 = uvs == null ? new Vector2(localPoint.x, localPoint.y) : uvs[2];
+        localPoint = m.MultiplyPoint(p4);
+        var vuv4 = uvs == null ? new Vector2(localPoint.x, localPoint.y) : uvs[3];
 
         AddTriangle(p1, normal, vuv1, p2, normal, vuv2, p3, normal, vuv3);
         AddTriangle(p1, normal, vuv1, p3, normal, vuv3, p4, normal, vuv4);

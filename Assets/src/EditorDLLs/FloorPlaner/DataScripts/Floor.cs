@@ -431,11 +431,11 @@ public class Floor : Optionable
 			return null;
 		}
 		POPObject[] componentsInChildren = root2DObject.GetComponentsInChildren<POPObject>();
-		int num = 0;
+		int index2D = 0;
 		POPObject result;
 		while (true)
 		{
-			if (num >= componentsInChildren.Length)
+			if (index2D >= componentsInChildren.Length)
 			{
 				componentsInChildren = root3DObject.GetComponentsInChildren<POPObject>();
 				for (int i = 0; i < componentsInChildren.Length; i++)
@@ -450,28 +450,28 @@ public class Floor : Optionable
 					return null;
 				}
 				componentsInChildren = WallsPlansManager.RootObject.GetComponentsInChildren<POPObject>();
-				int num2 = 0;
+				int planIndex = 0;
 				while (true)
 				{
-					if (num2 >= componentsInChildren.Length)
+					if (planIndex >= componentsInChildren.Length)
 					{
 						return null;
 					}
-					if (componentsInChildren[num2].id == id)
+					if (componentsInChildren[planIndex].id == id)
 					{
 						break;
 					}
-					num2++;
+					planIndex++;
 				}
-				result = componentsInChildren[num2];
+				result = componentsInChildren[planIndex];
 				break;
 			}
-			if (componentsInChildren[num].id == id)
+			if (componentsInChildren[index2D].id == id)
 			{
-				result = componentsInChildren[num];
+				result = componentsInChildren[index2D];
 				break;
 			}
-			num++;
+			index2D++;
 		}
 		return result;
 	}
@@ -1610,10 +1610,10 @@ public class Floor : Optionable
 		for (int j = 0; j < walls.Count; j++)
 		{
 			UFWallsPlan uFWallsPlan = walls[j];
-			Vector3 vector = uFWallsPlan.GetPosition(0.5f) + Vector3.up;
+			Vector3 wallMiddle = uFWallsPlan.GetPosition(0.5f) + Vector3.up;
 			Vector3 normal = uFWallsPlan.GetNormal(0.5f);
-			Room roomUnderPoint = Room.GetRoomUnderPoint(vector + normal * 0.01f, 2f);
-			Room roomUnderPoint2 = Room.GetRoomUnderPoint(vector - normal * 0.01f, 2f);
+			Room roomUnderPoint = Room.GetRoomUnderPoint(wallMiddle + normal * 0.01f, 2f);
+			Room roomUnderPoint2 = Room.GetRoomUnderPoint(wallMiddle - normal * 0.01f, 2f);
 			if (!(roomUnderPoint == null) && !(roomUnderPoint2 == null))
 			{
 				if (roomUnderPoint.wallsIn == null)
@@ -2123,8 +2123,8 @@ public class Floor : Optionable
 				Vector3 position2 = simplePoint2.thisTransform.position;
 				Vector3 position3 = simplePoint3.thisTransform.position;
 				Vector3 from = position2 - position;
-				Vector3 vector = position3 - position2;
-				float y = Vector3.Cross(from, vector).y;
+				Vector3 to = position3 - position2;
+				float y = Vector3.Cross(from, to).y;
 				turnSignSum += Math.Sign(y);
 			}
 		}
@@ -2164,12 +2164,12 @@ public class Floor : Optionable
 					continue;
 				}
 				float d = uFWallsPlan.width * 0.5f + 0.0055f;
-				Vector3 vector = uFWallsPlan.GetPosition(0.5f) + uFWallsPlan.myFloor.root2DObject.transform.position;
-				Vector3 vector2 = uFWallsPlan.GetNormal(0.5f) * d;
-				isBadRoom = CheckIfBadRoom(vector + vector2, room.id, uFWallsPlan.id);
+				Vector3 wallMiddle = uFWallsPlan.GetPosition(0.5f) + uFWallsPlan.myFloor.root2DObject.transform.position;
+				Vector3 normalOffset = uFWallsPlan.GetNormal(0.5f) * d;
+				isBadRoom = CheckIfBadRoom(wallMiddle + normalOffset, room.id, uFWallsPlan.id);
 				if (!isBadRoom)
 				{
-					isBadRoom = CheckIfBadRoom(vector - vector2, room.id, uFWallsPlan.id);
+					isBadRoom = CheckIfBadRoom(wallMiddle - normalOffset, room.id, uFWallsPlan.id);
 				}
 				if (isBadRoom)
 				{
@@ -2264,14 +2264,14 @@ public class Floor : Optionable
 			{
 				continue;
 			}
-			Vector3 vector = walls[k].GetCenterMeshPoint() + walls[k].myFloor.root2DObject.transform.position;
+			Vector3 wallCenter = walls[k].GetCenterMeshPoint() + walls[k].myFloor.root2DObject.transform.position;
 			Vector3 normal = walls[k].GetNormal(0.5f);
 			float d = 0.01f;
-			Vector3 vector2 = (walls[k].width * 0.5f + d + 0.001f) * normal;
+			Vector3 normalOffset = (walls[k].width * 0.5f + d + 0.001f) * normal;
 			Room room2 = null;
 			if (walls[k].roomForPart1 == null)
 			{
-				room2 = GetSmallesRoomBySphereCast(vector + vector2, walls[k].myFloor.id, d);
+				room2 = GetSmallesRoomBySphereCast(wallCenter + normalOffset, walls[k].myFloor.id, d);
 				if (room2 != null)
 				{
 					walls[k].roomForPart1 = room2;
@@ -2281,7 +2281,7 @@ public class Floor : Optionable
 			}
 			if (walls[k].roomForPart2 == null)
 			{
-				room2 = GetSmallesRoomBySphereCast(vector - vector2, walls[k].myFloor.id, d);
+				room2 = GetSmallesRoomBySphereCast(wallCenter - normalOffset, walls[k].myFloor.id, d);
 				if (room2 != null)
 				{
 					walls[k].roomForPart2 = room2;
@@ -2375,11 +2375,11 @@ public class Floor : Optionable
 			Vector3 position = points[TriangulatorD.GetCircleIndex(i - 1, points.Count)].thisTransform.position;
 			Vector3 position2 = points[i].thisTransform.position;
 			Vector3 position3 = points[TriangulatorD.GetCircleIndex(i + 1, points.Count)].thisTransform.position;
-			Vector3 vector = Vector3.Normalize(position2 - position);
-			Vector3 vector2 = Vector3.Normalize(position3 - position2);
-			if (Math.Abs(Vector3.Dot(vector, vector2)) < 1f)
+			Vector3 inDir = Vector3.Normalize(position2 - position);
+			Vector3 outDir = Vector3.Normalize(position3 - position2);
+			if (Math.Abs(Vector3.Dot(inDir, outDir)) < 1f)
 			{
-				float crossY = Vector3.Cross(vector.normalized, vector2.normalized).y;
+				float crossY = Vector3.Cross(inDir.normalized, outDir.normalized).y;
 				turnSignSum += Mathf.Sign(crossY);
 			}
 		}
@@ -3468,9 +3468,9 @@ public class Floor : Optionable
 			array = ((CheckDirection(closetContours[i]) >= 0) ? CalcAreaFromPoint.GetRealLeftPointsOfCloseArea(closetContours[i], true, false) : CalcAreaFromPoint.GetRealRightPointsOfCloseArea(closetContours[i], true, false));
 			if (array != null && array.Length != 0)
 			{
-				List<Vector3> list2 = new List<Vector3>();
-				list2.AddRange(array);
-				list.Add(list2);
+				List<Vector3> contourPoints = new List<Vector3>();
+				contourPoints.AddRange(array);
+				list.Add(contourPoints);
 			}
 		}
 		return list;
