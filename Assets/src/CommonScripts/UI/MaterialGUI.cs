@@ -575,9 +575,9 @@ public partial class MaterialGUI : MonoBehaviour {
         for (int i = 0; i < _group.Furnitures.Count; i++)
         {
             POPObject tempFC = _group.Furnitures[i];
-            GameObject temp = GameObject.Instantiate(groupFurniturePrefab, groupFurniturePrefab.transform.parent) as GameObject;
-            temp.SetActive(true);
-            GUIElementSetter gsetter = temp.GetComponent<GUIElementSetter>();
+            GameObject furnitureRow = GameObject.Instantiate(groupFurniturePrefab, groupFurniturePrefab.transform.parent) as GameObject;
+            furnitureRow.SetActive(true);
+            GUIElementSetter gsetter = furnitureRow.GetComponent<GUIElementSetter>();
             
             gsetter.SetTextWithName(new KeyValuePair<string, string>("Caption", _group.Furnitures[i].lot.caption));
             CommonHelper.RunCoroutine(_group.Furnitures[i].lot.LoadPreviewImage(54), () =>
@@ -585,7 +585,7 @@ public partial class MaterialGUI : MonoBehaviour {
                 if (gsetter != null && tempFC != null)
                     gsetter.SetTextureWithName(new KeyValuePair<string, Texture>("preview", tempFC.lot.GetPreviewImage(54)));
             }); 
-            groupFurnitures.Add(temp, tempFC);
+            groupFurnitures.Add(furnitureRow, tempFC);
         }
     }
     void CheckEnableSaveGroupButton()
@@ -645,14 +645,14 @@ public partial class MaterialGUI : MonoBehaviour {
                 if (!isContains)
                 {
                     string fName = string.Format("{0}_{1}", cfc.lot.id, cfc.id);
-                    GameObject temp = Instantiate(previewGroup.gameObject, previewGroup.transform.parent) as GameObject;
-                    temp.name = fName;
-                    temp.SetActive(true);
-                    groupPrevs.Add(temp);
+                    GameObject groupPreview = Instantiate(previewGroup.gameObject, previewGroup.transform.parent) as GameObject;
+                    groupPreview.name = fName;
+                    groupPreview.SetActive(true);
+                    groupPrevs.Add(groupPreview);
                     CommonHelper.RunCoroutine(cfc.lot.LoadPreviewImage(49), () =>
                     {
-                        if (temp != null)
-                            FUtilities.SetTextureToImage(temp.GetComponent<Image>(), cfc.lot.GetPreviewImage(49) as Texture2D, false);
+                        if (groupPreview != null)
+                            FUtilities.SetTextureToImage(groupPreview.GetComponent<Image>(), cfc.lot.GetPreviewImage(49) as Texture2D, false);
                     });
                     count++;
                     lids.Add(fName);
@@ -668,12 +668,12 @@ public partial class MaterialGUI : MonoBehaviour {
                 {
                     CommonHelper.RunCoroutine(cfc.lot.LoadPreviewImage(49), () =>
                     {
-                        GameObject temp = Instantiate(previewGroup.gameObject, previewGroup.transform.parent) as GameObject;
-                        temp.name = fName;
-                        temp.SetActive(true);
-                        groupPrevs.Add(temp);
-                        if (temp != null)
-                            FUtilities.SetTextureToImage(temp.GetComponent<Image>(), cfc.lot.GetPreviewImage(49) as Texture2D, false);
+                        GameObject groupPreview = Instantiate(previewGroup.gameObject, previewGroup.transform.parent) as GameObject;
+                        groupPreview.name = fName;
+                        groupPreview.SetActive(true);
+                        groupPrevs.Add(groupPreview);
+                        if (groupPreview != null)
+                            FUtilities.SetTextureToImage(groupPreview.GetComponent<Image>(), cfc.lot.GetPreviewImage(49) as Texture2D, false);
                     });
                     count++;
                     lids.Add(fName);
@@ -1335,17 +1335,17 @@ public partial class MaterialGUI : MonoBehaviour {
         {
             for(int i = 0; i < msg.elementGroups.Count; i++)
             {
-                GameObject temp = GameObject.Instantiate(groupElementPrefab) as GameObject;
-                temp.SetActive(true);
-                temp.transform.SetParent(groupElementPrefab.transform.parent, false);
-                GroupElementGUI containerGUI = temp.GetComponent<GroupElementGUI>();
+                GameObject elementItem = GameObject.Instantiate(groupElementPrefab) as GameObject;
+                elementItem.SetActive(true);
+                elementItem.transform.SetParent(groupElementPrefab.transform.parent, false);
+                GroupElementGUI containerGUI = elementItem.GetComponent<GroupElementGUI>();
                 if (containerGUI != null)
                 {
                     containers.Add(containerGUI);
                 }
                 else
                 {
-                    Destroy(temp);
+                    Destroy(elementItem);
                 }
             }
         }
@@ -1380,17 +1380,17 @@ public partial class MaterialGUI : MonoBehaviour {
                             string lotId = showedPOPObj.GetOption(string.Format("s_re{0}", dumName), string.Empty).ToString();
                             if(!string.IsNullOrEmpty(lotId) && CatalogObjectStatic.GetLotById(lotId) != null)
                             {
-                                GameObject temp = GameObject.Instantiate(groupElementPrefab) as GameObject;
-                                temp.SetActive(true);
-                                temp.transform.SetParent(groupElementPrefab.transform.parent, false);
-                                GroupElementGUI containerGUI = temp.GetComponent<GroupElementGUI>();
+                                GameObject elementItem = GameObject.Instantiate(groupElementPrefab) as GameObject;
+                                elementItem.SetActive(true);
+                                elementItem.transform.SetParent(groupElementPrefab.transform.parent, false);
+                                GroupElementGUI containerGUI = elementItem.GetComponent<GroupElementGUI>();
                                 if (containerGUI != null)
                                 {
                                     containers.Add(containerGUI);
                                 }
                                 else
                                 {
-                                    Destroy(temp);
+                                    Destroy(elementItem);
                                 }
                             }
                         }
@@ -1529,12 +1529,12 @@ public partial class MaterialGUI : MonoBehaviour {
         {
             for (int i = 0; i < furBuilder.specialNotesObj.captions.Length; i++)
             {
-                GameObject temp = GameObject.Instantiate(specialNoteTogglePrefab) as GameObject;
-                temp.SetActive(true);
+                GameObject noteToggle = GameObject.Instantiate(specialNoteTogglePrefab) as GameObject;
+                noteToggle.SetActive(true);
                 if (!specialNoteTogglePrefab.transform.parent.gameObject.activeSelf)
                     specialNoteTogglePrefab.transform.parent.gameObject.SetActive(true);
-                temp.transform.SetParent(specialNoteTogglePrefab.transform.parent, false);
-                SpecialNoteObject containerGUI = temp.GetComponent<SpecialNoteObject>();
+                noteToggle.transform.SetParent(specialNoteTogglePrefab.transform.parent, false);
+                SpecialNoteObject containerGUI = noteToggle.GetComponent<SpecialNoteObject>();
                 if (containerGUI != null)
                 {
                     containerGUI.SetMyObj(furBuilder.specialNotesObj.captions[i].text, furBuilder.specialNotesObj.values[i], this);
@@ -1542,7 +1542,7 @@ public partial class MaterialGUI : MonoBehaviour {
                 }
                 else
                 {
-                    Destroy(temp);
+                    Destroy(noteToggle);
                 }
             }
         }
@@ -1710,23 +1710,23 @@ public partial class MaterialGUI : MonoBehaviour {
                     }
                 }
                 if (alreadyCreated) continue;
-                GameObject temp = GameObject.Instantiate(MatConGUIPrefab) as GameObject;
-                temp.SetActive(true);
+                GameObject matContItem = GameObject.Instantiate(MatConGUIPrefab) as GameObject;
+                matContItem.SetActive(true);
                 if(cgMats == null)
                 {
-                    temp.transform.SetParent(MatConGUIPrefab.transform.parent, false);
+                    matContItem.transform.SetParent(MatConGUIPrefab.transform.parent, false);
                 }else
                 {
-                    temp.transform.SetParent(cgMats.transform, false);
+                    matContItem.transform.SetParent(cgMats.transform, false);
                 }
-                MatContGUI containerGUI = temp.GetComponent<MatContGUI>();
+                MatContGUI containerGUI = matContItem.GetComponent<MatContGUI>();
                 if (containerGUI != null)
                 {
                     containerGUI.SetupMatContainer(on);
                     containers.Add(containerGUI);
                 }else
                 {
-                    Destroy(temp);
+                    Destroy(matContItem);
                 }
             }
         }
@@ -1794,10 +1794,10 @@ public partial class MaterialGUI : MonoBehaviour {
 
      void CreateSetsContainer(SetItem _s, ChangeMatContainer _cmc)
     {
-        GameObject temp = GameObject.Instantiate(setPrefab) as GameObject;
-        temp.SetActive(true);
-        temp.transform.SetParent(setPrefab.transform.parent, false);
-        SetItemGUI containerGUI = temp.GetComponent<SetItemGUI>();
+        GameObject setItem = GameObject.Instantiate(setPrefab) as GameObject;
+        setItem.SetActive(true);
+        setItem.transform.SetParent(setPrefab.transform.parent, false);
+        SetItemGUI containerGUI = setItem.GetComponent<SetItemGUI>();
         if (containerGUI != null)
         {
             containerGUI.matGUI = this;
@@ -1806,7 +1806,7 @@ public partial class MaterialGUI : MonoBehaviour {
         }
         else
         {
-            Destroy(temp);
+            Destroy(setItem);
         }
     }
 

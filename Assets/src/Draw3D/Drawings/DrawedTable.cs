@@ -1100,10 +1100,10 @@ public class DrawedTable : SurfacedObject, IFrameable
         Rows++;
         var lastIndex = basedTable.rows.Count - 1;
 
-        var temp = basedTable.rows[lastIndex];
-        temp.transform.transform.SetSiblingIndex(index.y);
+        var lastRow = basedTable.rows[lastIndex];
+        lastRow.transform.transform.SetSiblingIndex(index.y);
         basedTable.rows.RemoveAt(lastIndex);
-        basedTable.rows.Insert(index.y, temp);
+        basedTable.rows.Insert(index.y, lastRow);
 
         var list = basedTable.RowsData[lastIndex];
         basedTable.RowsData.RemoveAt(lastIndex);
@@ -1281,9 +1281,9 @@ public class DrawedTable : SurfacedObject, IFrameable
 
     public TableCell[] GetCellsInRow( int rowIndex )
     {
-        var temp = basedTable.RowsData[rowIndex];
+        var rowData = basedTable.RowsData[rowIndex];
         TableCell[] result =
-            new TableCell[temp.list.Count];
+            new TableCell[rowData.list.Count];
 
         for ( int i = 0; i < basedTable.Columns; i++ )
         {

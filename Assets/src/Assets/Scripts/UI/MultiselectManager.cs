@@ -938,11 +938,11 @@ public class MultiselectManager : MonoBehaviour {
 			get {
 				generalSelectedObjectsList.Clear();
 				if (URGui.in3D) {
-					List<POPObject> temp = new List<POPObject>();
+					List<POPObject> objects3D = new List<POPObject>();
 					foreach (POPObjectPart popObjectPart in selectedObjectsList3D) {
-						temp.Add(popObjectPart.myPObject);
+						objects3D.Add(popObjectPart.myPObject);
 					}
-					generalSelectedObjectsList.AddRange(temp);
+					generalSelectedObjectsList.AddRange(objects3D);
 				}
 				else {
 					generalSelectedObjectsList.AddRange(selectedObjectsList2D);	
@@ -1975,11 +1975,11 @@ public class MultiselectManager : MonoBehaviour {
 		}
 
 		public static void ChangeWallLot(Lot _lot) {
-			string str = "SetWallLot";
+			string messageName = "SetWallLot";
 			if (_lot == null) {
-				str = "FreeWallLot";
+				messageName = "FreeWallLot";
 			}
-			SendAllMessage(str, _lot);
+			SendAllMessage(messageName, _lot);
 		}
 
 		public static void ApplyForAll(Action<POPObject> act) {

@@ -3465,11 +3465,11 @@ public static class FUtilities
 
     public static string FloatToString(this float _num, string _pattern = "", bool shoulCheckMetricSystem = true, string _patternMeters = "#0.###")
     {
-        float num = RoundFloatFloat(_num, 1000f);
+        float displayValue = RoundFloatFloat(_num, 1000f);
 
         if (shoulCheckMetricSystem)
         {
-            num /= MetricSystemManager.MetricCoef;
+            displayValue /= MetricSystemManager.MetricCoef;
 
             if (MetricSystemManager.MetricSystem == MetricType.Millimeters)
             {
@@ -3485,14 +3485,14 @@ public static class FUtilities
             }
         }
 
-        return num.ToString(_pattern);
+        return displayValue.ToString(_pattern);
     }
 
     public static string FloatToString(float _num, MetricType metricType, string _patternMeters = "#0.###")
     {
-        float num = RoundFloatFloat(_num, 1000f);
+        float displayValue = RoundFloatFloat(_num, 1000f);
 
-        num /= MetricSystemManager.GetMetricCoef(metricType);
+        displayValue /= MetricSystemManager.GetMetricCoef(metricType);
 
         string _pattern = null;
 
@@ -3510,7 +3510,7 @@ public static class FUtilities
                 break;
         }
 
-        return num.ToString(_pattern);
+        return displayValue.ToString(_pattern);
     }
 
     public static float StringToFloat(this string _val)

@@ -98,35 +98,35 @@ public static class StrokeManagher
     public static string PrepareSvgToExport(string data, Color fill, bool asGroup = false, bool ignoreSystemStrokeColor = false)
     {
         var par = data.Split('\n');
-        List<string> str = new List<string>();
+        List<string> outLines = new List<string>();
         for (int p = 0; p < par.Length; p++)
         {
             if (!string.IsNullOrEmpty(par[p]))
             {
-                var temp = par[p];
+                var line = par[p];
                 var strokeIndex = par[p].IndexOf("stroke=");
                 if (strokeIndex > 0)
                 {
                     var stroke = GetStroke(par[p]);
-                    temp = par[p].Insert(strokeIndex,
+                    line = par[p].Insert(strokeIndex,
                         $"vector-effect=\"non-scaling-stroke\" style=\"{(ignoreSystemStrokeColor? "" : ("stroke:#" + (stroke == null? ColorHelper.HexFromRGB(UGlobalParameters.handler.wallColor).ToUpper() : ColorHelper.HexFromRGB(stroke.color).ToUpper())))};stroke-width:{(stroke == null ? "1" : stroke.thickness.ToString(System.Globalization.CultureInfo.InvariantCulture))};opacity:1\" ");
                     
                     if (!ignoreSystemStrokeColor)
                     {
-                        temp = temp.Replace("fill=\"white\"", "fill=\"#" + ColorHelper.HexFromRGB(fill) + "\"");
+                        line = line.Replace("fill=\"white\"", "fill=\"#" + ColorHelper.HexFromRGB(fill) + "\"");
                     }
                     if (!par[p].Contains("fill"))
                     {
-                        temp = temp.Insert(strokeIndex, $"fill=\"none\" ");
+                        line = line.Insert(strokeIndex, $"fill=\"none\" ");
                     }
-                    str.Add(temp);
+                    outLines.Add(line);
                 }
-                else if(!temp.Contains("svg") || !asGroup)
+                else if(!line.Contains("svg") || !asGroup)
                 {
-                    str.Add(temp);
+                    outLines.Add(line);
                 }
             }
         }
-        return string.Join("\n", str);
+        return string.Join("\n", outLines);
     }
 }
