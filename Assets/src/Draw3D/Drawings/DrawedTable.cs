@@ -1105,9 +1105,9 @@ public class DrawedTable : SurfacedObject, IFrameable
         basedTable.rows.RemoveAt(lastIndex);
         basedTable.rows.Insert(index.y, lastRow);
 
-        var list = basedTable.RowsData[lastIndex];
+        var lastRowData = basedTable.RowsData[lastIndex];
         basedTable.RowsData.RemoveAt(lastIndex);
-        basedTable.RowsData.Insert(index.y, list);
+        basedTable.RowsData.Insert(index.y, lastRowData);
 
         var bools = basedTable.selectionGrid.Values[lastIndex + 1];
         basedTable.selectionGrid.Values.RemoveAt(lastIndex + 1);

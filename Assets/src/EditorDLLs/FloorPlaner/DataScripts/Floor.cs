@@ -2347,24 +2347,24 @@ public class Floor : Optionable
 
 	public List<Room> GetRoomsBySphereCast(Vector3 castPoint, int myFloorId, float radius = 0.01f)
 	{
-		List<Room> list = null;
-		RaycastHit[] array = Physics.SphereCastAll(castPoint + Vector3.up, radius, -Vector3.up, 1.1f, 1 << LayerMask.NameToLayer("floor"));
-		if (array != null && array.Length != 0)
+		List<Room> rooms = null;
+		RaycastHit[] hits = Physics.SphereCastAll(castPoint + Vector3.up, radius, -Vector3.up, 1.1f, 1 << LayerMask.NameToLayer("floor"));
+		if (hits != null && hits.Length != 0)
 		{
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < hits.Length; i++)
 			{
-				Room room = CUtility.GetPOPObject(array[i].collider.gameObject) as Room;
+				Room room = CUtility.GetPOPObject(hits[i].collider.gameObject) as Room;
 				if (room != null && room.myFloor.id == myFloorId)
 				{
-					if (list == null)
+					if (rooms == null)
 					{
-						list = new List<Room>(0);
+						rooms = new List<Room>(0);
 					}
-					FUtilities.AddIfNotContains(list, room);
+					FUtilities.AddIfNotContains(rooms, room);
 				}
 			}
 		}
-		return list;
+		return rooms;
 	}
 
 	public static bool IsRightPointsDirection(List<SimplePoint> points)
@@ -2910,12 +2910,12 @@ public class Floor : Optionable
 
 	public void UpdateLabelPositions()
 	{
-		float b = Mathf.Min(HeightBounds2d + 0.01f, CCamera.current.transform.position.y - 0.1f) - DrawingManager.TotalDrawingObjectsCollideHeight(this);
+		float labelY = Mathf.Min(HeightBounds2d + 0.01f, CCamera.current.transform.position.y - 0.1f) - DrawingManager.TotalDrawingObjectsCollideHeight(this);
 		if (sSizes != null)
 		{
 			for (int i = 0; i < sSizes.Count; i++)
 			{
-				sSizes[i].transform.parent.localPosition = new Vector3(sSizes[i].transform.parent.localPosition.x, b, sSizes[i].transform.parent.localPosition.z);
+				sSizes[i].transform.parent.localPosition = new Vector3(sSizes[i].transform.parent.localPosition.x, labelY, sSizes[i].transform.parent.localPosition.z);
 			}
 		}
 		if (walls != null)
@@ -3464,12 +3464,12 @@ public class Floor : Optionable
 			{
 				continue;
 			}
-			Vector3[] array = null;
-			array = ((CheckDirection(closetContours[i]) >= 0) ? CalcAreaFromPoint.GetRealLeftPointsOfCloseArea(closetContours[i], true, false) : CalcAreaFromPoint.GetRealRightPointsOfCloseArea(closetContours[i], true, false));
-			if (array != null && array.Length != 0)
+			Vector3[] outlinePoints = null;
+			outlinePoints = ((CheckDirection(closetContours[i]) >= 0) ? CalcAreaFromPoint.GetRealLeftPointsOfCloseArea(closetContours[i], true, false) : CalcAreaFromPoint.GetRealRightPointsOfCloseArea(closetContours[i], true, false));
+			if (outlinePoints != null && outlinePoints.Length != 0)
 			{
 				List<Vector3> contourPoints = new List<Vector3>();
-				contourPoints.AddRange(array);
+				contourPoints.AddRange(outlinePoints);
 				list.Add(contourPoints);
 			}
 		}
