@@ -2116,9 +2116,9 @@ public partial class MaterialGUI : MonoBehaviour {
                 return;
             if (po.GetType() != showedPOPObj.GetType())
                 return;
-            string _temp = (showedPOPObj as ModificableSurfacedObject).GetTemplateForPart(clickedGO);
-            if (!string.IsNullOrEmpty(_temp))
-                (po as ModificableSurfacedObject).ApplyTemplateForPart(hit_hint.forGO.gameObject, _temp);
+            string template = (showedPOPObj as ModificableSurfacedObject).GetTemplateForPart(clickedGO);
+            if (!string.IsNullOrEmpty(template))
+                (po as ModificableSurfacedObject).ApplyTemplateForPart(hit_hint.forGO.gameObject, template);
         }
     }
 

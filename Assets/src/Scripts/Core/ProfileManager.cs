@@ -227,14 +227,14 @@ public class ProfileManager : MonoBehaviour
             return false;
         }
 
-        bool ret = teamSettingsKeys.Contains(key);
+        bool isTeamKey = teamSettingsKeys.Contains(key);
         foreach (var element in teamSettingsKeys)
         {
             if (key.StartsWith(element))
                 return true;
         }
 
-        return ret;
+        return isTeamKey;
     }
 
     /// <summary>Устарел, либо помечен как обсолютный(absolet). Есть проблемы с null значением.</summary>

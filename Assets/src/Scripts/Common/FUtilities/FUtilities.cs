@@ -2572,7 +2572,7 @@ public static class FUtilities
 
     public static float FindCenterOfTheWall(UFWallsPlan _wall, Vector3 _pos)
     {
-        float tempPos = 0;
+        float hitCoef = 0;
         float startPos = 0.01f;
         float endPos = 0.99f;
         
@@ -2630,57 +2630,57 @@ public static class FUtilities
 
             if (Physics.Raycast(new Ray(pos1 + _wall.thisTransform.forward * _wall.width * 0.499f, _wall.thisTransform.right), out hit, Mathf.Infinity, FUtilities.GetMaskForLayers(LayerMask.NameToLayer("WallObjects"), LayerMask.NameToLayer("SimplePoint"), LayerMask.NameToLayer("WallLimit"))))
             {
-                tempPos = _wall.CoefOnThis(hit.point);
+                hitCoef = _wall.CoefOnThis(hit.point);
 
-                if (tempPos > pos)
+                if (hitCoef > pos)
                 {
-                    endPos = Mathf.Min(endPos, tempPos);
+                    endPos = Mathf.Min(endPos, hitCoef);
                 }
-                else if (tempPos < pos)
+                else if (hitCoef < pos)
                 {
-                    startPos = Mathf.Max(startPos, tempPos);
+                    startPos = Mathf.Max(startPos, hitCoef);
                 }
             }
 
             if (Physics.Raycast(new Ray(pos1 - _wall.thisTransform.forward * _wall.width * 0.499f, _wall.thisTransform.right), out hit, Mathf.Infinity, FUtilities.GetMaskForLayers(LayerMask.NameToLayer("WallObjects"), LayerMask.NameToLayer("SimplePoint"), LayerMask.NameToLayer("WallLimit"))))
             {
-                tempPos = _wall.CoefOnThis(hit.point);
+                hitCoef = _wall.CoefOnThis(hit.point);
 
-                if (tempPos > pos)
+                if (hitCoef > pos)
                 {
-                    endPos = Mathf.Min(endPos, tempPos);
+                    endPos = Mathf.Min(endPos, hitCoef);
                 }
-                else if (tempPos < pos)
+                else if (hitCoef < pos)
                 {
-                    startPos = Mathf.Max(startPos, tempPos);
+                    startPos = Mathf.Max(startPos, hitCoef);
                 }
             }
 
             if (Physics.Raycast(new Ray(pos1 + _wall.thisTransform.forward * _wall.width * 0.499f, -_wall.thisTransform.right), out hit, Mathf.Infinity, FUtilities.GetMaskForLayers(LayerMask.NameToLayer("WallObjects"), LayerMask.NameToLayer("SimplePoint"), LayerMask.NameToLayer("WallLimit"))))
             {
-                tempPos = _wall.CoefOnThis(hit.point);
+                hitCoef = _wall.CoefOnThis(hit.point);
 
-                if (tempPos > pos)
+                if (hitCoef > pos)
                 {
-                    endPos = Mathf.Min(endPos, tempPos);
+                    endPos = Mathf.Min(endPos, hitCoef);
                 }
-                else if (tempPos < pos)
+                else if (hitCoef < pos)
                 {
-                    startPos = Mathf.Max(startPos, tempPos);
+                    startPos = Mathf.Max(startPos, hitCoef);
                 }
             }
 
             if (Physics.Raycast(new Ray(pos1 - _wall.thisTransform.forward * _wall.width * 0.499f, -_wall.thisTransform.right), out hit, Mathf.Infinity, FUtilities.GetMaskForLayers(LayerMask.NameToLayer("WallObjects"), LayerMask.NameToLayer("SimplePoint"), LayerMask.NameToLayer("WallLimit"))))
             {
-                tempPos = _wall.CoefOnThis(hit.point);
+                hitCoef = _wall.CoefOnThis(hit.point);
 
-                if (tempPos > pos)
+                if (hitCoef > pos)
                 {
-                    endPos = Mathf.Min(endPos, tempPos);
+                    endPos = Mathf.Min(endPos, hitCoef);
                 }
-                else if (tempPos < pos)
+                else if (hitCoef < pos)
                 {
-                    startPos = Mathf.Max(startPos, tempPos);
+                    startPos = Mathf.Max(startPos, hitCoef);
                 }
             }
         }
