@@ -86,6 +86,16 @@ public class UndoJsonTranslationsAndInputTests
     }
 
     [Fact]
+    public void APointReplacementRoundTripsThroughJson()
+    {
+        ReplacePoint again = new ReplacePoint();
+        again.Deserialize(JSON.JsonDecodeH(JSON.JsonEncode(new ReplacePoint { newPoint = 5, prevPoint = 4, prePos = new Vector3(1.5f, 0f, -2f) })));
+        Assert.Equal(5, again.newPoint);
+        Assert.Equal(4, again.prevPoint);
+        Assert.Equal(new Vector3(1.5f, 0f, -2f), again.prePos);   // where Execute puts the previous point back
+    }
+
+    [Fact]
     public void BrokenJsonGivesNoTable()
     {
         Assert.Null(JSON.JsonDecodeH("{\"id\":7,}"));

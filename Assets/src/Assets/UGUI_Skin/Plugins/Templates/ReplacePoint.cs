@@ -26,8 +26,9 @@ public class ReplacePoint : ICommand
     public override void Deserialize(Hashtable hashComm)
     {
         base.Deserialize(hashComm);
-        newPoint = (int)(float)CUtility.TryGetValue(hashComm, nameof(newPoint), 0);
-        prevPoint = (int)(float)CUtility.TryGetValue(hashComm, nameof(prevPoint), 0);
+        newPoint = CUtility.TryGetInt(hashComm, nameof(newPoint), 0);
+        prevPoint = CUtility.TryGetInt(hashComm, nameof(prevPoint), 0);
+        prePos = CUtility.TryGetVector3(hashComm, nameof(prePos), Vector3.zero);
 
         Hashtable wall = (Hashtable)CUtility.TryGetValue(hashComm, nameof(pwall), null);
         if (wall == null)
