@@ -216,8 +216,11 @@ public class ReleaseNoteManager : MonoBehaviour
     public void OnDontShow( bool _value )
     {
         string s = ProfileManager.GetSetting( "dontShowBanners", "" );
-        if ( currentBanner != null && !s.Contains( currentBanner.alias ) )
+        if ( currentBanner != null && _value && !IsBannerHidden( currentBanner ) )
             s += currentBanner.alias + ",";
+        else if ( currentBanner != null && !_value )
+            s = string.Join( ",", s.Split( ',' ).Where( a => a != currentBanner.alias ) );
+        ProfileManager.SetSetting( "dontShowBanners", s );
     }
 
     public bool IsBannerHidden( DailyAdvice.Banner _b )
