@@ -134,6 +134,7 @@ public class ReleaseNoteManager : MonoBehaviour
                 Button b = g.GetComponentInChildren<Button>();
                 if ( b != null )
                 {
+                    b.onClick.AddListener( CloseWindow );
                     if ( i == buttonCaps.Length - 1 && _buttonaction != null )
                     {
                         b.onClick.AddListener( _buttonaction );
@@ -146,7 +147,6 @@ public class ReleaseNoteManager : MonoBehaviour
                             URGui.OpenURLStatic( url );
                         } );
                     }
-                    b.onClick.AddListener( CloseWindow );
                     buttons.Add( g );
                 }
                 else
