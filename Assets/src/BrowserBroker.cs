@@ -85,7 +85,7 @@ public class BrowserBroker
             Debug.Log(string.Format("Load progress changed: {0}, {1}", eventArgs.Type, eventArgs.Progress));
             if (eventArgs.Type == ProgressChangeType.Finished)
             {
-                isLoadingRaw = true;
+                isLoadingRaw = false;
                 // The page finished loading
                 Debug.Log("The page finished loading");
                 
@@ -110,7 +110,7 @@ public class BrowserBroker
         vupBrowser.WebView.UrlChanged +=
             (sender, eventArgs) =>
             {
-                isLoadingRaw = false;
+                isLoadingRaw = true;
                 Debug.Log("URL changed: " + eventArgs.Url);
                 // The browser's URL is now eventArgs.Url
                 onNavStateChange();
