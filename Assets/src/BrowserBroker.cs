@@ -378,6 +378,10 @@ public class BrowserBroker
                 {
                     paramsToPass = JSON.JsonEncodeA(argument as ArrayList);
                 }
+                else if (argument is bool)
+                {
+                    paramsToPass = JsonConvert.ToString(argument);
+                }
                 else if (argument.GetType() == typeof(string))
                 {
                     paramsToPass = JsonConvert.ToString((string) argument);
