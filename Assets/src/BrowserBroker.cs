@@ -378,7 +378,7 @@ public class BrowserBroker
                 {
                     paramsToPass = JSON.JsonEncodeA(argument as ArrayList);
                 }
-                else if (argument is bool)
+                else if (argument == null || argument is bool)
                 {
                     paramsToPass = JsonConvert.ToString(argument);
                 }
