@@ -167,6 +167,7 @@ public class PostUtility
 		{
 			signSource += string.Format("{0}={1}", key, nvc.headers[key]);
 		}
+		signSource += CEncrypt.Md5Sum(nvc.data);
 		signSource += salt;
 		signSource = CEncrypt.Md5Sum(signSource);
 		return signSource;
