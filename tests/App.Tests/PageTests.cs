@@ -76,4 +76,31 @@ public class PageTests
             try { Directory.Delete(home, true); } catch (IOException) { }
         }
     }
+
+    // The new webview (Windows 11, -usenewwebview): the loading state follows the page's load, and the app's calls to the
+    // page write a boolean and a null argument as script literals.
+    [Fact]
+    public void NewWebViewReportsTheLoadAndSendsBooleansAndNulls()
+    {
+        var go = new UnityEngine.GameObject("WebView");
+        new UnityEngine.GameObject("CanvasWebViewPrefabView", typeof(UnityEngine.UI.RawImage)).transform.SetParent(go.transform, false);
+        var prefab = go.AddComponent<Vuplex.WebView.CanvasWebViewPrefab>();
+        var broker = new BrowserBroker(prefab);
+        InProcess.FramesUntil(() => broker.Initialized);
+        UnityEngine.Player.Frame(0.02f);
+        string page = Path.GetTempFileName();
+        bool loaded = false;
+        broker.onLoad += _ => loaded = true;
+        broker.LoadURL(new Uri(page).AbsoluteUri, true);
+        InProcess.FramesUntil(() => loaded);
+        File.Delete(page);
+        Assert.True(loaded);
+        Assert.False(broker.IsLoadingRaw);                                  // loaded: no longer loading
+        var sent = ((Vuplex.WebView.StandaloneWebView)prefab.WebView).SentScripts;
+        broker.CallFunction("UIInvokeFunction", _ => { }, "ShowGrid", false);
+        Assert.Equal("UIInvokeFunction(\"ShowGrid\", false);", sent[sent.Count - 1].Script);
+        broker.CallFunction("UIInvokeFunction", _ => { }, "LicenseUpdate", null);
+        Assert.Equal("UIInvokeFunction(\"LicenseUpdate\", null);", sent[sent.Count - 1].Script);
+        UnityEngine.Object.Destroy(go);
+    }
 }
