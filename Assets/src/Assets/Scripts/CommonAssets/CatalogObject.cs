@@ -716,7 +716,7 @@ public class CatalogObject
                     existsLots.Add(l);
                     continue;
                 }
-                ids[i] = ids[i].Substring(2);
+                ids[i] = ids[i].Substring(ids[i].IndexOf('_') + 1);
             }
 
             findInServer = true;
