@@ -1209,11 +1209,11 @@ public class CatalogObject
                 break;
 
             case SortingType.DateCreateAsc:
-                lots.Sort((Lot a, Lot b) => { return b.lastModified.CompareTo(a.lastModified); });
+                lots.Sort((Lot a, Lot b) => { return a.lastModified.CompareTo(b.lastModified); });
                 break;
             case SortingType.None:
             case SortingType.DateCreateDesc:
-                lots.Sort((Lot a, Lot b) => { return a.lastModified.CompareTo(b.lastModified); });
+                lots.Sort((Lot a, Lot b) => { return b.lastModified.CompareTo(a.lastModified); });
                 break;
         }
     }
