@@ -868,7 +868,7 @@ public class CatalogObject
         List<Lot> res = new List<Lot>();
         foreach (var lot in lots)
         {
-            bool sizeInd = SizeInDimensions(lot.size, minSize, maxSize);
+            bool sizeInd = SizeInDimensions(lot.size, minSize, maxSize == Vector3.zero ? Vector3.positiveInfinity : maxSize);
             bool rootTypeInd = rootType == CatalogType.None ? true : lot.rootType == rootType;
             bool brandInd = brands != null && brands.Count > 0 ? brands.Contains(lot.brandsId) : true;
             bool find = false;
