@@ -22,7 +22,7 @@ public class CatalogObject
     public bool Initialized { get; private set; } = false;
     public string[] AccessKeys { get; private set; }
     public string LiveSearchListUrl { get; private set; }
-    public Library[] Libraries { get; private set; }
+    public Library[] Libraries { get; private set; } = new Library[0];
     public Library[] ExtendLibraries { get; private set; }
     public string[] ExtendCatalogAccesKeys { get; private set; }
     public Library elementsOfPlan { get; private set; }
