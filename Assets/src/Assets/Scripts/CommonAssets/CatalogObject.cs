@@ -965,7 +965,7 @@ public class CatalogObject
         if (offset < ids.Count)
         {
             var idst = new List<string>();
-            for (int i = offset; i < count + offset; ++i)
+            for (int i = offset; count <= 0 || i < count + offset; ++i)
             {
                 if (i >= ids.Count)
                     break;
