@@ -67,6 +67,49 @@ public class LotFiltersMaterialsAndUpdateZipTests
     }
 
     [Fact]
+    public void CustomCategorySortsByDateAsTheServerAndFiltersWithoutSizes()
+    {
+        InitFilters();
+        Category favs = new Category { Caption = "Favourites", isCustom = true };
+        foreach (var (id, date, filter) in new[] { ("1", 1L, "10"), ("2", 3L, "11"), ("3", 2L, "10") })
+            favs.lots.Add(new Lot(new Hashtable { { "id", id }, { "lastModified", date }, { "caption", "Lot " + id }, { "filters", filter }, { "size", "(0.5,0.8,0.5)" } }));
+        CatalogObject catalog = new CatalogObject(new[] { "key" }, "https://catalog.telromex.example/api/v2.1");
+        List<string> Found(SortingType sorting, List<string> filters)
+        {
+            List<string> ids = null;
+            Run(catalog.FindLotsByCategory(favs, r => ids = r.lots.ConvertAll(l => l.id), null, 0, 0, sorting, filters));
+            return ids;
+        }
+
+        Assert.Equal(new[] { "1", "3", "2" }, Found(SortingType.DateCreateAsc, null));   // oldest first
+        Assert.Equal(new[] { "2", "3", "1" }, Found(SortingType.DateCreateDesc, null));  // newest first
+        Assert.Equal(new[] { "1", "3" }, Found(SortingType.Unsorting, new List<string> { "10" }));   // a filter, no size bounds
+    }
+
+    [Fact]
+    public void CatalogueFindsPrefixedIdsLocalLotsAndModifiersWithoutLibraries()
+    {
+        WithServer(null, (dir, data) =>
+        {
+            CatalogObject catalog = UGlobalParameters.CurrentUser.CatalogObject;
+            List<string> ids = new List<string> { "u3d_101" };
+            SearchLotsResult found = null;
+            RunLive(catalog.FindLotsByIds(ids, r => found = r));
+            Assert.Equal("101", Assert.Single(found.lots).id);   // the prefix stripped whole
+            Assert.Equal("101", ids[0]);
+
+            Category local = new Category { Caption = "Local", StorageMode = Category.LotStorageMode.LocalOnlyLots, Lib = new Library(), onlyThisLots = new List<string> { "104", "105" } };
+            RunLive(catalog.FindLotsByCategory(local, r => found = r));   // the default count: all of them
+            Assert.Equal(new[] { "105", "104" }, found.lots.ConvertAll(l => l.id));
+
+            CatalogObject bare = new CatalogObject(catalog.AccessKeys, "https://catalog." + WWWHelper.urlServer + "/api/v2.1");
+            RunLive(bare.Initialize(null, false));   // libraries not loaded
+            Assert.True(bare.Initialized);
+            Assert.Null(bare.FindCategoryByModificator("construction_view"));
+        });
+    }
+
+    [Fact]
     public void MaterialSetterGUIAppliesChangedColorToTheClickedSurface()
     {
         GameObject go = new GameObject("wall part");
