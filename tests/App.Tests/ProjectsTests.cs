@@ -48,4 +48,18 @@ public class ProjectsTests
         Assert.Equal(File.ReadAllBytes(server.DataPath("projects/1/v2.u3d")), File.ReadAllBytes(server.DataPath("projects/2/v1.u3d")));
         Assert.Contains("\"pathFile\":\"https://telromex.example/files/projects/2/v2.u3d\"", second);   // the app now works on the copy
     }
+
+    // A project opened by a link (telromex:HASH) that names no project yet: its first save makes it on the server, and the
+    // next save goes to that project, not to another new one.
+    [Fact]
+    public void ProjectOpenedByLinkWithoutIdIsSavedToOneServerProject()
+    {
+        using var server = ServerAndHost.Start();
+        File.WriteAllText(server.DataPath("hashes.json"), "{\"h1\":{\"user\":\"anna\",\"unityParams\":{\"projName\":\"Hash flat\"}}}");
+        const string Save = "key G\nwait 5\nkeydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 150\n";
+        string output = server.RunHost("wait 120\nweb ScreenEntryClose true\nwait 200\nweb CloseProjects true\nwait 30\n" + Save + Save + Quit, 90000, false, "telromex:h1");
+        Assert.Contains("Start open project 0, name Hash flat", output);
+        Assert.Single(JsonNode.Parse(File.ReadAllText(server.DataPath("projects.json"))).AsArray());
+        Assert.True(File.Exists(server.DataPath("projects/1/v2.u3d")), output);
+    }
 }

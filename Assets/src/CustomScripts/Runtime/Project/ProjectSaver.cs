@@ -332,7 +332,7 @@ public class ProjectSaver : IDisposable
 				}
 				if (projectID == "0" && newId != "0")
 				{
-					projectID = newId;
+					_project.ResetProjectId(newId);
 				}
 				notSaved = false;
 			}
