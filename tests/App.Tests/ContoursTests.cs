@@ -72,6 +72,22 @@ public class ContoursTests
         Assert.True(Vector2.Distance(new Vector2(0f, 3f), Assert.Single(undone.contours).points[3]) < 0.01f);   // its drop is not in the undo history (only its changes)
     }
 
+    // A contour element dropped by a wall snaps to it: the save keeps the wall, and so does the project opened again and saved.
+    [Fact]
+    public void ContourSnappedToAWallKeepsItsWall()
+    {
+        using var server = ServerAndHost.Start();
+        server.CreateProject("Flat");
+        string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
+            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
+            "wait 10\nkey Escape\nwait 10\n";
+        server.RunHost(SignIn + room + Drop("Cornice", 690, 300, true) + "key Escape\nwait 5\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);   // by the bottom wall (the first)
+        Assert.Equal(1, Assert.Single(Floor(server, 1).contours).wallId);
+        string again = server.RunHost(SignIn + "web CloseProjects true\nwait 10\nkey G\nwait 5\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n");
+        int saved = int.Parse(Regex.Matches(again, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Last().Groups[1].Value);   // the version saved after the load
+        Assert.Equal(1, Assert.Single(Floor(server, saved).contours).wallId);
+    }
+
     // The wall surface's shapes editor: the top wall's inner side selected in 3D, the wall design button opens it; the top
     // panel's shapes dragged onto the surface cut it, each into its own part: a full-height strip typed 0.2 m wide, an
     // ellipse and a polygon typed 0.4 by 0.4 (the polygon typed 5 sides), a rectangle typed 0.6 by 0.5, made 0.2 m higher

@@ -95,7 +95,7 @@ public class ContourControl : SurfacedObject, ISelectable
         fs.controlId = id;
         fs.ccPos = transform.localPosition;
         fs.ccRot = transform.localEulerAngles;
-        fs.wallId = -1;
+        fs.wallId = snapedWall != null ? snapedWall.id : -1;
         fs.options = GetOptions();
         fs.colors = GetColors();
         fs.includeToPlan = includeToPlan;
