@@ -188,8 +188,6 @@ public class LightSourceUIModule : ObjUIModule
 
         if (lightSourceControl != null)
         {
-            lightHandleColor.color = lightSourceControl.LightColor;
-            lightSourceColor.color = lightSourceControl.LightColor;
             MultiselectManager.ApplyToSelectedPOPObjects(delegate (POPObject go)
             {
                 if (go.LightSettingsData != null)
@@ -197,6 +195,8 @@ public class LightSourceUIModule : ObjUIModule
                     go.LightSettingsData.Temperature = (int)result;
                 }
             }, "Change temperature of lights");
+            lightHandleColor.color = lightSourceControl.LightColor;
+            lightSourceColor.color = lightSourceControl.LightColor;
         }
         else if (cmc != null)
         {

@@ -33,6 +33,12 @@ public class LightsTests
         Assert.Equal(3000, (int)light.LightSettingsData.Temperature);
         Assert.True((float)light.LightSettingsData.LightColor.b < 0.8f, app.Log);   // warm: less blue
         Assert.False((bool)light.GetOptionEnableLight(true, ""));
+        dynamic module = app.Static("UGlobalParameters", "handler").planObjectGUI.lightsourceModule;   // the old settings window's light module:
+        object warm = light.LightSettingsData.LightColor;
+        module.SetObject(light, null, true);
+        module.OnLightSourceKelvinStringChange("5000");                                                  // a temperature typed into its field
+        Assert.NotEqual(warm, (object)light.LightSettingsData.LightColor);
+        Assert.Equal((object)light.LightSettingsData.LightColor, (object)module.lightSourceColor.color);   // its preview shows the typed one
 
         dynamic sun = app.Static("URGui", "handler").sunLight.transform;
         app.Run("keydown LeftShift\nkey L\nkeyup LeftShift\nwait 5\n");
