@@ -108,4 +108,18 @@ public class DevPanelTests
         Assert.True(File.Exists(sent), output);
         Assert.Equal(4, Regex.Matches(File.ReadAllText(sent), "<PWall>").Count);
     }
+
+    // The single-file JSON export of a selection ends within a few frames: its file closed, its progress done.
+    [Fact]
+    public void SingleFileJsonExportEnds()
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "telromex-json-" + System.Guid.NewGuid().ToString("N"))).FullName;
+        var export = ObjExporter.ExportSelectionToSingleTreeWebGLJSON(new UnityEngine.Transform[0], "house", dir, 0);
+        int frames = 0;
+        while (export.MoveNext() && ++frames < 100) { }
+        Assert.True(frames < 100, "the export did not end");
+        Assert.Equal(1f, ObjExporter.exportProgress);
+        using (File.Open(Path.Combine(dir, "house.js"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }   // closed
+        Directory.Delete(dir, true);
+    }
 }

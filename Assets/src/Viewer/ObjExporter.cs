@@ -930,6 +930,7 @@ public class ObjExporter
         {
             yield return null;
             exportProgress = Mathf.PingPong(Time.time, 1);
+            end = true;
         }
         sw.Close();
         fs.Close();
