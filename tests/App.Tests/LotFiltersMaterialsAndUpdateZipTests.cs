@@ -66,6 +66,33 @@ public class LotFiltersMaterialsAndUpdateZipTests
         Assert.Null(FiltersManager.GetAllFiltersForLots(new List<string> { "999" }));
     }
 
+    // The lots window (a lot element's template in its list) shows the lots its search finds.
+    [Fact]
+    public void LotsDisplayShowsTheLotsASearchFinds()
+    {
+        WithServer(null, (dir, data) =>
+        {
+            GameObject root = new GameObject("LotsDisplay"), ui = new GameObject("ui"), view = new GameObject("view"), list = new GameObject("list");
+            root.SetActive(false);
+            ui.transform.SetParent(root.transform);
+            view.transform.SetParent(ui.transform);
+            list.transform.SetParent(view.transform);
+            LotElement template = new GameObject("LotElement").AddComponent<LotElement>();
+            template.transform.SetParent(list.transform);
+            template.myFavToggle = template.gameObject.AddComponent<UnityEngine.UI.Toggle>();
+            template.myButt = template.gameObject.AddComponent<UnityEngine.UI.Button>();
+            root.AddComponent<LotsDisplayGUI>().ui = ui;
+            root.SetActive(true);
+
+            LotElement[] shown = null;
+            RunLive(LotsDisplayGUI.DisplayLots(new SearchLotsRequest(null, null, null, "Oslo", null), null, false, null, null, null, null, r => shown = r));
+            Assert.Equal("101", Assert.Single(shown).myLot.id);
+            Assert.True(ui.activeSelf);
+            LotsDisplayGUI.Close();
+            GameObject.Destroy(root);
+        });
+    }
+
     [Fact]
     public void CustomCategorySortsByDateAsTheServerAndFiltersWithoutSizes()
     {

@@ -158,7 +158,7 @@ public class LotsDisplayGUI : MonoBehaviour
         handler.searchString = sreq.searchText;
         handler.searchGroupType = sreq.type;
         
-        yield return handler.UpdateLastLotsRequest ();
+        yield return handler.UpdateLastLotsRequest ((SearchLotsResult res) => DisplayLots(res.lots, selectedFilters, showFiltersButton, _onClose, _onLotClick, _onDefaultLotClick, _onFiltersOrSelectLotCahnge));
 		if(callback != null && handler.lotsGos != null)
 			callback(handler.lotsGos.ToArray());
 		yield return null;
@@ -180,7 +180,7 @@ public class LotsDisplayGUI : MonoBehaviour
         searchGroupType = null;
     }
 
-    IEnumerator UpdateLastLotsRequest()
+    IEnumerator UpdateLastLotsRequest(Action<SearchLotsResult> resCallback = null)
     {
         createLotsInProgress = true;
         SearchLotsResult sres = null;
@@ -227,6 +227,8 @@ public class LotsDisplayGUI : MonoBehaviour
                 total = sres.total;
             }
             offset += count;
+            if(resCallback != null)
+                resCallback(sres);
         }
         UGlobalParameters.EnableAnimationRing = false;
     }
