@@ -122,6 +122,26 @@ public class DoorsWindowsTests
         });
     }
 
+    // A door lot with the add-platband modifier and no parametric platband is built with a platband on each side.
+    [Fact]
+    public void ADoorLotWithAddPlatbandIsBuiltWithItsPlatband()
+    {
+        WithServer(null, (dir, data) =>
+        {
+            List<Lot> lots = null;
+            RunLive(CatalogObjectStatic.GetLotsByIds(new List<string> { "111" }, r => lots = r.lots));
+            Lot doorLot = new Lot(lots[0]);
+            doorLot.Set2DModifierValues("AddPlatband", new List<string> { "" });
+            GameObject built = null;
+            RunLive(BuildLotsManager.BuildLot(doorLot, Vector3.zero, Quaternion.identity, go => built = go));
+            Transform platband = built.transform.Find("Platband");
+            Assert.NotNull(platband);
+            Bounds bounds = platband.GetComponent<MeshRenderer>().bounds;   // a frame on the door's front (z 0.05) and back
+            Assert.True(Mathf.Abs(bounds.center.z) < 0.001f && bounds.extents.z > 0.05f && bounds.size.y > 2f, bounds.ToString());
+            Assert.Contains(built.GetComponent<MaterialSetter>().confs, c => c.id == "platband" && c.mr == platband.GetComponent<MeshRenderer>());
+        });
+    }
+
     // Behind the tariff gate: the window editor, opened from a user library category's add window, edits a window (a preset
     // of two panes, a profile picked, the right frame line dragged, a vertical line added by its button, it and the drag
     // undone and redone, the 3D view on and off, a horizontal line, both sizes typed, a pane made a door and one opening to

@@ -368,7 +368,8 @@ public static class BuildLotsManager
 			if (pd == null || pd.commPlatband == null)
 			{
 				Vector3 originalSize = bounds.size;
-				GameObject sideGO = new GameObject("Temp");
+				List<Vector3> outline = new List<Vector3>() { new Vector3(bounds.min.x, bounds.min.y, 0.0f), new Vector3(bounds.min.x, bounds.max.y, 0.0f), new Vector3(bounds.max.x, bounds.max.y, 0.0f), new Vector3(bounds.max.x, bounds.min.y, 0.0f) };
+				GameObject sideGO = PlatbandManager.CreateDefaultPlatband(outline, Vector3.zero, Vector3.forward, platbandType, false);
 				Bounds platbandBounds = FUtilities.GetBoundsOfHierarchy(sideGO);
 
 				Vector3 platbandScale = new Vector3(originalSize.x / platbandBounds.size.x, originalSize.y / platbandBounds.size.y, 1.0f);
@@ -386,7 +387,7 @@ public static class BuildLotsManager
 				sides.Add(sideGO);
 				sides.Add(backSide);
 
-				GameObject platband = UFWallsSolid.CombineMeshesFromList("Platband", sides);
+				GameObject platband = UFWallsSolid.CombineSimpleGOSToFirst(sides, "Platband");
 				if (platband != null)
 				{
 					platband.transform.localScale = platbandScale;
