@@ -134,6 +134,7 @@ public class ReleaseNoteManager : MonoBehaviour
                 Button b = g.GetComponentInChildren<Button>();
                 if ( b != null )
                 {
+                    b.onClick.AddListener( CloseWindow );
                     if ( i == buttonCaps.Length - 1 && _buttonaction != null )
                     {
                         b.onClick.AddListener( _buttonaction );
@@ -146,7 +147,6 @@ public class ReleaseNoteManager : MonoBehaviour
                             URGui.OpenURLStatic( url );
                         } );
                     }
-                    b.onClick.AddListener( CloseWindow );
                     buttons.Add( g );
                 }
                 else
@@ -216,8 +216,11 @@ public class ReleaseNoteManager : MonoBehaviour
     public void OnDontShow( bool _value )
     {
         string s = ProfileManager.GetSetting( "dontShowBanners", "" );
-        if ( currentBanner != null && !s.Contains( currentBanner.alias ) )
+        if ( currentBanner != null && _value && !IsBannerHidden( currentBanner ) )
             s += currentBanner.alias + ",";
+        else if ( currentBanner != null && !_value )
+            s = string.Join( ",", s.Split( ',' ).Where( a => a != currentBanner.alias ) );
+        ProfileManager.SetSetting( "dontShowBanners", s );
     }
 
     public bool IsBannerHidden( DailyAdvice.Banner _b )

@@ -22,7 +22,7 @@ public class CatalogObject
     public bool Initialized { get; private set; } = false;
     public string[] AccessKeys { get; private set; }
     public string LiveSearchListUrl { get; private set; }
-    public Library[] Libraries { get; private set; }
+    public Library[] Libraries { get; private set; } = new Library[0];
     public Library[] ExtendLibraries { get; private set; }
     public string[] ExtendCatalogAccesKeys { get; private set; }
     public Library elementsOfPlan { get; private set; }
@@ -716,7 +716,7 @@ public class CatalogObject
                     existsLots.Add(l);
                     continue;
                 }
-                ids[i] = ids[i].Substring(2);
+                ids[i] = ids[i].Substring(ids[i].IndexOf('_') + 1);
             }
 
             findInServer = true;
@@ -868,7 +868,7 @@ public class CatalogObject
         List<Lot> res = new List<Lot>();
         foreach (var lot in lots)
         {
-            bool sizeInd = SizeInDimensions(lot.size, minSize, maxSize);
+            bool sizeInd = SizeInDimensions(lot.size, minSize, maxSize == Vector3.zero ? Vector3.positiveInfinity : maxSize);
             bool rootTypeInd = rootType == CatalogType.None ? true : lot.rootType == rootType;
             bool brandInd = brands != null && brands.Count > 0 ? brands.Contains(lot.brandsId) : true;
             bool find = false;
@@ -965,7 +965,7 @@ public class CatalogObject
         if (offset < ids.Count)
         {
             var idst = new List<string>();
-            for (int i = offset; i < count + offset; ++i)
+            for (int i = offset; count <= 0 || i < count + offset; ++i)
             {
                 if (i >= ids.Count)
                     break;
@@ -1209,11 +1209,11 @@ public class CatalogObject
                 break;
 
             case SortingType.DateCreateAsc:
-                lots.Sort((Lot a, Lot b) => { return b.lastModified.CompareTo(a.lastModified); });
+                lots.Sort((Lot a, Lot b) => { return a.lastModified.CompareTo(b.lastModified); });
                 break;
             case SortingType.None:
             case SortingType.DateCreateDesc:
-                lots.Sort((Lot a, Lot b) => { return a.lastModified.CompareTo(b.lastModified); });
+                lots.Sort((Lot a, Lot b) => { return b.lastModified.CompareTo(a.lastModified); });
                 break;
         }
     }
