@@ -17,6 +17,10 @@ public class ContoursTests
         "web ScreenEntrySuccess\nweb ScreenEntryClose true\nwait 120\nweb OpenProject \"1\"\nwait 120\n";
     const string Save = "keydown LeftAlt\nkeydown LeftShift\nkey S\nkeyup LeftShift\nkeyup LeftAlt\nwait 120\n";
     const string Undo = "keydown LeftControl\nkey Z\nkeyup LeftControl\nwait 40\n";
+    // a 2 m square room (key 2, clicks at its corners), its corners (-2, -1) … (0, 1) on the plan
+    static readonly string Room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
+        string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
+        "wait 10\nkey Escape\nwait 10\n";
 
     // The lot found by the search, dragged from the list's first place to a screen point.
     static string Drop(string search, int x, int y, bool first = false) =>
@@ -32,11 +36,7 @@ public class ContoursTests
     {
         using var server = ServerAndHost.Start();
         server.CreateProject("Flat");   // the page's cabinet creates the project
-        // a 2 m square room (key 2, clicks at its corners), its corners (-2, -1) … (0, 1) on the plan
-        string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
-            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
-            "wait 10\nkey Escape\nwait 10\n";
-        string output = server.RunHost(SignIn + room +
+        string output = server.RunHost(SignIn + Room +
             Drop("Cornice", 690, 400, true) + Drop("Gable", 1770, 540) +      // the contour in the room, the roof beside it (selected)
             "web SetView \"3d\"\nwait 150\n" +
             "key Escape\nwait 5\nmouse 960 560\nwait 3\nclick 960 560\nwait 10\nclick 960 560\nwait 10\n" +   // the floor, then the contour under it
@@ -78,10 +78,7 @@ public class ContoursTests
     {
         using var server = ServerAndHost.Start();
         server.CreateProject("Flat");
-        string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
-            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
-            "wait 10\nkey Escape\nwait 10\n";
-        server.RunHost(SignIn + room + Drop("Cornice", 690, 300, true) + "key Escape\nwait 5\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);   // by the bottom wall (the first)
+        server.RunHost(SignIn + Room + Drop("Cornice", 690, 300, true) + "key Escape\nwait 5\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n", 180000);   // by the bottom wall (the first)
         Assert.Equal(1, Assert.Single(Floor(server, 1).contours).wallId);
         string again = server.RunHost(SignIn + "web CloseProjects true\nwait 10\nkey G\nwait 5\n" + Save + "quit\nwait 5\npress Confirm\nwait 150\n");
         int saved = int.Parse(Regex.Matches(again, @"files/projects/1/v(\d+)\.u3d""\}\}, err").Last().Groups[1].Value);   // the version saved after the load
@@ -100,14 +97,11 @@ public class ContoursTests
     {
         using var server = ServerAndHost.Start();
         server.CreateProject("Flat");
-        string room = "web ProjectAction \"scratch\"\nweb CloseProjects true\nwait 30\nkey Escape\nwait 5\nkey Alpha2\nwait 10\nclick 420 270\nwait 5\n" +
-            string.Concat(new[] { (960, 270), (960, 810), (420, 810), (420, 270) }.Select(p => $"mouse {p.Item1} {p.Item2}\nwait 5\nclick {p.Item1} {p.Item2}\nwait 20\n")) +
-            "wait 10\nkey Escape\nwait 10\n";
         // a shape's button of the top panel (its y) dragged to a point of the surface, and a value typed into a field of its menu
         static string Onto(int button, int x, int y) => $"mouse 960 {button}\nwait 2\nkeydown Mouse0\nwait 2\nmouse 960 900\nwait 5\nmouse {x} {y}\nwait 10\nmouse {x + 1} {y}\nwait 5\nkeyup Mouse0\nwait 30\n";
         static string Typed(string field, string value) => $"press {field}\ntype {value}\nkey Return\nwait 10\n";
         static string Drag(int x1, int y1, int x2, int y2) => $"mouse {x1} {y1}\nwait 2\nkeydown Mouse0\nwait 2\nmouse {(x1 + x2) / 2} {(y1 + y2) / 2}\nwait 2\nmouse {x2} {y2}\nwait 2\nkeyup Mouse0\nwait 20\n";
-        string output = server.RunHost(SignIn + room + "web SetView \"3d\"\nwait 150\nkey Escape\nwait 5\n" +
+        string output = server.RunHost(SignIn + Room + "web SetView \"3d\"\nwait 150\nkey Escape\nwait 5\n" +
             "mouse 960 300\nwait 5\nclick 960 300\nwait 20\npress WallDesignButton\nwait 60\n" +      // the top wall's inner side, its shapes editor
             Onto(940, 840, 540) + Typed("ShapeWidth", "0.2") +                                          // the full-height strip near the side's left end
             Onto(1020, 920, 380) + Typed("ShapeWidth", "0.4") + Typed("ShapeHeight", "0.4") +              // the ellipse
